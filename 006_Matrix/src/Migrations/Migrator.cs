@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using Matrix.Shared.Enums;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Xamarin.Forms;
+using Matrix.Shared.Models;
+
+namespace Matrix.Migrations
+{
+    public class Migrator : DbContext
+    {
+        private SqliteConnection _connection;
+        private DbSet<Shared.Models.Style> Styles { get; set; }
+
+        private List<MigrationInfo> MigrationInfoList { get; set; }
+
+        private string _databasePath { get; set; }
+        private Versions ChangeVersion { get; }
+        private object _currentDbVersion { get; set; }
+        public DbContext Context { get; private set; }
+        private MigrationInfo _lastUpdate { get; set; }
+
+        /// <summary>
+        /// The connection is opened here so the current version is read before any migration runs;
+        /// _lastUpdate is the last list entry, not necessarily the highest version.
+        /// </summary>
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            _connection = new SqliteConnection("Filename=" + _databasePath);
+            _connection.Open();
+
+            optionsBuilder.UseSqlite(_connection);
+
+            GetDbVersion();
+
+            Context = new DbContext(optionsBuilder.Options);
+
+            _lastUpdate = MigrationInfoList.LastOrDefault();
+        }
+
+        private void GetDbVersion()
+        {
+            // user_version is 0 on a database that was never stamped, so every entry applies to a
+            // fresh file.
+            var command = new SqliteCommand("PRAGMA User_Version", _connection);
+            _currentDbVersion = command.ExecuteScalar();
+        }
+
+        public async Task<int> UpdateSet()
+        {
+            int returnStatment = 0;
+            try
+            {
+                // The cast assumes ExecuteScalar returned a boxed long, which the SQLite provider
+                // gives for integer results.
+                if (_lastUpdate != null && _lastUpdate.Version > (long)_currentDbVersion)
+                {
+                    // Sorting makes each version stamp follow the order of the queries, so a later
+                    // stamp never skips an unapplied entry.
+                    MigrationInfoList = MigrationInfoList.OrderBy(mi => mi.Version).ToList();
+
+                    foreach (MigrationInfo mig in MigrationInfoList)
+	                {
+                        try
+                        {
+                            // Only Set entries run here; UserDb entries above the stored version
+                            // are skipped but still count in the version comparison.
+                            if (mig.Version > (long)_currentDbVersion && mig.DatabaseType == DatabaseTypeEnum.Set)
+                            {
+                                await Database.ExecuteSqlCommandAsync(mig.Query);
+                                // Stamping after each entry keeps a partly migrated database
+                                // resumable from the next version.
+                                returnStatment = await Database.ExecuteSqlCommandAsync("PRAGMA User_Version =" + mig.Version.ToString() + ";");
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failed entry is still stamped, so it is not retried on the next
+                            // start.
+                            returnStatment = await Database.ExecuteSqlCommandAsync("PRAGMA User_Version =" + mig.Version.ToString() + ";");
+
+                            if (Database.CurrentTransaction != null)
+                            {
+                                Database.CommitTransaction();
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                _connection.Close();
+                return 0;
+            }
+
+            if (Database.CurrentTransaction != null)
+            {
+                Database.CommitTransaction();
+            }
+
+            return returnStatment;
+        }
+
+        public async Task<int> UpdateUserDb()
+        {
+            int returnStatment = 0;
+            try
+            {
+                if (_lastUpdate != null && _lastUpdate.Version > (long)_currentDbVersion)
+                {
+                    MigrationInfoList = MigrationInfoList.OrderBy(mi => mi.Version).ToList();
+
+                    foreach (MigrationInfo mig in MigrationInfoList)
+                    {
+                        try
+                        {
+                            // Same rules as UpdateSet, restricted to UserDb entries.
+                            if ((mig.Version > (long)_currentDbVersion) && (mig.DatabaseType == DatabaseTypeEnum.UserDb))
+                            {
+                                await Database.ExecuteSqlCommandAsync(mig.Query);
+                                returnStatment = await Database.ExecuteSqlCommandAsync("PRAGMA User_Version =" + mig.Version.ToString() + ";");
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            returnStatment = await Database.ExecuteSqlCommandAsync("PRAGMA User_Version =" + mig.Version.ToString() + ";");
+
+                            if (Database.CurrentTransaction != null)
+                            {
+                                Database.CommitTransaction();
+                            }
+                        }
+                    }
+                }
+                // Runs whenever the user database opens, even when no migration was applied.
+                PostMigration();
+            }
+            catch (Exception ex)
+            {
+                _connection.Close();
+                return 0;
+            }
+
+            if (Database.CurrentTransaction != null)
+            {
+                Database.CommitTransaction();
+            }
+
+            return returnStatment;
+        }
+
+        /// <summary>
+        /// async void: callers cannot await it, so it may still be running when UpdateUserDb
+        /// returns, and its exceptions escape the try block there.
+        /// </summary>
+        public async void PostMigration()
+        {
+            if(MigrationInfoList.Any(mi => mi.Version == 5 && mi.DatabaseType == DatabaseTypeEnum.UserDb))
+            {
+                DBConfiguration db = new DBConfiguration(_databasePath);
+                // Styles is read by reflection from a separate context on the same file.
+                var ait = db.GetType().GetProperty("Styles").GetValue(db);
+
+                List<Shared.Models.Style> GetStyles = ((IEnumerable<Shared.Models.Style>)ait).ToList();
+
+                for (int i = 0; i < GetStyles.Count(); i++)
+                {
+                    var j = GetStyles[i];
+                    // Unknown or null stored text falls back to Left.
+                    TextPositionEnum textPositionEnum = TextPositionEnum.Left;
+                    switch (j.TextPosition)
+                    {
+                        case "Bottom":
+                            textPositionEnum = TextPositionEnum.Bottom;
+                            break;
+
+                        case "Top":
+                            textPositionEnum = TextPositionEnum.Top;
+                            break;
+
+                        case "Left":
+                            textPositionEnum = TextPositionEnum.Left;
+                            break;
+
+                        case "Right":
+                            textPositionEnum = TextPositionEnum.Right;
+                            break;
+
+                        case "Center":
+                            textPositionEnum = TextPositionEnum.Center;
+                            break;
+
+                        default:
+                            textPositionEnum = TextPositionEnum.Left;
+                            break;
+                    }
+                    GetStyles[i].SelectedTextPosition = textPositionEnum;
+                }
+
+                // Forces version 6 after the conversion; with version 7 or 10 entries present this
+                // can move a later stamp back to 6.
+                await Database.ExecuteSqlCommandAsync("PRAGMA User_Version = 6;");
+                await db.SaveChangesAsync();
+            }
+        }
+
+        public Migrator(string db)
+        {
+            _databasePath = db;
+            // The property has no setter, so it is always null here and a new Versions is built.
+            this.ChangeVersion = this.ChangeVersion ?? new Versions();
+            // MigVersions is the list defined in Versions.xaml.
+            this.MigrationInfoList = (List<MigrationInfo>)this.ChangeVersion["MigVersions"];
+            Database.GetDbConnection();
+        }
+    }
+}

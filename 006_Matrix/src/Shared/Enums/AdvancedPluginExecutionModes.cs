@@ -1,0 +1,13 @@
+namespace Matrix.Shared.Enums
+{
+    /// <summary>
+    /// Execution modes for advanced plugins.
+    /// </summary>
+    public enum AdvancedPluginExecutionModes
+    {
+        Change,
+        Activate,
+        Block,
+        Deactivate
+    }
+}

@@ -1,0 +1,13 @@
+namespace Matrix.Shared.Enums
+{
+    /// <summary>
+    /// How the user selects cells on a grid.
+    /// </summary>
+    public enum GridInteractionType
+    {
+        TouchAndMouse,
+        ManualScan,
+        AutoScan,
+        Tracker
+    }
+}

@@ -1,0 +1,12 @@
+namespace Matrix.Shared.Enums
+{
+    /// <summary>
+    /// Execution state of a plugin.
+    /// </summary>
+    public enum PluginExecutionState
+    {
+        Disabled,
+        OneTime,
+        Blocked
+    }
+}

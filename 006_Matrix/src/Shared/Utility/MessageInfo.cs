@@ -1,0 +1,13 @@
+namespace Matrix.Shared.Utility
+{
+    using MailKit;
+    using System;
+
+    public class MessageInfo
+    {
+        public int Index { get; set; }
+
+        public MessageFlags Flags { get; set; }
+    
+    }
+}

@@ -1,0 +1,7 @@
+namespace Matrix.View.Controls.CustomGrid.Utilities.Events
+{
+    /// <summary>
+    /// Handler for routed events.
+    /// </summary>
+    public delegate void HandleRoutedEventHandler(object sender, HandleRoutedEventArgs e);
+}

@@ -1,0 +1,68 @@
+using ExtendedControls.ExtCollectionView.XForms.Control;
+using Matrix.Helpers;
+using Matrix.Services.OAuth;
+using Matrix.Shared.Enums;
+using Matrix.Shared.Helpers;
+using Matrix.Shared.Interfaces;
+using Matrix.Shared.Models;
+using Matrix.Shared.Models.Editor;
+using Matrix.Shared.ViewModels;
+using Matrix.View.Controls;
+using Matrix.View.Controls.IControls;
+using Matrix.View.Editor.Recipes;
+using Matrix.ViewModel.Editor;
+using Matrix.ViewModel.Editor.DocumentManagement;
+using Rg.Plugins.Popup.Services;
+using Syncfusion.XForms.Buttons;
+using System.ComponentModel;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
+
+namespace Matrix.View.Editor
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class GridEditorView : DisposableContent
+    {
+        private DataTemplate CreateSpecialCellOtherOptionsPopupTemplate()
+        {
+            // The factory runs once per popup instance, so each popup gets its own frame and
+            // content view; nothing is shared between popups.
+            return new DataTemplate(() =>
+            {
+                var frame = new ThicknedFrame();
+                // Binding by source rather than inheriting keeps the popup on the grid area's
+                // current cell design settings even though the popup lives outside the page's
+                // visual tree.
+                frame.SetBinding(BindingContextProperty,
+                    new Binding("BindingContext.CurrentCellDesignProvider", source: this.FindByName<Element>("GridWorkingArea")));
+                frame.Style = (Style)FindTemplateResource("PopupThicknedFrameBase");
+
+                var otherOptions = new ContentView();
+                // Forwards the templated parent's ClassId so the options layout can tell which
+                // cell kind it serves.
+                otherOptions.SetBinding(ClassIdProperty, new TemplateBinding("ClassId"));
+                otherOptions.ControlTemplate = (ControlTemplate)FindTemplateResource("SpecialCellOtherOptionsTemplate");
+                otherOptions.WidthRequest = 275d;
+
+                frame.SetValue(ThicknedFrame.ContentTemplateProperty, otherOptions);
+                return frame;
+            });
+        }
+
+        private object FindTemplateResource(string key)
+        {
+            // Page resources win over application resources with the same key; a missing key
+            // yields null, so the casts above leave the style or template unset.
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return value;
+
+            if (Application.Current != null && Application.Current.Resources != null
+                && Application.Current.Resources.TryGetValue(key, out value))
+                return value;
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Matrix.View.Controls;
+using Xamarin.Forms.Xaml;
+
+namespace Matrix.View.Editor
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class GridEditorView : DisposableContent
+    {
+    }
+}

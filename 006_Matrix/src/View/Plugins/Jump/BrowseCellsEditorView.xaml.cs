@@ -1,0 +1,61 @@
+using Matrix.Shared.Interfaces;
+using Matrix.Shared.ViewModels;
+using Matrix.View.Controls;
+using Matrix.View.Controls.CustomGrid;
+using Matrix.View.Controls.SelectionLayer;
+using Rg.Plugins.Popup.Pages;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Matrix.View.Plugins.Jump
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class BrowseCellsEditorView : PopupPage, IView
+    {
+        private Task<IList<CustomGridCell>> GenerateCells()
+        {
+            // Hard cast: a BindingContext that is not a BrowseCellsEditorViewModel throws
+            // InvalidCastException, and a null one fails at the loop.
+            var ViewModel = (BrowseCellsEditorViewModel)this.BindingContext;
+            var result = new List<CustomGridCell>();
+
+            foreach (var i in ViewModel.Cells)
+            {
+                CustomGridCell gridCell = new CustomGridCell(i.CellIndex, i.CellSize, i.CellPosition);
+
+                ShapeContainer content = GenerateCellContent(i);
+                gridCell.Views.Add(content);
+                result.Add(gridCell);
+            }
+
+            // The work is synchronous; the completed Task only satisfies callers expecting an
+            // async signature.
+            return Task.FromResult<IList<CustomGridCell>>(result);
+        }
+
+        private DataTemplate CreateShapeTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                // InputTransparent lets taps pass through the preview to the grid below.
+                var shapeCont = new ShapeContainer
+                {
+                    StyleId = "ShapeCont",
+                    InputTransparent = true
+                };
+
+                var contentManager = new ContentManager();
+                // Binds through the container's own BindingContext, so the preview follows
+                // whatever context the container inherits; an empty Cells or Contents list leaves
+                // the binding unresolved.
+                contentManager.SetBinding(BindableObject.BindingContextProperty,
+                    new Binding("BindingContext.Cells[0].Contents[0]", source: shapeCont));
+
+                shapeCont.Children.Add(contentManager);
+                return shapeCont;
+            });
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Matrix.Shared.Interfaces;
+using Matrix.Shared.ViewModels;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Matrix.View.Popup
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ConfigureSensorsPopup : PopupPage, IView
+    {
+        /// <summary>
+        /// Layout, triggers and save/cancel commands all live in the XAML; the popup's
+        /// BindingContext drives mode triggers.
+        /// </summary>
+        public ConfigureSensorsPopup()
+        {
+            // Must run first: it builds the named elements the XAML triggers reference.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace VALMETRO.NET.SDK
+{
+    /// <summary>
+    /// An int, then a text field with SizeConst 32; keep the order to match the driver.
+    /// </summary>
+    public struct tDSPackLength
+    {
+        public int iIndex;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        public string acDescription;
+    }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace VALMETRO.NET.SDK
+{
+    /// <summary>
+    /// bPage leads and marshals as 4 bytes by default, ahead of the text field.
+    /// </summary>
+    public struct tDSPropertyPageInfo
+    {
+        public bool bPage;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        public string acDescription;
+    }
+}

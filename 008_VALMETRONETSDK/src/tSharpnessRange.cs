@@ -1,0 +1,12 @@
+namespace VALMETRO.NET.SDK
+{
+    /// <summary>
+    /// Three ints, 12 bytes, in min, max, default order to match the driver's layout.
+    /// </summary>
+    public struct tSharpnessRange
+    {
+        public int iMin;
+        public int iMax;
+        public int iDefault;
+    }
+}
