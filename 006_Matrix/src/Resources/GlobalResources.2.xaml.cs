@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.Resources
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GlobalResources : ResourceDictionary
     {
         /// <summary>

@@ -21,15 +21,9 @@ using Xamarin.CommunityToolkit.Extensions;
 
 namespace Matrix.Resources
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GlobalResources : ResourceDictionary
     {
         public string NavigationText { get; set; }
-        public GlobalResources()
-        {
-            InitializeComponent();
-
-        }
 
         private sealed partial class UserPanelTemplate
         {

@@ -3,7 +3,6 @@
 namespace Matrix.Resources {
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Resources\\GlobalResources.xaml")]
     public partial class GlobalResources : global::Xamarin.Forms.ResourceDictionary {
         /// <summary>

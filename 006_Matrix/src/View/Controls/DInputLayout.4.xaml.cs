@@ -255,14 +255,4 @@ public partial class DInputLayout : ContentView
     /// </summary>
     public delegate void TextChangedDelegate(object sender, TextChangedEventArgs e);
     public delegate void BoxContentLoadedDelegate(object sender, EventArgs e);
-
-    /// <summary>
-    /// The explicit values 0 and 1 fix the numbers in case this enum is ever stored or compared as
-    /// an integer.
-    /// </summary>
-    public enum ContainerTypeEnum
-    {
-        Outlined = 0,
-        Underlined = 1,
-    }
 }

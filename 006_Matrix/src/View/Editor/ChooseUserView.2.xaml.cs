@@ -16,7 +16,6 @@ using TapGestureRecognizer = Xamarin.Forms.TapGestureRecognizer;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChooseUserView : DisposableContent
     {
         public MatrixOptionsModel Options => MatrixOptionsModel.Singleton;
@@ -34,11 +33,6 @@ namespace Matrix.View.Editor
         private DListView UsersList;
         private DStack FirstAdd;
         private DInfoLabel FirstAddMessage;
-
-        public ChooseUserView()
-        {
-            InitializeComponent();
-        }
 
         protected override async void OnAppearing()
         {

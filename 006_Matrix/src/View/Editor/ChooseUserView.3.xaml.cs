@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChooseUserView : DisposableContent
     {
         private DataTemplate CreateUserItemTemplate()

@@ -133,16 +133,6 @@ namespace Matrix.View.Editor
                 element.StyleId = name;
         }
 
-        private Style FindStyle(string key)
-        {
-            // Keys defined on this view win over the application resources; a key missing from
-            // both makes the Application indexer throw.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return (Style)value;
-
-            return (Style)Application.Current.Resources[key];
-        }
-
         private static string Translate(string key)
         {
             // ProvideValue is called with a null service provider, so this only works while

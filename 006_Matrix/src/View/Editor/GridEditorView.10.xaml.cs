@@ -160,16 +160,5 @@ namespace Matrix.View.Editor
                 return checkBox;
             }
         }
-
-        /// <summary>
-        /// Looks in this view's own resources first and falls back to the application dictionary; a
-        /// key found in neither makes the indexer throw.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
     }
 }

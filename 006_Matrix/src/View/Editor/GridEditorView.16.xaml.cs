@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
         private DynamicShape CreateShapePreview()

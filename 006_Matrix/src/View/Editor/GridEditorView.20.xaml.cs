@@ -7,10 +7,6 @@ namespace Matrix.View.Editor
 {
     public partial class GridEditorView : DisposableContent
     {
-        public GridEditorView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the per-cell template: a light-blue grid holding the shape editor with a small
@@ -65,20 +61,6 @@ namespace Matrix.View.Editor
 
                 return cellGrid;
             });
-        }
-
-        /// <summary>
-        /// Local resources win; otherwise the lookup falls back to application resources, whose
-        /// indexer throws when the key is missing.
-        /// </summary>
-        private object FindTemplateResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return value;
-            }
-
-            return Application.Current.Resources[key];
         }
     }
 }

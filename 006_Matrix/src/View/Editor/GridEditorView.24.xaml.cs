@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
         private object LoadGridLayoutPopupTemplate()
@@ -135,25 +134,6 @@ namespace Matrix.View.Editor
         private static Setter CreateVisibleSetter()
         {
             return new Setter { Property = VisualElement.IsVisibleProperty, Value = true };
-        }
-
-        /// <summary>
-        /// The lookup walks from this view up through its parents, and the nearest resource wins.
-        /// Application resources are tried last. An unknown key throws instead of returning null,
-        /// so a missing style or converter fails at build time of the popup.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            for (Element element = this; element != null; element = element.Parent)
-            {
-                if (element is VisualElement visualElement && visualElement.Resources.TryGetValue(key, out object value))
-                    return value;
-            }
-
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out object appValue))
-                return appValue;
-
-            throw new KeyNotFoundException($"StaticResource not found for key {key}");
         }
     }
 }

@@ -11,17 +11,8 @@ namespace Matrix.View.Editor
     /// <summary>
     /// Grid editor view.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
-        public GridEditorView()
-        {
-            InitializeComponent();
-            SimulateDetachment = true;
-            // The view model receives detachContent so it can act on this view's content.
-            // SimulateDetachment is set before it is created.
-            BindingContext = new GridEditorViewModel(this.detachContent);
-        }
 
         protected override void Dispose(bool disposing)
         {
@@ -142,16 +133,6 @@ namespace Matrix.View.Editor
                 cellTemplateItem.Content = layout;
                 return cellTemplateItem;
             });
-        }
-
-        private object FindTemplateResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            // Only this view's own dictionary is searched before the application's. The indexer
-            // throws KeyNotFoundException when neither holds the key, so a missing style or color
-            // fails as the template is built.
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -28,7 +28,6 @@ using Point = Matrix.Shared.Common.Enums.Point;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
 		/// <summary>

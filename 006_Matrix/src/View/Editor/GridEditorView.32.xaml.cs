@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
         /// <summary>

@@ -23,7 +23,6 @@ using Matrix.Shared.ViewModels.Editors.GridEditorViewModel;
 
 namespace Matrix.View.Editor
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GridEditorView : DisposableContent
 	{
 		#region Initiation theme colors
@@ -63,19 +62,6 @@ namespace Matrix.View.Editor
 				frame.SetValue(ThicknedFrame.ContentTemplateProperty, content);
 				return frame;
 			});
-		}
-
-		/// <summary>
-		/// Page resources are searched before application resources; a missing key returns null,
-		/// which the casts in CreateCellDesignTemplate pass through as a null style or template.
-		/// </summary>
-		private object FindStaticResource(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out object value))
-				return value;
-			if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-				return value;
-			return null;
 		}
 
 		#endregion

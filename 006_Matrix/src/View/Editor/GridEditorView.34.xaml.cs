@@ -22,7 +22,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
         private DataTemplate CreateSpecialCellOtherOptionsPopupTemplate()
@@ -49,20 +48,6 @@ namespace Matrix.View.Editor
                 frame.SetValue(ThicknedFrame.ContentTemplateProperty, otherOptions);
                 return frame;
             });
-        }
-
-        private object FindTemplateResource(string key)
-        {
-            // Page resources win over application resources with the same key; a missing key
-            // yields null, so the casts above leave the style or template unset.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-
-            if (Application.Current != null && Application.Current.Resources != null
-                && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-
-            return null;
         }
     }
 }

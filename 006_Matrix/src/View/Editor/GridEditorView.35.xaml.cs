@@ -18,7 +18,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class GridEditorView : DisposableContent
 {
     private DataTemplate CreatePluginWorkItemTemplate()
@@ -79,16 +78,5 @@ public partial class GridEditorView : DisposableContent
                 Content = layout
             };
         });
-    }
-
-    /// <summary>
-    /// The view's own resources take precedence. Otherwise the application-level dictionary is
-    /// used, and its indexer throws if the key is missing there too.
-    /// </summary>
-    private object FindTemplateResource(string key)
-    {
-        if (Resources != null && Resources.TryGetValue(key, out var value))
-            return value;
-        return Application.Current.Resources[key];
     }
 }

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : Controls.DisposableContent
     {
         private DataTemplate CreateStyleItemTemplate()
@@ -68,17 +67,6 @@ namespace Matrix.View.Editor
                 cell.View = mouseOver;
                 return cell;
             });
-        }
-
-        private object FindStaticResource(string key)
-        {
-            // Checks the view's own resources before the application's, so a key defined on this
-            // view takes precedence over an application-wide one.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            // The indexer throws KeyNotFoundException when the key is absent here too, and a null
-            // Application.Current throws as well.
-            return Application.Current.Resources[key];
         }
     }
 }

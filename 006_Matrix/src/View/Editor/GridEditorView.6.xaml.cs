@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : Matrix.View.Controls.DisposableContent
     {
         /// <summary>
@@ -160,26 +159,6 @@ namespace Matrix.View.Editor
             pluginDetailsView.Children.Add(actionsLayout);
 
             return pluginDetailsView;
-        }
-
-        /// <summary>
-        /// Resources on this view take precedence. If the key is not there, the application-wide
-        /// dictionary is used, and its indexer throws when the key is missing in both places.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
-
-        /// <summary>
-        /// The translation extension is evaluated in code here, passing a null service provider, so
-        /// the button captions are fixed when the panel is built.
-        /// </summary>
-        private static string Translate(string key)
-        {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
         }
     }
 }

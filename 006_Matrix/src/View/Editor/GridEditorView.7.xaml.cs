@@ -68,7 +68,6 @@ namespace Matrix.View.Editor
     /// <summary>
     /// Defines the <see cref="GridEditorView" />
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
         #region DataTemplates

@@ -8,13 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
-        public GridEditorView()
-        {
-            InitializeComponent();
-        }
 
         private object CreateTextImageOptions()
         {
@@ -119,30 +114,6 @@ namespace Matrix.View.Editor
             {
                 element.StyleId = name;
             }
-        }
-
-        private static string Translate(string key)
-        {
-            // Resolves the caption once while the panel is built, so it does not update if the
-            // language changes afterwards.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
-        }
-
-        /// <summary>
-        /// Walks from this view up through its parents and returns the first match, so a key
-        /// defined nearer this view shadows one defined on an ancestor. Falls back to the
-        /// application dictionary, whose indexer throws when the key is absent there too.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            for (Element element = this; element != null; element = element.Parent)
-            {
-                if (element is VisualElement visual && visual.Resources != null && visual.Resources.TryGetValue(key, out object value))
-                {
-                    return value;
-                }
-            }
-            return Application.Current.Resources[key];
         }
     }
 }

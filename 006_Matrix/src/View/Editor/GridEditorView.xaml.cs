@@ -61,13 +61,6 @@ namespace Matrix.View.Editor
         public Size ReloadGridSize { get; set; }
         public CustomGrid Custom_Grid { get; set; }
         public LeftPanelViewModel LeftPanelViewModel { get; set; } = DependencyService.Get<LeftPanelViewModel>();
-
-        public GridEditorView()
-        {
-            BindingContext = App.Container.Resolve<GridEditorViewModel>();
-            this.InitializeComponent();
-            InitializePage();
-        }
         public GridEditorView(string structureID)
         {
             this.structureID = structureID;

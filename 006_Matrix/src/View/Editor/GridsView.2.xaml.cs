@@ -10,7 +10,6 @@ namespace Matrix.View.Editor
     /// <summary>
     /// Page listing grids being written by the user
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridsView : DisposableContent
     {
         /// <summary>

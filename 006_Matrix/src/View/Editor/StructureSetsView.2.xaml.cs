@@ -14,13 +14,8 @@ using Matrix.Model.SettingsNS;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StructureSetsView : DisposableContent
     {
-        public StructureSetsView()
-        {
-            InitializeComponent();
-        }
 
         protected override void OnBindingContextChanged()
         {
@@ -176,20 +171,6 @@ namespace Matrix.View.Editor
             itemView.Triggers.Add(mouseOverTrigger);
 
             return itemView;
-        }
-
-        /// <summary>
-        /// This looks in the view's own resources first, then in the application's, and returns
-        /// null when neither has the key. Casting that null to Color throws, while casting it to
-        /// Style or IValueConverter just gives null.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
         }
     }
 }

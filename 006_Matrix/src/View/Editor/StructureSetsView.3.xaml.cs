@@ -11,7 +11,6 @@ using Matrix.Shared.Helpers;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StructureSetsView : DisposableContent
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StructureSetsView : Matrix.View.Controls.DisposableContent
     {
         /// <summary>

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChooseImagePopup : PopupPage, IView
     {
         private DataTemplate CreateImageItemTemplate()

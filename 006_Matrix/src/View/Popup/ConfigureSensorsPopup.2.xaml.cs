@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfigureSensorsPopup : PopupPage, IView
     {
         /// <summary>

@@ -15,11 +15,6 @@ namespace Matrix.View.Popup
         /// </summary>
         public object Context { get { return BindingContext; } set { BindingContext = value; } }
 
-        public ConfigureSensorsPopup ()
-		{
-			InitializeComponent();
-		}
-
         protected override void OnAppearing()
 		{
 			base.OnAppearing();

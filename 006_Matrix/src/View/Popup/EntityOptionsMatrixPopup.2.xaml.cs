@@ -14,7 +14,6 @@ using Command = Xamarin.Forms.Command;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EntityOptionsMatrixPopup : MatrixPopup
     {
         private Command _clickCommand;

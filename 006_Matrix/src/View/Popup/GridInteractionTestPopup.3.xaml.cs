@@ -13,13 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GridInteractionTestPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
-		public GridInteractionTestPopup ()
-		{
-			InitializeComponent();
-		}
 		public async Task CloseView()
 		{
 			var parentPopUp = this.GetParentPopUp();

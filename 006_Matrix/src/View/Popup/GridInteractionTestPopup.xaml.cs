@@ -15,10 +15,5 @@ namespace Matrix.View.Popup {
             get => BindingContext;
             set => BindingContext = value;
         }
-
-        public GridInteractionTestPopup() {
-            // Must run first; it builds the XAML-declared controls.
-            InitializeComponent();
-        }
     }
 }

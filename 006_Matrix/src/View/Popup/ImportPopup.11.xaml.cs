@@ -11,12 +11,7 @@ using Xamarin.Forms.Xaml;
 using Matrix.View.Controls;
 
 namespace Matrix.View.Popup {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ImportPopup : PopupPage , IView {
-		
-		public ImportPopup() {
-			InitializeComponent();
-		}
 		
 		private sealed partial class axg {
 			internal object LoadDataTemplate() {

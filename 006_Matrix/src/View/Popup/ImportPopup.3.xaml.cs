@@ -8,7 +8,6 @@ using Matrix.Shared.Interfaces;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         /// <summary>

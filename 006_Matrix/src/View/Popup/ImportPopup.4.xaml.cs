@@ -8,7 +8,6 @@ namespace Matrix.View.Popup
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : PopupPage, IView
     {
         private DataTemplate CreateImportItemTemplate()

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         public ImportPopup()

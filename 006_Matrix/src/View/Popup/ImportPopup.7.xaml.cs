@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : PopupPage, IView
     {
         private DataTemplate CreateSetTemplate()

@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : PopupPage, Shared.Interfaces.IView
     {
         private DataTemplate CreateGridPreviewTemplate()

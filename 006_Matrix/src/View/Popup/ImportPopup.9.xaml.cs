@@ -14,7 +14,6 @@ using Syncfusion.XForms.Border;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         private DataTemplate CreateStructurePreviewTemplate()

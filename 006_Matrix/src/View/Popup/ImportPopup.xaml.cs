@@ -22,12 +22,6 @@ namespace Matrix.View.Popup
         bool IsSetSelected;
         bool IsStructureSelected;
 
-        /*ctor*/       
-        public ImportPopup()
-        {
-            InitializeComponent();
-        }
-
         /*methods*/
         void SelectSetButtonClicked(object sender, EventArgs e)
         {

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PluginManagementView : PopupPage
     {
         private DataTemplate CreateInfoTemplate()
@@ -48,21 +47,6 @@ namespace Matrix.View.Popup
                     Content = content
                 };
             });
-        }
-
-        /// <summary>
-        /// Looks up a key in the page's own resources first, then falls back to the
-        /// application-wide dictionary. The fallback uses the indexer, so a key missing from both
-        /// throws KeyNotFoundException.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return value;
-            }
-
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PluginManagementView : Rg.Plugins.Popup.Pages.PopupPage
     {
         private DataTemplate CreateKeyHeaderTemplate()

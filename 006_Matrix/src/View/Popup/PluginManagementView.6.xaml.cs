@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PluginManagementView : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
@@ -92,20 +91,6 @@ namespace Matrix.View.Popup
                 itemLayout.SetValue(ContentView.ContentProperty, borderItemColor);
                 return itemLayout;
             });
-        }
-
-        /// <summary>
-        /// Page resources take precedence over application resources. If neither holds the key, the
-        /// application dictionary lookup may throw, and a null Application.Current yields null,
-        /// which the casts then pass on as a missing style or converter.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return value;
-            }
-            return Application.Current?.Resources[key];
         }
     }
 }

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PluginManagementView : Rg.Plugins.Popup.Pages.PopupPage
     {
 

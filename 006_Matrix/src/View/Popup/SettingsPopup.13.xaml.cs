@@ -16,7 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("View\\Popup\\SettingsPopup.xaml")]
     public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingsPopup : PopupPage, IView
 	{
 		#region Fields
@@ -18,21 +17,6 @@ namespace Matrix.View.Popup
 		public Label customTrackColorLabel;
 
 		public Label customThumbColorLabel;
-
-		#endregion
-
-		#region Constructor
-
-		/// <summary>
-		/// Builds the markup first.
-		/// </summary>
-		public SettingsPopup()
-		{
-			InitializeComponent();
-			// The view model receives this page as its view, so it must be created after
-			// InitializeComponent has built the controls it may use.
-			BindingContext = new SettingsPopupViewModel(this);
-		}
 
 		#endregion
 	}

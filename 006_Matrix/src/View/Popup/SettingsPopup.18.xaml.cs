@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         private DataTemplate CreatePhraseHistoryItemTemplate()

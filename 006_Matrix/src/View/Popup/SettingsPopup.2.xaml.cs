@@ -16,7 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPopup : PopupPage, IView
     {
         /// <summary>
@@ -278,15 +277,6 @@ namespace Matrix.View.Popup
                 Setters = { new Setter { Property = VisualElement.IsVisibleProperty, Value = true } }
             });
             return picker;
-        }
-
-        private object FindResource(string key)
-        {
-            if (Resources.TryGetValue(key, out object value))
-                return value;
-            // Falls back to application resources and returns null when neither dictionary has the
-            // key.
-            return Application.Current.Resources.TryGetValue(key, out value) ? value : null;
         }
 
         private static Thickness ToThickness(object value)

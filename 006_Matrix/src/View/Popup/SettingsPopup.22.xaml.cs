@@ -31,19 +31,10 @@ using ExtendedControls.ExtCollectionView.XForms.Control;
 
 namespace Matrix.View.Popup
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
 		public SettingsViewModel viewModel { get; }
 		public ABaseModel model { get; set; }
-
-		public SettingsPopup()
-		{
-			InitializeComponent();
-
-			model = new SettingsViewModel(this);
-			BindingContext = viewModel = (SettingsViewModel)model;
-		}
 
 		/// <summary>
 		/// Builds the contact settings view in code. The side list and the details area share one
@@ -272,18 +263,6 @@ namespace Matrix.View.Popup
 			nameScope.RegisterName(name, element);
 			if (element.StyleId == null)
 				element.StyleId = name;
-		}
-
-		/// <summary>
-		/// Looks in the page's own resources first and falls back to the application resources. The
-		/// fallback indexer throws if the key is in neither dictionary, so every key used here must
-		/// exist in one of them.
-		/// </summary>
-		private object FindStaticResource(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out object value))
-				return value;
-			return Application.Current.Resources[key];
 		}
 
 		private static string Translate(string key)

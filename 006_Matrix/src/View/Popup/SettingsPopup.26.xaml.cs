@@ -13,32 +13,8 @@ using Matrix.Shared.Interfaces;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPopup : PopupPage, IView
     {
-        public SettingsPopup()
-        {
-            InitializeComponent();
-        }
-
-        private static string Translate(string key)
-        {
-            // The markup extension is used from code, outside XAML, so no service provider is
-            // passed to ProvideValue.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
-        }
-
-        /// <summary>
-        /// Looks in the page's own resources first, then the application's. The application indexer
-        /// throws KeyNotFoundException for a missing key, and callers cast the result directly, so
-        /// a wrong resource type throws InvalidCastException.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            return Application.Current.Resources[key];
-        }
 
         /// <summary>
         /// Builds the whole web section in code and returns its root ScrollView. Bindings here have
@@ -289,17 +265,6 @@ namespace Matrix.View.Popup
             RegisterTemplateName(nameScope, "AddMobileWebsiteButton", addMobileWebsiteButton);
 
             return scrollView;
-        }
-
-        /// <summary>
-        /// Registers the element under the name and, only when StyleId is unset, reuses the name as
-        /// StyleId. An existing StyleId is never overwritten.
-        /// </summary>
-        private static void RegisterTemplateName(INameScope nameScope, string name, Element element)
-        {
-            nameScope.RegisterName(name, element);
-            if (element.StyleId == null)
-                element.StyleId = name;
         }
 
     }

@@ -22,19 +22,10 @@ namespace Matrix.View.Popup
 	/// <summary>
 	/// Settings popup.
 	/// </summary>
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
 		ContentView FavoritePopup = null;
 		List<Xamarin.Forms.View> ConnectEmailElements = new List<Xamarin.Forms.View>();
-
-		/// <summary>
-		/// ctor.
-		/// </summary>
-		public SettingsPopup()
-		{
-			InitializeComponent ();
-		}
 
 		/// <summary>
 		/// Update Favorite Websites cards.

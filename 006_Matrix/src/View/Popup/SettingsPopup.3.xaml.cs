@@ -19,23 +19,6 @@ namespace Matrix.View.Popup
 {
 	public partial class SettingsPopup : PopupPage, IView
 	{
-		private void InitializeComponent()
-		{
-			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::Matrix.View.Popup.SettingsPopup));
-			UserSettingsPage = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Rg.Plugins.Popup.Pages.PopupPage>((global::Xamarin.Forms.Element)this, "UserSettingsPage");
-			PageShadowField = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.ShadowField>((global::Xamarin.Forms.Element)this, "PageShadowField");
-			MainContent = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.DPopupLayout>((global::Xamarin.Forms.Element)this, "MainContent");
-			ClosePopupReactiveLayout = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.ReactiveLayout>((global::Xamarin.Forms.Element)this, "ClosePopupReactiveLayout");
-			MainContentBody = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>((global::Xamarin.Forms.Element)this, "MainContentBody");
-			SettingsListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView>((global::Xamarin.Forms.Element)this, "SettingsListView");
-			TabList = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.TabbedView>((global::Xamarin.Forms.Element)this, "TabList");
-			ColorPickerPopup = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.DPopupView>((global::Xamarin.Forms.Element)this, "ColorPickerPopup");
-			PreselectionColorsPicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.DSolidColorPicker>((global::Xamarin.Forms.Element)this, "PreselectionColorsPicker");
-			SelectionColorsPicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.DSolidColorPicker>((global::Xamarin.Forms.Element)this, "SelectionColorsPicker");
-			TargetBackgroundColorsPicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.DSolidColorPicker>((global::Xamarin.Forms.Element)this, "TargetBackgroundColorsPicker");
-			TargetExternalColorsPicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.DSolidColorPicker>((global::Xamarin.Forms.Element)this, "TargetExternalColorsPicker");
-			TargetInternalColorsPicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Matrix.View.Controls.DSolidColorPicker>((global::Xamarin.Forms.Element)this, "TargetInternalColorsPicker");
-		}
 	}
 }
 #pragma warning disable 612, 618

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPopup : PopupPage, IView
     {
         private DataTemplate CreateSettingItemTemplate()
@@ -52,22 +51,6 @@ namespace Matrix.View.Popup
                 frame.SetValue(ThicknedFrame.ContentTemplateProperty, layout);
                 return frame;
             });
-        }
-
-        /// <summary>
-        /// Page resources are checked before application resources, so a page-level key overrides
-        /// an app-wide one with the same name. Returns null when neither dictionary holds the key.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-
-            // Application.Current can be null outside a running app.
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-
-            return null;
         }
     }
 }

@@ -12,18 +12,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class SettingsPopup : PopupPage, IView
 {
     public Type ViewModelType => typeof(SettingsViewModel);
-
-    public SettingsPopup()
-    {
-        InitializeComponent();
-        // This replaces the view model created in XAML, so bindings and OpenCommand use this
-        // instance.
-        BindingContext = new SettingsViewModel();
-    }
     
     private void OnTapGestureRecognizerTapped(object sender, EventArgs e)
     {

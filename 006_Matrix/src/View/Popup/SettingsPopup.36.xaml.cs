@@ -17,7 +17,6 @@
 
  namespace Matrix.View.Popup
  {
-     [XamlCompilation(XamlCompilationOptions.Compile)]
      public partial class SettingsPopup : PopupPage, IView
      {
          private DataTemplate CreateRemoteControllerTemplate()
@@ -96,20 +95,6 @@
                  frame.SetValue(ThicknedFrame.ContentTemplateProperty, grid);
                  return frame;
              });
-         }
-
-         /// <summary>
-         /// Looks in the popup's own resources first and falls back to the application's; the
-         /// indexer on Application resources throws when the key exists in neither.
-         /// </summary>
-         private object FindResource(string key)
-         {
-             if (Resources != null && Resources.TryGetValue(key, out var value))
-             {
-                 return value;
-             }
-
-             return Application.Current.Resources[key];
          }
      }
  }

@@ -10,20 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class SettingsPopup : PopupPage, IView
 {
-    /// <summary>
-    /// Builds the settings popup; the view model must be set before InitializeComponent so the
-    /// title bindings resolve against it.
-    /// </summary>
-    public SettingsPopup()
-    {
-        BindingContext = new SettingsPopupViewModel();
-        ObservableCollection<PageItem> itemList = SharedData.Items;
-        InitializeComponent();
-        SettingsListView.ItemsSource = itemList;
-    }
 
     private async void Settings_OnClick(object sender, EventArgs e)
     {

@@ -20,7 +20,6 @@ using Xamarin.Forms.Xaml;
 using Newtonsoft.Json.Converters;
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPopup : PopupPage, IView
     {
         private DataTemplate CreateSettingsItemTemplate()
@@ -72,19 +71,6 @@ namespace Matrix.View.Popup
                     Content = grid
                 };
             });
-        }
-
-        /// <summary>
-        /// Looks a key up in this page's own resources first, then falls back to the
-        /// application-wide resources. The fallback uses the dictionary indexer, so a key found in
-        /// neither place throws rather than returning null; only a missing Application.Current
-        /// yields null.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current?.Resources[key];
         }
     }
 

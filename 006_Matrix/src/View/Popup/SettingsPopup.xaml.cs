@@ -73,15 +73,6 @@ namespace Matrix.View.Popup
         private SKCanvasView canvasDMonitorInstance { get; set; }
         public GlobalResources GlobalRes = GlobalResources.GlobalResourcesInstance;
 
-        public SettingsPopup()
-        {
-            // Initialize the BindingContext
-            BindingContext = App.Container.Resolve<UserSettingsViewModel>();
-
-            InitializeComponent();
-            InitializePage();
-        }
-
         public SettingsPopup(string userID)
         {
             this.userID = userID;

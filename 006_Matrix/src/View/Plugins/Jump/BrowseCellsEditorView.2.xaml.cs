@@ -20,7 +20,6 @@ using Fonts = ExtendedControls.ExtCollectionView.XForms.Control.VisualConstants.
 
 namespace Matrix.View.Plugins.Jump
 {    
-    [XamlCompilation(XamlCompilationOptions.Compile)]   
     public partial class BrowseCellsEditorView : PopupPage, IView
     {
         /// <summary>

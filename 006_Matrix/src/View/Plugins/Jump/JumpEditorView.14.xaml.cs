@@ -16,10 +16,8 @@ using Matrix.ViewModel.Droid.Board;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
-        public IContext Context { get; set; }
 
         public JumpEditorView(IContext context, List<Matrix.Shared.Entities.Jump> jumps, JumpType jumpType = JumpType.Web)
         {

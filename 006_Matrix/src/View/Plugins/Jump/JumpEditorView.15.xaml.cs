@@ -21,18 +21,8 @@ namespace Matrix.View.Plugins.Jump
     /// <summary>
     /// Editor del plugin jump
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : PopupPage, IView
     {
-        /// <summary>
-        /// Costruttore del view dell'editor
-        /// </summary>
-        public JumpEditorView()
-        {
-            InitializeComponent();
-
-            BindingContext = new JumpEditorSettingsVM(this);
-        }
 
         /// <summary>
         /// Evento gestito a mano che cambia la direzione di confronto e aggiorna il frame di previsualizzazione

@@ -12,13 +12,8 @@ using Matrix.Shared.Interfaces;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
-        public JumpEditorView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the card for the selected item in code.

@@ -28,15 +28,9 @@ using Exception = System.Exception;
 
 namespace Matrix.View.Plugins.Jump
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
 		#region Construct
-		public JumpEditorView()
-		{
-			InitializeComponent();
-			SetRowSize();
-		}
 		#endregion Construct
 
 		#region Create

@@ -26,19 +26,9 @@ using Matrix.Shared.Models.Note;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : PopupPage, IView
     {
         public BaseViewModel ViewModel { get; }
-
-        private object FindResource(string key)
-        {
-            // Page resources take precedence; otherwise the application dictionary is used, whose
-            // indexer throws if the key is absent there too.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
 
         private Xamarin.Forms.View CreateStructureItemView()
         {

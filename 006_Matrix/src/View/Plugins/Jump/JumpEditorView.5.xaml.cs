@@ -14,7 +14,6 @@ using Syncfusion.XForms.Border;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         private SfBorder LoadStructureTemplate()
@@ -94,15 +93,6 @@ namespace Matrix.View.Plugins.Jump
                 Margin = new Thickness(20),
                 Content = layoutGrid
             };
-        }
-
-        private object FindTemplateResource(string key)
-        {
-            // Keys in the page's own resources win over the application's. The indexer throws if
-            // the key is in neither.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Plugins.Jump
 {
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView {
 
     /// <summary>

@@ -32,7 +32,6 @@ using Matrix.Shared.Customization;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         /// <summary>

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : PopupPage, IView
     {
         /// <summary>
@@ -105,19 +104,6 @@ namespace Matrix.View.Plugins.Jump
             outerGrid.Children.Add(footer);
             outerBorder.Content = outerGrid;
             return outerBorder;
-        }
-
-        /// <summary>
-        /// Looks in page resources first, then application resources; returns null when neither has
-        /// the key, so the casts to Color or Style at the call sites throw.
-        /// </summary>
-        object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
         }
     }
 }

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToGridEditorView : PopupPage, IView
     {
         /// <summary>

@@ -10,7 +10,6 @@ using System.Linq;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToGridEditorView : PopupPage, IView
     {
         public JumpToGridEditorView()

@@ -25,7 +25,6 @@ using Syncfusion.XForms.Buttons;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToGridEditorView : PopupPage, IView
     {
         /// <summary>

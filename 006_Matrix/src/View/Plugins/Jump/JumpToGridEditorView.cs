@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToGridEditorView : PopupPage, Shared.Interfaces.IView
     {
         /// <summary>

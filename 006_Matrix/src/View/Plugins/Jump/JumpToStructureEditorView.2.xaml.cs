@@ -18,14 +18,9 @@ using Matrix.Resources;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("View\\Plugins\\Jump\\JumpToStructureEditorView.xaml")]
     public partial class JumpToStructureEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
-        public JumpToStructureEditorView()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {

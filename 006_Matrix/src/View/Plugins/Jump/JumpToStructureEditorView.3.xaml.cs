@@ -94,21 +94,5 @@ namespace Matrix.View.Plugins.Jump {
                 return buttons;
             });
         }
-
-        private static string Translate(string text) {
-            // ProvideValue receives no service provider, so the extension has to resolve the text
-            // without one.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
-        }
-
-        /// <summary>
-        /// Page resources take precedence over application resources; a key found in neither makes
-        /// the application dictionary throw.
-        /// </summary>
-        private object FindResource(string key) {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
     }
 }

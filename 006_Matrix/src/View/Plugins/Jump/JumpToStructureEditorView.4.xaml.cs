@@ -26,7 +26,6 @@ using Syncfusion.XForms.Border;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToStructureEditorView : PopupPage, Matrix.Shared.Interfaces.IView
     {
         public void ExitView()

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToStructureEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         public JumpToStructureEditorView(StructureEditorJumpOptions options)

@@ -17,7 +17,6 @@ using Matrix.Helpers;
 namespace Matrix.View.Plugins.Jump
 {
 	[XamlFilePath("View\\Plugins\\Jump\\JumpToStructureEditorView.xaml")]
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class JumpToStructureEditorView : PopupPage, IView
 	{
 		/// <summary>
@@ -123,17 +122,6 @@ namespace Matrix.View.Plugins.Jump
 
 				return layout;
 			});
-		}
-
-		/// <summary>
-		/// Resources on this page take precedence over application resources. If neither has the
-		/// key, the application indexer lookup fails.
-		/// </summary>
-		private object FindResource(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out var value))
-				return value;
-			return Application.Current.Resources[key];
 		}
 	}
 }

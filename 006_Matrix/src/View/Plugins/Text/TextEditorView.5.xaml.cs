@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace Matrix.View.Plugins.Text;
 
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class TextEditorView : Rg.Plugins.Popup.Pages.PopupPage, Matrix.Shared.Interfaces.IView
 {
     private object CreateCardCellTemplate()

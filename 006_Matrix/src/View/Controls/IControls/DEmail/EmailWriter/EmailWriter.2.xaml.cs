@@ -11,7 +11,6 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
     [Description("it-IT", "Visualizza un'area di scrittura email")]
     [Description("us-US", "Shows a email writer area")]
     [EditorIControl(null, typeof(EmailWriterConfiguration), typeof(EmailWriterViewModel), 2)]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EmailWriter : ContentView, IControl, IDisposable, IPlayerIControl
     {
         /// <summary>
@@ -35,11 +34,6 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
         private Editor MailSubjectEditor;
         private Frame MailMessageFrame;
         private Editor MailMessageEditor;
-
-        public EmailWriter()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the whole view in code; every field must be created before bindings and triggers

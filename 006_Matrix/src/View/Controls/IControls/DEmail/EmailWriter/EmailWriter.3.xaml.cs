@@ -17,11 +17,6 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {
     public partial class EmailWriter : ContentView, IControl, IDisposable, IPlayerIControl
     {
-        /// <summary>
-        /// This plain property is separate from AttachmentsProperty, so setting it does not
-        /// redisplay the attachments.
-        /// </summary>
-        public IList Attachments { get; set; }
 
         /// <summary>
         /// On change, the new value is cast to IEnumerable&lt;MimeEntity&gt; and shown, so a bound

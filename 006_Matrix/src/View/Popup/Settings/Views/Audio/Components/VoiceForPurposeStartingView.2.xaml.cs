@@ -7,7 +7,6 @@ using Matrix.View.Controls;
 
 namespace Matrix.View.Popup.Settings.Views.Audio.Components
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath(@"View\Popup\Settings\Views\Audio\Components\VoiceForPurposeStartingView.xaml")]
     public partial class VoiceForPurposeStartingView : ContentView {
         /// <summary>

@@ -1,8 +1,0 @@
-using Matrix.View.Controls;
-
-namespace Matrix.View.Editor
-{
-    public partial class GridEditorView : DisposableContent
-    {
-    }
-}

@@ -1,8 +1,0 @@
-using Xamarin.Forms.Xaml;
-
-namespace Matrix.View.Editor;
-
-[XamlCompilation(XamlCompilationOptions.Compile)]
-public partial class GridEditorView
-{
-}
