@@ -1,0 +1,33 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace OtherPrograms.Tests
+{
+    public class GameScriptTests
+    {
+        static int StoryStepAfterPressing(string key)
+        {
+            var game = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var source = Path.GetFullPath(Path.Combine("..", "..", "..", "..", "..", "examples", "GameScriptHost", "game", "scripts", "G&P"));
+            Directory.CreateDirectory(Path.Combine(game, "scripts", "G&P"));
+            foreach (var file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(game, "scripts", "G&P", Path.GetFileName(file)));
+
+            var old = Directory.GetCurrentDirectory();
+            try { GameScriptHost.Program.Main(new[] { game, key }); }
+            finally { Directory.SetCurrentDirectory(old); }
+
+            var line = File.ReadAllLines(Path.Combine(game, "scripts", "G&P", "G&P.ini")).First(l => l.StartsWith("0x92123="));
+            return int.Parse(line.Substring("0x92123=".Length));
+        }
+
+        [Fact]
+        public void IntroKey_ChoosesTheMastersBranch_AndSavesIt()
+        {
+            var first = StoryStepAfterPressing("E");
+            Assert.InRange(first, 1, 99);
+            Assert.True(StoryStepAfterPressing("R") >= 100);
+        }
+    }
+}
