@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using VALMETRO.NET.SDK;
 
 internal class CppCamFunc
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security;
+using VALMETRO.NET.SDK;
 
 namespace VALMETROCameraCLR
 {
