@@ -3,7 +3,6 @@
 namespace Matrix.Resources {
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Resources\\GlobalResources.xaml")]
     public partial class GlobalResources : global::Xamarin.Forms.ResourceDictionary {
         /// <summary>
         /// Holds the one populated dictionary. It stays null until a constructor completes setup.

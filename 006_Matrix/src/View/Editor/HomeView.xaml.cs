@@ -14,7 +14,6 @@ using Matrix.Service;
 namespace Matrix.View.Editor
 {
     [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [Xamarin.Forms.Xaml.XamlFilePath("View\\Editor\\HomeView.xaml")]
     public partial class HomeView : DisposableContent
     {
         #region COSTRUTTORI

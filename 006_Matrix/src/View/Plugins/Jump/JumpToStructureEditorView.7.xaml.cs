@@ -16,7 +16,6 @@ using Matrix.Helpers;
 
 namespace Matrix.View.Plugins.Jump
 {
-	[XamlFilePath("View\\Plugins\\Jump\\JumpToStructureEditorView.xaml")]
 	public partial class JumpToStructureEditorView : PopupPage, IView
 	{
 		/// <summary>
