@@ -487,11 +487,5 @@ namespace Matrix.View.Plugins.Jump
             return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
         }
 
-        public void SearchBar_TextChanged(object sender, Xamarin.Forms.TextChangedEventArgs e)
-        {
-            // Copies SearchBarText rather than e.NewTextValue, so filtering relies on the view
-            // model already holding the new text.
-            AppViewModel.App.JumpToStructureEditorViewModel.FilterName = AppViewModel.App.JumpToStructureEditorViewModel.SearchBarText;
-        }
     }
 }
