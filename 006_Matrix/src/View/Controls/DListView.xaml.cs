@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Matrix.ViewModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,11 +6,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.ListView.XForms;
-using Matrix.Shared.DataObjects;
-using Matrix.Shared.StorageObjects;
 using System.ComponentModel;
-using Matrix.Shared.Controllers;
-using Matrix.Shared.Static;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Extensions;
 

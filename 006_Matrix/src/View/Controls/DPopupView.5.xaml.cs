@@ -1,4 +1,3 @@
-using Matrix.Resources.Strings;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using Matrix.Shared.Models.Style;
 using Matrix.Shared.Utility.Events;
 using System;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using Matrix.Shared.ViewModels;
-using Matrix.View.Services;
 
 using Xamarin.Forms;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Reflection;
 using System.Linq.Expressions;
 using Matrix.View.Controls.IControls.TextImage;
-using Matrix.View.Services;
 using Matrix.Shared.ViewModels;
 using Newtonsoft.Json;
 using Xamarin.Forms;

@@ -1,8 +1,6 @@
 using Autofac;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.ViewModels.Views;
-using Matrix.Shared.Utility.Collections;
-using Matrix.Shared.Utility.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -10,17 +8,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.Model.Models;
-using Matrix.Shared.Global;
 using Matrix.View.Controls;
-using Matrix.View.View.Editor;
 using Matrix.View.Popup.WaitingPopups;
-using Matrix.View.Popup.BasePopups;
-using Matrix.Shared.ViewModels.Popup;
-using Matrix.Model.VMModels;
-using Matrix.View.Cells;
 using Matrix.Shared.Utility;
-using Matrix.Shared.Utility.Helpers;
 using Org.BouncyCastle.Utilities;
 using Matrix.Shared.Utility.Events;
 

@@ -1,10 +1,6 @@
-using Matrix.Extensions;
 using Matrix.Helpers;
-using Matrix.Models;
-using Matrix.Models.Database;
 using Matrix.Resources;
 using Matrix.View.Controls;
-using Matrix.ViewModel;
 using Newtonsoft.Json;
 using Syncfusion.SfListView.XForms;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using Matrix.Helpers;
 using Matrix.Resources;
-using Matrix.Session;
 using Matrix.View.Controls;
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using Matrix.Helpers;
 using Matrix.Resources;
-using Matrix.Shared.DataManagers;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.Shared.ViewModels;

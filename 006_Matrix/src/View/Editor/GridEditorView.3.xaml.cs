@@ -2,10 +2,6 @@ using ExtendedControls.ExtCollectionView.XForms.Template;
 using FFImageLoading.Forms;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
-using Matrix.View.Editor.GridObjects;
-using Matrix.View.Editor.GridObjects.CustomLists;
-using Matrix.View.Editor.GridObjects.Panels;
-using Matrix.Services.FileStorage.CellPluginsFileStorage;
 using Matrix.ViewModels;
 using MimeKit.Cryptography;
 using Plugin.FilePicker.Abstractions;
@@ -23,7 +19,6 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Enums;
 using static Matrix.View.Controls.CustomGrid.CustomGrid;
-using Matrix.View.Editor.GridObjects.Panels.GridCardsPanel;
 using Point = Matrix.Shared.Common.Enums.Point;
 
 namespace Matrix.View.Editor

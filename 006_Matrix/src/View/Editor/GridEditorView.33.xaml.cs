@@ -2,10 +2,7 @@ using System;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using Matrix.View.Editor;
-using Matrix.NavigationService;
-using Matrix.Enums;
 using CommonServiceLocator;
-using Matrix.LocalApi.Api;
 using System.Collections.Generic;
 using Matrix.View.Controls.IControls.DPrediction;
 using Matrix.View.Controls.IControls;
@@ -13,13 +10,9 @@ using Matrix.Shared.ViewModels;
 using Matrix.Helpers;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
-using Matrix.DataBase;
-using Matrix.Core;
 using Matrix.Helpers.IControlConverters;
 using System.Text.Json;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Shared.Web.ModelsGPT;
-using Matrix.Shared.ViewModels.Editors.GridEditorViewModel;
 
 namespace Matrix.View.Editor
 {

@@ -1,17 +1,11 @@
 using ExtendedControls.ExtCollectionView.XForms.Control;
 using Matrix.Helpers;
-using Matrix.Services.OAuth;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Helpers;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Editor;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls;
-using Matrix.View.Editor.Recipes;
-using Matrix.ViewModel.Editor;
-using Matrix.ViewModel.Editor.DocumentManagement;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Buttons;
 using System.ComponentModel;

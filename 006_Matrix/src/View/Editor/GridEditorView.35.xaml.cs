@@ -4,7 +4,6 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.IControls;
-using Matrix.View.Controls.PluginSelector;
 using Rg.Plugins.Popup.Pages;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;

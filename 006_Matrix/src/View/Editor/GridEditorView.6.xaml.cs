@@ -1,6 +1,5 @@
 using Autofac;
 using Matrix.Helpers;
-using Matrix.Shared.ViewModels.Editor;
 using Matrix.View.Controls;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;

@@ -8,9 +8,6 @@ namespace Matrix.View.Editor
     using Controls.IControls;
     using Dependency;
     using Helpers;
-    using Matrix.Helpers.Analytics;
-    using Matrix.View.Controls.CustomGrid.Model;
-    using Matrix.View.PopUp;
     using Resources;
     using Shared.Facade;
     using Shared.MasterData;
@@ -24,46 +21,23 @@ namespace Matrix.View.Editor
     using Matrix.View.Controls;
     using helpers=Matrix.Helpers;
     using resource = Matrix.Resources.ResourceValues.DynamicCell;
-    using Matrix.Helpers.DeleteControl;
     using Matrix.Shared.Enums;
     using Matrix.Shared.Services;
-    using Matrix.Shared.XGame.Model;
     using static Rg.Plugins.Popup.Extensions.PopupExtension;
-    using Matrix.Helpers.DataCopy;
     using Syncfusion.ListView.XForms;
     using Matrix.View.Controls.IControls.DPrediction;
-    using Matrix.View.Controls.Messenger;
-    using Matrix.View.Content.ContentCover;
-    using Matrix.View.Controls.Xamarin.ColorPicker;
-    using Matrix.Extensions;
-    using Matrix.View.Controls.Messenger.Model;
     using static Matrix.Shared.Enums.EnumValues;
-    using Matrix.View.Controls.Messenger.Classes;
-    using Matrix.View.Controls.IControls.Schedule.Models;
-    using Matrix.View.Controls.IControls.ScreenShare.Model;
-    using Matrix.View.Controls.Messenger.Model.Entity;
     using Syncfusion.XForms.Border;
     using Syncfusion.SfNumericUpDown.XForms;
     using ExtendedControls.ExtCollectionView.XForms;
-    using Matrix.XMPP;
-    using Matrix.Shared.Models.Tables;
     using static Helpers.FontIcon;
-    using Matrix.Shared.Models.Validation;
-    using Matrix.Shared.Contract;
     using Plugin.FilePicker;
     using Plugin.FilePicker.Abstractions;
-    using Matrix.Shared.ModelBase;
-    using Matrix.Shared.XGame.Enum;
     using IEntityBase = Shared.Contract.IEntityBase;
     using Item = Shared.Models.Item;
-    using Matrix.Documents.Model;
-    using Matrix.Dependency;
-    using Matrix.Documents.Models;
     using FontAttributes = Xamarin.Forms.FontAttributes;
-    using Matrix.Helpers.GZipTest;
     using System.IO.Compression;
     using ValidationResult = Matrix.Shared.Models.Validation.ValidationResult;
-    using Matrix.Files;
 
     /// <summary>
     /// Defines the <see cref="GridEditorView" />

@@ -1,14 +1,8 @@
 using Matrix.View.Controls;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Languages;
-using Matrix.Shared.Classes;
 using LanguageTest;
-using Matrix.Shared.Languages.Implementations;
-using Matrix.Shared.LocalDatabase;
-using Matrix.Shared.Languages.DataSources;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
-using Matrix.Service;
 
 #pragma warning disable CS1591
 namespace Matrix.View.Editor

@@ -1,8 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.ViewModel.Editor;
-using Matrix.Model.ResourcesNS;
-using Matrix.ViewModel.Shared;
 using Matrix.View.Controls;
 using PlatformView = Xamarin.Forms.PlatformConfiguration.WindowsSpecific.View;
 using Windows.System;
@@ -10,7 +7,6 @@ using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.GridCommon.ScrollAxis;
 using Matrix.Helpers;
 using System.ComponentModel;
-using Matrix.Model.SettingsNS;
 
 namespace Matrix.View.Editor
 {

@@ -1,13 +1,10 @@
 using Matrix.View.Controls;
-using Matrix.View.CustomTemplateSelectors;
-using Matrix.View.StructureDirectionsViews;
 using Matrix.Shared.ViewModels;
 using Matrix.Helpers;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Exceptions;
-using Matrix.Shared.Helpers;
 
 namespace Matrix.View.Editor
 {

@@ -1,11 +1,8 @@
 namespace Matrix.View.Editor;
 using System.Collections.Generic;
 using Syncfusion.XForms.ComboBox;
-using Matrix.Xml.StructureSet;
 using Matrix.View.Controls;
 using Xamarin.Forms.Shapes;
-using Matrix.Xml.Profile;
-using Matrix.View.Sets;
 using Matrix.Shared.ViewModels;
 using Xamarin.Forms;
 

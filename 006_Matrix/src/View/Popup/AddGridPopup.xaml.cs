@@ -1,6 +1,5 @@
 using System;
 using Rg.Plugins.Popup.Pages;
-using Matrix.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.Shared.Models;

@@ -1,12 +1,10 @@
 using Matrix.Helpers;
-using Matrix.Resources.Fonts;
 using Matrix.Shared.Models;
 using Syncfusion.SfPopupLayout.XForms;
 using System;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.Manager;
 
 namespace Matrix.View.Popup
 {

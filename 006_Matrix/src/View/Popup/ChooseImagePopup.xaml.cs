@@ -2,7 +2,6 @@ using System;
 using Autofac;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
-using Matrix.View.Popup.Generic;
 using Matrix.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Syncfusion.DataSource.Extensions;

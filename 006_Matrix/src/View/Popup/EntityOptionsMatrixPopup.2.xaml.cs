@@ -8,8 +8,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.View.Controls;
-using Matrix.View.OrganizerEntity;
-using Matrix.DataManager;
 using Command = Xamarin.Forms.Command;
 
 namespace Matrix.View.Popup

@@ -1,5 +1,3 @@
-using Matrix.Enums;
-using Matrix.Model;
 using Matrix.Resources;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;

@@ -1,10 +1,5 @@
-using Matrix.Helpers.Utils;
-using Matrix.Service;
 using Matrix.Services;
-using Matrix.Service.Interactions;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Models.Custom;
-using Matrix.Shared.Helpers.Extensions;
 using Matrix.Shared.Models;
 using Matrix.Shared.Resources;
 using Matrix.Shared.ViewModels;
@@ -15,9 +10,7 @@ using Syncfusion.XForms.CollectionView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.Helpers;
-using Matrix.Service.Scripting;
 using Matrix.Shared;
-using Matrix.Shared.Helpers;
 using Xamarin.Essentials;
 using static Matrix.Helpers.Utils.EventUtils;
 

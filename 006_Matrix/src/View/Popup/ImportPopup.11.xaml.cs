@@ -1,8 +1,5 @@
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Entities;
-using Matrix.View.PageTemplate;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.DTOs;
 using SkiaSharp;
 using Matrix.Helpers;
 using Rg.Plugins.Popup.Pages;

@@ -1,5 +1,4 @@
 using Matrix.Helpers;
-using Matrix.Shared.DataClasses;
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls;
 using Rg.Plugins.Popup.Extensions;

@@ -1,5 +1,4 @@
 using ExtendedControls.ExtCollectionView.XForms.Control;
-using Matrix.Framework.Managers;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Rg.Plugins.Popup.Animations;

@@ -1,5 +1,4 @@
 using Matrix.View.Controls;
-using Matrix.ViewModel.Views;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Pages;

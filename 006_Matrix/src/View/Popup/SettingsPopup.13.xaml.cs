@@ -1,13 +1,4 @@
-using Matrix.Exceptions;
 using Matrix.Shared.Interfaces;
-using Matrix.Singleton;
-using Matrix.View.Other;
-using Matrix.View.Profile;
-using Matrix.View.RoomSettings;
-using Matrix.View.Space.RoomTimeline;
-using Matrix.View.TimelineList.RoomSettingsItem;
-using Matrix.ViewModel.DataTemplate.Space.TimelineItem;
-using Matrix.ViewModel.Popup;
 using Rg.Plugins.Popup.Contracts;
 using System;
 using Windows.UI.Popups;

@@ -1,9 +1,4 @@
-using Matrix.Model.Node;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Utilities;
-using Matrix.ViewModel;
-using Matrix.ViewModel.Interface;
-using Matrix.ViewModel.ViewModelInterfaces;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using Matrix.Resources;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.OCR;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Rg.Plugins.Popup.Services;

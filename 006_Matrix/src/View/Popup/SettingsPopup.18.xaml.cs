@@ -1,10 +1,5 @@
-using Matrix.Engine;
-using Matrix.Engine.Data;
-using Matrix.Engine.DataAccess;
-using Matrix.Engine.LLM;
 using Matrix.Helpers;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.LLM;
 using Matrix.View.Controls;
 using Matrix.ViewModels;
 using Rg.Plugins.Popup.Services;

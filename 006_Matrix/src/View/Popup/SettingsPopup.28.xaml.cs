@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Autofac;
 using Matrix.Helpers;
 using Matrix.Resources;
-using Matrix.Shared.Entities;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;

@@ -1,7 +1,5 @@
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Items;
-using Matrix.Shared.Messages;
 using Matrix.Shared.ViewModels;
 using Matrix.ViewModels;
 using Rg.Plugins.Popup.Services;

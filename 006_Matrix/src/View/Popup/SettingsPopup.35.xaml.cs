@@ -1,5 +1,4 @@
 using System;
-using Matrix.ServiceConnector;
 using Matrix.Shared;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;

@@ -1,12 +1,7 @@
-using Matrix.Events;
 using Matrix.Helpers;
-using Matrix.Shared.Events;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
-using Matrix.View.ContentViews;
 using Matrix.View.Controls;
-using Matrix.View.Helpers;
-using Matrix.View.Pages;
 using Matrix.ViewModels;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Contracts;

@@ -1,4 +1,3 @@
-using Matrix.Shared.Delegates;
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls.CustomGrid.Utilities.Events;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;

@@ -1,7 +1,4 @@
 using Autofac;
-using Matrix.Context.UISupportContexts;
-using Matrix.Shared.Events.UIInteractionEvents;
-using Matrix.Shared.Events.UIGenericEvents;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
@@ -13,10 +10,6 @@ using Matrix.View.Controls.CustomGrid.SelectionControls;
 using Matrix.View.Controls.CustomGrid.Utilities;
 using Matrix.View.Controls.CustomGrid.Utilities.Events;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
-using Matrix.View.Controls.CustomGrid.Utilities.Services;
-using Matrix.ViewModel.ContentViewModels;
-using Matrix.ViewModel.ContentViewModels.DashboardViewModels;
-using Matrix.ViewModel.ContentViewModels.WidgetViewModels.MarcupViewModels.Tables;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -6,7 +6,6 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
 using Matrix.View.Editor;
-using Matrix.View.Editor.Controls;
 using Matrix.View.Player;
 using Matrix.ViewModels;
 using System;

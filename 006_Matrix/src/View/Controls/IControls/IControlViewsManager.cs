@@ -34,7 +34,6 @@ using Matrix.View.Controls.EditorIControlPreviews.Phone.CallLogs.LoggedCallDetai
 using System.Linq;
 using System.Reflection;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.PHONE.ContactsLogic;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.ViewModels.EditorIControlPreviews;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Contacts;

@@ -1,4 +1,3 @@
-using Matrix.Shared.Services.Services.Application;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.IControls;
 

@@ -5,14 +5,11 @@ using System.Linq.Expressions;
 
 using Xamarin.Forms;
 
-using Matrix.View.Services.Services;
 
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Services.Services;
-using Matrix.Shared.Services.Services.Application;
 
 namespace Matrix.View.Controls.IControls
 {

@@ -1,10 +1,7 @@
 using Autofac;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.ViewModel.Documents;
 using Matrix.Shared.Interfaces;
-using Matrix.Model.Shared.Document;
-using Matrix.ViewModel.Plugins.Contacts;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Animations;
 

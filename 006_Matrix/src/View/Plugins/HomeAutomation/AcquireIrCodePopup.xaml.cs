@@ -2,12 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Matrix.Shared.Interfaces;
-using Matrix.View.Extensions;
-using Matrix.View.Weather;
-using Matrix.View.Effects;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Helpers;
-using Matrix.Shared.ViewModels.Plugins.SmartHome;
 using Matrix.View.Controls;
 
 

@@ -1,6 +1,5 @@
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls;
-using Matrix.View.Views;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;

@@ -2,19 +2,12 @@ using System.Diagnostics.CodeAnalysis;
 using Matrix.Shared.Models;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
-using Matrix.View.Base;
 using Matrix.View.Controls;
-using Matrix.View.Controls.ButtonsDrawer;
-using Matrix.View.Controls.PopupMenus;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static Matrix.View.Controls.Layers.SelectionLayer;
-using Matrix.Shared.Helpers;
-using Matrix.View.Controls.PopupMenus.View;
-using Matrix.Resources.Locales;
 using Rg.Plugins.Popup.Pages;
-using Matrix.View.Controls.ButtonsProvidersCollection;
 using Fonts = ExtendedControls.ExtCollectionView.XForms.Control.VisualConstants.Fonts;
 
 

@@ -7,7 +7,6 @@ namespace Matrix.View.Plugins.Jump {
     using Rg.Plugins.Popup.Pages;
     using Rg.Plugins.Popup.Animations;
     using Rg.Plugins.Popup.Services;
-    using Matrix.View.Popups;
     using Syncfusion.XForms.Border;
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, Matrix.Shared.Interfaces.IView {
         /// <summary>

@@ -1,18 +1,13 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.Shared.Entities;
 using Matrix.Shared;
-using Matrix.Shared.Utils;
 using static Matrix.Shared.Entities.Jump;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json.Linq;
-using Matrix.ViewModel.Plugins;
 using Matrix.Shared.Interfaces;
 using Autofac;
-using Matrix.ViewModel;
 using Rg.Plugins.Popup.Extensions;
-using Matrix.ViewModel.Droid.Board;
 
 namespace Matrix.View.Plugins.Jump
 {

@@ -1,20 +1,12 @@
-using Matrix.Common;
-using Matrix.Common.Localization;
-using Matrix.Model.Models;
-using Matrix.Model.Extensions;
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls;
-using Matrix.ViewModel.Plugins.Jump;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Border;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.ViewModel;
-using Matrix.Model.Helpers;
 using static Matrix.Common.Localization.AppResources;
-using Matrix.View.Plugins.BestBet.JumpManager;
 
 namespace Matrix.View.Plugins.Jump
 {

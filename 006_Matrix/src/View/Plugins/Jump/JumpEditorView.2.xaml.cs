@@ -8,11 +8,6 @@ using System.Threading.Tasks;
 using Autofac;
 
 using Matrix;
-using Matrix.Events;
-using Matrix.Init;
-using Matrix.Methods;
-using Matrix.Models;
-using Matrix.Shared.Editors;
 using Matrix.Shared.Interfaces;
 using Microsoft.EntityFrameworkCore;
 

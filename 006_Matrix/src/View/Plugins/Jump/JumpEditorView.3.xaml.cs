@@ -3,11 +3,8 @@ using Xamarin.Forms.Xaml;
 
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
-using Matrix.Controls;
-using Matrix.Shared.Controls;
 using Matrix.Shared.Models;
 using Matrix.Shared.Services;
-using Matrix.Shared.Languages;
 using Matrix.View.Plugins;
 
 using Rg.Plugins.Popup.Pages;
@@ -18,11 +15,8 @@ using Syncfusion.XForms.Border;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using Newtonsoft.Json;
-using Matrix.Shared.Models.Jump;
 using SkiaSharp;
 using IFile = PCLStorage.IFile;
-using Matrix.Shared.Models.Manage;
-using Matrix.Shared.Models.Note;
 
 namespace Matrix.View.Plugins.Jump
 {

@@ -1,6 +1,4 @@
 using Matrix.Helpers;
-using Matrix.Infrastructure.Exceptions;
-using Matrix.Infrastructure.Presentation;
 using Matrix.Resources;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
@@ -8,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Matrix.View.Controls;
-using Matrix.Shared.EventArguments;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Border;
 

@@ -1,10 +1,5 @@
-using Matrix.Shared.Controls;
-using Matrix.Shared.Functions;
-using Matrix.Shared.Hulks.ImageProcessing;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Interpreters;
 using Matrix.Shared.Models;
-using Matrix.Shared.Modules;
 using Matrix.Shared.ViewModels;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
@@ -17,18 +12,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.ListView.XForms;
 using Matrix.View.Controls;
-using Matrix.Shared.Hulks;
 using System.Runtime.CompilerServices;
-using Matrix.Shared.Hulks.HitPointRecords;
-using Matrix.Shared.Hulks.Spine;
 
 using SkiaSharp.Views.Forms;
 
 using Matrix.Shared;
 using System.Collections.Concurrent;
-using Matrix.Shared.Hulks.Spine.Animations;
-using Matrix.Shared.Location;
-using Matrix.Shared.Customization;
 
 namespace Matrix.View.Plugins.Jump
 {

@@ -2,15 +2,12 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Matrix.Helpers;
 using Matrix.View.Plugins;
-using Matrix.View.Plugins.Interpreter.Command.Events.Sources;
-using Matrix.Shared.Structs.Plugins.Interpreter.Events;
 using System.ComponentModel.DataAnnotations;
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls;
 using ExtendedControls.ExtCollectionView.XForms.Control;
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;
-using Matrix.View.Extensions;
 
 namespace Matrix.View.Plugins.Jump
 {

@@ -1,5 +1,4 @@
 using Autofac;
-using Matrix.ViewModel;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,26 +2,14 @@ using System;
 using Matrix.Resources;
 using System.Threading.Tasks;
 using Autofac;
-using Matrix.Database;
-using Matrix.Extensions;
 using Matrix.Helpers;
-using Matrix.Model;
-using Matrix.Model.ReferenceData;
-using Matrix.Services.Navigation;
-using Matrix.Struct;
-using Matrix.View.Shared.Popup;
 using Rg.Plugins.Popup.Pages;
 using Structures.Extensions;
 using Structures.ViewModels.DataStructureViewModels;
-using Matrix.View.Base;
 using Structures;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.Converters;
-using Matrix.Struct.Model;
 using Structures.Databse;
-using Matrix.View.Base.Ribbon;
-using Matrix.Views.Helpers;
 using Syncfusion.XForms.Border;
 
 namespace Matrix.View.Plugins.Jump

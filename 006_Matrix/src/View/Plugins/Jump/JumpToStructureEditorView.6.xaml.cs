@@ -1,6 +1,4 @@
 using Matrix.Shared.Interfaces;
-using Matrix.Struct;
-using Matrix.View.Plugins.Jump.Logic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,11 +1,7 @@
-using Matrix.Shared.Managers;
 using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Extensions;
-using Matrix.Shared.Controls;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Managers.ContainerManager.Base;
 using Matrix.View.Controls;
-using Matrix.View.Windows;
 using BrushButton;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Matrix.DB.Tables;
 using Matrix.View.Plugins.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

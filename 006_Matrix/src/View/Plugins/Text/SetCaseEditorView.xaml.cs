@@ -1,5 +1,4 @@
 using Matrix.Shared.Enums;
-using Matrix.Shared.ViewModels.Plugins;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Pages;

@@ -1,7 +1,6 @@
 using Matrix.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Matrix.Shared.Interfaces;
-using Matrix.Plugins.Text;
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;
 

@@ -1,5 +1,4 @@
 using Matrix.Shared.Interfaces;
-using Matrix.View.Plugins.Text.Freebase.DataTypes;
 using Rg.Plugins.Popup.Pages;
 using System;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Style;
 using Matrix.Shared.Utility.Events;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Matrix.View.Controls.CustomGrid.ContentControls;
-using Matrix.View.Controls.Icons;
 using Matrix.View.Controls.CustomGrid.Utilities.Events;
 using Xamarin.Forms;
 

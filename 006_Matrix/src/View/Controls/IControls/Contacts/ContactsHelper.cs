@@ -2,7 +2,6 @@ using Autofac;
 using Matrix.DataAccess;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Utils;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.IControls.Contacts.ContactEditor;
 using Matrix.View.Controls.IControls.Contacts.ContactPreview;

@@ -2,7 +2,6 @@ using Autofac;
 using MailKit;
 using Matrix.DataAccess;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Interfaces.PlayerService;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Email;

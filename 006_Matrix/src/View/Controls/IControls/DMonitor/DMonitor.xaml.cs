@@ -15,7 +15,6 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Plugins.PcControl;
 using System.Reflection.Emit;
 using Matrix.Shared;
-using Matrix.Shared.Synchronization.Events;
 
 namespace Matrix.View.Controls.IControls.DMonitor
 {

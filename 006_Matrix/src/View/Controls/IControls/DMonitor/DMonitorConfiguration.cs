@@ -1,4 +1,3 @@
-using Matrix.Models;
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility.IControls;
 

@@ -1,4 +1,3 @@
-using Matrix.Extensions;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.ViewModels;

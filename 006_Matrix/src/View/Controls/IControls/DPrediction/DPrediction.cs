@@ -1,6 +1,5 @@
 using Autofac;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Events;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;

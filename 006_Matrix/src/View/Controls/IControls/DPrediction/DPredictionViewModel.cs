@@ -8,7 +8,6 @@ using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
-using Matrix.View.Controls.IControls.Common;
 
 namespace Matrix.View.Controls.IControls.DPrediction
 {

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.Shared.Interfaces;
-using Matrix.Core.Model;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Matrix.Shared.Controls.IControls.Internet;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
-using Matrix.View.Pages.MainPage.PlayerPage;
 using Xamarin.Forms;
 
 namespace Matrix.View.Controls.IControls.Internet

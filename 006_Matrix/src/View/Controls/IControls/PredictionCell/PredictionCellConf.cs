@@ -1,6 +1,4 @@
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Policies;
-using Matrix.Shared.Import;
 using Matrix.Shared.Utility.IControls;
 
 namespace Matrix.View.Controls.IControls.PredictionCell

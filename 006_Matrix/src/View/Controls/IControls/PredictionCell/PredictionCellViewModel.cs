@@ -6,8 +6,6 @@ using Matrix.Shared.Interfaces.AAC;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Plugins.PluginContent;
-using Matrix.Shared.Plugins.PluginEvents;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Events;
 using Matrix.Shared.Utility.VerbConjugation;

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Matrix.Helpers;
-using Matrix.Resx;
 using Matrix.Shared;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Emails;
 

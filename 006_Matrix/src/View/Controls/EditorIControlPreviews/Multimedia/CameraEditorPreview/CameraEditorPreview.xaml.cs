@@ -1,5 +1,4 @@
 using Matrix.Helpers;
-using Matrix.Lang;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Multimedia.Camera;
 

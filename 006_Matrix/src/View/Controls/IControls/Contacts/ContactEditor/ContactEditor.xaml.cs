@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.View.Layouts.Partial.ILayout;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;

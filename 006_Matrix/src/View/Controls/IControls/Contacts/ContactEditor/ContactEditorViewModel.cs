@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using Autofac;
-using Matrix.Extensions;
 using Matrix.Shared.ViewModels;
 
 namespace Matrix.View.Controls.IControls.Contacts.ContactEditor

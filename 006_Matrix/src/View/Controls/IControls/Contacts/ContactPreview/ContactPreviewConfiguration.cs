@@ -1,5 +1,4 @@
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.Classes;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 

@@ -7,7 +7,6 @@ using Autofac;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Matrix.Shared.Classes;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.ViewModels;

@@ -5,11 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.Shared.Models;
 using Matrix.Shared;
-using Matrix.Shared.Messages;
 using Matrix.Helpers;
-using Matrix.Shared.Messages.Controls;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Attributes;
 using System.ComponentModel;
 
 namespace Matrix.View.Controls.IControls.DDocs.TextDocumentPreview

@@ -1,9 +1,6 @@
 using Xamarin.Forms;
-using Matrix.Shared.Attributes;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Service;
 using Matrix.View.Controls.IControls.DDocs.TextDocumentPreview;
-using Matrix.Shared.Message;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 

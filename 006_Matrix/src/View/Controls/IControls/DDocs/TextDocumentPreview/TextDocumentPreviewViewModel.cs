@@ -5,24 +5,17 @@ using System.Linq;
 using System.Linq.Expressions;
 using Xamarin.Forms;
 using System.Windows.Input;
-using Matrix.Shared.Attributes;
 using Matrix.Shared.Utility;
-using Matrix.Shared.Service;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Windows.Storage;
-using Matrix.Shared.Messages;
 using Autofac;
 using Element = Matrix.Shared.Models.Element;
-using Matrix.Shared.Message;
-using Matrix.Shared.Messages.Controls;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility.Events;
 using System.ComponentModel;
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.ServicesHelpers;
-using Matrix.Shared.Message.Archive;
 
 namespace Matrix.View.Controls.IControls.DDocs.TextDocumentPreview
 {

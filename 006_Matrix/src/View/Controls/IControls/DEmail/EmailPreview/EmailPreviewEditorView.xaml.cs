@@ -2,7 +2,6 @@ using Matrix.Shared;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Utility.EmailHelper;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Views;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,9 +1,7 @@
 using Autofac;
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.Models.ViewModels;
 using Matrix.Shared.Utility.EmailHelper;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

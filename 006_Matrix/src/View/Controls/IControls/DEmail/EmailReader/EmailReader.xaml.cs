@@ -1,9 +1,7 @@
-using Matrix.Interfaces;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Events;
-using Matrix.Utility;
 using MimeKit;
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using Matrix.Shared.Models;
 using System.Runtime.CompilerServices;
 using Syncfusion.XForms.ComboBox;
 using MimeKit;
-using Matrix.Shared.Managers;
 using Matrix.Shared.Utility;
 
 namespace Matrix.View.Controls.IControls.DEmail.EmailWriter

@@ -12,18 +12,11 @@ using MailKit.Search;
 using MimeKit;
 using Xamarin.Forms;
 
-using Matrix.Dobj.H;
-using Matrix.Dobj.Networking.Email;
 using Matrix.Helpers;
-using Matrix.Shared.Broadcasting;
 using Matrix.Shared.Extensions;
-using Matrix.Shared.Helpers.Adapters;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Audible;
-using Matrix.Shared.Models.Images;
-using Matrix.Shared.Models.Networking;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;

@@ -1,6 +1,5 @@
 using Autofac;
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.ModelServices;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;

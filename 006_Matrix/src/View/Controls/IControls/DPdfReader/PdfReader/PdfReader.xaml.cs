@@ -1,17 +1,11 @@
-using Matrix.Extensions;
-using Matrix.Model;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Extensions;
-using Matrix.Shared.Handlers;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Events;
-using Matrix.View.Enums;
-using Matrix.View.FormFactor;
-using Matrix.View.Renderer.Pdf;
 using SkiaSharp;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,7 +1,5 @@
 using Autofac;
-using Matrix.Model;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Handlers;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;

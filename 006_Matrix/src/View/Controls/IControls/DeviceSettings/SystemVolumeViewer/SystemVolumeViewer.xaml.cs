@@ -1,4 +1,3 @@
-using Matrix.Extensions;
 using Matrix.Helpers;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;

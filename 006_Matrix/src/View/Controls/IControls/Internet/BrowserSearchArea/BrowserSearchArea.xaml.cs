@@ -7,10 +7,7 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Utility;
-using Matrix.Shared.Views;
 using Matrix.Shared.Models;
-using Matrix.Extended.Controls.ExtCollectionView;
-using Matrix.Shared.AppTheme;
 
 namespace Matrix.View.Controls.IControls.Internet.BrowserSearchArea
 {

@@ -3,7 +3,6 @@ using Matrix.Shared.ViewModels;
 using Matrix.Shared.Interfaces;
 using System.Linq.Expressions;
 using Matrix.Shared.Models;
-using Matrix.Database.ViewModels;
 using Matrix.Shared.Plugins;
 using System;
 

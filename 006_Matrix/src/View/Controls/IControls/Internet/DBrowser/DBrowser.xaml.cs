@@ -1,12 +1,10 @@
 using Autofac;
 using Matrix.Shared.Extensions;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Database;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Browser;
 using Matrix.Shared.Resources;
 using Matrix.Shared.ViewModels;
-using Matrix.View.Controls.IControls.Generic;
 using Matrix.ViewModels;
 using System;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using MimeKit.Cryptography;
-using Matrix.Database.ViewModels;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using System.Runtime.CompilerServices;

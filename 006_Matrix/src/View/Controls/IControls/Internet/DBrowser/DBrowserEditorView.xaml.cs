@@ -1,10 +1,8 @@
 using Rg.Plugins.Popup.Pages;
-using Matrix.View.Controls.IControls.Internet.DBrowser.DBrowserSubViews;
 using System;
 using Xamarin.Forms.Xaml;
 using Matrix.Shared.Interfaces;
 using Rg.Plugins.Popup.Extensions;
-using Matrix.View.Controls.Buttons;
 using Xamarin.Forms;
 
 namespace Matrix.View.Controls.IControls.Internet.DBrowser

@@ -4,31 +4,14 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Matrix.Services;
-using Matrix.View.Controls.IControls.Files.Image;
-using Matrix.ViewModel;
 
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 
 
-using Matrix_Services.FileManager;
 using System.Threading.Tasks;
-using Matrix_Services.Download;
-using Matrix_Services.Compressor;
-using Matrix.View.Controls.IControls.Text.RichText;
-using Matrix.View.Controls.MenuControl;
-using Matrix_Services.ServiceBase;
-using Matrix_Services.Globalization;
-using Matrix_Services.ImageSelector;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Reference;
-using Matrix_Services.Editor;
-using Matrix_Services.Navigation;
-using Matrix_Services.Text_To_Speech;
-using Matrix.View.Cells.PDFElementSelector;
-using Matrix_Services.File;
 using Xamarin.Essentials;
-using Matrix.View.Component.Custom;
 
 namespace Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview
 {

@@ -1,9 +1,7 @@
-using Matrix.Shared.Controls.IControls;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.View.Controls.IControls.Multimedia.Audios.AudioPlayer;
-using Matrix.Shared.UserControls;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 

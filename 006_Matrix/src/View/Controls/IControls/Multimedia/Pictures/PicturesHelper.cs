@@ -13,7 +13,6 @@ using Windows.Storage;
 using Windows.Storage.FileProperties;
 
 using Matrix.Shared.Utility;
-using Matrix.Shared.Classes;
 
 
 namespace Matrix.View.Controls.IControls.Multimedia.Pictures

@@ -1,4 +1,3 @@
-using Matrix.Shared.Controls.IControls;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;

@@ -8,7 +8,6 @@ using Matrix.Shared.Utility;
 using Matrix.View.Popup.Settings.Views.Audio.Components;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Matrix.Shared.VoiceForPurpose;
 using Autofac;
 using Matrix.Shared.Utility.VoiceForPurpose;
 

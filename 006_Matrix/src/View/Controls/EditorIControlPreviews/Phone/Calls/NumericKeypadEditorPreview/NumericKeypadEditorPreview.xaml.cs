@@ -1,4 +1,3 @@
-using Matrix.MVVM;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Phone.Calls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.ViewModels.TreeViewPluginItems;
 
 namespace Matrix.View.Controls.IControls.Multimedia.Audios.AudioPlayer
 {

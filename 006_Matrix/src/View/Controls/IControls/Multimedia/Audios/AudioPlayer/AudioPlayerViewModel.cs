@@ -5,8 +5,6 @@ using Matrix.Shared.Models;
 using Xamarin.Essentials;
 using Windows.Storage.FileProperties;
 using Windows.Storage;
-using Matrix.Shared.Controls.IControls.Multimedia.Audios;
-using Matrix.Shared.ViewModels.TreeViewPluginItems;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Plugins;
 using Xamarin.Forms;

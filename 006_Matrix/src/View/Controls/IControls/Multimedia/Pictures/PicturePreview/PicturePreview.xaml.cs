@@ -3,14 +3,11 @@ using System.Threading.Tasks;
 using Windows.Storage;
 
 using Windows.Storage.Streams;
-using Matrix.View.Controls.Utility;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.AppBase.ViewModels;
-using Matrix.Shared.Assets.Providers;
 using Windows.Storage.FileProperties;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -3,7 +3,6 @@ using Autofac;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.UserControls;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Matrix.Shared.Models;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Models.IControls.Multimedia.Pictures;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

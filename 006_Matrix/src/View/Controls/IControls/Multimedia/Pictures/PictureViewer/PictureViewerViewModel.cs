@@ -15,7 +15,6 @@ using Matrix.Shared.Resources;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Assets.Providers;
 using Matrix.Shared.Utility.Events;
 using ImageSource = Xamarin.Forms.ImageSource;
 using Stream = System.IO.Stream;

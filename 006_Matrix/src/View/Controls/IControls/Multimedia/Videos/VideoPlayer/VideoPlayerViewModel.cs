@@ -8,7 +8,6 @@
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Services.Multimedia;
 
 using System;
 using System.Linq;
@@ -22,7 +21,6 @@ using AppViewModel = Matrix.Shared.ViewModels.AppViewModel;
 
 using Windows.Storage;
 using Windows.Storage.FileProperties;
-using Matrix.View.Controls.IControls.NowPlaying;
 
 namespace Matrix.View.Controls.IControls.Multimedia.Videos.VideoPlayer
 {

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Matrix.Shared.Controls;
-using Matrix.Shared.Controls.IControls;
 using Matrix.Shared.Enums;
-using Matrix.Shared.IControlHelpers;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.IControls.Phone.CallLogs;
-using Matrix.Shared.Utility.Playback;
 using Matrix.Shared.Utility.Events;
 using Matrix.Shared.Utility.Phone;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using Matrix.Helpers;
 using Matrix.Services;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Phone.Calls;
 using Matrix.Shared.Plugins;
 using Matrix.View.Controls.IControls.Phone.Calls;
 using System.ComponentModel;

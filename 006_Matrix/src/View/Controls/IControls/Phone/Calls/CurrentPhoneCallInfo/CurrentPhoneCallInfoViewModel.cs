@@ -1,13 +1,9 @@
 using System;
 using Autofac;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Messaging.Events;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Services.Navigation;
 using Matrix.Shared.Utility.Events;
-using Matrix.Shared.Utility.Extensions;
-using Matrix.Shared.Utility.Options;
 using Matrix.Shared.Utility.Phone;
 using Matrix.Shared.ViewModels;
 using Xamarin.Forms;

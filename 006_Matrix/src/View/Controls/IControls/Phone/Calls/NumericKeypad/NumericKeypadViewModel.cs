@@ -1,4 +1,3 @@
-using Matrix.Shared.Constants;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility.Events;
