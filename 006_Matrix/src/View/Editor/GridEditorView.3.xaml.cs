@@ -12,14 +12,10 @@ using System.Runtime.CompilerServices;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Matrix.View.Editor.GridObjects.Panels.BackgroundRibbon;
-using static Matrix.Shared.Interfaces.Services.Ribbons;
-using static Matrix.Shared.Common.Enums;
 using Matrix.Shared.Models;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Enums;
 using static Matrix.View.Controls.CustomGrid.CustomGrid;
-using Point = Matrix.Shared.Common.Enums.Point;
 
 namespace Matrix.View.Editor
 {

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using Matrix.View.Editor;
-using CommonServiceLocator;
 using System.Collections.Generic;
 using Matrix.View.Controls.IControls.DPrediction;
 using Matrix.View.Controls.IControls;

@@ -18,8 +18,6 @@ using Syncfusion.ListView.XForms.Control;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ListViewEmptyView = Matrix.View.Controls.ListViewEmptyView;
-using Form = Matrix.Model.Form;
 
 namespace Matrix.View.Editor
 { 

@@ -6,13 +6,8 @@ using Xamarin.Forms.Xaml;
 namespace Matrix.View.Editor
 {
     using Controls.IControls;
-    using Dependency;
     using Helpers;
     using Resources;
-    using Shared.Facade;
-    using Shared.MasterData;
-    using Shared.ExtensionMethods;
-    using Shared.Helpers;
     using Shared.ViewModels;
     using Syncfusion.SfPopupLayout.XForms;
     using Xamarin.CommunityToolkit.Converters;
@@ -20,24 +15,18 @@ namespace Matrix.View.Editor
     using Matrix.View.Controls.CustomGrid;
     using Matrix.View.Controls;
     using helpers=Matrix.Helpers;
-    using resource = Matrix.Resources.ResourceValues.DynamicCell;
     using Matrix.Shared.Enums;
     using Matrix.Shared.Services;
     using static Rg.Plugins.Popup.Extensions.PopupExtension;
     using Syncfusion.ListView.XForms;
     using Matrix.View.Controls.IControls.DPrediction;
-    using static Matrix.Shared.Enums.EnumValues;
     using Syncfusion.XForms.Border;
     using Syncfusion.SfNumericUpDown.XForms;
     using ExtendedControls.ExtCollectionView.XForms;
-    using static Helpers.FontIcon;
     using Plugin.FilePicker;
     using Plugin.FilePicker.Abstractions;
-    using IEntityBase = Shared.Contract.IEntityBase;
-    using Item = Shared.Models.Item;
     using FontAttributes = Xamarin.Forms.FontAttributes;
     using System.IO.Compression;
-    using ValidationResult = Matrix.Shared.Models.Validation.ValidationResult;
 
     /// <summary>
     /// Defines the <see cref="GridEditorView" />

@@ -1,6 +1,5 @@
 using Matrix.View.Controls;
 using Matrix.Shared.ViewModels;
-using LanguageTest;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.View.Controls;
-using PlatformView = Xamarin.Forms.PlatformConfiguration.WindowsSpecific.View;
 using Windows.System;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.GridCommon.ScrollAxis;

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 using Matrix.Helpers;
 using Matrix.Shared;
 using Xamarin.Essentials;
-using static Matrix.Helpers.Utils.EventUtils;
 
 namespace Matrix.View.Popup
 {

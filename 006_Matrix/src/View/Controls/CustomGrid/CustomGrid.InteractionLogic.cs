@@ -10,7 +10,6 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.ViewModels;
-using static Matrix.View.Controls.IControls;
 using Matrix.View.Controls.CustomGrid.Utilities;
 
 

@@ -6,7 +6,6 @@ using Matrix.View.Controls;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Matrix.View.Controls.Layers.SelectionLayer;
 using Rg.Plugins.Popup.Pages;
 using Fonts = ExtendedControls.ExtCollectionView.XForms.Control.VisualConstants.Fonts;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.Shared;
-using static Matrix.Shared.Entities.Jump;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json.Linq;
 using Matrix.Shared.Interfaces;

@@ -6,7 +6,6 @@ using Syncfusion.XForms.Border;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Matrix.Common.Localization.AppResources;
 
 namespace Matrix.View.Plugins.Jump
 {

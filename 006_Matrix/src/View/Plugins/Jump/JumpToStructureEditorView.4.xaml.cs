@@ -4,12 +4,8 @@ using System.Threading.Tasks;
 using Autofac;
 using Matrix.Helpers;
 using Rg.Plugins.Popup.Pages;
-using Structures.Extensions;
-using Structures.ViewModels.DataStructureViewModels;
-using Structures;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Structures.Databse;
 using Syncfusion.XForms.Border;
 
 namespace Matrix.View.Plugins.Jump

@@ -2,7 +2,6 @@ using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Extensions;
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls;
-using BrushButton;
 using System;
 using System.Collections.Generic;
 using System.Linq;

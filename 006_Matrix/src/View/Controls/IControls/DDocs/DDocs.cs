@@ -3,7 +3,6 @@ using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using System;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Graphics.Display;

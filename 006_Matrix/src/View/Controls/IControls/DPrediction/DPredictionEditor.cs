@@ -13,7 +13,6 @@ using Rg.Plugins.Popup.Pages;
 
 using Matrix.View.Controls;
 using Matrix.Shared.ViewModels;
-using System.ServiceModel.Security;
 using Matrix.View.Controls.IControls.DPrediction;
 using Syncfusion.ListView.XForms;
 

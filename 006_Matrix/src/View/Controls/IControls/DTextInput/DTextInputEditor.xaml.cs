@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Matrix.Shared.Common;
 using Newtonsoft.Json;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;

@@ -7,7 +7,6 @@ using Rg.Plugins.Popup.Animations;
 using Matrix.View.Controls.IControls.DDocs;
 using Matrix.Helpers;
 using System.Timers;
-using Element = Matrix.Shared.Models.Element;
 using static Rg.Plugins.Popup.Services.PopupNavigation;
 using Rg.Plugins.Popup.Contracts;
 using System.Runtime.CompilerServices;

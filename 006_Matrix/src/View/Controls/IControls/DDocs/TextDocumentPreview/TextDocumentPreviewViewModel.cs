@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Windows.Storage;
 using Autofac;
-using Element = Matrix.Shared.Models.Element;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility.Events;

@@ -14,9 +14,6 @@ using Matrix.View.Controls;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Constants = Matrix.Shared.Models.Constants;
-using static Matrix.Shared.Enums;
-using Formats = Matrix.Shared.Dictionaries.Formats;
 using Image = Xamarin.Forms.Image;
 
 namespace Matrix.View.Controls.IControls.Multimedia.Videos.VideoPreview
