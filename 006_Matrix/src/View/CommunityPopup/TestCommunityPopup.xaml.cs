@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace Matrix.View.CommunityPopup
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class TestCommunityPopup : Popup
+    public partial class TestCommunityPopup : Xamarin.CommunityToolkit.UI.Views.Popup
     {
         public TestCommunityPopup()
         {

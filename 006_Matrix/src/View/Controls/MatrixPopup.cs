@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace Matrix.View.Controls
 {
     [ContentProperty(nameof(Content))]
-    public class MatrixPopup : Popup
+    public class MatrixPopup : Xamarin.CommunityToolkit.UI.Views.Popup
     {
         #region Properties
 

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Matrix.ViewModels;
 using Syncfusion.ListView.XForms;
 using Autofac;

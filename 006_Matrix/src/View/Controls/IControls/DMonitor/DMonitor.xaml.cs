@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;

@@ -8,7 +8,7 @@ namespace Matrix.View.Controls.IControls.DTextInput
     /// </summary>
     [Shared.Models.Description("it-IT", "Crea un rettangolo in cui è possibile far scrivere all'utente")]
     [EditorIControl(typeof(DTextInputEditor), typeof(Shared.Plugins.ConfigBase), typeof(DTextInputViewModel), 1)]
-    public class DTextInput : Editor
+    public class DTextInput : Xamarin.Forms.Editor
     {
         public string Binder { get; set; }
         public string Binder1 { get; set; }

@@ -8,6 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {
+    using Editor = Xamarin.Forms.Editor;
+
     [Description("it-IT", "Visualizza un'area di scrittura email")]
     [Description("us-US", "Shows a email writer area")]
     [EditorIControl(null, typeof(EmailWriterConfiguration), typeof(EmailWriterViewModel), 2)]

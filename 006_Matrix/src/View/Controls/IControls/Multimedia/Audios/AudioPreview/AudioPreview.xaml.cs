@@ -1,3 +1,8 @@
+using System.Threading.Tasks;
+using Matrix.Shared.Interfaces;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
 namespace Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview;
 
 
