@@ -102,6 +102,7 @@ using Matrix.View.Controls.IControls.PredictionCell;
 using Matrix.View.Controls.IControls.TextImage;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls
 {

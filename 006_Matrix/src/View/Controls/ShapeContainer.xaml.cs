@@ -15,6 +15,7 @@ using Xamarin.Forms.Shapes;
 using Style = Matrix.Shared.Models.Style;
 using Cell = Matrix.Shared.Models.Cell;
 using Rectangle = Xamarin.Forms.Shapes.Rectangle;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls
 {

@@ -22,6 +22,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Windows.UI.Core;
 using Matrix.View.Controls.IControls;
+using Command = Xamarin.Forms.Command;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Player
 {

@@ -12,6 +12,7 @@ using Xamarin.Forms.Xaml;
 using Matrix.Helpers;
 using Matrix.Shared;
 using Xamarin.Essentials;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Popup
 {

@@ -9,6 +9,7 @@ using Matrix.ViewModels;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.CustomGrid {
     public partial class CustomGrid : Grid {

@@ -12,6 +12,8 @@ using Xamarin.Forms;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.ViewModels;
+using Grid = Xamarin.Forms.Grid;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 
 namespace Matrix.View.Controls.CustomGrid

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Size = Xamarin.Forms.Size;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.CustomGrid
 {

@@ -16,6 +16,7 @@ using Xamarin.Forms;
 
 using ICGE = Matrix.View.Controls.CustomGrid.Interfaces.ICustomGridElement;
 using MatrixUserSettings = Matrix.Shared.ViewModels.UserSettings;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.View.Controls.IControls
 {

@@ -10,6 +10,7 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Plugins;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.View.Controls.IControls
 {

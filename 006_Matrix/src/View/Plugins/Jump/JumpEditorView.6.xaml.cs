@@ -7,6 +7,7 @@ using Syncfusion.XForms.Border;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {

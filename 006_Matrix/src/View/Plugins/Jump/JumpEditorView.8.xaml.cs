@@ -18,6 +18,7 @@ using SkiaSharp.Views.Forms;
 
 using Matrix.Shared;
 using System.Collections.Concurrent;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {

@@ -8,6 +8,7 @@ using Matrix.Shared.Utility;
 using System;
 using System.Threading.Tasks;using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DPrediction
 {

@@ -11,6 +11,7 @@ using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
     /// <summary>
     /// Shared playback state for media plugins: selected file, play state, progress, volume and

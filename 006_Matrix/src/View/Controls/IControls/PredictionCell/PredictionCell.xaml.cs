@@ -6,6 +6,7 @@ using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.PredictionCell
 {

@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.View.Controls.IControls.PredictionCell
 {

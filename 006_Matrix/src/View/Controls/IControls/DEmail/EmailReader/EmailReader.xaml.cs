@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 #pragma warning disable CS4014
 #pragma warning disable CS1591

@@ -9,6 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {
     using Editor = Xamarin.Forms.Editor;
+    using Grid = Xamarin.Forms.Grid;
 
     [Description("it-IT", "Visualizza un'area di scrittura email")]
     [Description("us-US", "Shows a email writer area")]

@@ -12,6 +12,7 @@ using System.Runtime.CompilerServices;
 using Syncfusion.XForms.ComboBox;
 using MimeKit;
 using Matrix.Shared.Utility;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {

@@ -13,6 +13,7 @@ using Windows.Storage;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DPdfReader.PdfReader
 {

@@ -15,6 +15,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using Windows.Storage;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.View.Controls.IControls.DPdfReader.PdfReader
 {

@@ -8,6 +8,7 @@ using Matrix.Shared.Plugins;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Models;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.Internet.BrowserSearchArea
 {

@@ -10,6 +10,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.Internet.DBrowser
 {
