@@ -1,0 +1,88 @@
+// Stand-in for Rg.Plugins.Popup: PopupNavigation keeps the stack of open popups; each sits over the app, appears and animates.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Contracts;
+using Rg.Plugins.Popup.Exceptions;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Exceptions
+{
+    public class RGPageInvalidException : Exception
+    {
+        public RGPageInvalidException(string message) : base(message) { }
+    }
+}
+
+namespace Rg.Plugins.Popup.Contracts
+{
+    public interface IPopupNavigation
+    {
+        IReadOnlyList<PopupPage> PopupStack { get; }
+        Task PushAsync(PopupPage page, bool animate = true);
+        Task PopAsync(bool animate = true);
+        Task PopAllAsync(bool animate = true);
+        Task RemovePageAsync(PopupPage page, bool animate = true);
+        Task<int> GetPositionInPopupStackAsync(PopupPage page);
+    }
+}
+
+namespace Rg.Plugins.Popup.Services
+{
+    public class PopupNavigation : IPopupNavigation
+    {
+        public static IPopupNavigation Instance { get; } = new PopupNavigation();
+
+        readonly List<PopupPage> stack = new List<PopupPage>();
+
+        public IReadOnlyList<PopupPage> PopupStack => stack.ToList();
+
+        public async Task PushAsync(PopupPage page, bool animate = true)
+        {
+            if (stack.Contains(page))
+                throw new RGPageInvalidException("The page has been pushed already. Pop or remove the page before to push it again");
+            stack.Add(page);
+            page.Parent = Application.Current;
+            animate = animate && page.Animation != null;
+            if (animate) page.Animation.Preparing(page.Content, page);
+            page.SendAppearing();
+            if (animate) await page.Animation.Appearing(page.Content, page);
+            page.OnAppearingAnimationEnd();
+        }
+
+        public Task PopAsync(bool animate = true) =>
+            stack.Count == 0 ? throw new IndexOutOfRangeException("No Page in PopupStack") : RemovePageAsync(stack[stack.Count - 1], animate);
+
+        public async Task PopAllAsync(bool animate = true)
+        {
+            if (stack.Count == 0) throw new IndexOutOfRangeException("No Page in PopupStack");
+            await Task.WhenAll(stack.ToList().Select(p => RemovePageAsync(p, animate)));
+        }
+
+        public async Task RemovePageAsync(PopupPage page, bool animate = true)
+        {
+            if (!stack.Contains(page))
+                throw new RGPageInvalidException("The page has not been pushed yet or has been removed already");
+            animate = animate && page.Animation != null;
+            page.OnDisappearingAnimationBegin();
+            if (animate) await page.Animation.Disappearing(page.Content, page);
+            stack.Remove(page);
+            page.SendDisappearing();
+            if (animate) page.Animation.Disposing(page.Content, page);
+            page.Parent = null;
+        }
+
+        public Task<int> GetPositionInPopupStackAsync(PopupPage page) => Task.FromResult(stack.IndexOf(page));
+    }
+}
+
+namespace Rg.Plugins.Popup.Extensions
+{
+    public static class PopupExtension
+    {
+        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) =>
+            Services.PopupNavigation.Instance.RemovePageAsync(page, animate);
+    }
+}
