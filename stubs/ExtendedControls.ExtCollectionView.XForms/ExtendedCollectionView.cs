@@ -38,6 +38,11 @@ namespace ExtendedControls.ExtCollectionView.XForms.EventArgs
 
 namespace ExtendedControls.ExtCollectionView.XForms.Control
 {
+    public static class VisualConstants
+    {
+        public static class Fonts { }
+    }
+
     public class ExtendedCollectionView : ScrollView
     {
         public enum OrientationModeEnum { Vertical, Horizontal }
