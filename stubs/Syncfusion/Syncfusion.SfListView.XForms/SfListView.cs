@@ -50,14 +50,8 @@ namespace Syncfusion.ListView.XForms
         public static readonly BindableProperty SpanCountProperty = BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 2, propertyChanged: (b, o, n) => ((GridLayout)b).ListView?.Refresh());
         public int SpanCount { get => (int)GetValue(SpanCountProperty); set => SetValue(SpanCountProperty, value); }
 
-        public void ScrollToRowIndex(int rowIndex, ScrollToPosition position, bool disableAnimation)
-        {
-            if (ListView?.Content is ScrollView scroll && scroll.Content is Grid grid && rowIndex >= 0)
-            {
-                var view = grid.Children.FirstOrDefault(c => (ListView.Orientation == Orientation.Vertical ? Grid.GetRow(c) : Grid.GetColumn(c)) == rowIndex);
-                if (view != null) scroll.ScrollToAsync(view, (Xamarin.Forms.ScrollToPosition)position, !disableAnimation);
-            }
-        }
+        public void ScrollToRowIndex(int rowIndex, ScrollToPosition position, bool disableAnimation) =>
+            ListView?.ScrollTo(v => (ListView.Orientation == Orientation.Vertical ? Grid.GetRow(v) : Grid.GetColumn(v)) == rowIndex, position, disableAnimation);
     }
 
     public class SfListView : ContentView
@@ -155,6 +149,14 @@ namespace Syncfusion.ListView.XForms
         }
 
         public void RefreshView() => Refresh();
+
+        public void ScrollTo(object item, ScrollToPosition position, bool disableAnimation) => ScrollTo(v => v.BindingContext == item, position, disableAnimation);
+
+        internal void ScrollTo(Func<View, bool> match, ScrollToPosition position, bool disableAnimation)
+        {
+            if (Content is ScrollView scroll && scroll.Content is Grid grid && grid.Children.FirstOrDefault(match) is View view)
+                scroll.ScrollToAsync(view, (Xamarin.Forms.ScrollToPosition)position, !disableAnimation);
+        }
 
         internal void Refresh()
         {
