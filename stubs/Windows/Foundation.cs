@@ -1,0 +1,40 @@
+// Stand-in for the UWP host API (Windows.Foundation): the async pattern over Task, so `await` and AsTask work.
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+
+namespace Windows.Foundation
+{
+    public interface IAsyncAction
+    {
+        TaskAwaiter GetAwaiter();
+    }
+
+    public interface IAsyncOperation<TResult>
+    {
+        TaskAwaiter<TResult> GetAwaiter();
+    }
+
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
+    internal sealed class TaskAsyncOperation<TResult> : IAsyncOperation<TResult>, IAsyncAction
+    {
+        readonly Task<TResult> _task;
+        public TaskAsyncOperation(Task<TResult> task) { _task = task; }
+        public TaskAwaiter<TResult> GetAwaiter() => _task.GetAwaiter();
+        TaskAwaiter IAsyncAction.GetAwaiter() => ((Task)_task).GetAwaiter();
+    }
+}
+
+namespace System
+{
+    using global::Windows.Foundation;
+
+    public static class WindowsRuntimeSystemExtensions
+    {
+        public static async Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> operation) => await operation;
+        public static async Task AsTask(this IAsyncAction action) => await action;
+        public static IAsyncOperation<TResult> AsAsyncOperation<TResult>(this Task<TResult> task) => new TaskAsyncOperation<TResult>(task);
+        public static IAsyncAction AsAsyncAction(this Task task) => new TaskAsyncOperation<bool>(task.ContinueWith(t => { t.GetAwaiter().GetResult(); return true; }));
+    }
+}
