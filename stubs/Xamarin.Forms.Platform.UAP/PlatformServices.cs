@@ -1,0 +1,103 @@
+// Stand-in for the Xamarin.Forms platform (UWP head): the platform services, run on the calling thread and the thread pool.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms.Platform.UWP
+{
+    public class PlatformServices : IPlatformServices
+    {
+        static readonly HttpClient Http = new HttpClient();
+        // Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption
+        static readonly double[] NamedSizes = { 14, 10, 12, 16, 22, 14, 46, 24, 20, 12 };
+
+        // No dispatcher without a window: the calling thread is the main thread.
+        public bool IsInvokeRequired => false;
+
+        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+        public string RuntimePlatform => Device.UWP;
+
+        public void BeginInvokeOnMainThread(Action action) => action();
+
+        public Ticker CreateTicker() => new TimerTicker();
+
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+        public string GetHash(string input)
+        {
+            using (var md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+        }
+
+        public string GetMD5Hash(string input) => GetHash(input);
+
+        public Color GetNamedColor(string name) => Color.Default;
+
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => NamedSizes[(int)size];
+
+        // No native controls to measure.
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
+
+        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+        {
+            var response = await Http.GetAsync(uri, cancellationToken).ConfigureAwait(false);
+            return response.IsSuccessStatusCode ? await response.Content.ReadAsStreamAsync().ConfigureAwait(false) : null;
+        }
+
+        public IIsolatedStorageFile GetUserStoreForApplication() => new UserStore();
+
+        public void OpenUriAction(Uri uri) => Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+
+        public void QuitApplication() => Environment.Exit(0);
+
+        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            Task.Run(async () =>
+            {
+                do await Task.Delay(interval).ConfigureAwait(false);
+                while (callback());
+            });
+        }
+
+        class TimerTicker : Ticker
+        {
+            Timer timer;
+
+            protected override void EnableTimer() => timer = new Timer(_ => SendSignals(-1), null, 0, 16);
+
+            protected override void DisableTimer()
+            {
+                timer?.Dispose();
+                timer = null;
+            }
+        }
+
+        class UserStore : IIsolatedStorageFile
+        {
+            readonly IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
+
+            public Task CreateDirectoryAsync(string path) => Task.Run(() => store.CreateDirectory(path));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(store.DirectoryExists(path));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(store.FileExists(path));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(store.GetLastWriteTime(path));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(store.OpenFile(path, mode, access, share));
+        }
+    }
+
+    public class SystemResourcesProvider : ISystemResourcesProvider
+    {
+        // The UWP system styles come from the window's resources; without a window there are none.
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+}
