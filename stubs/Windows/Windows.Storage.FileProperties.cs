@@ -1,0 +1,43 @@
+// Stand-in for the UWP host API (Windows.Storage.FileProperties): file size and dates from System.IO; no media tags are read here.
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace Windows.Storage.FileProperties
+{
+    public class BasicProperties
+    {
+        internal BasicProperties(FileInfo info)
+        {
+            Size = (ulong)info.Length;
+            DateModified = info.LastWriteTime;
+        }
+
+        public ulong Size { get; }
+        public DateTimeOffset DateModified { get; }
+    }
+
+    public class StorageItemContentProperties
+    {
+        // The Windows property system is not here: no music, video or image properties are known (null, as the callers allow).
+        public Task<MusicProperties> GetMusicPropertiesAsync() => Task.FromResult<MusicProperties>(null);
+        public Task<VideoProperties> GetVideoPropertiesAsync() => Task.FromResult<VideoProperties>(null);
+        public Task<ImageProperties> GetImagePropertiesAsync() => Task.FromResult<ImageProperties>(null);
+    }
+
+    public class MusicProperties
+    {
+        public TimeSpan Duration { get; }
+    }
+
+    public class VideoProperties
+    {
+        public TimeSpan Duration { get; }
+    }
+
+    public class ImageProperties
+    {
+        public uint Width { get; }
+        public uint Height { get; }
+    }
+}
