@@ -4,7 +4,6 @@ using Janus.Debug;
 using Janus.MessageHandler;
 using SS = Crestron.SimplSharp;
 using System.Security.Cryptography;
-using Janus.Timer;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 

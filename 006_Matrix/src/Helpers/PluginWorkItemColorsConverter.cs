@@ -2,7 +2,6 @@ using Matrix.Shared.Utility;
 using System;
 using System.Globalization;
 using Xamarin.Forms;
-using Matrix.Shared.Views;
 using Matrix.Shared.ViewModels;
 
 namespace Matrix.Helpers

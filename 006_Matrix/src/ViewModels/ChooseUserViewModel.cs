@@ -1,7 +1,6 @@
 using Autofac;
 using Matrix.DataAccess;
 using Matrix.Helpers;
-using Matrix.Shared.Controls;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
@@ -37,6 +36,7 @@ using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Grid = Matrix.Shared.Models.Grid;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.ViewModels
 {

@@ -11,6 +11,7 @@ using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.ViewModels
 {

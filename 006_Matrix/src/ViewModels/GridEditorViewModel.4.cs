@@ -9,10 +9,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Xml.Linq;
 using Matrix.Helpers;
-using Matrix.Models;
 using Matrix.Services;
-using Matrix.Services.Navigation;
-using Matrix.Services.Perspective;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.Shared.Services;
@@ -28,6 +25,7 @@ using SkiaSharp;
 using Syncfusion.DataSource.Extensions;
 using Xamarin.Forms;
 using Cell = Matrix.Shared.Models.Cell;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 namespace Matrix.ViewModels
 {

@@ -6,6 +6,7 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Utility.Descriptors;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
+using Matrix.Services;
 
 namespace Matrix.ViewModels
 {

@@ -10,7 +10,6 @@ using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.PcControl;
 using Matrix.Shared.Plugins.Text;
 using Matrix.Shared.Utility;
-using Matrix.Shared.Utility.Authentication;
 using Matrix.Shared.Utility.Descriptors;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.CustomGrid;
@@ -34,6 +33,8 @@ using Xamarin.Forms;
 using Grid = Matrix.Shared.Models.Grid;
 using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 using Point = SkiaSharp.SKPoint;
+using Matrix.Services;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.ViewModels
 {

@@ -1,27 +1,11 @@
 using Autofac;
-using Matrix.Enums;
-using Matrix.Interfaces.Services.Core;
 using Matrix.Resources;
-using Matrix.Shared.Controllers;
-using Matrix.Shared.DataObject;
-using Matrix.Shared.DataTransferModels;
-using Matrix.Shared.DataTransferService;
-using Matrix.Shared.DataTransferService.Utility;
-using Matrix.Shared.DataTransferService.Utility.Descriptors;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Enums.DataTransferModel;
-using Matrix.Shared.Enums.DataTransferModelTracker;
-using Matrix.Shared.Enums.ValidationResults;
-using Matrix.Shared.Events;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Interfaces.Presentation;
-using Matrix.Shared.Interfaces.Repository.Generic;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Repository.Generic;
-using Matrix.Shared.ResourcesManager;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Descriptors;
 using Matrix.View.Controls;
@@ -43,6 +27,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Cell = Matrix.Shared.Models.Cell;
 using SelectionMode = Matrix.View.Controls.SelectionMode;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 namespace Matrix.ViewModels
 {

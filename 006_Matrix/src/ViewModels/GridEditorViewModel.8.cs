@@ -11,6 +11,8 @@ using Matrix.Shared.Utility.Events;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
+using Matrix.Services;
+using SelectionMode = Matrix.View.Controls.SelectionMode;
 
 namespace Matrix.ViewModels
 {
@@ -340,7 +342,6 @@ namespace Matrix.ViewModels
         private CellStyle selectedCellStyle;
         private GridPosition selectedGridPosition = GridPosition.Left;
         private string selectedGridZoomPercentage = "100";
-        private SelectionMode currentSelectionMode = SelectionMode.SingleSelection;
         private StructureSet selectedStructureSet;
         private Grid workingGrid;
         private CellContainer selectedCellContainer;

@@ -1,23 +1,13 @@
 using Autofac;
 using FFImageLoading.Helpers;
-using Matrix.Data;
-using Matrix.LocalizedResources;
-using Matrix.Shared.BaseClasses;
-using Matrix.Shared.Controls;
 using Matrix.Shared.Enums;
-using Matrix.Shared.EventArg;
-using Matrix.Shared.Factories;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
-using Matrix.Shared.Resources.Styles;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Descriptors;
 using Matrix.Shared.Utility.Events;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
-using Matrix.Views;
-using Matrix.Views.Popups;
-using Matrix.Views.UserControl;
 using Newtonsoft.Json;
 using Plugin.FilePicker.Abstractions;
 using Rg.Plugins.Popup.Services;
@@ -33,13 +23,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using static Matrix.Shared.Controls.SharedApplyPluginControl;
-using static Matrix.Shared.DatabaseAccess.PublicGridsHandler;
-using static Matrix.Views.Popups.PropertiesTooltip;
-using static Matrix.Views.UserControl.GridCellComponents;
 using static PCLStorage.PortableEnvironment;
 using MatrixService = ServiceReference.MatrixService;
 using Cell = Matrix.Shared.Models.Cell;
+using Matrix.Services;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 namespace Matrix.ViewModels
 {
     public partial class GridEditorViewModel : EditorBaseViewModel

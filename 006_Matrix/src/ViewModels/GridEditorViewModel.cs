@@ -9,7 +9,6 @@ using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Interfaces.Services.Utility;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Plugins.Shared;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Descriptors;
 using Matrix.Shared.Utility.Events;
@@ -17,7 +16,6 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Editor;
-using Matrix.Views;
 using Syncfusion.SfComboBox.XForms;
 using Syncfusion.SfNumericUpDown.XForms;
 using Syncfusion.XForms.ComboBox;
@@ -31,6 +29,7 @@ using Xamarin.Forms;
 using sfTheme = Syncfusion.XForms.ComboBox;
 using Grid = Matrix.Shared.Models.Grid;
 using Cell = Matrix.Shared.Models.Cell;
+using Matrix.Services;
 
 namespace Matrix.ViewModels
 {
@@ -58,20 +57,6 @@ namespace Matrix.ViewModels
         StateSnapshot CurrentStateSnapshot;
         StateSnapshot ToSaveOnDisposeSnapshot;
 
-        private ObservableCollection<CellContainer> containersToCopy;
-        private ObservableCollection<CellStyle> userCellStyles;
-        private CellStyle selectedCellStyle;
-        private ObservableCollection<ExecutionPlugin> gridExecutionPlugins;
-        private ObservableCollection<Cell> cells;
-        private ObservableCollection<CellContainer> cellContainers;
-        private int rowsCount;
-        private int columnsCount;
-        private GridSpacingEnum selectedCellSpacing;
-        private GridType selectedGridType;
-        private GridPosition selectedGridPosition;
-        private StructureSet selectedStructureSet;
-        private Grid workingGrid;
-        private CellContainer selectedCellContainer;
         private Cell selectedCell;
         private bool _multipleSelectionEnabled;
         private ExecutionPlugin selectedCellExecutionPlugin;
@@ -118,7 +103,6 @@ namespace Matrix.ViewModels
         private string gridBackgroundImagePathSaved { get; set; }
         public List<string> GridBackgroundImagePathToRemove { get; set; }
 
-        private string selectedGridZoomPercentage = "100 %";
 
         private ObservableCollection<TextImageSuggestion> imageSuggestions = new ObservableCollection<TextImageSuggestion>();
 

@@ -15,6 +15,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Cell = Matrix.Shared.Models.Cell;
+using Command = Matrix.Shared.ViewModels.Command;
+using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.ViewModels
 {

@@ -32,6 +32,8 @@ using RestSharp;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using DeviceDisplay = Xamarin.Essentials.DeviceDisplay;
+using Matrix.Services;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.ViewModels
 {

@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Matrix.Shared.Common.Content.Abstract;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Generic;
 using Matrix.Shared.Interfaces.Repository;
 using Matrix.Shared.Models;
 using Matrix.Shared.Models.DBModels;
-using Matrix.Shared.Models.Extensions;
 using Microsoft.EntityFrameworkCore;
-using static Matrix.Shared.Common.Content.Enum.ContentEnum;
 
 namespace Matrix.DataAccess.Core
 {

@@ -8,7 +8,6 @@ using Matrix.Shared.Interfaces.Generic;
 using Matrix.Shared.Interfaces.Repository;
 using Matrix.Shared.Models;
 using Matrix.Shared.Models.DBModels;
-using Matrix.Shared.Models.Extensions;
 using Microsoft.EntityFrameworkCore;
 
 namespace Matrix.DataAccess.Core

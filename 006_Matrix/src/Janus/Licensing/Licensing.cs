@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Janus.Debug;
-using Janus.Timer;
 using Janus.Utils;
 using Crestron.SimplSharp;   // For Basic SIMPL#Pro classes                                      
 

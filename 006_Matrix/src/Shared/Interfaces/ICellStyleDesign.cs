@@ -1,6 +1,7 @@
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models.Style;
 using Xamarin.Forms;
+using Matrix.Shared.Models;
 
 
 namespace Matrix.Shared.Interfaces

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Data;
 using Matrix.Shared.Utility;
 using Newtonsoft.Json;
 

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Models.PredictionDbTables;
 using Matrix.Shared.Utility;
 using Microsoft.EntityFrameworkCore;
 

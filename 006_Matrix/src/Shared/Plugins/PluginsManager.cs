@@ -1,5 +1,4 @@
 using Autofac;
-using Matrix.Shared.Controls.SemanticLadder;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 using Matrix.Shared.Services;

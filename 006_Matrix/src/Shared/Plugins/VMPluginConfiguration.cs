@@ -1,5 +1,3 @@
-using Matrix.Shared.Controls.SemanticLadder.SWItemCollectionView;
-using Matrix.Shared.Helpers;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
@@ -13,6 +11,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Cell = Matrix.Shared.Models.Cell;
 using Grid = Matrix.Shared.Models.Grid;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.Shared.Plugins
 {

@@ -9,7 +9,6 @@ using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
 using Matrix.Helpers;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Extensions.String;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Repository;
 using Matrix.Shared.Interfaces.Services;

@@ -9,7 +9,6 @@ using Matrix.Shared;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
-using Matrix.Shared.Utils;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.ViewModels.Views;
 using Newtonsoft.Json;

@@ -14,6 +14,8 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Cell = Matrix.Shared.Models.Cell;
+using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.Shared.Services
 {

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Matrix.Shared.Interfaces.HardwareLinker;
 using Windows.Management.Deployment;
 using Windows.System;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using Autofac;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.Managers;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Events;
 using Matrix.Shared.ViewModels;

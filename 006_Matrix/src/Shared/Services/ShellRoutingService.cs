@@ -8,9 +8,6 @@ using Xamarin.Forms;
 using Matrix.Shared.Interfaces.Services;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
-using Matrix.Shared.Views.Popups.BottomPopups.OptionPopups.MatrixHub;
-using Matrix.Shared.Structure;
-using Matrix.Shared.Structure.SpecialPages;
 using System.Linq;
 
 namespace Matrix.Shared.Services

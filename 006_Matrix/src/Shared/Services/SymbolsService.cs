@@ -20,6 +20,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Matrix.Services;
 
 namespace Matrix.Shared.Services
 {

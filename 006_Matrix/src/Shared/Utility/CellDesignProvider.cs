@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models.Style;
 using Xamarin.Forms;
+using Matrix.Shared.Models;
 
 namespace Matrix.Shared.Utility;
 

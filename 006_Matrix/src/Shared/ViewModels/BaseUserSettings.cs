@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using MailKit.Net.Imap;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.AlertRequest;
 using Xamarin.Forms;
 
 namespace Matrix.Shared.ViewModels

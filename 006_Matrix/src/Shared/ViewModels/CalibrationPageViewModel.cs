@@ -3,7 +3,6 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Utility;
-using Matrix.Shared.ViewModel;
 using Matrix.View;
 using Matrix.View.Editor;
 using Matrix.View.Popup;

@@ -1,25 +1,17 @@
 using FFImageLoading.Forms;
-using Matrix.Shared.Infrastructure;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Contacts;
 using Matrix.Shared.Plugins.Email;
-using Matrix.Shared.Plugins.Internet;
-using Matrix.Shared.Plugins.LongPress;
 using Matrix.Shared.Plugins.Multimedia;
-using Matrix.Shared.Plugins.ProntoButtons;
 using Matrix.Shared.Utility;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 using PCLStorage;
 using System;
 using System.Linq;
-using Matrix.Shared.Plugins.Multimedia.Audio;
-using Matrix.Shared.Plugins.Multimedia.Picture;
-using Matrix.Shared.Plugins.Multimedia.Video;
 using Matrix.Shared.Plugins.Text;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Matrix.Shared.Plugins.Phone;
-using Matrix.Shared.Plugins.Multimedia.Photos;
 
 namespace Matrix.Shared.ViewModels
 {

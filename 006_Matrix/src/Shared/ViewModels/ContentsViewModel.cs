@@ -1,4 +1,3 @@
-using Matrix.Shared.Infrastructure;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Contacts;
 using Matrix.Shared.Plugins.Multimedia;
@@ -7,17 +6,12 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Matrix.Shared.Plugins.Multimedia.Audio;
-using Matrix.Shared.Plugins.Multimedia.Picture;
-using Matrix.Shared.Plugins.Multimedia.Picture.PictureSlider;
-using Matrix.Shared.Plugins.Multimedia.Video;
-using Matrix.Shared.Plugins.ProntoButtons;
 using Matrix.Shared.Plugins.Email;
 using Matrix.Shared.Plugins.Text;
-using Matrix.Shared.Plugins.Internet;
 using Matrix.Shared.Plugins.Browser;
 using Matrix.Shared.Plugins.Phone;
 using Xamarin.Forms;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.ViewModels
 {

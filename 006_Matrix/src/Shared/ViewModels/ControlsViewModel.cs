@@ -1,4 +1,3 @@
-using Matrix.Shared.Infrastructure;
 using Matrix.Shared.Models;
 using System;
 

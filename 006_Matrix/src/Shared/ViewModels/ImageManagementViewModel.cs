@@ -19,7 +19,7 @@ using Matrix.Shared.Resources;
 using Matrix.View.Controls;
 using Matrix.ViewModels;
 using Xamarin.Forms;
-using SelectionImageMode = Matrix.ViewModels.SelectionImageMode;
+using Matrix.Services;
 
 namespace Matrix.Shared.ViewModels
 {

@@ -1,15 +1,11 @@
 using Autofac;
 using Matrix.DataAccess;
-using Matrix.Shared.Cells;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
 using Matrix.Shared.Resources;
-using Matrix.Shared.Toolbar;
 using Matrix.Shared.Utility;
-using Matrix.Shared.Views;
-using Matrix.Views;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

@@ -1,5 +1,4 @@
 using Autofac;
-using Matrix.Shared.DAL;
 using Matrix.Shared.Models;
 using Microsoft.EntityFrameworkCore;
 using System;

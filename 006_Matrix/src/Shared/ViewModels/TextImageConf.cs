@@ -5,6 +5,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Matrix.Shared.Models;
 
 namespace Matrix.Shared.ViewModels
 {

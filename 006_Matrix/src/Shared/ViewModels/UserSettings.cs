@@ -1,8 +1,6 @@
 using Autofac;
 using Matrix.Shared.Extensions;
 using Matrix.Helpers;
-using Matrix.Media.Controls;
-using Matrix.Models;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.MatrixAI;
@@ -11,9 +9,7 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Resources;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.UirtServiceHelperClasses;
-using Matrix.Shared.Utility.Voice;
 using Matrix.Shared.Utility.VoiceForPurpose;
-using Matrix.Shared.VoiceForPurpose;
 using Matrix.View.Controls.IControls.TextImage;
 using Matrix.ViewModels;
 using Newtonsoft.Json;
@@ -32,9 +28,9 @@ using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using static Matrix.Shared.Utility.EnumStringValueExtensions;
 using Color = Xamarin.Forms.Color;
 using Exception = System.Exception;
+using Matrix.Services;
 
 namespace Matrix.Shared.ViewModels
 {

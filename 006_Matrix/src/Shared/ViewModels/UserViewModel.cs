@@ -8,7 +8,6 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.UirtServiceHelperClasses;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.ViewModels.UserSettingsUnit;
 using Newtonsoft.Json;
 using Plugin.FilePicker;
 using ServiceReference1;

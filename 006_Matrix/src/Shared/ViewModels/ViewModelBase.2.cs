@@ -1,7 +1,6 @@
 using Matrix.Shared.Models;
 using System;
 using System.Linq;
-using Matrix.Forms;
 using Command = Matrix.Shared.ViewModels.Command;
 using Matrix.Shared.Interfaces;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Matrix.Shared.Utility;
 using System.Linq;
-using Matrix.Shared.AlertRequest;
 using Autofac;
 using Matrix.Shared.Models;
 using Matrix.Shared.Interfaces;

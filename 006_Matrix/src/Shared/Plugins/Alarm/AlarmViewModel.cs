@@ -2,7 +2,6 @@ using Autofac;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
-using Matrix.Shared.Sequencing.Core;
 using Matrix.Shared.ViewModels;
 using System;
 using System.Threading.Tasks;

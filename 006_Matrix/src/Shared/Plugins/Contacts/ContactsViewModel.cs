@@ -1,4 +1,3 @@
-using Matrix.Shared.View;
 using Matrix.Shared.ViewModels;
 using System.Net.Sockets;
 using MimeKit;
@@ -10,8 +9,6 @@ using Matrix.Shared.Enums;
 using System.Runtime.InteropServices.ComTypes;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
-using Matrix.Shared.Net;
-using Contact = Matrix.Shared.Models.Contact;
 using System.Net.Mail;
 
 namespace Matrix.Shared.Plugins.Contacts

@@ -1,7 +1,6 @@
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
-using Matrix.Shared.View;
 using Matrix.Shared.ViewModels;
 using Xamarin.Forms;
 

@@ -4,7 +4,6 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;

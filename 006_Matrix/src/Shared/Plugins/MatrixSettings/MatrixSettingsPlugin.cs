@@ -2,11 +2,8 @@ using Autofac;
 using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Extra;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Skeletons;
-using Matrix.Shared.Plugins.Scope;
 using Matrix.Shared.ViewModels;
 using Newtonsoft.Json;
 using System;
@@ -17,6 +14,7 @@ using Xamarin.Forms;
 using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Utility;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.Plugins.MatrixSettings
 {

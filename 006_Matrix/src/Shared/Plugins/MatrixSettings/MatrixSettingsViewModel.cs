@@ -1,11 +1,6 @@
 using Autofac;
-using Matrix.Common.MethodResult;
 using Matrix.DataAccess;
-using Matrix.DataAccess.Repository;
-using Matrix.Shared.Extra;
-using Matrix.Shared.Extra.Service;
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.Interfaces.Services.Collections;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
@@ -14,6 +9,7 @@ using Plugin.FilePicker.Abstractions;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.Plugins.MatrixSettings
 {

@@ -2,7 +2,6 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Plugins.MatrixSettings;
-using Matrix.Shared.ViewModels.Settings;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Essentials;

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Resources.Localization;
 
 namespace Matrix.Shared.Plugins.PcControl
 {

@@ -2,13 +2,14 @@ using System;
 using System.Linq.Expressions;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
-using Matrix.Shared.Resources.Localization;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Plugin.FilePicker;
 using Xamarin.Forms;
 using Matrix.Shared.Interfaces.Services.Core;
 using System.Threading.Tasks;
+using Cell = Matrix.Shared.Models.Cell;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.Shared.Plugins.PcControl
 {

@@ -9,12 +9,9 @@ using System.Windows.Input;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Utility;
-using Matrix.Shared.Models.Configurations;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Matrix.Shared.Services;
-using Matrix.Shared.Helpers.Dependency;
-using Matrix.Xamarin.Ios.Core;
 using Xamarin.Forms;
 
 namespace Matrix.Shared.Plugins.Shortcut

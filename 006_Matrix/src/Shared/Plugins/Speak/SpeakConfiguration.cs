@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using Matrix.Shared.Models;
-using Matrix.Shared.Resx;
 using Matrix.Shared.Utility;
 
 namespace Matrix.Shared.Plugins.Speak

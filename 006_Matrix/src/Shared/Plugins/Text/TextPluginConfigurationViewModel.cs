@@ -5,7 +5,6 @@ using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Interfaces.AAC;
 using Matrix.Shared.Extensions;
 using Matrix.Shared.Models;
-using Matrix.Shared.Services.AAC;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Newtonsoft.Json;
@@ -21,6 +20,7 @@ using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using Cell = Matrix.Shared.Models.Cell;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.Shared.Plugins.Text
 {

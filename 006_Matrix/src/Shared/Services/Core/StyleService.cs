@@ -3,7 +3,6 @@ using Matrix.DataAccess.UnitOfWork;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

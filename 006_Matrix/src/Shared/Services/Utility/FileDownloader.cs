@@ -1,11 +1,7 @@
-using Matrix.Database;
-using Matrix.Models.ModelsPreChange;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Utility;
-using Matrix.Shared.Services.Dialog;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels.Views;
-using Matrix.Shared.Views.Popup;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,7 +19,6 @@ using Xamarin.Forms;
 using Azure.Storage.Blobs;
 using Autofac;
 using Matrix.Helpers;
-using Matrix.Shared.PageModels;
 
 namespace Matrix.Shared.Services.Utility
 {

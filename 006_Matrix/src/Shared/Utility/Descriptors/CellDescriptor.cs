@@ -44,7 +44,6 @@ using Matrix.View.Controls.IControls.Phone.Calls.CallContactHint;
 using Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallPreview;
 using Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallDetails;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.ViewModels.EditorIControlPreviews.Dummy;
 using Matrix.Shared.ViewModels.EditorIControlPreviews;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Contacts;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Internet;
@@ -61,6 +60,7 @@ using Matrix.Shared.ViewModels.EditorIControlPreviews.TimeAndDate;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.DeviceSettings;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Phone.Calls;
 using Matrix.Shared.ViewModels.EditorIControlPreviews.Phone.CallLogs;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.Utility.Descriptors
 {

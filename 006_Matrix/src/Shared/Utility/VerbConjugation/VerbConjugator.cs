@@ -1,6 +1,5 @@
 using System;
 using Autofac;
-using Matrix.Shared.Controllers;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces.AAC;
 using Matrix.Shared.Interfaces.Services;

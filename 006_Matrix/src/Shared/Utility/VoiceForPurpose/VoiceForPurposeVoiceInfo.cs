@@ -1,7 +1,6 @@
 using Autofac;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Extensions;
-using Matrix.Shared.VoiceForPurpose;
 using System;
 
 namespace Matrix.Shared.Utility.VoiceForPurpose
