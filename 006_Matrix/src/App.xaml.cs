@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using Autofac;
-using NaturalLanguageTranslator;
 using Newtonsoft.Json;
 using PCLStorage;
 using SkiaSharp;

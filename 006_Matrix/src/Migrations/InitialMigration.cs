@@ -8,8 +8,13 @@ namespace Matrix.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // Reverting this first migration drops the "EntityBase" table and any rows stored in
-            // it.
+            // Reverting this first migration drops its tables and any rows stored in them.
+            migrationBuilder.DropTable(
+                name: "TextboxInfos");
+
+            migrationBuilder.DropTable(
+                name: "StructureSets");
+
             migrationBuilder.DropTable(
                 name: "EntityBase");
         }

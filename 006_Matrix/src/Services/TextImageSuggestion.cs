@@ -1,4 +1,4 @@
-using Matrix.Shared.Utility;
+using Matrix.Shared.ViewModels;
 
 namespace Matrix.Services
 {
@@ -6,7 +6,7 @@ namespace Matrix.Services
     /// Pairs a word with an image path for display; both properties raise change notifications
     /// through SetProperty.
     /// </summary>
-    public class TextImageSuggestion : BasePropertyChangedClass
+    public class TextImageSuggestion : BaseViewModel
     {
         private string word;
         public string Word

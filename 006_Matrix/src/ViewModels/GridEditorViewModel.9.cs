@@ -11,7 +11,6 @@ using Matrix.View.Controls.CustomGrid.Utilities.Generics;
 using Newtonsoft.Json;
 using Plugin.FilePicker.Abstractions;
 using Rg.Plugins.Popup.Services;
-using ServiceReference;
 using SharpCompress.Common;
 using Syncfusion.DataSource.Extensions;
 using System;
@@ -24,7 +23,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using static PCLStorage.PortableEnvironment;
-using MatrixService = ServiceReference.MatrixService;
 using Cell = Matrix.Shared.Models.Cell;
 using Matrix.Services;
 using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
@@ -483,8 +481,8 @@ namespace Matrix.ViewModels
                 {
                     newSuggestions.Add(new TextImageSuggestion
                     {
-                        Word = imageData.imageWord,
-                        ImagePath = imageData.imagePath
+                        Word = imageData.Description,
+                        ImagePath = imageData.ImagePath
                     });
                 }
             }

@@ -48,5 +48,10 @@ namespace Matrix.Shared.Interfaces
         /// <param name="parameter">The parameter to pass to the plugin.</param>
         /// <returns>A task that represents the asynchronous operation.</returns>
         Task Execute(object parameter);
+
+        /// <summary>
+        /// Executes the plugin for the cell, grid or view model that holds it.
+        /// </summary>
+        Task Execute(object parameter, object sender);
     }
 }

@@ -56,10 +56,10 @@ public interface ISymbolsService
     /// The maximum number of results to return. If the value is less than or equal to zero, the entire list of query results is returned.
     /// </param>
     /// <returns>
-    /// A tuple containing a formatted description string and the image file path for a found image.
+    /// Pairs of the image file path and its description, one for each found image.
     /// Returns null if the search term is empty, if the service is not initialized, or if no image is found.
     /// </returns>
-    Task<List<(string description, string filePath)>> SearchImagesAsync(
+    Task<List<(string ImagePath, string Description)>> SearchImagesAsync(
         string nameSearch,
         int maxResults = 10,
         List<string> overrideBrands = null,
@@ -81,10 +81,10 @@ public interface ISymbolsService
     /// the entire list using the overriden brands, languages and tags (these defaulting to the instance-stored parameters), is returned.
     /// </param>
     /// <returns>
-    /// A tuple containing a formatted description string and the image file path for a found image.
+    /// Pairs of the image file path and its description, one for each found image.
     /// Returns null if the search term is empty, if the service is not initialized, or if no image is found.
     /// </returns>
-    Task<List<(string description, string filePath)>> SearchImagesByExactNameAsync(
+    Task<List<(string ImagePath, string Description)>> SearchImagesByExactNameAsync(
         string exactName,
         int maxResults = 10,
         List<string> overrideBrands = null,

@@ -27,6 +27,10 @@ namespace Matrix.Shared.Models
             this.configurationType = configurationType;
         }
 
+        public IstanceType(PluginIstanceType type, Type configurationType) : this(type, configurationType.FullName)
+        {
+        }
+
         public PluginIstanceType getType()
         {
             return type;

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Utility;
 using Microsoft.EntityFrameworkCore;
+using Matrix.Shared.Models.PredictionDbTables;
 
 namespace Matrix.Shared.Models
 {

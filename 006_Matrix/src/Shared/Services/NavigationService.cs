@@ -24,7 +24,7 @@ using static Xamarin.Essentials.Platform;
 
 namespace Matrix.Shared.Services
 {
-    internal class NavigationService : INavigationService
+    internal partial class NavigationService : INavigationService
     {
         private bool isBusy { get; set; }
         /// <summary>

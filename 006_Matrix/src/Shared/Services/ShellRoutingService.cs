@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace Matrix.Shared.Services
 {
-    public partial class ShellRoutingService : INavigationService
+    partial class NavigationService
     {
 
         public Task InsertAsRoot<TViewModel>(string parameters = null) where TViewModel : BaseViewModel
@@ -20,24 +20,6 @@ namespace Matrix.Shared.Services
             // The "//" prefix makes the route absolute, so the target becomes the root and the
             // stack is reset.
             return GoToAsync<TViewModel>("//", parameters);
-        }
-
-
-        public async Task<object> ShowPopupAsync<TPopup>(TPopup popup)
-            where TPopup : Xamarin.CommunityToolkit.UI.Views.Popup
-        {
-            return await ((NavigableElement)Application.Current.MainPage).Navigation.ShowPopupAsync(popup);
-                      
-        }
-
-        public async Task PushModalAsync<TPage>() where TPage : Page
-        {
-           
-        }
-
-        public Task PopAsync()
-        {
-            return (Shell.Current).Navigation.PopAsync(true);
         }
 
         public Task GoBackAsync(bool disableIsBackParameter = false)
@@ -68,13 +50,6 @@ namespace Matrix.Shared.Services
             await Shell.Current.GoToAsync(route);
         }
 
-        public void GoToMainFlow()
-        {
-            // Replaces the whole main page, so the current navigation stack is dropped, not
-            // popped.
-            Application.Current.MainPage = new MatrixShell();
-        }
-
         public async Task NavigateTo<TView>() where TView : Page, new()
         {
             var navigationStack = Application.Current.MainPage.Navigation.NavigationStack;
@@ -96,26 +71,12 @@ namespace Matrix.Shared.Services
         }
 
         /// <summary>
-        /// Same unwind-or-push rule as the parameterless overload, but the page comes from
-        /// pageFactory, which runs only when no page of type TView is on the stack. The id argument
-        /// is not read here.
+        /// Starts a new navigation stack whose root is a new TView page.
         /// </summary>
-        public async Task NavigateTo<TView>(Func<TView> pageFactory, string id = null) where TView : Page
+        public Task SetNewRootPageAndNavigateAsync<TView>()
         {
-            var navigationStack = Application.Current.MainPage.Navigation.NavigationStack;
-            var pageType = typeof(TView);
-            var pageInStack = navigationStack.FirstOrDefault(p => p.GetType() == pageType);
-
-            if (pageInStack != null)
-            {
-                while (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() != pageInStack)
-                    await Application.Current.MainPage.Navigation.PopAsync(false);
-            }
-            else
-            {
-                var page = pageFactory();
-                await Application.Current.MainPage.Navigation.PushAsync(page, false);
-            }
+            Application.Current.MainPage = new NavigationPage((Page)Activator.CreateInstance(typeof(TView)));
+            return Task.CompletedTask;
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Models.Style;
+using static Matrix.Shared.Models.Style;
 using Xamarin.Forms;
 using Matrix.Shared.Models;
 

@@ -268,9 +268,9 @@ namespace Matrix.Shared.ViewModels
 
         public static Matrix.Shared.Interfaces.IView AppView { get; set; }
 
-        public static Func<Matrix.Shared.Commands, object[], object> Messages { get; set; }
+        public static Func<Matrix.Shared.ViewModels.Commands, object[], object> Messages { get; set; }
 
-        public static Func<Matrix.Shared.Commands, object[], Task<object>> MessagesAsync { get; set; }
+        public static Func<Matrix.Shared.ViewModels.Commands, object[], Task<object>> MessagesAsync { get; set; }
 
         private static HasChangesChanged hasChangesChanged { get; set; }
 

@@ -1,5 +1,4 @@
 using Autofac;
-using MatrixBackup.Resources.Languages.CollectionView;
 using Matrix.DataAccess;
 using Matrix.Shared;
 using Matrix.Shared.Extensions;

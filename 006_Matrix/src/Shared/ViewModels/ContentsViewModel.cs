@@ -85,7 +85,7 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         /// <param name="contentType"></param>
         /// <returns></returns>
-        protected Utility.PluginWorkItem GetPluginCategory(string contentType)
+        protected PluginWorkItem GetPluginCategory(string contentType)
         {
             // Null, empty or blank types get no category, and neither do unknown types, so callers
             // must handle null.
@@ -96,7 +96,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.Contacts.ContactPreview.ContactPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Contacts",
                     PluginNamespace = typeof(ContactsPlugin).FullName,
@@ -106,7 +106,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.DDocs.TextDocumentPreview.TextDocumentPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Writing",
                     PluginNamespace = typeof(TextPlugin).FullName,
@@ -116,7 +116,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.DEmail.EmailPreview.EmailPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Email",
                     PluginNamespace = typeof(DEmailPlugin).FullName,
@@ -127,7 +127,7 @@ namespace Matrix.Shared.ViewModels
             // PDF and phrase previews share the Writing category with text documents.
             if (contentType == "Matrix.View.Controls.IControls.DPdfReader.PdfPreview.PdfPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Writing",
                     PluginNamespace = typeof(TextPlugin).FullName,
@@ -137,7 +137,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType== "Matrix.View.Controls.IControls.DPrediction.PhrasePreview.PhrasePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Writing",
                     PluginNamespace = typeof(TextPlugin).FullName,
@@ -147,7 +147,7 @@ namespace Matrix.Shared.ViewModels
 
             if ( contentType == "Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview.FavoriteWebsitePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Navigation",
                     PluginNamespace = typeof(BrowserPlugin).FullName,
@@ -158,7 +158,7 @@ namespace Matrix.Shared.ViewModels
             // Audio, video and picture previews all map to the same PhotoAndMedia category.
             if (contentType== "Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview.AudioPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "PhotoAndMedia",
                     PluginNamespace = typeof(MultimediaPlugin).FullName,
@@ -168,7 +168,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType== "Matrix.View.Controls.IControls.Multimedia.Videos.VideoPreview.VideoPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "PhotoAndMedia",
                     PluginNamespace = typeof(MultimediaPlugin).FullName,
@@ -178,7 +178,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType== "Matrix.View.Controls.IControls.Multimedia.Pictures.PicturePreview.PicturePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "PhotoAndMedia",
                     PluginNamespace = typeof(MultimediaPlugin).FullName,
@@ -188,7 +188,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.Calls.CallContactHint.CallContactHint")
             {
-              return new Utility.PluginWorkItem()
+              return new PluginWorkItem()
                 {
                     Name = "Phone",
                     PluginNamespace = typeof(PhonePlugin).FullName,
@@ -198,7 +198,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallPreview.LoggedCallPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Phone",
                     PluginNamespace = typeof(PhonePlugin).FullName,
@@ -214,7 +214,7 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         /// <param name="contentType"></param>
         /// <returns></returns>
-        protected Utility.PluginWorkItem GetExecutionPlugin(string contentType)
+        protected PluginWorkItem GetExecutionPlugin(string contentType)
         {
             // Every item built here has Erasable = false; that flag is what
             // RemoveListItemIControlDefaultPlugin later searches for in the serialized
@@ -226,7 +226,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.Contacts.ContactPreview.ContactPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectContact",
                     Description = "SelectContactDescription",
@@ -241,7 +241,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.DDocs.TextDocumentPreview.TextDocumentPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "DisplayTextDocument",
                     Description = "DisplayTextDocumentDescription",
@@ -256,7 +256,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.DPrediction.PhrasePreview.PhrasePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "WritePhrase",
                     Description = "WritePhraseDescription",
@@ -273,7 +273,7 @@ namespace Matrix.Shared.ViewModels
              // AddListItemIControlDefaultPlugin returns early and adds nothing.
              if (contentType == "Matrix.View.Controls.IControls.DEmail.EmailPreview.EmailPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "OpenEmail",
                     Description = "OpenEmailDescription",
@@ -288,7 +288,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.DPdfReader.PdfPreview.PdfPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "DisplayPdf",
                     Description = "DisplayPdfDescription",
@@ -303,7 +303,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview.FavoriteWebsitePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "DisplayFavorite",
                     Description = "DisplayFavoriteDescription",
@@ -318,7 +318,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview.AudioPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectAudio",
                     Description = "SelectAudioDescription",
@@ -333,7 +333,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.Multimedia.Videos.VideoPreview.VideoPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectVideo",
                     Description = "SelectVideoDescription",
@@ -348,7 +348,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.Multimedia.Pictures.PicturePreview.PicturePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectPicture",
                     Description = "SelectPictureDescription",
@@ -363,7 +363,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.Calls.CallContactHint.CallContactHint")
             {
-                 return new Utility.PluginWorkItem()
+                 return new PluginWorkItem()
                         {
                             Name = "SelectCallContactHint",
                             Description = "SelectCallContactHintDescription",
@@ -378,7 +378,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallPreview.LoggedCallPreview")
             {
-                  return new Utility.PluginWorkItem()
+                  return new PluginWorkItem()
                         {
                             Name = "SelectLoggedCall",
                             Description = "SelectLoggedCallDescription",

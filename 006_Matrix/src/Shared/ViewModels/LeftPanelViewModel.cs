@@ -14,7 +14,7 @@ namespace Matrix.Shared.ViewModels
     /// Deriving from View makes OnPropertyChanged the BindableObject notification, so bindings on
     /// this panel see the changes.
     /// </summary>
-    public class LeftPanelViewModel:View
+    public class LeftPanelViewModel:Xamarin.Forms.View
     {
         private Object _activeEditor;
         private Boolean _isTextImagePanelVisible;

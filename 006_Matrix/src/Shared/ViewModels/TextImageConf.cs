@@ -1,5 +1,5 @@
 using Matrix.Shared.Enums;
-using Matrix.Shared.Models.Style;
+using static Matrix.Shared.Models.Style;
 using Matrix.Shared.Utility.IControls;
 using System;
 using System.Runtime.CompilerServices;

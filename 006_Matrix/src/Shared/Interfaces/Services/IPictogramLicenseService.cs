@@ -20,7 +20,7 @@ internal interface IPictogramLicenseService
     /// Verify the local license callback response.
     /// </summary>
     /// <param name="securestorageToken">Pictogram license key.</param>
-    Task<(bool success, LicenseTokenPayload payload, string error)> VerifyStoredLicenseAsync(string matrixLicenseKey,  string securestorageToken);
+    Task<(bool isValid, LicenseTokenPayload payload, string failureReason)> VerifyStoredLicenseAsync(string matrixLicenseKey,  string securestorageToken);
 
     /// <summary>
     /// Store parsed license response in local drive.

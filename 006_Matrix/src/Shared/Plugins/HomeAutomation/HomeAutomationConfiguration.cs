@@ -3,7 +3,7 @@ using Matrix.Shared.Utility;
 namespace Matrix.Shared.Plugins.HomeAutomation
 {
     /// <summary/>
-    public class HomeAutomationConfiguration : Models.ConfigBase
+    public class HomeAutomationConfiguration : ConfigBase
     {
         #region fields
         /// <summary/>

@@ -23,7 +23,7 @@ namespace Matrix.Shared.Plugins.HomeAutomation
     using Xamarin.Forms;
 
     /// <summary/>
-    public class HomeAutomationViewModel : ViewModels.VMPluginConfiguration<HomeAutomationConfiguration>, IHomeAutomation
+    public class HomeAutomationViewModel : VMPluginConfiguration<HomeAutomationConfiguration>, IHomeAutomation
     {
         #region fields
 

@@ -22,7 +22,7 @@ namespace Matrix.Shared.Plugins.MatrixSettings
     /// One plugin type may have several instances, each with its own configuration resolved from
     /// the named configuration type.
     /// </summary>
-    [IstanceTypeAttribute(PluginIstanceType.Multiple, "Matrix.Shared.Plugins.MatrixSettings.MatrixSettingsConfiguration")]
+    [IstanceType(PluginIstanceType.Multiple, "Matrix.Shared.Plugins.MatrixSettings.MatrixSettingsConfiguration")]
     public class MatrixSettingsPlugin : PluginBase
     {
         /// <summary>
