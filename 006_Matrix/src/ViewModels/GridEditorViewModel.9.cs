@@ -871,6 +871,20 @@ namespace Matrix.ViewModels
             }
         }
 
+        private void removeCellDescriptor(Cell cell)
+        {
+            var cellDescriptor = CellDescriptors?.FirstOrDefault(element => element.AssociatedCell?.ID == cell.ID);
+            if (cellDescriptor == null)
+            {
+                return;
+            }
+
+            // Tracked before the removal, as for container descriptors.
+            AfectedCellDescriptorTracker.Add(new EntityAction<CellDescriptor>(EntityEditingStatus.Deleted, cellDescriptor, SaveVersion));
+            CellDescriptors.Remove(cellDescriptor);
+            CellContainerDescriptors?.FirstOrDefault(element => element.AssociatedCellContainer?.ID == cell.CellContainer_ID)?.RemoveCellDescriptor(cellDescriptor);
+        }
+
         private void removeCellContainerDescriptor(CellContainer cellContainer)
         {
             try

@@ -236,7 +236,7 @@ namespace Matrix.ViewModels
 
             SwitchSelectionTypeCommand = new Xamarin.Forms.Command(() => switchSelectionTypeCommand());
 
-            CopyCellContainerCommand = new Matrix.Shared.ViewModels.Command(async (arg) => await copyCellContainerCommand(arg));
+            CopyCellContainerCommand = new Matrix.Shared.ViewModels.Command(async (arg) => await AddOrRemoveContainerElement(arg));
 
             PasteCellContainerCommand = new Matrix.Shared.ViewModels.Command(async (arg) => await pasteCellContainerCommand(arg));
 
@@ -270,7 +270,7 @@ namespace Matrix.ViewModels
 
             EditCellStyleCommand = new Xamarin.Forms.Command((arg) => editCellStyle(arg));
 
-            DeleteCellStyleCommand = new Xamarin.Forms.Command((arg) => deleteCellStyle(arg));
+            DeleteCellStyleCommand = new Xamarin.Forms.Command((arg) => DeleteCellStyle(arg));
 
             ApplyCellStyleToSelectedCellsCommand = new Xamarin.Forms.Command((arg) => applyCellStyleToSelectedCells(arg));
 

@@ -467,6 +467,19 @@ namespace Matrix.Shared.Models
 		}
 
 		/// <summary>
+		/// Stores a changed value and raises OnPropertyChanged with the old one, as the setters above
+		/// do.
+		/// </summary>
+		protected void SetProperty<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
+		{
+			if (EqualityComparer<T>.Default.Equals(field, value))
+				return;
+			var oldValue = field;
+			field = value;
+			OnPropertyChanged(oldValue, propertyName);
+		}
+
+		/// <summary>
 		/// Matches handlers by method name only, so every subscribed handler whose method shares
 		/// that name is removed, even on another target. The argument must expose a Method member
 		/// at run time or the dynamic access throws.

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace Matrix.Shared.Plugins
 {
@@ -26,6 +27,18 @@ namespace Matrix.Shared.Plugins
         /// The configuration read by the last CanRunConfig call.
         /// </summary>
         public object CurrentConfiguration { get; protected set; }
+
+        /// <summary>
+        /// The cell, grid or view model the plugin was last executed for.
+        /// </summary>
+        public object ParentCallingEntity { get; set; }
+
+        /// <summary>
+        /// Whether the next action may inject text or keys into the target window.
+        /// </summary>
+        public bool CanDoInjection { get; set; } = true;
+
+        protected ItextInjector Injector { get; set; }
 
         public event EventHandler CanExecuteChanged;
 
@@ -62,7 +75,11 @@ namespace Matrix.Shared.Plugins
         /// Runs the plugin for the execution plugin given, on behalf of the cell, grid or view
         /// model that holds it.
         /// </summary>
-        public virtual Task Execute(object parameter, object sender) => Execute(parameter);
+        public virtual Task Execute(object parameter, object sender)
+        {
+            ParentCallingEntity = sender;
+            return Execute(parameter);
+        }
 
         public virtual bool CanExecute(object parameter) => true;
 
@@ -87,6 +104,17 @@ namespace Matrix.Shared.Plugins
             CurrentConfiguration = JsonConvert.DeserializeObject(conf.Value, type);
             return CurrentConfiguration != null;
         }
+
+        /// <summary>
+        /// Hands an action to the controls subscribed to it by name.
+        /// </summary>
+        protected Task SendMessage(string message)
+        {
+            MessagingCenter.Send(this, message);
+            return Task.CompletedTask;
+        }
+
+        protected void SendMessageToFocus() => MessagingCenter.Send(this, "SetFocus");
 
         public virtual void Dispose()
         {

@@ -24,6 +24,8 @@ using Xamarin.Forms.Internals;
 
 namespace Matrix.Shared.Services
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     public class DatabaseMigrationService : IDatabaseMigrationService
     {
         /// <summary>

@@ -219,7 +219,8 @@ namespace Matrix.Shared.Utility
 			Auto,
 			Config,
 			SubList,
-			Hybrid
+			Hybrid,
+			Action
 		}
 
 		private WorkItemTypeEnum _workItemType;

@@ -20,6 +20,8 @@ using Matrix.Shared.Utility;
 
 namespace Matrix.Shared.ViewModels
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     /// <summary>
     /// Central view model that tracks licence rights, player/editor mode and screen density, swaps
     /// browser data per user and copies, pastes, restores and duplicates board cells.

@@ -641,7 +641,7 @@ namespace Matrix.Shared.ViewModels
             {
                 // The target is stored under the "Card" key as the ID of the following card, so
                 // the cards must already have IDs before this runs.
-                var jumpInfo = new JumpInfo { JumpType = JumpType.ToNextCard, Reverse = true, TargetIdsList = new Dictionary<string, string>() { { "Card", vMCells.Items.ElementAt(cellIndex + 1).ID } } };
+                var jumpInfo = new JumpInfo { JumpType = Plugins.Jump.JumpType.ToNextCard, Reverse = true, TargetIdsList = new Dictionary<string, string>() { { "Card", vMCells.Items.ElementAt(cellIndex + 1).ID } } };
 
                 var jumpConf = JsonConvert.SerializeObject(new JumpConfiguration { JumpInfo = jumpInfo, IsExecute = true });
 
@@ -665,7 +665,7 @@ namespace Matrix.Shared.ViewModels
             // exactly one card, the card jumps to itself.
             var jumpInfo2 = new JumpInfo
             {
-                JumpType = JumpType.ToNextCard,
+                JumpType = Plugins.Jump.JumpType.ToNextCard,
                 Reverse = true,
                 TargetIdsList = new Dictionary<string, string>() { { "Card", vMCells.Items.First().ID } }
             };
@@ -708,7 +708,7 @@ namespace Matrix.Shared.ViewModels
         {
             if (newValue != null)
             {
-                Default.Name = string.Format(languages.CellWithIndex, (Items?.Count + 1));
+                Default.Name = string.Format(Matrix.Resources.Resource.CellWithIndex, (Items?.Count + 1));
 
                 VMCells ??= new CellViewModel(x => false, null, NoSetCurrent);
 
@@ -721,7 +721,7 @@ namespace Matrix.Shared.ViewModels
                 }
                 VMCells.Current = VMCells.Items.FirstOrDefault();
 
-                VMCells.Default = new Cell { CellContainer_ID = newValue.ID, Name = string.Format(languages.CardWithIndex, (VMCells.Items?.Count + 1)) };
+                VMCells.Default = new Cell { CellContainer_ID = newValue.ID, Name = string.Format(Matrix.Resources.Resource.CardWithIndex, (VMCells.Items?.Count + 1)) };
 
                 if (!string.IsNullOrEmpty(newValue.Style_ID) && AppViewModel.App.StyleViewModel != null)
                 {

@@ -410,7 +410,7 @@ namespace Matrix.Shared.ViewModels
 			        // reset. Other jump types on the last card are kept.
 			        switch (jumpType)
 			        {
-				        case JumpType.ToNextCard:
+				        case Plugins.Jump.JumpType.ToNextCard:
 					        lastCell.JumpType = JumpTypeEnum.None;
 					        // The last cell becomes Current before the delete, so the delete and
 					        // save work against that cell.
@@ -443,7 +443,7 @@ namespace Matrix.Shared.ViewModels
 		        IsExecute = true,
 		        JumpInfo = new JumpInfo
 		        {
-			        JumpType = reverse ? JumpType.ToNextCardWithReverse : JumpType.ToNextCard,
+			        JumpType = reverse ? Plugins.Jump.JumpType.ToNextCardWithReverse : Plugins.Jump.JumpType.ToNextCard,
 			        Reverse = reverse
 		        },
 		        PluginWorkItemData = new PluginWorkItem

@@ -35,6 +35,8 @@ using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.ViewModels
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     public class GridViewModel : ViewModelBaseIplugin<Grid>
     {
         #region Properties...

@@ -7,6 +7,8 @@ using Xamarin.Forms;
 
 namespace Matrix.Shared.ViewModels
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     /// <summary>
     /// View model for Plugin entities; all loading, saving and change tracking comes from
     /// ViewModelBase.

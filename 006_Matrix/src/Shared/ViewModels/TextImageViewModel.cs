@@ -14,6 +14,7 @@ using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Text;
 using Matrix.ViewModels;
 using Cell = Matrix.Shared.Models.Cell;
+using Matrix.Services;
 
 
 

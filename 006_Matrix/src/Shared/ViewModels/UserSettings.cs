@@ -1117,11 +1117,11 @@ namespace Matrix.Shared.ViewModels
                 switch (protocol)
                 {
                     case nameof(EMailSettings.ProtocolTypeFlag.Imap):
-                        EmailAuthenticationResult = EmailHelper.ImapCalls.Authenticate(EmailSettings.Server, EmailSettings.UserEmail, EmailSettings.UserPassword, EmailSettings.Port);
+                        EmailAuthenticationResult = Matrix.Shared.Utility.EmailHelper.ImapCalls.Authenticate(EmailSettings.Server, EmailSettings.UserEmail, EmailSettings.UserPassword, EmailSettings.Port);
                         break;
 
                     case nameof(EMailSettings.ProtocolTypeFlag.Pop3):
-                        EmailAuthenticationResult = EmailHelper.Pop3Calls.Authenticate(EmailSettings.Server, EmailSettings.UserEmail, EmailSettings.UserPassword, EmailSettings.Port);
+                        EmailAuthenticationResult = Matrix.Shared.Utility.EmailHelper.Pop3Calls.Authenticate(EmailSettings.Server, EmailSettings.UserEmail, EmailSettings.UserPassword, EmailSettings.Port);
                         break;
                 }
             }

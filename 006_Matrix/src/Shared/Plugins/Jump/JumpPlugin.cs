@@ -158,7 +158,7 @@ namespace Matrix.Shared.Plugins.Jump
 
             // A missing PluginWorkItemData compares as not Action, so it takes the jump path
             // below.
-            if (jumpConfiguration.PluginWorkItemData?.WorkItemType != WorkItemType.Action)
+            if (jumpConfiguration.PluginWorkItemData?.WorkItemType != PluginWorkItem.WorkItemTypeEnum.Action)
             {
                 try
                 {

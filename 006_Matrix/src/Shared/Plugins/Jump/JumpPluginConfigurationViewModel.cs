@@ -441,12 +441,12 @@ namespace Matrix.Shared.Plugins.Jump
                 // the set's grids and jumps to the first copy.
                 if (s?.ToString() == "Direct")
                 {
-                    JumpInfo.JumpType = JumpType.ToStructure;
+                    JumpInfo.JumpType = Jump.JumpType.ToStructure;
                     SetJump(JumpInfo);
                 }
                 else
                 {
-                    JumpInfo.JumpType = JumpType.ToGrid;
+                    JumpInfo.JumpType = Jump.JumpType.ToGrid;
                     CurrentValue.IsExecute = true;
                     JumpInfo.BaseJumpEntityType = CurrentValue.CallingEntity == "Card" ? "Card" : "Grid";
 
@@ -478,13 +478,13 @@ namespace Matrix.Shared.Plugins.Jump
                     {
                         if (s?.ToString() == "JumpToCopy")
                         {
-                            JumpInfo.JumpType = JumpType.ToGridCopy;
+                            JumpInfo.JumpType = Jump.JumpType.ToGridCopy;
                             JumpInfo.BaseJumpEntityType = "Card";
                             SetJump(JumpInfo);
                         }
                         else
                         {
-                            JumpInfo.JumpType = JumpType.ToGrid;
+                            JumpInfo.JumpType = Jump.JumpType.ToGrid;
                             JumpInfo.BaseJumpEntityType = "Card";
                             SetJump(JumpInfo);
                         }
@@ -496,13 +496,13 @@ namespace Matrix.Shared.Plugins.Jump
                     {
                         if (s?.ToString() == "JumpToCopy")
                         {
-                            JumpInfo.JumpType = JumpType.ToGridCopy;
+                            JumpInfo.JumpType = Jump.JumpType.ToGridCopy;
                             JumpInfo.BaseJumpEntityType = "Grid";
                             SetJump(JumpInfo);
                         }
                         else
                         {
-                            JumpInfo.JumpType = JumpType.ToGrid;
+                            JumpInfo.JumpType = Jump.JumpType.ToGrid;
                             JumpInfo.BaseJumpEntityType = "Grid";
                             SetJump(JumpInfo);
                         }
@@ -514,7 +514,7 @@ namespace Matrix.Shared.Plugins.Jump
 
             SetJumpToCardCommand = new Command(n =>
             {
-                JumpInfo.JumpType = JumpType.ToCard;
+                JumpInfo.JumpType = Jump.JumpType.ToCard;
                 SetJump(JumpInfo);
             });
 
@@ -522,14 +522,14 @@ namespace Matrix.Shared.Plugins.Jump
             {
                 // The command parameter has to be a bool. Any other type makes the cast throw.
                 var reverse = (bool)b;
-                JumpInfo.JumpType = JumpType.ToNextCard;
+                JumpInfo.JumpType = Jump.JumpType.ToNextCard;
                 JumpInfo.Reverse = reverse;
                 SetJump(JumpInfo);
             });
 
             StoreBrowseDictionaryCommand = new Command(n =>
             {
-                JumpInfo.JumpType = JumpType.Browse;
+                JumpInfo.JumpType = Jump.JumpType.Browse;
                 SetJump(JumpInfo);
             });
 
@@ -701,7 +701,7 @@ namespace Matrix.Shared.Plugins.Jump
             {
                 case "Card":
                     {
-                        JumpInfo.JumpType = JumpType.ToGrid;
+                        JumpInfo.JumpType = Jump.JumpType.ToGrid;
                         JumpInfo.BaseJumpEntityType = "Card";
                         SetJump(JumpInfo);
                         ClosePopup();
@@ -710,7 +710,7 @@ namespace Matrix.Shared.Plugins.Jump
 
                 case "Grid":
                     {
-                        JumpInfo.JumpType = JumpType.ToGrid;
+                        JumpInfo.JumpType = Jump.JumpType.ToGrid;
                         JumpInfo.BaseJumpEntityType = "Grid";
                         SetJump(JumpInfo);
                         ClosePopup();
@@ -775,24 +775,24 @@ namespace Matrix.Shared.Plugins.Jump
 
             switch (jumpInfo.JumpType)
             {
-                case JumpType.ToStructure:
+                case Jump.JumpType.ToStructure:
                     someChanges = ManageJumpToStructureSet(jumpInfo);
                     break;
-                case JumpType.ToGrid:
+                case Jump.JumpType.ToGrid:
                     someChanges = await ManageJumpToGrid(jumpInfo);
                     break;
-                case JumpType.ToCard:
+                case Jump.JumpType.ToCard:
                     someChanges = ManageJumpToCard(jumpInfo);
                     break;
-                case JumpType.ToNextCard:
+                case Jump.JumpType.ToNextCard:
                     // The next-card path reports nothing through ConfigurationAdded. It hands each
                     // card its own configuration through CreateNewExecutionWithConfiguration.
                     SetJumpToNext(jumpInfo);
                     break;
-                case JumpType.Browse:
+                case Jump.JumpType.Browse:
                     someChanges = StoreBrowseInfos();
                     break;
-                case JumpType.None:
+                case Jump.JumpType.None:
                     break;
             }
 
@@ -876,7 +876,7 @@ namespace Matrix.Shared.Plugins.Jump
                                                 CurrentValue.JumpInfo.TargetIdsList[Grid] = duplicatedSelectedGrid.ID;
                                             }
 
-                                            CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                                            CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                                             CurrentCell.JumpType = JumpTypeEnum.ToGrid;
 
                                             break;
@@ -910,7 +910,7 @@ namespace Matrix.Shared.Plugins.Jump
                                     CurrentValue.JumpInfo.TargetIdsList[Grid] = duplicatedSelectedGrid.ID;
                                 }
 
-                                CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                                CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                                 CurrentCell.JumpType = JumpTypeEnum.ToGrid;
                             }
 
@@ -944,7 +944,7 @@ namespace Matrix.Shared.Plugins.Jump
                                     CurrentValue.JumpInfo.TargetIdsList[Grid] = duplicatedSelectedGrid.ID;
                                 }
 
-                                CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                                CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                                 CurrentGrid.JumpType = JumpTypeEnum.ToGrid;
                             }
                             else
@@ -971,7 +971,7 @@ namespace Matrix.Shared.Plugins.Jump
                                     CurrentValue.JumpInfo.TargetIdsList[Grid] = duplicatedSelectedGrid.ID;
                                 }
 
-                                CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                                CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                                 CurrentGrid.JumpType = JumpTypeEnum.ToGrid;
                             }
 
@@ -1010,7 +1010,7 @@ namespace Matrix.Shared.Plugins.Jump
                     {
                         case "OK":
                             {
-                                CurrentValue.JumpInfo.JumpType = JumpType.ToCard;
+                                CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToCard;
                                 CurrentValue.IsExecute = true;
                                 // Only the Card key is added or replaced. Other keys in
                                 // TargetIdsList are kept.
@@ -1034,7 +1034,7 @@ namespace Matrix.Shared.Plugins.Jump
                 }
                 else
                 {
-                    CurrentValue.JumpInfo.JumpType = JumpType.ToCard;
+                    CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToCard;
                     CurrentValue.IsExecute = true;
                     if (!CurrentValue.JumpInfo.TargetIdsList.Keys.Contains(Card))
                     {
@@ -1062,7 +1062,7 @@ namespace Matrix.Shared.Plugins.Jump
 
         private bool ManageJumpToStructureSet(JumpInfo jumpInfo)
         {
-            CurrentValue.JumpInfo.JumpType = JumpType.ToStructure;
+            CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToStructure;
             CurrentValue.IsExecute = true;
             // Only the StructureSet key is added or replaced. Other keys in TargetIdsList are
             // kept.
@@ -1137,7 +1137,7 @@ namespace Matrix.Shared.Plugins.Jump
                                             CurrentValue.JumpInfo.TargetIdsList[Grid] = SelectedGrid.ID;
                                         }
 
-                                        CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                                        CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                                         hasChanged = true;
                                         break;
                                     case "CANCEL":
@@ -1162,7 +1162,7 @@ namespace Matrix.Shared.Plugins.Jump
                                 CurrentValue.JumpInfo.TargetIdsList[Grid] = SelectedGrid.ID;
                             }
 
-                            CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                            CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                             CurrentCell.JumpType = JumpTypeEnum.ToGrid;
                             hasChanged = true;
                             break;
@@ -1175,7 +1175,7 @@ namespace Matrix.Shared.Plugins.Jump
                             var oldGrid = gridEditorViewModelState.WorkingGrid;
                             if (!hasJumps(oldGrid))
                             {
-                                CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                                CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                                 CurrentValue.JumpInfo.BaseJumpEntityType = "Grid";
                                 // A grid with no jumps keeps any other targets beside Grid.
                                 if (CurrentValue.JumpInfo.TargetIdsList.ContainsKey("Grid"))
@@ -1189,7 +1189,7 @@ namespace Matrix.Shared.Plugins.Jump
                             {
                                 oldGrid.JumpType = JumpTypeEnum.ToGrid;
 
-                                CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+                                CurrentValue.JumpInfo.JumpType = Jump.JumpType.ToGrid;
                                 CurrentValue.JumpInfo.BaseJumpEntityType = "Grid";
 
                                 // A grid that already has jumps gets a new list holding only the
@@ -1301,7 +1301,7 @@ namespace Matrix.Shared.Plugins.Jump
                                 {
                                     var jumpInfo = new JumpInfo()
                                     {
-                                        JumpType = JumpType.ToNextCardWithReverse,
+                                        JumpType = Jump.JumpType.ToNextCardWithReverse,
                                         Reverse = true,
                                     };
 
@@ -1329,7 +1329,7 @@ namespace Matrix.Shared.Plugins.Jump
                             {
                                 var jumpInfo = new JumpInfo()
                                 {
-                                    JumpType = JumpType.ToNextCard,
+                                    JumpType = Jump.JumpType.ToNextCard,
                                 };
 
                                 var outputValue = JsonConvert.SerializeObject(new JumpConfiguration()
@@ -1440,7 +1440,7 @@ namespace Matrix.Shared.Plugins.Jump
                 {
                     // These fields are written before the empty-selection checks. If false is
                     // returned, they have still already been changed.
-                    CurrentValue.JumpInfo.JumpType = JumpType.Browse;
+                    CurrentValue.JumpInfo.JumpType = Jump.JumpType.Browse;
                     CurrentValue.JumpInfo.Reverse = Reverse;
                     CurrentValue.JumpInfo.BrowseNext = BrowseNext;
                     CurrentValue.IsExecute = true;

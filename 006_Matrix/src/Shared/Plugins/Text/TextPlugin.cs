@@ -172,7 +172,7 @@ namespace Matrix.Shared.Plugins.Text
             {
                 var gService = App.Container.Resolve<IGrammarServiceAAC>();
                 // Same as the tense setter but never persisted, followed by a notice to listeners.
-                gService.SetMoodAndTense(VerbConjugation.MoodAndTense.FromString(config.SelectedVerbalTense), false, false);
+                gService.SetMoodAndTense(Matrix.Shared.Utility.VerbConjugation.MoodAndTense.FromString(config.SelectedVerbalTense), false, false);
                 MessagingCenter.Send<PluginBase>(this, "Grammar_ModifyTense");
             }
             else if (config.PluginWorkItemData.ActionValue == "Grammar_DynamicVerb")

@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 
 namespace Matrix.Shared.Services.Core
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     /// <summary>
     /// Both delete methods do nothing.
     /// </summary>
