@@ -8,9 +8,9 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Models.PredictionDbTables;
 using Matrix.Shared.Utility;
 using Microsoft.EntityFrameworkCore;
+using Matrix.Shared.Models.PredictionDbTables;
 
 namespace Matrix.Shared.Models
 {

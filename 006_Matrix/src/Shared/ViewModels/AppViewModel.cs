@@ -20,6 +20,8 @@ using Matrix.Shared.Utility;
 
 namespace Matrix.Shared.ViewModels
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     /// <summary>
     /// Central view model that tracks licence rights, player/editor mode and screen density, swaps
     /// browser data per user and copies, pastes, restores and duplicates board cells.
@@ -268,9 +270,9 @@ namespace Matrix.Shared.ViewModels
 
         public static Matrix.Shared.Interfaces.IView AppView { get; set; }
 
-        public static Func<Matrix.Shared.Commands, object[], object> Messages { get; set; }
+        public static Func<Matrix.Shared.ViewModels.Commands, object[], object> Messages { get; set; }
 
-        public static Func<Matrix.Shared.Commands, object[], Task<object>> MessagesAsync { get; set; }
+        public static Func<Matrix.Shared.ViewModels.Commands, object[], Task<object>> MessagesAsync { get; set; }
 
         private static HasChangesChanged hasChangesChanged { get; set; }
 

@@ -1,10 +1,11 @@
 using Matrix.Shared.Enums;
-using Matrix.Shared.Models.Style;
+using static Matrix.Shared.Models.Style;
 using Matrix.Shared.Utility.IControls;
 using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Matrix.Shared.Models;
 
 namespace Matrix.Shared.ViewModels
 {

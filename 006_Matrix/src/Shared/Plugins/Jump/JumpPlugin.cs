@@ -4,7 +4,6 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -159,7 +158,7 @@ namespace Matrix.Shared.Plugins.Jump
 
             // A missing PluginWorkItemData compares as not Action, so it takes the jump path
             // below.
-            if (jumpConfiguration.PluginWorkItemData?.WorkItemType != WorkItemType.Action)
+            if (jumpConfiguration.PluginWorkItemData?.WorkItemType != PluginWorkItem.WorkItemTypeEnum.Action)
             {
                 try
                 {
