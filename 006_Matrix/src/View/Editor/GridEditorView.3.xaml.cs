@@ -2,10 +2,6 @@ using ExtendedControls.ExtCollectionView.XForms.Template;
 using FFImageLoading.Forms;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
-using Matrix.View.Editor.GridObjects;
-using Matrix.View.Editor.GridObjects.CustomLists;
-using Matrix.View.Editor.GridObjects.Panels;
-using Matrix.Services.FileStorage.CellPluginsFileStorage;
 using Matrix.ViewModels;
 using MimeKit.Cryptography;
 using Plugin.FilePicker.Abstractions;
@@ -16,19 +12,13 @@ using System.Runtime.CompilerServices;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Matrix.View.Editor.GridObjects.Panels.BackgroundRibbon;
-using static Matrix.Shared.Interfaces.Services.Ribbons;
-using static Matrix.Shared.Common.Enums;
 using Matrix.Shared.Models;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Enums;
 using static Matrix.View.Controls.CustomGrid.CustomGrid;
-using Matrix.View.Editor.GridObjects.Panels.GridCardsPanel;
-using Point = Matrix.Shared.Common.Enums.Point;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
 		/// <summary>

@@ -1,17 +1,11 @@
 using ExtendedControls.ExtCollectionView.XForms.Control;
 using Matrix.Helpers;
-using Matrix.Services.OAuth;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Helpers;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Editor;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls;
-using Matrix.View.Editor.Recipes;
-using Matrix.ViewModel.Editor;
-using Matrix.ViewModel.Editor.DocumentManagement;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Buttons;
 using System.ComponentModel;
@@ -22,7 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
         private DataTemplate CreateSpecialCellOtherOptionsPopupTemplate()
@@ -49,20 +42,6 @@ namespace Matrix.View.Editor
                 frame.SetValue(ThicknedFrame.ContentTemplateProperty, otherOptions);
                 return frame;
             });
-        }
-
-        private object FindTemplateResource(string key)
-        {
-            // Page resources win over application resources with the same key; a missing key
-            // yields null, so the casts above leave the style or template unset.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-
-            if (Application.Current != null && Application.Current.Resources != null
-                && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-
-            return null;
         }
     }
 }

@@ -1,5 +1,4 @@
 using Matrix.Helpers;
-using Matrix.Shared.DataClasses;
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls;
 using Rg.Plugins.Popup.Extensions;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : PopupPage, IView
     {
         private DataTemplate CreateSetTemplate()

@@ -2,19 +2,14 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 using Matrix.Shared.Interfaces;
-using Matrix.View.Interfaces;
 using Matrix.View.Controls;
 using Matrix.Shared.ViewModels;
-using Matrix.View.Messages;
-using Matrix.Shared.Model;
-using Matrix.View.Converters;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Border;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ImportPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         private DataTemplate CreateStructurePreviewTemplate()

@@ -1,6 +1,4 @@
 using Matrix.Helpers;
-using Matrix.Infrastructure.Exceptions;
-using Matrix.Infrastructure.Presentation;
 using Matrix.Resources;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
@@ -8,13 +6,11 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Matrix.View.Controls;
-using Matrix.Shared.EventArguments;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Border;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         private SfBorder LoadStructureTemplate()
@@ -94,15 +90,6 @@ namespace Matrix.View.Plugins.Jump
                 Margin = new Thickness(20),
                 Content = layoutGrid
             };
-        }
-
-        private object FindTemplateResource(string key)
-        {
-            // Keys in the page's own resources win over the application's. The indexer throws if
-            // the key is in neither.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -1,5 +1,4 @@
 using Autofac;
-using Matrix.ViewModel;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -10,7 +9,6 @@ using System.Linq;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToGridEditorView : PopupPage, IView
     {
         public JumpToGridEditorView()
