@@ -13,31 +13,6 @@ using SpinnakerNET.GenApi;
 #endregion
 namespace CameraAcquisitionLib
 {
-    #region ENUMS
-    public enum CameraFrameSource
-    {
-        DO3THINK = 0,
-        JSH = 1,
-        PGR = 2,
-    }
-    public enum BeldaRelCameraTYPE
-    {
-        NONE = 0,
-        DIFFERENT = 1,
-        VERSION_1 = 2,
-        VERSION_2 = 3,
-    }
-    public enum BeldaRelCameraTYPE_ToUse
-    {
-        NONE,
-        VERSION_1,
-        VERSION_2,
-    }
-    public enum Technology
-    {
-        DARK,
-    }
-    #endregion ENUMS
     public class SpinManager : IDisposable
     {
         #region Insert

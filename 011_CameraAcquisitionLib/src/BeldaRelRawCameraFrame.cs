@@ -255,30 +255,4 @@ namespace CameraAcquisitionLib
             _makeAllNull();
         }
     }
-
-
-    /// <summary>
-    /// Classe di utilità per le conversioni di tipo <code>Image -> T </code>.
-    /// Consultare il codice per vedere quali tipi sono supportati.
-    /// Per ogni metodo di conversione è presente una versione estesa.
-    /// </summary>
-    internal static class ImageExtensions
-    {
-        /// <summary>
-        /// Converte <code>Image</code> in un array di elementi <code>byte</code>.
-        /// </summary>
-        /// <param name="image"></param>
-        /// <param name="format"></param>
-        /// <returns></returns>
-        public static byte[] ToByteArray(this Image image, ImageFormat format)
-        {
-            // Encodes the image in the requested file format, for example PNG or BMP, so the
-            // result is the encoded file bytes rather than raw pixels.
-            using (MemoryStream stream = new MemoryStream())
-            {
-                image.Save(stream, format);
-                return stream.ToArray();
-            }
-        }
-    }
 }

@@ -1,4 +1,5 @@
-using valmetroCameraManaged;
+using VALMETROCameraCLR;
+using VALMETRO.NET.SDK;
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -917,8 +918,8 @@ namespace CameraAcquisitionLib
             SetGPIO(0, true);
 
             //Sets the camera to Raw Mode
-            retVal = valmetroCamera.CameraSetMediaType(_cameraID, valmetroCameraManaged.emDSDataType.Bayer8);
-            retVal = valmetroCamera.CameraSetMirror(_cameraID, valmetroCameraManaged.emDSMirrorDirection.MD_None, false);
+            retVal = valmetroCamera.CameraSetMediaType(_cameraID, emDSDataType.Bayer8);
+            retVal = valmetroCamera.CameraSetMirror(_cameraID, emDSMirrorDirection.MIRROR_DIRECTION_HORIZONTAL, false);
 
             return true;
         }

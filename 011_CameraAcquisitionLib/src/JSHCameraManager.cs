@@ -5,7 +5,8 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using valmetroCamera;
+using VALMETROCameraCLR;
+using VALMETRO.NET.SDK;
 using FlyCapture2Managed;
 namespace CameraAcquisitionLib
 {
@@ -565,7 +566,7 @@ namespace CameraAcquisitionLib
                     int len = 0;
                     snByte = System.Text.Encoding.Default.GetBytes(SN);
 
-                    result = valmetroStatus.SUCCESS == valmetroCamera.CameraReadSN(_cameraID, (int)valmetroSNReference.snToCCD, snByte, snByte.Length, ref len);
+                    result = emDSCameraStatus.OK == valmetroCamera.CameraReadSN(_cameraID, 2, snByte, snByte.Length, ref len);
 
                 }
             }
