@@ -95,23 +95,31 @@ namespace CameraAcquisition.Tests
             Assert.Equal(CameraManagerSettings.CurrentProcessPriority, Process.GetCurrentProcess().PriorityClass);
         }
 
+        /// <summary>Starts a BeldaRel camera manager once its camera is found and stops it at the first frame of a 200-row ROI.</summary>
+        static FirstFrame Acquire(Action<Action<BeldaRelRawCameraFrame>> setCallback, Func<bool> isPresent, Func<bool> toggle, Action beforeStart = null)
+        {
+            var frame = new FirstFrame(roi => roi.Height == 200);
+            setCallback(f => frame.Take(f.Frame, f.FrameSize, f.ROI));
+            Until(isPresent);
+            beforeStart?.Invoke();
+            Assert.True(toggle());
+            Until(() => frame.Pixels != null);
+            toggle();
+            return frame;
+        }
+
         [Fact]
         public void PGRCameraManager_hands_on_frames_of_its_centred_roi_after_a_roi_change_made_before_start()
         {
             UseFrames();
             var manager = new PGRCameraManager();
-            var frame = new FirstFrame(roi => roi.Height == 200);
-            manager.BeldaRelNewFrameAnalyzerCallBack = f => frame.Take(f.Frame, f.FrameSize, f.ROI);
-            Until(() => manager.IsCameraPresent);
-
-            // Changing the ROI before start stops a capture that never started: it must not start one.
-            manager.HeightROI = 200;
-            Thread.Sleep(200);
-            Assert.Equal(0ul, manager.TotalFrames);
-
-            Assert.True(manager.ToggleCamera());
-            Until(() => frame.Pixels != null);
-            manager.ToggleCamera();
+            var frame = Acquire(c => manager.BeldaRelNewFrameAnalyzerCallBack = c, () => manager.IsCameraPresent, manager.ToggleCamera, () =>
+            {
+                // Changing the ROI before start stops a capture that never started: it must not start one.
+                manager.HeightROI = 200;
+                Thread.Sleep(200);
+                Assert.Equal(0ul, manager.TotalFrames);
+            });
 
             Assert.Equal(new Rectangle(200, 500, 1200, 200), frame.Roi);
             frame.AssertCutFrom(500);
@@ -122,13 +130,7 @@ namespace CameraAcquisition.Tests
         {
             UseFrames();
             var manager = new JSHCameraManager();
-            var frame = new FirstFrame(roi => roi.Height == 200);
-            manager.BeldaRelNewFrameAnalyzerCallBack = f => frame.Take(f.Frame, f.FrameSize, f.ROI);
-            Until(() => manager.IsCameraPresent);
-
-            Assert.True(manager.ToggleCamera());
-            Until(() => frame.Pixels != null);
-            manager.ToggleCamera();
+            var frame = Acquire(c => manager.BeldaRelNewFrameAnalyzerCallBack = c, () => manager.IsCameraPresent, manager.ToggleCamera);
 
             Assert.Equal(new Size(1408, 200), frame.Size);
             frame.AssertCutFrom(500);
@@ -139,13 +141,7 @@ namespace CameraAcquisition.Tests
         {
             UseFrames();
             var manager = new Do3ThinkCameraManager();
-            var frame = new FirstFrame(roi => roi.Height == 200);
-            manager.BeldaRelNewFrameAnalyzerCallBack = f => frame.Take(f.Frame, f.FrameSize, f.ROI);
-            Until(() => manager.IsCameraPresent);
-
-            Assert.True(manager.ToggleCamera());
-            Until(() => frame.Pixels != null);
-            manager.ToggleCamera();
+            var frame = Acquire(c => manager.BeldaRelNewFrameAnalyzerCallBack = c, () => manager.IsCameraPresent, manager.ToggleCamera);
 
             Assert.Equal(new Size(SensorWidth, SensorHeight), manager.AcquisitionFrameSize);
             Assert.Equal(new Rectangle(81, 500, SensorWidth - 81, 200), frame.Roi);
