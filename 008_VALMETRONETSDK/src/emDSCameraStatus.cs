@@ -14,6 +14,7 @@ namespace VALMETRO.NET.SDK
     /// </summary>
     public enum emDSDataType
     {
-        Bayer8 = 0
+        Bayer8 = 0,
+        HDSDC_DATA_RGB24 = 1
     }
 }

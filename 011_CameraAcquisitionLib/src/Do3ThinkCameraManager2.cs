@@ -1,17 +1,14 @@
 using System;
 
 using System.Linq;
-using MIVOVEX_STANDALONE.Core;
-using PhotoelettronicLib;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Text;
-using valmetroCamera;
-using SineLib;
+using VALMETROCameraCLR;
+using VALMETRO.NET.SDK;
 using System.Threading;
 using System.Threading.Tasks;
-using CameraAcquisitionLib.Classes;
 using System.Collections.Concurrent;
 
 
@@ -309,7 +306,7 @@ namespace CameraAcquisitionLib
 
         public bool ToggleCamera()
         {
-            emDSCameraStatus status = emDSCameraStatus.STATUS_OK;
+            emDSCameraStatus status = emDSCameraStatus.OK;
             try
             {
                 if (_isCameraPresent && !_isAcquiring)
@@ -391,7 +388,7 @@ namespace CameraAcquisitionLib
                 return false;
 
 
-            var status = emDSCameraStatus.STATUS_OK;
+            var status = emDSCameraStatus.OK;
 
 
 
@@ -418,7 +415,7 @@ namespace CameraAcquisitionLib
 
             status = valmetroCamera.CameraSetExpTimeForTrig(_cameraID, _exposure);
             _setStrobeTrigger(_exposure);
-            return status == emDSCameraStatus.STATUS_OK && res;
+            return status == emDSCameraStatus.OK && res;
         }
 
 
@@ -467,10 +464,10 @@ namespace CameraAcquisitionLib
         public bool SetGPIO(int number, bool on)
         {
             if (on)
-                return _setGPIOHigh(number) == emDSCameraStatus.STATUS_OK;
+                return _setGPIOHigh(number) == emDSCameraStatus.OK;
 
             else
-                return _setGPIOLow(number) == emDSCameraStatus.STATUS_OK;
+                return _setGPIOLow(number) == emDSCameraStatus.OK;
 
         }
 
@@ -532,14 +529,14 @@ namespace CameraAcquisitionLib
                         Byte[] byteSN = new Byte[32];
                         int readedPointer = 0;
                         byteSN = System.Text.Encoding.Default.GetBytes(SN);
-                        res = valmetroCamera.CameraReadSN(_cameraID, 2, byteSN, byteSN.Length, ref readedPointer) == emDSCameraStatus.STATUS_OK;
+                        res = valmetroCamera.CameraReadSN(_cameraID, 2, byteSN, byteSN.Length, ref readedPointer) == emDSCameraStatus.OK;
                     }
             return res;
         }
 
         void _threadTrigger()
         {
-            emDSCameraStatus status = emDSCameraStatus.STATUS_OK;
+            emDSCameraStatus status = emDSCameraStatus.OK;
             _threadTriggerState = true;
             while (_threadTriggerState)
             {
@@ -698,14 +695,14 @@ namespace CameraAcquisitionLib
         void _checkPresenzaCamera()
         {
 
-            var status = emDSCameraStatus.STATUS_OK;
+            var status = emDSCameraStatus.OK;
 
             status = valmetroCamera.CameraGetDevList(ref _deviceList, ref _devicesTotalNumbers);
 
 
             if (_devicesTotalNumbers > 0)
                 //se la prima camera disponibile
-                if (status == emDSCameraStatus.STATUS_OK)
+                if (status == emDSCameraStatus.OK)
                 {
                     int _index = 0;
 
@@ -881,11 +878,11 @@ namespace CameraAcquisitionLib
 
             if (number >= 0 && number <= 2)
             {
-                var status = emDSCameraStatus.STATUS_OK;
+                var status = emDSCameraStatus.OK;
 
                 UInt16 GPIOvalue = 0;
 
-                if (emDSCameraStatus.STATUS_OK == valmetroCamera.CameraGetUserGPIOOut(_cameraID, ref GPIOvalue))
+                if (emDSCameraStatus.OK == valmetroCamera.CameraGetUserGPIOOut(_cameraID, ref GPIOvalue))
                 {
                     if (number == 0)
                     {
@@ -916,11 +913,11 @@ namespace CameraAcquisitionLib
 
             if (number >= 0 && number <= 2)
             {
-                var status = emDSCameraStatus.STATUS_OK;
+                var status = emDSCameraStatus.OK;
 
                 UInt16 GPIOvalue = 0;
 
-                if (emDSCameraStatus.STATUS_OK == valmetroCamera.CameraGetUserGPIOOut(_cameraID, ref GPIOvalue))
+                if (emDSCameraStatus.OK == valmetroCamera.CameraGetUserGPIOOut(_cameraID, ref GPIOvalue))
                 {
                     if (number == 0)
                     {

@@ -126,13 +126,14 @@ static void *stream(void *unused)
 
 int CameraGetDevList(unsigned char *info, int *count)
 {
-    /* One record: a 4-byte vendor ID, then nine 64-byte names. */
+    /* One record: a 4-byte vendor ID, then nine 64-byte names; the folder's name is the camera's product series and friendly name. */
     *count = connected();
     if (*count) {
         memset(info, 0, 4 + 9 * 64);
-        strncpy((char *)info + 4, "VALMETRO stand-in", 63);
-        strncpy((char *)info + 4 + 2 * 64, "VALMETRO stand-in", 63);
-        strncpy((char *)info + 4 + 3 * 64, folder_name(), 63);
+        strncpy((char *)info + 4, "VALMETRO stand-in", 63);          /* vendor */
+        strncpy((char *)info + 4 + 64, folder_name(), 63);           /* product series */
+        strncpy((char *)info + 4 + 2 * 64, "VALMETRO stand-in", 63); /* product name */
+        strncpy((char *)info + 4 + 3 * 64, folder_name(), 63);       /* friendly name */
     }
     return OK;
 }

@@ -25,9 +25,10 @@ namespace CameraAcquisition.Tests
 
         static byte Level(int sensorRow) => (byte)(sensorRow / 4 % 256);
 
-        static string UseFrames(bool withImages = true)
+        /// <summary>Makes the frame folder; its name is the camera's product series.</summary>
+        static string UseFrames(bool withImages = true, string series = "frames")
         {
-            var folder = Path.Combine(Path.GetTempPath(), "frames-" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), series + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             if (withImages)
                 using (var bmp = new Bitmap(SensorWidth, SensorHeight, PixelFormat.Format24bppRgb))
@@ -149,6 +150,18 @@ namespace CameraAcquisition.Tests
         }
 
         [Fact]
+        public void Do3ThinkCameraManager2_hands_on_frames_of_the_BeldaRel_camera_it_finds_by_series()
+        {
+            UseFrames(series: "CFM130M");
+            var manager = new Do3ThinkCameraManager2();
+            var frame = Acquire(c => manager.BeldaRelNewFrameAnalyzerCallBack = c, () => manager.IsCameraPresent, manager.ToggleCamera);
+
+            Assert.Equal(BeldaRelCameraTYPE.VERSION_1, manager.CAMERA_TYPE_FOUND);
+            Assert.Equal(new Rectangle(81, 500, SensorWidth - 81, 200), frame.Roi);
+            frame.AssertCutFrom(500);
+        }
+
+        [Fact]
         public void CameraGetDevList_converts_the_native_device_records()
         {
             var devices = new tDSCameraDevInfo[10];
@@ -162,7 +175,7 @@ namespace CameraAcquisition.Tests
             Assert.Equal(1, count);
             Assert.Equal(Path.GetFileName(folder), devices[0].acFriendlyName);
             Assert.Equal("VALMETRO stand-in", devices[0].acVendorName);
-            Assert.Equal("", devices[0].acProductSeries);
+            Assert.Equal(Path.GetFileName(folder), devices[0].acProductSeries);
             Assert.Null(devices[1].acFriendlyName);
         }
 
