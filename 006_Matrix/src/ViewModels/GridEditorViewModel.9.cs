@@ -1,27 +1,16 @@
 using Autofac;
 using FFImageLoading.Helpers;
-using Matrix.Data;
-using Matrix.LocalizedResources;
-using Matrix.Shared.BaseClasses;
-using Matrix.Shared.Controls;
 using Matrix.Shared.Enums;
-using Matrix.Shared.EventArg;
-using Matrix.Shared.Factories;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
-using Matrix.Shared.Resources.Styles;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Descriptors;
 using Matrix.Shared.Utility.Events;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
-using Matrix.Views;
-using Matrix.Views.Popups;
-using Matrix.Views.UserControl;
 using Newtonsoft.Json;
 using Plugin.FilePicker.Abstractions;
 using Rg.Plugins.Popup.Services;
-using ServiceReference;
 using SharpCompress.Common;
 using Syncfusion.DataSource.Extensions;
 using System;
@@ -33,13 +22,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using static Matrix.Shared.Controls.SharedApplyPluginControl;
-using static Matrix.Shared.DatabaseAccess.PublicGridsHandler;
-using static Matrix.Views.Popups.PropertiesTooltip;
-using static Matrix.Views.UserControl.GridCellComponents;
 using static PCLStorage.PortableEnvironment;
-using MatrixService = ServiceReference.MatrixService;
 using Cell = Matrix.Shared.Models.Cell;
+using Matrix.Services;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 namespace Matrix.ViewModels
 {
     public partial class GridEditorViewModel : EditorBaseViewModel
@@ -495,8 +481,8 @@ namespace Matrix.ViewModels
                 {
                     newSuggestions.Add(new TextImageSuggestion
                     {
-                        Word = imageData.imageWord,
-                        ImagePath = imageData.imagePath
+                        Word = imageData.Description,
+                        ImagePath = imageData.ImagePath
                     });
                 }
             }
@@ -883,6 +869,20 @@ namespace Matrix.ViewModels
             catch (Exception)
             {
             }
+        }
+
+        private void removeCellDescriptor(Cell cell)
+        {
+            var cellDescriptor = CellDescriptors?.FirstOrDefault(element => element.AssociatedCell?.ID == cell.ID);
+            if (cellDescriptor == null)
+            {
+                return;
+            }
+
+            // Tracked before the removal, as for container descriptors.
+            AfectedCellDescriptorTracker.Add(new EntityAction<CellDescriptor>(EntityEditingStatus.Deleted, cellDescriptor, SaveVersion));
+            CellDescriptors.Remove(cellDescriptor);
+            CellContainerDescriptors?.FirstOrDefault(element => element.AssociatedCellContainer?.ID == cell.CellContainer_ID)?.RemoveCellDescriptor(cellDescriptor);
         }
 
         private void removeCellContainerDescriptor(CellContainer cellContainer)

@@ -1,5 +1,4 @@
 using Autofac;
-using Matrix.Shared.DAL;
 using Matrix.Shared.Models;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -8,6 +7,8 @@ using Xamarin.Forms;
 
 namespace Matrix.Shared.ViewModels
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     /// <summary>
     /// View model for Plugin entities; all loading, saving and change tracking comes from
     /// ViewModelBase.
