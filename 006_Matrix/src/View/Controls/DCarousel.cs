@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Syncfusion.SfCarousel.XForms;
 using Xamarin.Forms;
 
+using SelectionChangedEventArgs = Syncfusion.SfCarousel.XForms.SelectionChangedEventArgs;
 namespace Matrix.View.Controls
 {
     public class DCarousel : SfCarousel

@@ -12,7 +12,7 @@ using System.Reflection;
 
 namespace Matrix.View.Controls
 {
-    [ContentProperty(propertyName: "Content")]
+    [ContentProperty("Content")]
     public class EditorShapeContainer : Grid
     {
         private double cloudRadius { get; set; }

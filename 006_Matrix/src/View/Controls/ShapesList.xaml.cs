@@ -1,3 +1,4 @@
+using static Matrix.Shared.Models.Style;
 using Matrix.Shared.Utility.Events;
 using System;
 using System.Collections.ObjectModel;

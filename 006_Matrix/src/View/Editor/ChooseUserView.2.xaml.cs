@@ -2,6 +2,7 @@ using Matrix.Helpers;
 using Matrix.Resources;
 using Matrix.Shared.Models;
 using Matrix.Shared.ViewModels;
+using Matrix.ViewModels;
 using Matrix.View.Controls;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Border;
@@ -18,8 +19,6 @@ namespace Matrix.View.Editor
 {
     public partial class ChooseUserView : DisposableContent
     {
-        public MatrixOptionsModel Options => MatrixOptionsModel.Singleton;
-
         private ChooseUserViewModel viewModel;
         private Type userToEncrypt;
 
@@ -38,8 +37,8 @@ namespace Matrix.View.Editor
         {
             base.OnAppearing();
 
-            // Returns early when the layout or the shared options are not ready.
-            if (Content == null || Options == null)
+            // Returns early when the layout is not ready.
+            if (Content == null)
                 return;
             
             // The view model is taken from BindingContext once and kept, so a later BindingContext

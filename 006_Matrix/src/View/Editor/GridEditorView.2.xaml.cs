@@ -12,6 +12,7 @@ using Xamarin.Forms.Xaml;
 using Grid = Matrix.Shared.Models.Grid;
 using ExtendedControls.ExtCollectionView.XForms.EventArgs;
 
+using DropEventArgs = ExtendedControls.ExtCollectionView.XForms.EventArgs.DropEventArgs;
 // ReSharper disable CheckNamespace
 namespace Matrix.View.Editor
 // ReSharper restore CheckNamespace

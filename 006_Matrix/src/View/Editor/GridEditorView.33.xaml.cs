@@ -25,15 +25,6 @@ namespace Matrix.View.Editor
 
 		#endregion
 
-		private void RemoveVMProp(KeyValuePair<ActionControlsHidden, (Matrix.Shared.Enums.ControlDataType datatype, ACMethod value)>? cp)
-		{
-			// A null entry is ignored, so callers can pass a lookup result without checking it.
-			if (cp != null)
-			{
-				VM.CurrentSource.CPV.Remove(cp.Value);
-			}
-		}
-
 		#region Cell design popup template
 
 		private DataTemplate CreateCellDesignTemplate()
@@ -58,32 +49,5 @@ namespace Matrix.View.Editor
 
 		#endregion
 
-		/// <summary>
-		/// Property injection runs after InitializeComponent, so injected members are null during
-		/// XAML construction. MainPage's binding context is tried first, then Shell's; if neither
-		/// is a MainViewModel, nothing is injected.
-		/// </summary>
-		public GridEditorView()
-		{
-			InitializeComponent();
-			if (Application.Current.MainPage.BindingContext is MainViewModel mmv)
-				mmv.App.Container.InjectProperties(this);
-			else if (Shell.Current.BindingContext is MainViewModel msv)
-				msv.App.Container.InjectProperties(this);
-
-			// The Clear handler is attached on every Loaded event, so a page loaded more than once
-			// subscribes again each time.
-			this.Loaded += (s, e) =>
-			{
-				if (Xamarin.Forms.Application.Current is App app)
-				{
-					app.Clear += () =>
-					{
-						Dispose();
-						GC.Collect();
-					};
-				}
-			};
-		}
 	}
 }

@@ -26,7 +26,7 @@ using Windows.Graphics.Display;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Matrix.Extensions.AdditionalMethods;
+
 using static Matrix.View.Controls.CustomGrid.ContentControls.CustomGridCell;
 using static Matrix.View.Controls.CustomGrid.CustomGrid;
 using Color = Xamarin.Forms.Color;
@@ -39,6 +39,21 @@ namespace Matrix.View.Editor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GridEditorView : DisposableContent
     {
+        public GridEditorView()
+        {
+            BindingContext = App.Container.Resolve<GridEditorViewModel>();
+            this.InitializeComponent();
+            InitializePage();
+        }
+
+        public GridEditorView(string structureID)
+        {
+            this.structureID = structureID;
+            BindingContext = App.Container.Resolve<GridEditorViewModel>();
+            this.InitializeComponent();
+            InitializePage();
+        }
+
         private string structureID;
 
         public static string PrevGridID;
@@ -53,14 +68,6 @@ namespace Matrix.View.Editor
         public Size ReloadGridSize { get; set; }
         public CustomGrid Custom_Grid { get; set; }
         public LeftPanelViewModel LeftPanelViewModel { get; set; } = DependencyService.Get<LeftPanelViewModel>();
-        public GridEditorView(string structureID)
-        {
-            this.structureID = structureID;
-            BindingContext = App.Container.Resolve<GridEditorViewModel>();
-            this.InitializeComponent();
-            InitializePage();
-        }
-
         public void InitializePage()
         {
             (((this.CustomGrid.Parent.Parent) as ContentView)).BackgroundColor = Color.LightSteelBlue;

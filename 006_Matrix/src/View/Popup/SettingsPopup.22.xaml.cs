@@ -28,8 +28,6 @@ namespace Matrix.View.Popup
 {
 	public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
-		public SettingsViewModel viewModel { get; }
-		public ABaseModel model { get; set; }
 
 		/// <summary>
 		/// Builds the contact settings view in code. The side list and the details area share one

@@ -24,6 +24,26 @@ namespace Matrix.View.Popup
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPopup : PopupPage, IView
     {
+        public SettingsPopup()
+        {
+            // Initialize the BindingContext
+            BindingContext = App.Container.Resolve<UserSettingsViewModel>();
+
+            InitializeComponent();
+            InitializePage();
+        }
+
+        public SettingsPopup(string userID)
+        {
+            this.userID = userID;
+
+            // Initialize the BindingContext
+            BindingContext = App.Container.Resolve<UserSettingsViewModel>();
+
+            InitializeComponent();
+            InitializePage();
+        }
+
         private bool _isAdding;
         private bool _isEditing;
         public System.Action OnCloseAction { get; set; }
@@ -72,17 +92,6 @@ namespace Matrix.View.Popup
 
         private SKCanvasView canvasDMonitorInstance { get; set; }
         public GlobalResources GlobalRes = GlobalResources.GlobalResourcesInstance;
-
-        public SettingsPopup(string userID)
-        {
-            this.userID = userID;
-
-            // Initialize the BindingContext
-            BindingContext = App.Container.Resolve<UserSettingsViewModel>();
-
-            InitializeComponent();
-            InitializePage();
-        }
 
         private void InitializePage()
         {

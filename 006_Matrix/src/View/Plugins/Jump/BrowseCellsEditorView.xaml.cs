@@ -2,6 +2,7 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
+using Matrix.View.Controls.CustomGrid.ContentControls;
 using Matrix.View.Controls.SelectionLayer;
 using Rg.Plugins.Popup.Pages;
 using System.Collections.Generic;
@@ -14,6 +15,13 @@ namespace Matrix.View.Plugins.Jump
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BrowseCellsEditorView : PopupPage, IView
     {
+        public BrowseCellsEditorView()
+        {
+            InitializeComponent();
+        }
+
+        public object Context { get { return BindingContext; } set { BindingContext = value; } }
+
         private Task<IList<CustomGridCell>> GenerateCells()
         {
             // Hard cast: a BindingContext that is not a BrowseCellsEditorViewModel throws

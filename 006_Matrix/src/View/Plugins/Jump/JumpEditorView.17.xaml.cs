@@ -9,14 +9,6 @@ namespace Matrix.View.Plugins.Jump
 {
     public partial class JumpEditorView : PopupPage, IView
     {
-        public JumpEditorView()
-        {
-            // The binding context is set before InitializeComponent, so bindings created while the
-            // XAML loads resolve against the view model immediately instead of being re-evaluated
-            // afterwards.
-            this.BindingContext = Locator.JumpEditorViewModel;
-            InitializeComponent();
-        }
 
         private object FindTemplateResource(string key)
         {

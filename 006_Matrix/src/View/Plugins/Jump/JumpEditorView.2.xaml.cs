@@ -29,18 +29,6 @@ namespace Matrix.View.Plugins.Jump
 		#endregion Construct
 
 		#region Create
-		public static async Task CreateInstanceAsync(Card card)
-		{
-			try
-			{
-				// Any failure while opening is logged rather than thrown to the caller.
-				await Context.Current.PopupNavigation.PushAsync(new JumpEditorView() { _CardInstance = card });
-			}
-			catch (Exception ex)
-			{
-				Context.ExceptionLogger?.LogError(ex, MethodBase.GetCurrentMethod()?.DeclaringType?.Name);
-			}
-		}
 		#endregion Create
 
 		#region Methods

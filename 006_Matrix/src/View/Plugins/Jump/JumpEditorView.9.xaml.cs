@@ -11,13 +11,6 @@ namespace Matrix.View.Plugins.Jump
 {
     public partial class JumpEditorView : PopupPage, IView
     {
-        /// <summary>
-        /// Yields null when BindingContext is not a JumpViewModel, so callers must check before
-        /// use.
-        /// </summary>
-        JumpViewModel _viewModel { get { return this.BindingContext as JumpViewModel; } }
-
-        HistoryEntry CurrentlySelectedHistoryEntry { get; set; }
 
         DataTemplate CreateCellTemplate()
         {

@@ -5,6 +5,14 @@ namespace Matrix.View.Plugins.Jump
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, Shared.Interfaces.IView
     {
+        public JumpEditorView()
+        {
+            // Subscribed before InitializeComponent so the handler also sees any BindingContext
+            // the XAML assigns.
+            this.BindingContextChanged += JumpEditorView_BindingContextChanged;
+            InitializeComponent();
+        }
+
 
         private void JumpEditorView_BindingContextChanged(object sender, System.EventArgs e)
         {

@@ -11,44 +11,6 @@ namespace Matrix.View.Plugins.Jump
 {
     public partial class JumpToGridEditorView : PopupPage, IView
     {
-        public JumpToGridEditorView()
-        {
-            InitializeComponent();
-            BindingContext = App.Container.Resolve<JumpToGridEditorViewModel>();
-            cmbWords.DropDownItemTemplate = new DataTemplate(() =>
-            {
-                Label label = new Label();
-                label.BackgroundColor = Color.White;
-                label.HorizontalOptions = LayoutOptions.Fill;
-                label.HorizontalTextAlignment = TextAlignment.Start;
-                label.VerticalTextAlignment = TextAlignment.Center;
-                label.TextColor = Color.Black;
-                label.Padding = new Thickness(5, 0, 0, 0);
-                label.BindingContextChanged += (sender, e) =>
-                {
-                    // Rows whose word holds a "|" separator get a black background; all others are
-                    // reset to white, since recycled labels can keep the colour of an earlier row.
-                    if (((Label)sender).BindingContext is not null && ((Label)sender).BindingContext is WordDTO dto)
-                    {
-                        ((Label)sender).BackgroundColor = dto.Value.Contains("|") ? Color.Black : Color.White;
-                    }
-                };
-                label.SetBinding(Label.TextProperty, new MultiBinding
-                {
-                    Bindings = new System.Collections.Generic.List<BindingBase>
-                    {
-                        new Binding(".",  converter: new WordValueConverter())
-                    },
-
-                });
-                return label;
-            });
-
-            // "." uses the whole item as the text member.
-            cmbWords.TextMemberPath = ".";
-            // Shown in place of the list when typed text matches nothing.
-            cmbWords.NoResultsFoundTemplate = CreateUpdateTemplate();
-        }
 
         private static DataTemplate CreateUpdateTemplate()
         {

@@ -14,6 +14,14 @@ namespace Matrix.View.Plugins.Jump
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToGridEditorView : IView
     {
+        /// <summary>
+        /// Constructor del view
+        /// </summary>
+        public JumpToGridEditorView()
+        {
+            InitializeComponent();
+        }
+
 
         /// <summary>
         /// Get and set Context for this view

@@ -12,12 +12,6 @@ namespace Matrix.View.Plugins.Jump
 {
     public partial class JumpToStructureEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
-        public JumpToStructureEditorView()
-        {
-            InitializeComponent();
-
-            BindingContext = GBL.BindingFactory.GetBinding<JumpToStructureEditorVM>(this);
-        }
 
         /// <summary>
         /// Looks the key up in the page's own resources first, so a page-level entry overrides the

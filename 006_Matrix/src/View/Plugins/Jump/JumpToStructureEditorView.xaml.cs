@@ -14,6 +14,11 @@ namespace Matrix.View.Plugins.Jump
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class JumpToStructureEditorView : PopupPage, IView
     {
+        public JumpToStructureEditorView()
+        {
+            InitializeComponent();
+        }
+
 
         /// <summary>
         /// Context maps straight onto BindingContext, so setting it rebinds the XAML and decides

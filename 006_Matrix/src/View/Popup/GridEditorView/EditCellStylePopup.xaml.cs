@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Matrix.Shared.Models;
+using static Matrix.Shared.Models.Style;
 using Matrix.Shared.Utility.Events;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -26,7 +26,7 @@ namespace Matrix.View.Controls.IControls.DMonitor
     [Description("it-IT", "Visualizzazione monitor dello sguardo")]
     [Description("us-US", "Eye tracker monitor Control")]
 
-    [EditorIControl(typeof(DMonitorEditor), typeof(DMonitorConfiguration), typeof(DMonitorViewModel), ControlViewMode.Edit)]
+    [EditorIControl(typeof(DMonitorEditor), typeof(DMonitorConfiguration), typeof(DMonitorViewModel))]
     public partial class DMonitor : IControlBase, IPlayerIControl
     {
         private Guid Guid { get; }

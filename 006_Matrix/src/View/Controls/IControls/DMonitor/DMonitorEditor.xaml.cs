@@ -8,7 +8,7 @@ namespace Matrix.View.Controls.IControls.DMonitor
     [EditorIControl(typeof(DMonitorEditor),
         typeof(DMonitorConfiguration),
         typeof(DMonitorViewModel),
-        Priority.Level1)]
+        1)]
     public partial class DMonitorEditor : EditorIControlPreviews.EditorIControlPreviewBase, IEditorIControlPreview
     {
         public DMonitorEditor()

@@ -1,4 +1,5 @@
 using Matrix.Shared.Utility;
+using Matrix.Shared.ViewModels;
 
 namespace Matrix.View.Controls.IControls.DSymbolArea
 {
@@ -6,7 +7,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
     /// Bindable symbol entry; every property setter goes through SetProperty, so views bound to it
     /// see later changes.
     /// </summary>
-    public class DSymbolItem : BasePropertyChangedClass
+    public class DSymbolItem : BaseViewModel
     {
         private string id;
         public string ID

@@ -11,7 +11,7 @@ namespace Matrix.View.Controls.IControls.PhotoSlide
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [Description("it-IT", "Presentazione foto utente")]
     [Description("us-US", "User's pictures slideshow")]
-    [EditorIControl(typeof(PhotoSlideEditor), typeof(PhotoSlideConf), typeof(PhotoSlideViewModel), rank: 1)]
+    [EditorIControl(typeof(PhotoSlideEditor), typeof(PhotoSlideConf), typeof(PhotoSlideViewModel), orderingIndex: 1)]
     public partial class PhotoSlide : Grid, IControl, IDisposable, IPlayerIControl
     {
         /// <summary>

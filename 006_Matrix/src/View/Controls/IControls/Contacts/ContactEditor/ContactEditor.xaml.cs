@@ -11,7 +11,7 @@ using Matrix.Shared.Plugins;
 namespace Matrix.View.Controls.IControls.Contacts.ContactEditor
 {
     [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [EditorIControl(MetaDataType: null, ConfigType: typeof(ContactEditorConfiguration), ViewModelType: typeof(ContactEditorViewModel), Order: 2)]
+    [EditorIControl(null, typeof(ContactEditorConfiguration), typeof(ContactEditorViewModel), 2)]
     [Description("it-IT", "Visualizza un controllo browser per la navigazione")]
     [Description("us-US", "Shows a browser control")]
     public partial class ContactEditor : ContentView, IControl, IDisposable, IPlayerIControl

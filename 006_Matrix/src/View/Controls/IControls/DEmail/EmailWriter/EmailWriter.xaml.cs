@@ -18,7 +18,6 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {
     [Description("it-IT", "Visualizza un'area di scrittura email")]
     [Description("us-US", "Shows a email writer area")]
-    [EditorIControl(null, typeof(EmailWriterConfiguration), typeof(EmailWriterViewModel), enControlLayout.Ultimate)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EmailWriter : ContentView, IControl, IDisposable, IPlayerIControl
     {

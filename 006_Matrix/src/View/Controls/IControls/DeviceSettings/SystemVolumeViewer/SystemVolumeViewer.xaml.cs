@@ -12,7 +12,7 @@ namespace Matrix.View.Controls.IControls.DeviceSettings.SystemVolumeViewer
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [Description("it-IT", "Visualizza il volume di sistema")]
     [Description("us-US", "Shows system sound volume")]
-    [EditorIControl(typeof(SystemVolumeViewerConf), typeof(SystemVolumeViewerViewModel), null, Priority.Level1)]
+    [EditorIControl(typeof(SystemVolumeViewerConf), typeof(SystemVolumeViewerViewModel), null, 1)]
     public partial class SystemVolumeViewer : IControlBase, IPlayerIControl
     {
         public SystemVolumeViewer()

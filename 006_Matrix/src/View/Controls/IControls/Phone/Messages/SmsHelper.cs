@@ -1,6 +1,5 @@
 using Matrix.Shared.Plugins;
 using System;
-using static Matrix.Shared.Models.PhoneMessages.PhoneSms;
 using Autofac;
 using Matrix.Shared.ViewModels;
 using Xamarin.Forms;

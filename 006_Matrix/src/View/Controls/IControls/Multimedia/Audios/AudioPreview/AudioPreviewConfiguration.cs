@@ -1,3 +1,5 @@
+using System;
+
 namespace Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview;
 
 /// <summary>

@@ -1,10 +1,14 @@
+using System;
+using System.Linq.Expressions;
+using Matrix.Shared.Models;
+using Matrix.Shared.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Windows.Storage;
 
 namespace Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview;
 
-public class AudioPreviewViewModel : Shared.ViewModels.ListItemIControlViewModelBase<AudioPreviewConfiguration>
+public class AudioPreviewViewModel : ListItemIControlViewModelBase<AudioPreviewConfiguration>
 {
     /// <summary>
     /// Initializes a new instance of the <see cref="AudioPreviewViewModel"/> class.

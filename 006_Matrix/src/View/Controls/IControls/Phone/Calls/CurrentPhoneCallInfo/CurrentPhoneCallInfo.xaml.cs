@@ -8,11 +8,12 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Description = Matrix.Shared.Models.Description;
 
 namespace Matrix.View.Controls.IControls.Phone.Calls.CurrentPhoneCallInfo
 {
-    [Description("it-IT", "Visualizza le informazioni della chiamata telefonica corrente.")]
-    [Description("us-US", "Shows info of the current phone call.")]
+    [@Description("it-IT", "Visualizza le informazioni della chiamata telefonica corrente.")]
+    [@Description("us-US", "Shows info of the current phone call.")]
     [EditorIControl(typeof(CurrentPhoneCallInfoConfiguration), typeof(CurrentPhoneCallInfoViewModel))]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CurrentPhoneCallInfo : IControlBase, IPlayerIControl

@@ -7,14 +7,13 @@ using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Matrix.Shared.Models.PhoneMessages.PhoneSms;
 
 namespace Matrix.View.Controls.IControls.Phone.Messages.SmsPreview
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [Description("it-IT", "Visualizza l'anteprima di un SMS.")]
     [Description("us-US", "Shows an SMS preview")]
-    [EditorIControl(typeof(SmsPreviewEditorView), typeof(SmsPreviewConfiguration), typeof(SmsPreviewViewModel), rank: 1)]
+    [EditorIControl(typeof(SmsPreviewEditorView), typeof(SmsPreviewConfiguration), typeof(SmsPreviewViewModel), orderingIndex: 1)]
     public partial class SmsPreview : ContentView, IControl, IDisposable
     {
         /// <summary>
