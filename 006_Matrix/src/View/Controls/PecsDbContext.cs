@@ -8,7 +8,7 @@ using Autofac;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.Models;
+using Matrix.Shared.Models.PredictionDbTables;
 using Matrix.Shared.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
