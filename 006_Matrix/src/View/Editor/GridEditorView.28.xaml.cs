@@ -14,13 +14,13 @@ namespace Matrix.View.Editor
     public partial class GridEditorView : DisposableContent
     {
 
-        protected override void Dispose(bool disposing)
+        public override void Dispose()
         {
             // BindingContext may have been replaced. The as cast yields null for any other type,
             // and then Dispose would throw.
             if (BindingContext != null)
                 (BindingContext as GridEditorViewModel).Dispose();
-            base.Dispose(disposing);
+            base.Dispose();
         }
 
         /// <summary>
