@@ -14,6 +14,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.BehaviorsPack;
 using Xamarin.Forms.Xaml;
 using TapGestureRecognizer = Xamarin.Forms.TapGestureRecognizer;
+using Grid = Xamarin.Forms.Grid;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Editor
 {

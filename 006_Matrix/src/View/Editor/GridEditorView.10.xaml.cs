@@ -7,6 +7,7 @@ using Matrix.View.Controls;
 using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Editor
 {

@@ -13,6 +13,7 @@ using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Editor
 {

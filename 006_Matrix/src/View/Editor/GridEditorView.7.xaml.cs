@@ -27,6 +27,7 @@ namespace Matrix.View.Editor
     using Plugin.FilePicker.Abstractions;
     using FontAttributes = Xamarin.Forms.FontAttributes;
     using System.IO.Compression;
+    using Style = Xamarin.Forms.Style;
 
     /// <summary>
     /// Defines the <see cref="GridEditorView" />

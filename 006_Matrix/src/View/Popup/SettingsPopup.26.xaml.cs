@@ -10,6 +10,7 @@ using Matrix.Shared.Enums;
 using Matrix.ViewModels;
 using Matrix.Helpers;
 using Matrix.Shared.Interfaces;
+using SelectionMode = Xamarin.Forms.SelectionMode;
 
 namespace Matrix.View.Popup
 {

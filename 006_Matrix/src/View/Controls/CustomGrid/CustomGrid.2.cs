@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Grid = Xamarin.Forms.Grid;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 namespace Matrix.View.Controls.CustomGrid {
     public partial class CustomGrid : Grid {

@@ -26,6 +26,7 @@ namespace Matrix.View.Controls.SelectionLayer
 {
     using View = Xamarin.Forms.View;
     using Rectangle = Xamarin.Forms.Shapes.Rectangle;
+    using Command = Xamarin.Forms.Command;
 
     public class SelectionLayer : Grid
     {

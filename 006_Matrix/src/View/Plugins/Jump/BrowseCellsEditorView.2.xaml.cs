@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
 using Fonts = ExtendedControls.ExtCollectionView.XForms.Control.VisualConstants.Fonts;
+using Grid = Xamarin.Forms.Grid;
 
 
 namespace Matrix.View.Plugins.Jump

@@ -8,6 +8,7 @@ namespace Matrix.View.Plugins.Jump {
     using Rg.Plugins.Popup.Animations;
     using Rg.Plugins.Popup.Services;
     using Syncfusion.XForms.Border;
+    using Grid = Xamarin.Forms.Grid;
     public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, Matrix.Shared.Interfaces.IView {
         /// <summary>
         /// Each card is built by this factory once per item, so every card gets its own image,

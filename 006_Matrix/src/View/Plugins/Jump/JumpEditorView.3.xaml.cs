@@ -17,6 +17,8 @@ using Plugin.FilePicker.Abstractions;
 using Newtonsoft.Json;
 using SkiaSharp;
 using IFile = PCLStorage.IFile;
+using Grid = Xamarin.Forms.Grid;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {

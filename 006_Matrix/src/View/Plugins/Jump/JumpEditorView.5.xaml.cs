@@ -8,6 +8,8 @@ using Xamarin.Forms;
 using Matrix.View.Controls;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Border;
+using Grid = Xamarin.Forms.Grid;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {

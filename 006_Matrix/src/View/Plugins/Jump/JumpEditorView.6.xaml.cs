@@ -8,6 +8,7 @@ using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Style = Xamarin.Forms.Style;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Plugins.Jump
 {

@@ -19,6 +19,7 @@ using SkiaSharp.Views.Forms;
 using Matrix.Shared;
 using System.Collections.Concurrent;
 using Style = Xamarin.Forms.Style;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Plugins.Jump
 {

@@ -6,6 +6,8 @@ using Syncfusion.XForms.Border;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {

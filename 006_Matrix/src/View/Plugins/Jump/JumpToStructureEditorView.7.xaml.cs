@@ -13,6 +13,8 @@ using Plugin.FilePicker.Abstractions;
 using Rg.Plugins.Popup.Pages;
 
 using Matrix.Helpers;
+using Grid = Xamarin.Forms.Grid;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {

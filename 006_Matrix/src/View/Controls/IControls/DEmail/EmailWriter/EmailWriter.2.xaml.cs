@@ -10,6 +10,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {
     using Editor = Xamarin.Forms.Editor;
     using Grid = Xamarin.Forms.Grid;
+    using Style = Xamarin.Forms.Style;
 
     [Description("it-IT", "Visualizza un'area di scrittura email")]
     [Description("us-US", "Shows a email writer area")]
