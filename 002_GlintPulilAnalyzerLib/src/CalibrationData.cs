@@ -355,9 +355,9 @@ namespace GlintPulilAnalyzerLib
 
                     #endregion
                 }
-                else if(CalibrationSettings.CalibrationMeanModality == CalibrarionMeanCalculation.Mode0)
+                else if(CalibrationSettings.CalibrationMeanModality == CalibrarionMeanCalculation.Mean)
                 {
-                    // Mode0 averages the raw window without median filtering or bin selection.
+                    // Mean averages the raw window without median filtering or bin selection.
                     sumX = eye_positions_x.Mean();
                     sumY = eye_positions_y.Mean();
                 }

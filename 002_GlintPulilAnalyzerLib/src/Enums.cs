@@ -23,6 +23,7 @@ namespace GlintPulilAnalyzerLib
     public enum GazeCalculationModel
     {
         None = 0,
+        Unsmoothed = None,
         Standard = 1,
         Smart = 2
     }

@@ -14,8 +14,6 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
-using DIVA.Utility;
-using Emgu.CV.XPhoto;
 using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Filtering.Median;
 using Emgu.Util;

@@ -31,7 +31,9 @@ namespace StrutturaDatiEyeTracker
     public enum ParametersTechnologyType
     {
         DARK,
-        BRIGHT
+        BRIGHT,
+        TwoCornealReflections = DARK,
+        CornealAndEyeLimbus = BRIGHT
     }
 
     public enum EyeNameEnum
