@@ -30,8 +30,8 @@ namespace GlintPupilAnalyzer.Tests
             {
                 Disc(data, e + gaze, 40, 100);
                 Disc(data, e + gaze, 16, 20);
-                Disc(data, new Point(e.X - 6, e.Y + 4), 3, 255);
-                Disc(data, new Point(e.X + 6, e.Y + 5), 3, 255);
+                Disc(data, new Point(e.X - 6, e.Y + 5), 3, 255);
+                Disc(data, new Point(e.X + 6, e.Y + 4), 3, 255);
             }
             return new CameraFrame(data, sampleTime, FrameSize, new Size(640, 480), new Rectangle(Point.Empty, FrameSize), IntPtr.Zero, IntPtr.Zero);
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using GlintPulilAnalyzerLib;
 using StrutturaDatiEyeTracker;
@@ -10,14 +11,30 @@ namespace GlintPupilAnalyzer.Tests
         [Fact]
         public void FindsPupilsAndGlintsWhereTheyAreDrawn()
         {
-            var extractor = new FrameFeaturesExtractor(EyeImage.FrameSize);
+            var gaze = new Size(4, -2);
+            var features = new FrameFeaturesExtractor(EyeImage.FrameSize).GetFrameFeatures(EyeImage.Frame(0, gaze, EyeImage.LeftEye, EyeImage.RightEye), out Parameters p);
 
-            for (int dx = -8; dx <= 8; dx += 4)
-            for (int dy = -6; dy <= 4; dy += 2)
-            {
-            var features = extractor.GetFrameFeatures(EyeImage.Frame(0, new Size(dx, dy), EyeImage.LeftEye, EyeImage.RightEye), out Parameters parameters);
-            System.Console.WriteLine($"{dx},{dy}: L={parameters.LeftEye?.Pupil.Coordinates} R={parameters.RightEye?.Pupil.Coordinates} exp {EyeImage.Seen(EyeImage.RightEye + new Size(dx,dy))}");
-            }
+            // The frame is mirrored, so the eye drawn on the right is the left one.
+            Near(EyeImage.Seen(EyeImage.RightEye + gaze), p.LeftEye.Pupil.Coordinates);
+            Near(EyeImage.Seen(EyeImage.LeftEye + gaze), p.RightEye.Pupil.Coordinates);
+            Near(EyeImage.Seen(EyeImage.RightEye + new Size(6, 4)), p.LeftEye.Glint0.Coordinates);
+            Near(EyeImage.Seen(EyeImage.RightEye + new Size(-6, 5)), p.LeftEye.Glint1.Coordinates);
+            Assert.Equal(2, features.PupilGlints.Length);
+            Assert.True(features.Distance > 0);
         }
+
+        [Fact]
+        public void FrameWithoutEyesGivesNoEyes()
+        {
+            var features = new FrameFeaturesExtractor(EyeImage.FrameSize).GetFrameFeatures(EyeImage.Frame(0, Size.Empty), out Parameters p);
+
+            Assert.Null(features.PupilGlints);
+            Assert.Null(p.LeftEye);
+            Assert.Null(p.RightEye);
+            Assert.NotEmpty(features.ImageUICrosses);
+        }
+
+        internal static void Near(PointF expected, PointF actual, double tolerance = 1)
+            => Assert.True(Math.Abs(expected.X - actual.X) <= tolerance && Math.Abs(expected.Y - actual.Y) <= tolerance, $"expected {expected}, found {actual}");
     }
 }
