@@ -117,7 +117,8 @@ namespace EvriRex
         [Description("3")]
         Three,
         [Description("4")]
-        Four
+        Four,
+        Infinite = Auto
     }
     #endregion Other Classes
 }

@@ -169,11 +169,11 @@ namespace EvriRex
         {
             get
             {
-                return _pointExtractor.Eye;
+                return (EyeToBeUsed)_pointExtractor.Eye;
             }
             set
             {
-                _pointExtractor.Eye = value;
+                _pointExtractor.Eye = (GlintPulilAnalyzerLib.EyeToBeUsed)value;
             }
         }
 
@@ -347,12 +347,12 @@ namespace EvriRex
                 if (_pointExtractor == null)
                 {
                     _pointExtractor = new GazePointExtractor(screenResolution, dpi);
-                    _pointExtractor.GazeModel = GazeCalculationModel.K2;
+                    _pointExtractor.GazeModel = GazeCalculationModel.Smart;
                 }
 
                 // Calibration settings are reapplied on every start, including on a reused
                 // extractor.
-                _pointExtractor.SetCalibrationConfiguration(CalibrarionMeanCalculation.Mobile, targetFPS: 24, durationInSecond: 4, calibrationMinimumRatio: 0.7, uiRefreshRate: 100);
+                _pointExtractor.SetCalibrationConfiguration(CalibrarionMeanCalculation.Mode2, MinCalibrationPoints: 24, StartTime: 0.3, RealSampleTime: 0.7, timestampDen: 100);
 
                 _statisticTime = DateTime.Now;
 
@@ -437,7 +437,7 @@ namespace EvriRex
                 {
                     // _parametri is passed by reference and updated with the eyes found in this
                     // frame. If analysis throws, _frameInfo keeps the previous frame's value.
-                    _frameInfo = _frameAnalyzer.GetFrameFeatures(frame, ref _parametri, TechnologyType.Infrared, analyzeOnlyROI: false, analyzeImageUIGaze: true);
+                    _frameInfo = _frameAnalyzer.GetFrameFeatures(frame, out _parametri, TechnologyType.DARK);
                 }
                 catch (Exception)
                 { }
@@ -446,7 +446,7 @@ namespace EvriRex
 
                 if (_frameInfo != null && FrameAcquired != null && frame != null)
                 {
-                    _pointExtractor.AddFrameData(_parametri, frame.SampleTime, ref point, ref messaggio, distance: null);
+                    _pointExtractor.AddFrameData(_parametri, frame.SampleTime, out point, out messaggio);
 
                     FrameAcquiredArgs arg = new FrameAcquiredArgs()
                     {
@@ -462,7 +462,7 @@ namespace EvriRex
 
                 if (_parametri != null)
                 {
-                    _pointExtractor.AddFrameData(_parametri, frame.SampleTime, ref point, ref messaggio, distance: null);
+                    _pointExtractor.AddFrameData(_parametri, frame.SampleTime, out point, out messaggio);
                     // The public Parameters property and EyeData read the latest results from
                     // here.
                     Parameters = _parametri;
@@ -1158,7 +1158,7 @@ namespace EvriRex
                         // Checks only the newest calibration point, the last entry, which is the
                         // target currently shown. The two counters are passed by reference so the
                         // extractor can update the per-eye sample counts.
-                        var result = _pointExtractor.CheckCalibrationPointStatus(_pointExtractor.CalibrationPoints[_pointExtractor.CalibrationPoints.Length - 1], ref _numeroPuntiSx, ref _numeroPuntiDx);
+                        var result = _pointExtractor.CheckCalibrationPointStatus(_pointExtractor.CalibrationPoints[_pointExtractor.CalibrationPoints.Length - 1], out _numeroPuntiSx, out _numeroPuntiDx);
 
                         // A target is accepted only when enough data was collected, the duration
                         // timer (or Infinite mode) has allowed a change, and the extractor is
@@ -1241,7 +1241,7 @@ namespace EvriRex
                 Point p = new Point(x, y);
                 // If the timed interval ends without enough samples for this target, the whole
                 // calibration is stopped and reset instead of moving on.
-                if (_pointExtractor.CheckCalibrationPointStatus(new Point(p.X, p.Y), ref _numeroPuntiSx, ref _numeroPuntiDx))
+                if (_pointExtractor.CheckCalibrationPointStatus(new Point(p.X, p.Y), out _numeroPuntiSx, out _numeroPuntiDx))
                 {
                     _canChangePoint = true;
                 }
