@@ -36,6 +36,19 @@ namespace GlintPupilAnalyzer.Tests
             return new CameraFrame(data, sampleTime, FrameSize, new Size(640, 480), new Rectangle(Point.Empty, FrameSize), IntPtr.Zero, IntPtr.Zero);
         }
 
+        /// <summary>The frame as a picture file's image, for the stand-in camera.</summary>
+        public static Bitmap Bitmap(CameraFrame frame)
+        {
+            var bmp = new Bitmap(FrameSize.Width, FrameSize.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            for (int y = 0; y < FrameSize.Height; y++)
+                for (int x = 0; x < FrameSize.Width; x++)
+                {
+                    int v = frame.Frame[y * FrameSize.Width + x];
+                    bmp.SetPixel(x, y, Color.FromArgb(v, v, v));
+                }
+            return bmp;
+        }
+
         /// <summary>Where the analysis reports a drawn point: it mirrors the frame left to right.</summary>
         public static PointF Seen(Point drawn) => new PointF(FrameSize.Width - 1 - drawn.X, drawn.Y);
 
