@@ -21,7 +21,7 @@ namespace Emgu.Util
         public Size Size => new Size(Cv.Cols, Cv.Rows);
         public int Width => Cv.Cols;
         public int Height => Cv.Rows;
-        public void SetTo(MCvScalar value) => Cv.SetTo(new OpenCvSharp.Scalar(value.V0, value.V1, value.V2, value.V3));
+        public void SetTo(MCvScalar value) => Cv.SetTo(OpenCvSharp.Scalar.All(value.V0));
         public void Dispose() => Cv.Dispose();
         internal static CvMat New(int rows, int cols, DepthType depth, int channels) => new CvMat(rows, cols, MatType.MakeType((int)depth, channels));
     }
@@ -97,7 +97,7 @@ namespace Emgu.CV
     public class UMat : UnmanagedObject
     {
         [Flags]
-        public enum Usage { Default = 0, AllocateHostMemory = 1, AllocateDeviceMemory = 2, AllocateSharedMemory = 4 }
+        public enum Usage { Default = 0, AllocateHostMemory = 1, AllocateSharedMemory = 4 }
 
         public UMat(Size size, DepthType depth, int channels, Usage usage = Usage.Default) : this(size.Height, size.Width, depth, channels, usage) { }
         public UMat(int rows, int cols, DepthType depth, int channels, Usage usage = Usage.Default) : base(New(rows, cols, depth, channels)) { }
@@ -117,8 +117,7 @@ namespace Emgu.CV
         public void Draw(Cross2DF cross, TColor color, int thickness)
         {
             var c = cross.Center;
-            var s = color.MCvScalar;
-            var scalar = new OpenCvSharp.Scalar(s.V0, s.V1, s.V2, s.V3);
+            var scalar = OpenCvSharp.Scalar.All(color.MCvScalar.V0);
             float w = cross.Size.Width / 2, h = cross.Size.Height / 2;
             OpenCvSharp.Cv2.Line(Cv, new OpenCvSharp.Point(c.X - w, c.Y), new OpenCvSharp.Point(c.X + w, c.Y), scalar, thickness);
             OpenCvSharp.Cv2.Line(Cv, new OpenCvSharp.Point(c.X, c.Y - h), new OpenCvSharp.Point(c.X, c.Y + h), scalar, thickness);
@@ -164,11 +163,7 @@ namespace Emgu.CV
         public Matrix(int rows, int cols) { _data = new double[rows, cols]; }
         public Matrix(double[,] data) { _data = (double[,])data.Clone(); }
 
-        public TDepth this[int row, int col]
-        {
-            get => (TDepth)Convert.ChangeType(_data[row, col], typeof(TDepth));
-            set => _data[row, col] = Convert.ToDouble(value);
-        }
+        public TDepth this[int row, int col] => (TDepth)Convert.ChangeType(_data[row, col], typeof(TDepth));
 
         public static Matrix<TDepth> operator *(Matrix<TDepth> a, Matrix<TDepth> b)
         {
@@ -182,7 +177,7 @@ namespace Emgu.CV
         }
     }
 
-    public class CascadeClassifier : IDisposable
+    public class CascadeClassifier
     {
         private readonly OpenCvSharp.CascadeClassifier _classifier;
         public CascadeClassifier(string fileName) { _classifier = new OpenCvSharp.CascadeClassifier(fileName); }
@@ -190,8 +185,6 @@ namespace Emgu.CV
         public Rectangle[] DetectMultiScale(UnmanagedObject image, double scaleFactor = 1.1, int minNeighbors = 3, Size minSize = default)
             => _classifier.DetectMultiScale(image.Cv, scaleFactor, minNeighbors, minSize: new OpenCvSharp.Size(minSize.Width, minSize.Height))
                 .Select(r => new Rectangle(r.X, r.Y, r.Width, r.Height)).ToArray();
-
-        public void Dispose() => _classifier.Dispose();
     }
 }
 

@@ -4,16 +4,16 @@ using System.Drawing;
 
 namespace Emgu.CV.CvEnum
 {
-    public enum DepthType { Cv8U = 0, Cv8S = 1, Cv16U = 2, Cv16S = 3, Cv32S = 4, Cv32F = 5, Cv64F = 6 }
-    public enum FlipType { Vertical = 0, Horizontal = 1 }
-    public enum Inter { Nearest = 0, Linear = 1, Cubic = 2 }
-    public enum ThresholdType { Binary = 0, BinaryInv = 1, Trunc = 2, ToZero = 3, ToZeroInv = 4 }
-    public enum RetrType { External = 0, List = 1, Ccomp = 2, Tree = 3 }
-    public enum ChainApproxMethod { ChainCode = 0, ChainApproxNone = 1, ChainApproxSimple = 2 }
-    public enum ContoursMatchType { I1 = 1, I2 = 2, I3 = 3 }
+    public enum DepthType { Cv8U = 0, Cv64F = 6 }
+    public enum FlipType { Horizontal = 1 }
+    public enum Inter { Cubic = 2 }
+    public enum ThresholdType { Binary = 0, BinaryInv = 1, ToZero = 3 }
+    public enum RetrType { List = 1, Ccomp = 2 }
+    public enum ChainApproxMethod { ChainApproxNone = 1 }
+    public enum ContoursMatchType { I1 = 1, I3 = 3 }
     public enum BorderType { Reflect101 = 4 }
-    public enum DecompMethod { LU = 0, Svd = 1, Eig = 2 }
-    public enum HomographyMethod { Default = 0, LMEDS = 4, Ransac = 8 }
+    public enum DecompMethod { Eig = 2 }
+    public enum HomographyMethod { LMEDS = 4 }
 }
 
 namespace Emgu.CV.Structure
@@ -29,8 +29,8 @@ namespace Emgu.CV.Structure
 
     public struct MCvScalar
     {
-        public double V0, V1, V2, V3;
-        public MCvScalar(double v0, double v1 = 0, double v2 = 0, double v3 = 0) { V0 = v0; V1 = v1; V2 = v2; V3 = v3; }
+        public double V0;
+        public MCvScalar(double v0) { V0 = v0; }
     }
 
     public struct CircleF
@@ -58,7 +58,6 @@ namespace Emgu.CV.Structure
 
     public struct Ellipse
     {
-        public Ellipse(RotatedRect box) { RotatedRect = box; }
         public RotatedRect RotatedRect { get; set; }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using GlintPulilAnalyzerLib;
 using StrutturaDatiEyeTracker;
@@ -9,23 +10,25 @@ namespace GlintPupilAnalyzer.Tests
     {
         private const double FrameTime = 1e6 / 24; // the camera's timestamps are in microseconds
         private readonly FrameFeaturesExtractor _frames = new FrameFeaturesExtractor(EyeImage.FrameSize);
-        private readonly GazePointExtractor _gaze = new GazePointExtractor(new Size(1920, 1080), 96) { Eye = EyeToBeUsed.Both, GazeModel = GazeCalculationModel.Smart };
+        private readonly GazePointExtractor _gaze = NewGaze();
         private double _time;
+
+        private static GazePointExtractor NewGaze() => new GazePointExtractor(new Size(1920, 1080), 96) { Eye = EyeToBeUsed.Both, GazeModel = GazeCalculationModel.Smart };
 
         /// <summary>The drawn pupil offset that looks at a screen point: 128 px on screen per image pixel across, 108 down.</summary>
         private static Size GazeAt(Point screen) => new Size((screen.X - 960) / 128, (screen.Y - 540) / 108);
 
-        private PointF Look(Point screen, int frames)
+        private PointF Look(Point screen, int frames, GazePointExtractor gazeExtractor = null)
         {
             _frames.GetFrameFeatures(EyeImage.Frame(_time, GazeAt(screen), EyeImage.LeftEye, EyeImage.RightEye), out Parameters p);
             PointF gaze = PointF.Empty;
             for (int i = 0; i < frames; i++, _time += FrameTime)
-                _gaze.AddFrameData(p, _time, out gaze, out _);
+                (gazeExtractor ?? _gaze).AddFrameData(p, _time, out gaze, out _);
             return gaze;
         }
 
         [Fact]
-        public void CalibrationMapsALaterFrameToTheScreenPointLookedAt()
+        public void CalibrationMapsALaterFrameToTheScreenPointLookedAtAndCanBeRestored()
         {
             foreach (var target in new[] { new Point(192, 108), new Point(1728, 108), new Point(192, 972), new Point(1728, 972), new Point(960, 540) })
             {
@@ -39,8 +42,12 @@ namespace GlintPupilAnalyzer.Tests
             Assert.True(_gaze.Calibrate(out string error), error);
             Assert.All(_gaze.CalibrationResults1cm, r => Assert.Equal(100, r.ResultLeft));
 
+            var restored = NewGaze();
+            Assert.True(restored.SetCalibrationDataBytes(_gaze.GetCalibrationDataBytes(out _), out Exception ex), ex?.Message);
+
             // Within a centimetre (38 px at 96 dpi).
             FrameFeaturesExtractorTests.Near(new PointF(1344, 324), Look(new Point(1344, 324), 10), 38);
+            FrameFeaturesExtractorTests.Near(new PointF(1344, 324), Look(new Point(1344, 324), 10, restored), 38);
         }
 
         [Fact]
