@@ -7,7 +7,7 @@ namespace GlintPupilAnalyzer.Tests
 {
     /// <summary>
     /// Draws a grey face with, for each eye, an iris, a dark pupil disc and two bright glints; the
-    /// pupil moves by the gaze offset while the glints stay. Frames are the lower half of the sensor.
+    /// pupil moves by the gaze offset while the glints stay. Frames are the upper half of the sensor.
     /// </summary>
     static class EyeImage
     {
@@ -22,10 +22,8 @@ namespace GlintPupilAnalyzer.Tests
             if (!File.Exists(looked)) File.Copy(Path.Combine(dir, "haarcascade_eye.xml"), looked);
         }
 
-        public static CameraFrame Frame(double sampleTime, Size gaze, params Point[] eyes)
+        public static CameraFrame Frame(double sampleTime, Size gaze, params Point[] eyes) => Make(150, sampleTime, data =>
         {
-            var data = new byte[FrameSize.Width * FrameSize.Height];
-            for (int i = 0; i < data.Length; i++) data[i] = 150;
             foreach (var e in eyes)
             {
                 Disc(data, e + gaze, 40, 100);
@@ -33,6 +31,23 @@ namespace GlintPupilAnalyzer.Tests
                 Disc(data, new Point(e.X - 6, e.Y + 5), 3, 255);
                 Disc(data, new Point(e.X + 6, e.Y + 4), 3, 255);
             }
+        });
+
+        /// <summary>A bright-pupil frame: for each eye a lit pupil disc 12 px above its one glint.</summary>
+        public static CameraFrame BrightFrame(params Point[] glints) => Make(60, 0, data =>
+        {
+            foreach (var g in glints)
+            {
+                Disc(data, g - new Size(0, 12), 14, 180);
+                Disc(data, g, 3, 255);
+            }
+        });
+
+        private static CameraFrame Make(byte background, double sampleTime, Action<byte[]> draw)
+        {
+            var data = new byte[FrameSize.Width * FrameSize.Height];
+            for (int i = 0; i < data.Length; i++) data[i] = background;
+            draw(data);
             return new CameraFrame(data, sampleTime, FrameSize, new Size(640, 480), new Rectangle(Point.Empty, FrameSize), IntPtr.Zero, IntPtr.Zero);
         }
 

@@ -24,6 +24,17 @@ namespace GlintPupilAnalyzer.Tests
         }
 
         [Fact]
+        public void BrightPupilsAreFoundAboveTheirGlint()
+        {
+            var features = new FrameFeaturesExtractor(EyeImage.FrameSize).GetFrameFeatures(EyeImage.BrightFrame(EyeImage.LeftEye, EyeImage.RightEye), out Parameters p, TechnologyType.BRIGHT);
+
+            Near(EyeImage.Seen(EyeImage.RightEye - new Size(0, 12)), p.LeftEye.Pupil.Coordinates);
+            Near(EyeImage.Seen(EyeImage.RightEye), p.LeftEye.Glint0.Coordinates);
+            Assert.Null(p.LeftEye.Glint1);
+            Near(EyeImage.Seen(EyeImage.LeftEye - new Size(0, 12)), p.RightEye.Pupil.Coordinates);
+        }
+
+        [Fact]
         public void FrameWithoutEyesGivesNoEyes()
         {
             var features = new FrameFeaturesExtractor(EyeImage.FrameSize).GetFrameFeatures(EyeImage.Frame(0, Size.Empty), out Parameters p);
