@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Data;
 using Matrix.Shared.Utility;
 using Newtonsoft.Json;
 
@@ -465,6 +464,19 @@ namespace Matrix.Shared.Models
 			catch (Exception)
 			{
 			}
+		}
+
+		/// <summary>
+		/// Stores a changed value and raises OnPropertyChanged with the old one, as the setters above
+		/// do.
+		/// </summary>
+		protected void SetProperty<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
+		{
+			if (EqualityComparer<T>.Default.Equals(field, value))
+				return;
+			var oldValue = field;
+			field = value;
+			OnPropertyChanged(oldValue, propertyName);
 		}
 
 		/// <summary>

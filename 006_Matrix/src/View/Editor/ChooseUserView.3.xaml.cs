@@ -1,10 +1,6 @@
-using Matrix.Extensions;
 using Matrix.Helpers;
-using Matrix.Models;
-using Matrix.Models.Database;
 using Matrix.Resources;
 using Matrix.View.Controls;
-using Matrix.ViewModel;
 using Newtonsoft.Json;
 using Syncfusion.SfListView.XForms;
 using System.ComponentModel;
@@ -14,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChooseUserView : DisposableContent
     {
         private DataTemplate CreateUserItemTemplate()

@@ -1,26 +1,16 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.ViewModel.Editor;
-using Matrix.Model.ResourcesNS;
-using Matrix.ViewModel.Shared;
 using Matrix.View.Controls;
-using PlatformView = Xamarin.Forms.PlatformConfiguration.WindowsSpecific.View;
 using Windows.System;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.GridCommon.ScrollAxis;
 using Matrix.Helpers;
 using System.ComponentModel;
-using Matrix.Model.SettingsNS;
 
 namespace Matrix.View.Editor
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StructureSetsView : DisposableContent
     {
-        public StructureSetsView()
-        {
-            InitializeComponent();
-        }
 
         protected override void OnBindingContextChanged()
         {
@@ -176,20 +166,6 @@ namespace Matrix.View.Editor
             itemView.Triggers.Add(mouseOverTrigger);
 
             return itemView;
-        }
-
-        /// <summary>
-        /// This looks in the view's own resources first, then in the application's, and returns
-        /// null when neither has the key. Casting that null to Color throws, while casting it to
-        /// Style or IValueConverter just gives null.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
         }
     }
 }

@@ -1,5 +1,3 @@
-using Matrix.Enums;
-using Matrix.Model;
 using Matrix.Resources;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
@@ -13,13 +11,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GridInteractionTestPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
-		public GridInteractionTestPopup ()
-		{
-			InitializeComponent();
-		}
 		public async Task CloseView()
 		{
 			var parentPopUp = this.GetParentPopUp();

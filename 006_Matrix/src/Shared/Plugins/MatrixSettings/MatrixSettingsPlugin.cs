@@ -2,11 +2,8 @@ using Autofac;
 using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Extra;
 using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
-using Matrix.Shared.Models.Skeletons;
-using Matrix.Shared.Plugins.Scope;
 using Matrix.Shared.ViewModels;
 using Newtonsoft.Json;
 using System;
@@ -17,6 +14,7 @@ using Xamarin.Forms;
 using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Utility;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.Plugins.MatrixSettings
 {
@@ -24,7 +22,7 @@ namespace Matrix.Shared.Plugins.MatrixSettings
     /// One plugin type may have several instances, each with its own configuration resolved from
     /// the named configuration type.
     /// </summary>
-    [IstanceTypeAttribute(PluginIstanceType.Multiple, "Matrix.Shared.Plugins.MatrixSettings.MatrixSettingsConfiguration")]
+    [IstanceType(PluginIstanceType.Multiple, "Matrix.Shared.Plugins.MatrixSettings.MatrixSettingsConfiguration")]
     public class MatrixSettingsPlugin : PluginBase
     {
         /// <summary>
