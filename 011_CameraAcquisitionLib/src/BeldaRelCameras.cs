@@ -13,7 +13,10 @@ namespace CameraAcquisitionLib
         /// </summary>
         DO3THINK = 0,
         JSH = 1,
-        PGR = 2
+        PGR = 2,
+        CAMERA,
+        SideCamNoIR,
+        GenericLight
     }
 
     public enum BeldaRelCameraTYPE
