@@ -1,16 +1,11 @@
-// Stand-in for the tracker's device library: the LED bars keep the levels last set; the tracker-code check always refuses.
+// Stand-in for the tracker's device library: there are no LED bars here; the tracker-code check always refuses.
 namespace EvriRex
 {
     public static class IrcManager
     {
-        public static uint LeftLeds { get; private set; }
-        public static uint RightLeds { get; private set; }
-
-        /// <summary>Lights the given number of LEDs (0 to 14) on each eye's bar.</summary>
+        /// <summary>Would light the given number of LEDs (0 to 14) on each eye's bar; this machine has none.</summary>
         public static void SetLedStatus(uint left, uint right)
         {
-            LeftLeds = left;
-            RightLeds = right;
         }
     }
 
