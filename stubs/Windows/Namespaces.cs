@@ -1,7 +1,6 @@
 // Stand-in for the UWP host API: namespaces that 006 names in using directives and takes no type from; each needs one type to exist.
 namespace Windows.ApplicationModel.Core { static class Namespace { } }
 namespace Windows.Devices.Enumeration { static class Namespace { } }
-namespace Windows.Foundation { static class Namespace { } }
 namespace Windows.Media.Capture { static class Namespace { } }
 namespace Windows.Media.Core { static class Namespace { } }
 namespace Windows.Media.Playback { static class Namespace { } }

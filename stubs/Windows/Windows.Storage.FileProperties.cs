@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using Windows.Foundation;
 
 namespace Windows.Storage.FileProperties
 {
@@ -20,9 +21,9 @@ namespace Windows.Storage.FileProperties
     public class StorageItemContentProperties
     {
         // The Windows property system is not here: no music, video or image properties are known (null, as the callers allow).
-        public Task<MusicProperties> GetMusicPropertiesAsync() => Task.FromResult<MusicProperties>(null);
-        public Task<VideoProperties> GetVideoPropertiesAsync() => Task.FromResult<VideoProperties>(null);
-        public Task<ImageProperties> GetImagePropertiesAsync() => Task.FromResult<ImageProperties>(null);
+        public IAsyncOperation<MusicProperties> GetMusicPropertiesAsync() => Task.FromResult<MusicProperties>(null).AsAsyncOperation();
+        public IAsyncOperation<VideoProperties> GetVideoPropertiesAsync() => Task.FromResult<VideoProperties>(null).AsAsyncOperation();
+        public IAsyncOperation<ImageProperties> GetImagePropertiesAsync() => Task.FromResult<ImageProperties>(null).AsAsyncOperation();
     }
 
     public class MusicProperties

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using IOPath = System.IO.Path;
+using Windows.Foundation;
 using Windows.Storage.FileProperties;
 
 namespace Windows.Storage
@@ -28,16 +29,16 @@ namespace Windows.Storage
         public string Path { get; }
         public string Name => IOPath.GetFileName(Path);
 
-        public static Task<StorageFolder> GetFolderFromPathAsync(string path) =>
-            Directory.Exists(path) ? Task.FromResult(new StorageFolder(IOPath.GetFullPath(path))) : throw new FileNotFoundException(path);
+        public static IAsyncOperation<StorageFolder> GetFolderFromPathAsync(string path) =>
+            Task.Run(() => Directory.Exists(path) ? new StorageFolder(IOPath.GetFullPath(path)) : throw new FileNotFoundException(path)).AsAsyncOperation();
 
-        public Task<StorageFolder> GetParentAsync()
+        public IAsyncOperation<StorageFolder> GetParentAsync()
         {
             var parent = Directory.GetParent(Path);
-            return Task.FromResult(parent == null ? null : new StorageFolder(parent.FullName));
+            return Task.FromResult(parent == null ? null : new StorageFolder(parent.FullName)).AsAsyncOperation();
         }
 
-        public Task<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption option)
+        public IAsyncOperation<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption option) => Task.Run(() =>
         {
             var path = IOPath.Combine(Path, desiredName);
             if (File.Exists(path))
@@ -49,8 +50,8 @@ namespace Windows.Storage
             }
             if (option != CreationCollisionOption.OpenIfExists || !File.Exists(path))
                 File.Create(path).Dispose();
-            return Task.FromResult(new StorageFile(path));
-        }
+            return new StorageFile(path);
+        }).AsAsyncOperation();
     }
 
     public class StorageFile
@@ -76,15 +77,15 @@ namespace Windows.Storage
 
         public Task<Stream> OpenStreamForReadAsync() => Task.FromResult<Stream>(File.OpenRead(Path));
 
-        public Task<BasicProperties> GetBasicPropertiesAsync() => Task.FromResult(new BasicProperties(new FileInfo(Path)));
+        public IAsyncOperation<BasicProperties> GetBasicPropertiesAsync() => Task.Run(() => new BasicProperties(new FileInfo(Path))).AsAsyncOperation();
     }
 
     public static class FileIO
     {
-        public static Task AppendTextAsync(StorageFile file, string contents) => Task.Run(() => File.AppendAllText(file.Path, contents));
+        public static IAsyncAction AppendTextAsync(StorageFile file, string contents) => Task.Run(() => File.AppendAllText(file.Path, contents)).AsAsyncAction();
 
-        public static Task<IList<string>> ReadLinesAsync(StorageFile file) => Task.Run(() => (IList<string>)File.ReadAllLines(file.Path).ToList());
+        public static IAsyncOperation<IList<string>> ReadLinesAsync(StorageFile file) => Task.Run(() => (IList<string>)File.ReadAllLines(file.Path).ToList()).AsAsyncOperation();
 
-        public static Task WriteLinesAsync(StorageFile file, IEnumerable<string> lines) => Task.Run(() => File.WriteAllLines(file.Path, lines));
+        public static IAsyncAction WriteLinesAsync(StorageFile file, IEnumerable<string> lines) => Task.Run(() => File.WriteAllLines(file.Path, lines)).AsAsyncAction();
     }
 }
