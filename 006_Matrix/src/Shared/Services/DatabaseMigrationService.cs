@@ -9,7 +9,6 @@ using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
 using Matrix.Helpers;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Extensions.String;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Repository;
 using Matrix.Shared.Interfaces.Services;
@@ -25,6 +24,8 @@ using Xamarin.Forms.Internals;
 
 namespace Matrix.Shared.Services
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     public class DatabaseMigrationService : IDatabaseMigrationService
     {
         /// <summary>

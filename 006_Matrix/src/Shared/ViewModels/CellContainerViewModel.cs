@@ -1,28 +1,11 @@
 using Autofac;
-using MatrixBackup.Resources.Languages.CollectionView;
 using Matrix.DataAccess;
-using Matrix.DataAccess.Generic;
 using Matrix.Shared;
 using Matrix.Shared.Extensions;
 using Matrix.Shared.Models;
-using Matrix.Shared.Plugins.AI;
-using Matrix.Shared.Plugins.EncryptionDecryption;
-using Matrix.Shared.Plugins.ExtractTextWebPage;
-using Matrix.Shared.Plugins.HTTPPlugin;
 using Matrix.Shared.Plugins.Jump;
-using Matrix.Shared.Plugins.MoveContainer;
 using Matrix.Shared.Plugins.Multimedia;
-using Matrix.Shared.Plugins.QrCode;
-using Matrix.Shared.Plugins.ScheduleNotification;
-using Matrix.Shared.Plugins.ShellCommand;
-using Matrix.Shared.Plugins.TextToQrcode;
-using Matrix.Shared.Plugins.TextToSpeech;
-using Matrix.Shared.Plugins.Translation;
-using Matrix.Shared.Plugins.VosReceiver;
-using Matrix.Shared.Plugins.VosSender;
 using Matrix.Shared.Utility;
-using Matrix.Shared.ViewModels.Filters;
-using Matrix.Shared.Widgets;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.CustomGrid.ContentControls;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
@@ -658,7 +641,7 @@ namespace Matrix.Shared.ViewModels
             {
                 // The target is stored under the "Card" key as the ID of the following card, so
                 // the cards must already have IDs before this runs.
-                var jumpInfo = new JumpInfo { JumpType = JumpType.ToNextCard, Reverse = true, TargetIdsList = new Dictionary<string, string>() { { "Card", vMCells.Items.ElementAt(cellIndex + 1).ID } } };
+                var jumpInfo = new JumpInfo { JumpType = Plugins.Jump.JumpType.ToNextCard, Reverse = true, TargetIdsList = new Dictionary<string, string>() { { "Card", vMCells.Items.ElementAt(cellIndex + 1).ID } } };
 
                 var jumpConf = JsonConvert.SerializeObject(new JumpConfiguration { JumpInfo = jumpInfo, IsExecute = true });
 
@@ -682,7 +665,7 @@ namespace Matrix.Shared.ViewModels
             // exactly one card, the card jumps to itself.
             var jumpInfo2 = new JumpInfo
             {
-                JumpType = JumpType.ToNextCard,
+                JumpType = Plugins.Jump.JumpType.ToNextCard,
                 Reverse = true,
                 TargetIdsList = new Dictionary<string, string>() { { "Card", vMCells.Items.First().ID } }
             };
@@ -725,7 +708,7 @@ namespace Matrix.Shared.ViewModels
         {
             if (newValue != null)
             {
-                Default.Name = string.Format(languages.CellWithIndex, (Items?.Count + 1));
+                Default.Name = string.Format(Matrix.Resources.Resource.CellWithIndex, (Items?.Count + 1));
 
                 VMCells ??= new CellViewModel(x => false, null, NoSetCurrent);
 
@@ -738,7 +721,7 @@ namespace Matrix.Shared.ViewModels
                 }
                 VMCells.Current = VMCells.Items.FirstOrDefault();
 
-                VMCells.Default = new Cell { CellContainer_ID = newValue.ID, Name = string.Format(languages.CardWithIndex, (VMCells.Items?.Count + 1)) };
+                VMCells.Default = new Cell { CellContainer_ID = newValue.ID, Name = string.Format(Matrix.Resources.Resource.CardWithIndex, (VMCells.Items?.Count + 1)) };
 
                 if (!string.IsNullOrEmpty(newValue.Style_ID) && AppViewModel.App.StyleViewModel != null)
                 {

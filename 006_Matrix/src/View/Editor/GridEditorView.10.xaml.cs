@@ -1,6 +1,5 @@
 using Matrix.Helpers;
 using Matrix.Resources;
-using Matrix.Shared.DataManagers;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.Shared.ViewModels;
@@ -159,17 +158,6 @@ namespace Matrix.View.Editor
                 checkBox.SetBinding(DCheckBox.IsCheckedProperty, new Binding(path, BindingMode.TwoWay) { TargetNullValue = "false" });
                 return checkBox;
             }
-        }
-
-        /// <summary>
-        /// Looks in this view's own resources first and falls back to the application dictionary; a
-        /// key found in neither makes the indexer throw.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

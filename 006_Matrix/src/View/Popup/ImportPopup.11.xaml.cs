@@ -1,8 +1,5 @@
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Entities;
-using Matrix.View.PageTemplate;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.DTOs;
 using SkiaSharp;
 using Matrix.Helpers;
 using Rg.Plugins.Popup.Pages;
@@ -11,12 +8,7 @@ using Xamarin.Forms.Xaml;
 using Matrix.View.Controls;
 
 namespace Matrix.View.Popup {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ImportPopup : PopupPage , IView {
-		
-		public ImportPopup() {
-			InitializeComponent();
-		}
 		
 		private sealed partial class axg {
 			internal object LoadDataTemplate() {

@@ -1,10 +1,5 @@
-using Matrix.Engine;
-using Matrix.Engine.Data;
-using Matrix.Engine.DataAccess;
-using Matrix.Engine.LLM;
 using Matrix.Helpers;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.LLM;
 using Matrix.View.Controls;
 using Matrix.ViewModels;
 using Rg.Plugins.Popup.Services;
@@ -13,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         private DataTemplate CreatePhraseHistoryItemTemplate()

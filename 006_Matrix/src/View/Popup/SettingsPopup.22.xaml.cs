@@ -1,11 +1,8 @@
 using Plugin.FilePicker.Abstractions;
 using Rg.Plugins.Popup.Extensions;
 using Syncfusion.ListView.XForms;
-using Matrix.Encryption;
 using Matrix.Helpers;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Messages;
-using Matrix.Shared.Model;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Plugins.Speak;
 using Matrix.ViewModels;
@@ -23,27 +20,16 @@ using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms.BehaviorsPack;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Miscellaneous;
-using Matrix.Shared.Models.Singleton;
 using Syncfusion.DataSource;
 using Syncfusion.XForms.Graphics;
 using ExtendedControls.ExtCollectionView.XForms.Control;
 
 namespace Matrix.View.Popup
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
 		public SettingsViewModel viewModel { get; }
 		public ABaseModel model { get; set; }
-
-		public SettingsPopup()
-		{
-			InitializeComponent();
-
-			model = new SettingsViewModel(this);
-			BindingContext = viewModel = (SettingsViewModel)model;
-		}
 
 		/// <summary>
 		/// Builds the contact settings view in code. The side list and the details area share one
@@ -272,18 +258,6 @@ namespace Matrix.View.Popup
 			nameScope.RegisterName(name, element);
 			if (element.StyleId == null)
 				element.StyleId = name;
-		}
-
-		/// <summary>
-		/// Looks in the page's own resources first and falls back to the application resources. The
-		/// fallback indexer throws if the key is in neither dictionary, so every key used here must
-		/// exist in one of them.
-		/// </summary>
-		private object FindStaticResource(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out object value))
-				return value;
-			return Application.Current.Resources[key];
 		}
 
 		private static string Translate(string key)

@@ -1,38 +1,19 @@
-using Matrix.Common;
-using Matrix.Common.Localization;
-using Matrix.Model.Models;
-using Matrix.Model.Extensions;
 using Matrix.Shared.Interfaces;
 using Matrix.View.Controls;
-using Matrix.ViewModel.Plugins.Jump;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Border;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Matrix.ViewModel;
-using Matrix.Model.Helpers;
-using static Matrix.Common.Localization.AppResources;
-using Matrix.View.Plugins.BestBet.JumpManager;
 
 namespace Matrix.View.Plugins.Jump
 {
     /// <summary>
     /// Editor del plugin jump
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpEditorView : PopupPage, IView
     {
-        /// <summary>
-        /// Costruttore del view dell'editor
-        /// </summary>
-        public JumpEditorView()
-        {
-            InitializeComponent();
-
-            BindingContext = new JumpEditorSettingsVM(this);
-        }
 
         /// <summary>
         /// Evento gestito a mano che cambia la direzione di confronto e aggiorna il frame di previsualizzazione

@@ -5,20 +5,15 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Autofac;
-using Matrix.Extensions;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
-using Matrix.Shared.View.PopUp;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Constants = Matrix.Shared.Models.Constants;
-using static Matrix.Shared.Enums;
-using Formats = Matrix.Shared.Dictionaries.Formats;
 using Image = Xamarin.Forms.Image;
 
 namespace Matrix.View.Controls.IControls.Multimedia.Videos.VideoPreview
