@@ -42,6 +42,7 @@ using Matrix.Helpers;
 using Matrix.Shared.Models.DBModels;
 using IContainer = Autofac.IContainer;
 using File = System.IO.File;
+using FileAccess = System.IO.FileAccess;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using Syncfusion.Licensing;

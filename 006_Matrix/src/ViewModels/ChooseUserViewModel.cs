@@ -36,7 +36,7 @@ using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Grid = Matrix.Shared.Models.Grid;
-using Command = Matrix.Shared.ViewModels.Command;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.ViewModels
 {

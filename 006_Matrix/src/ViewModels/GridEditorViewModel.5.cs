@@ -7,6 +7,7 @@ using Matrix.Shared.Utility.Descriptors;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
 using Matrix.Services;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 namespace Matrix.ViewModels
 {

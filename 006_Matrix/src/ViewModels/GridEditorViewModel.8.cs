@@ -331,13 +331,11 @@ namespace Matrix.ViewModels
         private ObservableCollection<Cell> cells;
         private ObservableCollection<CellContainer> cellContainers;
         /// <summary>
-        /// Defaults: 3 x 3 rectangle, no spacing, left position, zoom "100". These are copied to
+        /// Defaults: 3 x 3, left position, zoom "100". These are copied to
         /// WorkingGrid only when a setter runs.
         /// </summary>
         private int rowsCount = 3;
         private int columnsCount = 3;
-        private GridSpacingEnum selectedCellSpacing = GridSpacingEnum.None;
-        private GridType selectedGridType = GridType.Rectangle;
 
         private CellStyle selectedCellStyle;
         private GridPosition selectedGridPosition = GridPosition.Left;
@@ -430,7 +428,7 @@ namespace Matrix.ViewModels
 
             set
             {
-                SetProperty(ref rowsCount, value, onSet: () =>
+                SetProperty(ref rowsCount, value, onChanged: () =>
                 {
                     if (this.WorkingGrid != null)
                     {
@@ -450,7 +448,7 @@ namespace Matrix.ViewModels
 
             set
             {
-                SetProperty(ref columnsCount, value, onSet: () =>
+                SetProperty(ref columnsCount, value, onChanged: () =>
                 {
                     if (this.WorkingGrid != null)
                     {
@@ -470,7 +468,7 @@ namespace Matrix.ViewModels
 
             set
             {
-                SetProperty(ref selectedCellSpacing, value, onSet: () =>
+                SetProperty(ref selectedCellSpacing, value, onChanged: () =>
                 {
                     if (this.WorkingGrid != null)
                     {
@@ -493,7 +491,7 @@ namespace Matrix.ViewModels
 
             set
             {
-                SetProperty(ref selectedGridType, value, onSet: () =>
+                SetProperty(ref selectedGridType, value, onChanged: () =>
                 {
                     if (this.WorkingGrid != null)
                     {
@@ -513,7 +511,7 @@ namespace Matrix.ViewModels
 
             set
             {
-                SetProperty(ref selectedGridPosition, value, onSet: () =>
+                SetProperty(ref selectedGridPosition, value, onChanged: () =>
                 {
                     if (this.WorkingGrid != null)
                     {
@@ -532,7 +530,7 @@ namespace Matrix.ViewModels
             }
             set
             {
-                SetProperty(ref selectedGridZoomPercentage, value, onSet: () =>
+                SetProperty(ref selectedGridZoomPercentage, value, onChanged: () =>
                 {
                     // A null zoom is kept locally but never copied to the grid, so the grid keeps
                     // its previous zoom string.
@@ -554,7 +552,7 @@ namespace Matrix.ViewModels
             {
                 // A change of selection mode recomputes whether the editor panel, container adding
                 // and cell folder panel are available.
-                SetProperty(ref currentSelectionMode, value, onSet: () =>
+                SetProperty(ref currentSelectionMode, value, onChanged: () =>
                 {
                     refreshIsEditorPanelEnabled();
                     refreshCanAddCellContainersFlag(null);
@@ -570,7 +568,7 @@ namespace Matrix.ViewModels
             }
             set
             {
-                SetProperty(ref selectedStructureSet, value, onSet: () =>
+                SetProperty(ref selectedStructureSet, value, onChanged: () =>
                 {
                 });
             }
@@ -587,7 +585,7 @@ namespace Matrix.ViewModels
                 // The old grid is captured before SetProperty overwrites the field. Its handler is
                 // removed and the event carries the old and new values.
                 var oldValue = workingGrid;
-                SetProperty(ref workingGrid, value, onSet: () =>
+                SetProperty(ref workingGrid, value, onChanged: () =>
                 {
                     if (oldValue != null)
                     {
@@ -613,7 +611,7 @@ namespace Matrix.ViewModels
             }
             set
             {
-                SetProperty(ref selectedCellContainer, value, onSet: () =>
+                SetProperty(ref selectedCellContainer, value, onChanged: () =>
                 {
                     // This call is not awaited. The selected cell below may be updated before the
                     // current-state service finishes.

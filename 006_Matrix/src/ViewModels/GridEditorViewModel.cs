@@ -57,6 +57,8 @@ namespace Matrix.ViewModels
         StateSnapshot CurrentStateSnapshot;
         StateSnapshot ToSaveOnDisposeSnapshot;
 
+        private GridSpacingEnum selectedCellSpacing;
+        private GridType selectedGridType;
         private Cell selectedCell;
         private bool _multipleSelectionEnabled;
         private ExecutionPlugin selectedCellExecutionPlugin;

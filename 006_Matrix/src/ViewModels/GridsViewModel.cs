@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Cell = Matrix.Shared.Models.Cell;
-using Command = Matrix.Shared.ViewModels.Command;
+using Command = Xamarin.Forms.Command;
 using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.ViewModels

@@ -23,6 +23,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.ViewModels
 {

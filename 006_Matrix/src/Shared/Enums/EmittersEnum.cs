@@ -6,6 +6,7 @@ namespace Matrix.Shared.Enums
     public enum EmittersEnum
     {
         UsbUirt,
-        GeekLinkGt1
+        GeekLinkGt1,
+        AmazonFireOs
     }
 }

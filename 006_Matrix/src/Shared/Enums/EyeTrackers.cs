@@ -9,6 +9,8 @@ namespace Matrix.Shared.Enums
         LorvitixV3,
         Eyetech,
         Intelligaze,
-        ExternalTracker
+        ExternalTracker,
+        LorvitixV1,
+        None
     }
 }

@@ -15,6 +15,7 @@ namespace Matrix.Shared.Enums
 
         BottomLeft,
         BottomCenter,
-        BottomRight
+        BottomRight,
+        None
     }
 }

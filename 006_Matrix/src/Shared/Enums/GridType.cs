@@ -6,6 +6,8 @@ namespace Matrix.Shared.Enums
     public enum GridType
     {
         Standard,
-        ComputerControl
+        ComputerControl,
+        Texting,
+        FullScreen
     }
 }

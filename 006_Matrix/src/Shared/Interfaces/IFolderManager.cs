@@ -65,7 +65,7 @@ namespace Matrix.Shared.Interfaces
 
         // CopyTo
 
-        void CopyFolderTo(string sourceFolderPath, string destinationFolderPath, string exceptThisFolder);
+        void CopyFolderTo(string sourceFolderPath, string destinationFolderPath, string exceptThisFolder = null);
 
         /// <summary>
         /// Copies a file by directory and name into the destination folder.

@@ -447,7 +447,7 @@ namespace Matrix.Shared.Models
 		/// then CustomPropertyChanged, then ActionChange. An exception in any of them is swallowed
 		/// and stops the handlers after it.
 		/// </summary>
-		public virtual void OnPropertyChanged(object? oldValue, [CallerMemberName] string? propertyName = null)
+		public virtual void OnPropertyChanged(object? oldValue = null, [CallerMemberName] string? propertyName = null)
 		{
 			try
 			{

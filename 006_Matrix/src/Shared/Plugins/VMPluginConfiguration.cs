@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Cell = Matrix.Shared.Models.Cell;
 using Grid = Matrix.Shared.Models.Grid;
-using Command = Matrix.Shared.ViewModels.Command;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.Shared.Plugins
 {

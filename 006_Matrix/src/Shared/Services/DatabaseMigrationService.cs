@@ -840,7 +840,7 @@ namespace Matrix.Shared.Services
                         var GridPosition = reader[10];
                         // A missing grid position defaults to LeftTop.
                         if (GridPosition.Equals(DBNull.Value))
-                            GridPosition = (int)Shared.Enums.GridPosition.LeftTop;
+                            GridPosition = (int)Shared.Enums.GridPosition.TopLeft;
                         var GridZoomFactor = (double)reader.GetDouble(11);
                         var GridZoomPercentage = reader.GetString(12);
                         var IsStartingGrid = reader.GetBoolean(13);

@@ -75,7 +75,7 @@ namespace Matrix.Shared.Services
         public async Task<User> ImportUserFromByteArray(byte[] dataArray, string newFilePath)
         {
             System.Resources.ResourceManager resManager = new System.Resources.ResourceManager("Matrix.Resources.Resource", typeof(Matrix.Helpers.TranslateExtension).GetTypeInfo().Assembly);
-            ProgressBarPopupViewModel vm = new ProgressBarPopupViewModel();
+            ProgressBarPopupViewModel vm = new ProgressBarPopupViewModel(false);
             vm.CurrentTaskName = resManager.GetString("ImportInProgress", System.Globalization.CultureInfo.CurrentCulture);
 
             var navigationService = App.Container.Resolve<INavigationService>();
@@ -163,7 +163,7 @@ namespace Matrix.Shared.Services
 
         public async Task ImportStructureSetFromFile(string userIDToAssing)
         {
-            ProgressBarPopupViewModel vm = new ProgressBarPopupViewModel();
+            ProgressBarPopupViewModel vm = new ProgressBarPopupViewModel(false);
 
             var navigationService = App.Container.Resolve<INavigationService>();
             try

@@ -522,7 +522,7 @@ namespace Matrix.Shared.ViewModels
             EditGridCommand = new Command(a => { editGrid(a); });
             GoToSettingsCommand = new Command(a => { goToSettings(a); });
             CloseMatrixCommand = new Command(a => { closeMatrix(a); });
-            PlaySelectionAudioFeedbackCommand = new Command(PlaySelectionAudioFeedback);
+            PlaySelectionAudioFeedbackCommand = new Command(a => PlaySelectionAudioFeedback());
 
             // The command is refused while IsBusy is true. SelectCell sets and clears it.
             SelectCellCommand = new Command(async c => await SelectCell(c as Cell), _ => !IsBusy);

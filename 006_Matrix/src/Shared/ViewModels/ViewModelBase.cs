@@ -22,6 +22,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.ViewModels
 {

@@ -21,6 +21,7 @@ namespace Matrix.Shared.Plugins.HomeAutomation
     using Microsoft.EntityFrameworkCore;
 
     using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
     /// <summary/>
     public class HomeAutomationViewModel : VMPluginConfiguration<HomeAutomationConfiguration>, IHomeAutomation
@@ -228,7 +229,7 @@ namespace Matrix.Shared.Plugins.HomeAutomation
             {
                 // Not awaited, so the handler returns before transmission finishes and its
                 // exceptions are not observed here.
-                Utility.ConsoleLinker.Instance.TransmitIrCodeAsync(this.CurrentValue.SelectedRemoteButton.Code);
+                Matrix.Shared.Utility.ConsoleLinker.Instance.TransmitIrCodeAsync(this.CurrentValue.SelectedRemoteButton.Code);
             }
         }
 

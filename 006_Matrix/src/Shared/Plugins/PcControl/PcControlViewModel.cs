@@ -9,7 +9,7 @@ using Xamarin.Forms;
 using Matrix.Shared.Interfaces.Services.Core;
 using System.Threading.Tasks;
 using Cell = Matrix.Shared.Models.Cell;
-using Command = Matrix.Shared.ViewModels.Command;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.Shared.Plugins.PcControl
 {

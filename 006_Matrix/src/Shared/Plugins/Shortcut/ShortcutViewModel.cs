@@ -13,6 +13,7 @@ using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Matrix.Shared.Services;
 using Xamarin.Forms;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.Shared.Plugins.Shortcut
 {

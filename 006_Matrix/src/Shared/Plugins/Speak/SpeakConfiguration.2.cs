@@ -13,6 +13,7 @@ using Xamarin.Forms;
 using Matrix.Shared.Models;
 using Matrix.Shared.Interfaces;
 using Autofac;
+using Command = Matrix.Shared.ViewModels.Command;
 
 namespace Matrix.Shared.Plugins.Speak
 {

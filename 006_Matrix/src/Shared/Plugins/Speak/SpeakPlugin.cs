@@ -80,7 +80,7 @@ namespace Matrix.Shared.Plugins.Speak
 
                 // Action names are compared against nameof of the configuration members, so
                 // renaming one of those members also renames the action it matches.
-                if (target.PluginWorkItemData.Name == nameof(target.ReadCellText))
+                if (target.PluginWorkItemData.Name == "ReadCellText")
                 {
                     // FirstOrDefault returns null for a cell with no contents, and the ContentType
                     // read below then throws; the catch at the end swallows it.
@@ -121,40 +121,40 @@ namespace Matrix.Shared.Plugins.Speak
                     }
 
                 }
-                else if (target.PluginWorkItemData.Name == nameof(target.ReadTime))
+                else if (target.PluginWorkItemData.Name == "ReadTime")
                 {
                     // Time, date and the read/highlight actions are handed off through SendMessage
                     // with a fixed key, and nothing is spoken here.
                     await SendMessage("ReadTime");
                     return;
                 }
-                else if (target.PluginWorkItemData.Name == nameof(target.ReadDate))
+                else if (target.PluginWorkItemData.Name == "ReadDate")
                 {
                     await SendMessage("ReadDate");
                     return;
                 }
-                else if (target.PluginWorkItemData.Name == nameof(target.ReadCustomText))
+                else if (target.PluginWorkItemData.Name == "ReadCustomText")
                 {
                     // Speaks DefaultTextToSpeech exactly as stored, with no check for empty text.
                     await DependencyService.Get<ITextToSpeech>().Speak(textToReadAndHighlight);
                     return;
                 }
-                else if (target.PluginWorkItemData.Name == nameof(target.Read))
+                else if (target.PluginWorkItemData.Name == "Read")
                 {
                     await SendMessage("Read");
                     return;
                 }
-                else if (target.PluginWorkItemData.Name == nameof(target.ReadAndHighlightWord))
+                else if (target.PluginWorkItemData.Name == "ReadAndHighlightWord")
                 {
                     await SendMessage("ReadAndHighlightWord");
                     return;
                 }
-                else if (target.PluginWorkItemData.Name == nameof(target.ReadAndHighlightPhrase))
+                else if (target.PluginWorkItemData.Name == "ReadAndHighlightPhrase")
                 {
                     await SendMessage("ReadAndHighlightPhrase");
                     return;
                 }
-                else if (target.PluginWorkItemData.Name == nameof(target.StopReading))
+                else if (target.PluginWorkItemData.Name == "StopReading")
                 {
                     DependencyService.Get<ITextToSpeech>().StopSpeech();
 

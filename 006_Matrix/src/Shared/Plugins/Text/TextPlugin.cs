@@ -118,12 +118,12 @@ namespace Matrix.Shared.Plugins.Text
                     // nor injected until a Shift action has run once.
                     if (Injector != null)
                     {
-                        // Long press and On both give upper case; any other state leaves the text
-                        // as configured.
+                        // A one-time or blocked shift gives upper case; any other state leaves the
+                        // text as configured.
                         stringToBePushed = AppViewModel.App.PlayerService.CurrentShiftKeyState switch
                         {
-                            PluginExecutionState.Off => stringToBePushed.ToLower(),
-                            PluginExecutionState.PotentialLongPress or PluginExecutionState.On => stringToBePushed.ToUpper(),
+                            PluginExecutionState.Disabled => stringToBePushed.ToLower(),
+                            PluginExecutionState.OneTime or PluginExecutionState.Blocked => stringToBePushed.ToUpper(),
                             _ => stringToBePushed
                         };
                         //NOTE: sends the text to the dPrediction

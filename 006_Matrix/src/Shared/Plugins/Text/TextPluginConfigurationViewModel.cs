@@ -20,7 +20,7 @@ using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using Cell = Matrix.Shared.Models.Cell;
-using Command = Matrix.Shared.ViewModels.Command;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.Shared.Plugins.Text
 {

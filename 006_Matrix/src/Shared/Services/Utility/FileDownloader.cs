@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Azure.Storage.Blobs;
+using Azure.Storage.Blobs.Models;
 using Autofac;
 using Matrix.Helpers;
 
@@ -275,7 +276,7 @@ namespace Matrix.Shared.Services.Utility
         public static async Task DownloadInitialData(bool downloadSymbolsDB = true, bool downloadDictionaries = true, bool downloadAllarms = true, bool downloadSymbolStix = true)
         {
             ResourcesToDownloadViewModel viewModel = new();
-            await viewModel.InitializeAsync();
+            await viewModel.InitializeAsync(null);
             IEnumerable<Asset> symbolsData = viewModel.GetAssetsByGroup("Symbols");
             Asset dbAsset = symbolsData.FirstOrDefault(x => x.Name == "Symbols Manager");
             Asset symbolStixAsset = symbolsData.FirstOrDefault(x => x.Name == "SymbolStix symbols");
@@ -413,7 +414,7 @@ namespace Matrix.Shared.Services.Utility
                 if (!remoteDirectory.EndsWith("/"))
                     remoteDirectory += "/";
 
-                await foreach (var blobItem in blobClient.GetBlobsAsync(prefix: remoteDirectory))
+                await foreach (var blobItem in blobClient.GetBlobsAsync(BlobTraits.None, BlobStates.None, remoteDirectory))
                 {
                     string fileName = blobItem.Name.Substring(remoteDirectory.Length);
 

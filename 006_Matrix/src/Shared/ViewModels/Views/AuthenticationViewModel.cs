@@ -131,7 +131,7 @@ namespace Matrix.Shared.ViewModels.Views
             // The command parameter is cast to string, so a non-string parameter throws an
             // InvalidCastException inside the async handler.
             CheckLicenseCodeValidityCommand = new Command(async (object licenseCode) => await CheckLicenseCodeValidity((string)licenseCode));
-            RegisterLicenseCommand = new Command(async () => await RegisterLicense());
+            RegisterLicenseCommand = new Command(async a => await RegisterLicense());
         }
         public override async Task InitializeAsync(object parameter)
         {
