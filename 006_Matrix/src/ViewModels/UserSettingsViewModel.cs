@@ -902,7 +902,7 @@ namespace Matrix.ViewModels
                         CurrentUserSettings.SelectedTtsBrandEnum = voiceInfo.Brand;
                         CurrentUserSettings.CurrentUserTtsVoice = voiceInfo;
                         break;
-                    case VoiceForPurpose.VoiceForPurposeVoiceInfo voiceForPurpose:
+                    case Matrix.Shared.Utility.VoiceForPurpose.VoiceForPurposeVoiceInfo voiceForPurpose:
                         CurrentUserSettings.CurrentVoiceForPurposeVoiceInfo = voiceForPurpose;
                         CurrentUserSettings.SelectedTtsBrandEnum = TTSBrandsEnum.VoiceForPurpose;
                         break;

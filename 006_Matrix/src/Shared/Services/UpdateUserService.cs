@@ -168,7 +168,7 @@ namespace Matrix.Shared.Services
 			try
 			{
 				IFolderManager folderManager = DependencyService.Get<IFolderManager>();
-				IPlatformFile platformFile = await folderManager.GetCrossFileByNameAsync(destinationPath);
+				CrossFileInfo platformFile = await folderManager.GetCrossFileByNameAsync(destinationPath);
 
 				byte[] platformFileByteArray = platformFile.FileStream.ToByteArray();
 				Matrix.Shared.Models.User newUser = await entityImportService.ImportUserFromByteArray(platformFileByteArray, destinationPath);

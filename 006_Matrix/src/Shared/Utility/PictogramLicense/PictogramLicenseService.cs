@@ -15,7 +15,7 @@ internal class PictogramLicenseService : IPictogramLicenseService
 
     public PictogramLicenseService()
     {
-        _client = new RestClient("https://prod.licensing.example:5000");
+        _client = new RestClient(APICaller.LicenseServerAddress);
     }
 
     public async Task<bool> VerifyWithAPILicenseAndStoredCallback(string matrixLicenseKey, string securestorageToken)

@@ -6,6 +6,7 @@ using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Services;
 using Matrix.Shared.Utility.Events;
+using Matrix.Shared.ViewModels;
 using Xamarin.Forms;
 
 namespace Matrix.Shared.Utility.VerbConjugation
