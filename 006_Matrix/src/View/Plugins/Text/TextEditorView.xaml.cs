@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 namespace Matrix.View.Plugins.Text;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
-[XamlFilePath("View\\Plugins\\Text\\TextEditorView.xaml")]
 public partial class TextEditorView : PopupPage, IView
 {
     /// <summary>
