@@ -18,6 +18,20 @@ namespace Matrix.View.Popup
 {
     public partial class SettingsPopup : PopupPage, IView
     {
+        private PopupPage UserSettingsPage;
+        private ShadowField PageShadowField;
+        private DPopupLayout MainContent;
+        private ReactiveLayout ClosePopupReactiveLayout;
+        private StackLayout MainContentBody;
+        private ExtendedCollectionView SettingsListView;
+        private TabbedView TabList;
+        private DPopupView ColorPickerPopup;
+        private DSolidColorPicker PreselectionColorsPicker;
+        private DSolidColorPicker SelectionColorsPicker;
+        private DSolidColorPicker TargetBackgroundColorsPicker;
+        private DSolidColorPicker TargetExternalColorsPicker;
+        private DSolidColorPicker TargetInternalColorsPicker;
+
         /// <summary>
         /// Builds the page in code. Resources are added before the controls because later
         /// FindResource calls read them, such as the page style, which looks up
@@ -150,8 +164,8 @@ namespace Matrix.View.Popup
             Grid.SetRow(SettingsListView, 0);
             SettingsListView.SetValue(ExtendedCollectionView.ItemsSizeProperty, 75d);
             SettingsListView.SelectionChanged += SettingsListView_SelectionChanged;
-            SettingsListView.SetValue(ExtendedCollectionView.ItemTemplateProperty, new DataTemplate(LoadSettingsItemTemplate));
-            SettingsListView.SetValue(ExtendedCollectionView.SelectedItemTemplateProperty, new DataTemplate(LoadSelectedSettingsItemTemplate));
+            SettingsListView.SetValue(ExtendedCollectionView.ItemTemplateProperty, CreateSettingsItemTemplate());
+            SettingsListView.SetValue(ExtendedCollectionView.SelectedItemTemplateProperty, CreateSettingItemTemplate());
 
             var keyboardButton = new ReactiveLayout
             {
@@ -263,6 +277,29 @@ namespace Matrix.View.Popup
             RegisterElementName(nameScope, "TargetExternalColorsPicker", TargetExternalColorsPicker);
             RegisterElementName(nameScope, "TargetInternalColorsPicker", TargetInternalColorsPicker);
         }
+
+        /// <summary>
+        /// The body of each settings tab, in the order of the settings list; tabs whose body is not
+        /// among these pieces stay empty.
+        /// </summary>
+        private object LoadTabBodyTemplate(int tabIndex)
+        {
+            switch (tabIndex)
+            {
+                case 5:
+                    return LoadContactSettingsTemplate();
+                case 6:
+                    return LoadWebSettingsTemplate();
+                case 7:
+                    return new HomeAutomationTemplate().LoadDataTemplate();
+                default:
+                    return new StackLayout();
+            }
+        }
+
+        private object LoadSensorPreviewTemplate() => new ContentPresenter();
+        private object LoadManualScanSensorsTemplate() => new ContentPresenter();
+        private object LoadSensorsOptionsViewTemplate() => new ContentPresenter();
 
         private DSolidColorPicker CreateColorPicker(string colorPath, string senderName, IValueConverter converter)
         {

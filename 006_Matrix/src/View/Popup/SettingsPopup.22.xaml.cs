@@ -98,8 +98,8 @@ namespace Matrix.View.Popup
 			contactsListView.ItemSize = 75;
 			contactsListView.SetBinding(SfListView.ItemsSourceProperty, "CurrentUserSettings.FilteredContactsList");
 			contactsListView.SetBinding(SfListView.SelectedItemProperty, "CurrentUserSettings.CurrentUserContact");
-			contactsListView.ItemTemplate = new DataTemplate(LoadContactItemTemplate);
-			contactsListView.SelectedItemTemplate = new DataTemplate(LoadSelectedContactItemTemplate);
+			contactsListView.ItemTemplate = CreateContactItemTemplate();
+			contactsListView.SelectedItemTemplate = CreateContactItemTemplate();
 			leftOptions.Children.Add(contactsListView);
 
 			Grid.SetRow(listAddContactButton, 2);

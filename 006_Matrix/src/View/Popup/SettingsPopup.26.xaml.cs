@@ -206,7 +206,7 @@ namespace Matrix.View.Popup
             {
                 SelectionMode = SelectionMode.Single,
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { Span = 1 },
-                ItemTemplate = new DataTemplate(LoadWebFilterTemplate)
+                ItemTemplate = new DataTemplate(LoadFavoriteWebsiteTemplate)
             };
             filtersList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("CurrentUserSettings.WebFilters"));
             filtersFrame.Content = filtersList;
@@ -243,7 +243,7 @@ namespace Matrix.View.Popup
             {
                 SelectionMode = SelectionMode.Single,
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { Span = 1 },
-                ItemTemplate = new DataTemplate(LoadMobileWebsiteTemplate)
+                ItemTemplate = new DataTemplate(LoadFavoriteWebsiteTemplate)
             };
             mobileList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("CurrentUserSettings.MobileWebsites"));
             mobileFrame.Content = mobileList;

@@ -123,7 +123,7 @@ namespace Matrix.View.Popup
 		/// Loads the data template.
 		/// </summary>
 		/// <returns>The data template.</returns>
-		Xamarin.Forms.View LoadDataTemplate()
+		Xamarin.Forms.View LoadFavoriteWebsiteTemplate()
 		{
 			// Builds one favourite-website card in code. It has an image, a name and address
 			// column, then edit and delete buttons, with a separator row below.
