@@ -15,7 +15,7 @@ namespace Matrix.View.Popup
 	{
 		public async Task CloseView()
 		{
-			var parentPopUp = this.GetParentPopUp();
+			var parentPopUp = this.Navigation;
 			await parentPopUp.RemovePopupPageAsync(this);
 		}
 

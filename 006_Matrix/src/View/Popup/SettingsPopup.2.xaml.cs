@@ -290,8 +290,6 @@ namespace Matrix.View.Popup
                     return LoadContactSettingsTemplate();
                 case 6:
                     return LoadWebSettingsTemplate();
-                case 7:
-                    return new HomeAutomationTemplate().LoadDataTemplate();
                 default:
                     return new StackLayout();
             }

@@ -21,6 +21,19 @@ namespace Matrix.View.Plugins.Jump
     [XamlFilePath("View\\Plugins\\Jump\\JumpToStructureEditorView.xaml")]
     public partial class JumpToStructureEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
+        private JumpToStructureEditorView Page;
+        private Grid InnerGrid;
+        private Frame CentralFrame;
+        private Grid OuterGrid;
+        private SwapLayout MainSwap;
+        private SearchBar UpSearchBar;
+        private DListView StructuresList;
+        private DCheckBox DirectCheck;
+
+        /// <summary>
+        /// The row under the lists that the "DownButtons" template stands for.
+        /// </summary>
+        private object CreateDownButtons() => new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.End };
 
         private void InitializeComponent()
         {
@@ -50,7 +63,7 @@ namespace Matrix.View.Plugins.Jump
             structureSetsList.SetValue(SfListView.OrientationProperty, Syncfusion.ListView.XForms.Orientation.Horizontal);
             structureSetsList.SetBinding(SfListView.ItemsSourceProperty, new Binding("AvailableStructureSets"));
             structureSetsList.SetBinding(SfListView.SelectedItemProperty, new Binding("SelectedStructureSet", BindingMode.TwoWay));
-            structureSetsList.SetValue(SfListView.ItemTemplateProperty, new DataTemplate(CreateStructureSetItem));
+            structureSetsList.SetValue(SfListView.ItemTemplateProperty, CreateNameItemTemplate());
 
             var proceedButton = new ButtonCommandExtension
             {
@@ -194,8 +207,8 @@ namespace Matrix.View.Plugins.Jump
             StructuresList.SetValue(SfListView.FocusBorderColorProperty, Color.Transparent);
             StructuresList.SetValue(SfListView.ItemSizeProperty, 250d);
             StructuresList.SetValue(SfListView.ItemSpacingProperty, new Thickness(10));
-            StructuresList.SetValue(SfListView.ItemTemplateProperty, new DataTemplate(CreateStructureItem));
-            StructuresList.SetValue(SfListView.SelectedItemTemplateProperty, new DataTemplate(CreateSelectedStructureItem));
+            StructuresList.SetValue(SfListView.ItemTemplateProperty, new DataTemplate(CreateStructureListItem));
+            StructuresList.SetValue(SfListView.SelectedItemTemplateProperty, CreateStructureListItemTemplate());
 
             var mainButtons = new ContentView
             {

@@ -17,7 +17,7 @@ namespace Matrix.View.Plugins.Jump
             // Runs the close on a thread-pool task and discards the task, so ExitView returns at
             // once. Errors thrown by ClosePopup are not observed by the caller, and closing
             // happens after ExitView has returned.
-            Task.Run(async () => { await this.ClosePopup(); });
+            Task.Run(async () => { await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(this); });
         }
 
         /// <summary>
