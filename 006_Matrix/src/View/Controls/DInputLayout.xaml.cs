@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Controls
 {
+    using Editor = Xamarin.Forms.Editor;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DInputLayout : ContentView
     {
@@ -186,7 +187,7 @@ namespace Matrix.View.Controls
         #region Getters/Setters
 
         public Command BindTextCommand { get; }
-        public object BoxContent { get; private set; }
+        public dynamic BoxContent { get; private set; }
         public string ContentText { get; private set; }
 
         #endregion Getters/Setters

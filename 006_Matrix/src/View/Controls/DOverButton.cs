@@ -247,24 +247,24 @@ namespace Matrix.View.Controls
                     case Animation.Rotate180Back:
                         if (!animated)
                         {
-                            await RotateTo(180, AnimationSpeed, AnimationEasing);
+                            await this.RotateTo(180, AnimationSpeed, AnimationEasing);
                             animated = true;
                         }
                         else
                         {
-                            await RotateTo(0, AnimationSpeed, AnimationEasing);
+                            await this.RotateTo(0, AnimationSpeed, AnimationEasing);
                             animated = false;
                         }
                         break;
                     case Animation.Rotate360:
                         if (!animated)
                         {
-                            await RotateTo(360, AnimationSpeed, AnimationEasing);
+                            await this.RotateTo(360, AnimationSpeed, AnimationEasing);
                             animated = true;
                         }
                         else
                         {
-                            await RotateTo(0, AnimationSpeed, AnimationEasing);
+                            await this.RotateTo(0, AnimationSpeed, AnimationEasing);
                             Rotation = 0;
                             animated = false;
                         }
@@ -272,12 +272,12 @@ namespace Matrix.View.Controls
                     case Animation.Rotate360Back:
                         if (!animated)
                         {
-                            await RotateTo(360, AnimationSpeed, AnimationEasing);
+                            await this.RotateTo(360, AnimationSpeed, AnimationEasing);
                             animated = true;
                         }
                         else
                         {
-                            await RotateTo(0, AnimationSpeed, AnimationEasing);
+                            await this.RotateTo(0, AnimationSpeed, AnimationEasing);
                             animated = false;
                         }
                         break;

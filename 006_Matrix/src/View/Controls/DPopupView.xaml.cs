@@ -170,7 +170,7 @@ namespace Matrix.View.Controls
             set => SetValue(AnimationEasingProperty, value);
         }
 
-        public object Sender
+        public dynamic Sender
         {
             get => GetValue(SenderProperty);
             set => SetValue(SenderProperty, value);
@@ -215,7 +215,7 @@ namespace Matrix.View.Controls
         #region Private properties
 
         private ContentView currentPopup { get; set; }
-        private object MasterParent { get; set; }
+        private dynamic MasterParent { get; set; }
         private Task<bool> popupAnimation { get; set; }
         private bool started { get; set; }
         private double popupW { get; set; }

@@ -14,40 +14,40 @@ namespace Matrix.View.Controls
         #region Bindable Properties
 
         // MainContentTemplate Property
-        public static readonly BindableProperty MainContentTemplateProperty = BindableProperty.Create("MainContentTemplate", propertyType: typeof(Xamarin.Forms.View), declaringType: typeof(SwapLayout), defaultValue: default(Xamarin.Forms.View), defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: MainContentTemplatePropertyChanged);
+        public static readonly BindableProperty MainContentTemplateProperty = BindableProperty.Create("MainContentTemplate", returnType: typeof(Xamarin.Forms.View), declaringType: typeof(SwapLayout), defaultValue: default(Xamarin.Forms.View), defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: MainContentTemplatePropertyChanged);
 
-        public static readonly BindableProperty BranchContentTemplateProperty = BindableProperty.Create("BranchContentTemplate", propertyType: typeof(Xamarin.Forms.View), declaringType: typeof(SwapLayout), defaultValue: default(Xamarin.Forms.View), defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: BranchContentTemplatePropertyChanged);
+        public static readonly BindableProperty BranchContentTemplateProperty = BindableProperty.Create("BranchContentTemplate", returnType: typeof(Xamarin.Forms.View), declaringType: typeof(SwapLayout), defaultValue: default(Xamarin.Forms.View), defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: BranchContentTemplatePropertyChanged);
 
         // IsMainContentVisible Property
-        public static readonly BindableProperty IsMainContentVisibleProperty = BindableProperty.Create("IsMainContentVisible", propertyType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: true, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: IsMainContentVisiblePropertyChanged);
+        public static readonly BindableProperty IsMainContentVisibleProperty = BindableProperty.Create("IsMainContentVisible", returnType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: true, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: IsMainContentVisiblePropertyChanged);
 
         //IsBranchContentVisible Property
-        public static readonly BindableProperty IsBranchContentVisibleProperty = BindableProperty.Create("IsBranchContentVisible", propertyType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: false, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: IsPushContentViewVisiblePropertyChanged);
+        public static readonly BindableProperty IsBranchContentVisibleProperty = BindableProperty.Create("IsBranchContentVisible", returnType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: false, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: IsPushContentViewVisiblePropertyChanged);
 
         //AnimationSpeed
-        public static readonly BindableProperty AnimationSpeedProperty = BindableProperty.Create("AnimationSpeed", propertyType: typeof(uint), declaringType: typeof(SwapLayout), defaultValue: (uint)100, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: AnimationSpeedPropertyChanged);
+        public static readonly BindableProperty AnimationSpeedProperty = BindableProperty.Create("AnimationSpeed", returnType: typeof(uint), declaringType: typeof(SwapLayout), defaultValue: (uint)100, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: AnimationSpeedPropertyChanged);
 
         //AnimationEasing
-        public static readonly BindableProperty AnimationEasingProperty = BindableProperty.Create("AnimationEasing", propertyType: typeof(Easing), declaringType: typeof(SwapLayout), defaultValue: Easing.Linear, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: AnimationEasingPropertyChanged);
+        public static readonly BindableProperty AnimationEasingProperty = BindableProperty.Create("AnimationEasing", returnType: typeof(Easing), declaringType: typeof(SwapLayout), defaultValue: Easing.Linear, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: AnimationEasingPropertyChanged);
 
 
         // CanSwap Property
-        public static readonly BindableProperty CanSwapProperty = BindableProperty.Create("CanSwap", propertyType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: true, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: CanSwapPropertyChanged);
+        public static readonly BindableProperty CanSwapProperty = BindableProperty.Create("CanSwap", returnType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: true, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: CanSwapPropertyChanged);
 
         // SwappingSize Property
-        public static readonly BindableProperty SwappingSizeProperty = BindableProperty.Create("SwappingSize", propertyType: typeof(double), declaringType: typeof(SwapLayout), defaultValue: (double)0.0, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: SwappingSizePropertyChanged);
+        public static readonly BindableProperty SwappingSizeProperty = BindableProperty.Create("SwappingSize", returnType: typeof(double), declaringType: typeof(SwapLayout), defaultValue: (double)0.0, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: SwappingSizePropertyChanged);
 
         // IsInSwappingRange Property
-        public static readonly BindableProperty IsInSwappingRangeProperty = BindableProperty.Create("IsInSwappingRange", propertyType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: false, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: IsInSwappingRangePropertyChanged);
+        public static readonly BindableProperty IsInSwappingRangeProperty = BindableProperty.Create("IsInSwappingRange", returnType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: false, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: IsInSwappingRangePropertyChanged);
 
         // SenderName Property
-        public static readonly BindableProperty SenderNameProperty = BindableProperty.Create("SenderName", propertyType: typeof(string), declaringType: typeof(SwapLayout), defaultValue: null, defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: SenderNamePropertyChanged);
+        public static readonly BindableProperty SenderNameProperty = BindableProperty.Create("SenderName", returnType: typeof(string), declaringType: typeof(SwapLayout), defaultValue: null, defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: SenderNamePropertyChanged);
 
         // SenderAutomationId Property
-        public static readonly BindableProperty SenderAutomationIdProperty = BindableProperty.Create("SenderAutomationId", propertyType: typeof(string), declaringType: typeof(SwapLayout), defaultValue: default(string), defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: SenderAutomationIdPropertyChanged);
+        public static readonly BindableProperty SenderAutomationIdProperty = BindableProperty.Create("SenderAutomationId", returnType: typeof(string), declaringType: typeof(SwapLayout), defaultValue: default(string), defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: SenderAutomationIdPropertyChanged);
 
         //  SenderClassId Property
-        public static readonly BindableProperty SenderClassIdProperty = BindableProperty.Create("SenderClassId", propertyType: typeof(string), declaringType: typeof(SwapLayout), defaultValue: default(string), defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: SenderClassIdPropertyChanged);
+        public static readonly BindableProperty SenderClassIdProperty = BindableProperty.Create("SenderClassId", returnType: typeof(string), declaringType: typeof(SwapLayout), defaultValue: default(string), defaultBindingMode: BindingMode.OneWay, validateValue: null, propertyChanged: SenderClassIdPropertyChanged);
 
         #endregion
         #region Property Changed Handlers

@@ -9,6 +9,7 @@ using Matrix.ViewModels;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
+using Matrix.Services;
 using Grid = Xamarin.Forms.Grid;
 using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 

@@ -11,6 +11,7 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.ViewModels;
 using Matrix.View.Controls.CustomGrid.Utilities;
+using Matrix.View.Controls.IControls;
 using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 

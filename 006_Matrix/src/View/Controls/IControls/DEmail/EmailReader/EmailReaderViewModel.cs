@@ -209,13 +209,13 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailReader
         {
             // Every message subscribed in SubscribeToMessaging must be listed here. If one is
             // missed, a disposed view model would keep getting callbacks.
-            MessagingCenter.Unsubscribe<PluginBase, string>(obj: this, message: "ExpandCollapseReadingMessageSubject");
-            MessagingCenter.Unsubscribe<PluginBase, string>(obj: this, message: "ShowHideReadingRecipientsArea");
-            MessagingCenter.Unsubscribe<PluginBase, string>(obj: this, message: "ExpandCollapseReadingMessageBody");
-            MessagingCenter.Unsubscribe<PluginBase, string>(obj: this, message: "DownloadAllAttachments");
-            MessagingCenter.Unsubscribe<PluginBase, string>(obj: this, message: "EmailReply");
-            MessagingCenter.Unsubscribe<PluginBase, string>(obj: this, message: "EmailReplyToAll");
-            MessagingCenter.Unsubscribe<PluginBase, string>(obj: this, message: "EmailForwardMessage");
+            MessagingCenter.Unsubscribe<PluginBase, string>(subscriber: this, message: "ExpandCollapseReadingMessageSubject");
+            MessagingCenter.Unsubscribe<PluginBase, string>(subscriber: this, message: "ShowHideReadingRecipientsArea");
+            MessagingCenter.Unsubscribe<PluginBase, string>(subscriber: this, message: "ExpandCollapseReadingMessageBody");
+            MessagingCenter.Unsubscribe<PluginBase, string>(subscriber: this, message: "DownloadAllAttachments");
+            MessagingCenter.Unsubscribe<PluginBase, string>(subscriber: this, message: "EmailReply");
+            MessagingCenter.Unsubscribe<PluginBase, string>(subscriber: this, message: "EmailReplyToAll");
+            MessagingCenter.Unsubscribe<PluginBase, string>(subscriber: this, message: "EmailForwardMessage");
         }
 
         internal void SubscribeToMessaging()

@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Controls.IControls.DEmail.EmailRecipientsManager
 {
+    using Editor = Xamarin.Forms.Editor;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     [Shared.Models.Description("it-IT", "Visualizza un'area di scrittura per l'inserimento dei destinatari email")]
     [Shared.Models.Description("us-US", "Shows a writing area for entering email recipients")]

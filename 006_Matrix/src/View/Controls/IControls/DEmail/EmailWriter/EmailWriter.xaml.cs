@@ -16,6 +16,7 @@ using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {
+    using Editor = Xamarin.Forms.Editor;
     [Description("it-IT", "Visualizza un'area di scrittura email")]
     [Description("us-US", "Shows a email writer area")]
     [XamlCompilation(XamlCompilationOptions.Compile)]

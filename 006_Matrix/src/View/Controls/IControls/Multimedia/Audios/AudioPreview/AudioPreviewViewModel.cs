@@ -6,6 +6,11 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Windows.Storage;
 
+using System.Collections.Generic;
+using Autofac;
+using Xamarin.Forms;
+using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Utility;
 namespace Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview;
 
 public class AudioPreviewViewModel : ListItemIControlViewModelBase<AudioPreviewConfiguration>
