@@ -3,6 +3,7 @@ using Xamarin.Forms;
 
 namespace Matrix.View.Controls
 {
+    using Editor = Xamarin.Forms.Editor;
     public partial class DInputLayout : ContentView
     {
         /// <summary>
@@ -12,7 +13,8 @@ namespace Matrix.View.Controls
         public enum ContainerTypeEnum
         {
             Boxed,
-            Underlined
+            Underlined,
+            Outlined
         }
         /// <summary>
         /// Recomputes the whole look from the current state. The error state wins over focus, and
@@ -117,7 +119,7 @@ namespace Matrix.View.Controls
             this.CheckInput();
             // The handler is copied to a local first, so a subscriber removed on another thread
             // between the null check and the call cannot cause a null dereference.
-            EventHandler<TextChangedEventArgs> textChanged = this.TextChanged;
+            TextChangedDelegate textChanged = this.TextChanged;
             if (textChanged == null)
             {
                 return;

@@ -541,7 +541,7 @@ namespace Matrix.View.Controls.CustomGrid
             // lists.
             _movedCells = null;
             _resizedCells = null;
-            RefreshPlaceHolders(doAction: true);
+            RefreshPlaceHolders(true);
         }
         /// <summary>
         /// Applies the final drop. Tiles fully under the dropped cell are removed from the grid,

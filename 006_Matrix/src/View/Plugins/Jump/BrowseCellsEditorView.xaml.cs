@@ -22,27 +22,6 @@ namespace Matrix.View.Plugins.Jump
 
         public object Context { get { return BindingContext; } set { BindingContext = value; } }
 
-        private Task<IList<CustomGridCell>> GenerateCells()
-        {
-            // Hard cast: a BindingContext that is not a BrowseCellsEditorViewModel throws
-            // InvalidCastException, and a null one fails at the loop.
-            var ViewModel = (BrowseCellsEditorViewModel)this.BindingContext;
-            var result = new List<CustomGridCell>();
-
-            foreach (var i in ViewModel.Cells)
-            {
-                CustomGridCell gridCell = new CustomGridCell(i.CellIndex, i.CellSize, i.CellPosition);
-
-                ShapeContainer content = GenerateCellContent(i);
-                gridCell.Views.Add(content);
-                result.Add(gridCell);
-            }
-
-            // The work is synchronous; the completed Task only satisfies callers expecting an
-            // async signature.
-            return Task.FromResult<IList<CustomGridCell>>(result);
-        }
-
         private DataTemplate CreateShapeTemplate()
         {
             return new DataTemplate(() =>

@@ -240,6 +240,12 @@ namespace Matrix.View.Controls.CustomGrid.ContentControls
 
         #endregion
 
+        /// <summary>
+        /// The base grid's column and row definitions this cell starts in.
+        /// </summary>
+        public ColumnDefinition ColumnDefinition { get; set; }
+        public RowDefinition RowDefinition { get; set; }
+
         #region Constructors and Finalizers
 
         public CustomGridCell()

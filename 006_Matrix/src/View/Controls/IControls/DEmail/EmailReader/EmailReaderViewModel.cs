@@ -220,15 +220,15 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailReader
 
         internal void SubscribeToMessaging()
         {
-            MessagingCenter.Subscribe<PluginBase, string>(obj: this, message: "ExpandCollapseReadingMessageSubject", callback: (s, m) => this.ExpandCollapseMessageSubject(message: m));
-            MessagingCenter.Subscribe<PluginBase, string>(obj: this, message: "ShowHideReadingRecipientsArea", callback: (s, m) => this.ShowHideRecipientsArea(message: m));
-            MessagingCenter.Subscribe<PluginBase, string>(obj: this, message: "ExpandCollapseReadingMessageBody", callback: (s, m) => this.ExpandCollapseMessageBody(message: m));
-            MessagingCenter.Subscribe<PluginBase, string>(obj: this, message: "DownloadAllAttachments", callback: (s, m) => this.DownloadAttachments(message: m));
-            MessagingCenter.Subscribe<PluginBase, string>(obj: this, message: "EmailReply", callback: (s, m) => this.ReplyMailMessage(message: m));
+            MessagingCenter.Subscribe<PluginBase, string>(subscriber: this, message: "ExpandCollapseReadingMessageSubject", callback: (s, m) => this.ExpandCollapseMessageSubject(message: m));
+            MessagingCenter.Subscribe<PluginBase, string>(subscriber: this, message: "ShowHideReadingRecipientsArea", callback: (s, m) => this.ShowHideRecipientsArea(message: m));
+            MessagingCenter.Subscribe<PluginBase, string>(subscriber: this, message: "ExpandCollapseReadingMessageBody", callback: (s, m) => this.ExpandCollapseMessageBody(message: m));
+            MessagingCenter.Subscribe<PluginBase, string>(subscriber: this, message: "DownloadAllAttachments", callback: (s, m) => this.DownloadAttachments(message: m));
+            MessagingCenter.Subscribe<PluginBase, string>(subscriber: this, message: "EmailReply", callback: (s, m) => this.ReplyMailMessage(message: m));
             // Reply and reply to all use the same handler, which tells them apart by the message
             // text.
-            MessagingCenter.Subscribe<PluginBase, string>(obj: this, message: "EmailReplyToAll", callback: (s, m) => this.ReplyMailMessage(message: m));
-            MessagingCenter.Subscribe<PluginBase, string>(obj: this, message: "EmailForwardMessage", callback: (s, m) => this.ForwardMailMessage(message: m));
+            MessagingCenter.Subscribe<PluginBase, string>(subscriber: this, message: "EmailReplyToAll", callback: (s, m) => this.ReplyMailMessage(message: m));
+            MessagingCenter.Subscribe<PluginBase, string>(subscriber: this, message: "EmailForwardMessage", callback: (s, m) => this.ForwardMailMessage(message: m));
         }
 
         void CurrentIControlHelper_SelectedMessageChanged(object sender, ItemEventArgs e)
@@ -412,10 +412,10 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailReader
             switch (message)
             {
                 case "EmailReply":
-                    writingMessage = this.CurrentIControlHelper.EmailsManager.PrepareEmailToReply(oldMessage: this.SelectedMailMessage.MimeMessage, newFrom: userMailBox, replyToAll: false);
+                    writingMessage = this.CurrentIControlHelper.EmailsManager.PrepareEmailToReply(message: this.SelectedMailMessage.MimeMessage, from: userMailBox, replyToAll: false);
                     break;
                 case "EmailReplyToAll":
-                    writingMessage = this.CurrentIControlHelper.EmailsManager.PrepareEmailToReply(oldMessage: this.SelectedMailMessage.MimeMessage, newFrom: userMailBox, replyToAll: true);
+                    writingMessage = this.CurrentIControlHelper.EmailsManager.PrepareEmailToReply(message: this.SelectedMailMessage.MimeMessage, from: userMailBox, replyToAll: true);
                     break;
                 default:
                     break;
@@ -463,7 +463,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailReader
 
             // The forward does not check the message text, so any caller that sends this message
             // starts a forward.
-            writingMessage = this.CurrentIControlHelper.EmailsManager.PrepareEmailToForward(oldMessage: this.SelectedMailMessage.MimeMessage, newFrom: userMailBox);
+            writingMessage = this.CurrentIControlHelper.EmailsManager.PrepareEmailToForward(originalMessage: this.SelectedMailMessage.MimeMessage, from: userMailBox);
             if (writingMessage == null)
             {
                 return;

@@ -11,6 +11,7 @@ using Autofac;
 using Xamarin.Forms;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Utility;
+using System.Linq;
 namespace Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview;
 
 public class AudioPreviewViewModel : ListItemIControlViewModelBase<AudioPreviewConfiguration>
