@@ -8,6 +8,9 @@ namespace Matrix.Resources {
     public partial class GlobalResources : global::Xamarin.Forms.ResourceDictionary {
         
         private sealed partial class StructureListItemTemplate {
+            /// <summary>The template's parent chain, searched for resources.</summary>
+            internal object[] parentValues;
+
             
             /// <summary>
             /// Builds one card per bound item; every binding without an explicit source resolves

@@ -14,6 +14,7 @@ namespace Matrix.Shared.Enums
         Autoclick,
 
         [Description("Sensore")]
-        Sensor
+        Sensor,
+        Hover
     }
 }

@@ -9,6 +9,7 @@ namespace Matrix.Shared.Enums
         Updating,
         Failed,
         Aborted,
-        Completed
+        Completed,
+        None
     }
 }

@@ -74,7 +74,7 @@ namespace Matrix.View.Controls
             ChildAdded += DCollectionView_ChildAdded;
             // Assigned after the handlers are attached, so this change also passes through
             // DCollectionView_PropertyChanged, which ignores it.
-            base.SelectionMode = SelectionMode.None;
+            base.SelectionMode = Xamarin.Forms.SelectionMode.None;
         }
 
         private void DCollectionView_ChildAdded(object sender, ElementEventArgs e)

@@ -51,7 +51,7 @@ namespace Matrix.View.Controls
             PopupView.IsVisible=true;
 
             // The background stays at a faint 0.05 opacity while the popup is open.
-            await BackgroundView.FadeTo(0.05, 250, Easing.CubicIn);
+            await ShadowField.FadeTo(0.05, 250, Easing.CubicIn);
 
             await PopupView.FadeTo(1, 400, Easing.CubicIn);
             PopupView.Opacity = 1;
@@ -130,7 +130,7 @@ namespace Matrix.View.Controls
 
             // The background fades only after the popup animation finishes, so the hide below
             // happens once both are done.
-            await BackgroundView.FadeTo(0, 250, Easing.CubicOut);
+            await ShadowField.FadeTo(0, 250, Easing.CubicOut);
 
             PopupView.IsVisible=false;
         }

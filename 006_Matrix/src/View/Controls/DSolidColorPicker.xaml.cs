@@ -98,7 +98,7 @@ namespace Matrix.View.Controls
         /// Changes are copied straight to the inner list's orientation.
         /// </summary>
         public static readonly BindableProperty ListOrientationProperty =
-            BindableProperty.Create(nameof(ListOrientation), typeof(Orientation), typeof(DSolidColorPicker), Orientation.Vertical, BindingMode.OneWay, null,
+            BindableProperty.Create(nameof(ListOrientation), typeof(Orientation), typeof(DSolidColorPicker), Syncfusion.ListView.XForms.Orientation.Vertical, BindingMode.OneWay, null,
                 (bindable, value, newValue) =>
                 {
                     ((DSolidColorPicker)bindable).SFColorList.Orientation = (Orientation)newValue;

@@ -699,7 +699,7 @@ namespace Matrix.View.Controls
 
             // A gradient brush is used only when a non-Solid gradient type is set. Otherwise the
             // fill is solid BackgroundColor, or white when that is unset.
-            if (style != null && style?.Gradient != null && style?.Gradient != Matrix.Shared.Enums.GradientType.Solid)
+            if (style != null && style?.Gradient != null && style?.Gradient != Matrix.Shared.Enums.GradientType.None)
             {
                 if (style.Gradient == Matrix.Shared.Enums.GradientType.Radial)
                     shape.Fill = GetRadialGradient(style);

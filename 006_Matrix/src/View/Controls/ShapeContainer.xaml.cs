@@ -409,7 +409,7 @@ namespace Matrix.View.Controls
 
                 switch (CurrentStyle?.SelectedShape)
                 {
-                    case Style.Shape.Rectangle:
+                    case Matrix.Shared.Models.Style.Shape.Rectangle:
                         if (CurrentShape != null && Children.Contains(CurrentShape))
                             this.Children.Remove(CurrentShape);
 
@@ -419,7 +419,7 @@ namespace Matrix.View.Controls
                         CurrentShape = Rectangle();
                         contentPresenter.Margin = new Thickness(((Rectangle)CurrentShape).RadiusX / 4 + CurrentShape.StrokeThickness);
                         break;
-                    case Style.Shape.Cloud:
+                    case Matrix.Shared.Models.Style.Shape.Cloud:
                         if (CurrentShape != null && Children.Contains(CurrentShape))
                             this.Children.Remove(CurrentShape);
 
@@ -436,7 +436,7 @@ namespace Matrix.View.Controls
                         // and the bottom gets 20 + 16.25 = 36.25.
                         contentPresenter.Margin = new Thickness(cloudRadius / 4 + CurrentShape.StrokeThickness, cloudRadius / 4 + CurrentShape.StrokeThickness, cloudRadius / 4 + CurrentShape.StrokeThickness, this.Height / 5 + cloudRadius / 4 + CurrentShape.StrokeThickness);
                         break;
-                    case Style.Shape.Circle:
+                    case Matrix.Shared.Models.Style.Shape.Circle:
                         if (CurrentShape != null && Children.Contains(CurrentShape))
                             this.Children.Remove(CurrentShape);
 
@@ -478,7 +478,7 @@ namespace Matrix.View.Controls
                         this.ContentManager.HorizontalOptions = this.contentPresenter.HorizontalOptions;
                         this.ContentManager.VerticalOptions = this.contentPresenter.VerticalOptions;
                         break;
-                    case Style.Shape.ArrowLeft:
+                    case Matrix.Shared.Models.Style.Shape.ArrowLeft:
                         if (CurrentShape != null && Children.Contains(CurrentShape))
                             this.Children.Remove(CurrentShape);
 
@@ -488,21 +488,21 @@ namespace Matrix.View.Controls
                         // ArrowLeft. On the flat end the margin is only the stroke.
                         contentPresenter.Margin = new Thickness(Width / 4 + CurrentShape.StrokeThickness, Height / 4 + CurrentShape.StrokeThickness, CurrentShape.StrokeThickness, Height / 4 + CurrentShape.StrokeThickness);
                         break;
-                    case Style.Shape.ArrowRight:
+                    case Matrix.Shared.Models.Style.Shape.ArrowRight:
                         if (CurrentShape != null && Children.Contains(CurrentShape))
                             this.Children.Remove(CurrentShape);
 
                         CurrentShape = ArrowRight();
                         contentPresenter.Margin = new Thickness(CurrentShape.StrokeThickness, Height / 4 + CurrentShape.StrokeThickness, Width / 4 + CurrentShape.StrokeThickness, Height / 4 + CurrentShape.StrokeThickness);
                         break;
-                    case Style.Shape.ArrowUp:
+                    case Matrix.Shared.Models.Style.Shape.ArrowUp:
                         if (CurrentShape != null && Children.Contains(CurrentShape))
                             this.Children.Remove(CurrentShape);
 
                         CurrentShape = ArrowUp();
                         contentPresenter.Margin = new Thickness(Width / 4 + CurrentShape.StrokeThickness, Height / 4 + CurrentShape.StrokeThickness, Width / 4 + CurrentShape.StrokeThickness, CurrentShape.StrokeThickness);
                         break;
-                    case Style.Shape.ArrowDown:
+                    case Matrix.Shared.Models.Style.Shape.ArrowDown:
                         if (CurrentShape != null && Children.Contains(CurrentShape))
                             this.Children.Remove(CurrentShape);
 

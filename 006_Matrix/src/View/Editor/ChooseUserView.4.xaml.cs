@@ -12,6 +12,9 @@ namespace Matrix.View.Editor
     {
         private sealed partial class bcu
         {
+            /// <summary>The template's parent chain, searched for resources.</summary>
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var root = new StackLayout

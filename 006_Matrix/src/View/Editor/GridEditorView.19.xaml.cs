@@ -16,6 +16,9 @@ namespace Matrix.View.Editor
 
 		private sealed partial class bdr
 		{
+		    /// <summary>The template's parent chain, searched for resources.</summary>
+		    internal object[] parentValues;
+
 			/// <summary>
 			/// Builds one grid cell: an EditorShapeContainer holding the cell's editing control,
 			/// plus a small corner badge frame that shows only when the cell's container groups

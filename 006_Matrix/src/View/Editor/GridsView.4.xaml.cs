@@ -12,6 +12,9 @@ namespace Matrix.View.Editor
 	{
 		private sealed partial class bep
 		{
+		    /// <summary>The template's parent chain, searched for resources.</summary>
+		    internal object[] parentValues;
+
 			/// <summary>
 			/// Builds one grid card by hand in place of inflating XAML: a fresh set of views per
 			/// call, with its own name scope so each card's names stay apart from other cards.
@@ -246,9 +249,7 @@ namespace Matrix.View.Editor
 			{
 				foreach (var parent in parentValues)
 				{
-					// Checking IsResourcesCreated first avoids reading Resources on parents that
-					// have none, since that read would create an empty dictionary.
-					if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var value))
+										if (parent is VisualElement provider && provider.Resources != null && provider.Resources.TryGetValue(key, out var value))
 					{
 						return value;
 					}

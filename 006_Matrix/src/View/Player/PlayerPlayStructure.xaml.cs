@@ -118,7 +118,7 @@ namespace Matrix.View.Player
             {
                 await _pageManager.SetComputerControlView(playerVM.SelectedGrid);                    
             }
-            else if (playerVM.SelectedGrid.GridType == GridType.Normal)
+            else if (playerVM.SelectedGrid.GridType == GridType.Standard)
             {
                 try
                 {
@@ -700,7 +700,7 @@ namespace Matrix.View.Player
                     pVM.LastPressedItem = cellContainer;
                     // With long touch in mouse mode, a press starts the timed selection instead of
                     // selecting at once.
-                    if (_userSettings.IsLongTouchActive && pVM.SelectedGridInteractionType == GridInteractionType.Mouse && pVM.ActiveItems.Contains(cellContainer))
+                    if (_userSettings.IsLongTouchActive && pVM.SelectedGridInteractionType == GridInteractionType.TouchAndMouse && pVM.ActiveItems.Contains(cellContainer))
                     {
                         SelectionScannableLayer.PreselectedItem = cellContainer;
                         SelectionScannableLayer.StartLongPressSelection();
@@ -744,7 +744,7 @@ namespace Matrix.View.Player
                 if (cellContainer == pVM.LastPressedItem)
                 {
                     // In long-touch mode, a release cancels the timed selection.
-                    if (_userSettings.IsLongTouchActive && pVM.SelectedGridInteractionType == GridInteractionType.Mouse)
+                    if (_userSettings.IsLongTouchActive && pVM.SelectedGridInteractionType == GridInteractionType.TouchAndMouse)
                     {
                         SelectionScannableLayer.AbortSelectionTimerAnimation();
                     }

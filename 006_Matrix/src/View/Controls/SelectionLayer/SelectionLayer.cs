@@ -691,7 +691,7 @@ namespace Matrix.View.Controls.SelectionLayer
         {
 
 
-            if (SelectedGridInteractionType == GridInteractionType.DirectClick)
+            if (SelectedGridInteractionType == GridInteractionType.TouchAndMouse)
                 return;
 
             if (SelectedGridInteractionType == GridInteractionType.AutoScan)
@@ -1446,7 +1446,7 @@ namespace Matrix.View.Controls.SelectionLayer
         #region mia proc
         private void ScanModeSelectionStart()
         {
-            if (SelectedGridInteractionType == GridInteractionType.DirectClick)
+            if (SelectedGridInteractionType == GridInteractionType.TouchAndMouse)
                 return;
 
             if (pausedItem != null)

@@ -151,7 +151,7 @@ namespace Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallDetails
                 this.ContactImageVisibility = !string.IsNullOrWhiteSpace(newValue.Contact?.ImagePath);
                 // Missed and unanswered calls have no talk time, so the duration is cleared to
                 // null instead of showing a zero.
-                if (newValue.CallType == Shared.Enums.PhoneCallTypes.MissedCall || newValue.CallType == Shared.Enums.PhoneCallTypes.UnansweredCall)
+                if (newValue.CallType == Shared.Enums.PhoneCallTypes.LostCall || newValue.CallType == Shared.Enums.PhoneCallTypes.UnansweredCall)
                 {
                     CallDurationString = null;
                 }
