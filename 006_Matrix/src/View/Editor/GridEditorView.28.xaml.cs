@@ -8,6 +8,7 @@ namespace Matrix.View.Editor
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
+using Matrix.ViewModels;
     /// <summary>
     /// Grid editor view.
     /// </summary>

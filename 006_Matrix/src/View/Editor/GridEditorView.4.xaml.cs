@@ -50,7 +50,7 @@ namespace Matrix.View.Editor
             };
             Setter setter = new Setter
             {
-                Property = Layout.PaddingProperty,
+                Property = Xamarin.Forms.Layout.PaddingProperty,
                 Value = "10",
             };
             // This replaces the string value set in the initializer just above; only the Thickness

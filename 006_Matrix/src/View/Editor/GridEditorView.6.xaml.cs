@@ -25,7 +25,7 @@ namespace Matrix.View.Editor
             // lookups by that name resolve inside this tree rather than in the page that hosts it.
             var nameScope = new Xamarin.Forms.Internals.NameScope();
             Xamarin.Forms.Internals.NameScope.SetNameScope(pluginDetailsView, nameScope);
-            nameScope.RegisterName("PluginDetailsView", pluginDetailsView);
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("PluginDetailsView", pluginDetailsView);
             pluginDetailsView.StyleId = "PluginDetailsView";
             // The panel's data context is the selected cell's execution plugin. Every binding with
             // path "." below gets that plugin, and the converter's parameter picks which piece of

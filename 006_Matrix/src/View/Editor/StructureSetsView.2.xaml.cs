@@ -7,6 +7,7 @@ using Syncfusion.GridCommon.ScrollAxis;
 using Matrix.Helpers;
 using System.ComponentModel;
 
+using Matrix.ViewModels;
 namespace Matrix.View.Editor
 {
     public partial class StructureSetsView : DisposableContent
@@ -162,7 +163,7 @@ namespace Matrix.View.Editor
                 Binding = new Binding("IsMouseOver", source: structureListItem),
                 Value = "True"
             };
-            mouseOverTrigger.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(37.5) });
+            mouseOverTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(37.5) });
             itemView.Triggers.Add(mouseOverTrigger);
 
             return itemView;

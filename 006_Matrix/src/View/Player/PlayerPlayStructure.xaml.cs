@@ -105,7 +105,7 @@ namespace Matrix.View.Player
                             else
                             {
                                 shapeCont.ContentManager.CurrentControl.InitAsync();
-                                shapeCont.ContentManager.CurrentControl.BindingContext.Init();
+                                (shapeCont.ContentManager.CurrentControl.BindingContext as Matrix.Shared.ViewModels.ViewModelBase)?.Init();
                             }
                         }
                         // Each content manager is registered again with the player service, which
@@ -365,7 +365,7 @@ namespace Matrix.View.Player
         }
 
 
-        private void addToolbarButton(string buttonName, string imageName, Command command)
+        private void addToolbarButton(string buttonName, string imageName, System.Windows.Input.ICommand command)
         {
             var toolBarItem = new ToolbarItem();
             // The button text comes from the translation converter using the button name as the

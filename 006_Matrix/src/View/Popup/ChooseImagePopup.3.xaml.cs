@@ -6,6 +6,7 @@ using FFImageLoading.Forms;
 
 using Matrix.ViewModels;
 
+using Matrix.Services;
 namespace Matrix.View.Popup
 {
 		public partial class ChooseImagePopup : global::Rg.Plugins.Popup.Pages.PopupPage,Matrix.Shared.Interfaces.IView

@@ -8,6 +8,7 @@ using Syncfusion.DataSource.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+using Matrix.Services;
 namespace Matrix.View.Popup
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

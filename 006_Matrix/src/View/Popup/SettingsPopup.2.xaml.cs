@@ -94,7 +94,7 @@ namespace Matrix.View.Popup
                     new Setter { Property = Frame.CornerRadiusProperty, Value = 65f },
                     new Setter { Property = Frame.BorderColorProperty, Value = Color.Transparent },
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = FindResource("EmptyImageLightTheme") },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0d) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0d) },
                     new Setter { Property = Xamarin.Forms.View.HorizontalOptionsProperty, Value = LayoutOptions.Center },
                     new Setter { Property = Xamarin.Forms.View.VerticalOptionsProperty, Value = LayoutOptions.Center }
                 }

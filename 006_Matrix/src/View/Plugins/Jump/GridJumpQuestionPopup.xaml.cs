@@ -26,7 +26,7 @@ namespace Matrix.View.Plugins.Jump
 		/// </summary>
 		async void ReactiveLayout_Tapped(object sender, EventArgs e)
 		{
-			await PopupNavigation.PopAllAsync();
+			await PopupNavigation.Instance.PopAllAsync();
 		}
 	}
 }

@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+using Autofac;
 namespace Matrix.View.Controls.IControls.Phone.CallLogs
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Matrix.Shared.Utility.Events;
 using Matrix.Shared.Utility.Phone;
 using Newtonsoft.Json;
 using Xamarin.Forms;
+using Autofac;
 using Exception = System.Exception;
 
 namespace Matrix.View.Controls.IControls.Phone.Calls.CallContactHint
