@@ -204,7 +204,7 @@ namespace Matrix.View.Controls
 
                         if (cell == null)
                         {
-                            await AppView.MainPage.DisplayAlert("Error", "Cell not found", "Ok");
+                            await Application.Current.MainPage.DisplayAlert("Error", "Cell not found", "Ok");
                             return;
                         }
 
@@ -225,7 +225,7 @@ namespace Matrix.View.Controls
                         // Any failure in loading or binding, including a repository error, ends
                         // here as an alert with the exception message. The control then keeps
                         // whatever it showed before.
-                        await AppView.MainPage.DisplayAlert("Error", ex.Message ?? "", "Ok");
+                        await Application.Current.MainPage.DisplayAlert("Error", ex.Message ?? "", "Ok");
                     }
                 });
 

@@ -6,6 +6,7 @@ using Matrix.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Syncfusion.DataSource.Extensions;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 using Matrix.Services;

@@ -3,6 +3,7 @@ using Rg.Plugins.Popup.Pages;
 using Syncfusion.DataSource.Extensions;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Plugins.Text

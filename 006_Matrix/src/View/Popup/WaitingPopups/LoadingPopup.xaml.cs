@@ -74,7 +74,7 @@ namespace Matrix.View.Popup.WaitingPopups
         /// Marshalled to the main thread so it can be called from background work; unlike the
         /// constructors, an empty title here does overwrite the label.
         /// </summary>
-        public void ChangeSettings(string title, string description, int animationSpeed)
+        public void ChangeSettings(string title, string description = null, int animationSpeed = 5000)
         {
             Device.BeginInvokeOnMainThread(() =>
             {

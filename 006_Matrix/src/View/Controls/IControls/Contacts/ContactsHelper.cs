@@ -242,7 +242,7 @@ namespace Matrix.View.Controls.IControls.Contacts
                             return;
                         }
 
-                        UserSettings.RemoveContact();
+                        UserSettings.RemoveContact(null);
 
                         // The same serialized string goes to the in-memory state and the stored
                         // user, so both always hold the settings as they are after the change.
@@ -255,12 +255,12 @@ namespace Matrix.View.Controls.IControls.Contacts
                         // Rebuilding from the removed contact's old index keeps the page near
                         // where the user was; with contacts A, B, C and B removed at index 1, the
                         // view restarts at C.
-                        LastShownIndex = IControlsHelper.SetAutoConfiguration(ListItemContentType, ListFromUserSettings, startIndex: currentContactIndex);
+                        LastShownIndex = IControlsHelper.SetAutoConfiguration(ListItemContentType, ListFromUserSettings, startingIndex: currentContactIndex);
                         break;
                     }
                 case "CO_SaveContact":
                     {
-                        UserSettings.AddContact();
+                        UserSettings.AddContact(null);
 
                         // AddContact may replace CurrentUserContact, so the saved contact is
                         // captured here and restored below once settings are persisted.

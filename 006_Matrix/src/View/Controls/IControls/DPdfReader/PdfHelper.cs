@@ -137,7 +137,7 @@ namespace Matrix.View.Controls.IControls.DPdfReader
                       !CurrentDocumentsDirectory.Contains(CurrentStateService.CurrentUser.Name)))
                 {
 
-                    List<CrossFileInfo> files = await FolderManager.GetCrossFilesByExtensionAsync(CurrentDocumentsDirectory, ".pdf");
+                    List<CrossFileInfo> files = (await FolderManager.GetCrossFilesByExtensionAsync(CurrentDocumentsDirectory, new[] { ".pdf" })).ToList();
                     foreach (var file in files)
                     {
                         PdfList.Add(file);

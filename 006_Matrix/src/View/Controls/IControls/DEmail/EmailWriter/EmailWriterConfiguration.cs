@@ -10,7 +10,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
             get => _isSenderAddressVisible;
             // Goes through SetProp so ConfigBase sees each change; writing the field directly
             // bypasses it.
-            set => SetProp(value, ref _isSenderAddressVisible);
+            set => SetProperty(ref _isSenderAddressVisible, value);
         }
     }
 }
