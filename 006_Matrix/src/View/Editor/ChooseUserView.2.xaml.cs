@@ -22,7 +22,6 @@ namespace Matrix.View.Editor
     public partial class ChooseUserView : DisposableContent
     {
         private ChooseUserViewModel viewModel;
-        private Type userToEncrypt;
 
         private ChooseUserView ChooseUserViewName;
         private ReactiveLayout ManageWindowSizeReactiveLayout;
@@ -34,42 +33,6 @@ namespace Matrix.View.Editor
         private DListView UsersList;
         private DStack FirstAdd;
         private DInfoLabel FirstAddMessage;
-
-        protected override async void OnAppearing()
-        {
-            base.OnAppearing();
-
-            // Returns early when the layout is not ready.
-            if (Content == null)
-                return;
-            
-            // The view model is taken from BindingContext once and kept, so a later BindingContext
-            // change is not picked up here.
-            if (viewModel == null)
-                viewModel = BindingContext as ChooseUserViewModel;
-            
-            // The path is fetched on every appearance and cleared in OnDisappearing, so a pending
-            // file triggers the import only once per visit.
-            userToEncrypt = await FileHelper.GetPath();
-
-            if (userToEncrypt != null)
-            {
-                viewModel.ImportUserCommand.Execute(null);
-
-                // If SelectedUser is null the first user is picked, otherwise the last one, which
-                // is taken to be the user the import just added. This reads Users right after the
-                // command runs, so the import must add to Users synchronously.
-                int indexUser = viewModel.SelectedUser is null ? 0 : (viewModel.Users.Count - 1);
-
-                viewModel.SelectedUser = viewModel.Users.ToList()[indexUser];
-            }
-        }
-
-        protected override void OnDisappearing()
-        {
-            base.OnDisappearing();
-            userToEncrypt = null;
-        }
 
         private void InitializeComponent()
         {
@@ -363,12 +326,12 @@ namespace Matrix.View.Editor
             loginBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "LoginCommand");
             UsersList.Behaviors.Add(loginBehavior);
 
-            var itemTemplateLoader = new UserItemTemplate { root = this };
+            var itemTemplateLoader = new bcu { root = this };
             var itemTemplate = new Xamarin.Forms.DataTemplate(itemTemplateLoader.LoadDataTemplate);
             itemTemplateLoader.parentValues = new object[] { itemTemplate, UsersList, usersStack, usersGrid, usersBorder, contentGrid, rootGrid, this };
             UsersList.SetValue(SfListView.ItemTemplateProperty, itemTemplate);
 
-            var selectedItemTemplateLoader = new SelectedUserItemTemplate { root = this };
+            var selectedItemTemplateLoader = new bcu { root = this };
             var selectedItemTemplate = new Xamarin.Forms.DataTemplate(selectedItemTemplateLoader.LoadDataTemplate);
             selectedItemTemplateLoader.parentValues = new object[] { selectedItemTemplate, UsersList, usersStack, usersGrid, usersBorder, contentGrid, rootGrid, this };
             UsersList.SetValue(SfListView.SelectedItemTemplateProperty, selectedItemTemplate);

@@ -14,6 +14,7 @@ namespace Matrix.View.Editor
         {
             /// <summary>The template's parent chain, searched for resources.</summary>
             internal object[] parentValues;
+            internal ChooseUserView root;
 
             internal object LoadDataTemplate()
             {

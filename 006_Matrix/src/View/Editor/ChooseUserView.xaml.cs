@@ -15,5 +15,12 @@ namespace Matrix.View.Editor
             BindingContext = App.Container.Resolve<ChooseUserViewModel>();
             InitializeComponent();
         }
+
+        protected override async void OnAppearing()
+        {
+            // Runs on every appearance, reloading data each time the page is shown.
+            await (BindingContext as ChooseUserViewModel).InitializeAsync(null);
+            base.OnAppearing();
+        }
     }
 }

@@ -13,52 +13,6 @@ namespace Matrix.View.Editor
     public partial class StructureSetsView : DisposableContent
     {
 
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-
-            StructureSetsViewModel model = (StructureSetsViewModel)BindingContext;
-            ControlAdapterHelpers.OwnOnSelectedItemChanged = false;
-            foreach (var item in model.ActiveStructures)
-            {
-                // Only the items in ActiveStructures when the binding context is set get a
-                // handler. Dispose removes handlers from the same collection, so the two lists
-                // must match or handlers stay attached.
-                item.PropertyChanged += OnPropertyChanged;
-            }
-        }
-
-        private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == "IsSelected")
-            {
-                // A change of IsSelected redraws the selection and name cells of two rows: the row
-                // before the active row, or row 0 when nothing is active, and the active row
-                // itself. This restyles the old and new selection without refreshing the whole
-                // grid.
-                items.UpdateCell(items.RowGenerator.Items[items.ActiveItem == null ? 0 : items.ActiveRowIndex - 1], "SelectionColumn");
-                items.UpdateCell(items.RowGenerator.Items[items.ActiveItem == null ? 0 : items.ActiveRowIndex - 1], DisplayNameColumnName);
-
-                items.UpdateCell(items.RowGenerator.Items[items.ActiveRowIndex], "SelectionColumn");
-                items.UpdateCell(items.RowGenerator.Items[items.ActiveRowIndex], DisplayNameColumnName);
-            }
-        }
-
-        private const string DisplayNameColumnName = "DisplayName";
-        public override void Dispose()
-        {
-            base.Dispose();
-
-            // Dispose reads the same BindingContext to detach the handlers, so it has to run while
-            // the context is still a StructureSetsViewModel.
-            StructureSetsViewModel model = (StructureSetsViewModel)BindingContext;
-
-            foreach (var item in model.ActiveStructures)
-            {
-                item.PropertyChanged -= OnPropertyChanged;
-            }
-        }
-
         private DataTemplate CreateStructureListItemTemplate()
         {
             // The factory runs once for each item the grid realizes, so every tile gets its own
