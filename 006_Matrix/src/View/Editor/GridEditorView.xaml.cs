@@ -271,7 +271,7 @@ namespace Matrix.View.Editor
             // posted back to the main thread, because ConfigureAwait(false) may resume elsewhere.
             await Task.Run(async () =>
             {
-                await gridEditorVM.Initialize(structureID);
+                await gridEditorVM.InitializeAsync(structureID);
             }).ConfigureAwait(false);
             Device.BeginInvokeOnMainThread(() =>
             {
