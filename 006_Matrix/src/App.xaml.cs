@@ -50,6 +50,7 @@ using Xamarin.Essentials;
 using Windows.ApplicationModel;
 using Windows.Storage;
 using FileSystem = Xamarin.Essentials.FileSystem;
+using Matrix.Shared.Utility.VoiceForPurpose;
 
 namespace Matrix
 {

@@ -506,7 +506,7 @@ namespace Matrix.ViewModels
 
                 // The container is listed anonymously. Any failure, including a mid-enumeration
                 // one, returns whatever names were collected so far, which may be an empty list.
-                await foreach (var blob in containerClient.GetBlobsAsync(prefix: directory))
+                await foreach (var blob in containerClient.GetBlobsAsync(Azure.Storage.Blobs.Models.BlobTraits.None, Azure.Storage.Blobs.Models.BlobStates.None, directory, default))
                 {
                     // The prefix always ends in "/", so the remainder is the name relative to the
                     // folder. Names that still contain "/" sit in subfolders and are skipped, so

@@ -177,7 +177,7 @@ namespace Matrix.ViewModels
             if (previousPluginTags_selectedCell != cell.PluginTags)
             {
                 AfectedCellsTracker.Add(new EntityAction<Cell>(EntityEditingStatus.Modified, cell, SaveVersion));
-                AfectedCellDescriptorTracker.Add(new EntityAction<CellDescriptor>(EntityEditingStatus.Modified, SelectedCellDescriptor, previousPluginTags_selectedCell, cell.PluginTags, SaveVersion, nameof(CellDescriptor.PluginTags)));
+                AfectedCellDescriptorTracker.Add(new EntityAction<CellDescriptor>(EntityEditingStatus.Modified, SelectedCellDescriptor, previousPluginTags_selectedCell, cell.PluginTags, SaveVersion, nameof(Cell.PluginTags)));
                 previousPluginTags_selectedCell = cell.PluginTags;
                 SaveUndoRedo(false);
             }
@@ -401,7 +401,7 @@ namespace Matrix.ViewModels
                     if (cellContainerDes.LoadedCellDescriptors?.Count > 1)
                         setCellDescriptors(cellContainerDes.LoadedCellDescriptors);
                     else
-                        setCellDescriptors(null);
+                        setCellDescriptors((IEnumerable<CellDescriptor>)null);
 
                     // SelectedCellDescriptor is assigned only when it differs, so its setter does
                     // not run again for the same value.

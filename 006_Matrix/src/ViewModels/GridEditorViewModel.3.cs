@@ -313,7 +313,7 @@ namespace Matrix.ViewModels
                 CanRedo = false;
 
                 // Save the initial state.
-                SaveUndoRedo(init: true);
+                SaveUndoRedo(isRootSave: true);
 
                 // Updates flags.
                 refreshIsEditorPanelEnabled();

@@ -19,7 +19,7 @@ using DependencyService = Xamarin.Forms.DependencyService;
 using Grid = Matrix.Shared.Models.Grid;
 using Cell = Matrix.Shared.Models.Cell;
 using Autofac;
-using Command = Matrix.Shared.ViewModels.Command;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.ViewModels
 {

@@ -257,7 +257,7 @@ namespace Matrix.ViewModels
                     var symbolMapList = Matrix.Shared.Services.DatabaseMigrationService.LoadSymbolMap();
 
                     // Build dictionary map
-                    var map = symbolMapList.ToDictionary(x => x.oldPath, x => x.newPath, StringComparer.OrdinalIgnoreCase);
+                    var map = symbolMapList.ToDictionary(x => x.oldpath, x => x.newpath, StringComparer.OrdinalIgnoreCase);
                     
                     // The symbols database is fetched before any file is moved, so a failed
                     // download leaves the old layout untouched and the step can run again.

@@ -33,7 +33,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using DeviceDisplay = Xamarin.Essentials.DeviceDisplay;
 using Matrix.Services;
-using Command = Matrix.Shared.ViewModels.Command;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.ViewModels
 {

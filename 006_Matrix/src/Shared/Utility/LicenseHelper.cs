@@ -337,7 +337,7 @@ namespace Matrix.Shared.Utility
         public static async Task ShowLicenseError(string title, string text)
         {
             var converter = (Application.Current.Resources["TranslateConverter"] as TranslateConverter);
-            await AppViewModel.MainPage.DisplayAlert(converter.Convert(title, null, null, null).ToString(), converter.Convert(text, null, null, null).ToString(), converter.Convert("Ok", null, null, null).ToString());
+            await Application.Current.MainPage.DisplayAlert(converter.Convert(title, null, null, null).ToString(), converter.Convert(text, null, null, null).ToString(), converter.Convert("Ok", null, null, null).ToString());
         }
     }
 }

@@ -9,6 +9,15 @@ namespace Matrix.Shared.ViewModels
 	/// </summary>
 	public class EMailSettings : INotifyPropertyChanged
 	{
+		/// <summary>
+		/// The protocols an account can be read with.
+		/// </summary>
+		public enum ProtocolTypeFlag
+		{
+			Imap,
+			Pop3
+		}
+
 		private MailProviderEnum _eMailProvider;
 		private string _userEmail;
 		private string _userPassword;

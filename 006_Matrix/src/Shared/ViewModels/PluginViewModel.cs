@@ -23,7 +23,7 @@ namespace Matrix.Shared.ViewModels
            Expression<Func<Plugin, bool>> query = null,
            Includes<Plugin> Includes = null,
            bool NoSetCurrent = false)
-               : base(query: query, Includes: Includes, NoSetCurrent: NoSetCurrent)
+               : base(Query: query, Includes: Includes, NoSetCurrent: NoSetCurrent)
         {
         }
 

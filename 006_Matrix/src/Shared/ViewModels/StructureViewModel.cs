@@ -260,7 +260,7 @@ namespace Matrix.Shared.ViewModels
                         AppViewModel.App.IsPlayer = true;
                         if (AppViewModel.App.UserDB.VMDBConfiguration == null)
                         {
-                            AppViewModel.App.UserDB.VMDBConfiguration = new DBConfigurationViewModel(Query: x => false, NoSetCurrent: false)
+                            AppViewModel.App.UserDB.VMDBConfiguration = new DBConfigurationViewModel(query: x => false, NoSetCurrent: false)
                             {
                                 Current = AppViewModel.App.UserDB.VMDBConfiguration.Current
                             };
@@ -368,7 +368,7 @@ namespace Matrix.Shared.ViewModels
             // grids get removed.
             this.VMGrids.Load(x => x.Structure_ID == entity.ID);
             var items = this.VMGrids.Items.ToList();
-            this.VMGrids.DeleteItems(items: items);
+            this.VMGrids.DeleteItems(itemsToDelete: items);
             base.DeleteItem(entity);
 
         }

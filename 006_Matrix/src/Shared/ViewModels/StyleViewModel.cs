@@ -43,7 +43,7 @@ namespace Matrix.Shared.ViewModels
             Expression<Func<Style, bool>> query = null,
             Includes<Style> Includes = null,
             bool NoSetCurrent = false)
-                : base(query: query, Includes: Includes, NoSetCurrent: NoSetCurrent)
+                : base(Query: query, Includes: Includes, NoSetCurrent: NoSetCurrent)
         {
         }
 

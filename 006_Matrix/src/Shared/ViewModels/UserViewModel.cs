@@ -1088,13 +1088,13 @@ namespace Matrix.Shared.ViewModels
             var picturesFolders = await folderManager.GetFoldersAsync(folderManager.GetPicturesMatrixFolderPath());
 
             List<string> documentsFoldersNames = new List<string>();
-            foreach (var folder in documentsFolders)
+            foreach (Windows.Storage.StorageFolder folder in documentsFolders)
             {
                 documentsFoldersNames.Add(folder.Name);
             }
 
             List<string> picturesFoldersNames = new List<string>();
-            foreach (var folder in picturesFolders)
+            foreach (Windows.Storage.StorageFolder folder in picturesFolders)
             {
                 picturesFoldersNames.Add(folder.Name);
             }

@@ -18,6 +18,8 @@ using System.Timers;
 
 namespace Matrix.Shared.ViewModels
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     /// <summary>
     /// Adds to ViewModelBase: plugin execution per selected item, keyboard shortcuts and switch
     /// scanning of the item cells.

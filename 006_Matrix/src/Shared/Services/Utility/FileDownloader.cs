@@ -414,7 +414,7 @@ namespace Matrix.Shared.Services.Utility
                 if (!remoteDirectory.EndsWith("/"))
                     remoteDirectory += "/";
 
-                await foreach (var blobItem in blobClient.GetBlobsAsync(BlobTraits.None, BlobStates.None, remoteDirectory))
+                await foreach (var blobItem in blobClient.GetBlobsAsync(BlobTraits.None, BlobStates.None, remoteDirectory, default))
                 {
                     string fileName = blobItem.Name.Substring(remoteDirectory.Length);
 

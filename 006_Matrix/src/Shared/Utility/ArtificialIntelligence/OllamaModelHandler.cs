@@ -47,7 +47,7 @@ namespace Matrix.Shared.Utility.ArtificialIntelligence
             // empty history.
             if(!string.IsNullOrWhiteSpace(systemPrompt))
             {
-                _chat.Messages.Add(new Message { Role = ChatRole.System, Content = systemPrompt });
+                _chat.Messages.Add(new OllamaSharp.Models.Chat.Message(ChatRole.System, systemPrompt));
             }
         }
 

@@ -591,7 +591,7 @@ namespace Matrix.Shared.ViewModels.Views
                         CurrentInstallationProgress = 1;
 
                         // Unzip and exe the arasaac downloader
-                        _ = await ConsoleLinker.Instance.UnzipAndRunExecutable(item.DestinationPath, exePath, workingDir);
+                        await ConsoleLinker.Instance.UnzipAndRunExecutable(item.DestinationPath, exePath, workingDir);
                         CurrentInstallationProgress = 100;
 
                         // Update the download result and progress

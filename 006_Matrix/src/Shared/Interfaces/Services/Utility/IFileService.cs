@@ -12,6 +12,6 @@ namespace Matrix.Shared.Interfaces.Services.Utility
         /// <summary>
         /// Extracts beside the archive, reporting progress through the handler.
         /// </summary>
-        Task UnZipFileInItsFolder(string fileName, string filePath, System.Action<float> progressHandler);
+        Task UnZipFileInItsFolder(string fileName, string filePath, System.Action<float> progressHandler = null);
     }
 }
