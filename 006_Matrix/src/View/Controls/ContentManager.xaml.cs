@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Autofac;
 using Matrix.DataAccess;
-using Matrix.DataAccess.Repositories;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
@@ -103,6 +102,7 @@ using Matrix.View.Controls.IControls.PredictionCell;
 using Matrix.View.Controls.IControls.TextImage;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls
 {

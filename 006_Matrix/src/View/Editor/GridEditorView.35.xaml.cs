@@ -4,7 +4,6 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.IControls;
-using Matrix.View.Controls.PluginSelector;
 using Rg.Plugins.Popup.Pages;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
@@ -18,7 +17,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Editor;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class GridEditorView : DisposableContent
 {
     private DataTemplate CreatePluginWorkItemTemplate()
@@ -79,16 +77,5 @@ public partial class GridEditorView : DisposableContent
                 Content = layout
             };
         });
-    }
-
-    /// <summary>
-    /// The view's own resources take precedence. Otherwise the application-level dictionary is
-    /// used, and its indexer throws if the key is missing there too.
-    /// </summary>
-    private object FindTemplateResource(string key)
-    {
-        if (Resources != null && Resources.TryGetValue(key, out var value))
-            return value;
-        return Application.Current.Resources[key];
     }
 }

@@ -1,23 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Matrix.Common;
-using Matrix.Common.Services;
-using Matrix.Database;
 using Matrix.Helpers;
-using Matrix.Model;
 using Matrix.Resources;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Services;
 using Matrix.Shared.ViewModels;
-using Matrix.Utility;
 using Matrix.View;
-using Matrix.View.Cell;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.IControls;
 using Matrix.View.Controls.IControls.DPrediction;
-using Matrix.View.Dashboard;
 using MimeKit;
 using SkiaSharp;
 using Syncfusion.ListView.XForms;
@@ -25,8 +18,6 @@ using Syncfusion.ListView.XForms.Control;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ListViewEmptyView = Matrix.View.Controls.ListViewEmptyView;
-using Form = Matrix.Model.Form;
 
 namespace Matrix.View.Editor
 { 

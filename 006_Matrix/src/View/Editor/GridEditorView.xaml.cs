@@ -2,21 +2,13 @@ using Autofac;
 using ExtendedControls.ExtCollectionView.XForms.Events;
 using FFImageLoading;
 using FFImageLoading.Work;
-using Matrix.Extensions;
-using Matrix.Shared.Converters;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
-using Matrix.Shared.Observables;
-using Matrix.Shared.Operations.MenuOptions;
-using Matrix.Shared.Plugins.Designer;
-using Matrix.Shared.Plugins.Designer.Interfaces;
 using Matrix.Shared.Utility.Events;
 using Matrix.Shared.ViewModels;
-using Matrix.View.Buttons;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.CustomGrid.ContentControls;
-using Matrix.View.Controls.CustomGrid.Operations.AppendOperations;
 using Matrix.View.Controls.CustomGrid.SelectionControls;
 using Matrix.View.Popup;
 using Matrix.View.Popup.WaitingPopups;
@@ -61,13 +53,6 @@ namespace Matrix.View.Editor
         public Size ReloadGridSize { get; set; }
         public CustomGrid Custom_Grid { get; set; }
         public LeftPanelViewModel LeftPanelViewModel { get; set; } = DependencyService.Get<LeftPanelViewModel>();
-
-        public GridEditorView()
-        {
-            BindingContext = App.Container.Resolve<GridEditorViewModel>();
-            this.InitializeComponent();
-            InitializePage();
-        }
         public GridEditorView(string structureID)
         {
             this.structureID = structureID;

@@ -8,13 +8,10 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Matrix.View.Controls;
-using Matrix.View.OrganizerEntity;
-using Matrix.DataManager;
 using Command = Xamarin.Forms.Command;
 
 namespace Matrix.View.Popup
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EntityOptionsMatrixPopup : MatrixPopup
     {
         private Command _clickCommand;

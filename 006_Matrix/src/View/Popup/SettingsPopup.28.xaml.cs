@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Autofac;
 using Matrix.Helpers;
 using Matrix.Resources;
-using Matrix.Shared.Entities;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
@@ -22,19 +21,10 @@ namespace Matrix.View.Popup
 	/// <summary>
 	/// Settings popup.
 	/// </summary>
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
 		ContentView FavoritePopup = null;
 		List<Xamarin.Forms.View> ConnectEmailElements = new List<Xamarin.Forms.View>();
-
-		/// <summary>
-		/// ctor.
-		/// </summary>
-		public SettingsPopup()
-		{
-			InitializeComponent ();
-		}
 
 		/// <summary>
 		/// Update Favorite Websites cards.

@@ -1,5 +1,4 @@
 using System;
-using Matrix.ServiceConnector;
 using Matrix.Shared;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
@@ -12,18 +11,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class SettingsPopup : PopupPage, IView
 {
     public Type ViewModelType => typeof(SettingsViewModel);
-
-    public SettingsPopup()
-    {
-        InitializeComponent();
-        // This replaces the view model created in XAML, so bindings and OpenCommand use this
-        // instance.
-        BindingContext = new SettingsViewModel();
-    }
     
     private void OnTapGestureRecognizerTapped(object sender, EventArgs e)
     {

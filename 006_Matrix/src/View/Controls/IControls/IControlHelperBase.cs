@@ -6,7 +6,6 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.CustomGrid.Utilities.Generics;
 using Matrix.View.Editor;
-using Matrix.View.Editor.Controls;
 using Matrix.View.Player;
 using Matrix.ViewModels;
 using System;
@@ -17,6 +16,7 @@ using Xamarin.Forms;
 
 using ICGE = Matrix.View.Controls.CustomGrid.Interfaces.ICustomGridElement;
 using MatrixUserSettings = Matrix.Shared.ViewModels.UserSettings;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.View.Controls.IControls
 {

@@ -5,14 +5,12 @@ using System.Linq.Expressions;
 
 using Xamarin.Forms;
 
-using Matrix.View.Services.Services;
 
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.Plugins;
-using Matrix.Shared.Services.Services;
-using Matrix.Shared.Services.Services.Application;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.View.Controls.IControls
 {

@@ -7,10 +7,10 @@ using Syncfusion.XForms.Border;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView {
 
     /// <summary>

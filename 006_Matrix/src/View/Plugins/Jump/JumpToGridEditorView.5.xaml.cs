@@ -1,20 +1,8 @@
-using Matrix.Common;
 using Matrix.Helpers;
 using Matrix.Resources;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Interfaces.Adapters;
-using Matrix.Shared.Interfaces.Loaders;
-using Matrix.Shared.Logging;
-using Matrix.Shared.Messaging;
-using Matrix.Shared.Messaging.RequestMessages;
-using Matrix.Shared.Messaging.RequestMessages.Actions;
-using Matrix.Shared.Messaging.RequestMessages.Reactions;
 using Matrix.Shared.Models;
 using Matrix.Shared.ViewModels;
-using Matrix.Shared.ViewModels.Entities;
-using Matrix.Shared.ViewModels.Grids;
-using Matrix.Shared.ViewModels.Plugins;
-using Matrix.Shared.ViewModels.Plugins.Jump;
 using Matrix.View.Controls;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -25,7 +13,6 @@ using Syncfusion.XForms.Buttons;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToGridEditorView : PopupPage, IView
     {
         /// <summary>

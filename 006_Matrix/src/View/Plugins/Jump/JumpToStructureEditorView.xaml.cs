@@ -1,12 +1,7 @@
-using Matrix.Shared.Managers;
 using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Extensions;
-using Matrix.Shared.Controls;
 using Matrix.Shared.Interfaces;
-using Matrix.Shared.Managers.ContainerManager.Base;
 using Matrix.View.Controls;
-using Matrix.View.Windows;
-using BrushButton;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,10 +14,6 @@ namespace Matrix.View.Plugins.Jump
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class JumpToStructureEditorView : PopupPage, IView
     {
-        public JumpToStructureEditorView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Context maps straight onto BindingContext, so setting it rebinds the XAML and decides

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
@@ -15,7 +16,6 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Plugins.PcControl;
 using System.Reflection.Emit;
 using Matrix.Shared;
-using Matrix.Shared.Synchronization.Events;
 
 namespace Matrix.View.Controls.IControls.DMonitor
 {

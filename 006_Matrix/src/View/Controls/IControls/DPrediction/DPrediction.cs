@@ -1,6 +1,5 @@
 using Autofac;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Events;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
@@ -9,6 +8,7 @@ using Matrix.Shared.Utility;
 using System;
 using System.Threading.Tasks;using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DPrediction
 {

@@ -1,9 +1,7 @@
-using Matrix.Interfaces;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Events;
-using Matrix.Utility;
 using MimeKit;
 using System;
 using System.Collections.Generic;
@@ -11,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
 
 #pragma warning disable CS4014
 #pragma warning disable CS1591

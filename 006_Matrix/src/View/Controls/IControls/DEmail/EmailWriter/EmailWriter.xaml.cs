@@ -11,8 +11,8 @@ using Matrix.Shared.Models;
 using System.Runtime.CompilerServices;
 using Syncfusion.XForms.ComboBox;
 using MimeKit;
-using Matrix.Shared.Managers;
 using Matrix.Shared.Utility;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {

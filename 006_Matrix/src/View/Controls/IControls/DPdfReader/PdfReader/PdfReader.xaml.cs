@@ -1,17 +1,11 @@
-using Matrix.Extensions;
-using Matrix.Model;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Extensions;
-using Matrix.Shared.Handlers;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Events;
-using Matrix.View.Enums;
-using Matrix.View.FormFactor;
-using Matrix.View.Renderer.Pdf;
 using SkiaSharp;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -19,6 +13,7 @@ using Windows.Storage;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
+using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DPdfReader.PdfReader
 {

@@ -1,7 +1,5 @@
 using Autofac;
-using Matrix.Model;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Handlers;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
@@ -17,6 +15,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using Windows.Storage;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 
 namespace Matrix.View.Controls.IControls.DPdfReader.PdfReader
 {
