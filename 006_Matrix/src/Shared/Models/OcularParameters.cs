@@ -372,6 +372,11 @@ namespace Matrix.Shared.Models
             }
         }
 
+        /// <summary>
+        /// Whether the D-Lens zoom is used during calibration; sent with the other settings.
+        /// </summary>
+        public bool isDLensCalibrationZoom { get; set; }
+
         private AutoSelectionShape _selectedAutoclickShape = AutoSelectionShape.CircleCompletion;
         public AutoSelectionShape SelectedAutoclickShape { get => _selectedAutoclickShape; set { if (_selectedAutoclickShape == value) return; _selectedAutoclickShape = value; RaisePropertyChanged(); } }
 
