@@ -254,30 +254,21 @@ namespace Matrix.ViewModels
         }
 
         /// <summary>
-        /// Returns the grid a PC control plugin jumps to, or null when the plugin is not a PC
-        /// control, the click type is not a grid jump, or no grid is named.
+        /// Returns the grid a jump plugin jumps to, or null when the plugin is not a jump to a grid
+        /// or the grid is gone.
         /// </summary>
         private async Task<Grid> SelectedCellConfigurationChanged(ExecutionPlugin exPlugin)
         {
-            if (exPlugin.PluginWorkItemDataName != "PC_Control")
+            var value = exPlugin?.Configurations?.FirstOrDefault()?.Value;
+            if (string.IsNullOrEmpty(value) || exPlugin.Plugin?.Name != typeof(Shared.Plugins.Jump.JumpPlugin).FullName)
                 return null;
 
-            // This reads the selected cell's plugin rather than the argument; both must refer to
-            // the same plugin and it must have at least one configuration.
-            PcControlConfiguration config = JsonConvert.DeserializeObject<PcControlConfiguration>(SelectedCellExecutionPlugin.Configurations[0].Value);
-            if (config.SelectedClickType != "Grid Jump")
+            var config = JsonConvert.DeserializeObject<Shared.Plugins.Jump.JumpConfiguration>(value);
+            if (config?.JumpInfo?.JumpType != Shared.Plugins.Jump.JumpType.ToGrid || config.JumpInfo.TargetIdsList == null
+                || !config.JumpInfo.TargetIdsList.TryGetValue("Grid", out var gridID))
                 return null;
 
-            string followedGridName = config.SelectedGrid;
-
-            if (string.IsNullOrEmpty(followedGridName))
-                return null;
-
-            IGenericRepository<Grid> gridsRepository = App.Container.Resolve<IGenericRepository<Grid>>();
-            List<Grid> grids = await gridsRepository.GetWithPredicateAsync(grid => grid.Name == followedGridName);
-            // Grids are matched by name only; if several share the name, the first returned is
-            // used.
-            return grids.FirstOrDefault();
+            return await App.Container.Resolve<IGenericRepository<Grid>>().GetByIdAsync(gridID);
         }
         /// <summary>
         /// Switches the editor to the jump target grid, but only when its structure and structure
@@ -322,106 +313,6 @@ namespace Matrix.ViewModels
             FollowJumpGrid.Name = null;
             FollowJumpGrid.PreviewImage = null;
             FollowJumpGrid = null;
-        }
-
-        private async Task showExecutionPluginConfigInfo(object parent)
-        {
-            ExecutionPlugin executionPlugin = null;
-            if (parent is Cell cellClicked) {
-                // The clicked cell replaces the selection because the cell instance may differ
-                // from the one held before.
-                SelectedCell = cellClicked;//The instance of cell has been changed
-                executionPlugin = cellClicked.ExecutionPlugins.FirstOrDefault(ep => true);
-            }
-
-            else if (parent is Grid gridClicked)
-                executionPlugin = gridClicked.ExecutionPlugins.FirstOrDefault(ep => true);
-
-            if (executionPlugin == null)
-                return;
-
-            Configuration config = executionPlugin.Configurations.FirstOrDefault();
-            PluginConfigurationViewModel pConfviewModel;
-            switch (executionPlugin.PluginWorkItemDataName)
-            {
-                case "Navigate_Grid":
-                    NavigateConfiguration navConfig = JsonConvert.DeserializeObject<NavigateConfiguration>(config.Value);
-                    pConfviewModel = new NavigateConfigurationViewModel(config, navConfig, parent);
-                    break;
-
-                case "Text_Plugin":
-                    TextConfiguration textConfig = JsonConvert.DeserializeObject<TextConfiguration>(config.Value);
-                    pConfviewModel = new TextPluginConfigurationViewModel(config, textConfig, parent);
-                    pConfviewModel.ConfigurationModified += (object sender, (Configuration, string, string) configuration) =>
-                    {
-                        // Only changes whose stored value differs from the new value are recorded,
-                        // so reopening without editing adds no undo step.
-                        if (configuration.Item1 != null && (configuration.Item1?.Value != null && !configuration.Item1.Value.Equals(configuration.Item3)))
-                            ConfigurationVM_ConfModified(sender, configuration);
-                    };
-                    break;
-
-                case "PC_Control":
-                    PcControlConfiguration controlConfig = JsonConvert.DeserializeObject<PcControlConfiguration>(config.Value);
-                    pConfviewModel = new PCControlPluginConfigurationViewModel(controlConfig, config, parent, executionPlugin);
-
-                    if (!string.IsNullOrEmpty(controlConfig.SelectedGrid))
-                    {
-                        // The jump target is looked up when the popup opens so it can be followed
-                        // without first editing the configuration.
-                        GridDB gridDB = App.Database.GetGridBySid(SelectedStructureSet.Structure_ID, controlConfig.SelectedGrid);
-                        if (gridDB != null)
-                            FollowJumpGrid = await App.DbService.ReadGridAsync(gridDB);
-                    }
-                    else
-                        FollowJumpGrid = null;
-
-                    pConfviewModel.ConfigurationModified += async (sender, configuration) =>
-                    {
-                        if (configuration.Item1 != null)
-                        {
-                            ConfigurationVM_ConfModified(sender, configuration);
-
-                            if (configuration.Item1.PluginWorkItemDataName == "PC_Control"
-                            && configuration.Item2 != configuration.Item3)
-                            {
-                                FollowJumpGrid = await SelectedCellConfigurationChanged(executionPlugin);
-
-                                // The jump is followed only when a target was found and it is not
-                                // the grid already in the structure set's child structure.
-                                if (!FollowJumpGrid?.Equals(SelectedStructureSet.ChildStructure?.ChildGrid) ?? false)
-                                {
-                                    // The jump happens only when the unsaved data request returns
-                                    // false.
-                                    if (!await ManageUnsavedDataRequest(gridEditorViewInstance))
-                                        await FollowJump(FollowJumpGrid);
-                                }
-                            }
-                        }
-                    };
-
-
-                    break;
-
-                case "Take_Photo":
-                    TakePhotoConfiguration photoConfig = JsonConvert.DeserializeObject<TakePhotoConfiguration>(config.Value);
-                    pConfviewModel = new TakePhotoConfigurationViewModel(photoConfig, config, parent);
-                    break;
-
-                case "Play_Sound":
-                    PlaySoundConfiguration sndConfig = JsonConvert.DeserializeObject<PlaySoundConfiguration>(config.Value);
-                    pConfviewModel = new PlaySoundConfigurationViewModel(sndConfig, config, parent, executionPlugin);
-                    break;
-
-                // Plugins with other names open no popup.
-                default:
-                    return;
-            }
-
-            PluginConfigurationPopup popup = new PluginConfigurationPopup();
-            popup.populatePopupWithVM(pConfviewModel);
-
-            await navigationService.ShowRGPopupAsync(popup);
         }
 
         private void ConfigurationVM_ConfModified(object sender, (Configuration conf, string oldValue, string newValue) configuration)

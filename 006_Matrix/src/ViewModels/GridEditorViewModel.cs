@@ -258,7 +258,7 @@ namespace Matrix.ViewModels
 
             DeleteExecutionPluginCommand = new Xamarin.Forms.Command((entity) => deleteExecutionPluginCommand(entity));
 
-            ShowExecutionPluginConfigInfoCommand = new Xamarin.Forms.Command((arg) => showExecutionPluginConfigInfo(arg));
+            ShowExecutionPluginConfigInfoCommand = new Xamarin.Forms.Command((arg) => SelectedCellExecutionPluginWorkItem_Tapped(arg));
 
             FollowJumpCommand = new Xamarin.Forms.Command((arg) => FollowJump(arg));
 
