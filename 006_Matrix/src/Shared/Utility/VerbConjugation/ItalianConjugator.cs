@@ -123,7 +123,7 @@ namespace Matrix.Shared.Utility.VerbConjugation
                             continue;
                         var stem = word.Substring(0, word.Length - suffix.Length);
                         // cerchi comes from cercare: the h added before e and i is not in the stem.
-                        foreach (var candidate in new[] { stem, stem.EndsWith("ch") || stem.EndsWith("gh") ? stem.Substring(0, stem.Length - 1) : stem })
+                        foreach (var candidate in stem.EndsWith("ch") || stem.EndsWith("gh") ? new[] { stem.Substring(0, stem.Length - 1), stem } : new[] { stem })
                             foreach (Persona persona in Enum.GetValues(typeof(Persona)))
                                 if (ConjugateVerb(candidate + ending, moodAndTense, persona) == word)
                                     return candidate + ending;
