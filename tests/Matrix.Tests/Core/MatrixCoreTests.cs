@@ -12,6 +12,8 @@ using Matrix.Shared.Services;
 using Matrix.Shared.Utility.VerbConjugation;
 using Matrix.Shared.ViewModels;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Xamarin.Forms;
 using Xunit;
 
@@ -38,11 +40,11 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public void MigrationsCreateEveryTableAndColumnOfTheModel()
+        public void MigrationsCreateEveryTableAndColumnOfTheModelSnapshot()
         {
             using var db = NewDatabase();
             var connection = db.Database.GetDbConnection();
-            foreach (var entity in db.Model.GetEntityTypes())
+            foreach (var entity in db.GetService<IMigrationsAssembly>().ModelSnapshot.Model.GetEntityTypes())
             {
                 using var command = connection.CreateCommand();
                 command.CommandText = "SELECT name FROM pragma_table_info(@table)";

@@ -116,18 +116,18 @@ namespace Matrix.Shared.Utility.VerbConjugation
             {
                 if (word.EndsWith(ending))
                     return word;
-                foreach (var moodAndTense in Endings.Keys)
-                    foreach (var suffix in Endings[moodAndTense][ending].OrderByDescending(s => s.Length))
-                    {
-                        if (!word.EndsWith(suffix) || word.Length - suffix.Length < 2)
-                            continue;
-                        var stem = word.Substring(0, word.Length - suffix.Length);
-                        // cerchi comes from cercare: the h added before e and i is not in the stem.
-                        foreach (var candidate in stem.EndsWith("ch") || stem.EndsWith("gh") ? new[] { stem.Substring(0, stem.Length - 1), stem } : new[] { stem })
-                            foreach (Persona persona in Enum.GetValues(typeof(Persona)))
-                                if (ConjugateVerb(candidate + ending, moodAndTense, persona) == word)
-                                    return candidate + ending;
-                    }
+                // The longest endings first, so cercheremo is read as cerch + eremo, not cercherem + o.
+                foreach (var (moodAndTense, suffix) in Endings.SelectMany(e => e.Value[ending].Select(suffix => (e.Key, suffix))).OrderByDescending(e => e.suffix.Length))
+                {
+                    if (!word.EndsWith(suffix) || word.Length - suffix.Length < 2)
+                        continue;
+                    var stem = word.Substring(0, word.Length - suffix.Length);
+                    // cerchi comes from cercare: the h added before e and i is not in the stem.
+                    foreach (var candidate in stem.EndsWith("ch") || stem.EndsWith("gh") ? new[] { stem.Substring(0, stem.Length - 1), stem } : new[] { stem })
+                        foreach (Persona persona in Enum.GetValues(typeof(Persona)))
+                            if (ConjugateVerb(candidate + ending, moodAndTense, persona) == word)
+                                return candidate + ending;
+                }
             }
             return ToDisplayWhenNotConjugatable;
         }
