@@ -10,6 +10,11 @@ namespace Matrix.Shared.Utility.VoiceForPurpose
     /// </summary>
     public class VoiceForPurposeService
     {
+        /// <summary>
+        /// When the account state was last read; MinValue asks for a new reading.
+        /// </summary>
+        public DateTime GoogleCachedTime { get; set; }
+
         public void Init()
         {
         }
