@@ -27,81 +27,6 @@ namespace Matrix.View.Popup
 		List<Xamarin.Forms.View> ConnectEmailElements = new List<Xamarin.Forms.View>();
 
 		/// <summary>
-		/// Update Favorite Websites cards.
-		/// Update HTML text mail subjects.
-		/// Refresh MatrixMail edit add button.
-		/// </summary>
-		public void UpdateView()
-		{
-			UserViewModel vm = BindingContext as UserViewModel;
-
-			// Null, empty or whitespace-only signatures fall back to the initial editor text, so
-			// the editor never opens on a blank signature.
-			if (vm.CurrentUser.MatrixMailSignatureHtmlText == null || String.IsNullOrWhiteSpace(vm.CurrentUser.MatrixMailSignatureHtmlText) == true)
-			{
-				vm.RawHtmlMatrixMailSignatureSubject = AppResources.EditorHtmlTextInit;
-			}
-			else
-			{
-				vm.RawHtmlMatrixMailSignatureSubject = vm.CurrentUser.MatrixMailSignatureHtmlText;
-			}
-
-			vm.SendMailHtmlTextSubject = vm.CurrentUser.MatrixMailHtmlText;
-
-			// Which button is collected depends on two things: whether an account exists and
-			// whether each button is currently attached to a parent.
-			if (vm.CurrentUser.MatrixMailAccount == null)
-			{
-				if (SetupMatrixMailAccountButton.Parent == null)
-				{
-					ConnectEmailElements.Add(SetupMatrixMailAccountButton);
-				}
-
-				if (EditMatrixMailAccountButton.Parent != null)
-				{
-					ConnectEmailElements.Add(EditMatrixMailAccountButton);
-				}
-			}
-			else
-			{
-				if (SetupMatrixMailAccountButton.Parent != null)
-				{
-					ConnectEmailElements.Add(SetupMatrixMailAccountButton);
-				}
-
-				if (EditMatrixMailAccountButton.Parent == null)
-				{
-					ConnectEmailElements.Add(EditMatrixMailAccountButton);
-				}
-			}
-		}
-
-		/// <summary>
-		/// Favorite website edit button tapped.
-		/// </summary>
-		/// <param name="view">View.</param>
-		public void FavoriteWebsiteEditButton_Tapped(object view)
-		{
-			// Only views get the press animation. Any other sender is ignored.
-			if (view is Xamarin.Forms.View v)
-			{
-				// The view shrinks at once and then grows back to 1, which gives the touch-down
-				// feedback.
-				v.Scale = MatrixConstants.TouchDownScaleFactorAnimationValue;
-
-				// The continuation runs on the synchronization context captured here, because it
-				// changes view properties and starts another animation.
-				ViewExtensions.ScaleTo(v, 1, MatrixConstants.TouchDownGrowAnimationDurationMs).ContinueWith(action =>
-				{
-					// Scale is set to 1 explicitly so the card ends at full size even if the
-					// animation was cut short.
-					v.Scale = 1;
-					FavoritePopup.TranslateTo(0, MatrixConstants.ListCardLayoutHeight, 500, Easing.SinInOut);
-				}, TaskScheduler.FromCurrentSynchronizationContext());
-			}
-		}
-
-		/// <summary>
 		/// Looks up a static resource on this page, then on the application.
 		/// </summary>
 		/// <returns>The resource.</returns>
@@ -123,7 +48,7 @@ namespace Matrix.View.Popup
 		/// Loads the data template.
 		/// </summary>
 		/// <returns>The data template.</returns>
-		Xamarin.Forms.View LoadDataTemplate()
+		Xamarin.Forms.View LoadFavoriteWebsiteTemplate()
 		{
 			// Builds one favourite-website card in code. It has an image, a name and address
 			// column, then edit and delete buttons, with a separator row below.

@@ -11,6 +11,8 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.ViewModels;
 using Matrix.View.Controls.CustomGrid.Utilities;
+using Matrix.View.Controls.IControls;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 
 
@@ -539,7 +541,7 @@ namespace Matrix.View.Controls.CustomGrid
             // lists.
             _movedCells = null;
             _resizedCells = null;
-            RefreshPlaceHolders(doAction: true);
+            RefreshPlaceHolders(true);
         }
         /// <summary>
         /// Applies the final drop. Tiles fully under the dropped cell are removed from the grid,

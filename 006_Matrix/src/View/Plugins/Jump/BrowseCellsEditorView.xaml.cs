@@ -2,6 +2,7 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
+using Matrix.View.Controls.CustomGrid.ContentControls;
 using Matrix.View.Controls.SelectionLayer;
 using Rg.Plugins.Popup.Pages;
 using System.Collections.Generic;
@@ -14,26 +15,12 @@ namespace Matrix.View.Plugins.Jump
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BrowseCellsEditorView : PopupPage, IView
     {
-        private Task<IList<CustomGridCell>> GenerateCells()
+        public BrowseCellsEditorView()
         {
-            // Hard cast: a BindingContext that is not a BrowseCellsEditorViewModel throws
-            // InvalidCastException, and a null one fails at the loop.
-            var ViewModel = (BrowseCellsEditorViewModel)this.BindingContext;
-            var result = new List<CustomGridCell>();
-
-            foreach (var i in ViewModel.Cells)
-            {
-                CustomGridCell gridCell = new CustomGridCell(i.CellIndex, i.CellSize, i.CellPosition);
-
-                ShapeContainer content = GenerateCellContent(i);
-                gridCell.Views.Add(content);
-                result.Add(gridCell);
-            }
-
-            // The work is synchronous; the completed Task only satisfies callers expecting an
-            // async signature.
-            return Task.FromResult<IList<CustomGridCell>>(result);
+            InitializeComponent();
         }
+
+        public object Context { get { return BindingContext; } set { BindingContext = value; } }
 
         private DataTemplate CreateShapeTemplate()
         {
