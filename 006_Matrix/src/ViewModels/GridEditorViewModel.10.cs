@@ -98,20 +98,6 @@ namespace Matrix.ViewModels
         }
 
 
-        private async Task CreateRelatedData(Cell cell)
-        {
-            // A new cell is tracked before it is added, and each of its contents is given the
-            // current cell type and tracked as created along with it.
-            this.AfectedCellsTracker.Add(new EntityAction<Cell>(EntityEditingStatus.Created, cell, SaveVersion));
-            this.Cells.Add(cell);
-            cell.Contents.ForEach((content) =>
-            {
-                content.ContentType = this.CurrentCellType;
-                AfectedContentsTracker.Add(new EntityAction<Content>(EntityEditingStatus.Created, content, SaveVersion));
-            });
-        }
-
-
         public async Task AddOrRemoveContainerElement(object obj)
         {
             try
