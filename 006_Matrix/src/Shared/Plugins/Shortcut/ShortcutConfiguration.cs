@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Matrix.Shared.Models;
 using Matrix.Shared;
 using Matrix.Shared.ViewModels;
-using Windows.System;
 using Xamarin.Forms;
 using Matrix.Shared.Interfaces.Services;
 using Newtonsoft.Json;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Windows.System;
 using Xamarin.Forms;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Services;
