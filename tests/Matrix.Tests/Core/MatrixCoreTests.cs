@@ -2,10 +2,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
 using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
 using Matrix.Helpers;
 using Matrix.Shared.Enums;
+using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Models.DBModels;
 using Matrix.Shared.Services;
@@ -16,6 +18,8 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Xamarin.Forms;
 using Xunit;
+using Cell = Matrix.Shared.Models.Cell;
+using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.Tests
 {
@@ -81,6 +85,9 @@ namespace Matrix.Tests
             Assert.NotNull(await new GenericRepositoryService<CellContainer>(db).InsertAsync(new CellContainer { ID = "C1", Name = "Box", Grid_ID = "G1" }));
             var cells = new GenericRepositoryService<Cell>(db);
             await cells.InsertRangeAsync(new List<Cell> { new Cell { ID = "X1", Name = "yes", CellContainer_ID = "C1" }, new Cell { ID = "X2", Name = "no", CellContainer_ID = "C1" } });
+            var builder = new ContainerBuilder();
+            builder.RegisterType<CurrentStateService>().As<ICurrentStateService>();
+            App.Container = builder.Build();
             var grid = await new UnitOfWork(db).GridRepository.GetAsync("G1");
             Assert.Equal(new[] { "no", "yes" }, grid.CellContainers.Single().Cells.Select(c => c.Name).OrderBy(n => n));
 
