@@ -28,8 +28,6 @@ namespace Matrix.View.Popup
 {
 	public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
-		public SettingsViewModel viewModel { get; }
-		public ABaseModel model { get; set; }
 
 		/// <summary>
 		/// Builds the contact settings view in code. The side list and the details area share one
@@ -100,8 +98,8 @@ namespace Matrix.View.Popup
 			contactsListView.ItemSize = 75;
 			contactsListView.SetBinding(SfListView.ItemsSourceProperty, "CurrentUserSettings.FilteredContactsList");
 			contactsListView.SetBinding(SfListView.SelectedItemProperty, "CurrentUserSettings.CurrentUserContact");
-			contactsListView.ItemTemplate = new DataTemplate(LoadContactItemTemplate);
-			contactsListView.SelectedItemTemplate = new DataTemplate(LoadSelectedContactItemTemplate);
+			contactsListView.ItemTemplate = CreateContactItemTemplate();
+			contactsListView.SelectedItemTemplate = CreateContactItemTemplate();
 			leftOptions.Children.Add(contactsListView);
 
 			Grid.SetRow(listAddContactButton, 2);

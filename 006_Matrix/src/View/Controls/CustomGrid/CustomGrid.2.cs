@@ -9,7 +9,9 @@ using Matrix.ViewModels;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
+using Matrix.Services;
 using Grid = Xamarin.Forms.Grid;
+using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;
 
 namespace Matrix.View.Controls.CustomGrid {
     public partial class CustomGrid : Grid {

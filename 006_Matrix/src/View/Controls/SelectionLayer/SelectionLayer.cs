@@ -26,6 +26,7 @@ namespace Matrix.View.Controls.SelectionLayer
 {
     using View = Xamarin.Forms.View;
     using Rectangle = Xamarin.Forms.Shapes.Rectangle;
+    using Command = Xamarin.Forms.Command;
 
     public class SelectionLayer : Grid
     {
@@ -690,7 +691,7 @@ namespace Matrix.View.Controls.SelectionLayer
         {
 
 
-            if (SelectedGridInteractionType == GridInteractionType.DirectClick)
+            if (SelectedGridInteractionType == GridInteractionType.TouchAndMouse)
                 return;
 
             if (SelectedGridInteractionType == GridInteractionType.AutoScan)
@@ -1445,7 +1446,7 @@ namespace Matrix.View.Controls.SelectionLayer
         #region mia proc
         private void ScanModeSelectionStart()
         {
-            if (SelectedGridInteractionType == GridInteractionType.DirectClick)
+            if (SelectedGridInteractionType == GridInteractionType.TouchAndMouse)
                 return;
 
             if (pausedItem != null)
