@@ -64,6 +64,8 @@ namespace Matrix.Tests
                     Assert.Contains(property.GetColumnName(), columns);
             }
             Assert.Empty(db.Database.GetPendingMigrations());
+            // The entities as the code maps them have nothing the migrations left out.
+            Assert.False(db.GetService<IMigrationsModelDiffer>().HasDifferences(db.GetService<IMigrationsAssembly>().ModelSnapshot.Model, db.Model));
         }
 
         [Fact]
