@@ -1,26 +1,9 @@
 using System;
 using System.Globalization;
-using System.Text.RegularExpressions;
 using Xamarin.Forms;
 
 namespace Matrix.Helpers
 {
-    /// <summary>
-    /// True when the bound text is a plausible e-mail address (name@domain.tld).
-    /// </summary>
-    public class EmailValidityConverter : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value is string text && Regex.IsMatch(text, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
-        }
-    }
-
     /// <summary>
     /// Horizontal for a vertical stack and the other way round.
     /// </summary>
@@ -38,19 +21,10 @@ namespace Matrix.Helpers
     }
 
     /// <summary>
-    /// Between a colour stored as hex text and a Color.
+    /// The name the settings page gives ColorPickerConverter.
     /// </summary>
-    public class ColorFromHexConverter : IValueConverter
+    public class ColorFromHexConverter : ColorPickerConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value is string hex && !string.IsNullOrWhiteSpace(hex) ? Color.FromHex(hex) : Color.Default;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value is Color color ? color.ToHex() : null;
-        }
     }
 
     /// <summary>
