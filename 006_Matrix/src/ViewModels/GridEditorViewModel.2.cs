@@ -270,7 +270,7 @@ namespace Matrix.ViewModels
                     else if (LocalSelectedCellDescriptors?.Count > 1)
                     {
                         // old unsub
-                        var oldCellDescriptors = LocalSelectedCellDescriptors.Except(e.NewItems.ToList<CellDescriptor>());
+                        var oldCellDescriptors = LocalSelectedCellDescriptors.Except(e.NewItems.Cast<CellDescriptor>().ToList());
                         if (oldCellDescriptors != null)
                         {
                             foreach (var cell in oldCellDescriptors)
@@ -283,7 +283,7 @@ namespace Matrix.ViewModels
 
                 // Runs for every add or remove, after the subscriptions are adjusted, with the
                 // changed items as typed lists. Either list can be null.
-                ManageSelectedTextImages(e.NewItems?.ToList<CellDescriptor>(), e.OldItems?.ToList<CellDescriptor>());
+                ManageSelectedTextImages(e.NewItems?.Cast<CellDescriptor>().ToList(), e.OldItems?.Cast<CellDescriptor>().ToList());
             }
             // The flag is false when selectedTextImages is null or empty.
             IsTextImageSelected = selectedTextImages?.Count > 0;

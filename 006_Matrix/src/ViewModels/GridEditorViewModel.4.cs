@@ -23,6 +23,7 @@ using Matrix.View.Popup.GridEditorView;
 using Newtonsoft.Json;
 using SkiaSharp;
 using Syncfusion.DataSource.Extensions;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms;
 using Cell = Matrix.Shared.Models.Cell;
 using GridPosition = Matrix.View.Controls.CustomGrid.Utilities.Generics.GridPosition;

@@ -15,6 +15,7 @@ using Matrix.View.Controls.CustomGrid.Utilities.Generics;
 using Matrix.ViewModels;
 using PCLStorage;
 using Syncfusion.DataSource.Extensions;
+using Xamarin.Forms.Internals;
 using Syncfusion.DataSource.Interfaces;
 using Syncfusion.SfCarousel.XForms;
 using Syncfusion.SfListView.XForms;

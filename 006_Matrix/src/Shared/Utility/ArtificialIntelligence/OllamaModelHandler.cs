@@ -6,6 +6,7 @@ using OllamaSharp;
 using OllamaSharp.Models;
 using OllamaSharp.Models.Chat;
 using Syncfusion.DataSource.Extensions;
+using Xamarin.Forms.Internals;
 using System;
 using System.Collections.Generic;
 using System.Linq;
