@@ -21,6 +21,9 @@ using Xunit;
 using Cell = Matrix.Shared.Models.Cell;
 using Grid = Matrix.Shared.Models.Grid;
 
+// Application.Current is one per process: the tests that set it run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Matrix.Tests
 {
     public class MatrixCoreTests
