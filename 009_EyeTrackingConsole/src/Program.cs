@@ -1,4 +1,16 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using EyeTrackingConsole.EyeTracking;
+using EyeTrackingConsole.Phone;
+using EyeTrackingConsole.UUIRT.Enums;
+using UsbUirt;
+using Windows.ApplicationModel;
+using Windows.ApplicationModel.AppService;
+using Windows.Foundation.Collections;
 
 /// <summary>
 /// Sequential layout keeps the nine floats in their declared order, so reordering the fields
@@ -72,5 +84,183 @@ internal  struct RECT
     public static bool operator != (RECT r1, RECT r2)
     {
         return !(r1 == r2);
+    }
+}
+
+namespace EyeTrackingConsole
+{
+    /// <summary>
+    /// The console's start: creates its parts, opens the App Service connection to the app and
+    /// turns the app's "action" messages into calls on those parts; ends when the app closes it.
+    /// </summary>
+    internal static class Program
+    {
+        const int LearnTimeoutMs = 10000;
+
+        public static AppServiceConnection connection;
+        public static bool IsMatrixPlayer;
+        public static bool IsComputerControlGrid;
+        public static IntPtr MatrixUWPHandle;
+        public static EyeTrackerHelper eyeTrackerHelper = new EyeTrackerHelper();
+        public static AutoClick autoClick;
+        public static DGif dgif;
+        public static DLens dlens;
+        static ExternalTrackerHandler externalTrackerHandler;
+        static FrameAcquirer frameAcquirer;
+        static DPhoneLink phoneLink;
+
+        [STAThread]
+        public static void Main()
+        {
+            dgif = new DGif();
+            dlens = new DLens();
+            autoClick = new AutoClick();
+            autoClick.OcularTimerSelection.Interval = autoClick.PcControlAutoclickDurationSeconds * 1000;
+            externalTrackerHandler = new ExternalTrackerHandler(autoClick, true);
+
+            connection = new AppServiceConnection { AppServiceName = "EyeTrackingConsole", PackageFamilyName = Package.Current.Id.FamilyName };
+            connection.RequestReceived += Connection_RequestReceived;
+            connection.ServiceClosed += (sender, args) => dgif.BeginInvoke(new Action(Application.ExitThread));
+            var status = connection.OpenAsync().AsTask().Result;
+            Console.WriteLine("App Service connection: " + status);
+            if (status != AppServiceConnectionStatus.Success) return;
+
+            externalTrackerHandler.Start();
+            Application.Run();
+            externalTrackerHandler.Stop();
+            frameAcquirer?.Stop();
+        }
+
+        /// <summary>
+        /// Clicks at the pointer, shows the click feedback there and tells the app the simulated
+        /// click has ended.
+        /// </summary>
+        public static void PerformClick(string command, string source)
+        {
+            var point = Cursor.Position;
+            Console.WriteLine(source + ": " + command + " at " + point);
+            switch (command)
+            {
+                case "leftClick":
+                    NativeMethods.mouse_event(NativeMethods.MOUSEEVENTF_LEFTDOWN | NativeMethods.MOUSEEVENTF_LEFTUP, point.X, point.Y, 0, IntPtr.Zero);
+                    break;
+                case "doubleClick":
+                    NativeMethods.mouse_event(NativeMethods.MOUSEEVENTF_LEFTDOWN | NativeMethods.MOUSEEVENTF_LEFTUP, point.X, point.Y, 0, IntPtr.Zero);
+                    NativeMethods.mouse_event(NativeMethods.MOUSEEVENTF_LEFTDOWN | NativeMethods.MOUSEEVENTF_LEFTUP, point.X, point.Y, 0, IntPtr.Zero);
+                    break;
+                case "rightClick":
+                    NativeMethods.mouse_event(NativeMethods.MOUSEEVENTF_RIGHTDOWN | NativeMethods.MOUSEEVENTF_RIGHTUP, point.X, point.Y, 0, IntPtr.Zero);
+                    break;
+                case "leftLongClick":
+                    NativeMethods.mouse_event(NativeMethods.MOUSEEVENTF_LEFTDOWN, point.X, point.Y, 0, IntPtr.Zero);
+                    Task.Delay(1000).ContinueWith(t => NativeMethods.mouse_event(NativeMethods.MOUSEEVENTF_LEFTUP, point.X, point.Y, 0, IntPtr.Zero));
+                    break;
+            }
+            dgif.BeginInvoke(new Action(() => new VisualClickFeedback(point).Show()));
+            connection?.SendMessageAsync(new ValueSet { { "data", "simulatedClick" } });
+        }
+
+        private static void Connection_RequestReceived(AppServiceConnection sender, AppServiceRequestReceivedEventArgs args)
+        {
+            var message = args.Request.Message;
+            var response = new ValueSet();
+            try
+            {
+                switch (message["action"] as string)
+                {
+                    case "SetIsPlayerInConsoleApp":
+                        IsMatrixPlayer = (bool)message["isPlayer"];
+                        if ((bool)message["isInteractionEyetracker"]) MillMouse.UpdateRulingCondition();
+                        break;
+                    case "SetIsComputerControlGrid":
+                        IsComputerControlGrid = (bool)message["value"];
+                        break;
+                    case "SetEyetrackerSetCursorPos":
+                        externalTrackerHandler.IsSetCursorPos = (bool)message["value"];
+                        break;
+                    case "SetEyeTrackerPluginCellSelectedCommand":
+                        autoClick.EyeTrackerPluginCellSelectedCommand = (string)message["key"];
+                        autoClick.IsETCommandLooping = (bool)message["executeInLoop"];
+                        break;
+                    case "AbortAutoClickCommand":
+                        autoClick.IsETCommandLooping = false;
+                        autoClick.ResetEyeTrackerPluginCommand();
+                        autoClick.AbortAutoClick(autoClick.CurrentCursorPoint.X, autoClick.CurrentCursorPoint.Y);
+                        break;
+                    case "UpdateMillMouseRulingCondition":
+                        MillMouse.SettingsOpenedFromPlayer = (bool)message["IsSettingsOpenedFromPlayer"];
+                        MillMouse.UpdateRulingCondition();
+                        break;
+                    case "UpdateSettings":
+                        ApplySettings(message);
+                        break;
+                    case "SetMatrixWindowSizeAndPosition":
+                        AppSizeChecker.UWPSize = new Size((int)message["MatrixWidth"], (int)message["MatrixHeight"]);
+                        AppSizeChecker.UWPOffset = new Point((int)message["MatrixOffsetX"], (int)message["MatrixOffsetY"]);
+                        response["resizeDone"] = true;
+                        MatrixUWPHandle = Process.GetProcessById((int)message["processID"]).MainWindowHandle;
+                        break;
+                    case "StartTracking":
+                        eyeTrackerHelper.Dpi = (int)message["dpi"];
+                        ApplySettings(message);
+                        frameAcquirer?.Stop();
+                        // The first (and here only) tracker device.
+                        frameAcquirer = new FrameAcquirer(0);
+                        frameAcquirer.PupilsDataReady += (s, e) => connection.SendMessageAsync(new ValueSet { { "data", "pupils" } });
+                        frameAcquirer.Start();
+                        autoClick.StartThreadTrackMouseMovements();
+                        break;
+                    case "stop":
+                        frameAcquirer?.Stop();
+                        frameAcquirer = null;
+                        autoClick.StopThreadTrackMouseMovements();
+                        break;
+                    case "checkUirt":
+                        response["presence"] = UUIRTDrv.IsPresent;
+                        break;
+                    case "acquireUirt":
+                        response["code"] = UUIRTDrv.LearnIR(LearnTimeoutMs) ?? "";
+                        break;
+                    case "transmitUirt":
+                        UUIRTDrv.TransmitIR((string)message["code"], Emitter.All.GetZoneForEmitter());
+                        break;
+                    case "CreateDPhoneLink":
+                        phoneLink = new DPhoneLink();
+                        break;
+                    case "DPhoneLink":
+                        if (message.ContainsKey("AcceptCall")) phoneLink?.CallCenterApp.Phone.AcceptCall();
+                        if (message.ContainsKey("EndCall")) phoneLink?.CallCenterApp.Phone.EndCall();
+                        break;
+                    case "IsCurrentlyInCall":
+                        response["isInCall"] = phoneLink != null && phoneLink.IsCallInProgress();
+                        break;
+                    case "UnminimizeMatrix":
+                        NativeMethods.UnMinimizeApp("Matrix");
+                        response["UnminimizeMatrixDone"] = true;
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+            }
+            args.Request.SendResponseAsync(response);
+        }
+
+        /// <summary>
+        /// Settings that name an AutoClick property set it; the mouse program takes the smoothness
+        /// and the eyes to track.
+        /// </summary>
+        private static void ApplySettings(ValueSet settings)
+        {
+            foreach (var setting in settings)
+            {
+                var property = typeof(AutoClick).GetProperty(setting.Key);
+                if (property != null) property.SetValue(autoClick, Convert.ChangeType(setting.Value, property.PropertyType));
+                else if (setting.Key == "Smoothness") MillMouse.SetSmoothness((int)setting.Value);
+                else if (setting.Key == "SelectedTrackingEyes") MillMouse.SetEyesToTrack((int)setting.Value);
+            }
+            autoClick.OcularTimerSelection.Interval = autoClick.PcControlAutoclickDurationSeconds * 1000;
+        }
     }
 }

@@ -44,7 +44,7 @@ namespace Windows.ApplicationModel.AppService
         async Task<AppServiceConnectionStatus> OpenTask()
         {
             var client = new TcpClient();
-            try { await client.ConnectAsync(IPAddress.Loopback, Port); }
+            try { await client.ConnectAsync(IPAddress.Loopback, Port).ConfigureAwait(false); }
             catch (SocketException) { client.Close(); return AppServiceConnectionStatus.AppUnavailable; }
             Attach(client);
             Write(OpenFrame, 0, new ValueSet { { "name", AppServiceName }, { "family", PackageFamilyName } });

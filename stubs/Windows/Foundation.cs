@@ -19,10 +19,10 @@ namespace Windows.Foundation
 
     internal sealed class TaskAsyncOperation<TResult> : IAsyncOperation<TResult>, IAsyncAction
     {
-        readonly Task<TResult> _task;
-        public TaskAsyncOperation(Task<TResult> task) { _task = task; }
-        public TaskAwaiter<TResult> GetAwaiter() => _task.GetAwaiter();
-        TaskAwaiter IAsyncAction.GetAwaiter() => ((Task)_task).GetAwaiter();
+        public readonly Task<TResult> Task;
+        public TaskAsyncOperation(Task<TResult> task) { Task = task; }
+        public TaskAwaiter<TResult> GetAwaiter() => Task.GetAwaiter();
+        TaskAwaiter IAsyncAction.GetAwaiter() => ((Task)Task).GetAwaiter();
     }
 }
 
@@ -32,8 +32,8 @@ namespace System
 
     public static class WindowsRuntimeSystemExtensions
     {
-        public static async Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> operation) => await operation;
-        public static async Task AsTask(this IAsyncAction action) => await action;
+        public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> operation) => ((TaskAsyncOperation<TResult>)operation).Task;
+        public static Task AsTask(this IAsyncAction action) => ((TaskAsyncOperation<bool>)action).Task;
         public static IAsyncOperation<TResult> AsAsyncOperation<TResult>(this Task<TResult> task) => new TaskAsyncOperation<TResult>(task);
         public static IAsyncAction AsAsyncAction(this Task task) => new TaskAsyncOperation<bool>(task.ContinueWith(t => { t.GetAwaiter().GetResult(); return true; }));
     }
