@@ -1,4 +1,3 @@
-using Matrix.Shared.Infrastructure;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Contacts;
 using Matrix.Shared.Plugins.Multimedia;
@@ -7,17 +6,12 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Matrix.Shared.Plugins.Multimedia.Audio;
-using Matrix.Shared.Plugins.Multimedia.Picture;
-using Matrix.Shared.Plugins.Multimedia.Picture.PictureSlider;
-using Matrix.Shared.Plugins.Multimedia.Video;
-using Matrix.Shared.Plugins.ProntoButtons;
 using Matrix.Shared.Plugins.Email;
 using Matrix.Shared.Plugins.Text;
-using Matrix.Shared.Plugins.Internet;
 using Matrix.Shared.Plugins.Browser;
 using Matrix.Shared.Plugins.Phone;
 using Xamarin.Forms;
+using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.ViewModels
 {
@@ -91,7 +85,7 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         /// <param name="contentType"></param>
         /// <returns></returns>
-        protected Utility.PluginWorkItem GetPluginCategory(string contentType)
+        protected PluginWorkItem GetPluginCategory(string contentType)
         {
             // Null, empty or blank types get no category, and neither do unknown types, so callers
             // must handle null.
@@ -102,7 +96,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.Contacts.ContactPreview.ContactPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Contacts",
                     PluginNamespace = typeof(ContactsPlugin).FullName,
@@ -112,7 +106,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.DDocs.TextDocumentPreview.TextDocumentPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Writing",
                     PluginNamespace = typeof(TextPlugin).FullName,
@@ -122,7 +116,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.DEmail.EmailPreview.EmailPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Email",
                     PluginNamespace = typeof(DEmailPlugin).FullName,
@@ -133,7 +127,7 @@ namespace Matrix.Shared.ViewModels
             // PDF and phrase previews share the Writing category with text documents.
             if (contentType == "Matrix.View.Controls.IControls.DPdfReader.PdfPreview.PdfPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Writing",
                     PluginNamespace = typeof(TextPlugin).FullName,
@@ -143,7 +137,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType== "Matrix.View.Controls.IControls.DPrediction.PhrasePreview.PhrasePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Writing",
                     PluginNamespace = typeof(TextPlugin).FullName,
@@ -153,7 +147,7 @@ namespace Matrix.Shared.ViewModels
 
             if ( contentType == "Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview.FavoriteWebsitePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Navigation",
                     PluginNamespace = typeof(BrowserPlugin).FullName,
@@ -164,7 +158,7 @@ namespace Matrix.Shared.ViewModels
             // Audio, video and picture previews all map to the same PhotoAndMedia category.
             if (contentType== "Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview.AudioPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "PhotoAndMedia",
                     PluginNamespace = typeof(MultimediaPlugin).FullName,
@@ -174,7 +168,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType== "Matrix.View.Controls.IControls.Multimedia.Videos.VideoPreview.VideoPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "PhotoAndMedia",
                     PluginNamespace = typeof(MultimediaPlugin).FullName,
@@ -184,7 +178,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType== "Matrix.View.Controls.IControls.Multimedia.Pictures.PicturePreview.PicturePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "PhotoAndMedia",
                     PluginNamespace = typeof(MultimediaPlugin).FullName,
@@ -194,7 +188,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.Calls.CallContactHint.CallContactHint")
             {
-              return new Utility.PluginWorkItem()
+              return new PluginWorkItem()
                 {
                     Name = "Phone",
                     PluginNamespace = typeof(PhonePlugin).FullName,
@@ -204,7 +198,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallPreview.LoggedCallPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "Phone",
                     PluginNamespace = typeof(PhonePlugin).FullName,
@@ -220,7 +214,7 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         /// <param name="contentType"></param>
         /// <returns></returns>
-        protected Utility.PluginWorkItem GetExecutionPlugin(string contentType)
+        protected PluginWorkItem GetExecutionPlugin(string contentType)
         {
             // Every item built here has Erasable = false; that flag is what
             // RemoveListItemIControlDefaultPlugin later searches for in the serialized
@@ -232,7 +226,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.Contacts.ContactPreview.ContactPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectContact",
                     Description = "SelectContactDescription",
@@ -247,7 +241,7 @@ namespace Matrix.Shared.ViewModels
 
             if (contentType == "Matrix.View.Controls.IControls.DDocs.TextDocumentPreview.TextDocumentPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "DisplayTextDocument",
                     Description = "DisplayTextDocumentDescription",
@@ -262,7 +256,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.DPrediction.PhrasePreview.PhrasePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "WritePhrase",
                     Description = "WritePhraseDescription",
@@ -279,7 +273,7 @@ namespace Matrix.Shared.ViewModels
              // AddListItemIControlDefaultPlugin returns early and adds nothing.
              if (contentType == "Matrix.View.Controls.IControls.DEmail.EmailPreview.EmailPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "OpenEmail",
                     Description = "OpenEmailDescription",
@@ -294,7 +288,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.DPdfReader.PdfPreview.PdfPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "DisplayPdf",
                     Description = "DisplayPdfDescription",
@@ -309,7 +303,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview.FavoriteWebsitePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "DisplayFavorite",
                     Description = "DisplayFavoriteDescription",
@@ -324,7 +318,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.Multimedia.Audios.AudioPreview.AudioPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectAudio",
                     Description = "SelectAudioDescription",
@@ -339,7 +333,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.Multimedia.Videos.VideoPreview.VideoPreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectVideo",
                     Description = "SelectVideoDescription",
@@ -354,7 +348,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType== "Matrix.View.Controls.IControls.Multimedia.Pictures.PicturePreview.PicturePreview")
             {
-                return new Utility.PluginWorkItem()
+                return new PluginWorkItem()
                 {
                     Name = "SelectPicture",
                     Description = "SelectPictureDescription",
@@ -369,7 +363,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.Calls.CallContactHint.CallContactHint")
             {
-                 return new Utility.PluginWorkItem()
+                 return new PluginWorkItem()
                         {
                             Name = "SelectCallContactHint",
                             Description = "SelectCallContactHintDescription",
@@ -384,7 +378,7 @@ namespace Matrix.Shared.ViewModels
 
             if(contentType == "Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallPreview.LoggedCallPreview")
             {
-                  return new Utility.PluginWorkItem()
+                  return new PluginWorkItem()
                         {
                             Name = "SelectLoggedCall",
                             Description = "SelectLoggedCallDescription",

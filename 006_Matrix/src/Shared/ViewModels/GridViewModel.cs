@@ -4,12 +4,10 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 using Matrix.Shared.Models.DBModels;
-using Matrix.Shared.Models.WM;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Events;
-using Matrix.Shared.ViewModels.WM;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using SkiaSharp;
@@ -37,6 +35,8 @@ using Cell = Matrix.Shared.Models.Cell;
 
 namespace Matrix.Shared.ViewModels
 {
+    using Plugin = Matrix.Shared.Models.Plugin;
+
     public class GridViewModel : ViewModelBaseIplugin<Grid>
     {
         #region Properties...

@@ -2,10 +2,6 @@ using System;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using Matrix.View.Editor;
-using Matrix.NavigationService;
-using Matrix.Enums;
-using CommonServiceLocator;
-using Matrix.LocalApi.Api;
 using System.Collections.Generic;
 using Matrix.View.Controls.IControls.DPrediction;
 using Matrix.View.Controls.IControls;
@@ -13,17 +9,12 @@ using Matrix.Shared.ViewModels;
 using Matrix.Helpers;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
-using Matrix.DataBase;
-using Matrix.Core;
 using Matrix.Helpers.IControlConverters;
 using System.Text.Json;
 using Matrix.Shared.Enums;
-using Matrix.Shared.Shared.Web.ModelsGPT;
-using Matrix.Shared.ViewModels.Editors.GridEditorViewModel;
 
 namespace Matrix.View.Editor
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GridEditorView : DisposableContent
 	{
 		#region Initiation theme colors
@@ -63,19 +54,6 @@ namespace Matrix.View.Editor
 				frame.SetValue(ThicknedFrame.ContentTemplateProperty, content);
 				return frame;
 			});
-		}
-
-		/// <summary>
-		/// Page resources are searched before application resources; a missing key returns null,
-		/// which the casts in CreateCellDesignTemplate pass through as a null style or template.
-		/// </summary>
-		private object FindStaticResource(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out object value))
-				return value;
-			if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-				return value;
-			return null;
 		}
 
 		#endregion

@@ -8,11 +8,6 @@ using System.Threading.Tasks;
 using Autofac;
 
 using Matrix;
-using Matrix.Events;
-using Matrix.Init;
-using Matrix.Methods;
-using Matrix.Models;
-using Matrix.Shared.Editors;
 using Matrix.Shared.Interfaces;
 using Microsoft.EntityFrameworkCore;
 
@@ -28,15 +23,9 @@ using Exception = System.Exception;
 
 namespace Matrix.View.Plugins.Jump
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class JumpEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
 	{
 		#region Construct
-		public JumpEditorView()
-		{
-			InitializeComponent();
-			SetRowSize();
-		}
 		#endregion Construct
 
 		#region Create

@@ -1,12 +1,9 @@
 using Matrix.Shared.Interfaces;
-using Matrix.Struct;
-using Matrix.View.Plugins.Jump.Logic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Plugins.Jump
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JumpToStructureEditorView : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
         public JumpToStructureEditorView(StructureEditorJumpOptions options)
