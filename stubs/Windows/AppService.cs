@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Windows.ApplicationModel;
 using Windows.ApplicationModel.Activation;
 using Windows.ApplicationModel.AppService;
 using Windows.ApplicationModel.Background;
@@ -47,7 +48,7 @@ namespace Windows.ApplicationModel.AppService
             try { await client.ConnectAsync(IPAddress.Loopback, Port).ConfigureAwait(false); }
             catch (SocketException) { client.Close(); return AppServiceConnectionStatus.AppUnavailable; }
             Attach(client);
-            Write(OpenFrame, 0, new ValueSet { { "name", AppServiceName }, { "family", PackageFamilyName } });
+            Write(OpenFrame, 0, new ValueSet { { "name", AppServiceName }, { "family", PackageFamilyName }, { "caller", Package.Current.Id.FamilyName } });
             StartReading();
             return AppServiceConnectionStatus.Success;
         }
@@ -89,7 +90,7 @@ namespace Windows.ApplicationModel.AppService
                         var open = ReadValueSet(connection._reader);
                         connection.AppServiceName = (string)open["name"];
                         connection.PackageFamilyName = (string)open["family"];
-                        activated(new BackgroundActivatedEventArgs(new AppServiceTaskInstance(new AppServiceTriggerDetails(connection))));
+                        activated(new BackgroundActivatedEventArgs(new AppServiceTaskInstance(new AppServiceTriggerDetails(connection, (string)open["caller"]))));
                         connection.StartReading();
                     }
                 }
@@ -239,10 +240,16 @@ namespace Windows.ApplicationModel.AppService
 
     public sealed class AppServiceTriggerDetails
     {
-        internal AppServiceTriggerDetails(AppServiceConnection connection) { AppServiceConnection = connection; }
+        internal AppServiceTriggerDetails(AppServiceConnection connection, string callerPackageFamilyName)
+        {
+            AppServiceConnection = connection;
+            CallerPackageFamilyName = callerPackageFamilyName;
+        }
+
         public AppServiceConnection AppServiceConnection { get; }
         public string Name => AppServiceConnection.AppServiceName;
-        public string CallerPackageFamilyName => AppServiceConnection.PackageFamilyName;
+        /// <summary>The package identity the calling process has.</summary>
+        public string CallerPackageFamilyName { get; }
     }
 }
 

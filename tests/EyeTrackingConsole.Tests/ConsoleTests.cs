@@ -62,9 +62,10 @@ public class ConsoleTests : IClassFixture<ConsoleFixture>
     }
 
     [Fact]
-    public void ConsoleStartsAndConnectsAsThePackage()
+    public void ConsoleStartsAndConnects()
     {
-        Assert.Equal(Package.Current.Id.FamilyName, app.Details.CallerPackageFamilyName);
+        Assert.Equal("EyeTrackingConsole", app.Details.Name);
+        Assert.Equal(Package.Current.Id.FamilyName, app.Details.AppServiceConnection.PackageFamilyName);
         Assert.Same(Program.connection, Program.eyeTrackerHelper.Connection);
     }
 
