@@ -134,11 +134,14 @@ public class ConsoleTests : IClassFixture<ConsoleFixture>
         var config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(Path.Combine(config, "Mill Mouse"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-        app.Send(("action", "SetIsPlayerInConsoleApp"), ("isPlayer", true), ("isInteractionEyetracker", false));
+        var file = Path.Combine(config, "Mill Mouse", "mm.ini");
+        app.Send(("action", "SetIsPlayerInConsoleApp"), ("isPlayer", false), ("isInteractionEyetracker", false));
         app.Send(("action", "UpdateSettings"), ("Smoothness", 150));
+        Assert.False(File.Exists(file)); // outside the player the mouse program is left alone
+        app.Send(("action", "SetIsPlayerInConsoleApp"), ("isPlayer", true), ("isInteractionEyetracker", true));
         app.Send(("action", "SetIsPlayerInConsoleApp"), ("isPlayer", false), ("isInteractionEyetracker", false));
 
-        var ini = File.ReadAllLines(Path.Combine(config, "Mill Mouse", "mm.ini"));
+        var ini = File.ReadAllLines(file);
         Assert.Equal("[SETTINGS]", ini[0]);
         Assert.Contains("MOVE_SPEED=2", ini);
         Assert.Contains("INPUT_METHOD=520", ini);
