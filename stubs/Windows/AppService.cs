@@ -32,7 +32,7 @@ namespace Windows.ApplicationModel.AppService
 
         TcpClient _client;
         BinaryReader _reader;
-        BinaryWriter _writer;
+        NetworkStream _stream;
         bool _disposed;
         int _lastId;
         readonly ConcurrentDictionary<int, TaskCompletionSource<AppServiceResponse>> _pending = new ConcurrentDictionary<int, TaskCompletionSource<AppServiceResponse>>();
@@ -102,9 +102,8 @@ namespace Windows.ApplicationModel.AppService
         void Attach(TcpClient client)
         {
             _client = client;
-            var stream = client.GetStream();
-            _reader = new BinaryReader(stream);
-            _writer = new BinaryWriter(stream);
+            _stream = client.GetStream();
+            _reader = new BinaryReader(_stream);
         }
 
         void StartReading() => new Thread(ReadLoop) { IsBackground = true }.Start();
@@ -141,27 +140,34 @@ namespace Windows.ApplicationModel.AppService
             if (!args.Deferred) request.Respond(new ValueSet());
         }
 
+        /// <summary>
+        /// The frame is built whole, then sent inside a finally block, so neither a value it cannot
+        /// carry nor an abort of the sending thread leaves half a frame on the connection.
+        /// </summary>
         internal bool Write(byte kind, int id, ValueSet message)
         {
-            if (_writer == null || _disposed) return false;
+            if (_stream == null || _disposed) return false;
+            var frame = new MemoryStream();
+            var writer = new BinaryWriter(frame);
+            writer.Write(kind);
+            writer.Write(id);
+            writer.Write(message.Count);
+            foreach (var pair in message)
+            {
+                var type = Convert.GetTypeCode(pair.Value);
+                if (type == TypeCode.Object || type == TypeCode.DBNull)
+                    throw new ArgumentException("A ValueSet cannot carry " + pair.Value.GetType() + " (key " + pair.Key + ")");
+                writer.Write(pair.Key);
+                writer.Write((byte)type);
+                if (type != TypeCode.Empty)
+                    writer.Write(string.Format(CultureInfo.InvariantCulture, type == TypeCode.DateTime ? "{0:o}" : type == TypeCode.Single || type == TypeCode.Double ? "{0:R}" : "{0}", Convert.ChangeType(pair.Value, type)));
+            }
             try
             {
-                lock (_writer)
+                lock (_stream)
                 {
-                    _writer.Write(kind);
-                    _writer.Write(id);
-                    _writer.Write(message.Count);
-                    foreach (var pair in message)
-                    {
-                        var type = Convert.GetTypeCode(pair.Value);
-                        if (type == TypeCode.Object || type == TypeCode.DBNull)
-                            throw new ArgumentException("A ValueSet cannot carry " + pair.Value.GetType() + " (key " + pair.Key + ")");
-                        _writer.Write(pair.Key);
-                        _writer.Write((byte)type);
-                        if (type != TypeCode.Empty)
-                            _writer.Write(string.Format(CultureInfo.InvariantCulture, type == TypeCode.DateTime ? "{0:o}" : type == TypeCode.Single || type == TypeCode.Double ? "{0:R}" : "{0}", Convert.ChangeType(pair.Value, type)));
-                    }
-                    _writer.Flush();
+                    try { }
+                    finally { _stream.Write(frame.GetBuffer(), 0, (int)frame.Length); }
                 }
                 return true;
             }
