@@ -14,7 +14,7 @@ namespace Matrix.Shared.Utility
     public class APICaller
     {
         public static string LicenseServerAddress { get; set; } =
-            Environment.GetEnvironmentVariable("MATRIX_LICENSE_SERVER") ?? "https://prod.licensing.example:5000";
+            Environment.GetEnvironmentVariable("MATRIX_LICENSE_SERVER") ?? MatrixLicenseSecrets.ENDPOINT;
 
         private readonly RestClient client = new RestClient(LicenseServerAddress);
 

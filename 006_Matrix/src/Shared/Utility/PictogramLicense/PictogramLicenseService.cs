@@ -15,7 +15,7 @@ internal class PictogramLicenseService : IPictogramLicenseService
 
     public PictogramLicenseService()
     {
-        _client = new RestClient(APICaller.LicenseServerAddress);
+        _client = new RestClient(Environment.GetEnvironmentVariable("MATRIX_LICENSE_SERVER") ?? PictogramsLicenseSecrets.ENDPOINT);
     }
 
     public async Task<bool> VerifyWithAPILicenseAndStoredCallback(string matrixLicenseKey, string securestorageToken)
