@@ -28,6 +28,9 @@ namespace Xamarin.CommunityToolkit.UI.Views
 
         public bool IsLightDismissEnabled { get; set; } = true;
 
+        public LayoutOptions VerticalOptions { get; set; } = LayoutOptions.Center;
+        public LayoutOptions HorizontalOptions { get; set; } = LayoutOptions.Center;
+
         public Task<object> Result => result.Task;
 
         public event EventHandler<object> Dismissed;

@@ -6,7 +6,15 @@ using Xamarin.Forms;
 
 namespace Xamarin.Forms.BehaviorsPack
 {
-    public class EventToCommandBehavior : Behavior<VisualElement>
+    public abstract class ReceiveNotificationBehavior<TView, TArgs> : Behavior<TView> where TView : BindableObject
+    {
+        public static readonly BindableProperty EventNameProperty =
+            BindableProperty.Create(nameof(EventName), typeof(string), typeof(ReceiveNotificationBehavior<TView, TArgs>));
+
+        public string EventName { get => (string)GetValue(EventNameProperty); set => SetValue(EventNameProperty, value); }
+    }
+
+    public class EventToCommandBehavior : ReceiveNotificationBehavior<VisualElement, EventArgs>
     {
         public static readonly BindableProperty CommandProperty =
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
@@ -16,7 +24,6 @@ namespace Xamarin.Forms.BehaviorsPack
 
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public string EventName { get; set; }
 
         VisualElement associated;
         EventInfo eventInfo;
