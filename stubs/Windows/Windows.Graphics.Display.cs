@@ -3,7 +3,7 @@ using System;
 
 namespace Windows.Graphics.Display
 {
-    public class DisplayInformation
+    public partial class DisplayInformation
     {
         public static DisplayInformation GetForCurrentView()
         {

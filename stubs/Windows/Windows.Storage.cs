@@ -21,7 +21,7 @@ namespace Windows.Storage
             ?? IOPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Assembly.GetEntryAssembly()?.GetName().Name ?? "App", "LocalState")).FullName);
     }
 
-    public class StorageFolder
+    public partial class StorageFolder
     {
         public StorageFolder(string path) { Path = path; }
 
@@ -53,7 +53,7 @@ namespace Windows.Storage
         }
     }
 
-    public class StorageFile
+    public partial class StorageFile
     {
         static readonly Dictionary<string, string> ContentTypes = new Dictionary<string, string>
         {
@@ -79,7 +79,7 @@ namespace Windows.Storage
         public Task<BasicProperties> GetBasicPropertiesAsync() => Task.FromResult(new BasicProperties(new FileInfo(Path)));
     }
 
-    public static class FileIO
+    public static partial class FileIO
     {
         public static Task AppendTextAsync(StorageFile file, string contents) => Task.Run(() => File.AppendAllText(file.Path, contents));
 

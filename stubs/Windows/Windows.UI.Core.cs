@@ -11,7 +11,7 @@ namespace Windows.UI.Core
         public uint Id { get; }
     }
 
-    public class CoreWindow
+    public partial class CoreWindow
     {
         // null hides the cursor.
         public CoreCursor PointerCursor { get; set; } = new CoreCursor(CoreCursorType.Arrow, 0);
@@ -20,7 +20,7 @@ namespace Windows.UI.Core
 
 namespace Windows.UI.Xaml
 {
-    public class Window
+    public partial class Window
     {
         public static Window Current { get; } = new Window();
 

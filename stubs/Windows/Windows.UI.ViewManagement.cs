@@ -1,7 +1,7 @@
 // Stand-in for the UWP host API (Windows.UI.ViewManagement): the head's view and its full-screen state.
 namespace Windows.UI.ViewManagement
 {
-    public class ApplicationView
+    public partial class ApplicationView
     {
         static readonly ApplicationView Current = new ApplicationView();
 

@@ -1,0 +1,178 @@
+// Stand-in for the UWP host API (Windows.UI.Xaml.Controls and its neighbours): the controls and navigation the head uses, as plain objects.
+using System;
+using System.Collections.Generic;
+using Windows.Foundation;
+using Windows.UI.Xaml.Media;
+using Windows.UI.Xaml.Navigation;
+
+namespace Windows.UI.Xaml.Controls
+{
+    public enum LightDismissOverlayMode { Auto, On, Off }
+
+    public class Control : FrameworkElement
+    {
+        public static DependencyProperty BorderThicknessProperty { get; } = DependencyProperty.Register(nameof(BorderThickness), typeof(Thickness), typeof(Control), null);
+        public static DependencyProperty BackgroundProperty { get; } = DependencyProperty.Register(nameof(Background), typeof(Brush), typeof(Control), null);
+
+        public Thickness BorderThickness { get => (Thickness)GetValue(BorderThicknessProperty); set => SetValue(BorderThicknessProperty, value); }
+        public Brush Background { get => (Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
+        public Brush Foreground { get; set; }
+        public Brush BorderBrush { get; set; }
+        public Thickness Padding { get; set; }
+        public double FontSize { get; set; } = 14;
+        public FontFamily FontFamily { get; set; }
+        public bool IsEnabled { get; set; } = true;
+        public bool IsTabStop { get; set; } = true;
+        public bool Focus(FocusState value) => true;
+    }
+
+    public enum FocusState { Unfocused, Pointer, Keyboard, Programmatic }
+
+    public class ContentControl : Control
+    {
+        public object Content { get; set; }
+    }
+
+    public class UserControl : Control
+    {
+        public UIElement Content { get; set; }
+    }
+
+    public class Panel : FrameworkElement
+    {
+        public IList<UIElement> Children { get; } = new List<UIElement>();
+        public Brush Background { get; set; }
+    }
+
+    public class Grid : Panel { }
+
+    public class Canvas : Panel
+    {
+        public static void SetLeft(UIElement element, double length) { }
+        public static void SetTop(UIElement element, double length) { }
+    }
+
+    public class TextBlock : FrameworkElement
+    {
+        public string Text { get; set; }
+        public double FontSize { get; set; } = 14;
+        public FontFamily FontFamily { get; set; }
+        public TextWrapping TextWrapping { get; set; }
+        public TextTrimming TextTrimming { get; set; }
+        public int MaxLines { get; set; }
+        public Brush Foreground { get; set; }
+        public TextAlignment TextAlignment { get; set; }
+    }
+
+    public class ListViewItem : ContentControl { }
+
+    public class Page : UserControl
+    {
+        public Frame Frame { get; internal set; }
+        protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
+    }
+
+    /// <summary>Shows one page at a time: Navigate creates the page of the given type and keeps it as Content.</summary>
+    public class Frame : ContentControl
+    {
+        public event NavigationFailedEventHandler NavigationFailed;
+
+        public bool Navigate(Type sourcePageType, object parameter)
+        {
+            try
+            {
+                var page = Activator.CreateInstance(sourcePageType);
+                if (page is Page p) p.Frame = this;
+                Content = page;
+                return true;
+            }
+            catch (Exception e) when (NavigationFailed != null)
+            {
+                NavigationFailed(this, new NavigationFailedEventArgs(sourcePageType, e.InnerException ?? e));
+                return false;
+            }
+        }
+    }
+
+    public sealed class FlyoutPresenter : ContentControl { }
+
+    public class CaptureElement : FrameworkElement
+    {
+        public Windows.Media.Capture.MediaCapture Source { get; set; }
+        public Stretch Stretch { get; set; }
+    }
+
+    public class MediaPlayerElement : Control
+    {
+        public Windows.Media.Playback.MediaPlayer MediaPlayer { get; private set; }
+        public bool AreTransportControlsEnabled { get; set; }
+        public bool AutoPlay { get; set; }
+        public Stretch Stretch { get; set; }
+        public void SetMediaPlayer(Windows.Media.Playback.MediaPlayer mediaPlayer) => MediaPlayer = mediaPlayer;
+    }
+
+    public class RichEditBox : Control
+    {
+        public Windows.UI.Text.RichEditTextDocument Document { get; } = new Windows.UI.Text.RichEditTextDocument();
+        public bool IsReadOnly { get; set; }
+        public TextWrapping TextWrapping { get; set; }
+        public bool AcceptsReturn { get; set; }
+    }
+}
+
+namespace Windows.UI.Xaml
+{
+    public enum TextAlignment { Center = 0, Left = 1, Start = 1, Right = 2, End = 2, Justify = 3, DetectFromContent = 4 }
+}
+
+namespace Windows.UI.Xaml.Navigation
+{
+    public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
+
+    public sealed class NavigationFailedEventArgs
+    {
+        internal NavigationFailedEventArgs(Type sourcePageType, Exception exception) { SourcePageType = sourcePageType; Exception = exception; }
+        public Type SourcePageType { get; }
+        public Exception Exception { get; }
+        public bool Handled { get; set; }
+    }
+
+    public sealed class NavigationEventArgs
+    {
+        public object Parameter { get; set; }
+    }
+}
+
+namespace Windows.UI.Xaml.Controls.Primitives { static class Namespace { } }
+namespace Windows.UI.Xaml.Data { static class Namespace { } }
+namespace Windows.UI.Xaml.Documents { static class Namespace { } }
+namespace Windows.UI.Xaml.Hosting { static class Namespace { } }
+
+namespace Windows.UI.Xaml.Media
+{
+    public enum Stretch { None, Fill, Uniform, UniformToFill }
+
+    public class Brush : DependencyObject { public double Opacity { get; set; } = 1; }
+
+    public sealed class SolidColorBrush : Brush
+    {
+        public SolidColorBrush() { }
+        public SolidColorBrush(Color color) { Color = color; }
+        public Color Color { get; set; }
+    }
+
+    public class FontFamily
+    {
+        public FontFamily(string familyName) { Source = familyName; }
+        public string Source { get; }
+    }
+
+    public class Transform : DependencyObject { }
+    public class Projection : DependencyObject { }
+
+    public class GeneralTransform : DependencyObject
+    {
+        public Point TransformPoint(Point point) => point;
+    }
+}

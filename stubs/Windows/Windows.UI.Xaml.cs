@@ -1,0 +1,271 @@
+// Stand-in for the UWP host API (Windows.UI.Xaml): the element tree the head's renderers and pages build, as plain objects (no screen here).
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Windows.ApplicationModel;
+using Windows.ApplicationModel.Activation;
+using Windows.Foundation;
+
+namespace Windows.UI.Xaml
+{
+    public enum Visibility { Visible, Collapsed }
+    public enum FlowDirection { LeftToRight, RightToLeft }
+    public enum TextWrapping { NoWrap = 1, Wrap = 2, WrapWholeWords = 3 }
+    public enum TextTrimming { None, CharacterEllipsis, WordEllipsis, Clip }
+    public enum HorizontalAlignment { Left, Center, Right, Stretch }
+    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+    public enum ElementTheme { Default, Light, Dark }
+
+    public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+
+    public struct Thickness
+    {
+        public Thickness(double uniformLength) { Left = Top = Right = Bottom = uniformLength; }
+        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public double Left, Top, Right, Bottom;
+    }
+
+    public struct CornerRadius
+    {
+        public CornerRadius(double uniformRadius) { TopLeft = TopRight = BottomRight = BottomLeft = uniformRadius; }
+        public double TopLeft, TopRight, BottomRight, BottomLeft;
+    }
+
+    public class RoutedEventArgs : EventArgs
+    {
+        public object OriginalSource { get; set; }
+    }
+
+    public class PropertyMetadata
+    {
+        public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
+        public PropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback) : this(defaultValue) { PropertyChangedCallback = propertyChangedCallback; }
+        public object DefaultValue { get; }
+        public PropertyChangedCallback PropertyChangedCallback { get; }
+    }
+
+    public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
+
+    public sealed class DependencyPropertyChangedEventArgs
+    {
+        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue) { Property = property; OldValue = oldValue; NewValue = newValue; }
+        public DependencyProperty Property { get; }
+        public object OldValue { get; }
+        public object NewValue { get; }
+    }
+
+    public sealed class DependencyProperty
+    {
+        DependencyProperty(string name, Type propertyType, PropertyMetadata metadata) { Name = name; PropertyType = propertyType; Metadata = metadata; }
+        internal string Name { get; }
+        internal Type PropertyType { get; }
+        internal PropertyMetadata Metadata { get; }
+
+        public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata) => new DependencyProperty(name, propertyType, typeMetadata);
+    }
+
+    /// <summary>Keeps property values by DependencyProperty and calls their changed callbacks.</summary>
+    public class DependencyObject
+    {
+        readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
+
+        public Core.CoreDispatcher Dispatcher => Core.CoreDispatcher.Current;
+
+        public object GetValue(DependencyProperty dp) =>
+            values.TryGetValue(dp, out var value) ? value : dp.Metadata?.DefaultValue ?? (dp.PropertyType.IsValueType ? Activator.CreateInstance(dp.PropertyType) : null);
+
+        public void SetValue(DependencyProperty dp, object value)
+        {
+            var old = GetValue(dp);
+            values[dp] = value;
+            if (!Equals(old, value))
+                dp.Metadata?.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+        }
+    }
+
+    public class UIElement : DependencyObject
+    {
+        public Visibility Visibility { get; set; }
+        public double Opacity { get; set; } = 1;
+        public bool IsHitTestVisible { get; set; } = true;
+        public bool IsTapEnabled { get; set; } = true;
+        public bool IsDoubleTapEnabled { get; set; } = true;
+        public bool IsHoldingEnabled { get; set; } = true;
+        public bool IsRightTapEnabled { get; set; } = true;
+        public Point RenderTransformOrigin { get; set; }
+        public Media.Transform RenderTransform { get; set; }
+        public Media.Projection Projection { get; set; }
+        public Size DesiredSize { get; private set; }
+        public Size RenderSize { get; internal set; }
+        public Input.ManipulationModes ManipulationMode { get; set; }
+
+        public event Input.PointerEventHandler PointerEntered;
+        public event Input.PointerEventHandler PointerExited;
+        public event Input.PointerEventHandler PointerPressed;
+        public event Input.PointerEventHandler PointerReleased;
+        public event Input.PointerEventHandler PointerMoved;
+        public event Input.PointerEventHandler PointerCanceled;
+        public event Input.PointerEventHandler PointerCaptureLost;
+        public event Input.TappedEventHandler Tapped;
+        public event Input.DoubleTappedEventHandler DoubleTapped;
+        public event Input.RightTappedEventHandler RightTapped;
+        public event Input.HoldingEventHandler Holding;
+        public event Input.KeyEventHandler KeyDown;
+        public event Input.KeyEventHandler KeyUp;
+        public event RoutedEventHandler GotFocus;
+        public event RoutedEventHandler LostFocus;
+        public event TypedEventHandler<UIElement, Input.LosingFocusEventArgs> LosingFocus;
+
+        public bool CapturePointer(Input.Pointer value) => true;
+        public void ReleasePointerCapture(Input.Pointer value) { }
+        public void ReleasePointerCaptures() { }
+        public void Measure(Size availableSize) => DesiredSize = availableSize;
+        public void Arrange(Rect finalRect) => RenderSize = new Size(finalRect.Width, finalRect.Height);
+        public void InvalidateMeasure() { }
+        public void InvalidateArrange() { }
+        public void UpdateLayout() { }
+        public Media.GeneralTransform TransformToVisual(UIElement visual) => new Media.GeneralTransform();
+    }
+
+    public class FrameworkElement : UIElement
+    {
+        public double Width { get; set; } = double.NaN;
+        public double Height { get; set; } = double.NaN;
+        public double MinWidth { get; set; }
+        public double MinHeight { get; set; }
+        public double MaxWidth { get; set; } = double.PositiveInfinity;
+        public double MaxHeight { get; set; } = double.PositiveInfinity;
+        public double ActualWidth => double.IsNaN(Width) ? RenderSize.Width : Width;
+        public double ActualHeight => double.IsNaN(Height) ? RenderSize.Height : Height;
+        public Thickness Margin { get; set; }
+        public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
+        public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
+        public string Name { get; set; }
+        public object Tag { get; set; }
+        public object DataContext { get; set; }
+        public FlowDirection FlowDirection { get; set; }
+        public ElementTheme RequestedTheme { get; set; }
+        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
+        public DependencyObject Parent { get; internal set; }
+        public Style Style { get; set; }
+
+        public event RoutedEventHandler Loaded;
+        public event RoutedEventHandler Unloaded;
+        public event SizeChangedEventHandler SizeChanged;
+
+        public object FindName(string name) => null;
+    }
+
+    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
+
+    public sealed class SizeChangedEventArgs : RoutedEventArgs
+    {
+        public Size NewSize { get; set; }
+        public Size PreviousSize { get; set; }
+    }
+
+    public class ResourceDictionary : Dictionary<object, object> { }
+
+    public sealed class Setter
+    {
+        public Setter(DependencyProperty property, object value) { Property = property; Value = value; }
+        public DependencyProperty Property { get; }
+        public object Value { get; }
+    }
+
+    public sealed class Style
+    {
+        public Type TargetType { get; set; }
+        public Style BasedOn { get; set; }
+        public IList<Setter> Setters { get; } = new List<Setter>();
+    }
+
+    public class DataTemplate { }
+
+    public sealed class UnhandledExceptionEventArgs
+    {
+        public UnhandledExceptionEventArgs(Exception exception) { Exception = exception; Message = exception.Message; }
+        public Exception Exception { get; }
+        public string Message { get; }
+        public bool Handled { get; set; }
+    }
+
+    public delegate void UnhandledExceptionEventHandler(object sender, UnhandledExceptionEventArgs e);
+    public delegate void SuspendingEventHandler(object sender, SuspendingEventArgs e);
+    public delegate void EnteredBackgroundEventHandler(object sender, EnteredBackgroundEventArgs e);
+    public delegate void LeavingBackgroundEventHandler(object sender, LeavingBackgroundEventArgs e);
+
+    public sealed class ApplicationInitializationCallbackParams { }
+    public delegate void ApplicationInitializationCallback(ApplicationInitializationCallbackParams p);
+
+    /// <summary>
+    /// The head's application object. Start is what the UWP runtime does with the head: it creates the application and
+    /// launches it; the console's App Service connections arrive as background activations.
+    /// </summary>
+    public class Application
+    {
+        public static Application Current { get; private set; }
+
+        public Application() { Current = this; }
+
+        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
+
+        public event UnhandledExceptionEventHandler UnhandledException;
+        public event SuspendingEventHandler Suspending;
+        public event EventHandler<object> Resuming;
+        public event EnteredBackgroundEventHandler EnteredBackground;
+        public event LeavingBackgroundEventHandler LeavingBackground;
+
+        public static void LoadComponent(object component, Uri resourceLocator) { }
+
+        public static void Start(ApplicationInitializationCallback callback)
+        {
+            callback(new ApplicationInitializationCallbackParams());
+            var app = Current;
+            ApplicationModel.AppService.AppServiceConnection.Listen(app.OnBackgroundActivated);
+            app.OnLaunched(new LaunchActivatedEventArgs());
+        }
+
+        protected virtual void OnLaunched(LaunchActivatedEventArgs args) { }
+        protected virtual void OnActivated(IActivatedEventArgs args) { }
+        protected virtual void OnBackgroundActivated(BackgroundActivatedEventArgs args) { }
+
+        public void Exit() => Environment.Exit(0);
+    }
+}
+
+namespace Windows.ApplicationModel
+{
+    public sealed class SuspendingDeferral { public void Complete() { } }
+    public sealed class SuspendingOperation { public SuspendingDeferral GetDeferral() => new SuspendingDeferral(); public DateTimeOffset Deadline { get; } }
+    public sealed class SuspendingEventArgs { public SuspendingOperation SuspendingOperation { get; } = new SuspendingOperation(); }
+    public sealed class EnteredBackgroundEventArgs { }
+    public sealed class LeavingBackgroundEventArgs { }
+}
+
+namespace Windows.ApplicationModel.Activation
+{
+    public enum ApplicationExecutionState { NotRunning, Running, Suspended, Terminated, ClosedByUser }
+    public enum ActivationKind { Launch = 0, StartupTask = 1020 }
+
+    public interface IActivatedEventArgs
+    {
+        ActivationKind Kind { get; }
+        ApplicationExecutionState PreviousExecutionState { get; }
+    }
+
+    public sealed class LaunchActivatedEventArgs : IActivatedEventArgs
+    {
+        public ActivationKind Kind => ActivationKind.Launch;
+        public ApplicationExecutionState PreviousExecutionState => ApplicationExecutionState.NotRunning;
+        public string Arguments { get; set; } = "";
+        public bool PrelaunchActivated { get; set; }
+    }
+
+    public sealed class StartupTaskActivatedEventArgs : IActivatedEventArgs
+    {
+        public ActivationKind Kind => ActivationKind.StartupTask;
+        public ApplicationExecutionState PreviousExecutionState => ApplicationExecutionState.NotRunning;
+        public string TaskId { get; set; }
+    }
+}
