@@ -695,6 +695,8 @@ namespace Matrix.UWP
             this.CurrentPhraseEndReached?.Invoke();
         }
 
+        private void mediaPlayer_MediaEnded(MediaPlayer sender, object args) => InvokeCurrentPhraseEndReached();
+
         #region Windows TTS
 
         private void ConfigPlaybackEvents(MediaPlaybackItem playbackItem)

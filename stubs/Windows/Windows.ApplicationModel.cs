@@ -1,12 +1,19 @@
-// Stand-in for the UWP host API (Windows.ApplicationModel): the running head's package identity, taken from its own assembly.
+// Stand-in for the UWP host API (Windows.ApplicationModel): the running head's package identity, taken from its own assembly
+// (the one holding its Windows.UI.Xaml.Application), else from the program's.
 using System;
+using System.Linq;
 using System.Reflection;
 
 namespace Windows.ApplicationModel
 {
     public class Package
     {
-        public static Package Current { get; } = new Package(Assembly.GetEntryAssembly()?.GetName());
+        static Package current;
+
+        public static Package Current => current ?? (current = new Package((Head() ?? Assembly.GetEntryAssembly())?.GetName()));
+
+        static Assembly Head() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == "Windows"))
+            .FirstOrDefault(a => { try { return a.GetTypes().Any(t => t.IsSubclassOf(typeof(Windows.UI.Xaml.Application))); } catch (ReflectionTypeLoadException) { return false; } });
 
         internal Package(AssemblyName head) { Id = new PackageId(head); }
 

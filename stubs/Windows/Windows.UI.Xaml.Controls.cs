@@ -65,6 +65,9 @@ namespace Windows.UI.Xaml.Controls
     }
 
     public class ListViewItem : ContentControl { }
+    public class ListView : Control { }
+    public class Button : ContentControl { }
+    public class Border : FrameworkElement { public UIElement Child { get; set; } }
 
     public class Page : UserControl
     {

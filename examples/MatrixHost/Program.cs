@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using Matrix.Shared.Interfaces;
+using Matrix.Shared.Interfaces.Services.Utility;
+using Matrix.UWP;
+using Xamarin.Forms;
+
+namespace MatrixHost
+{
+    /// <summary>
+    /// Does what the UWP runtime does for the head before its App creates Matrix.App: starts the Xamarin.Forms platform,
+    /// registers the head's services as the head's App registers them, creates the app on the data folder given as
+    /// argument, prints the page it shows and keeps running.
+    /// </summary>
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            Forms.Init();
+            RegisterHeadServices();
+            var app = new Matrix.App(args[0]);
+            while (app.MainPage == null) Thread.Sleep(100);
+            Console.WriteLine(ShownPage(app).GetType().Name);
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>The services the head (007) implements, as its App.defaulAppLoad registers them.</summary>
+        public static void RegisterHeadServices()
+        {
+            DependencyService.Register<ITextToSpeech, Speak_UWP>();
+            DependencyService.Register<IMediaPlayer, UWPMediaPlayer>();
+            DependencyService.Register<IImageService, Matrix.UWP.Services.ImageService>();
+            DependencyService.Register<Alarm_UWP>();
+            DependencyService.Register<ItextInjector, TextInjector>();
+            DependencyService.Register<IPredictionEngine, PredictionEngine_UWP>();
+            DependencyService.Register<IPageManager, PageManager>();
+            DependencyService.Register<IFolderManager, FolderManager>();
+            DependencyService.Register<ISetManager, SetManager>();
+            DependencyService.Register<IFolderPicker, FolderPicker>();
+            DependencyService.Register<IMatrixUpdater, UWPMatrixUpdater>();
+        }
+
+        /// <summary>The page on top: the current page of a navigation page, else the main page itself.</summary>
+        public static Page ShownPage(Application app) => app.MainPage is NavigationPage nav ? nav.CurrentPage : app.MainPage;
+    }
+}

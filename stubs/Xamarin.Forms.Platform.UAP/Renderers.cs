@@ -1,0 +1,106 @@
+// Stand-in for the Xamarin.Forms platform (UWP head): the renderer base classes the head's renderers derive from, and
+// ExportRenderer. A renderer here holds its element and native control; nothing draws them (no screen).
+using System;
+using System.ComponentModel;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using WPanel = Windows.UI.Xaml.Controls.Panel;
+
+namespace Xamarin.Forms.Platform.UWP
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    public interface IVisualElementRenderer : IRegisterable, IDisposable
+    {
+        FrameworkElement ContainerElement { get; }
+        VisualElement Element { get; }
+        void SetElement(VisualElement element);
+    }
+
+    public class VisualElementRenderer<TElement, TNativeElement> : WPanel, IVisualElementRenderer
+        where TElement : VisualElement where TNativeElement : FrameworkElement
+    {
+        public TElement Element { get; private set; }
+        public TNativeElement Control { get; private set; }
+        public FrameworkElement ContainerElement => this;
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        public void SetElement(VisualElement element)
+        {
+            var old = Element;
+            if (old != null) old.PropertyChanged -= OnElementPropertyChanged;
+            Element = (TElement)element;
+            if (Element != null) Element.PropertyChanged += OnElementPropertyChanged;
+            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
+        }
+
+        protected void SetNativeControl(TNativeElement control)
+        {
+            Control = control;
+            Children.Clear();
+            Children.Add(control);
+        }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+        protected virtual void Dispose(bool disposing) { }
+        public void Dispose() => Dispose(true);
+    }
+
+    public class ViewRenderer<TElement, TNativeElement> : VisualElementRenderer<TElement, TNativeElement>
+        where TElement : View where TNativeElement : FrameworkElement { }
+
+    public class PageRenderer : VisualElementRenderer<Page, FrameworkElement> { }
+    public class FrameRenderer : ViewRenderer<Frame, Border> { }
+    public class LabelRenderer : ViewRenderer<Label, TextBlock> { }
+    public class ButtonRenderer : ViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
+    public class ListViewRenderer : ViewRenderer<ListView, Windows.UI.Xaml.Controls.ListView> { }
+    public class CollectionViewRenderer : ViewRenderer<CollectionView, Windows.UI.Xaml.Controls.ListView> { }
+
+    public static class ColorExtensions
+    {
+        public static Windows.UI.Color ToWindowsColor(this Color color) =>
+            Windows.UI.Color.FromArgb((byte)(color.A * 255), (byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255));
+    }
+
+    public static class VisualElementExtensions
+    {
+        /// <summary>The element's renderer: the registered one for its type, created on first use.</summary>
+        public static IVisualElementRenderer GetOrCreateRenderer(this VisualElement element)
+        {
+            if (Platform.GetRenderer(element) is IVisualElementRenderer renderer) return renderer;
+            renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element);
+            if (renderer == null) return null;
+            renderer.SetElement(element);
+            Platform.SetRenderer(element, renderer);
+            return renderer;
+        }
+    }
+
+    public static class Platform
+    {
+        static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
+        public static void SetRenderer(VisualElement element, IVisualElementRenderer value) => element.SetValue(RendererProperty, value);
+    }
+
+    /// <summary>The head's main page: loads the Xamarin.Forms application whose pages it shows.</summary>
+    public class WindowsBasePage : Page
+    {
+        public Application Application { get; private set; }
+        protected void LoadApplication(Application application) => Application = application;
+    }
+
+    public class WindowsPage : WindowsBasePage { }
+}
