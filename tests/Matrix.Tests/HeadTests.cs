@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Matrix.Tests
+{
+    /// <summary>The app as the example host starts it on a data folder, and the head's services it registers.</summary>
+    [Collection("Process environment")]
+    public class HeadTests
+    {
+        static string StartApp(string folder)
+        {
+            Forms.Init();
+            MatrixHost.Program.RegisterHeadServices();
+            var app = new Matrix.App(folder);
+            for (int i = 0; app.MainPage == null && i < 300; i++) Task.Delay(100).Wait();
+            return MatrixHost.Program.ShownPage(app).GetType().Name;
+        }
+
+        [Fact]
+        public void App_OnEmptyFolder_MigratesWritesVersionAndSignsIn_AndAgain()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            var version = typeof(Matrix.UWP.Speak_UWP).Assembly.GetName().Version.ToString();
+
+            Assert.Equal("AuthenticationPage", StartApp(folder));
+            Assert.True(File.Exists(Path.Combine(folder, "Matrix.db")));
+            Assert.Equal(version, File.ReadAllText(Path.Combine(folder, "version.dat")));
+            Assert.Equal("AuthenticationPage", StartApp(folder));
+        }
+
+        [Fact]
+        public async Task Speech_OfAPhrase_PlaysAudioToItsEnd()
+        {
+            StartApp(Directory.CreateTempSubdirectory().FullName);
+            var speech = new Matrix.UWP.Speak_UWP();
+            var ended = new TaskCompletionSource<bool>();
+            speech.CurrentPhraseEndReached += () => ended.TrySetResult(true);
+
+            var started = DateTime.Now;
+            await speech.RequestSystemTTSPlayAsync("hello world, this is Matrix speaking");
+
+            Assert.Same(ended.Task, await Task.WhenAny(ended.Task, Task.Delay(20000)));
+            Assert.True(DateTime.Now - started > TimeSpan.FromSeconds(1));
+        }
+
+        [Fact]
+        public async Task ImageService_ResizesToFitAndConvertsBmpToJpeg()
+        {
+            var images = new Matrix.UWP.Services.ImageService();
+            using var bitmap = new SKBitmap(40, 20);
+            bitmap.Erase(SKColors.Red);
+            var source = new MemoryStream();
+            using (var image = SKImage.FromBitmap(bitmap)) image.Encode(SKEncodedImageFormat.Png, 100).SaveTo(source);
+
+            var (bytes, name) = await images.ConvertIfNeededToJpegAsync(source.ToArray(), "photo.bmp");
+
+            Assert.Equal(new System.Drawing.Size(100, 50), images.AspectFitSize(40, 20, 100, 100));
+            Assert.Equal("photo.jpg", name);
+            Assert.Equal(SKEncodedImageFormat.Jpeg, SKCodec.Create(new MemoryStream(bytes)).EncodedFormat);
+        }
+    }
+}
