@@ -46,6 +46,8 @@ namespace Windows.UI.Xaml
 
     public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
 
+    public delegate void DependencyPropertyChangedCallback(DependencyObject sender, DependencyProperty dp);
+
     public sealed class DependencyPropertyChangedEventArgs
     {
         internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue) { Property = property; OldValue = oldValue; NewValue = newValue; }
@@ -68,6 +70,8 @@ namespace Windows.UI.Xaml
     public class DependencyObject
     {
         readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
+        readonly Dictionary<long, (DependencyProperty property, DependencyPropertyChangedCallback callback)> callbacks = new Dictionary<long, (DependencyProperty, DependencyPropertyChangedCallback)>();
+        long nextToken;
 
         public Core.CoreDispatcher Dispatcher => Core.CoreDispatcher.Current;
 
@@ -78,9 +82,19 @@ namespace Windows.UI.Xaml
         {
             var old = GetValue(dp);
             values[dp] = value;
-            if (!Equals(old, value))
-                dp.Metadata?.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+            if (Equals(old, value)) return;
+            dp.Metadata?.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+            foreach (var registered in new List<(DependencyProperty property, DependencyPropertyChangedCallback callback)>(callbacks.Values))
+                if (registered.property == dp) registered.callback(this, dp);
         }
+
+        public long RegisterPropertyChangedCallback(DependencyProperty dp, DependencyPropertyChangedCallback callback)
+        {
+            callbacks[++nextToken] = (dp, callback);
+            return nextToken;
+        }
+
+        public void UnregisterPropertyChangedCallback(DependencyProperty dp, long token) => callbacks.Remove(token);
     }
 
     public class UIElement : DependencyObject
