@@ -25,12 +25,12 @@ namespace Windows.Storage.FileProperties
         public Task<ImageProperties> GetImagePropertiesAsync() => Task.FromResult<ImageProperties>(null);
     }
 
-    public class MusicProperties
+    public partial class MusicProperties
     {
         public TimeSpan Duration { get; }
     }
 
-    public class VideoProperties
+    public partial class VideoProperties
     {
         public TimeSpan Duration { get; }
     }

@@ -25,7 +25,7 @@ namespace Windows.Storage
     {
         public StorageFolder(string path) { Path = path; }
 
-        public string Path { get; }
+        public string Path { get; private set; }
         public string Name => IOPath.GetFileName(Path);
 
         public static Task<StorageFolder> GetFolderFromPathAsync(string path) =>
@@ -66,7 +66,7 @@ namespace Windows.Storage
 
         public StorageFile(string path) { Path = path; }
 
-        public string Path { get; }
+        public string Path { get; private set; }
         public string Name => IOPath.GetFileName(Path);
         public string DisplayName => IOPath.GetFileNameWithoutExtension(Path);
         public string FileType => IOPath.GetExtension(Path);

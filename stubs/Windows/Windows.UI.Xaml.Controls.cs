@@ -150,7 +150,6 @@ namespace Windows.UI.Xaml.Navigation
 namespace Windows.UI.Xaml.Controls.Primitives { static class Namespace { } }
 namespace Windows.UI.Xaml.Data { static class Namespace { } }
 namespace Windows.UI.Xaml.Documents { static class Namespace { } }
-namespace Windows.UI.Xaml.Hosting { static class Namespace { } }
 
 namespace Windows.UI.Xaml.Media
 {
