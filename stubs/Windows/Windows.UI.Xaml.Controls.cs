@@ -100,6 +100,13 @@ namespace Windows.UI.Xaml.Controls
 
     public sealed class FlyoutPresenter : ContentControl { }
 
+    public class Flyout : DependencyObject
+    {
+        public Style FlyoutPresenterStyle { get; set; }
+        public LightDismissOverlayMode LightDismissOverlayMode { get; set; }
+        public FrameworkElement Target { get; protected set; }
+    }
+
     public class CaptureElement : FrameworkElement
     {
         public Windows.Media.Capture.MediaCapture Source { get; set; }

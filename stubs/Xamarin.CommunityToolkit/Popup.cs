@@ -10,7 +10,7 @@ using Xamarin.Forms;
 namespace Xamarin.CommunityToolkit.UI.Views
 {
     [ContentProperty(nameof(Content))]
-    public class Popup : VisualElement
+    public class Popup : BasePopup
     {
         readonly TaskCompletionSource<object> result = new TaskCompletionSource<object>();
 
