@@ -79,13 +79,22 @@ namespace Xamarin.Forms.Platform.UWP
         /// <summary>The element's renderer: the registered one for its type, created on first use.</summary>
         public static IVisualElementRenderer GetOrCreateRenderer(this VisualElement element)
         {
-            if (Platform.GetRenderer(element) is IVisualElementRenderer renderer) return renderer;
-            renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element);
-            if (renderer == null) return null;
-            renderer.SetElement(element);
-            Platform.SetRenderer(element, renderer);
+            var renderer = Platform.GetRenderer(element);
+            if (renderer == null) Platform.SetRenderer(element, renderer = Platform.CreateRenderer(element));
             return renderer;
         }
+    }
+
+    public static class LayoutExtensions
+    {
+        /// <summary>A native element as a Forms view that holds it.</summary>
+        public static View ToView(this FrameworkElement view) => new NativeViewWrapper(view);
+    }
+
+    public class NativeViewWrapper : View
+    {
+        public NativeViewWrapper(FrameworkElement nativeElement) { NativeElement = nativeElement; }
+        public FrameworkElement NativeElement { get; }
     }
 
     public static class Platform
@@ -93,6 +102,14 @@ namespace Xamarin.Forms.Platform.UWP
         static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
         public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
         public static void SetRenderer(VisualElement element, IVisualElementRenderer value) => element.SetValue(RendererProperty, value);
+
+        /// <summary>The renderer registered (ExportRenderer) for the element's type, set to the element; null when none is.</summary>
+        public static IVisualElementRenderer CreateRenderer(VisualElement element)
+        {
+            var renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element);
+            renderer?.SetElement(element);
+            return renderer;
+        }
     }
 
     /// <summary>The head's main page: loads the Xamarin.Forms application whose pages it shows.</summary>
