@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Windows.Foundation;
 using Windows.Storage.Streams;
 using IOPath = System.IO.Path;
 
@@ -33,7 +34,7 @@ namespace Windows.Storage
     {
         public string DisplayName => Name;
 
-        public Task<StorageFolder> CreateFolderAsync(string desiredName, CreationCollisionOption option)
+        public IAsyncOperation<StorageFolder> CreateFolderAsync(string desiredName, CreationCollisionOption option) => Task.Run(() =>
         {
             var path = IOPath.Combine(Path, desiredName);
             if (Directory.Exists(path))
@@ -42,71 +43,69 @@ namespace Windows.Storage
                 if (option == CreationCollisionOption.ReplaceExisting) Directory.Delete(path, true);
                 if (option == CreationCollisionOption.GenerateUniqueName) path = Names.Resolve(Path, desiredName, NameCollisionOption.GenerateUniqueName);
             }
-            return Task.FromResult(new StorageFolder(Directory.CreateDirectory(path).FullName));
-        }
+            return new StorageFolder(Directory.CreateDirectory(path).FullName);
+        }).AsAsyncOperation();
 
-        public Task<StorageFolder> GetFolderAsync(string name) => GetFolderFromPathAsync(IOPath.Combine(Path, name));
+        public IAsyncOperation<StorageFolder> GetFolderAsync(string name) => GetFolderFromPathAsync(IOPath.Combine(Path, name));
 
-        public Task<StorageFile> GetFileAsync(string name) => StorageFile.GetFileFromPathAsync(IOPath.Combine(Path, name));
+        public IAsyncOperation<StorageFile> GetFileAsync(string name) => StorageFile.GetFileFromPathAsync(IOPath.Combine(Path, name));
 
-        public Task<IReadOnlyList<StorageFile>> GetFilesAsync() =>
-            Task.FromResult((IReadOnlyList<StorageFile>)Directory.GetFiles(Path).OrderBy(f => f).Select(f => new StorageFile(f)).ToList());
+        public IAsyncOperation<IReadOnlyList<StorageFile>> GetFilesAsync() =>
+            Task.Run(() => (IReadOnlyList<StorageFile>)Directory.GetFiles(Path).OrderBy(f => f).Select(f => new StorageFile(f)).ToList()).AsAsyncOperation();
 
-        public Task<IReadOnlyList<StorageFolder>> GetFoldersAsync() =>
-            Task.FromResult((IReadOnlyList<StorageFolder>)Directory.GetDirectories(Path).OrderBy(f => f).Select(f => new StorageFolder(f)).ToList());
+        public IAsyncOperation<IReadOnlyList<StorageFolder>> GetFoldersAsync() =>
+            Task.Run(() => (IReadOnlyList<StorageFolder>)Directory.GetDirectories(Path).OrderBy(f => f).Select(f => new StorageFolder(f)).ToList()).AsAsyncOperation();
 
-        public Task RenameAsync(string desiredName) => RenameAsync(desiredName, NameCollisionOption.FailIfExists);
+        public IAsyncAction RenameAsync(string desiredName) => RenameAsync(desiredName, NameCollisionOption.FailIfExists);
 
-        public Task RenameAsync(string desiredName, NameCollisionOption option)
+        public IAsyncAction RenameAsync(string desiredName, NameCollisionOption option) => Task.Run(() =>
         {
             var path = Names.Resolve(IOPath.GetDirectoryName(Path), desiredName, option);
             if (option == NameCollisionOption.ReplaceExisting && Directory.Exists(path)) Directory.Delete(path, true);
             Directory.Move(Path, path);
             Path = path;
-            return Task.CompletedTask;
-        }
+        }).AsAsyncAction();
 
-        public Task DeleteAsync() => DeleteAsync(StorageDeleteOption.Default);
+        public IAsyncAction DeleteAsync() => DeleteAsync(StorageDeleteOption.Default);
 
-        public Task DeleteAsync(StorageDeleteOption option) => Task.Run(() => Directory.Delete(Path, true));
+        public IAsyncAction DeleteAsync(StorageDeleteOption option) => Task.Run(() => Directory.Delete(Path, true)).AsAsyncAction();
     }
 
     public partial class StorageFile
     {
-        public static Task<StorageFile> GetFileFromPathAsync(string path) =>
-            File.Exists(path) ? Task.FromResult(new StorageFile(IOPath.GetFullPath(path))) : throw new FileNotFoundException(path);
+        public static IAsyncOperation<StorageFile> GetFileFromPathAsync(string path) =>
+            Task.Run(() => File.Exists(path) ? new StorageFile(IOPath.GetFullPath(path)) : throw new FileNotFoundException(path)).AsAsyncOperation();
 
-        public Task<IRandomAccessStream> OpenAsync(FileAccessMode accessMode) =>
-            Task.FromResult<IRandomAccessStream>(new RandomAccessStream(accessMode == FileAccessMode.Read ? File.OpenRead(Path) : File.Open(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite)));
+        public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode) =>
+            Task.Run(() => (IRandomAccessStream)new RandomAccessStream(accessMode == FileAccessMode.Read ? File.OpenRead(Path) : File.Open(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite))).AsAsyncOperation();
 
         public Task<Stream> OpenStreamForWriteAsync() => Task.FromResult<Stream>(File.Open(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite));
 
-        public Task<StorageFile> CopyAsync(StorageFolder destinationFolder, string desiredNewName, NameCollisionOption option)
+        public IAsyncOperation<StorageFile> CopyAsync(StorageFolder destinationFolder, string desiredNewName, NameCollisionOption option) => Task.Run(() =>
         {
             var path = Names.Resolve(destinationFolder.Path, desiredNewName, option);
             File.Copy(Path, path, true);
-            return Task.FromResult(new StorageFile(path));
-        }
+            return new StorageFile(path);
+        }).AsAsyncOperation();
 
-        public Task RenameAsync(string desiredName) => RenameAsync(desiredName, NameCollisionOption.FailIfExists);
+        public IAsyncAction RenameAsync(string desiredName) => RenameAsync(desiredName, NameCollisionOption.FailIfExists);
 
-        public Task RenameAsync(string desiredName, NameCollisionOption option)
+        public IAsyncAction RenameAsync(string desiredName, NameCollisionOption option) => Task.Run(() =>
         {
             var path = Names.Resolve(IOPath.GetDirectoryName(Path), desiredName, option);
             if (option == NameCollisionOption.ReplaceExisting && File.Exists(path)) File.Delete(path);
             File.Move(Path, path);
             Path = path;
-            return Task.CompletedTask;
-        }
+        }).AsAsyncAction();
 
-        public Task DeleteAsync() => DeleteAsync(StorageDeleteOption.Default);
+        public IAsyncAction DeleteAsync() => DeleteAsync(StorageDeleteOption.Default);
 
-        public Task DeleteAsync(StorageDeleteOption option) => Task.Run(() => File.Delete(Path));
+        public IAsyncAction DeleteAsync(StorageDeleteOption option) => Task.Run(() => File.Delete(Path)).AsAsyncAction();
     }
 
     public static partial class FileIO
     {
-        public static Task WriteTextAsync(StorageFile file, string contents) => Task.Run(() => File.WriteAllText(file.Path, contents));
+        public static IAsyncAction WriteTextAsync(StorageFile file, string contents) => Task.Run(() => File.WriteAllText(file.Path, contents)).AsAsyncAction();
     }
 }
 

@@ -7,7 +7,7 @@ namespace Windows.UI.Input.Preview.Injection
     public enum InjectedInputMouseOptions : uint { None = 0, Move = 1, MoveNoCoalesce = 0x2000 }
     public enum InjectedInputVisualizationMode { None, Default, Indirect }
 
-    public class InputInjector
+    public partial class InputInjector
     {
         InputInjector() { }
 

@@ -185,6 +185,11 @@ namespace Windows.UI.Input.Preview.Injection
         public ushort ScanCode { get; set; }
         public ushort VirtualKey { get; set; }
     }
+
+    public partial class InputInjector
+    {
+        public void InjectKeyboardInput(IEnumerable<InjectedInputKeyboardInfo> input) { }
+    }
 }
 
 namespace Windows.Services.Store { static class Namespace { } }
