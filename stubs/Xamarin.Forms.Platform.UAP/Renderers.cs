@@ -66,7 +66,7 @@ namespace Xamarin.Forms.Platform.UWP
     public class LabelRenderer : ViewRenderer<Label, TextBlock> { }
     public class ButtonRenderer : ViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
     public class ListViewRenderer : ViewRenderer<ListView, Windows.UI.Xaml.Controls.ListView> { }
-    public class CollectionViewRenderer : ViewRenderer<CollectionView, Windows.UI.Xaml.Controls.ListView> { }
+    public class CollectionViewRenderer : ViewRenderer<GroupableItemsView, Windows.UI.Xaml.Controls.ListView> { }
 
     public static class ColorExtensions
     {

@@ -103,6 +103,14 @@ namespace Matrix.UWP.Renderers.IControls.Multimedia
             }
         }
 
+        protected virtual void UnhookEvents()
+        {
+            if (CurrentMediaPlayer?.PlaybackSession != null)
+            {
+                CurrentMediaPlayer.PlaybackSession.PositionChanged -= PlaybackSession_PositionChanged;
+            }
+        }
+
         public virtual View ToView()
         {
             return null;
