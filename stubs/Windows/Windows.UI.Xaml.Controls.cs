@@ -128,6 +128,8 @@ namespace Windows.UI.Xaml.Controls
         public bool IsReadOnly { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public bool AcceptsReturn { get; set; }
+        public event RoutedEventHandler SelectionChanged;
+        public event RoutedEventHandler TextChanged;
     }
 }
 

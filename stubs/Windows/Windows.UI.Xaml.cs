@@ -126,6 +126,7 @@ namespace Windows.UI.Xaml
         public event Input.HoldingEventHandler Holding;
         public event Input.KeyEventHandler KeyDown;
         public event Input.KeyEventHandler KeyUp;
+        public event Input.KeyEventHandler PreviewKeyDown;
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
         public event TypedEventHandler<UIElement, Input.LosingFocusEventArgs> LosingFocus;

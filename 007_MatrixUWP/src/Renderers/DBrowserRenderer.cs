@@ -298,6 +298,32 @@ namespace Matrix.UWP.Renderers
 				System.Diagnostics.Debug.WriteLine("Error: " + ex.Message);
 			}
 		}
+		void HookEvents()
+		{
+			LostFocus += DBrowserRenderer_LostFocus;
+			LosingFocus += DBrowserRenderer_LosingFocus;
+			App.MainWebView.NavigationStarting += MainWebView_NavigationStarting;
+			App.MainWebView.NavigationCompleted += MainWebView_NavigationCompleted;
+			App.MainWebView.WebMessageReceived += MainWebView_WebMessageReceived;
+			App.MainWebView.CoreWebView2.NavigationStarting += CoreWebView2_NavigationStarting;
+			App.MainWebView.CoreWebView2.NewWindowRequested += CoreWebView2_NewWindowRequested;
+		}
+
+		void UnhookEvents()
+		{
+			LostFocus -= DBrowserRenderer_LostFocus;
+			LosingFocus -= DBrowserRenderer_LosingFocus;
+			if (App.MainWebView == null)
+				return;
+			App.MainWebView.NavigationStarting -= MainWebView_NavigationStarting;
+			App.MainWebView.NavigationCompleted -= MainWebView_NavigationCompleted;
+			App.MainWebView.WebMessageReceived -= MainWebView_WebMessageReceived;
+			if (App.MainWebView.CoreWebView2 == null)
+				return;
+			App.MainWebView.CoreWebView2.NavigationStarting -= CoreWebView2_NavigationStarting;
+			App.MainWebView.CoreWebView2.NewWindowRequested -= CoreWebView2_NewWindowRequested;
+		}
+
 		/// <summary>
 		/// Must mirror SubscribeToMessaging exactly. The generic arguments are part of the key, so
 		/// Unsubscribe&lt;BrowserPlugin&gt; without &lt;string&gt; would not remove these handlers.

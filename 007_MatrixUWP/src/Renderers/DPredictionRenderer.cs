@@ -556,6 +556,26 @@ namespace Matrix.UWP.Renderers
                 });
         }
 
+        void HookEvents()
+        {
+            Loaded += DPredictionRenderer_Loaded;
+            LostFocus += DPredictionRenderer_LostFocus;
+            LosingFocus += DPredictionRenderer_LosingFocus;
+            CurrentEditor.SelectionChanged += CurrentEditor_SelectionChanged;
+            CurrentEditor.PreviewKeyDown += CurrentEditor_PreviewKeyDown;
+            CurrentEditor.TextChanged += CurrentEditor_TextChanged;
+        }
+
+        void UnhookEvents()
+        {
+            Loaded -= DPredictionRenderer_Loaded;
+            LostFocus -= DPredictionRenderer_LostFocus;
+            LosingFocus -= DPredictionRenderer_LosingFocus;
+            CurrentEditor.SelectionChanged -= CurrentEditor_SelectionChanged;
+            CurrentEditor.PreviewKeyDown -= CurrentEditor_PreviewKeyDown;
+            CurrentEditor.TextChanged -= CurrentEditor_TextChanged;
+        }
+
         public void UnsubscribeFromMessaging()
         {
             // Each Unsubscribe must use the same sender and argument types as its Subscribe. If

@@ -116,6 +116,14 @@ namespace Matrix.UWP.Renderers
             });
         }
 
+        void HookEvents() => _pdfReaderVM.CurrentPdfSourcePathChanged += _pdfReaderVM_CurrentPdfSourcePathChanged;
+
+        void UnhookEvents()
+        {
+            if (_pdfReaderVM != null)
+                _pdfReaderVM.CurrentPdfSourcePathChanged -= _pdfReaderVM_CurrentPdfSourcePathChanged;
+        }
+
         void UnsubscribeFromMessaging()
         {
             MessagingCenter.Unsubscribe<PluginBase>(this, "SetFocus");

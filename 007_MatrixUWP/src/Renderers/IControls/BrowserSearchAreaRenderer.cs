@@ -180,6 +180,20 @@ namespace Matrix.UWP.Renderers.IControls
                     ReadAndHighlightPhrase(CurrentSplittedTextIndex);
                 });
         }
+        void HookEvents()
+        {
+            CurrentEditor.SelectionChanged += CurrentEditor_SelectionChanged;
+            CurrentEditor.LostFocus += CurrentEditor_LostFocus;
+            CurrentEditor.LosingFocus += CurrentEditor_LosingFocus;
+        }
+
+        void UnhookEvents()
+        {
+            CurrentEditor.SelectionChanged -= CurrentEditor_SelectionChanged;
+            CurrentEditor.LostFocus -= CurrentEditor_LostFocus;
+            CurrentEditor.LosingFocus -= CurrentEditor_LosingFocus;
+        }
+
         public void UnsubscribeFromMessaging()
         {
             MessagingCenter.Unsubscribe<PluginBase, string>(this, "EditText");
