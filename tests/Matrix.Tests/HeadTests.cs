@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -19,6 +20,28 @@ namespace Matrix.Tests
             var app = new Matrix.App(folder);
             for (int i = 0; app.MainPage == null && i < 300; i++) Task.Delay(100).Wait();
             return MatrixHost.Program.ShownPage(app).GetType().Name;
+        }
+
+        [Fact]
+        public void Launcher_StartsTheAppOnThePackageFolder()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            var explorer = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer"));
+            Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", folder);
+            try
+            {
+                Assert.Equal("", LauncherTests.RunLauncher(explorer + ":" + Environment.GetEnvironmentVariable("PATH")));
+                var versionFile = Path.Combine(folder, "version.dat");
+                for (int i = 0; !File.Exists(versionFile) && i < 3000; i++) Task.Delay(100).Wait();
+                Assert.True(File.Exists(versionFile));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", null);
+                // The host keeps running: end the processes started on this folder (dotnet run and the host).
+                foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(folder)))
+                    process.Kill();
+            }
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Matrix.Tests
     [Collection("Process environment")]
     public class LauncherTests
     {
-        static string RunLauncher(string path)
+        internal static string RunLauncher(string path)
         {
             var main = Assembly.Load("Launcher").GetType("Launcher.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
             var oldPath = Environment.GetEnvironmentVariable("PATH");
