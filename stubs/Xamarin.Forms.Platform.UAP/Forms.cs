@@ -14,8 +14,12 @@ namespace Xamarin.Forms
             if (rendererAssemblies != null)
                 Registrar.ExtraAssemblies = rendererAssemblies.ToArray();
             Device.PlatformServices = new Platform.UWP.PlatformServices();
+            Registrar.RegisterAll(new[] { typeof(Platform.UWP.ExportRendererAttribute) });
             Device.SetIdiom(TargetIdiom.Desktop);
             DependencyService.Register<ISystemResourcesProvider, Platform.UWP.SystemResourcesProvider>();
         }
+
+        // Flags set before Init turn on the platform's experimental features.
+        public static void SetFlags(params string[] flags) => Device.SetFlags(flags);
     }
 }
