@@ -31,7 +31,15 @@ namespace Windows.UI.Xaml.Controls
     public class ContentControl : Control
     {
         public object Content { get; set; }
+        public UIElement ContentTemplateRoot => Content as UIElement;
     }
+
+    public class ItemsControl : Control
+    {
+        public Panel ItemsPanelRoot { get; } = new StackPanel();
+    }
+
+    public class StackPanel : Panel { }
 
     public class UserControl : Control
     {
@@ -62,10 +70,26 @@ namespace Windows.UI.Xaml.Controls
         public int MaxLines { get; set; }
         public Brush Foreground { get; set; }
         public TextAlignment TextAlignment { get; set; }
+
+        // No text layout here: a character is taken as 0.6 of the font size wide and a line as 1.33 high, wrapped to the width given.
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            var lines = (Text ?? "").Split('\n');
+            double charWidth = FontSize * 0.6, width = 0, rows = 0;
+            foreach (var line in lines)
+            {
+                var lineWidth = line.Length * charWidth;
+                var wraps = TextWrapping != TextWrapping.NoWrap && lineWidth > availableSize.Width ? Math.Ceiling(lineWidth / availableSize.Width) : 1;
+                width = Math.Max(width, Math.Min(lineWidth, availableSize.Width));
+                rows += wraps;
+            }
+            if (MaxLines > 0) rows = Math.Min(rows, MaxLines);
+            return new Size(width, Math.Min(rows * FontSize * 1.33, availableSize.Height));
+        }
     }
 
     public class ListViewItem : ContentControl { }
-    public class ListView : Control { }
+    public class ListView : ItemsControl { }
     public class Button : ContentControl { }
     public class Border : FrameworkElement { public UIElement Child { get; set; } }
 

@@ -134,7 +134,8 @@ namespace Windows.UI.Xaml
         public bool CapturePointer(Input.Pointer value) => true;
         public void ReleasePointerCapture(Input.Pointer value) { }
         public void ReleasePointerCaptures() { }
-        public void Measure(Size availableSize) => DesiredSize = availableSize;
+        public void Measure(Size availableSize) => DesiredSize = MeasureOverride(availableSize);
+        protected virtual Size MeasureOverride(Size availableSize) => new Size(0, 0);
         public void Arrange(Rect finalRect) => RenderSize = new Size(finalRect.Width, finalRect.Height);
         public void InvalidateMeasure() { }
         public void InvalidateArrange() { }
@@ -163,6 +164,8 @@ namespace Windows.UI.Xaml
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
         public DependencyObject Parent { get; internal set; }
         public Style Style { get; set; }
+        public Media.Brush FocusVisualPrimaryBrush { get; set; }
+        public Media.Brush FocusVisualSecondaryBrush { get; set; }
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;

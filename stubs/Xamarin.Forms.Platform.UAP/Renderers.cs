@@ -61,12 +61,42 @@ namespace Xamarin.Forms.Platform.UWP
     public class ViewRenderer<TElement, TNativeElement> : VisualElementRenderer<TElement, TNativeElement>
         where TElement : View where TNativeElement : FrameworkElement { }
 
+    /// <summary>The platform renderers create their native control for a new element, as the head's renderers expect.</summary>
+    public class NativeViewRenderer<TElement, TNativeElement> : ViewRenderer<TElement, TNativeElement>
+        where TElement : View where TNativeElement : FrameworkElement, new()
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+            if (e.NewElement != null && Control == null) SetNativeControl(new TNativeElement());
+            base.OnElementChanged(e);
+        }
+    }
+
     public class PageRenderer : VisualElementRenderer<Page, FrameworkElement> { }
-    public class FrameRenderer : ViewRenderer<Frame, Border> { }
-    public class LabelRenderer : ViewRenderer<Label, TextBlock> { }
-    public class ButtonRenderer : ViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
-    public class ListViewRenderer : ViewRenderer<ListView, Windows.UI.Xaml.Controls.ListView> { }
-    public class CollectionViewRenderer : ViewRenderer<GroupableItemsView, Windows.UI.Xaml.Controls.ListView> { }
+    public class FrameRenderer : NativeViewRenderer<Frame, Border> { }
+    public class ButtonRenderer : NativeViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
+    public class CollectionViewRenderer : NativeViewRenderer<GroupableItemsView, Windows.UI.Xaml.Controls.ListView> { }
+
+    public class ListViewRenderer : NativeViewRenderer<ListView, Windows.UI.Xaml.Controls.ListView>
+    {
+        protected Windows.UI.Xaml.Controls.ListView List => Control;
+    }
+
+    public class LabelRenderer : NativeViewRenderer<Label, TextBlock>
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null) return;
+            Control.Text = e.NewElement.Text;
+            Control.FontSize = e.NewElement.FontSize;
+        }
+    }
+
+    public class CellControl : ContentControl
+    {
+        public Cell Cell { get; set; }
+    }
 
     public static class ColorExtensions
     {
