@@ -62,7 +62,7 @@ namespace Matrix.UWP
                     // the same positive message but does nothing more.
                     case PackageUpdateAvailability.Required:
                         message = translateConverter.Convert("CheckUpdatesDescriptionPositive", null, null, null).ToString();
-                        await MainPage.DisplayAlert("Matrix", message, "Ok");
+                        await Matrix.MainPage.DisplayAlert("Matrix", message, "Ok");
                         var loadingPopupPositive = new LoadingPopup("", "", "");
                         await navigationService.ShowRGPopupAsync(loadingPopupPositive);
 
@@ -96,15 +96,15 @@ namespace Matrix.UWP
                         break;
                     case PackageUpdateAvailability.Available:
                         message = translateConverter.Convert("CheckUpdatesDescriptionPositive", null, null, null).ToString();
-                        await MainPage.DisplayAlert("Matrix", message, "Ok");
+                        await Matrix.MainPage.DisplayAlert("Matrix", message, "Ok");
                         break;
                     case PackageUpdateAvailability.NoUpdates:
                         message = translateConverter.Convert("CheckUpdatesDescriptionNegative", null, null, null).ToString();
-                        await MainPage.DisplayAlert("Matrix", message, "Ok");
+                        await Matrix.MainPage.DisplayAlert("Matrix", message, "Ok");
                         break;
                     default:
                         message = translateConverter.Convert("CheckUpdatesDescriptionNotAvailable", null, null, null).ToString();
-                        await MainPage.DisplayAlert("Matrix", message, "Ok");
+                        await Matrix.MainPage.DisplayAlert("Matrix", message, "Ok");
                         System.Diagnostics.Debug.WriteLine("No update information associated with app " + Package.Current.DisplayName);
                         break;
                 }
@@ -113,7 +113,7 @@ namespace Matrix.UWP
             {
                 // The catch pops one popup, but an exception thrown between the two popups leaves
                 // none open, so this can pop a page that isn't ours.
-                await MainPage.DisplayAlert(ex.Message, ex.StackTrace, "Ok");
+                await Matrix.MainPage.DisplayAlert(ex.Message, ex.StackTrace, "Ok");
 
                 await navigationService.PopRGPopupAsync();
             }

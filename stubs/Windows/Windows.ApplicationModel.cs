@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace Windows.ApplicationModel
 {
-    public class Package
+    public partial class Package
     {
         static Package current;
 
@@ -20,7 +20,7 @@ namespace Windows.ApplicationModel
         public PackageId Id { get; }
     }
 
-    public class PackageId
+    public partial class PackageId
     {
         internal PackageId(AssemblyName head)
         {

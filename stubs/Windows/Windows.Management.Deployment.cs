@@ -4,7 +4,7 @@ using Windows.ApplicationModel;
 
 namespace Windows.Management.Deployment
 {
-    public class PackageManager
+    public partial class PackageManager
     {
         public IEnumerable<Package> FindPackagesForUser(string userSecurityId) => new[] { Package.Current };
     }

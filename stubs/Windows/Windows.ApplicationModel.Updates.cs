@@ -1,0 +1,56 @@
+// Stand-in for the UWP host API: the head's package as the package manager finds it, with no App Installer source (so no
+// update information), and the launcher that opens a file with the program the desktop associates with it.
+using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Windows.ApplicationModel;
+using Windows.Foundation;
+using Windows.Storage;
+
+namespace Windows.ApplicationModel
+{
+    public enum PackageUpdateAvailability { Unknown, NoUpdates, Available, Required, Error }
+
+    public sealed class PackageUpdateAvailabilityResult
+    {
+        internal PackageUpdateAvailabilityResult(PackageUpdateAvailability availability) { Availability = availability; }
+        public PackageUpdateAvailability Availability { get; }
+    }
+
+    public sealed class AppInstallerInfo
+    {
+        public Uri Uri { get; internal set; }
+    }
+
+    public partial class Package
+    {
+        public string DisplayName => Id.FamilyName;
+
+        public IAsyncOperation<PackageUpdateAvailabilityResult> CheckUpdateAvailabilityAsync() =>
+            Task.FromResult(new PackageUpdateAvailabilityResult(PackageUpdateAvailability.Unknown)).AsAsyncOperation();
+
+        public AppInstallerInfo GetAppInstallerInfo() => null;
+    }
+
+    public partial class PackageId
+    {
+        public string FullName => $"{FamilyName}_{Version.Major}.{Version.Minor}.{Version.Build}.{Version.Revision}_neutral";
+    }
+}
+
+namespace Windows.Management.Deployment
+{
+    public partial class PackageManager
+    {
+        public Package FindPackageForUser(string userSecurityId, string packageFullName) => Package.Current.Id.FullName == packageFullName ? Package.Current : null;
+    }
+}
+
+namespace Windows.System
+{
+    public static class Launcher
+    {
+        public static IAsyncOperation<bool> LaunchFileAsync(StorageFile file) =>
+            Task.Run(() => { using (Process.Start(new ProcessStartInfo("xdg-open", "\"" + file.Path + "\"") { UseShellExecute = false })) return true; }).AsAsyncOperation();
+    }
+}
