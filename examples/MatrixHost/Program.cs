@@ -31,6 +31,7 @@ namespace MatrixHost
             DependencyService.Register<IMediaPlayer, UWPMediaPlayer>();
             DependencyService.Register<IImageService, Matrix.UWP.Services.ImageService>();
             DependencyService.Register<Alarm_UWP>();
+            DependencyService.Register<Matrix.UWP.Renderers.DDocsRenderer>();
             DependencyService.Register<ItextInjector, TextInjector>();
             DependencyService.Register<IPredictionEngine, PredictionEngine_UWP>();
             DependencyService.Register<IPageManager, PageManager>();
