@@ -6,18 +6,13 @@ using Syncfusion.XForms.Border;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
+using Grid = Xamarin.Forms.Grid;
+using Style = Xamarin.Forms.Style;
 
 namespace Matrix.View.Plugins.Jump
 {
     public partial class JumpEditorView : PopupPage, IView
     {
-        /// <summary>
-        /// Yields null when BindingContext is not a JumpViewModel, so callers must check before
-        /// use.
-        /// </summary>
-        JumpViewModel _viewModel { get { return this.BindingContext as JumpViewModel; } }
-
-        HistoryEntry CurrentlySelectedHistoryEntry { get; set; }
 
         DataTemplate CreateCellTemplate()
         {

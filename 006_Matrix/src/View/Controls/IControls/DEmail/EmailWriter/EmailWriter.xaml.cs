@@ -16,9 +16,9 @@ using Grid = Xamarin.Forms.Grid;
 
 namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
 {
+    using Editor = Xamarin.Forms.Editor;
     [Description("it-IT", "Visualizza un'area di scrittura email")]
     [Description("us-US", "Shows a email writer area")]
-    [EditorIControl(null, typeof(EmailWriterConfiguration), typeof(EmailWriterViewModel), enControlLayout.Ultimate)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EmailWriter : ContentView, IControl, IDisposable, IPlayerIControl
     {
