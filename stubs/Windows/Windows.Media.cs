@@ -60,7 +60,17 @@ namespace Windows.Media.Playback
         object source;
         int playing;
 
-        public object Source { get => source; set { Pause(); source = value; PlaybackSession.Position = TimeSpan.Zero; } }
+        public object Source
+        {
+            get => source;
+            set
+            {
+                Pause();
+                source = value;
+                PlaybackSession.Position = TimeSpan.Zero;
+                SourceChanged?.Invoke(this, null);
+            }
+        }
         public bool AutoPlay { get; set; }
         public bool IsLoopingEnabled { get; set; }
         public double Volume { get; set; } = 1;
@@ -70,6 +80,7 @@ namespace Windows.Media.Playback
         public event TypedEventHandler<MediaPlayer, object> MediaEnded;
         public event TypedEventHandler<MediaPlayer, MediaPlayerFailedEventArgs> MediaFailed;
         public event TypedEventHandler<MediaPlayer, object> MediaOpened;
+        public event TypedEventHandler<MediaPlayer, object> SourceChanged;
 
         public void SetMediaSource(IMediaPlaybackSource source)
         {

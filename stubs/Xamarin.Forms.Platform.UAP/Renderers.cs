@@ -36,13 +36,17 @@ namespace Xamarin.Forms.Platform.UWP
         public FrameworkElement ContainerElement => this;
         VisualElement IVisualElementRenderer.Element => Element;
 
+        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
+
         public void SetElement(VisualElement element)
         {
             var old = Element;
             if (old != null) old.PropertyChanged -= OnElementPropertyChanged;
             Element = (TElement)element;
             if (Element != null) Element.PropertyChanged += OnElementPropertyChanged;
-            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
+            var args = new ElementChangedEventArgs<TElement>(old, Element);
+            OnElementChanged(args);
+            ElementChanged?.Invoke(this, args);
         }
 
         protected void SetNativeControl(TNativeElement control)

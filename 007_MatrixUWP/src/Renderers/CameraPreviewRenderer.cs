@@ -89,6 +89,7 @@ namespace Matrix.UWP.Renderers
             // A single MediaPlayer is reused for every shutter sound, and each capture only
             // replaces its source.
             _mediaPlayer = _mediaPlayer ?? new MediaPlayer();
+            DoubleTapped += CameraPreviewRenderer_DoubleTapped;
         }
 
         #endregion

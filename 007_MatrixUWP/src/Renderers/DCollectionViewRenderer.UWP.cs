@@ -12,6 +12,11 @@ namespace Matrix.UWP.Renderers
     /// </summary>
     public class DCollectionViewRenderer : CollectionViewRenderer
     {
+        public DCollectionViewRenderer()
+        {
+            PointerEntered += DCollectionViewRenderer_PointerEntered;
+        }
+
 
         /// <summary>
         /// Handler is not attached in OnElementChanged, so it never runs from this class.

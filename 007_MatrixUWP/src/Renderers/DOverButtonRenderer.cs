@@ -5,6 +5,12 @@ namespace Matrix.UWP.Renderers
 {
     public class DOverButtonRenderer : Xamarin.Forms.Platform.UWP.ButtonRenderer
     {
+        public DOverButtonRenderer()
+        {
+            PointerEntered += DOverButtonRenderer_PointerEntered;
+            PointerExited += DOverButtonRenderer_PointerExited;
+        }
+
 
         private void DOverButtonRenderer_PointerEntered(object sender, Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
         {

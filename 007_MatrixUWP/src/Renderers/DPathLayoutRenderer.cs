@@ -4,6 +4,12 @@ namespace Matrix.UWP.Renderers
 {
     public class DPathLayoutRenderer : Xamarin.Forms.Platform.UWP.FrameRenderer
     {
+        public DPathLayoutRenderer()
+        {
+            PointerEntered += DPathLayoutRenderer_PointerEntered;
+            PointerExited += DPathLayoutRenderer_PointerExited;
+        }
+
         /// <summary>
         /// Only forwards the pointer entering to the DPathLayout; no colours change here.
         /// </summary>

@@ -17,6 +17,11 @@ namespace Matrix.UWP.Renderers
     /// </summary>
     public class GridEditorViewRenderer : PageRenderer
     { 
+        public GridEditorViewRenderer()
+        {
+            PointerReleased += GridEditorViewRenderer_PointerReleased;
+        }
+
         // This triggers before the CustomGrid PointerReleased events. 
         private void GridEditorViewRenderer_PointerReleased(object sender, PointerRoutedEventArgs e)
         {

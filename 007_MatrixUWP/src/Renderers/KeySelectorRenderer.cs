@@ -13,6 +13,12 @@ namespace Matrix.UWP.Renderers
 {
     public class KeySelectorRenderer : VisualElementRenderer<Xamarin.Forms.View, Panel>
     {
+        public KeySelectorRenderer()
+        {
+            KeyDown += KeySelectorRenderer_KeyDown;
+            KeyUp += KeySelectorRenderer_KeyUp;
+        }
+
         /// <summary>
         /// Set on any key release so the next key press starts a new combination instead of
         /// extending the last one.

@@ -7,6 +7,13 @@ namespace Matrix.UWP.Renderers
 {
     public class MouseOverContentViewRenderer : VisualElementRenderer<Xamarin.Forms.View, Windows.UI.Xaml.Controls.Panel>
     {
+        public MouseOverContentViewRenderer()
+        {
+            PointerEntered += MouseOverContentViewRenderer_PointerEntered;
+            PointerExited += MouseOverContentViewRenderer_PointerExited;
+            ElementChanged += MouseOverContentViewRenderer_ElementChanged;
+        }
+
         private void MouseOverContentViewRenderer_PointerEntered(object sender, Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
         {
             if (this.Element is MouseOverContentView mouseOverContentView)

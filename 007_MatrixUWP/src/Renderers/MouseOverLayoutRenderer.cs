@@ -8,6 +8,12 @@ namespace Matrix.UWP.Renderers
 {
     public class MouseOverLayoutRenderer : FrameRenderer
     {
+        public MouseOverLayoutRenderer()
+        {
+            PointerEntered += MouseOverLayoutRenderer_PointerEntered;
+            PointerExited += MouseOverLayoutRenderer_PointerExited;
+        }
+
         private void MouseOverLayoutRenderer_PointerEntered(object sender, Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
         {
             if (this.Element is MouseOverLayout mouseOverLayout)

@@ -116,12 +116,19 @@ namespace Matrix.UWP.Renderers
             });
         }
 
-        void HookEvents() => _pdfReaderVM.CurrentPdfSourcePathChanged += _pdfReaderVM_CurrentPdfSourcePathChanged;
+        void HookEvents()
+        {
+            _pdfReaderVM.CurrentPdfSourcePathChanged += _pdfReaderVM_CurrentPdfSourcePathChanged;
+            LostFocus += PdfReaderRenderer_LostFocus;
+            LosingFocus += PdfReaderRenderer_LosingFocus;
+        }
 
         void UnhookEvents()
         {
             if (_pdfReaderVM != null)
                 _pdfReaderVM.CurrentPdfSourcePathChanged -= _pdfReaderVM_CurrentPdfSourcePathChanged;
+            LostFocus -= PdfReaderRenderer_LostFocus;
+            LosingFocus -= PdfReaderRenderer_LosingFocus;
         }
 
         void UnsubscribeFromMessaging()

@@ -14,6 +14,17 @@ namespace Matrix.UWP.Renderers
     /// </summary>
     public class ReactiveLayoutRenderer : VisualElementRenderer<Xamarin.Forms.View, Windows.UI.Xaml.Controls.Panel>
     {
+        public ReactiveLayoutRenderer()
+        {
+            PointerEntered += ReactiveLayoutRenderer_PointerEntered;
+            PointerExited += ReactiveLayoutRenderer_PointerExited;
+            PointerPressed += ReactiveLayoutRenderer_PointerPressed;
+            PointerReleased += ReactiveLayoutRenderer_PointerReleased;
+            RightTapped += ReactiveLayoutRenderer_RightTapped;
+            Holding += ReactiveLayoutRenderer_Holding;
+            ElementChanged += ReactiveLayoutRenderer_ElementChanged;
+        }
+
         private void ReactiveLayoutRenderer_PointerEntered(object sender, PointerRoutedEventArgs e)
         {
             var currentControl = Element as ReactiveLayout;

@@ -185,6 +185,7 @@ namespace Matrix.UWP.Renderers.IControls
             CurrentEditor.SelectionChanged += CurrentEditor_SelectionChanged;
             CurrentEditor.LostFocus += CurrentEditor_LostFocus;
             CurrentEditor.LosingFocus += CurrentEditor_LosingFocus;
+            CurrentEditor.Loaded += CurrentEditor_Loaded;
         }
 
         void UnhookEvents()
@@ -192,6 +193,7 @@ namespace Matrix.UWP.Renderers.IControls
             CurrentEditor.SelectionChanged -= CurrentEditor_SelectionChanged;
             CurrentEditor.LostFocus -= CurrentEditor_LostFocus;
             CurrentEditor.LosingFocus -= CurrentEditor_LosingFocus;
+            CurrentEditor.Loaded -= CurrentEditor_Loaded;
         }
 
         public void UnsubscribeFromMessaging()

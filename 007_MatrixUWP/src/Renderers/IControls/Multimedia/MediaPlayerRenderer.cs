@@ -101,6 +101,8 @@ namespace Matrix.UWP.Renderers.IControls.Multimedia
             {
                 CurrentMediaPlayer.PlaybackSession.PositionChanged += PlaybackSession_PositionChanged;
             }
+            if (CurrentMediaPlayer != null)
+                CurrentMediaPlayer.SourceChanged += CurrentMediaPlayer_SourceChanged;
         }
 
         protected virtual void UnhookEvents()
@@ -109,6 +111,8 @@ namespace Matrix.UWP.Renderers.IControls.Multimedia
             {
                 CurrentMediaPlayer.PlaybackSession.PositionChanged -= PlaybackSession_PositionChanged;
             }
+            if (CurrentMediaPlayer != null)
+                CurrentMediaPlayer.SourceChanged -= CurrentMediaPlayer_SourceChanged;
         }
 
         public virtual View ToView()
