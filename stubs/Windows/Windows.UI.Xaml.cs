@@ -8,13 +8,9 @@ using Windows.Foundation;
 
 namespace Windows.UI.Xaml
 {
-    public enum Visibility { Visible, Collapsed }
     public enum FlowDirection { LeftToRight, RightToLeft }
     public enum TextWrapping { NoWrap = 1, Wrap = 2, WrapWholeWords = 3 }
     public enum TextTrimming { None, CharacterEllipsis, WordEllipsis, Clip }
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-    public enum ElementTheme { Default, Light, Dark }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
@@ -23,12 +19,6 @@ namespace Windows.UI.Xaml
         public Thickness(double uniformLength) { Left = Top = Right = Bottom = uniformLength; }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
         public double Left, Top, Right, Bottom;
-    }
-
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniformRadius) { TopLeft = TopRight = BottomRight = BottomLeft = uniformRadius; }
-        public double TopLeft, TopRight, BottomRight, BottomLeft;
     }
 
     public class RoutedEventArgs : EventArgs
@@ -99,48 +89,26 @@ namespace Windows.UI.Xaml
 
     public class UIElement : DependencyObject
     {
-        public Visibility Visibility { get; set; }
-        public double Opacity { get; set; } = 1;
-        public bool IsHitTestVisible { get; set; } = true;
-        public bool IsTapEnabled { get; set; } = true;
-        public bool IsDoubleTapEnabled { get; set; } = true;
-        public bool IsHoldingEnabled { get; set; } = true;
-        public bool IsRightTapEnabled { get; set; } = true;
         public Point RenderTransformOrigin { get; set; }
-        public Media.Transform RenderTransform { get; set; }
-        public Media.Projection Projection { get; set; }
         public Size DesiredSize { get; private set; }
-        public Size RenderSize { get; internal set; }
-        public Input.ManipulationModes ManipulationMode { get; set; }
+        internal Size RenderSize { get; set; }
 
         public event Input.PointerEventHandler PointerEntered;
         public event Input.PointerEventHandler PointerExited;
         public event Input.PointerEventHandler PointerPressed;
         public event Input.PointerEventHandler PointerReleased;
-        public event Input.PointerEventHandler PointerMoved;
-        public event Input.PointerEventHandler PointerCanceled;
-        public event Input.PointerEventHandler PointerCaptureLost;
-        public event Input.TappedEventHandler Tapped;
         public event Input.DoubleTappedEventHandler DoubleTapped;
         public event Input.RightTappedEventHandler RightTapped;
         public event Input.HoldingEventHandler Holding;
         public event Input.KeyEventHandler KeyDown;
         public event Input.KeyEventHandler KeyUp;
         public event Input.KeyEventHandler PreviewKeyDown;
-        public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
         public event TypedEventHandler<UIElement, Input.LosingFocusEventArgs> LosingFocus;
 
-        public bool CapturePointer(Input.Pointer value) => true;
-        public void ReleasePointerCapture(Input.Pointer value) { }
-        public void ReleasePointerCaptures() { }
         public void Measure(Size availableSize) => DesiredSize = MeasureOverride(availableSize);
         protected virtual Size MeasureOverride(Size availableSize) => new Size(0, 0);
-        public void Arrange(Rect finalRect) => RenderSize = new Size(finalRect.Width, finalRect.Height);
-        public void InvalidateMeasure() { }
-        public void InvalidateArrange() { }
         public void UpdateLayout() { }
-        public Media.GeneralTransform TransformToVisual(UIElement visual) => new Media.GeneralTransform();
     }
 
     public class FrameworkElement : UIElement
@@ -149,37 +117,15 @@ namespace Windows.UI.Xaml
         public double Height { get; set; } = double.NaN;
         public double MinWidth { get; set; }
         public double MinHeight { get; set; }
-        public double MaxWidth { get; set; } = double.PositiveInfinity;
-        public double MaxHeight { get; set; } = double.PositiveInfinity;
         public double ActualWidth => double.IsNaN(Width) ? RenderSize.Width : Width;
         public double ActualHeight => double.IsNaN(Height) ? RenderSize.Height : Height;
         public Thickness Margin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
-        public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public string Name { get; set; }
-        public object Tag { get; set; }
-        public object DataContext { get; set; }
         public FlowDirection FlowDirection { get; set; }
-        public ElementTheme RequestedTheme { get; set; }
-        public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
-        public DependencyObject Parent { get; internal set; }
-        public Style Style { get; set; }
         public Media.Brush FocusVisualPrimaryBrush { get; set; }
         public Media.Brush FocusVisualSecondaryBrush { get; set; }
 
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
-        public event SizeChangedEventHandler SizeChanged;
-
-        public object FindName(string name) => null;
-    }
-
-    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
-
-    public sealed class SizeChangedEventArgs : RoutedEventArgs
-    {
-        public Size NewSize { get; set; }
-        public Size PreviousSize { get; set; }
     }
 
     public class ResourceDictionary : Dictionary<object, object> { }
@@ -198,8 +144,6 @@ namespace Windows.UI.Xaml
         public IList<Setter> Setters { get; } = new List<Setter>();
     }
 
-    public class DataTemplate { }
-
     public sealed class UnhandledExceptionEventArgs
     {
         public UnhandledExceptionEventArgs(Exception exception) { Exception = exception; Message = exception.Message; }
@@ -213,13 +157,7 @@ namespace Windows.UI.Xaml
     public delegate void EnteredBackgroundEventHandler(object sender, EnteredBackgroundEventArgs e);
     public delegate void LeavingBackgroundEventHandler(object sender, LeavingBackgroundEventArgs e);
 
-    public sealed class ApplicationInitializationCallbackParams { }
-    public delegate void ApplicationInitializationCallback(ApplicationInitializationCallbackParams p);
-
-    /// <summary>
-    /// The head's application object. Start is what the UWP runtime does with the head: it creates the application and
-    /// launches it; the console's App Service connections arrive as background activations.
-    /// </summary>
+    /// <summary>The head's application object: the UWP runtime launches it and hands it the console's App Service connections.</summary>
     public class Application
     {
         public static Application Current { get; private set; }
@@ -236,19 +174,9 @@ namespace Windows.UI.Xaml
 
         public static void LoadComponent(object component, Uri resourceLocator) { }
 
-        public static void Start(ApplicationInitializationCallback callback)
-        {
-            callback(new ApplicationInitializationCallbackParams());
-            var app = Current;
-            ApplicationModel.AppService.AppServiceConnection.Listen(app.OnBackgroundActivated);
-            app.OnLaunched(new LaunchActivatedEventArgs());
-        }
-
         protected virtual void OnLaunched(LaunchActivatedEventArgs args) { }
         protected virtual void OnActivated(IActivatedEventArgs args) { }
         protected virtual void OnBackgroundActivated(BackgroundActivatedEventArgs args) { }
-
-        public void Exit() => Environment.Exit(0);
     }
 }
 
