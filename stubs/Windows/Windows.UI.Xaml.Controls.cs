@@ -17,12 +17,8 @@ namespace Windows.UI.Xaml.Controls
         public Thickness BorderThickness { get => (Thickness)GetValue(BorderThicknessProperty); set => SetValue(BorderThicknessProperty, value); }
         public Brush Background { get => (Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
         public Brush Foreground { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness Padding { get; set; }
         public double FontSize { get; set; } = 14;
         public FontFamily FontFamily { get; set; }
-        public bool IsEnabled { get; set; } = true;
-        public bool IsTabStop { get; set; } = true;
         public bool Focus(FocusState value) => true;
     }
 
@@ -53,12 +49,6 @@ namespace Windows.UI.Xaml.Controls
     }
 
     public class Grid : Panel { }
-
-    public class Canvas : Panel
-    {
-        public static void SetLeft(UIElement element, double length) { }
-        public static void SetTop(UIElement element, double length) { }
-    }
 
     public class TextBlock : FrameworkElement
     {
@@ -91,13 +81,11 @@ namespace Windows.UI.Xaml.Controls
     public class ListViewItem : ContentControl { }
     public class ListView : ItemsControl { }
     public class Button : ContentControl { }
-    public class Border : FrameworkElement { public UIElement Child { get; set; } }
+    public class Border : FrameworkElement { }
 
     public class Page : UserControl
     {
         public Frame Frame { get; internal set; }
-        protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
-        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
     }
 
     /// <summary>Shows one page at a time: Navigate creates the page of the given type and keeps it as Content.</summary>
@@ -140,18 +128,13 @@ namespace Windows.UI.Xaml.Controls
     public class MediaPlayerElement : Control
     {
         public Windows.Media.Playback.MediaPlayer MediaPlayer { get; private set; }
-        public bool AreTransportControlsEnabled { get; set; }
-        public bool AutoPlay { get; set; }
-        public Stretch Stretch { get; set; }
         public void SetMediaPlayer(Windows.Media.Playback.MediaPlayer mediaPlayer) => MediaPlayer = mediaPlayer;
     }
 
     public class RichEditBox : Control
     {
         public Windows.UI.Text.RichEditTextDocument Document { get; } = new Windows.UI.Text.RichEditTextDocument();
-        public bool IsReadOnly { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public bool AcceptsReturn { get; set; }
+        public bool PreventKeyboardDisplayOnProgrammaticFocus { get; set; }
         public event RoutedEventHandler SelectionChanged;
         public event RoutedEventHandler TextChanged;
     }
@@ -172,11 +155,6 @@ namespace Windows.UI.Xaml.Navigation
         public Type SourcePageType { get; }
         public Exception Exception { get; }
         public bool Handled { get; set; }
-    }
-
-    public sealed class NavigationEventArgs
-    {
-        public object Parameter { get; set; }
     }
 }
 
