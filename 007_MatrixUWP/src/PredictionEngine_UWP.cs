@@ -86,7 +86,7 @@ namespace Matrix.UWP
 
                 // Hunspell files are named by the converted language string, relative to the
                 // working directory.
-                hunspellWordList = WeCantSpell.Hunspell.WordList.CreateFromFiles(@"Dictionaries\" + language + ".dic", @"Dictionaries\" + language + ".aff");
+                hunspellWordList = WeCantSpell.Hunspell.WordList.CreateFromFiles(Path.Combine("Dictionaries", language + ".dic"), Path.Combine("Dictionaries", language + ".aff"));
 
                 CurrentNextWordList = new List<string>();
 

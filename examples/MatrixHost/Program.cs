@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services.Utility;
@@ -16,9 +17,12 @@ namespace MatrixHost
     {
         static void Main(string[] args)
         {
+            var folder = Path.GetFullPath(args[0]);
+            // A UWP app runs in its installed folder, where the head's files (its dictionaries) are.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Forms.Init();
             RegisterHeadServices();
-            var app = new Matrix.App(args[0]);
+            var app = new Matrix.App(folder);
             while (app.MainPage == null) Thread.Sleep(100);
             Console.WriteLine(ShownPage(app).GetType().Name);
             Thread.Sleep(Timeout.Infinite);

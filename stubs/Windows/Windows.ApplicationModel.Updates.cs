@@ -1,5 +1,5 @@
-// Stand-in for the UWP host API: the head's package as the package manager finds it, with no App Installer source (so no
-// update information), and the launcher that opens a file with the program the desktop associates with it.
+// Stand-in for the UWP host API: the head's package (its folder, and as the package manager finds it, with no App Installer
+// source, so no update information), and the launcher that opens a file with the program the desktop associates with it.
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
@@ -25,6 +25,9 @@ namespace Windows.ApplicationModel
     public partial class Package
     {
         public string DisplayName => Id.FamilyName;
+
+        /// <summary>The folder the head runs from.</summary>
+        public StorageFolder InstalledLocation => new StorageFolder(AppContext.BaseDirectory);
 
         public IAsyncOperation<PackageUpdateAvailabilityResult> CheckUpdateAvailabilityAsync() =>
             Task.FromResult(new PackageUpdateAvailabilityResult(PackageUpdateAvailability.Unknown)).AsAsyncOperation();
