@@ -347,7 +347,7 @@ namespace Matrix.UWP
                 DependencyService.Register<ISetManager, SetManager>();
                 DependencyService.Register<IFolderPicker, FolderPicker>();
                 DependencyService.Register<IMatrixUpdater, UWPMatrixUpdater>();
-                DependencyService.Register<Matrix.UWP.EmailsManager>();
+                DependencyService.Register<Matrix.EmailsManager>();
                 DependencyService.Register<Matrix.Shared.Plugins.PluginBase>();
                 DependencyService.Register<Matrix.View.Controls.IControls.IControlsHelper>();
                 DependencyService.Register<Matrix.View.Controls.IControls.Contacts.ContactsHelper>();

@@ -10,9 +10,6 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.MatrixAI;
 using Matrix.Shared.Models;
-using Matrix.Shared.Estensions;
-using Matrix.Shared.Globals;
-using Matrix.Shared.Helpers;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.IControls;
 using Matrix.ViewModels;
@@ -27,7 +24,6 @@ using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
 using Color = Windows.UI.Color;
 using Application = Windows.UI.Xaml.Application;
-using ITransferable = Matrix.Shared.Models.ITransferable;
 
 namespace Matrix.UWP
 {

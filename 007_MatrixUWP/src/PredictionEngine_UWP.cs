@@ -23,7 +23,6 @@ using System.Threading.Tasks;
 using Windows.Data.Text;
 using Windows.Foundation;
 using Xamarin.Forms;
-using static Matrix.Shared.Utility.LetterTableEventHelper;
 
 namespace Matrix.UWP
 {
@@ -956,7 +955,7 @@ namespace Matrix.UWP
 			}
 			catch (Exception ex)
 			{
-				await App.LogExceptionAsync(ex);
+				await Matrix.App.LogExceptionAsync(ex);
 			}
 		}
 
@@ -1403,7 +1402,7 @@ namespace Matrix.UWP
 					// service keeps them as state between calls.
 					grammarService.SetPersona(grammarService.StringToPersona(pronoun), true, gender, true);
 					grammarService.SetMoodAndTense(MoodAndTense.FromString(tense), true, true);
-					responsesList.Add(grammarService.ReConjugateLatestVerbOnField(text, cursorPosition, ref reconjugatedVerb));
+					responsesList.Add(grammarService.ReConjugateLatestVerbOnField(text, cursorPosition, out reconjugatedVerb));
 				}
 			}
 

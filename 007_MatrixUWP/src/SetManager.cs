@@ -6,7 +6,6 @@ using Matrix.Shared.ViewModels;
 using Matrix.UWP;
 using System.IO;
 using System.IO.Compression;
-using Matrix.Database;
 using Windows.Storage;
 using Plugin.FilePicker;
 

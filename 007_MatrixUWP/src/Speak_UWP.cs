@@ -6,7 +6,7 @@ using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.Services.Utility;
 using Matrix.Shared.Services.Utility;
 using Matrix.Shared.Utility;
-using Matrix.Shared.VoiceForPurpose;
+using Matrix.Shared.Utility.VoiceForPurpose;
 using Matrix.Shared.ViewModels;
 using Matrix.Shared.ViewModels.Views;
 using Matrix.UWP;

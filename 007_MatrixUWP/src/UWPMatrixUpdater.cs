@@ -33,7 +33,7 @@ namespace Matrix.UWP
         INavigationService navigationService;
         public UWPMatrixUpdater()
         {
-            navigationService = App.Container.Resolve<INavigationService>();
+            navigationService = Matrix.App.Container.Resolve<INavigationService>();
         }
 
         public async Task Update()

@@ -253,6 +253,22 @@ namespace Matrix.UWP
             }
         }
 
+        public async Task PlayAsync()
+        {
+            await EnsureMediaPlayerAsync();
+            Play();
+        }
+
+        /// <summary>Pauses and rewinds, so the next Play starts from the beginning.</summary>
+        public void Stop()
+        {
+            Pause();
+            if (_mediaPlayer?.Source is not null)
+            {
+                _mediaPlayer.PlaybackSession.Position = TimeSpan.Zero;
+            }
+        }
+
         public void SeekToBeginningAndPlay()
         {
             try

@@ -109,6 +109,9 @@ namespace Microsoft.UI.Xaml.Controls
 
         public IAsyncOperation<string> ExecuteScriptAsync(string javascriptCode) => Task.FromResult("null").AsAsyncOperation();
 
+        /// <summary>Shows the given page: navigation to an about:blank address, with no engine to draw the markup.</summary>
+        public void NavigateToString(string htmlContent) => Navigate(new Uri("about:blank"), true);
+
         public void GoBack() { if (CanGoBack) Navigate(history[--current], false); }
         public void GoForward() { if (CanGoForward) Navigate(history[++current], false); }
         public void Reload() { if (Source != null) Navigate(Source, false); }

@@ -1,5 +1,5 @@
 // Stand-in for the UWP host API: the head's package (its folder, and as the package manager finds it, with no App Installer
-// source, so no update information), and the launcher that opens a file with the program the desktop associates with it.
+// source, so no update information), and the launcher that opens a file or an address with the desktop's program for it.
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
@@ -51,8 +51,17 @@ namespace Windows.Management.Deployment
 
 namespace Windows.System
 {
+    public sealed class LauncherOptions
+    {
+        public bool TreatAsUntrusted { get; set; }
+    }
+
     public static class Launcher
     {
+        /// <summary>Opens the address with the desktop's program for it.</summary>
+        public static IAsyncOperation<bool> LaunchUriAsync(Uri uri, LauncherOptions options) =>
+            Task.Run(() => { using (Process.Start(new ProcessStartInfo("xdg-open", "\"" + uri.AbsoluteUri + "\"") { UseShellExecute = false })) return true; }).AsAsyncOperation();
+
         public static IAsyncOperation<bool> LaunchFileAsync(StorageFile file) =>
             Task.Run(() => { using (Process.Start(new ProcessStartInfo("xdg-open", "\"" + file.Path + "\"") { UseShellExecute = false })) return true; }).AsAsyncOperation();
     }

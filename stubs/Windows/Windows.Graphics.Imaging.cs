@@ -50,6 +50,7 @@ namespace Windows.Graphics.Imaging
         BitmapDecoder(SKCodec codec) { this.codec = codec; }
 
         public uint FrameCount => (uint)Math.Max(1, codec.FrameCount);
+        internal SKEncodedImageFormat EncodedFormat => codec.EncodedFormat;
 
         public static IAsyncOperation<BitmapDecoder> CreateAsync(IRandomAccessStream stream)
         {
@@ -101,6 +102,14 @@ namespace Windows.Graphics.Imaging
         SoftwareBitmap bitmap;
 
         BitmapEncoder(Guid encoderId, IRandomAccessStream stream) { this.encoderId = encoderId; this.stream = stream; }
+
+        /// <summary>Re-encodes the decoder's image (first frame) in its own format into the stream.</summary>
+        public static IAsyncOperation<BitmapEncoder> CreateForTranscodingAsync(IRandomAccessStream stream, BitmapDecoder bitmapDecoder)
+        {
+            var encoder = new BitmapEncoder(bitmapDecoder.EncodedFormat == SKEncodedImageFormat.Png ? PngEncoderId : JpegEncoderId, stream);
+            encoder.bitmap = bitmapDecoder.GetSoftwareBitmapAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied).GetAwaiter().GetResult();
+            return Task.FromResult(encoder).AsAsyncOperation();
+        }
 
         public BitmapTransform BitmapTransform { get; } = new BitmapTransform();
         public BitmapProperties BitmapProperties { get; } = new BitmapProperties();

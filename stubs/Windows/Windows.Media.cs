@@ -251,10 +251,17 @@ namespace Windows.Media.Core
 
 namespace Windows.Media.MediaProperties
 {
-    public interface IMediaEncodingProperties { string Subtype { get; } }
+    public sealed class MediaPropertySet : Dictionary<Guid, object> { }
+
+    public interface IMediaEncodingProperties
+    {
+        string Subtype { get; }
+        MediaPropertySet Properties { get; }
+    }
 
     public sealed class AudioEncodingProperties : IMediaEncodingProperties
     {
+        public MediaPropertySet Properties { get; } = new MediaPropertySet();
         public uint SampleRate { get; set; }
         public uint ChannelCount { get; set; }
         public uint BitsPerSample { get; set; }
@@ -265,12 +272,14 @@ namespace Windows.Media.MediaProperties
 
     public sealed class ImageEncodingProperties : IMediaEncodingProperties
     {
+        public MediaPropertySet Properties { get; } = new MediaPropertySet();
         public string Subtype { get; set; }
         public static ImageEncodingProperties CreateJpeg() => new ImageEncodingProperties { Subtype = "JPEG" };
     }
 
     public sealed class VideoEncodingProperties : IMediaEncodingProperties
     {
+        public MediaPropertySet Properties { get; } = new MediaPropertySet();
         public string Subtype { get; set; }
         public uint Width { get; set; }
         public uint Height { get; set; }

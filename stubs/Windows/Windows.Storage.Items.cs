@@ -124,3 +124,8 @@ namespace Windows.Storage.FileProperties
         public uint Height { get; }
     }
 }
+
+namespace Windows.Storage.FileProperties
+{
+    public enum PhotoOrientation { Unspecified = 0, Normal = 1, FlipHorizontal = 2, Rotate180 = 3, FlipVertical = 4, Transpose = 5, Rotate270 = 6, Transverse = 7, Rotate90 = 8 }
+}

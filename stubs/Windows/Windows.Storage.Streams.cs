@@ -138,11 +138,14 @@ namespace System.IO
     {
         public static global::Windows.Storage.Streams.IRandomAccessStream AsRandomAccessStream(this Stream stream) => new global::Windows.Storage.Streams.RandomAccessStream(stream);
         public static Stream AsStreamForRead(this global::Windows.Storage.Streams.IInputStream stream) => ((global::Windows.Storage.Streams.RandomAccessStream)stream).AsStream();
+        public static Stream AsStreamForWrite(this global::Windows.Storage.Streams.IRandomAccessStream stream) => stream.AsStream();
     }
 }
 
-namespace Windows.Foundation
+namespace System
 {
+    using global::Windows.Foundation;
+
     public static class AsyncResults
     {
         /// <summary>GetResults waits for the operation, as the callers that call it synchronously expect.</summary>

@@ -22,8 +22,6 @@ namespace Windows.UI.Xaml.Controls
         public bool Focus(FocusState value) => true;
     }
 
-    public enum FocusState { Unfocused, Pointer, Keyboard, Programmatic }
-
     public class ContentControl : Control
     {
         public object Content { get; set; }
@@ -134,6 +132,7 @@ namespace Windows.UI.Xaml.Controls
     public class RichEditBox : Control
     {
         public Windows.UI.Text.RichEditTextDocument Document { get; } = new Windows.UI.Text.RichEditTextDocument();
+        public Windows.UI.Text.RichEditTextDocument TextDocument => Document;
         public bool PreventKeyboardDisplayOnProgrammaticFocus { get; set; }
         public event RoutedEventHandler SelectionChanged;
         public event RoutedEventHandler TextChanged;
@@ -142,6 +141,8 @@ namespace Windows.UI.Xaml.Controls
 
 namespace Windows.UI.Xaml
 {
+    public enum FocusState { Unfocused, Pointer, Keyboard, Programmatic }
+
     public enum TextAlignment { Center = 0, Left = 1, Start = 1, Right = 2, End = 2, Justify = 3, DetectFromContent = 4 }
 }
 

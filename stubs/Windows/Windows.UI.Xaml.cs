@@ -177,6 +177,8 @@ namespace Windows.UI.Xaml
         protected virtual void OnLaunched(LaunchActivatedEventArgs args) { }
         protected virtual void OnActivated(IActivatedEventArgs args) { }
         protected virtual void OnBackgroundActivated(BackgroundActivatedEventArgs args) { }
+
+        public void Exit() => Environment.Exit(0);
     }
 }
 

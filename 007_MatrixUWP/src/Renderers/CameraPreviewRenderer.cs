@@ -37,7 +37,6 @@ using Windows.UI.Xaml.Input;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
-using Matrix.Shared.Views;
 using Windows.ApplicationModel;
 using Environment = System.Environment;
 using Panel = Windows.Devices.Enumeration.Panel;
@@ -668,5 +667,7 @@ namespace Matrix.UWP.Renderers
         public void DisposeOnPlayerClosed()
         {
         }
+
+        public void CustomDispose() => _ = CleanupCameraAsync();
     }
 }

@@ -24,7 +24,6 @@ using Matrix.UWP;
 using Matrix.UWP.Renderers;
 using Matrix.View.Controls.IControls.DDocs;
 using Matrix.View.Controls.IControls.PredictionCell;
-using Matrix.ViewModel.Models;
 using RenderDocument = Syncfusion.UI.Xaml.RichTextBoxAdv.SfRichTextBoxAdv;
 using WindowsColor = Windows.UI.Color;
 using Color = Xamarin.Forms.Color;
@@ -32,7 +31,6 @@ using Syncfusion.DocIORenderer;
 using Syncfusion.Pdf;
 using System.Text.RegularExpressions;
 using Matrix.UWP.CustomControls;
-using Matrix.Models;
 using Autofac;
 using Matrix.Shared.Models;
 

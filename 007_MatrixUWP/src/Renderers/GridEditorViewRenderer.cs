@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Matrix.UWP.Renderers;
 using Matrix.UWP.Renderers.CustomGrid;
 using Matrix.View.Editor;
-using Matrix.View.IControls.IGridContainingControls;
 using Windows.Foundation;
 using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Input;

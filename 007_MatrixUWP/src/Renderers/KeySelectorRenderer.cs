@@ -6,7 +6,6 @@ using Windows.System;
 using Windows.UI.Core;
 using Windows.Services.Store;
 using Windows.UI.Xaml;
-using Matrix.Shared.Utility.Extensions;
 using Matrix.View.Controls;
 
 namespace Matrix.UWP.Renderers

@@ -8,7 +8,6 @@ using Windows.UI.Xaml.Input;
 using Xamarin.CommunityToolkit.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
-using Matrix.Shared.Logic.Messaging.DataBindingMessages;
 using Matrix.Shared.Plugins;
 using Matrix.View.Controls.IControls.DPdfReader.PdfReader;
 using Microsoft.UI.Xaml.Controls;

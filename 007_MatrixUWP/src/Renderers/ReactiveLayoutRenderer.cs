@@ -1,5 +1,4 @@
 using Matrix.UWP.Renderers;
-using Matrix.Shared.Plugins.PluginsContents;
 using Matrix.View.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;

@@ -34,7 +34,7 @@ namespace Matrix.UWP.Services
         /// The choice of codec rests only on the extension of imageName, not on the bytes. Files
         /// with a PNG, JPEG or unknown extension come back as the same array and name.
         /// </summary>
-        public async Task<(byte[] bytes, string fileNameOut)> ConvertIfNeededToJpegAsync(byte[] srcBytes, string imageName)
+        public async Task<(byte[] bytes, string newName)> ConvertIfNeededToJpegAsync(byte[] srcBytes, string imageName)
         {
             if (srcBytes == null || srcBytes.Length == 0)
                 throw new InvalidDataException("Empty image buffer.");

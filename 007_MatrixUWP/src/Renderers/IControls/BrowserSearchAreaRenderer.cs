@@ -127,7 +127,7 @@ namespace Matrix.UWP.Renderers.IControls
                         // configured colour.
                         CurrentEditor.Document.Selection.
                             CharacterFormat.ForegroundColor = Xamarin.Forms.Color.FromHex(configurationValues.TextColor).ToWindowsColor();
-                        CurrentEditor.Background = new SolidColorBrush(Xamarin.Forms.Color.FromHex(configurationValues.BackgroundColor).ToWindowsColor());
+                        CurrentEditor.Background = new Windows.UI.Xaml.Media.SolidColorBrush(Xamarin.Forms.Color.FromHex(configurationValues.BackgroundColor).ToWindowsColor());
                     }
                 }
 
