@@ -130,7 +130,7 @@ namespace Matrix.UWP
                     {
                         pageManager.SetComputerControlView(_grid);
                     }
-                    else if ((_grid.GridType == Matrix.Shared.Enums.GridType.Full))
+                    else if ((_grid.GridType == Matrix.Shared.Enums.GridType.FullScreen))
                     {
                         pageManager.SetFullScreenView();
                     }

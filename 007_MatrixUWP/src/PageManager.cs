@@ -303,10 +303,10 @@ namespace Matrix.UWP
                     pixelOffsetX = size.Width >= displayInformation.ScreenWidthInRawPixels ? 0 : displayInformation.ScreenWidthInRawPixels - size.Width;
                 }
             }
-            else if (gridPosition == GridPosition.CenterLeft || gridPosition == GridPosition.Center || gridPosition == GridPosition.CenterRight)
+            else if (gridPosition == GridPosition.Left || gridPosition == GridPosition.Center || gridPosition == GridPosition.Right)
             {
                 pixelOffsetY = (displayInformation.ScreenHeightInRawPixels / 2) - (size.Height / 2);
-                if (gridPosition == GridPosition.CenterLeft)
+                if (gridPosition == GridPosition.Left)
                 {
                     pixelOffsetX = 0;
                 }
@@ -314,7 +314,7 @@ namespace Matrix.UWP
                 {
                     pixelOffsetX = (displayInformation.ScreenWidthInRawPixels / 2) - (size.Width / 2);
                 }
-                else if (gridPosition == GridPosition.CenterRight)
+                else if (gridPosition == GridPosition.Right)
                 {
                     pixelOffsetX = size.Width >= displayInformation.ScreenWidthInRawPixels ? 0 : displayInformation.ScreenWidthInRawPixels - size.Width;
                 }

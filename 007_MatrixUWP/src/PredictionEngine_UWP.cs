@@ -637,7 +637,7 @@ namespace Matrix.UWP
 
 			switch (language)
 			{
-				case Language.Italian:
+				case Language.Italiano:
 					relativeDBNameInProfiles = "Dictionary_ITA.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
@@ -647,23 +647,23 @@ namespace Matrix.UWP
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
-				case Language.French:
+				case Language.Français:
 					relativeDBNameInProfiles = "Dictionary_FRA.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
-				case Language.German:
+				case Language.Deutsch:
 					relativeDBNameInProfiles = "Dictionary_DEU.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
-				case Language.Spanish:
+				case Language.Español:
 					relativeDBNameInProfiles = "Dictionary_ESN.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
 
-				case Language.Russian:
+				case Language.Русский:
 					relativeDBNameInProfiles = "Dictionary_RUS.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
@@ -684,26 +684,26 @@ namespace Matrix.UWP
 		public Language GetLanguage(string language)
 		{
 			// Unknown names map to Italian.
-			var lang = Language.Italian;
+			var lang = Language.Italiano;
 			switch (language)
 			{
 				case "Italiano":
-					lang = Language.Italian;
+					lang = Language.Italiano;
 					break;
 				case "English":
 					lang = Language.English;
 					break;
 				case "Deutsch":
-					lang = Language.German;
+					lang = Language.Deutsch;
 					break;
 				case "Français":
-					lang = Language.French;
+					lang = Language.Français;
 					break;
 				case "Español":
-					lang = Language.Spanish;
+					lang = Language.Español;
 					break;
 				case "Русский":
-					lang = Language.Russian;
+					lang = Language.Русский;
 					break;
 			}
 

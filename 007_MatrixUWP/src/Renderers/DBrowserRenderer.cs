@@ -451,7 +451,7 @@ namespace Matrix.UWP.Renderers
         /// </summary>
         public void StartSearch(SearchType searchType, string searchText = null)
         {
-            if (searchType == SearchType.YouTube)
+            if (searchType == SearchType.Youtube)
                 YouTubeStartSearch(searchText);
 		}
 

@@ -598,7 +598,7 @@ namespace Matrix.UWP.Renderers
 
             // In auto-scan modes, keys assigned to accessibility buttons are marked handled. This
             // way a switch press drives scanning instead of typing into the editor.
-            if (UserSettings.GridInteractionType is GridInteractionType.AUTO_SCAN or GridInteractionType.AUTO_SCAN_WITH_GZ)
+            if (UserSettings.GridInteractionType is GridInteractionType.AutoScan or GridInteractionType.AUTO_SCAN_WITH_GZ)
             {
                 if (UserSettings.AccessibilityButtonsList?.FirstOrDefault(b => b.ButtonKeyValue == e.Key.ToString()) is not null)
                 {
