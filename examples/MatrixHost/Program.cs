@@ -13,7 +13,7 @@ namespace MatrixHost
     /// registers the head's services as the head's App registers them, creates the app on the data folder given as
     /// argument, prints the page it shows and keeps running.
     /// </summary>
-    static class Program
+    public static class Program
     {
         static void Main(string[] args)
         {

@@ -12,7 +12,7 @@ namespace Windows.ApplicationModel
 
         public static Package Current => current ?? (current = new Package((Head() ?? Assembly.GetEntryAssembly())?.GetName()));
 
-        static Assembly Head() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == "Windows"))
+        static Assembly Head() => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == typeof(Windows.UI.Xaml.Application).Assembly.GetName().Name))
             .FirstOrDefault(a => { try { return a.GetTypes().Any(t => t.IsSubclassOf(typeof(Windows.UI.Xaml.Application))); } catch (ReflectionTypeLoadException) { return false; } });
 
         internal Package(AssemblyName head) { Id = new PackageId(head); }

@@ -9,21 +9,25 @@ using Xunit;
 
 namespace Matrix.Tests
 {
+    /// <summary>These tests change the process (environment, current application): they run alone.</summary>
+    [CollectionDefinition("Process environment", DisableParallelization = true)]
+    public class ProcessEnvironment { }
+
     /// <summary>The app as the example host starts it on a data folder, and the head's services it registers.</summary>
     [Collection("Process environment")]
     public class HeadTests
     {
-        static string StartApp(string folder)
+        static async Task<string> StartApp(string folder)
         {
             Forms.Init();
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(folder);
-            for (int i = 0; app.MainPage == null && i < 300; i++) Task.Delay(100).Wait();
+            for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
             return MatrixHost.Program.ShownPage(app).GetType().Name;
         }
 
         [Fact]
-        public void Launcher_StartsTheAppOnThePackageFolder()
+        public async Task Launcher_StartsTheAppOnThePackageFolder()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             var explorer = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer"));
@@ -32,7 +36,7 @@ namespace Matrix.Tests
             {
                 Assert.Equal("", LauncherTests.RunLauncher(explorer + ":" + Environment.GetEnvironmentVariable("PATH")));
                 var versionFile = Path.Combine(folder, "version.dat");
-                for (int i = 0; !File.Exists(versionFile) && i < 3000; i++) Task.Delay(100).Wait();
+                for (int i = 0; !File.Exists(versionFile) && i < 3000; i++) await Task.Delay(100);
                 Assert.True(File.Exists(versionFile));
             }
             finally
@@ -45,21 +49,21 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public void App_OnEmptyFolder_MigratesWritesVersionAndSignsIn_AndAgain()
+        public async Task App_OnEmptyFolder_MigratesWritesVersionAndSignsIn_AndAgain()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             var version = typeof(Matrix.UWP.Speak_UWP).Assembly.GetName().Version.ToString();
 
-            Assert.Equal("AuthenticationPage", StartApp(folder));
+            Assert.Equal("AuthenticationPage", await StartApp(folder));
             Assert.True(File.Exists(Path.Combine(folder, "Matrix.db")));
             Assert.Equal(version, File.ReadAllText(Path.Combine(folder, "version.dat")));
-            Assert.Equal("AuthenticationPage", StartApp(folder));
+            Assert.Equal("AuthenticationPage", await StartApp(folder));
         }
 
         [Fact]
         public async Task Speech_OfAPhrase_PlaysAudioToItsEnd()
         {
-            StartApp(Directory.CreateTempSubdirectory().FullName);
+            await StartApp(Directory.CreateTempSubdirectory().FullName);
             var speech = new Matrix.UWP.Speak_UWP();
             var ended = new TaskCompletionSource<bool>();
             speech.CurrentPhraseEndReached += () => ended.TrySetResult(true);
