@@ -10,9 +10,6 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Interfaces.MatrixAI;
 using Matrix.Shared.Models;
-using Matrix.Shared.Estensions;
-using Matrix.Shared.Globals;
-using Matrix.Shared.Helpers;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.IControls;
 using Matrix.ViewModels;
@@ -27,7 +24,6 @@ using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
 using Color = Windows.UI.Color;
 using Application = Windows.UI.Xaml.Application;
-using ITransferable = Matrix.Shared.Models.ITransferable;
 
 namespace Matrix.UWP
 {
@@ -307,10 +303,10 @@ namespace Matrix.UWP
                     pixelOffsetX = size.Width >= displayInformation.ScreenWidthInRawPixels ? 0 : displayInformation.ScreenWidthInRawPixels - size.Width;
                 }
             }
-            else if (gridPosition == GridPosition.CenterLeft || gridPosition == GridPosition.Center || gridPosition == GridPosition.CenterRight)
+            else if (gridPosition == GridPosition.Left || gridPosition == GridPosition.Center || gridPosition == GridPosition.Right)
             {
                 pixelOffsetY = (displayInformation.ScreenHeightInRawPixels / 2) - (size.Height / 2);
-                if (gridPosition == GridPosition.CenterLeft)
+                if (gridPosition == GridPosition.Left)
                 {
                     pixelOffsetX = 0;
                 }
@@ -318,7 +314,7 @@ namespace Matrix.UWP
                 {
                     pixelOffsetX = (displayInformation.ScreenWidthInRawPixels / 2) - (size.Width / 2);
                 }
-                else if (gridPosition == GridPosition.CenterRight)
+                else if (gridPosition == GridPosition.Right)
                 {
                     pixelOffsetX = size.Width >= displayInformation.ScreenWidthInRawPixels ? 0 : displayInformation.ScreenWidthInRawPixels - size.Width;
                 }

@@ -23,7 +23,6 @@ using System.Threading.Tasks;
 using Windows.Data.Text;
 using Windows.Foundation;
 using Xamarin.Forms;
-using static Matrix.Shared.Utility.LetterTableEventHelper;
 
 namespace Matrix.UWP
 {
@@ -86,7 +85,7 @@ namespace Matrix.UWP
 
                 // Hunspell files are named by the converted language string, relative to the
                 // working directory.
-                hunspellWordList = WeCantSpell.Hunspell.WordList.CreateFromFiles(@"Dictionaries\" + language + ".dic", @"Dictionaries\" + language + ".aff");
+                hunspellWordList = WeCantSpell.Hunspell.WordList.CreateFromFiles(Path.Combine("Dictionaries", language + ".dic"), Path.Combine("Dictionaries", language + ".aff"));
 
                 CurrentNextWordList = new List<string>();
 
@@ -638,7 +637,7 @@ namespace Matrix.UWP
 
 			switch (language)
 			{
-				case Language.Italian:
+				case Language.Italiano:
 					relativeDBNameInProfiles = "Dictionary_ITA.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
@@ -648,23 +647,23 @@ namespace Matrix.UWP
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
-				case Language.French:
+				case Language.Français:
 					relativeDBNameInProfiles = "Dictionary_FRA.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
-				case Language.German:
+				case Language.Deutsch:
 					relativeDBNameInProfiles = "Dictionary_DEU.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
-				case Language.Spanish:
+				case Language.Español:
 					relativeDBNameInProfiles = "Dictionary_ESN.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
 					break;
 
-				case Language.Russian:
+				case Language.Русский:
 					relativeDBNameInProfiles = "Dictionary_RUS.db";
 					dbInDirectory = Path.Combine(predictionDBDirectory, relativeDBNameInProfiles);
 
@@ -685,26 +684,26 @@ namespace Matrix.UWP
 		public Language GetLanguage(string language)
 		{
 			// Unknown names map to Italian.
-			var lang = Language.Italian;
+			var lang = Language.Italiano;
 			switch (language)
 			{
 				case "Italiano":
-					lang = Language.Italian;
+					lang = Language.Italiano;
 					break;
 				case "English":
 					lang = Language.English;
 					break;
 				case "Deutsch":
-					lang = Language.German;
+					lang = Language.Deutsch;
 					break;
 				case "Français":
-					lang = Language.French;
+					lang = Language.Français;
 					break;
 				case "Español":
-					lang = Language.Spanish;
+					lang = Language.Español;
 					break;
 				case "Русский":
-					lang = Language.Russian;
+					lang = Language.Русский;
 					break;
 			}
 
@@ -956,7 +955,7 @@ namespace Matrix.UWP
 			}
 			catch (Exception ex)
 			{
-				await App.LogExceptionAsync(ex);
+				await Matrix.App.LogExceptionAsync(ex);
 			}
 		}
 
@@ -1403,7 +1402,7 @@ namespace Matrix.UWP
 					// service keeps them as state between calls.
 					grammarService.SetPersona(grammarService.StringToPersona(pronoun), true, gender, true);
 					grammarService.SetMoodAndTense(MoodAndTense.FromString(tense), true, true);
-					responsesList.Add(grammarService.ReConjugateLatestVerbOnField(text, cursorPosition, ref reconjugatedVerb));
+					responsesList.Add(grammarService.ReConjugateLatestVerbOnField(text, cursorPosition, out reconjugatedVerb));
 				}
 			}
 

@@ -26,12 +26,12 @@ namespace Windows.Storage.FileProperties
         public IAsyncOperation<ImageProperties> GetImagePropertiesAsync() => Task.FromResult<ImageProperties>(null).AsAsyncOperation();
     }
 
-    public class MusicProperties
+    public partial class MusicProperties
     {
         public TimeSpan Duration { get; }
     }
 
-    public class VideoProperties
+    public partial class VideoProperties
     {
         public TimeSpan Duration { get; }
     }

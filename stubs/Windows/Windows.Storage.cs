@@ -22,11 +22,11 @@ namespace Windows.Storage
             ?? IOPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Assembly.GetEntryAssembly()?.GetName().Name ?? "App", "LocalState")).FullName);
     }
 
-    public class StorageFolder
+    public partial class StorageFolder
     {
         public StorageFolder(string path) { Path = path; }
 
-        public string Path { get; }
+        public string Path { get; private set; }
         public string Name => IOPath.GetFileName(Path);
 
         public static IAsyncOperation<StorageFolder> GetFolderFromPathAsync(string path) =>
@@ -54,7 +54,7 @@ namespace Windows.Storage
         }).AsAsyncOperation();
     }
 
-    public class StorageFile
+    public partial class StorageFile
     {
         static readonly Dictionary<string, string> ContentTypes = new Dictionary<string, string>
         {
@@ -67,7 +67,7 @@ namespace Windows.Storage
 
         public StorageFile(string path) { Path = path; }
 
-        public string Path { get; }
+        public string Path { get; private set; }
         public string Name => IOPath.GetFileName(Path);
         public string DisplayName => IOPath.GetFileNameWithoutExtension(Path);
         public string FileType => IOPath.GetExtension(Path);
@@ -80,7 +80,7 @@ namespace Windows.Storage
         public IAsyncOperation<BasicProperties> GetBasicPropertiesAsync() => Task.Run(() => new BasicProperties(new FileInfo(Path))).AsAsyncOperation();
     }
 
-    public static class FileIO
+    public static partial class FileIO
     {
         public static IAsyncAction AppendTextAsync(StorageFile file, string contents) => Task.Run(() => File.AppendAllText(file.Path, contents)).AsAsyncAction();
 

@@ -3,13 +3,10 @@ using Matrix.Shared.Interfaces;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Browser;
-using Matrix.Shared.TextToSpeech;
 using Matrix.Shared.Utility;
-using Matrix.Shared.Utility.WordPredictionMiddlewares;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
 using Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview;
-using Matrix.View.Pages.AppPages.PivotPages.Utilities.Clipboard;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.Web.WebView2.Core;
 using System;
@@ -298,6 +295,32 @@ namespace Matrix.UWP.Renderers
 				System.Diagnostics.Debug.WriteLine("Error: " + ex.Message);
 			}
 		}
+		void HookEvents()
+		{
+			LostFocus += DBrowserRenderer_LostFocus;
+			LosingFocus += DBrowserRenderer_LosingFocus;
+			App.MainWebView.NavigationStarting += MainWebView_NavigationStarting;
+			App.MainWebView.NavigationCompleted += MainWebView_NavigationCompleted;
+			App.MainWebView.WebMessageReceived += MainWebView_WebMessageReceived;
+			App.MainWebView.CoreWebView2.NavigationStarting += CoreWebView2_NavigationStarting;
+			App.MainWebView.CoreWebView2.NewWindowRequested += CoreWebView2_NewWindowRequested;
+		}
+
+		void UnhookEvents()
+		{
+			LostFocus -= DBrowserRenderer_LostFocus;
+			LosingFocus -= DBrowserRenderer_LosingFocus;
+			if (App.MainWebView == null)
+				return;
+			App.MainWebView.NavigationStarting -= MainWebView_NavigationStarting;
+			App.MainWebView.NavigationCompleted -= MainWebView_NavigationCompleted;
+			App.MainWebView.WebMessageReceived -= MainWebView_WebMessageReceived;
+			if (App.MainWebView.CoreWebView2 == null)
+				return;
+			App.MainWebView.CoreWebView2.NavigationStarting -= CoreWebView2_NavigationStarting;
+			App.MainWebView.CoreWebView2.NewWindowRequested -= CoreWebView2_NewWindowRequested;
+		}
+
 		/// <summary>
 		/// Must mirror SubscribeToMessaging exactly. The generic arguments are part of the key, so
 		/// Unsubscribe&lt;BrowserPlugin&gt; without &lt;string&gt; would not remove these handlers.
@@ -428,7 +451,7 @@ namespace Matrix.UWP.Renderers
         /// </summary>
         public void StartSearch(SearchType searchType, string searchText = null)
         {
-            if (searchType == SearchType.YouTube)
+            if (searchType == SearchType.Youtube)
                 YouTubeStartSearch(searchText);
 		}
 

@@ -5,10 +5,8 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.AAC;
 using Matrix.Shared.Interfaces.Services;
-using Matrix.Shared.Managers;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Text;
-using Matrix.Shared.StateManagement.Connector;
 using Matrix.Shared.Utility;
 using Matrix.Shared.Utility.Text;
 using Matrix.Shared.ViewModels;
@@ -556,6 +554,26 @@ namespace Matrix.UWP.Renderers
                 });
         }
 
+        void HookEvents()
+        {
+            Loaded += DPredictionRenderer_Loaded;
+            LostFocus += DPredictionRenderer_LostFocus;
+            LosingFocus += DPredictionRenderer_LosingFocus;
+            CurrentEditor.SelectionChanged += CurrentEditor_SelectionChanged;
+            CurrentEditor.PreviewKeyDown += CurrentEditor_PreviewKeyDown;
+            CurrentEditor.TextChanged += CurrentEditor_TextChanged;
+        }
+
+        void UnhookEvents()
+        {
+            Loaded -= DPredictionRenderer_Loaded;
+            LostFocus -= DPredictionRenderer_LostFocus;
+            LosingFocus -= DPredictionRenderer_LosingFocus;
+            CurrentEditor.SelectionChanged -= CurrentEditor_SelectionChanged;
+            CurrentEditor.PreviewKeyDown -= CurrentEditor_PreviewKeyDown;
+            CurrentEditor.TextChanged -= CurrentEditor_TextChanged;
+        }
+
         public void UnsubscribeFromMessaging()
         {
             // Each Unsubscribe must use the same sender and argument types as its Subscribe. If
@@ -580,7 +598,7 @@ namespace Matrix.UWP.Renderers
 
             // In auto-scan modes, keys assigned to accessibility buttons are marked handled. This
             // way a switch press drives scanning instead of typing into the editor.
-            if (UserSettings.GridInteractionType is GridInteractionType.AUTO_SCAN or GridInteractionType.AUTO_SCAN_WITH_GZ)
+            if (UserSettings.GridInteractionType is GridInteractionType.AutoScan or GridInteractionType.AUTO_SCAN_WITH_GZ)
             {
                 if (UserSettings.AccessibilityButtonsList?.FirstOrDefault(b => b.ButtonKeyValue == e.Key.ToString()) is not null)
                 {

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Matrix.UWP.Renderers;
 using Matrix.UWP.Renderers.CustomGrid;
 using Matrix.View.Editor;
-using Matrix.View.IControls.IGridContainingControls;
 using Windows.Foundation;
 using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Input;
@@ -17,6 +16,11 @@ namespace Matrix.UWP.Renderers
     /// </summary>
     public class GridEditorViewRenderer : PageRenderer
     { 
+        public GridEditorViewRenderer()
+        {
+            PointerReleased += GridEditorViewRenderer_PointerReleased;
+        }
+
         // This triggers before the CustomGrid PointerReleased events. 
         private void GridEditorViewRenderer_PointerReleased(object sender, PointerRoutedEventArgs e)
         {

@@ -6,13 +6,18 @@ using Windows.System;
 using Windows.UI.Core;
 using Windows.Services.Store;
 using Windows.UI.Xaml;
-using Matrix.Shared.Utility.Extensions;
 using Matrix.View.Controls;
 
 namespace Matrix.UWP.Renderers
 {
     public class KeySelectorRenderer : VisualElementRenderer<Xamarin.Forms.View, Panel>
     {
+        public KeySelectorRenderer()
+        {
+            KeyDown += KeySelectorRenderer_KeyDown;
+            KeyUp += KeySelectorRenderer_KeyUp;
+        }
+
         /// <summary>
         /// Set on any key release so the next key press starts a new combination instead of
         /// extending the last one.

@@ -8,7 +8,6 @@ using Windows.UI.Xaml.Input;
 using Xamarin.CommunityToolkit.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
-using Matrix.Shared.Logic.Messaging.DataBindingMessages;
 using Matrix.Shared.Plugins;
 using Matrix.View.Controls.IControls.DPdfReader.PdfReader;
 using Microsoft.UI.Xaml.Controls;
@@ -114,6 +113,21 @@ namespace Matrix.UWP.Renderers
             {
                 SetFocus();
             });
+        }
+
+        void HookEvents()
+        {
+            _pdfReaderVM.CurrentPdfSourcePathChanged += _pdfReaderVM_CurrentPdfSourcePathChanged;
+            LostFocus += PdfReaderRenderer_LostFocus;
+            LosingFocus += PdfReaderRenderer_LosingFocus;
+        }
+
+        void UnhookEvents()
+        {
+            if (_pdfReaderVM != null)
+                _pdfReaderVM.CurrentPdfSourcePathChanged -= _pdfReaderVM_CurrentPdfSourcePathChanged;
+            LostFocus -= PdfReaderRenderer_LostFocus;
+            LosingFocus -= PdfReaderRenderer_LosingFocus;
         }
 
         void UnsubscribeFromMessaging()

@@ -127,7 +127,7 @@ namespace Matrix.UWP.Renderers.IControls
                         // configured colour.
                         CurrentEditor.Document.Selection.
                             CharacterFormat.ForegroundColor = Xamarin.Forms.Color.FromHex(configurationValues.TextColor).ToWindowsColor();
-                        CurrentEditor.Background = new SolidColorBrush(Xamarin.Forms.Color.FromHex(configurationValues.BackgroundColor).ToWindowsColor());
+                        CurrentEditor.Background = new Windows.UI.Xaml.Media.SolidColorBrush(Xamarin.Forms.Color.FromHex(configurationValues.BackgroundColor).ToWindowsColor());
                     }
                 }
 
@@ -180,6 +180,22 @@ namespace Matrix.UWP.Renderers.IControls
                     ReadAndHighlightPhrase(CurrentSplittedTextIndex);
                 });
         }
+        void HookEvents()
+        {
+            CurrentEditor.SelectionChanged += CurrentEditor_SelectionChanged;
+            CurrentEditor.LostFocus += CurrentEditor_LostFocus;
+            CurrentEditor.LosingFocus += CurrentEditor_LosingFocus;
+            CurrentEditor.Loaded += CurrentEditor_Loaded;
+        }
+
+        void UnhookEvents()
+        {
+            CurrentEditor.SelectionChanged -= CurrentEditor_SelectionChanged;
+            CurrentEditor.LostFocus -= CurrentEditor_LostFocus;
+            CurrentEditor.LosingFocus -= CurrentEditor_LosingFocus;
+            CurrentEditor.Loaded -= CurrentEditor_Loaded;
+        }
+
         public void UnsubscribeFromMessaging()
         {
             MessagingCenter.Unsubscribe<PluginBase, string>(this, "EditText");

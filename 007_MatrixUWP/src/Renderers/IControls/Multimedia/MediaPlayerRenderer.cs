@@ -101,6 +101,18 @@ namespace Matrix.UWP.Renderers.IControls.Multimedia
             {
                 CurrentMediaPlayer.PlaybackSession.PositionChanged += PlaybackSession_PositionChanged;
             }
+            if (CurrentMediaPlayer != null)
+                CurrentMediaPlayer.SourceChanged += CurrentMediaPlayer_SourceChanged;
+        }
+
+        protected virtual void UnhookEvents()
+        {
+            if (CurrentMediaPlayer?.PlaybackSession != null)
+            {
+                CurrentMediaPlayer.PlaybackSession.PositionChanged -= PlaybackSession_PositionChanged;
+            }
+            if (CurrentMediaPlayer != null)
+                CurrentMediaPlayer.SourceChanged -= CurrentMediaPlayer_SourceChanged;
         }
 
         public virtual View ToView()

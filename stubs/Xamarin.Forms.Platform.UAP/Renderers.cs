@@ -1,0 +1,157 @@
+// Stand-in for the Xamarin.Forms platform (UWP head): the renderer base classes the head's renderers derive from, and
+// ExportRenderer. A renderer here holds its element and native control; nothing draws them (no screen).
+using System;
+using System.ComponentModel;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using WPanel = Windows.UI.Xaml.Controls.Panel;
+
+namespace Xamarin.Forms.Platform.UWP
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    public interface IVisualElementRenderer : IRegisterable, IDisposable
+    {
+        FrameworkElement ContainerElement { get; }
+        VisualElement Element { get; }
+        void SetElement(VisualElement element);
+    }
+
+    public class VisualElementRenderer<TElement, TNativeElement> : WPanel, IVisualElementRenderer
+        where TElement : VisualElement where TNativeElement : FrameworkElement
+    {
+        public TElement Element { get; private set; }
+        public TNativeElement Control { get; private set; }
+        public FrameworkElement ContainerElement => this;
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
+
+        public void SetElement(VisualElement element)
+        {
+            var old = Element;
+            if (old != null) old.PropertyChanged -= OnElementPropertyChanged;
+            Element = (TElement)element;
+            if (Element != null) Element.PropertyChanged += OnElementPropertyChanged;
+            var args = new ElementChangedEventArgs<TElement>(old, Element);
+            OnElementChanged(args);
+            ElementChanged?.Invoke(this, args);
+        }
+
+        protected void SetNativeControl(TNativeElement control)
+        {
+            Control = control;
+            Children.Clear();
+            Children.Add(control);
+        }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+        protected virtual void Dispose(bool disposing) { }
+        public void Dispose() => Dispose(true);
+    }
+
+    public class ViewRenderer<TElement, TNativeElement> : VisualElementRenderer<TElement, TNativeElement>
+        where TElement : View where TNativeElement : FrameworkElement { }
+
+    /// <summary>The platform renderers create their native control for a new element, as the head's renderers expect.</summary>
+    public class NativeViewRenderer<TElement, TNativeElement> : ViewRenderer<TElement, TNativeElement>
+        where TElement : View where TNativeElement : FrameworkElement, new()
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+            if (e.NewElement != null && Control == null) SetNativeControl(new TNativeElement());
+            base.OnElementChanged(e);
+        }
+    }
+
+    public class PageRenderer : VisualElementRenderer<Page, FrameworkElement> { }
+    public class FrameRenderer : NativeViewRenderer<Frame, Border> { }
+    public class ButtonRenderer : NativeViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
+    public class CollectionViewRenderer : NativeViewRenderer<GroupableItemsView, Windows.UI.Xaml.Controls.ListView> { }
+
+    public class ListViewRenderer : NativeViewRenderer<ListView, Windows.UI.Xaml.Controls.ListView>
+    {
+        protected Windows.UI.Xaml.Controls.ListView List => Control;
+    }
+
+    public class LabelRenderer : NativeViewRenderer<Label, TextBlock>
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null) return;
+            Control.Text = e.NewElement.Text;
+            Control.FontSize = e.NewElement.FontSize;
+        }
+    }
+
+    public class CellControl : ContentControl
+    {
+        public Cell Cell { get; set; }
+    }
+
+    public static class ColorExtensions
+    {
+        public static Windows.UI.Color ToWindowsColor(this Color color) =>
+            Windows.UI.Color.FromArgb((byte)(color.A * 255), (byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255));
+    }
+
+    public static class VisualElementExtensions
+    {
+        /// <summary>The element's renderer: the registered one for its type, created on first use.</summary>
+        public static IVisualElementRenderer GetOrCreateRenderer(this VisualElement element)
+        {
+            var renderer = Platform.GetRenderer(element);
+            if (renderer == null) Platform.SetRenderer(element, renderer = Platform.CreateRenderer(element));
+            return renderer;
+        }
+    }
+
+    public static class LayoutExtensions
+    {
+        /// <summary>A native element as a Forms view that holds it.</summary>
+        public static View ToView(this FrameworkElement view) => new NativeViewWrapper(view);
+    }
+
+    public class NativeViewWrapper : View
+    {
+        public NativeViewWrapper(FrameworkElement nativeElement) { NativeElement = nativeElement; }
+        public FrameworkElement NativeElement { get; }
+    }
+
+    public static class Platform
+    {
+        static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
+        public static void SetRenderer(VisualElement element, IVisualElementRenderer value) => element.SetValue(RendererProperty, value);
+
+        /// <summary>The renderer registered (ExportRenderer) for the element's type, set to the element; null when none is.</summary>
+        public static IVisualElementRenderer CreateRenderer(VisualElement element)
+        {
+            var renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element);
+            renderer?.SetElement(element);
+            return renderer;
+        }
+    }
+
+    /// <summary>The head's main page: loads the Xamarin.Forms application whose pages it shows.</summary>
+    public class WindowsBasePage : Page
+    {
+        public Application Application { get; private set; }
+        protected void LoadApplication(Application application) => Application = application;
+    }
+
+    public class WindowsPage : WindowsBasePage { }
+}

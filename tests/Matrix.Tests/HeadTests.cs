@@ -1,0 +1,94 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Matrix.Tests
+{
+    /// <summary>These tests change the process (environment, current application): they run alone.</summary>
+    [CollectionDefinition("Process environment", DisableParallelization = true)]
+    public class ProcessEnvironment { }
+
+    /// <summary>The app as the example host starts it on a data folder, and the head's services it registers.</summary>
+    [Collection("Process environment")]
+    public class HeadTests
+    {
+        static async Task<string> StartApp(string folder)
+        {
+            Forms.Init();
+            MatrixHost.Program.RegisterHeadServices();
+            var app = new Matrix.App(folder);
+            for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
+            return MatrixHost.Program.ShownPage(app).GetType().Name;
+        }
+
+        [Fact]
+        public async Task Launcher_StartsTheAppOnThePackageFolder()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            var explorer = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer"));
+            Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", folder);
+            try
+            {
+                Assert.Equal("", LauncherTests.RunLauncher(explorer + ":" + Environment.GetEnvironmentVariable("PATH")));
+                var versionFile = Path.Combine(folder, "version.dat");
+                for (int i = 0; !File.Exists(versionFile) && i < 3000; i++) await Task.Delay(100);
+                Assert.True(File.Exists(versionFile));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", null);
+                // The host keeps running: end the processes started on this folder (dotnet run and the host).
+                foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(folder)))
+                    process.Kill();
+            }
+        }
+
+        [Fact]
+        public async Task App_OnEmptyFolder_MigratesWritesVersionAndSignsIn_AndAgain()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            var version = typeof(Matrix.UWP.Speak_UWP).Assembly.GetName().Version.ToString();
+
+            Assert.Equal("AuthenticationPage", await StartApp(folder));
+            Assert.True(File.Exists(Path.Combine(folder, "Matrix.db")));
+            Assert.Equal(version, File.ReadAllText(Path.Combine(folder, "version.dat")));
+            Assert.Equal("AuthenticationPage", await StartApp(folder));
+        }
+
+        [Fact]
+        public async Task Speech_OfAPhrase_PlaysAudioToItsEnd()
+        {
+            await StartApp(Directory.CreateTempSubdirectory().FullName);
+            var speech = new Matrix.UWP.Speak_UWP();
+            var ended = new TaskCompletionSource<bool>();
+            speech.CurrentPhraseEndReached += () => ended.TrySetResult(true);
+
+            var started = DateTime.Now;
+            await speech.RequestSystemTTSPlayAsync("hello world, this is Matrix speaking");
+
+            Assert.Same(ended.Task, await Task.WhenAny(ended.Task, Task.Delay(20000)));
+            Assert.True(DateTime.Now - started > TimeSpan.FromSeconds(1));
+        }
+
+        [Fact]
+        public async Task ImageService_ResizesToFitAndConvertsBmpToJpeg()
+        {
+            var images = new Matrix.UWP.Services.ImageService();
+            using var bitmap = new SKBitmap(40, 20);
+            bitmap.Erase(SKColors.Red);
+            var source = new MemoryStream();
+            using (var image = SKImage.FromBitmap(bitmap)) image.Encode(SKEncodedImageFormat.Png, 100).SaveTo(source);
+
+            var (bytes, name) = await images.ConvertIfNeededToJpegAsync(source.ToArray(), "photo.bmp");
+
+            Assert.Equal(new System.Drawing.Size(100, 50), images.AspectFitSize(40, 20, 100, 100));
+            Assert.Equal("photo.jpg", name);
+            Assert.Equal(SKEncodedImageFormat.Jpeg, SKCodec.Create(new MemoryStream(bytes)).EncodedFormat);
+        }
+    }
+}
