@@ -128,9 +128,9 @@ namespace Matrix
             }
 
             AppViewModel.IControlsInfo = IControlsInfo;
-            // Folder always ends with a backslash. An empty DBPath gives "\", so Matrix.db
-            // resolves relative to that root.
-            AppViewModel.Folder = DBPath + @"\";
+            // Folder always ends with a directory separator. An empty DBPath gives the root, so
+            // Matrix.db resolves relative to that root.
+            AppViewModel.Folder = DBPath + Path.DirectorySeparatorChar;
             AppViewModel.Messages = (command, parameters) => ParseMessages(command, parameters);
             AppViewModel.MessagesAsync = async (command, parameters) => await ParseMessagesAsync(command, parameters);
             AppViewModel.ConfigurationDBPath = Path.Combine(AppViewModel.Folder, "Matrix.db");

@@ -126,7 +126,7 @@ namespace Matrix.UWP
                 if (AppViewModel.App.IsPlayer && _grid != null)
                 {
                     var pageManager = DependencyService.Get<IPageManager>();
-                    if (_grid.GridType == Matrix.Shared.Enums.GridType.Selection)
+                    if (_grid.GridType == Matrix.Shared.Enums.GridType.ComputerControl)
                     {
                         pageManager.SetComputerControlView(_grid);
                     }

@@ -405,7 +405,7 @@ namespace Matrix.UWP
             try
             {
 
-                ProgressBarPopupViewModel progressBarPopupViewModel = new(isDownloading: true)
+                ProgressBarPopupViewModel progressBarPopupViewModel = new(isAbortVisible: true)
                 {
                     CurrentItemName = voiceID,
                     CurrentTaskName = translateConverter!.Convert("Downloading", null, null, null)!.ToString(),

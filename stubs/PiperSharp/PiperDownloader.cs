@@ -13,7 +13,13 @@ namespace PiperSharp
 {
     public static class PiperDownloader
     {
-        public static string DefaultLocation { get; set; } = AppContext.BaseDirectory;
+        static string defaultLocation = AppContext.BaseDirectory;
+
+        public static string DefaultLocation
+        {
+            get => defaultLocation;
+            set { defaultLocation = value; VoiceModel.ModelsLocation = Path.Combine(value, "models"); }
+        }
 
         public static string DefaultPiperExecutableLocation => Path.Combine(DefaultLocation, "piper", "piper");
 

@@ -17,13 +17,27 @@ namespace Matrix.Tests
     [Collection("Process environment")]
     public class HeadTests
     {
-        static async Task<string> StartApp(string folder)
+        /// <summary>
+        /// The app of this test process, started once as the example host starts it (one app a process, as under UWP).
+        /// </summary>
+        internal static readonly Lazy<Task<Matrix.App>> SharedApp = new Lazy<Task<Matrix.App>>(() => Task.Run(async () =>
         {
             Forms.Init();
             MatrixHost.Program.RegisterHeadServices();
-            var app = new Matrix.App(folder);
+            var app = new Matrix.App(Directory.CreateTempSubdirectory().FullName);
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
-            return MatrixHost.Program.ShownPage(app).GetType().Name;
+            return app;
+        }));
+
+        /// <summary>The page the example host prints when it starts the app on the folder.</summary>
+        static string HostShows(string folder)
+        {
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "MatrixHost.dll")}\" \"{folder}\"") { RedirectStandardOutput = true };
+            using var host = Process.Start(start);
+            var line = host.StandardOutput.ReadLineAsync();
+            var page = line.Wait(60000) ? line.Result : null;
+            host.Kill();
+            return page;
         }
 
         [Fact]
@@ -49,21 +63,21 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task App_OnEmptyFolder_MigratesWritesVersionAndSignsIn_AndAgain()
+        public void App_OnEmptyFolder_MigratesWritesVersionAndSignsIn_AndAgain()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             var version = typeof(Matrix.UWP.Speak_UWP).Assembly.GetName().Version.ToString();
 
-            Assert.Equal("AuthenticationPage", await StartApp(folder));
+            Assert.Equal("AuthenticationPage", HostShows(folder));
             Assert.True(File.Exists(Path.Combine(folder, "Matrix.db")));
             Assert.Equal(version, File.ReadAllText(Path.Combine(folder, "version.dat")));
-            Assert.Equal("AuthenticationPage", await StartApp(folder));
+            Assert.Equal("AuthenticationPage", HostShows(folder));
         }
 
         [Fact]
         public async Task Speech_OfAPhrase_PlaysAudioToItsEnd()
         {
-            await StartApp(Directory.CreateTempSubdirectory().FullName);
+            await SharedApp.Value;
             var speech = new Matrix.UWP.Speak_UWP();
             var ended = new TaskCompletionSource<bool>();
             speech.CurrentPhraseEndReached += () => ended.TrySetResult(true);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using System.Text.Json.Serialization;
 
 namespace PiperSharp.Models;
@@ -19,6 +20,14 @@ public class VoiceModel
 
     [JsonIgnore]
     public string ModelLocation { get; set; }
+
+    /// <summary>
+    /// The folder of the voices' model folders, one per key; PiperDownloader sets it from its location.
+    /// </summary>
+    public static string ModelsLocation { get; set; }
+
+    public static Task<VoiceModel> LoadModelByKey(string key) =>
+        Task.FromResult(new VoiceModel { Key = key, ModelLocation = Path.Combine(ModelsLocation, key) });
 
     public string GetModelLocation() => Path.Combine(ModelLocation, Key + ".onnx").AddPathQuotesIfRequired();
 }

@@ -8,6 +8,9 @@ namespace Matrix.Shared.Enums
         TouchAndMouse,
         ManualScan,
         AutoScan,
-        Tracker
+        Tracker,
+        Keys,
+        SignageControl,
+        AUTO_SCAN_WITH_GZ
     }
 }

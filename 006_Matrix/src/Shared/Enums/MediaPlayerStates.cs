@@ -9,6 +9,8 @@ namespace Matrix.Shared.Enums
         Open,
         Ready,
         Playing,
-        Paused
+        Paused,
+        Stopped,
+        Null
     }
 }

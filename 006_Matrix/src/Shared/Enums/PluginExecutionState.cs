@@ -7,6 +7,14 @@ namespace Matrix.Shared.Enums
     {
         Disabled,
         OneTime,
-        Blocked
+        Blocked,
+        Running,
+        Normal,
+        Idle,
+        Dormant,
+        Deactivated,
+        Activated,
+        Working,
+        Executed
     }
 }

@@ -281,7 +281,7 @@ namespace Matrix.Shared.Models
         }
 
         public async Task<ObservableCollection<LetterTableInfo>> RetrieveWordsFromDbAsync(string? inputString,
-            IQueryable<ILetterTable> letterTable, int takeN, CancellationToken cancellationToken, int useStatMinValue)
+            IQueryable<ILetterTable> letterTable, int takeN, CancellationToken cancellationToken, int useStatMinValue = 0)
         {
             // The same collection instance is cleared and refilled on every call, so any earlier
             // result a caller still holds changes too.

@@ -42,9 +42,7 @@ namespace Matrix.Tests
         public void EveryPageAndPopupOfTheViewsOpens()
         {
             Forms.Init();
-            // The app keeps its data in DBPath + "\" (a folder of that name on this system).
             var folder = Directory.CreateTempSubdirectory().FullName;
-            Directory.CreateDirectory(folder + "\\");
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new StartupContext());
             new App(folder);
