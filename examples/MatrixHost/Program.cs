@@ -9,9 +9,9 @@ using Xamarin.Forms;
 namespace MatrixHost
 {
     /// <summary>
-    /// Does what the UWP runtime does for the head before its App creates Matrix.App: starts the Xamarin.Forms platform,
-    /// registers the head's services as the head's App registers them, creates the app on the data folder given as
-    /// argument, prints the page it shows and keeps running.
+    /// Does what the UWP runtime does for the head before its App creates Matrix.App: creates the head's App and hands it the
+    /// console's App Service connections, starts the Xamarin.Forms platform, registers the head's services as the head's App
+    /// registers them, creates the app on the data folder given as argument, prints the page it shows and keeps running.
     /// </summary>
     public static class Program
     {
@@ -20,12 +20,24 @@ namespace MatrixHost
             var folder = Path.GetFullPath(args[0]);
             // A UWP app runs in its installed folder, where the head's files (its dictionaries) are.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            StartHead();
             Forms.Init();
             RegisterHeadServices();
             var app = new Matrix.App(folder);
             while (app.MainPage == null) Thread.Sleep(100);
             Console.WriteLine(ShownPage(app).GetType().Name);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// The head's App (which starts the console, MATRIX_FULLTRUST_PROCESS), activated in the background by each console that
+        /// connects (port MATRIX_APPSERVICE_PORT).
+        /// </summary>
+        public static System.Net.Sockets.TcpListener StartHead()
+        {
+            var listener = Windows.UI.Xaml.Application.ListenForAppServices();
+            Activator.CreateInstance(typeof(Speak_UWP).Assembly.GetType("Matrix.UWP.App"));
+            return listener;
         }
 
         /// <summary>The services the head (007) implements, as its App.defaulAppLoad registers them.</summary>

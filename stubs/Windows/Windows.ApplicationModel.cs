@@ -1,5 +1,6 @@
-// Stand-in for the UWP host API (Windows.ApplicationModel): the running head's package identity, taken from its own assembly
-// (the one holding its Windows.UI.Xaml.Application), else from the program's.
+// Stand-in for the UWP host API (Windows.ApplicationModel): the running head's package identity: its version from the head's own
+// assembly (the one holding its Windows.UI.Xaml.Application), else from the program's; its family name, one for both processes of
+// the package (the app and its console), from UWP_PACKAGE_FAMILY, else the package's name.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -26,7 +27,7 @@ namespace Windows.ApplicationModel
         {
             var version = head?.Version ?? new Version(0, 0, 0, 0);
             Version = new PackageVersion { Major = (ushort)version.Major, Minor = (ushort)version.Minor, Build = (ushort)Math.Max(version.Build, 0), Revision = (ushort)Math.Max(version.Revision, 0) };
-            FamilyName = head?.Name;
+            FamilyName = Environment.GetEnvironmentVariable("UWP_PACKAGE_FAMILY") ?? "Dialog.MatrixApplication_0f9hmvtfv2hnw";
         }
 
         public PackageVersion Version { get; }

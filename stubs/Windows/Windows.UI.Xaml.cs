@@ -178,6 +178,9 @@ namespace Windows.UI.Xaml
         protected virtual void OnActivated(IActivatedEventArgs args) { }
         protected virtual void OnBackgroundActivated(BackgroundActivatedEventArgs args) { }
 
+        /// <summary>The runtime's part: each console that opens an App Service connection activates the running app in the background.</summary>
+        public static global::System.Net.Sockets.TcpListener ListenForAppServices() => Windows.ApplicationModel.AppService.AppServiceConnection.Listen(args => Current.OnBackgroundActivated(args));
+
         public void Exit() => Environment.Exit(0);
     }
 }

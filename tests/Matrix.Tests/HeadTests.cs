@@ -75,6 +75,35 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task Console_StartedByTheHead_ConnectsAndAnswersTheApp()
+        {
+            await SharedApp.Value;
+            var console = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../009_EyeTrackingConsole/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/EyeTrackingConsole.exe"));
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString());
+            free.Stop();
+            Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", console);
+            var listener = MatrixHost.Program.StartHead();
+            var linker = Matrix.Shared.Utility.ConsoleLinker.Instance;
+            try
+            {
+                Assert.True(await linker.CheckUirtPresenceAsync().WaitAsync(TimeSpan.FromSeconds(60)));
+            }
+            finally
+            {
+                listener.Stop();
+                Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", null);
+                Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", null);
+                foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(console)))
+                    process.Kill();
+            }
+            // The console's end closes the connection: the head lets it go.
+            for (int i = 0; linker.Connection != null && i < 100; i++) await Task.Delay(100);
+            Assert.Null(linker.Connection);
+        }
+
+        [Fact]
         public async Task Speech_OfAPhrase_PlaysAudioToItsEnd()
         {
             await SharedApp.Value;
