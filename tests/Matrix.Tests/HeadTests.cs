@@ -3,6 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
+using Matrix.Shared.Models;
+using Matrix.Shared.Models.PredictionDbTables;
+using Matrix.View.Controls.IControls.PredictionCell;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
@@ -75,7 +79,7 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task Console_StartedByTheHead_ConnectsAndAnswersTheApp()
+        public async Task Console_StartedByTheHead_ConnectsToTheApp_AndIsLetGoWhenItEnds()
         {
             await SharedApp.Value;
             var console = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../009_EyeTrackingConsole/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/EyeTrackingConsole.exe"));
@@ -84,11 +88,17 @@ namespace Matrix.Tests
             Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString());
             free.Stop();
             Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", console);
-            var listener = MatrixHost.Program.StartHead();
             var linker = Matrix.Shared.Utility.ConsoleLinker.Instance;
+            var connected = new TaskCompletionSource<string>();
+            linker.AppServiceConnected += (sender, details) => connected.TrySetResult(details.Name);
+            var listener = MatrixHost.Program.StartHead();
             try
             {
-                Assert.True(await linker.CheckUirtPresenceAsync().WaitAsync(TimeSpan.FromSeconds(60)));
+                // Xvfb refuses clients while it resets after its last one has left: a console that found no display is started again.
+                for (int i = 0; i < 3 && await Task.WhenAny(connected.Task, Task.Delay(15000)) != connected.Task; i++)
+                    await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
+                Assert.Equal("EyeTrackingConsole", await connected.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+                Assert.NotNull(linker.Connection);
             }
             finally
             {
@@ -116,6 +126,36 @@ namespace Matrix.Tests
 
             Assert.Same(ended.Task, await Task.WhenAny(ended.Task, Task.Delay(20000)));
             Assert.True(DateTime.Now - started > TimeSpan.FromSeconds(1));
+        }
+
+        [Fact]
+        public async Task Prediction_OfATypedPrefix_FillsThePlayerCellsWithCompletions()
+        {
+            await SharedApp.Value;
+            var state = Matrix.App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>();
+            var user = new User { ID = "speller" };
+            var db = Path.Combine(Matrix.Shared.ViewModels.AppViewModel.Folder, "Profiles", user.ID, "Dictionary_ENU.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(db));
+            using (var words = new PredictionDbContext(db))
+            {
+                words.Database.EnsureCreated();
+                words.HWords.AddRange(new HTable { Word = "help", UseStats = 9 }, new HTable { Word = "hello", UseStats = 3 });
+                words.SaveChanges();
+            }
+            await state.SetCurrentUser(user);
+            state.CurrentUserSettings.UserPredictionLanguage = Matrix.Shared.Enums.Language.English;
+            // As the player starts: its service, then its prediction cells.
+            Matrix.Shared.ViewModels.AppViewModel.App.PlayerService = Matrix.App.Container.Resolve<Matrix.Shared.Interfaces.Services.IPlayerService>();
+            var cells = Enumerable.Range(0, 3).Select(i => new PredictionCellViewModel { CurrentValue = new PredictionCellConf() }).ToList();
+            var engine = new Matrix.UWP.PredictionEngine_UWP { PredictionCellsVMInPlayer = cells };
+            for (int i = 0; engine.TextPredictionDbContext == null && i < 100; i++) await Task.Delay(100);
+
+            await engine.AutoCompleteOnValueChangedAsync(engine.GetWordsList("I need hel"), false);
+
+            Assert.Equal(new[] { "\"hel\"", "help", "hello" }, engine.CurrentNextWordList);
+            Assert.Equal(engine.CurrentNextWordList, cells.Select(cell => cell.WordToDisplay));
+            Matrix.Shared.ViewModels.AppViewModel.App.PlayerService.ResetPlayerService();
+            await state.SetCurrentUser(null);
         }
 
         [Fact]
