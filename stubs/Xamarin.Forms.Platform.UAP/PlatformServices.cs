@@ -73,7 +73,16 @@ namespace Xamarin.Forms.Platform.UWP
         {
             Timer timer;
 
-            protected override void EnableTimer() => timer = new Timer(_ => SendSignals(-1), null, 0, 16);
+            protected override void EnableTimer() => timer = new Timer(_ => Tick(), null, 0, 16);
+
+            // No main thread here: ticks run one at a time, and one that copies the list while another thread adds to it is skipped.
+            void Tick()
+            {
+                if (!Monitor.TryEnter(this)) return;
+                try { SendSignals(-1); }
+                catch (ArgumentException) { }
+                finally { Monitor.Exit(this); }
+            }
 
             protected override void DisableTimer()
             {
