@@ -1,4 +1,5 @@
-// Stand-in for the UWP host API (Windows.Storage.Pickers): no user answers a picker here, so it closes without a choice.
+// Stand-in for the UWP host API (Windows.Storage.Pickers): no user answers a picker here; the folder picker picks the folder the
+// PICK_FOLDER setting names (none: it closes without a choice).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -12,6 +13,10 @@ namespace Windows.Storage.Pickers
     {
         public PickerLocationId SuggestedStartLocation { get; set; }
         public IList<string> FileTypeFilter { get; } = new List<string>();
-        public IAsyncOperation<StorageFolder> PickSingleFolderAsync() => Task.FromResult<StorageFolder>(null).AsAsyncOperation();
+        public IAsyncOperation<StorageFolder> PickSingleFolderAsync()
+        {
+            var path = Environment.GetEnvironmentVariable("PICK_FOLDER");
+            return Task.FromResult(string.IsNullOrEmpty(path) ? null : new StorageFolder(path)).AsAsyncOperation();
+        }
     }
 }

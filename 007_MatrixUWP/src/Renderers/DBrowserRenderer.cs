@@ -18,6 +18,8 @@ using Windows.UI.Xaml;
 using Xamarin.Forms.Platform.UWP;
 using XF = Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(DBrowser), typeof(Matrix.UWP.Renderers.DBrowserRenderer))]
+
 namespace Matrix.UWP.Renderers
 {
     public partial class DBrowserRenderer : Xamarin.Forms.Platform.UWP.VisualElementRenderer<DBrowser, Windows.UI.Xaml.Controls.Panel>, IControlBrowserPlatformRenderer

@@ -133,6 +133,8 @@ namespace Matrix.Shared.Plugins
             // null.
             await SetConfiguration(executionPlugin, pluginWorkItem, callingEntity, actionInSetConfiguration, configuration);
 
+            // The editor's commands (SendConfigurationCommand, ...) are made as it opens.
+            Init();
                       await NavigationService.ShowRGPopupAsync(pluginWorkItem.NavigationTarget, this);
         }
 

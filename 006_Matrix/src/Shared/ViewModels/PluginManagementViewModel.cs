@@ -772,7 +772,7 @@ namespace Matrix.Shared.ViewModels
 
 
         /// <summary>
-        /// SubList, Hybrid and Action items all go through the same path. Any other type, a missing
+        /// SubList, Hybrid, Action and Auto items all go through the same path. Any other type, a missing
         /// current plugin, a wrong binding context, or any exception yields null.
         /// </summary>
         public async Task<ExecutionPlugin> SetNewExecutionPlugin(object currentBindingContext)
@@ -799,7 +799,7 @@ namespace Matrix.Shared.ViewModels
                 {
                     return await this.SendExecutionPluginInfo(pluginManagementVM, this.SelectedPlugin);
                 }
-                else if (this.SelectedPlugin.WorkItemType is PluginWorkItem.WorkItemTypeEnum.Hybrid or PluginWorkItem.WorkItemTypeEnum.Action)
+                else if (this.SelectedPlugin.WorkItemType is PluginWorkItem.WorkItemTypeEnum.Hybrid or PluginWorkItem.WorkItemTypeEnum.Action or PluginWorkItem.WorkItemTypeEnum.Auto)
                 {
                     return await this.SendExecutionPluginInfo(pluginManagementVM, this.SelectedPlugin);
                 }

@@ -292,9 +292,14 @@ using Command = Xamarin.Forms.Command;
             return devices;
         }
 
-        /// <summary/>
+        /// <summary>
+        /// Learns the code the infrared receiver hears, through the console, as the settings page does.
+        /// </summary>
         public async void AcquireIrCode()
         {
+            Learning = true;
+            AcquiredCode = await ConsoleLinker.Instance.AcquireIrCodeAsync();
+            Learning = false;
         }
         #endregion
     }

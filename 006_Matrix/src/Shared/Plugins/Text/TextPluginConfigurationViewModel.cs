@@ -224,6 +224,7 @@ namespace Matrix.Shared.Plugins.Text
             {
                 configType = pluginWorkItem.NavigationTarget;
             }
+            Init();
             await NavigationService.ShowRGPopupAsync(configType, this);
         }
 
