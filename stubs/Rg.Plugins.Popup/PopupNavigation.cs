@@ -47,6 +47,7 @@ namespace Rg.Plugins.Popup.Services
             page.Parent = Application.Current;
             animate = animate && page.Animation != null;
             if (animate) page.Animation.Preparing(page.Content, page);
+            page.IsPlatformEnabled = true;
             page.SendAppearing();
             if (animate) await page.Animation.Appearing(page.Content, page);
             page.OnAppearingAnimationEnd();

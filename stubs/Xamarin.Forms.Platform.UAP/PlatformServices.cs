@@ -106,7 +106,12 @@ namespace Xamarin.Forms.Platform.UWP
 
     public class SystemResourcesProvider : ISystemResourcesProvider
     {
-        // The UWP system styles come from the window's resources; without a window there are none.
-        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        // The UWP system styles come from the window's resources; without a window there are none. An application asks for them as it
+        // is created (it is Application.Current then): from then on the platform shows its pages, as the head's window does.
+        public IResourceDictionary GetSystemResources()
+        {
+            if (Application.Current != null) new Platform(Application.Current);
+            return new ResourceDictionary();
+        }
     }
 }

@@ -131,7 +131,7 @@ namespace Xamarin.Forms.Platform.UWP
         public FrameworkElement NativeElement { get; }
     }
 
-    public static class Platform
+    public partial class Platform
     {
         static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
         public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
