@@ -17,7 +17,8 @@ namespace MatrixHost
     {
         static void Main(string[] args)
         {
-            var folder = Path.GetFullPath(args[0]);
+            // The runtime makes the package's LocalState before the app starts.
+            var folder = Directory.CreateDirectory(args[0]).FullName;
             // A UWP app runs in its installed folder, where the head's files (its dictionaries) are.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             StartHead();
