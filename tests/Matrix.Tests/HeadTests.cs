@@ -33,10 +33,21 @@ namespace Matrix.Tests
             return app;
         }));
 
+        /// <summary>A loopback port no other process listens on, for the App Service listener of the app a test starts.</summary>
+        internal static string FreePort()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString();
+            free.Stop();
+            return port;
+        }
+
         /// <summary>The page the example host prints when it starts the app on the folder.</summary>
         static string HostShows(string folder)
         {
             var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "MatrixHost.dll")}\" \"{folder}\"") { RedirectStandardOutput = true };
+            start.Environment["MATRIX_APPSERVICE_PORT"] = FreePort();
             using var host = Process.Start(start);
             var line = host.StandardOutput.ReadLineAsync();
             var page = line.Wait(60000) ? line.Result : null;
@@ -50,6 +61,7 @@ namespace Matrix.Tests
             var folder = Directory.CreateTempSubdirectory().FullName;
             var explorer = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer"));
             Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", folder);
+            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", FreePort());
             try
             {
                 Assert.Equal("", LauncherTests.RunLauncher(explorer + ":" + Environment.GetEnvironmentVariable("PATH")));
@@ -60,6 +72,7 @@ namespace Matrix.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", null);
+                Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", null);
                 // The host keeps running: end the processes started on this folder (dotnet run and the host).
                 foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(folder)))
                     process.Kill();
@@ -83,10 +96,7 @@ namespace Matrix.Tests
         {
             await SharedApp.Value;
             var console = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../009_EyeTrackingConsole/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/EyeTrackingConsole.exe"));
-            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString());
-            free.Stop();
+            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", FreePort());
             Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", console);
             var linker = Matrix.Shared.Utility.ConsoleLinker.Instance;
             var connected = new TaskCompletionSource<string>();
