@@ -26,7 +26,8 @@ namespace Matrix.Tests
         /// </summary>
         internal static readonly Lazy<Task<Matrix.App>> SharedApp = new Lazy<Task<Matrix.App>>(() => Task.Run(async () =>
         {
-            Forms.Init();
+            // As the head starts the platform: with the assemblies of its renderers.
+            Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(Directory.CreateTempSubdirectory().FullName);
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);

@@ -11,7 +11,10 @@ using Matrix.Shared.Plugins.Alarm;
 using Matrix.Shared.Plugins.Multimedia;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
+using Matrix.View.Controls.SelectionLayer;
+using Matrix.View.Player;
 using Matrix.View.Popup;
+using Matrix.View.Popup.WaitingPopups;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -42,17 +45,21 @@ namespace Matrix.Tests.Plugins
 
         static T Service<T>() => App.Container.Resolve<T>();
 
-        public static async Task<PluginJob> OnNewCell(string cellName = "cell", UserSettings settings = null)
+        public static async Task<PluginJob> OnNewCell(Action<UserSettings> settingsOfTheUser = null)
         {
-            await HeadTests.SharedApp.Value;
+            // The shared app, the current one again (another test may have created an application since).
+            Application.Current = await HeadTests.SharedApp.Value;
             var job = new PluginJob();
             var name = Guid.NewGuid().ToString("N");
-            job.User = await Service<IGenericRepository<User>>().InsertAsync(new User { ID = "U-" + name, Name = name, UserSettings = JsonConvert.SerializeObject(settings ?? new UserSettings()) });
+            var settings = new UserSettings();
+            settingsOfTheUser?.Invoke(settings);
+            job.User = await Service<IGenericRepository<User>>().InsertAsync(new User { ID = "U-" + name, Name = name, UserSettings = JsonConvert.SerializeObject(settings) });
             job.Set = await Service<IGenericRepository<StructureSet>>().InsertAsync(new StructureSet { ID = "SS-" + name, Name = name, DBName = "Set_" + name, User_ID = job.User.ID });
             job.Structure = await Service<IGenericRepository<Structure>>().InsertAsync(new Structure { ID = "S-" + name, Name = "Home", ParentStructureSetId = job.Set.ID, ParentUserId = job.User.ID });
-            job.Grid = await Service<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "G-" + name, Name = "Main", Structure_ID = job.Structure.ID, Rows = 1, Columns = 1 });
-            job.Container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + name, Name = "Box", Grid_ID = job.Grid.ID, DisplayedCellID = "X-" + name });
-            job.Cell = await Service<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + name, Name = cellName, CellContainer_ID = job.Container.ID });
+            job.Grid = await Service<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "G-" + name, Name = "Main", Structure_ID = job.Structure.ID, Rows = 1, Columns = 3 });
+            job.Container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + name, Name = "Box", Grid_ID = job.Grid.ID, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + name });
+            job.Cell = await Service<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + name, Name = "cell", CellContainer_ID = job.Container.ID });
+            await Service<IGenericRepository<Content>>().InsertAsync(new Content { ID = "O-" + name, Name = "cell", Cell_ID = job.Cell.ID, ContentType = "Matrix.View.Controls.IControls.TextImage.TextImage", Value = JsonConvert.SerializeObject(new TextImageConf { ContentText = "cell" }) });
             job.Container.Cells = new TableSource<Cell> { job.Cell };
             var state = Service<ICurrentStateService>();
             await state.SetCurrentUser(job.User);
@@ -62,14 +69,38 @@ namespace Matrix.Tests.Plugins
             return job;
         }
 
+        /// <summary>On a new cell, the plugin page opened, a category's plugin chosen and one of the page's buttons pressed.</summary>
+        public static async Task<PluginJob> Choosing(string category, string plugin, string button, Action<UserSettings> settingsOfTheUser = null)
+        {
+            var job = await OnNewCell(settingsOfTheUser);
+            await job.OpenPluginPage();
+            job.Choose(category, plugin);
+            job.Press(button);
+            return job;
+        }
+
         void Keep(object sender, ExecutionPlugin plugin) => Created.Add(plugin);
+
+        /// <summary>A cell beside the first one, showing a control (its content type and configuration).</summary>
+        public async Task<Cell> AddCell(string contentType, object configuration)
+        {
+            var id = Guid.NewGuid().ToString("N");
+            var container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + id, Name = "Box", Grid_ID = Grid.ID, Column = ++columns, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + id });
+            var cell = await Service<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + id, Name = "control", CellContainer_ID = container.ID });
+            await Service<IGenericRepository<Content>>().InsertAsync(new Content { ID = "O-" + id, Name = "control", Cell_ID = cell.ID, ContentType = contentType, Value = JsonConvert.SerializeObject(configuration) });
+            return cell;
+        }
+
+        int columns;
 
         /// <summary>The plugin page on the cell, as the grid editor opens it (the cell with its container).</summary>
         public async Task OpenPluginPage()
         {
             Cell.CellContainer = Container;
             Page = new PluginManagementView(Cell);
-            // A popup still opening (the app's loading popup as it starts) makes the navigation drop the request: ask again.
+            // As a person does, the page is opened once the app's loading popup has gone (the app has started); a popup still
+            // opening makes the navigation drop the request: ask again.
+            await Until(() => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any());
             for (int i = 0; await Service<INavigationService>().ShowRGPopupAsync(Page) == null && i < 100; i++)
                 await Task.Delay(100);
         }
@@ -134,8 +165,58 @@ namespace Matrix.Tests.Plugins
             await work.CompleteAsync();
         }
 
+        /// <summary>
+        /// Saves the cell's plugins as the grid editor does, opens the player on the grid as the grids page opens it, and selects
+        /// the cell there as a pointer does: it enters the cell, and the selection layer selects the cell it marks.
+        /// </summary>
+        public async Task<PlayerPlayStructure> RunInPlayer()
+        {
+            await OpenPlayer();
+            await SelectCell();
+            return Player;
+        }
+
+        /// <summary>Saves the cell's plugins as the grid editor does and opens the player on the grid as the grids page opens it.</summary>
+        public async Task<PlayerPlayStructure> OpenPlayer()
+        {
+            if (PopupNavigation.Instance.PopupStack.Contains(Page))
+                Press("Close");
+            await Save();
+            await Service<INavigationService>().NavigateTo(() => new PlayerPlayStructure(Grid.ID), Grid.ID);
+            Player = (PlayerPlayStructure)MatrixHost.Program.ShownPage(Application.Current);
+            await Until(() => Shape != null && Tree(Player).OfType<SelectionLayer>().Single().ItemsSource != null);
+            return Player;
+        }
+
+        ShapeContainer Shape => Tree(Player).OfType<ShapeContainer>().FirstOrDefault(s => (s.BindingContext as CellContainer)?.ID == Container.ID);
+
+        /// <summary>Selects the cell in the player as a pointer does: it enters the cell, and the selection layer selects the cell it marks.</summary>
+        public async Task SelectCell()
+        {
+            // The player takes no selection while it is busy (loading the grid, running a cell).
+            await Until(() => !((PlayerViewModel)Player.BindingContext).IsBusy);
+            Shape.OnPointerEntered();
+            await Tree(Player).OfType<SelectionLayer>().Single().UpdateSelectedItemAndRunExecuteCommandandWaitableColorChanging(false);
+        }
+
+        public PlayerPlayStructure Player;
+
+        /// <summary>Waits for a condition the run brings about.</summary>
+        public static async Task<bool> Until(Func<bool> condition)
+        {
+            for (int i = 0; !condition() && i < 100; i++) await Task.Delay(100);
+            return condition();
+        }
+
         public void Dispose()
         {
+            if (Player != null)
+            {
+                // Leaving the player, as its toolbar does.
+                AppViewModel.App.IsPlayer = false;
+                for (int i = 0; MatrixHost.Program.ShownPage(Application.Current) is PlayerPlayStructure && i < 5; i++)
+                    Service<INavigationService>().PopAsync().Wait();
+            }
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell -= Keep;
             foreach (var popup in PopupNavigation.Instance.PopupStack.Where(p => p == Page || p.BindingContext is ConfigurationViewModel))
                 PopupNavigation.Instance.RemovePageAsync(popup, false).Wait();
@@ -146,7 +227,7 @@ namespace Matrix.Tests.Plugins
     public class PluginPageTests
     {
         [Fact]
-        public async Task Search_ListsThePluginsNamedSo_AndTheOneChosenIsAddedToTheCell()
+        public async Task Search_ListsThePluginsNamedSo_AndAddsTheOneChosenWithItsPlugin()
         {
             using var job = await PluginJob.OnNewCell();
             await job.OpenPluginPage();
@@ -156,17 +237,15 @@ namespace Matrix.Tests.Plugins
             job.Pick("Bell");
             job.Press("Add");
 
+            // The plugin found is the one of its own category.
             Assert.Equal(AlarmConfiguration.AlarmType.Bell, (await job.Configured<AlarmConfiguration>()).SelectedAlarmType);
-            Assert.Equal(job.Cell.ID, job.Created.Single().Entity_ID);
+            Assert.Equal("PL_Matrix.Shared.Plugins.Alarm.AlarmPlugin", job.Created.Single().Plugin_ID);
         }
 
         [Fact]
-        public async Task Multimedia_RootFolderEditor_RefusesToSaveWithNoFolder_AndSavesTheFolderPicked()
+        public async Task Multimedia_RootFolderEditor_RefusesToSaveWithNoFolder_TheFolderPickedReachesThePlayer()
         {
-            using var job = await PluginJob.OnNewCell();
-            await job.OpenPluginPage();
-            job.Choose("Photo and Media", "ChangeMultimediaRootFolder");
-            job.Press("Configure");
+            using var job = await PluginJob.Choosing("Photo and Media", "ChangeMultimediaRootFolder", "Configure");
             var editor = PluginJob.Top;
             Assert.IsType<Matrix.View.Plugins.Multimedia.ChangeMultimediaRootFolderEditorView>(editor);
 
@@ -182,6 +261,16 @@ namespace Matrix.Tests.Plugins
 
             Assert.Equal(folder, (await job.Configured<MultimediaConfiguration>()).RootFolder);
             Assert.NotSame(editor, PluginJob.Top);
+
+            // The media controls take the new root folder from the plugin.
+            string rootFolder = null;
+            MessagingCenter.Subscribe<MultimediaPlugin, string>(this, "ChangeMultimediaRootFolder", (plugin, root) => rootFolder = root);
+            try
+            {
+                await job.RunInPlayer();
+                Assert.True(await PluginJob.Until(() => rootFolder == folder));
+            }
+            finally { MessagingCenter.Unsubscribe<MultimediaPlugin, string>(this, "ChangeMultimediaRootFolder"); }
         }
     }
 }

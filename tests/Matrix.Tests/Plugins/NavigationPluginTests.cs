@@ -1,0 +1,49 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using Matrix.DataAccess;
+using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Plugins.Jump;
+using Matrix.View.Controls.IControls.Internet.DBrowser;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.UWP;
+using Xunit;
+using Grid = Matrix.Shared.Models.Grid;
+
+namespace Matrix.Tests.Plugins
+{
+    /// <summary>Cells that move the player: to the structure's home grid, and the browser to the address typed.</summary>
+    [Collection("Process environment")]
+    public class NavigationPluginTests
+    {
+        [Fact]
+        public async Task JumpToHome_ChosenOnThePluginPage_TakesThePlayerToTheStartingGrid()
+        {
+            using var job = await PluginJob.Choosing("Jumps", "JumpToHome", "Add");
+            var home = await App.Container.Resolve<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "H-" + job.Grid.ID, Name = "Home", Structure_ID = job.Structure.ID, IsStartingGrid = true });
+            Assert.Equal("JumpToHome", (await job.Configured<JumpConfiguration>()).PluginWorkItemData.ActionType);
+
+            await job.RunInPlayer();
+
+            Assert.True(await PluginJob.Until(() => App.Container.Resolve<ICurrentStateService>().CurrentGrid?.ID == home.ID));
+        }
+
+        [Fact]
+        public async Task NavigateTo_ChosenOnThePluginPage_TakesTheBrowserToTheAddressTyped()
+        {
+            using var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add");
+            await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+            await job.Configured<Matrix.Shared.Plugins.Browser.BrowserConfiguration>();
+
+            var player = await job.OpenPlayer();
+            // The platform gives the browser shown its renderer; the address is typed in its bar.
+            var browser = PluginJob.Tree(player).OfType<DBrowser>().Single();
+            Assert.NotNull(browser.GetOrCreateRenderer());
+            await PluginJob.Until(() => browser.LastPlatformRendererInstance != null);
+            browser.UpperSearchBar.Text = "www.example.org";
+            await job.SelectCell();
+
+            Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.org/"), "uri " + browser.BrowserVM.CurrentUri);
+        }
+    }
+}
