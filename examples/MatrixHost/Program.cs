@@ -23,10 +23,22 @@ namespace MatrixHost
             StartHead();
             Forms.Init();
             RegisterHeadServices();
-            var app = new Matrix.App(folder);
+            var app = new Matrix.App(UseDataFolder(folder));
             while (app.MainPage == null) Thread.Sleep(100);
             Console.WriteLine(ShownPage(app).GetType().Name);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// Gives the app's process the package's data folder, as the UWP runtime does: the folder is the package's LocalState
+        /// (UWP_LOCALFOLDER) and the process's LocalApplicationData (XDG_DATA_HOME). Returns it, for the head's App to start
+        /// Matrix.App on.
+        /// </summary>
+        public static string UseDataFolder(string folder)
+        {
+            Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            return Windows.Storage.ApplicationData.Current.LocalFolder.Path;
         }
 
         /// <summary>

@@ -17,8 +17,9 @@ namespace Windows.Storage
     {
         public static ApplicationData Current { get; } = new ApplicationData();
 
-        // The package's LocalState folder: the UWP_LOCALFOLDER setting, else a folder named after the head under the user's local data.
-        public StorageFolder LocalFolder { get; } = new StorageFolder(Directory.CreateDirectory(Environment.GetEnvironmentVariable("UWP_LOCALFOLDER")
+        // The package's LocalState folder: the UWP_LOCALFOLDER setting (read at each use, the host names it), else a folder
+        // named after the head under the user's local data.
+        public StorageFolder LocalFolder => new StorageFolder(Directory.CreateDirectory(Environment.GetEnvironmentVariable("UWP_LOCALFOLDER")
             ?? IOPath.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Assembly.GetEntryAssembly()?.GetName().Name ?? "App", "LocalState")).FullName);
     }
 

@@ -28,7 +28,7 @@ namespace Matrix.Tests
         {
             Forms.Init();
             MatrixHost.Program.RegisterHeadServices();
-            var app = new Matrix.App(Directory.CreateTempSubdirectory().FullName);
+            var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
             return app;
         }));
@@ -49,6 +49,7 @@ namespace Matrix.Tests
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             var explorer = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer"));
+            var appFolder = Environment.GetEnvironmentVariable("UWP_LOCALFOLDER");
             Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", folder);
             try
             {
@@ -59,7 +60,7 @@ namespace Matrix.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", null);
+                Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", appFolder);
                 // The host keeps running: end the processes started on this folder (dotnet run and the host).
                 foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(folder)))
                     process.Kill();

@@ -480,7 +480,7 @@ namespace Matrix.ViewModels
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(5);
-                    var response = await client.GetAsync("https://filestorage.example/");
+                    var response = await client.GetAsync(FileDownloader.OnFileServer("https://filestorage.example/"));
                     // A 404 still proves the host was reached, so it counts as "online". Only
                     // timeouts, DNS failures and similar exceptions count as offline.
                     return response.IsSuccessStatusCode || response.StatusCode == HttpStatusCode.NotFound;
@@ -499,7 +499,7 @@ namespace Matrix.ViewModels
             try
             {
                 var containerClient = new Azure.Storage.Blobs.BlobContainerClient(
-                    new Uri("https://filestorage.example/content-files"));
+                    new Uri(FileDownloader.OnFileServer("https://filestorage.example/content-files")));
 
                 if (!directory.EndsWith("/"))
                     directory += "/";
@@ -537,7 +537,7 @@ namespace Matrix.ViewModels
                 // sourcePath is relative to the container URL and must not start with a slash. For
                 // example, "Resources/Users-umtx/ITA/a.umtx" becomes BLOB_BASE_URL followed by
                 // that path.
-                string downloadUrl = BLOB_BASE_URL + sourcePath;
+                string downloadUrl = FileDownloader.OnFileServer(BLOB_BASE_URL + sourcePath);
 
                 // ResponseHeadersRead lets the body stream in 8192-byte chunks instead of being
                 // buffered whole. The shared client's 30-minute timeout still limits the entire

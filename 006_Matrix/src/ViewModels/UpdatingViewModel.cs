@@ -691,7 +691,7 @@ namespace Matrix.ViewModels
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(5);
-                    var response = await client.GetAsync("https://google.com/");
+                    var response = await client.GetAsync(Matrix.Shared.Services.Utility.FileDownloader.OnFileServer("https://google.com/"));
                     return response.IsSuccessStatusCode || response.StatusCode == HttpStatusCode.NotFound;
                 }
             }
@@ -713,7 +713,7 @@ namespace Matrix.ViewModels
                 if (!Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
 
-                string url = BLOB_BASE_URL + sourcePath;
+                string url = Matrix.Shared.Services.Utility.FileDownloader.OnFileServer(BLOB_BASE_URL + sourcePath);
 
 
                 using (var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))

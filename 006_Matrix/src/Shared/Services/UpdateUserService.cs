@@ -103,7 +103,7 @@ namespace Matrix.Shared.Services
 				if (!Directory.Exists(directoryPath))
 					Directory.CreateDirectory(directoryPath);
 
-				string fullSourceUri = BLOB_BASE_URL + sourcePath;
+				string fullSourceUri = Matrix.Shared.Services.Utility.FileDownloader.OnFileServer(BLOB_BASE_URL + sourcePath);
 				// ResponseHeadersRead lets the body be streamed in chunks rather than buffered
 				// whole, so progress can be reported while reading.
 				using (var response = await httpClient.GetAsync(fullSourceUri, HttpCompletionOption.ResponseHeadersRead))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Matrix.View.Controls;
+using Matrix.View.Controls.SourceableLayouts;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.BehaviorsPack;
@@ -9,6 +10,40 @@ namespace Matrix.View.Popup;
 
 public partial class ResourcesToDownloadPopup : PopupPage
 {
+    /// <summary>
+    /// Builds one resource group: a header box whose ticking checks or unchecks the whole group, over the group's
+    /// resources, shown once the header is tapped open. The group's binding context supplies Name and Assets.
+    /// </summary>
+    private sealed class AssetGroupTemplateLoader
+    {
+        internal object[] parentValues;
+        internal ResourcesToDownloadPopup root;
+
+        internal object LoadDataTemplate()
+        {
+            var assetTemplateLoader = new TemplateLoaders.ResourceCheckBoxTemplate { parentValues = parentValues, root = root };
+            DCheckBox groupCheckBox = new DCheckBox
+            {
+                Style = (Style)assetTemplateLoader.FindStaticResource("CheckBoxStyle"),
+                TextStyle = (Style)assetTemplateLoader.FindStaticResource("BoldText")
+            };
+            groupCheckBox.SetBinding(DCheckBox.TextProperty, "Name");
+            foreach (var (eventName, command) in new[] { ("Checked", "CheckAssetsByGroupCommand"), ("Unchecked", "UncheckAssetsByGroupCommand") })
+            {
+                EventToCommandBehavior behavior = new EventToCommandBehavior();
+                behavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding("BindingContext." + command, source: root));
+                behavior.SetBinding(EventToCommandBehavior.CommandParameterProperty, "Name");
+                behavior.SetValue(ReceiveNotificationBehavior<VisualElement, EventArgs>.EventNameProperty, eventName);
+                groupCheckBox.Behaviors.Add(behavior);
+            }
+
+            SourceableStackLayout assetsLayout = new SourceableStackLayout { Margin = new Thickness(35, 0, 0, 0) };
+            assetsLayout.SetBinding(SourceableStackLayout.ItemsSourceProperty, "Assets");
+            assetsLayout.ItemTemplate = new DataTemplate(assetTemplateLoader.LoadDataTemplate);
+            return new AccordionLayout { HeaderContent = groupCheckBox, Content = assetsLayout };
+        }
+    }
+
     private sealed partial class TemplateLoaders
     {
         /// <summary>
@@ -79,7 +114,7 @@ public partial class ResourcesToDownloadPopup : PopupPage
             /// resources, then the application's. The first match wins, so a nearer dictionary
             /// shadows the same key further out.
             /// </summary>
-            private object FindStaticResource(string key)
+            internal object FindStaticResource(string key)
             {
                 if (parentValues != null)
                 {

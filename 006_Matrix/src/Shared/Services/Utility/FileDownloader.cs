@@ -48,6 +48,17 @@ namespace Matrix.Shared.Services.Utility
             return httpClient;
         }
 
+        /// <summary>
+        /// The address on this machine when the MATRIX_FILE_SERVER setting (environment variable) names a server there: the
+        /// setting takes the place of the address's scheme, host and port, its path stays. Used for the file servers'
+        /// addresses and the connectivity checks.
+        /// </summary>
+        public static string OnFileServer(string address)
+        {
+            var server = Environment.GetEnvironmentVariable("MATRIX_FILE_SERVER");
+            return string.IsNullOrEmpty(server) ? address : server.TrimEnd('/') + new Uri(address).PathAndQuery;
+        }
+
         public static async Task<bool> DownloadFile(string url, string fullPathWhereToSave, int timeoutInMilliSec)
         {
             if (string.IsNullOrEmpty(url))
@@ -127,7 +138,7 @@ namespace Matrix.Shared.Services.Utility
                 }
 
                 //URL base for all files
-                string finalURL = BLOB_BASE_URL + serverPath;
+                string finalURL = OnFileServer(BLOB_BASE_URL + serverPath);
 
                 using HttpResponseMessage response = await httpClient.GetAsync(finalURL, HttpCompletionOption.ResponseHeadersRead, cancel?.Token ?? default);
 
@@ -277,9 +288,9 @@ namespace Matrix.Shared.Services.Utility
         {
             ResourcesToDownloadViewModel viewModel = new();
             await viewModel.InitializeAsync(null);
-            IEnumerable<Asset> symbolsData = viewModel.GetAssetsByGroup("Symbols");
+            IEnumerable<Asset> symbolsData = viewModel.GetAssetsByGroup("Symbols-Pictograms");
             Asset dbAsset = symbolsData.FirstOrDefault(x => x.Name == "Symbols Manager");
-            Asset symbolStixAsset = symbolsData.FirstOrDefault(x => x.Name == "SymbolStix symbols");
+            Asset symbolStixAsset = symbolsData.FirstOrDefault(x => x.Name == "SymbolStix Symbols");
             IEnumerable<Asset> dictData = viewModel.GetAssetsByGroup("Dictionaries");
             IEnumerable<Asset> allarmsData = viewModel.GetAssetsByGroup("Alarms");
             List<Asset> filesToDownload = new();
@@ -392,7 +403,7 @@ namespace Matrix.Shared.Services.Utility
 
                 // Connectivity is judged by opening a well-known public page. Only WebException
                 // maps to false, so other exceptions propagate.
-                using var stream = client.OpenRead("https://www.google.com/");
+                using var stream = client.OpenRead(OnFileServer("https://www.google.com/"));
 
                 return true;
             }
@@ -407,7 +418,7 @@ namespace Matrix.Shared.Services.Utility
             List<string> fileList = new();
             try
             {
-                var blobClient = new BlobContainerClient(new Uri(CONTAINER_URL));
+                var blobClient = new BlobContainerClient(new Uri(OnFileServer(CONTAINER_URL)));
 
                 // A trailing slash keeps the prefix inside that folder and lets Substring strip
                 // it, e.g. "dicts" becomes "dicts/", and "dicts/a.zip" yields "a.zip".

@@ -159,8 +159,9 @@ namespace Matrix.Shared.Services.Utility
         {
             var data = new List<string>();
 
-            // The query and locale are URL-escaped; the paging numbers are sent exactly as given.
-            var url = $"{ImageSearchEndpoint}?query={Uri.EscapeDataString(query)}" +
+            // The query and locale are URL-escaped; the paging numbers are sent exactly as given. The search address is
+            // the MATRIX_IMAGE_SEARCH setting (environment variable) when set.
+            var url = $"{Environment.GetEnvironmentVariable("MATRIX_IMAGE_SEARCH") ?? ImageSearchEndpoint}?query={Uri.EscapeDataString(query)}" +
                       $"&per_page={perPage}&page={page}" +
                       $"&locale={Uri.EscapeDataString(locale)}";
 

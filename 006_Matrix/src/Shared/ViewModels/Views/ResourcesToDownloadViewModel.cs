@@ -196,7 +196,7 @@ namespace Matrix.Shared.ViewModels.Views
         private Dictionary<Asset, bool> itemsToDownload { get; set; } = new Dictionary<Asset, bool>();
         private bool isOperationCanceled = false;
         private CancellationTokenSource cancellationTokenSource;
-        private HttpClient httpClient;
+        private HttpClient httpClient = new HttpClient { Timeout = TimeSpan.FromMinutes(30) };
         private const string BLOB_BASE_URL = "https://assetstorage.example/aac-files/";
 
         public ResourcesToDownloadViewModel()
@@ -699,7 +699,7 @@ namespace Matrix.Shared.ViewModels.Views
                 }
 
                 // Build full URL
-                string url = BLOB_BASE_URL + sourcePath;
+                string url = Matrix.Shared.Services.Utility.FileDownloader.OnFileServer(BLOB_BASE_URL + sourcePath);
 
                 // Download with progress reporting
                 using (var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken))

@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Autofac;
+using Matrix.Shared.Interfaces;
+using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Models;
+using Matrix.Shared.Models.PredictionDbTables;
+using Matrix.Shared.Plugins.Alarm;
+using Matrix.Shared.ViewModels;
+using Matrix.Shared.ViewModels.Views;
+using Matrix.View.Controls;
+using Matrix.View.Popup;
+using Microsoft.Data.Sqlite;
+using Newtonsoft.Json;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using Cell = Matrix.Shared.Models.Cell;
+
+namespace Matrix.Tests
+{
+    /// <summary>
+    /// The app's downloads from the file server stand-in (serving packs made here), the symbol suggestions of the downloaded
+    /// symbols database and the web image search against its stand-in, through the pages' own controls, behind the sign-in.
+    /// </summary>
+    [Collection("Process environment")]
+    public class DownloadTests : IDisposable
+    {
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("MATRIX_FILE_SERVER", null);
+            Environment.SetEnvironmentVariable("MATRIX_IMAGE_SEARCH", null);
+            if (PopupNavigation.Instance.PopupStack.Any())
+                PopupNavigation.Instance.PopAllAsync(false).Wait();
+        }
+
+        /// <summary>A new user chosen in the test app (its profile folder made, prediction in English).</summary>
+        static async Task<User> ChooseUser()
+        {
+            await HeadTests.SharedApp.Value;
+            var user = new User { ID = "U" + Guid.NewGuid().ToString("N") };
+            Directory.CreateDirectory(Path.Combine(AppViewModel.Folder, "Profiles", user.ID));
+            var state = App.Container.Resolve<ICurrentStateService>();
+            await state.SetCurrentUser(user);
+            state.CurrentUserSettings.UserPredictionLanguage = Shared.Enums.Language.English;
+            // The app changes user under a loading popup.
+            for (int i = 0; i < 100 && PopupNavigation.Instance.PopupStack.Any(); i++)
+                await Task.Delay(100);
+            return user;
+        }
+
+        /// <summary>The file server stand-in on a folder of the files given (paths under their container), the app pointed at it.</summary>
+        static FileServer.FileServer ServeFiles(params (string Path, byte[] Content)[] files)
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            foreach (var (path, content) in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, path)));
+                File.WriteAllBytes(Path.Combine(folder, path), content);
+            }
+            var server = new FileServer.FileServer(folder);
+            Environment.SetEnvironmentVariable("MATRIX_FILE_SERVER", server.Address);
+            return server;
+        }
+
+        /// <summary>A pack: the files given, zipped.</summary>
+        static byte[] Pack(params (string Entry, byte[] Content)[] files)
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                foreach (var (entry, content) in files)
+                    using (var stream = archive.CreateEntry(entry).Open())
+                        stream.Write(content);
+            return zip.ToArray();
+        }
+
+        /// <summary>WAV audio of silence, 8 kHz, 8-bit mono, of the length given.</summary>
+        static byte[] Sound(double seconds)
+        {
+            int length = (int)(8000 * seconds);
+            var wav = new MemoryStream();
+            using (var writer = new BinaryWriter(wav))
+            {
+                writer.Write("RIFF"u8);
+                writer.Write(36 + length);
+                writer.Write("WAVEfmt "u8);
+                writer.Write(new byte[] { 16, 0, 0, 0, 1, 0, 1, 0 });
+                writer.Write(8000);
+                writer.Write(8000);
+                writer.Write(new byte[] { 1, 0, 8, 0 });
+                writer.Write("data"u8);
+                writer.Write(length);
+                writer.Write(Enumerable.Repeat((byte)128, length).ToArray());
+            }
+            return wav.ToArray();
+        }
+
+        /// <summary>An SQLite database file made by the action given.</summary>
+        static byte[] Database(Action<string> make)
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "made.db");
+            make(file);
+            SqliteConnection.ClearAllPools();
+            return File.ReadAllBytes(file);
+        }
+
+        /// <summary>A prediction dictionary of the words given.</summary>
+        static byte[] Dictionary(params string[] words) => Database(file =>
+        {
+            using var dictionary = new PredictionDbContext(file);
+            dictionary.Database.EnsureCreated();
+            dictionary.HWords.AddRange(words.Select(word => new HTable { Word = word, UseStats = 1 }));
+            dictionary.SaveChanges();
+        });
+
+        /// <summary>A symbols database: each word names its image, of the brand given, in US English.</summary>
+        static byte[] Symbols(string brand, params string[] words) => Database(file =>
+        {
+            using var symbols = new SqliteConnection("Data Source=" + file);
+            symbols.Open();
+            var command = symbols.CreateCommand();
+            command.CommandText = "CREATE TABLE names (id INTEGER PRIMARY KEY, text TEXT, language TEXT);" +
+                "CREATE TABLE images (id INTEGER PRIMARY KEY, image_path TEXT, brand TEXT);" +
+                "CREATE TABLE word_image (name_id INTEGER, image_id INTEGER, AddedByUser INTEGER);" +
+                "CREATE TABLE tags (id INTEGER PRIMARY KEY, type INTEGER, name_en_US TEXT);" +
+                "CREATE TABLE image_tag (image_id INTEGER, tag_id INTEGER);";
+            command.ExecuteNonQuery();
+            command.CommandText = "INSERT INTO names VALUES ($id, $word, 'en-US'); INSERT INTO images VALUES ($id, $image, $brand); INSERT INTO word_image VALUES ($id, $id, 0);";
+            for (int i = 0; i < words.Length; i++)
+            {
+                command.Parameters.Clear();
+                command.Parameters.AddWithValue("$id", i + 1);
+                command.Parameters.AddWithValue("$word", words[i]);
+                command.Parameters.AddWithValue("$image", "symbols/" + words[i] + ".png");
+                command.Parameters.AddWithValue("$brand", brand);
+                command.ExecuteNonQuery();
+            }
+        });
+
+        /// <summary>The element and every element under it.</summary>
+        static IEnumerable<Element> Tree(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        /// <summary>A tap on the view, as the platform raises it on its single-tap recognizer.</summary>
+        static void Tap(Xamarin.Forms.View view) =>
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().First(tap => tap.NumberOfTapsRequired == 1).SendTapped(view);
+
+        /// <summary>A tap on the box of a check box.</summary>
+        static void Tick(DCheckBox checkBox) => Tap(checkBox.FindByName<Xamarin.Forms.View>("CheckBox"));
+
+        /// <summary>
+        /// Opens the resources popup with the settings' command, ticks the whole groups and the single resources named (opening
+        /// their group), presses Download and waits until the installation is done or the download has errors.
+        /// </summary>
+        static async Task<ResourcesToDownloadPopup> Download(string[] groups, params string[] resources)
+        {
+            var settings = App.Container.Resolve(typeof(App).Assembly.GetType("Matrix.ViewModels.UserSettingsViewModel"));
+            ((ICommand)settings.GetType().GetProperty("OpenResourcesToDownloadPopupCommand").GetValue(settings)).Execute(null);
+            ResourcesToDownloadPopup popup = null;
+            for (int i = 0; i < 100 && (popup = PopupNavigation.Instance.PopupStack.OfType<ResourcesToDownloadPopup>().LastOrDefault()) == null; i++)
+                await Task.Delay(100);
+            var accordions = Tree(popup).OfType<AccordionLayout>().ToList();
+            for (int i = 0; i < 100 && accordions.Count == 0; i++, accordions = Tree(popup).OfType<AccordionLayout>().ToList())
+                await Task.Delay(100);
+            foreach (var group in accordions)
+            {
+                var items = Tree(group.Content).OfType<DCheckBox>().Where(item => resources.Contains(item.Text)).ToList();
+                if (groups.Contains(((AssetGroup)group.BindingContext).Name))
+                    Tick((DCheckBox)group.HeaderContent);
+                else if (items.Any())
+                    Tap(group.HeaderContent);
+                items.ForEach(Tick);
+            }
+
+            var model = (ResourcesToDownloadViewModel)popup.BindingContext;
+            var download = Tree(popup).OfType<ReactiveLayout>().Single(button => button.TapCommandsList.Any(c => c.Command == model.DownloadCheckedAssetsCommand));
+            Assert.True(download.IsEnabled);
+            Tap(download);
+            for (int i = 0; i < 600 && !model.IsInstallationCompleted && !model.HasDownloadErrors; i++)
+                await Task.Delay(100);
+            return popup;
+        }
+
+        [Fact]
+        public async Task ResourcesPopup_DictionaryAndAlarmGroup_AreInstalled_AndTheAlarmCellPlaysItsSound()
+        {
+            var user = await ChooseUser();
+            using var server = ServeFiles(
+                ("aac-files/Resources/Dictionary_ENU.zip", Pack(("Dictionary_ENU.db", Dictionary("hello", "help")))),
+                ("aac-files/Resources/Alarms.zip", Pack(("Alarms/beep.mp3", Sound(0.5)), ("Alarms/bell.mp3", Sound(1)))));
+
+            await Download(new[] { "Alarms" }, "English (US)");
+            // As the player starts: its service, then its cells.
+            AppViewModel.App.PlayerService = App.Container.Resolve<IPlayerService>();
+
+            using (var words = new PredictionDbContext(Path.Combine(AppViewModel.Folder, "Profiles", user.ID, "Dictionary_ENU.db")))
+                Assert.Equal(new[] { "hello", "help" }, words.HWords.AsEnumerable().Select(w => w.Word).OrderBy(w => w));
+            SqliteConnection.ClearAllPools();
+            // The alarm cell, run as the player runs a cell's plugins: its alarm plays the downloaded sound to its end.
+            var player = (Windows.Media.Playback.MediaPlayer)typeof(UWP.Alarm_UWP).GetProperty("mediaPlayer", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(DependencyService.Get<IAlarm>());
+            var ended = new TaskCompletionSource<TimeSpan>();
+            player.MediaEnded += (sender, e) => ended.TrySetResult(sender.PlaybackSession.NaturalDuration);
+            var alarm = new ExecutionPlugin
+            {
+                ID = Guid.NewGuid().ToString(),
+                Plugin = new Shared.Models.Plugin { ID = Guid.NewGuid().ToString(), Name = typeof(AlarmPlugin).FullName },
+                Configurations = new TableSource<Configuration>(new[] { new Configuration { Value = JsonConvert.SerializeObject(new AlarmConfiguration { SelectedAlarmType = AlarmConfiguration.AlarmType.Bell }) } })
+            };
+            await App.Container.Resolve<PlayerViewModel>().ExecuteCellPlugins(new Cell { ID = Guid.NewGuid().ToString(), ExecutionPlugins = new TableSource<ExecutionPlugin>(new[] { alarm }) });
+            Assert.Equal(TimeSpan.FromSeconds(1), await ended.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            AppViewModel.App.PlayerService.ResetPlayerService();
+        }
+
+        [Fact]
+        public async Task ResourcesPopup_WithNoServerAnswering_ReportsDownloadErrors()
+        {
+            await ChooseUser();
+            using (var server = ServeFiles()) { }
+
+            var popup = await Download(new string[0], "Italiano (IT)");
+
+            Assert.True(((ResourcesToDownloadViewModel)popup.BindingContext).HasDownloadErrors);
+            Assert.True(Tree(popup).OfType<DownloadView>().First().HasErrors);
+            Assert.False(File.Exists(Path.Combine(AppViewModel.Folder, "Profiles", "Dictionary_ITA.zip")));
+        }
+
+        [Fact]
+        public async Task Editor_TypedWord_SuggestsTheSymbolsOfTheDownloadedDatabase()
+        {
+            await ChooseUser();
+            using var server = ServeFiles(
+                ("aac-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple", "apricot", "banana")))));
+            await Download(new string[0], "Symbols Manager");
+
+            var editor = App.Container.Resolve<ViewModels.GridEditorViewModel>();
+            editor.UpdateImageSuggestions("ap");
+
+            for (int i = 0; i < 100 && !(editor.ImageSuggestions?.Count > 0); i++)
+                await Task.Delay(100);
+            Assert.Equal(new[] { "apple", "apricot" }, editor.ImageSuggestions.Select(suggestion => suggestion.Word));
+            Assert.EndsWith("apple.png", editor.ImageSuggestions[0].ImagePath);
+        }
+
+        [Fact]
+        public async Task WebSearchView_SearchedWord_ShowsTheImagesItNames()
+        {
+            await ChooseUser();
+            var images = Directory.CreateTempSubdirectory().FullName;
+            foreach (var name in new[] { "cat.png", "black-cat.jpg", "dog.png" })
+                File.WriteAllBytes(Path.Combine(images, name), new byte[] { 1, 2, 3 });
+            using var search = new ImageSearch.ImageSearchServer(images);
+            Environment.SetEnvironmentVariable("MATRIX_IMAGE_SEARCH", search.SearchAddress);
+            var view = new View.Sections.WebSearchView { BindingContext = App.Container.Resolve<ImageManagementViewModel>() };
+
+            var searchBar = view.FindByName<SearchBar>("WebSearchBar");
+            searchBar.Text = "cat";
+            ((ISearchBarController)searchBar).OnSearchButtonPressed();
+
+            var model = (ImageManagementViewModel)view.BindingContext;
+            for (int i = 0; i < 100 && model.WebImagesCount == 0; i++)
+                await Task.Delay(100);
+            Assert.Equal(new[] { "black-cat.jpg", "cat.png" }, model.WebImages.Select(image => Path.GetFileName(new Uri(image.OriginalImageUrl).LocalPath)));
+            Assert.Same(model.WebImages, view.FindByName<DListView>("WebImagesList").ItemsSource);
+        }
+    }
+}
