@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -268,6 +270,68 @@ namespace Matrix.Tests
                 await Task.Delay(100);
             Assert.Equal(new[] { "black-cat.jpg", "cat.png" }, model.WebImages.Select(image => Path.GetFileName(new Uri(image.OriginalImageUrl).LocalPath)));
             Assert.Same(model.WebImages, view.FindByName<DListView>("WebImagesList").ItemsSource);
+        }
+
+        /// <summary>A dictionary pack of each language the app offers, under the container and folder given.</summary>
+        static IEnumerable<(string, byte[])> Dictionaries(string folder) =>
+            new[] { "ITA", "ENU", "RUS", "DEU", "ESN", "FRA" }.Select(language =>
+                ($"{folder}/Dictionary_{language}.zip", Pack(($"Dictionary_{language}.db", Dictionary("word" + language)))));
+
+        [Fact]
+        public async Task FirstInstallation_FetchesTheInitialData()
+        {
+            await HeadTests.SharedApp.Value;
+            var language = new CultureInfo(App.Culture).ThreeLetterWindowsLanguageName.ToUpper();
+            using var server = ServeFiles(Dictionaries("aac-files/Resources").Concat(new[]
+            {
+                ("aac-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple")))),
+                ("aac-files/Resources/Alarms.zip", Pack(("Alarms/ring.mp3", Sound(0.2)))),
+                ("aac-files/Resources/SymbolStix_crypted.zip", Pack(("SS/apple.png", new byte[] { 1 }))),
+                ($"content-files/Resources/Users-umtx/{language}/Anna.umtx", new byte[] { 2 })
+            }).ToArray());
+            // As the app marks a start on an empty data folder.
+            typeof(AppViewModel).GetProperty(nameof(AppViewModel.FirstInstallation)).SetValue(AppViewModel.App, true);
+
+            // Past the sign-in, the app goes to the user chooser.
+            await App.Container.Resolve<INavigationService>().NavigateTo(() => new View.Editor.ChooseUserView());
+
+            var folder = AppViewModel.Folder;
+            var fetched = new[] { "Profiles/symbolsDB.db", "Profiles/Dictionary_ENU.db", "Profiles/Dictionary_FRA.db", "Alarms/ring.mp3", "SS/apple.png" };
+            for (int i = 0; i < 300 && !fetched.All(file => File.Exists(Path.Combine(folder, file))); i++)
+                await Task.Delay(100);
+            Assert.All(fetched, file => Assert.True(File.Exists(Path.Combine(folder, file)), file));
+        }
+
+        [Fact]
+        public async Task Update_DownloadsTheFilesItAsksFor()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(folder, "version.dat"), "1.1.31.0");
+            using var server = ServeFiles(Dictionaries("resource-files/Resources").Concat(new[]
+            {
+                ("resource-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple")))),
+                ("aac-files/Resources/Users-umtx/Dialog_ENU.umtx", new byte[] { 2 })
+            }).ToArray());
+
+            // The app as the example host starts it on the folder, in US English: its update starts.
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "MatrixHost.dll")}\" \"{folder}\"") { RedirectStandardOutput = true };
+            start.Environment["LANG"] = "en_US.UTF-8";
+            using var host = Process.Start(start);
+            try
+            {
+                Assert.Equal("UpdatingView", await host.StandardOutput.ReadLineAsync().WaitAsync(TimeSpan.FromMinutes(1)));
+                var version = typeof(UWP.Speak_UWP).Assembly.GetName().Version.ToString();
+                for (int i = 0; i < 600 && File.ReadAllText(Path.Combine(folder, "version.dat")) != version; i++)
+                    await Task.Delay(100);
+                Assert.Equal(version, File.ReadAllText(Path.Combine(folder, "version.dat")));
+            }
+            finally
+            {
+                host.Kill();
+            }
+            Assert.True(File.Exists(Path.Combine(folder, "Dialog_ENU.umtx")));
+            Assert.All(new[] { "ITA", "ENU", "RUS", "DEU", "ESN", "FRA" }, language => Assert.True(File.Exists(Path.Combine(folder, "Profiles", $"Dictionary_{language}.db"))));
+            Assert.True(File.Exists(Path.Combine(folder, "Profiles", "symbolsDB.db")));
         }
     }
 }
