@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -272,34 +271,35 @@ namespace Matrix.Tests
             Assert.Same(model.WebImages, view.FindByName<DListView>("WebImagesList").ItemsSource);
         }
 
+        static readonly string[] Languages = { "ITA", "ENU", "RUS", "DEU", "ESN", "FRA" };
+
         /// <summary>A dictionary pack of each language the app offers, under the container and folder given.</summary>
         static IEnumerable<(string, byte[])> Dictionaries(string folder) =>
-            new[] { "ITA", "ENU", "RUS", "DEU", "ESN", "FRA" }.Select(language =>
+            Languages.Select(language =>
                 ($"{folder}/Dictionary_{language}.zip", Pack(($"Dictionary_{language}.db", Dictionary("word" + language)))));
 
         [Fact]
         public async Task FirstInstallation_FetchesTheInitialData()
         {
             await HeadTests.SharedApp.Value;
-            var language = new CultureInfo(App.Culture).ThreeLetterWindowsLanguageName.ToUpper();
             using var server = ServeFiles(Dictionaries("aac-files/Resources").Concat(new[]
             {
                 ("aac-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple")))),
                 ("aac-files/Resources/Alarms.zip", Pack(("Alarms/ring.mp3", Sound(0.2)))),
-                ("aac-files/Resources/SymbolStix_crypted.zip", Pack(("SS/apple.png", new byte[] { 1 }))),
-                ($"content-files/Resources/Users-umtx/{language}/Anna.umtx", new byte[] { 2 })
+                ("aac-files/Resources/SymbolStix_crypted.zip", Pack(("SS/apple.png", new byte[] { 1 })))
             }).ToArray());
             // As the app marks a start on an empty data folder.
             typeof(AppViewModel).GetProperty(nameof(AppViewModel.FirstInstallation)).SetValue(AppViewModel.App, true);
 
-            // Past the sign-in, the app goes to the user chooser.
+            // Past the sign-in, the app goes to the user chooser: it fetches the initial data, then offers the users to
+            // download (none here: the alert saying so is dismissed).
             await App.Container.Resolve<INavigationService>().NavigateTo(() => new View.Editor.ChooseUserView());
-
-            var folder = AppViewModel.Folder;
-            var fetched = new[] { "Profiles/symbolsDB.db", "Profiles/Dictionary_ENU.db", "Profiles/Dictionary_FRA.db", "Alarms/ring.mp3", "SS/apple.png" };
-            for (int i = 0; i < 300 && !fetched.All(file => File.Exists(Path.Combine(folder, file))); i++)
+            for (int i = 0; i < 300 && AppViewModel.App.FirstInstallation; i++)
                 await Task.Delay(100);
-            Assert.All(fetched, file => Assert.True(File.Exists(Path.Combine(folder, file)), file));
+
+            Assert.False(AppViewModel.App.FirstInstallation);
+            Assert.All(new[] { "Profiles/symbolsDB.db", "Profiles/Dictionary_ENU.db", "Profiles/Dictionary_FRA.db", "Alarms/ring.mp3", "SS/apple.png" },
+                file => Assert.True(File.Exists(Path.Combine(AppViewModel.Folder, file)), file));
         }
 
         [Fact]
@@ -327,10 +327,12 @@ namespace Matrix.Tests
             }
             finally
             {
+                // Ended before the next start of the host, which listens on the same port.
                 host.Kill();
+                host.WaitForExit();
             }
             Assert.True(File.Exists(Path.Combine(folder, "Dialog_ENU.umtx")));
-            Assert.All(new[] { "ITA", "ENU", "RUS", "DEU", "ESN", "FRA" }, language => Assert.True(File.Exists(Path.Combine(folder, "Profiles", $"Dictionary_{language}.db"))));
+            Assert.All(Languages, language => Assert.True(File.Exists(Path.Combine(folder, "Profiles", $"Dictionary_{language}.db"))));
             Assert.True(File.Exists(Path.Combine(folder, "Profiles", "symbolsDB.db")));
         }
     }
