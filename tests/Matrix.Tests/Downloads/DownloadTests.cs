@@ -316,6 +316,7 @@ namespace Matrix.Tests
             // The app as the example host starts it on the folder, in US English: its update starts.
             var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "MatrixHost.dll")}\" \"{folder}\"") { RedirectStandardOutput = true };
             start.Environment["LANG"] = "en_US.UTF-8";
+            start.Environment["MATRIX_APPSERVICE_PORT"] = HeadTests.FreePort();
             using var host = Process.Start(start);
             try
             {
@@ -327,9 +328,7 @@ namespace Matrix.Tests
             }
             finally
             {
-                // Ended before the next start of the host, which listens on the same port.
                 host.Kill();
-                host.WaitForExit();
             }
             Assert.True(File.Exists(Path.Combine(folder, "Dialog_ENU.umtx")));
             Assert.All(Languages, language => Assert.True(File.Exists(Path.Combine(folder, "Profiles", $"Dictionary_{language}.db"))));
