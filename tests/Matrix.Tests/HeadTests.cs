@@ -44,7 +44,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>The page the example host prints when it starts the app on the folder.</summary>
-        static string HostShows(string folder)
+        internal static string HostShows(string folder)
         {
             var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "MatrixHost.dll")}\" \"{folder}\"") { RedirectStandardOutput = true };
             start.Environment["MATRIX_APPSERVICE_PORT"] = FreePort();

@@ -18,11 +18,13 @@ using Matrix.Shared.ViewModels.Views;
 using Matrix.View.Controls;
 using Matrix.View.Popup;
 using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using Cell = Matrix.Shared.Models.Cell;
+using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.Tests
 {
@@ -303,10 +305,23 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task Update_DownloadsTheFilesItAsksFor()
+        public async Task Update_FromAnOldVersion_DownloadsTheFilesItAsksFor_KeepsTheUsersDataAndGoesOnToSignIn()
         {
+            await HeadTests.SharedApp.Value;
             var folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "version.dat"), "1.1.31.0");
+            File.WriteAllText(Path.Combine(folder, "version.dat"), "1.1.19.0");
+            // The data of an old version's user, kept in the folder's database: a user with a set of grids.
+            var appDatabase = AppViewModel.ConfigurationDBPath;
+            AppViewModel.ConfigurationDBPath = Path.Combine(folder, "Matrix.db");
+            using (var db = new Shared.Models.DBModels.MatrixDBContext())
+            {
+                db.Database.Migrate();
+                await new DataAccess.GenericRepositoryService<User>(db).InsertAsync(new User { ID = "U1", Name = "Anna", UserSettings = JsonConvert.SerializeObject(new UserSettings()) });
+                await new DataAccess.GenericRepositoryService<StructureSet>(db).InsertAsync(new StructureSet { ID = "S1", Name = "Home", Path = "Home", User_ID = "U1" });
+                await new DataAccess.GenericRepositoryService<Structure>(db).InsertAsync(new Structure { ID = "T1", Name = "Home", ParentStructureSetId = "S1" });
+                await new DataAccess.GenericRepositoryService<Grid>(db).InsertRangeAsync(new List<Grid> { new Grid { ID = "G1", Name = "Main", Structure_ID = "T1" }, new Grid { ID = "G2", Name = "Food", Structure_ID = "T1" } });
+            }
+            AppViewModel.ConfigurationDBPath = appDatabase;
             using var server = ServeFiles(Dictionaries("resource-files/Resources").Concat(new[]
             {
                 ("resource-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple")))),
@@ -333,6 +348,16 @@ namespace Matrix.Tests
             Assert.True(File.Exists(Path.Combine(folder, "Dialog_ENU.umtx")));
             Assert.All(Languages, language => Assert.True(File.Exists(Path.Combine(folder, "Profiles", $"Dictionary_{language}.db"))));
             Assert.True(File.Exists(Path.Combine(folder, "Profiles", "symbolsDB.db")));
+
+            // Started again, the app is past the update: the sign-in, and the user's data is still there.
+            Assert.Equal("AuthenticationPage", HeadTests.HostShows(folder));
+            AppViewModel.ConfigurationDBPath = Path.Combine(folder, "Matrix.db");
+            using (var db = new Shared.Models.DBModels.MatrixDBContext())
+            {
+                Assert.Equal("Anna", db.Users.Single().Name);
+                Assert.Equal(new[] { "Food", "Main" }, db.Grids.ToList().Where(g => g.Structure_ID == "T1").Select(g => g.Name).OrderBy(n => n));
+            }
+            AppViewModel.ConfigurationDBPath = appDatabase;
         }
     }
 }
