@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -96,6 +99,7 @@ namespace EyeTrackingConsole
     internal static class Program
     {
         const int LearnTimeoutMs = 10000;
+        const int SW_MAXIMIZE = 3;
 
         public static AppServiceConnection connection;
         public static bool IsMatrixPlayer;
@@ -202,18 +206,37 @@ namespace EyeTrackingConsole
                         break;
                     case "StartTracking":
                         eyeTrackerHelper.Dpi = (int)message["dpi"];
-                        ApplySettings(message);
                         frameAcquirer?.Stop();
-                        // The first (and here only) tracker device.
-                        frameAcquirer = new FrameAcquirer(0);
-                        frameAcquirer.PupilsDataReady += (s, e) => connection.SendMessageAsync(new ValueSet { { "data", "pupils" } });
-                        frameAcquirer.Start();
+                        frameAcquirer = null;
+                        if ((string)message["selectedEyeTracker"] == "LorvitixV3")
+                            LorvitixTracker.Start(message["eyeTrackerCode"] as string, message["userCalibrationPath"] as string);
+                        else
+                        {
+                            // The first (and here only) tracker device.
+                            frameAcquirer = new FrameAcquirer(0);
+                            frameAcquirer.PupilsDataReady += (s, e) => connection.SendMessageAsync(new ValueSet { { "data", "pupils" } });
+                            frameAcquirer.Start();
+                        }
+                        ApplySettings(message);
                         autoClick.StartThreadTrackMouseMovements();
                         break;
                     case "stop":
                         frameAcquirer?.Stop();
                         frameAcquirer = null;
+                        if (EvriRex.LorvitixSDKv3.Running) EvriRex.LorvitixSDKv3.StopEyeTracker();
                         autoClick.StopThreadTrackMouseMovements();
+                        break;
+                    case "StartCalibration":
+                        LorvitixTracker.StartCalibration((int)message["tn"], (int)message["td"]);
+                        break;
+                    case "stopCalib":
+                        EvriRex.LorvitixSDKv3.StopCalibration();
+                        break;
+                    case "SendEyeTrackerImgData":
+                        LorvitixTracker.SendImages = (bool)message["value"];
+                        break;
+                    case "AskImgWithSize":
+                        LorvitixTracker.SetImageSize((int)message["width"], (int)message["height"]);
                         break;
                     case "checkUirt":
                         response["presence"] = UUIRTDrv.IsPresent;
@@ -230,6 +253,7 @@ namespace EyeTrackingConsole
                     case "DPhoneLink":
                         if (message.ContainsKey("AcceptCall")) phoneLink?.CallCenterApp.Phone.AcceptCall();
                         if (message.ContainsKey("EndCall")) phoneLink?.CallCenterApp.Phone.EndCall();
+                        if (message.ContainsKey("Call")) phoneLink?.Call((string)message["Call"]);
                         break;
                     case "IsCurrentlyInCall":
                         response["isInCall"] = phoneLink != null && phoneLink.IsCallInProgress();
@@ -237,6 +261,75 @@ namespace EyeTrackingConsole
                     case "UnminimizeMatrix":
                         NativeMethods.UnMinimizeApp("Matrix");
                         response["UnminimizeMatrixDone"] = true;
+                        break;
+                    case "InjectShortcutUsingSendKeys":
+                        response["status"] = SendKeysTo((string)message["keys"]);
+                        break;
+                    case "RunFile":
+                        Process.Start((string)message["filePath"], (string)message["param"]);
+                        break;
+                    case "RunBrowser":
+                        // The shell opens an address in the default browser.
+                        Process.Start("explorer.exe", (string)message["website"]);
+                        break;
+                    case "copy":
+                        File.Copy((string)message["file"], (string)message["dest"], true);
+                        break;
+                    case "UnzipAndRunExecutable":
+                        UnzipAndRun((string)message["zipFilePath"], (string)message["exeFilePath"], (string)message["arasaacDirectoryPath"]);
+                        break;
+                    case "FocusOnMainWindow":
+                        NativeMethods.SetForegroundWindow(Process.GetCurrentProcess().MainWindowHandle);
+                        break;
+                    case "SetMatrixInForegroundUsingClick":
+                        // A click at the pointer, over the app, brings the app to the front.
+                        if ((bool)message["forcedPerformClick"] || NativeMethods.GetForegroundWindow() != MatrixUWPHandle)
+                            NativeMethods.mouse_event(NativeMethods.MOUSEEVENTF_LEFTDOWN | NativeMethods.MOUSEEVENTF_LEFTUP, Cursor.Position.X, Cursor.Position.Y, 0, IntPtr.Zero);
+                        response["SetMatrixInForegroundDone"] = true;
+                        break;
+                    case "MaximizeForegroundApp":
+                        NativeMethods.ShowWindow(NativeMethods.GetForegroundWindow(), SW_MAXIMIZE);
+                        break;
+                    case "AdaptSize":
+                        NativeMethods.MoveWindow(NativeMethods.GetForegroundWindow(), (int)message["appOffsetX"], (int)message["appOffsetY"], (int)message["appWidth"], (int)message["appHeight"], true);
+                        break;
+                    case "volumeControl":
+                        if (message.ContainsKey("muteValue")) NativeMethods.Muted = !NativeMethods.Muted;
+                        else NativeMethods.MasterVolume = Step(NativeMethods.MasterVolume, message);
+                        response["CurrentVolume"] = NativeMethods.Muted ? 0 : NativeMethods.MasterVolume;
+                        break;
+                    case "getSoundVolumePercentage":
+                        response["percentage"] = NativeMethods.Muted ? 0 : NativeMethods.MasterVolume;
+                        break;
+                    case "brightnessControl":
+                        NativeMethods.Brightness = Step(NativeMethods.Brightness, message);
+                        response["CurrentBrightness"] = NativeMethods.Brightness;
+                        break;
+                    case "getBrightnessPercentage":
+                        response["percentage"] = NativeMethods.Brightness;
+                        break;
+                    case "devicePowerControl":
+                        NativeMethods.ExitWindows(message.ContainsKey("restart") ? "restart" : "shutdown");
+                        break;
+                    case "StartOllamaServer":
+                    case "StopOllamaServer":
+                    case "StopModel":
+                    case "AddLoopbackExemption":
+                        // The Ollama server and Windows' network isolation tool are not on this machine.
+                        response[(string)message["action"] + "Done"] = false;
+                        break;
+                    case "InstallExe":
+                    case "installEcoFix":
+                    case "OpenWindowsKeyboard":
+                    case "routeTTS":
+                    case "WhatsAppAddSelectedAttachment":
+                    case "CalibrateWithIntelligaze":
+                    case "ShowIntelligazeStatusWindow":
+                    case "HideIntelligazeStatusWindow":
+                    case "ShowIntelligazeMainMenu":
+                        // Windows programs (installers, the on-screen keyboard, the virtual audio
+                        // cable, WhatsApp, the IntelliGaze software) are not on this machine.
+                        response["status"] = false;
                         break;
                 }
             }
@@ -249,7 +342,9 @@ namespace EyeTrackingConsole
 
         /// <summary>
         /// Settings that name an AutoClick property set it; the mouse program takes the smoothness
-        /// and the eyes to track.
+        /// and the eyes to track, the tracker its settings. StartTracking names the tracker's
+        /// settings in lower case ("smoothness", "selectedTrackingEyes"), UpdateSettings as the
+        /// app's properties ("Smoothness", "SelectedTrackingEyes").
         /// </summary>
         private static void ApplySettings(ValueSet settings)
         {
@@ -257,10 +352,55 @@ namespace EyeTrackingConsole
             {
                 var property = typeof(AutoClick).GetProperty(setting.Key);
                 if (property != null) property.SetValue(autoClick, Convert.ChangeType(setting.Value, property.PropertyType));
-                else if (setting.Key == "Smoothness") MillMouse.SetSmoothness((int)setting.Value);
-                else if (setting.Key == "SelectedTrackingEyes") MillMouse.SetEyesToTrack((int)setting.Value);
+                else if (setting.Key.Equals("Smoothness", StringComparison.OrdinalIgnoreCase)) MillMouse.SetSmoothness((int)setting.Value);
+                else if (setting.Key.Equals("SelectedTrackingEyes", StringComparison.OrdinalIgnoreCase)) MillMouse.SetEyesToTrack((int)setting.Value);
+                if (property == null) LorvitixTracker.ApplySetting(setting.Key, setting.Value);
             }
             autoClick.OcularTimerSelection.Interval = autoClick.PcControlAutoclickDurationSeconds * 1000;
+        }
+
+        /// <summary>
+        /// The app's keys in SendKeys' form: its modifier names ({CTRL}, {SHIFT}, {ALT}) become
+        /// SendKeys' signs; true once they are sent.
+        /// </summary>
+        private static bool SendKeysTo(string keys)
+        {
+            try
+            {
+                SendKeys.SendWait(keys.Replace("{CTRL}", "^").Replace("{SHIFT}", "+").Replace("{ALT}", "%"));
+                return true;
+            }
+            catch (ArgumentException e)
+            {
+                Console.WriteLine(e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>A level in percent moved by the step the message names (increaseValue, decreaseValue).</summary>
+        private static int Step(int level, ValueSet message)
+        {
+            if (message.ContainsKey("increaseValue")) level += (int)message["increaseValue"];
+            if (message.ContainsKey("decreaseValue")) level -= (int)message["decreaseValue"];
+            return Math.Max(0, Math.Min(100, level));
+        }
+
+        /// <summary>
+        /// Unpacks the archive into the folder and runs the program it holds there; the app is told
+        /// the program's exit code when it ends.
+        /// </summary>
+        private static void UnzipAndRun(string zipFilePath, string exeFilePath, string directory)
+        {
+            using (var archive = ZipFile.OpenRead(zipFilePath))
+                foreach (var entry in archive.Entries.Where(entry => entry.Name != ""))
+                {
+                    var path = Path.Combine(directory, entry.FullName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    entry.ExtractToFile(path, true);
+                }
+            var program = Process.Start(new ProcessStartInfo(exeFilePath) { WorkingDirectory = directory });
+            program.EnableRaisingEvents = true;
+            program.Exited += (sender, e) => connection.SendMessageAsync(new ValueSet { { "data", "AppExited" }, { "exitCode", program.ExitCode } });
         }
     }
 }

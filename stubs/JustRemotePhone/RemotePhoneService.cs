@@ -64,6 +64,14 @@ namespace JustRemotePhone
             /// <summary>No call reaches this machine, so there is none to accept or end.</summary>
             public void AcceptCall() { }
             public void EndCall() { }
+
+            /// <summary>The phone is not connected here: the number waits as the one to call once it connects.</summary>
+            public void Call(string number)
+            {
+                var old = NumberToCallPending;
+                NumberToCallPending = number;
+                NumberToCallPendingChanged?.Invoke(number, old);
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for a camera's sensor, shared by the camera SDK stand-ins: the frames are the image files of the folder the CAMERA_FRAMES setting names.
+// Stand-in for a camera's sensor, shared by the camera SDK stand-ins: the frames are the image files of the folder the CAMERA_FRAMES setting names, as they are now (a changed folder is read again).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -15,27 +15,39 @@ internal sealed class FrameFolder
 
     public static string Name => Connected ? new DirectoryInfo(Folder).Name : null;
 
-    readonly List<byte[]> _frames = new List<byte[]>();
+    List<byte[]> _frames = new List<byte[]>();
+    DateTime _read;
     int _next;
-    public int Width { get; }
-    public int Height { get; }
+    public int Width { get; private set; }
+    public int Height { get; private set; }
 
     /// <summary>Opens the camera: reads every image of the folder as an 8-bit gray frame; throws when there is none.</summary>
     public FrameFolder()
     {
+        Read();
+        if (_frames.Count == 0) throw new IOException("No camera frames in '" + Folder + "'");
+    }
+
+    static DateTime LastChange(List<string> files) => files.Select(File.GetLastWriteTimeUtc).DefaultIfEmpty().Max();
+
+    void Read()
+    {
         var files = Connected ? Directory.GetFiles(Folder).OrderBy(f => f).ToList() : new List<string>();
+        var frames = new List<byte[]>();
+        _read = LastChange(files);
         foreach (var file in files)
         {
             Bitmap bmp;
             try { bmp = new Bitmap(file); } catch (ArgumentException) { continue; }
             using (bmp)
             {
-                if (_frames.Count == 0) { Width = bmp.Width; Height = bmp.Height; }
+                if (frames.Count == 0 && _frames.Count == 0) { Width = bmp.Width; Height = bmp.Height; }
                 else if (bmp.Width != Width || bmp.Height != Height) continue;
-                _frames.Add(Gray(bmp));
+                frames.Add(Gray(bmp));
             }
         }
-        if (_frames.Count == 0) throw new IOException("No camera frames in '" + Folder + "'");
+        // A folder left with no image of the sensor's size keeps showing the last ones.
+        if (frames.Count > 0) _frames = frames;
     }
 
     static byte[] Gray(Bitmap bmp)
@@ -56,6 +68,7 @@ internal sealed class FrameFolder
     /// <summary>The next frame, cut to the window (clamped to the sensor) and mirrored left-right when asked.</summary>
     public byte[] Next(Rectangle window, bool mirrorX = false)
     {
+        if (Connected && LastChange(Directory.GetFiles(Folder).ToList()) != _read) Read();
         window.Intersect(new Rectangle(0, 0, Width, Height));
         var frame = _frames[_next++ % _frames.Count];
         var cut = new byte[window.Width * window.Height];

@@ -132,7 +132,7 @@ namespace SpinnakerNET
             if (!_streaming) throw new SpinnakerException("Camera is not streaming");
             Thread.Sleep((int)(1000 / (AcquisitionFrameRateEnable.Value ? AcquisitionFrameRate.Value : 30)));
             var window = new Rectangle((int)OffsetX.Value, (int)OffsetY.Value, (int)Width.Value, (int)Height.Value);
-            return new ManagedImage(_sensor.Next(window), window, (ulong)_clock.Elapsed.Ticks);
+            return new ManagedImage(_sensor.Next(window), window, (ulong)_clock.Elapsed.Ticks * 100);
         }
     }
 
@@ -148,7 +148,7 @@ namespace SpinnakerNET
         void Release();
     }
 
-    /// <summary>A frame in pinned memory; TimeStamp counts 100 ns from the start of acquisition.</summary>
+    /// <summary>A frame in pinned memory; TimeStamp counts nanoseconds from the start of acquisition (SpinManager reports a rate of 100 / Δ(TimeStamp / 10^7) frames a second).</summary>
     public class ManagedImage : IManagedImage
     {
         GCHandle _pin;

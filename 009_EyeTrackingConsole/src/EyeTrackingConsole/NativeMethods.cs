@@ -1,4 +1,6 @@
 // Stand-in for the Win32 user32 calls (cursor, mouse input, window handles), which Mono lacks: each action is recorded in Calls; the cursor is read through WinForms.
+// Stand-in too for the host's sound, screen and power settings: no sound device or screen panel here, so the master volume and the
+// brightness are levels kept in percent; a shutdown or restart is recorded, not done.
 using System;
 using System.Collections.Concurrent;
 using System.Windows.Forms;
@@ -36,5 +38,22 @@ namespace EyeTrackingConsole
         }
 
         public static void UnMinimizeApp(string windowTitle) => Calls.Enqueue($"UnMinimizeApp({windowTitle})");
+
+        public static bool SetForegroundWindow(IntPtr hWnd)
+        {
+            Calls.Enqueue($"SetForegroundWindow({hWnd})");
+            return false;
+        }
+
+        public static bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint)
+        {
+            Calls.Enqueue($"MoveWindow({hWnd}, {x}, {y}, {width}, {height})");
+            return false;
+        }
+
+        public static int MasterVolume = 50, Brightness = 100;
+        public static bool Muted;
+
+        public static void ExitWindows(string powerOption) => Calls.Enqueue($"ExitWindows({powerOption})");
     }
 }

@@ -253,6 +253,16 @@ namespace EyeTrackingConsole.Phone
                 CallCenterApp.BeginConnect(true);
         }
 
+        /// <summary>
+        /// Dials the number as the dial button does: the service is connected first, unless it is
+        /// connecting already.
+        /// </summary>
+        public void Call(string number)
+        {
+            buttonDial_Click(this, EventArgs.Empty);
+            CallCenterApp.Phone.Call(number);
+        }
+
         private void buttonAcceptCall_Click(object sender, EventArgs e)
         {
             CallCenterApp.Phone.AcceptCall();
