@@ -19,7 +19,6 @@ public class ConsoleFixture : IDisposable
 {
     public readonly AppServiceTriggerDetails Details;
     public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
-    public readonly ConcurrentQueue<ValueSet> Messages = new ConcurrentQueue<ValueSet>();
     readonly TcpListener listener;
 
     public ConsoleFixture()
@@ -32,11 +31,7 @@ public class ConsoleFixture : IDisposable
         listener = AppServiceConnection.Listen(args =>
         {
             var details = (AppServiceTriggerDetails)args.TaskInstance.TriggerDetails;
-            details.AppServiceConnection.RequestReceived += (sender, e) =>
-            {
-                Messages.Enqueue(e.Request.Message);
-                Received.Enqueue((string)e.Request.Message["data"]);
-            };
+            details.AppServiceConnection.RequestReceived += (sender, e) => Received.Enqueue((string)e.Request.Message["data"]);
             activated.SetResult(details);
         });
         new Thread(Program.Main) { IsBackground = true }.Start();
@@ -171,22 +166,6 @@ public class ConsoleTests : IClassFixture<ConsoleFixture>
         app.Send(("action", "StartTracking"), ("selectedEyeTracker", "LorvitixV3"), ("dpi", 96), ("eyeTrackerCode", "4242"), ("userCalibrationPath", Path.GetTempPath()));
         Assert.True(WaitFor(() => app.Received.Contains("incorrectTrackerCode")));
         Assert.False(EvriRex.LorvitixSDKv3.Running);
-        app.Send(("action", "stop"));
-    }
-
-    [Fact]
-    public void CalibrationBehindTheTrackerCodeCheck_MovesEachTargetAndSendsTheResults()
-    {
-        TrackerBehindTheCheck.Start();
-        app.Send(("action", "StartCalibration"), ("tn", 5), ("td", 0));
-        Assert.True(WaitFor(() => app.Received.Contains("calibrationDone"), 90000));
-        var moves = app.Messages.Where(m => (string)m["data"] == "calibrationMove").ToList();
-        Assert.Equal(5, moves.Count);
-        Assert.Equal(new[] { true, false, false, false, false }, moves.Select(m => (bool)m["firstTarget"]));
-        Assert.Equal(4, app.Received.Count(data => data == "calibrationTargetDone"));
-        var done = app.Messages.Single(m => (string)m["data"] == "calibrationDone");
-        Assert.Equal((int)moves[4]["targetX"], (int)done["coordinatePoint4X"]);
-        Assert.IsType<double>(done["resultPoint4ResultLeft"]);
         app.Send(("action", "stop"));
     }
 

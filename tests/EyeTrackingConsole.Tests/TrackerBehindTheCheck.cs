@@ -9,26 +9,14 @@ using EyeTrackingConsole;
 using GlintPupilAnalyzer.Tests;
 
 /// <summary>
-/// Tests begin behind the tracker-code check, which refuses every code here: the facade's
-/// acquisition is started as a start with an accepted code leaves it (both eyes tracked), on a camera (CAMERA_FRAMES)
-/// that sees two eyes looking at each calibration target the facade shows. As a program: the
-/// console so started, for the app's tests.
+/// The console as the app's tests start it, behind the tracker-code check (which refuses every code
+/// here): the facade's acquisition is started as a start with an accepted code leaves it (both eyes
+/// tracked), on a camera (CAMERA_FRAMES) that sees two eyes looking at each calibration target the
+/// facade shows.
 /// </summary>
 public static class TrackerBehindTheCheck
 {
     static readonly string folder = Path.Combine(Path.GetTempPath(), "eyes-" + Guid.NewGuid().ToString("N"));
-
-    public static void Start()
-    {
-        Directory.CreateDirectory(folder);
-        LookAt(new Point(Screen.PrimaryScreen.Bounds.Width / 2, Screen.PrimaryScreen.Bounds.Height / 2));
-        Environment.SetEnvironmentVariable("CAMERA_FRAMES", folder);
-        LorvitixSDKv3.MoveTarget -= LookAt;
-        LorvitixSDKv3.MoveTarget += LookAt;
-        typeof(LorvitixSDKv3).GetMethod("StartAcquisition", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Screen.PrimaryScreen.Bounds.Size, 96 });
-        LorvitixSDKv3.IsLicensed = true;
-        LorvitixSDKv3.EyesToTrack = EyeToBeUsed.Both;
-    }
 
     /// <summary>
     /// The camera's 1280x720 sensor sees the eyes, drawn twice their size in its upper part, with
@@ -61,7 +49,13 @@ public static class TrackerBehindTheCheck
     [STAThread]
     public static void Main()
     {
-        Start();
+        Directory.CreateDirectory(folder);
+        LookAt(new Point(Screen.PrimaryScreen.Bounds.Width / 2, Screen.PrimaryScreen.Bounds.Height / 2));
+        Environment.SetEnvironmentVariable("CAMERA_FRAMES", folder);
+        LorvitixSDKv3.MoveTarget += LookAt;
+        typeof(LorvitixSDKv3).GetMethod("StartAcquisition", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Screen.PrimaryScreen.Bounds.Size, 96 });
+        LorvitixSDKv3.IsLicensed = true;
+        LorvitixSDKv3.EyesToTrack = EyeToBeUsed.Both;
         Program.Main();
     }
 }

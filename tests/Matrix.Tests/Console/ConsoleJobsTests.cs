@@ -1,0 +1,162 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Models;
+using Matrix.Shared.Plugins.PcControl;
+using Matrix.Shared.Utility;
+using Matrix.Shared.ViewModels;
+using Matrix.View;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Matrix.Tests
+{
+    /// <summary>
+    /// The app with its console running, as the head starts it: the console of
+    /// tests/EyeTrackingConsole.Tests, whose tracker is started behind the tracker-code check. The
+    /// shell stand-in is on its PATH, and its browser (BROWSER) and the files it runs are a script
+    /// that logs what it is given.
+    /// </summary>
+    public sealed class AppWithConsole : IAsyncLifetime
+    {
+        static readonly string Console = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../EyeTrackingConsole.Tests/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/EyeTrackingConsole.Tests.exe"));
+        public readonly string Recorder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "record.sh");
+        public App App;
+        System.Net.Sockets.TcpListener head;
+        string path;
+
+        public async Task InitializeAsync()
+        {
+            App = await HeadTests.SharedApp.Value;
+            Application.Current = App;
+            File.WriteAllText(Recorder, "#!/bin/sh\necho \"$@\" >> \"$0.log\"\n");
+            File.SetUnixFileMode(Recorder, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", ((System.Net.IPEndPoint)port.LocalEndpoint).Port.ToString());
+            port.Stop();
+            Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", Console);
+            Environment.SetEnvironmentVariable("BROWSER", Recorder);
+            path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer")) + ":" + path);
+            head = MatrixHost.Program.StartHead();
+            // A console that found no display (Xvfb resetting between clients) is started again.
+            for (int i = 0; i < 3 && !await Connected(); i++)
+                await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
+            Assert.True(await Connected(), "the console did not connect");
+            var state = App.Container.Resolve<ICurrentStateService>();
+            await state.SetCurrentUser(new User { ID = "console-jobs" });
+        }
+
+        static async Task<bool> Connected()
+        {
+            for (int i = 0; ConsoleLinker.Instance.Connection == null && i < 150; i++) await Task.Delay(100);
+            return ConsoleLinker.Instance.Connection != null;
+        }
+
+        public async Task DisposeAsync()
+        {
+            AppViewModel.App.IsPlayer = false;
+            await App.Container.Resolve<ICurrentStateService>().SetCurrentUser(null);
+            head.Stop();
+            foreach (var name in new[] { "MATRIX_APPSERVICE_PORT", "MATRIX_FULLTRUST_PROCESS", "BROWSER" })
+                Environment.SetEnvironmentVariable(name, null);
+            Environment.SetEnvironmentVariable("PATH", path);
+            foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(Console)))
+                process.Kill();
+            for (int i = 0; ConsoleLinker.Instance.Connection != null && i < 100; i++) await Task.Delay(100);
+        }
+    }
+
+    /// <summary>The app's jobs that its console does, from the app's side.</summary>
+    [Collection("Process environment")]
+    public class ConsoleJobsTests : IClassFixture<AppWithConsole>
+    {
+        readonly AppWithConsole app;
+        /// <summary>Each job runs in the player (a page shown under it may have left it).</summary>
+        public ConsoleJobsTests(AppWithConsole app)
+        {
+            this.app = app;
+            AppViewModel.App.IsPlayer = true;
+        }
+
+        static Task RunPcControl(string action, string param = "", string file = "") =>
+            new PcControlPlugin().RunConfig(new PcControlConfiguration { PluginWorkItemData = new PluginWorkItem { ActionValue = action }, Param = param, PersonalizedFilePath = file });
+
+        [Fact]
+        public async Task Calibration_FromItsPage_MovesEachTargetShowsTheResultsAndCloses()
+        {
+            App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.OcularParameters.TargetNumber = 5;
+            var targets = new System.Collections.Generic.HashSet<Point>();
+            int done = 0;
+
+            await App.Container.Resolve<ICalibrationStarter>().StartCalibrationAsync();
+            var page = Assert.IsType<CalibrationPage>(MatrixHost.Program.ShownPage(app.App));
+            var target = page.FindByName<Xamarin.Forms.View>("cTarget");
+            target.PropertyChanged += (sender, e) => targets.Add(new Point(target.TranslationX, target.TranslationY));
+            page.FindByName<Xamarin.Forms.Shapes.Ellipse>("eCenter").PropertyChanged += (sender, e) => done += e.PropertyName == "Fill" && ((Xamarin.Forms.Shapes.Ellipse)sender).Fill == Brush.Green ? 1 : 0;
+            for (int i = 0; MatrixHost.Program.ShownPage(app.App) == page && i < 1200; i++) await Task.Delay(100);
+
+            Assert.NotSame(page, MatrixHost.Program.ShownPage(app.App));
+            Assert.True(targets.Count >= 5);
+            Assert.Equal(4, done);
+            var results = page.MainLayout.Children.OfType<Frame>().Select(frame => ((Label)frame.Content).Text).ToList();
+            Assert.Equal(5, results.Count);
+            Assert.All(results, result => int.Parse(result));
+        }
+
+        [Fact]
+        public async Task BrowserCellKeys_AreSentByTheConsole()
+        {
+            // The keys of the Browser cell "FacebookMessengerForwardMessage", as BrowserPlugin sends them.
+            Assert.True(await ConsoleLinker.Instance.InjectShortcutUsingSendKeys(new[] { "{CTRL}", "{F1}" }));
+        }
+
+        [Fact]
+        public async Task PcControlCells_RunAFileAndOpenAnAddress()
+        {
+            await RunPcControl("AWM_RunFile", "report.txt", app.Recorder);
+            await RunPcControl("AWM_RunBrowser", "https://example.org/matrix");
+
+            var log = app.Recorder + ".log";
+            for (int i = 0; (!File.Exists(log) || File.ReadAllLines(log).Length < 2) && i < 100; i++) await Task.Delay(100);
+            Assert.Equal(new[] { "report.txt", "https://example.org/matrix" }, File.ReadAllLines(log).OrderByDescending(line => line.EndsWith(".txt")));
+        }
+
+        [Fact]
+        public async Task VolumeUpCell_ReportsTheNewLevel()
+        {
+            var reported = new System.Collections.Generic.List<object>();
+            EventHandler<object> levelChanged = (sender, level) => reported.Add(level);
+            ConsoleLinker.Instance.SystemSoundVolumePercentageChanged += levelChanged;
+            try
+            {
+                await RunPcControl("V_IncreaseVolume");
+                await RunPcControl("V_IncreaseVolume");
+            }
+            finally { ConsoleLinker.Instance.SystemSoundVolumePercentageChanged -= levelChanged; }
+
+            Assert.Equal(2, reported.Count);
+            Assert.Equal((int)reported[0] + 10, reported[1]);
+        }
+
+        [Fact]
+        public async Task TurningTheAIOn_DoesNotHoldTheConnection()
+        {
+            var settings = App.Container.Resolve<ICurrentStateService>().CurrentUserSettings;
+            settings.MatrixAIIsActive = true;
+            try
+            {
+                // The AI's start asks the console for the Ollama server; a later message is answered, the server's reply key too.
+                var later = ConsoleLinker.Instance.StartOllamaServer();
+                Assert.Same(later, await Task.WhenAny(later, Task.Delay(20000)));
+                Assert.True(await later);
+            }
+            finally { settings.MatrixAIIsActive = false; }
+        }
+    }
+}
