@@ -35,10 +35,7 @@ namespace Matrix.Tests
             Application.Current = App;
             File.WriteAllText(Recorder, "#!/bin/sh\necho \"$@\" >> \"$0.log\"\n");
             File.SetUnixFileMode(Recorder, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            port.Start();
-            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", ((System.Net.IPEndPoint)port.LocalEndpoint).Port.ToString());
-            port.Stop();
+            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", HeadTests.FreePort());
             Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", Console);
             Environment.SetEnvironmentVariable("BROWSER", Recorder);
             path = Environment.GetEnvironmentVariable("PATH");
