@@ -161,6 +161,15 @@ public class ConsoleTests : IClassFixture<ConsoleFixture>
     }
 
     [Fact]
+    public void TrackerStartWithARefusedCode_TellsTheAppTheCodeIsIncorrect()
+    {
+        app.Send(("action", "StartTracking"), ("selectedEyeTracker", "LorvitixV3"), ("dpi", 96), ("eyeTrackerCode", "4242"), ("userCalibrationPath", Path.GetTempPath()));
+        Assert.True(WaitFor(() => app.Received.Contains("incorrectTrackerCode")));
+        Assert.False(EvriRex.LorvitixSDKv3.Running);
+        app.Send(("action", "stop"));
+    }
+
+    [Fact]
     public void InfraredDeviceLearnsAndSendsACode()
     {
         Assert.True((bool)app.Send(("action", "checkUirt"))["presence"]);
