@@ -29,7 +29,7 @@ namespace Matrix.Tests
             // As the head starts the platform: with the assemblies of its renderers.
             Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
             MatrixHost.Program.RegisterHeadServices();
-            var app = new Matrix.App(Directory.CreateTempSubdirectory().FullName);
+            var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
             return app;
         }));
@@ -45,7 +45,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>The page the example host prints when it starts the app on the folder.</summary>
-        static string HostShows(string folder)
+        internal static string HostShows(string folder)
         {
             var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "MatrixHost.dll")}\" \"{folder}\"") { RedirectStandardOutput = true };
             start.Environment["MATRIX_APPSERVICE_PORT"] = FreePort();
@@ -61,6 +61,7 @@ namespace Matrix.Tests
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             var explorer = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer"));
+            var appFolder = Environment.GetEnvironmentVariable("UWP_LOCALFOLDER");
             Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", folder);
             Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", FreePort());
             try
@@ -72,7 +73,7 @@ namespace Matrix.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", null);
+                Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", appFolder);
                 Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", null);
                 // The host keeps running: end the processes started on this folder (dotnet run and the host).
                 foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(folder)))
