@@ -1,9 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using ExtendedControls.ExtCollectionView.XForms.Control;
 using Matrix.Shared.Enums;
@@ -12,60 +10,32 @@ using Matrix.Shared.Plugins.PcControl;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
+using Xamarin.Forms;
 using Windows.Foundation.Collections;
 using Xunit;
 
 namespace Matrix.Tests.Plugins
 {
-    /// <summary>Cells that drive devices: the infrared remote through the console, and the player's special controls.</summary>
+    /// <summary>Cells whose work the console does: the infrared remote, and the browser it opens.</summary>
     [Collection("Process environment")]
-    public class DevicePluginTests
+    public class DevicePluginTests : IClassFixture<AppWithConsole>
     {
         const string PowerCode = "0000 006D 0022 0002";
+        readonly AppWithConsole console;
 
-        /// <summary>
-        /// The console the head starts (MATRIX_FULLTRUST_PROCESS) on a free port, connected to the app; disposing ends it and
-        /// lets the head's listener go.
-        /// </summary>
-        sealed class Console : IDisposable
+        public DevicePluginTests(AppWithConsole console) { this.console = console; }
+
+        /// <summary>What the console does when asked, sent as the app sends it, to the console the app talks to.</summary>
+        static Task<ValueSet> Ask(ValueSet message) =>
+            ConsoleLinker.Instance.Connection.SendMessageAsync(message).AsTask().ContinueWith(response => response.Result.Message);
+
+        /// <summary>The app talks to the console that connected last: the one that stays connected.</summary>
+        static async Task ConsoleSettled()
         {
-            readonly TcpListener listener;
-            readonly string program = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../009_EyeTrackingConsole/bin",
-                new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/EyeTrackingConsole.exe"));
-
-            public Console()
+            for (var connection = ConsoleLinker.Instance.Connection; ; connection = ConsoleLinker.Instance.Connection)
             {
-                Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", HeadTests.FreePort());
-                Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", program);
-                listener = MatrixHost.Program.StartHead();
-            }
-
-            public async Task Connected()
-            {
-                // A console that found the display busy (Xvfb between clients) is started again.
-                for (int i = 0; i < 3 && !await PluginJob.Until(() => ConsoleLinker.Instance.Connection != null); i++)
-                    await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
-                // The app talks to the console that connected last: the one that stays connected.
-                for (var connection = ConsoleLinker.Instance.Connection; ; connection = ConsoleLinker.Instance.Connection)
-                {
-                    await Task.Delay(2000);
-                    if (connection == ConsoleLinker.Instance.Connection) break;
-                }
-                Assert.NotNull(ConsoleLinker.Instance.Connection);
-            }
-
-            /// <summary>What the console does when the app asks it, sent as the app sends it.</summary>
-            public Task<ValueSet> Ask(ValueSet message) =>
-                ConsoleLinker.Instance.Connection.SendMessageAsync(message).AsTask().ContinueWith(response => response.Result.Message);
-
-            public void Dispose()
-            {
-                listener.Stop();
-                Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", null);
-                Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", null);
-                foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(program)))
-                    process.Kill();
-                PluginJob.Until(() => ConsoleLinker.Instance.Connection == null).Wait();
+                await Task.Delay(2000);
+                if (connection == ConsoleLinker.Instance.Connection) return;
             }
         }
 
@@ -76,8 +46,7 @@ namespace Matrix.Tests.Plugins
             var remote = new RemoteControl { Id = "living-room", Name = "Living room", DeviceType = HomeDevicesEnum.Tv, RemoteButtons = new ObservableCollection<GenericDeviceItem> { power } };
             using var job = await PluginJob.Choosing("HomeAutomation", "TV", "Configure", settings => settings.UserHomeDevices =
                 new ObservableCollection<HomeDevice> { new HomeDevice { DeviceType = HomeDevicesEnum.Tv, Name = "TV", DeviceRemotesList = new ObservableCollection<RemoteControl> { remote } } });
-            using var console = new Console();
-            await console.Connected();
+            await ConsoleSettled();
             var editor = PluginJob.Top;
             var remotes = PluginJob.Tree(editor).OfType<ExtendedCollectionView>().Single();
             remotes.SelectedItem = remotes.ItemsSource.Single();
@@ -91,7 +60,7 @@ namespace Matrix.Tests.Plugins
             {
                 if (!learning.Learning)
                     PluginJob.Tap(PluginJob.EditorButton(editor, "AcquireIrCodeCommand"));
-                await Task.WhenAny(console.Ask(new ValueSet { ["action"] = "transmitUirt", ["code"] = PowerCode }), Task.Delay(200));
+                await Task.WhenAny(Ask(new ValueSet { ["action"] = "transmitUirt", ["code"] = PowerCode }), Task.Delay(200));
             }
             PluginJob.Tap(PluginJob.EditorButton(editor, "SendConfigurationCommand"));
             var configuration = await job.Configured<HomeAutomationConfiguration>();
@@ -99,7 +68,7 @@ namespace Matrix.Tests.Plugins
             Assert.Equal(PowerCode, configuration.SelectedRemoteButton.Code);
 
             // A receiver listens while the cell runs.
-            var heard = console.Ask(new ValueSet { ["action"] = "acquireUirt" });
+            var heard = Ask(new ValueSet { ["action"] = "acquireUirt" });
             await job.OpenPlayer();
             for (int i = 0; !heard.IsCompleted && i < 10; i++)
             {
@@ -110,16 +79,18 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
-        public async Task AllowAccessToSpecialControls_ChosenOnThePluginPage_OpensThemToInputWhenItsCellRuns()
+        public async Task RunBrowser_AddressTypedInItsEditor_IsOpenedWhenItsCellRuns()
         {
-            using var job = await PluginJob.Choosing("EyeTracker", "ET_AllowAccessToSpecialIControls", "Add");
-            Assert.Equal("ET_AllowAccessToSpecialIControls", (await job.Configured<PcControlConfiguration>()).PluginWorkItemData.ActionValue);
+            using var job = await PluginJob.Choosing("DeviceControl", "AWM_RunBrowser", "Configure");
+            var editor = PluginJob.Top;
+            PluginJob.Tree(editor).OfType<Editor>().Single().Text = "https://example.org/plugin";
+            PluginJob.Tap(PluginJob.EditorButton(editor, "SetRunBrowserPluginCommand"));
+            Assert.Equal("https://example.org/plugin", (await job.Configured<PcControlConfiguration>()).Param);
 
-            await job.OpenPlayer();
-            var closed = AppViewModel.App.PlayerVM.SpecialIControlsInputTransparent;
-            await job.SelectCell();
+            await job.RunInPlayer();
 
-            Assert.True(await PluginJob.Until(() => AppViewModel.App.PlayerVM.SpecialIControlsInputTransparent != closed));
+            var log = console.Recorder + ".log";
+            Assert.True(await PluginJob.Until(() => File.Exists(log) && File.ReadAllLines(log).Contains("https://example.org/plugin")));
         }
     }
 }
