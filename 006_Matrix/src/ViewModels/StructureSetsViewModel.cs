@@ -301,9 +301,13 @@ internal class StructureSetsViewModel : EditorBaseViewModel
         var newStruct = populateNewStruct(insertedStructureSet);
 
         var insertedStructure = await structuresRepository.InsertAsync(newStruct);
+        // The set is stored again once its structure exists, so ChildStructureId is saved too.
+        await structureSetRepository.UpdateAsync(insertedStructureSet.ID, insertedStructureSet);
+        // The new structure starts with one grid.
+        await gridRepository.InsertAsync(populateNewGrid(insertedStructure));
 
         // The local newSet is added, not insertedStructureSet, and the set is selected so its
-        // grids load; a new set has no grids, so GridsList is not replaced.
+        // grids load.
         StructureSetsList.Add(newSet);
         SelectedStructureSet = newSet;
     }
@@ -465,9 +469,9 @@ internal class StructureSetsViewModel : EditorBaseViewModel
             if (newNameResult is String newName)
             {
                 structureSet.Name = newName;
+                // The child structure carries the same name, so it is loaded and renamed too.
+                await structureSetService.LoadAllStructuresByStructureSetAsync(structureSet);
                 await structureSetRepository.UpdateAsync(structureSet.ID, structureSet);
-                // The child structure carries the same name, so it is renamed too when it is
-                // loaded.
                 if (structureSet.ChildStructure != null)
                 {
                     structureSet.ChildStructure.Name = newName;

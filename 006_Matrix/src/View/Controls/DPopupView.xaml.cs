@@ -243,11 +243,12 @@ namespace Matrix.View.Controls
             // callers can add commands without a null check of their own.
             ShadowFieldTappedCommandsList = ShadowFieldTappedCommandsList ?? new ObservableCollection<NewCommand>();
 
-            // The open command passes its command parameter on to Open as the sender, which is the
-            // element the popup can be placed relative to.
-            OpenCommand = new Command((sender) => { Open(sender); });
-            // The close command ignores its parameter; Close is bound directly as the handler.
-            CloseCommand = new Command(Close);
+            // The open command passes its command parameter on as the sender, which is the element
+            // the popup can be placed relative to; opening records it, shows the popup and raises
+            // the open events (DPopupView.6), and closing hides the popup again.
+            OpenCommand = new Command((sender) => { WrapperGrid_Tapped(sender); });
+            // The close command ignores its parameter.
+            CloseCommand = new Command(WrapperGrid_SizeChanged);
         }
     }
 }

@@ -73,12 +73,87 @@ namespace Matrix.View.Editor
             (((this.CustomGrid.Parent.Parent) as ContentView)).BackgroundColor = Color.LightSteelBlue;
 
             Custom_Grid = this.CustomGrid;
+            LoadTemplates();
 
             (this.BindingContext as GridEditorViewModel).HookEvents();
+        }
+
+        /// <summary>
+        /// Joins the templates the code-behind pieces build to the page's named parts: the grid's
+        /// cells, the cards of a container, the option panels, and the popups of the buttons that
+        /// open them.
+        /// </summary>
+        private void LoadTemplates()
+        {
+            Resources["DynamicCharacterOptionsTemplate"] = new ControlTemplate(LoadCharacterOptionsTemplate);
+            Resources["SpecialCellOtherOptionsTemplate"] = new ControlTemplate(LoadSpecialOtherOptionsTemplate);
+            Resources["DynamicCellPluginTemplate"] = new ControlTemplate(LoadPluginDetailsTemplate);
+
+            CustomGrid.ItemTemplate = new DataTemplate(new bdr { parentValues = new object[] { CustomGrid, this } }.LoadDataTemplate);
+            BottomCardsList.ItemTemplate = new DataTemplate(new bds { parentValues = new object[] { BottomCardsList, this }, root = this }.LoadDataTemplate);
+            BottomCardsList.SelectedItemTemplate = CreateShapeCellTemplate();
+            TextImageAppearanceOptions.Children.Add(new ContentView { ControlTemplate = new ControlTemplate(CreateTextImageOptions) });
+            SpecialCellsAccessibilityOptionsContentView.ControlTemplate = (ControlTemplate)Resources["SpecialCellOtherOptionsTemplate"];
+            DynamicSpecialCellsContentsOptions.Content = (Xamarin.Forms.View)LoadSpecialCellsTemplate();
+        }
+
+        /// <summary>
+        /// Fills the popups with the parts of the buttons that open them. This waits for the page's
+        /// first appearance: some parts bind to their templated parent, which is looked up through
+        /// the page's parents.
+        /// </summary>
+        private void LoadPopups()
+        {
+            UpButtonsBarPopups.PopupTemplate = PopupParts(UpButtonsBarPopups,
+                (nameof(AddButton), ((DataTemplate)Resources["AddCellPopupTemplate"]).CreateContent()),
+                (nameof(InsertButton), LoadManageRowColumnsTemplate()),
+                (nameof(LayoutButton), LoadGridLayoutPopupTemplate()),
+                (nameof(GridOptionsButton), LoadGridOptionsPopup()));
+            var cellStyles = new ListView { ItemTemplate = CreateCellStyleTemplate() };
+            cellStyles.SetBinding(ListView.ItemsSourceProperty, nameof(GridEditorViewModel.UserCellStyles));
+            LateralPanelsPopups.PopupTemplate = PopupParts(LateralPanelsPopups,
+                ("ResizedFontStyleButton", ((DataTemplate)Resources["CurrentCellDesignTemplate"]).CreateContent()),
+                ("ResizedOtherAppearanceOptionsButton", CreateCellDesignTemplate().CreateContent()),
+                ("ResizedSpecialFontStyleButton", CreateSpecialCellCharacterOptionsPopupTemplate().CreateContent()),
+                ("SpecialResizedOtherAppearanceOptionsButton", CreateSpecialCellOtherOptionsPopupTemplate().CreateContent()),
+                ("SelectedControlInfoButton", CreateSelectedIControlInfoPopupTemplate().CreateContent()),
+                (nameof(ResizeCellOptionsButton1), CreateDynamicCellContentsPopupTemplate().CreateContent()),
+                ("ci", GetEditorTemplate().CreateContent()),
+                (nameof(StylePreview), cellStyles));
+            MainGrid.Children.Remove(ManageGridCommandsPopup);
+            FreePopups.PopupTemplate = PopupParts(FreePopups,
+                (nameof(OpenTextEditorButton), CreateTextEditorPopupTemplate().CreateContent()),
+                ("ManageGridCommandsButton", ManageGridCommandsPopup),
+                (nameof(CellTextEditor), ((DataTemplate)Resources["CellTextPopupTemplate"]).CreateContent()));
+        }
+
+        /// <summary>
+        /// One popup holding the parts of several buttons: each part shows while the popup is
+        /// opened from its button.
+        /// </summary>
+        private static Grid PopupParts(DPopupView popup, params (string sender, object part)[] parts)
+        {
+            var partsGrid = new Grid();
+            foreach (var (sender, part) in parts)
+            {
+                var view = (Xamarin.Forms.View)part;
+                view.IsVisible = false;
+                var opened = new DataTrigger(typeof(Xamarin.Forms.View)) { Binding = new Binding(nameof(DPopupView.SenderName), source: popup), Value = sender };
+                opened.Setters.Add(new Setter { Property = IsVisibleProperty, Value = true });
+                view.Triggers.Add(opened);
+                partsGrid.Children.Add(view);
+            }
+            return partsGrid;
         }
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+
+            if (!firstTimeDone)
+            {
+                LoadPopups();
+                firstTimeDone = true;
+            }
 
             if (this.BindingContext is GridEditorViewModel gridEditorVM)
             {

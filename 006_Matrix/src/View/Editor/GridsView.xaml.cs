@@ -24,6 +24,7 @@ namespace Matrix.View.Editor
             // on first load.
             this.BindingContext = App.Container.Resolve<GridsViewModel>();
             this.InitializeComponent();
+            this.LoadTemplates();
         }
 
         public GridsView(string structureID)
@@ -31,6 +32,17 @@ namespace Matrix.View.Editor
             this.structureID = structureID;
             this.BindingContext = App.Container.Resolve<GridsViewModel>();
             this.InitializeComponent();
+            this.LoadTemplates();
+        }
+
+        /// <summary>
+        /// The code-behind pieces build the grid tile and the selected grid's card with its buttons.
+        /// </summary>
+        private void LoadTemplates()
+        {
+            this.GridsList.ItemTemplate = this.CreateGridListItemTemplate();
+            var selectedCard = new bep { parentValues = new object[] { this.GridsList, this } };
+            this.GridsList.SelectedItemTemplate = new DataTemplate(selectedCard.LoadDataTemplate);
         }
 
         protected async override void OnAppearing()

@@ -31,6 +31,7 @@ namespace Matrix.View.Editor
         public StructureSetsView()
         {
             InitializeComponent();
+            LoadTemplates();
 
             this.BindingContext = App.Container.Resolve<StructureSetsViewModel>();
 
@@ -40,8 +41,20 @@ namespace Matrix.View.Editor
         {
             this.userID = userID;
             InitializeComponent();
+            LoadTemplates();
 
             this.BindingContext = App.Container.Resolve<StructureSetsViewModel>();
+        }
+
+        /// <summary>
+        /// The code-behind pieces build the set tile, the selected set's card with its buttons, and
+        /// the grid tile.
+        /// </summary>
+        void LoadTemplates()
+        {
+            StructureSetsList.ItemTemplate = CreateStructureListItemTemplate();
+            StructureSetsList.SelectedItemTemplate = new DataTemplate(LoadStructureSetTemplate);
+            GridsList.ItemTemplate = LoadDataTemplate();
         }
 
         protected async override void OnAppearing()
