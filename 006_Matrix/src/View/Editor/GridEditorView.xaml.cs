@@ -348,9 +348,11 @@ namespace Matrix.View.Editor
             {
                 await gridEditorVM.InitializeAsync(structureID);
             }).ConfigureAwait(false);
-            Device.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 SetGridSizeInEditorComputerControl();
+                // The grid is loaded: the loading popup pushed above closes.
+                await navigationService.PopRGPopupAsync();
             });
         }
 

@@ -335,11 +335,12 @@ namespace Matrix.View.Controls.CustomGrid
 
                 customGridCell.ColumnSpan = itemSourceData.ColumnSpan;
                 customGridCell.RowSpan = itemSourceData.RowSpan;
-                // these bindings bind the cell position with the binded grid element
-                customGridCell.SetBinding(CustomGridCell.ColumnProperty, new Binding("Column"));
-                customGridCell.SetBinding(CustomGridCell.RowProperty, new Binding("Row"));
-                customGridCell.SetBinding(CustomGridCell.ColumnSpanProperty, new Binding("ColumnSpan"));
-                customGridCell.SetBinding(CustomGridCell.RowSpanProperty, new Binding("RowSpan"));
+                // these bindings bind the cell position with the binded grid element (their source,
+                // as the cell still has the grid's context until CellContainerBinding)
+                customGridCell.SetBinding(CustomGridCell.ColumnProperty, new Binding("Column", source: itemSourceData));
+                customGridCell.SetBinding(CustomGridCell.RowProperty, new Binding("Row", source: itemSourceData));
+                customGridCell.SetBinding(CustomGridCell.ColumnSpanProperty, new Binding("ColumnSpan", source: itemSourceData));
+                customGridCell.SetBinding(CustomGridCell.RowSpanProperty, new Binding("RowSpan", source: itemSourceData));
 
                 CellContainerBinding(customGridCell, itemSourceData);
             }
