@@ -109,7 +109,6 @@ namespace Matrix.Tests
         {
             var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "made.db");
             make(file);
-            SqliteConnection.ClearAllPools();
             return File.ReadAllBytes(file);
         }
 
@@ -125,7 +124,7 @@ namespace Matrix.Tests
         /// <summary>A symbols database: each word names its image, of the brand given, in US English.</summary>
         static byte[] Symbols(string brand, params string[] words) => Database(file =>
         {
-            using var symbols = new SqliteConnection("Data Source=" + file);
+            using var symbols = new SqliteConnection("Data Source=" + file + ";Pooling=False");
             symbols.Open();
             var command = symbols.CreateCommand();
             command.CommandText = "CREATE TABLE names (id INTEGER PRIMARY KEY, text TEXT, language TEXT);" +
@@ -204,7 +203,6 @@ namespace Matrix.Tests
 
             using (var words = new PredictionDbContext(Path.Combine(AppViewModel.Folder, "Profiles", user.ID, "Dictionary_ENU.db")))
                 Assert.Equal(new[] { "hello", "help" }, words.HWords.AsEnumerable().Select(w => w.Word).OrderBy(w => w));
-            SqliteConnection.ClearAllPools();
             // The alarm cell, run as the player runs a cell's plugins: its alarm plays the downloaded sound to its end.
             var player = (Windows.Media.Playback.MediaPlayer)typeof(UWP.Alarm_UWP).GetProperty("mediaPlayer", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(DependencyService.Get<IAlarm>());
