@@ -184,7 +184,9 @@ namespace Matrix
             builder.RegisterType<GenericRepositoryService<Configuration>>().As<IGenericRepository<Configuration>>().SingleInstance();
             builder.RegisterType<GenericRepositoryService<ExecutionPlugin>>().As<IGenericRepository<ExecutionPlugin>>().SingleInstance();
             builder.RegisterType<AuthenticationViewModel>();
-            builder.RegisterType<ChooseUserViewModel>();
+            // One instance: the user popups reach the page's view model (its selected user) through
+            // the container.
+            builder.RegisterType<ChooseUserViewModel>().SingleInstance();
             builder.RegisterType<UserSettingsViewModel>().SingleInstance();
             builder.RegisterType<CalibrationPageViewModel>();
             builder.RegisterType<ImageManagementViewModel>().SingleInstance();

@@ -420,6 +420,11 @@ namespace Matrix.Shared.ViewModels
             // Each user change triggers the reset and browser-data swap in
             // AppViewModel_UserChanged.
             stateService.UserChanged += AppViewModel_UserChanged;
+
+            // The screens bound to the user view model (the grid-interaction test, the infrared
+            // code tiles) read the current user's settings through it.
+            UserDB = new UserViewModel { UserSettings = stateService.CurrentUserSettings };
+            stateService.UserSettingsChanged += (sender, e) => UserDB.UserSettings = e.NewValue;
         }
 
         private async void AppViewModel_UserChanged(object sender, Matrix.Shared.Utility.Events.PropertyValueChangedEventArgs<User> e)

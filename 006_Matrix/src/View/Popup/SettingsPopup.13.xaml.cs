@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Matrix.View.Popup
 {
-    [XamlFilePath("View\\Popup\\SettingsPopup.xaml")]
     public partial class SettingsPopup : Rg.Plugins.Popup.Pages.PopupPage, IView
     {
 

@@ -7,7 +7,9 @@ using Matrix.View.Plugins.Speak;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Pages;
+using Syncfusion.ListView.XForms;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
@@ -33,11 +35,11 @@ namespace Matrix.View.Popup
         private DSolidColorPicker TargetInternalColorsPicker;
 
         /// <summary>
-        /// Builds the page in code. Resources are added before the controls because later
-        /// FindResource calls read them, such as the page style, which looks up
-        /// "EmptyImageLightTheme".
+        /// Builds the page in code, after the XAML has loaded the templates of its tabs. Resources
+        /// are added before the controls because later FindResource calls read them, such as the
+        /// page style, which looks up "EmptyImageLightTheme".
         /// </summary>
-        private void InitializeComponent()
+        private void BuildPage()
         {
             UserSettingsPage = this;
 
@@ -165,7 +167,7 @@ namespace Matrix.View.Popup
             SettingsListView.SetValue(ExtendedCollectionView.ItemsSizeProperty, 75d);
             SettingsListView.SelectionChanged += SettingsListView_SelectionChanged;
             SettingsListView.SetValue(ExtendedCollectionView.ItemTemplateProperty, CreateSettingsItemTemplate());
-            SettingsListView.SetValue(ExtendedCollectionView.SelectedItemTemplateProperty, CreateSettingItemTemplate());
+            SettingsListView.SetValue(ExtendedCollectionView.SelectedItemTemplateProperty, FindResource("SelectedSettingsItemTemplate"));
 
             var keyboardButton = new ReactiveLayout
             {
@@ -279,25 +281,147 @@ namespace Matrix.View.Popup
         }
 
         /// <summary>
-        /// The body of each settings tab, in the order of the settings list; tabs whose body is not
-        /// among these pieces stay empty.
+        /// The body of each settings tab, in the order of the settings list: the tabs whose pieces
+        /// are XAML come from the page's templates, the others are built in code.
         /// </summary>
         private object LoadTabBodyTemplate(int tabIndex)
         {
             switch (tabIndex)
             {
+                case 0:
+                    return ((DataTemplate)FindResource("UserSettingsTemplate")).CreateContent();
+                case 1:
+                    return ((DataTemplate)FindResource("AccessibilitySettingsTemplate")).CreateContent();
+                case 2:
+                    return ((DataTemplate)FindResource("MatrixAISettingsTemplate")).CreateContent();
+                case 3:
+                    return ((DataTemplate)FindResource("AudioSettingsTemplate")).CreateContent();
+                case 4:
+                    return LoadWritingSettingsTemplate();
                 case 5:
                     return LoadContactSettingsTemplate();
                 case 6:
                     return LoadWebSettingsTemplate();
+                case 7:
+                    return LoadHomeAutomationSettingsTemplate();
                 default:
-                    return new StackLayout();
+                    return ((DataTemplate)FindResource("AssetsSettingsTemplate")).CreateContent();
             }
         }
 
-        private object LoadSensorPreviewTemplate() => new ContentPresenter();
-        private object LoadManualScanSensorsTemplate() => new ContentPresenter();
-        private object LoadSensorsOptionsViewTemplate() => new ContentPresenter();
+        /// <summary>
+        /// The writing tab: its lists show their items through the templates built in code.
+        /// </summary>
+        private object LoadWritingSettingsTemplate()
+        {
+            var writing = (Xamarin.Forms.View)((DataTemplate)FindResource("WritingSettingsTemplate")).CreateContent();
+            writing.FindByName<CollectionView>("UserAliasesList").ItemTemplate = new DataTemplate(CreateAbbreviationItemView);
+            writing.FindByName<CollectionView>("UserPhrasesList").ItemTemplate = CreatePhraseHistoryItemTemplate();
+            writing.FindByName<CollectionView>("UserSymbolsList").ItemTemplate = new DataTemplate(LoadUserSymbolTemplate);
+            return writing;
+        }
+
+        /// <summary>
+        /// The home-automation tab: the emitters the codes are sent through, then the devices, their
+        /// remotes and the remotes' buttons.
+        /// </summary>
+        private object LoadHomeAutomationSettingsTemplate()
+        {
+            var homeAutomation = new HomeAutomationTemplate { root = this, parentValues = new object[] { TabList, this } };
+            var layout = (StackLayout)homeAutomation.LoadDataTemplate();
+
+            var outputDevicesList = new SfListView
+            {
+                HeightRequest = 150d,
+                ItemSize = 150d,
+                ItemSpacing = new Thickness(10d),
+                ItemsSource = (IEnumerable)FindResource("HomeAutomationOutputDevicesList"),
+                ItemTemplate = CreateSettingItemTemplate(),
+                Orientation = Syncfusion.ListView.XForms.Orientation.Horizontal,
+                SelectedItemTemplate = CreateSettingItemTemplate()
+            };
+            outputDevicesList.SetBinding(SfListView.SelectedItemProperty, new Binding("CurrentUserSettings.SelectedOutputDevice", BindingMode.TwoWay));
+            outputDevicesList.SelectionChanging += OutputDevicesList_OnSelectionChanging;
+            RegisterTemplateName(NameScope.GetNameScope(layout), "OutputDevicesList", outputDevicesList);
+            // Below the title and its fence.
+            layout.Children.Insert(2, outputDevicesList);
+            return layout;
+        }
+
+        private sealed partial class HomeAutomationTemplate
+        {
+            /// <summary>The template's parent chain, searched for resources.</summary>
+            internal object[] parentValues;
+            internal SettingsPopup root;
+        }
+
+        /// <summary>
+        /// An item template of the home-automation tab: its parent chain, and the page whose
+        /// template pieces build the items.
+        /// </summary>
+        private abstract class HomeAutomationItemTemplate
+        {
+            internal object[] parentValues;
+            internal SettingsPopup root;
+            internal abstract object LoadDataTemplate();
+        }
+
+        /// <summary>A home device: its image and name, framed alike when it is selected.</summary>
+        private class DeviceItemTemplate : HomeAutomationItemTemplate
+        {
+            internal override object LoadDataTemplate() => root.CreateSettingItemTemplate().CreateContent();
+        }
+
+        private sealed class SelectedDeviceItemTemplate : DeviceItemTemplate
+        {
+        }
+
+        /// <summary>A remote controller of the device: its name.</summary>
+        private sealed class RemoteItemTemplate : HomeAutomationItemTemplate
+        {
+            internal override object LoadDataTemplate() => ((DataTemplate)root.FindResource("RemoteItemTemplate")).CreateContent();
+        }
+
+        /// <summary>The selected remote controller, with its edit and delete buttons.</summary>
+        private sealed class SelectedRemoteItemTemplate : HomeAutomationItemTemplate
+        {
+            internal override object LoadDataTemplate() => root.CreateRemoteControllerTemplate().CreateContent();
+        }
+
+        /// <summary>A button of the remote: its image, its name and whether it has a code.</summary>
+        private sealed class ButtonItemTemplate : HomeAutomationItemTemplate
+        {
+            internal override object LoadDataTemplate() => root.CreateOptionItemTemplate().CreateContent();
+        }
+
+        /// <summary>The selected button, whose code is tested or acquired.</summary>
+        private sealed class SelectedButtonItemTemplate : HomeAutomationItemTemplate
+        {
+            internal override object LoadDataTemplate() => ((DataTemplate)root.FindResource("SelectedButtonItemTemplate")).CreateContent();
+        }
+
+        /// <summary>One sensor: its button, which configures it, and its key.</summary>
+        private object LoadSensorPreviewTemplate() => BuildSensorButtonTemplate();
+
+        /// <summary>The five sensors that move through the grid and select.</summary>
+        private object LoadManualScanSensorsTemplate() => CreateSensorButtonsTemplate().CreateContent();
+
+        /// <summary>The service sensors, each configured as the others are.</summary>
+        private object LoadSensorsOptionsViewTemplate()
+        {
+            var serviceSensors = new Grid { ColumnSpacing = 30d, HorizontalOptions = LayoutOptions.Start };
+            serviceSensors.SetBinding(BindingContextProperty, new Binding("BindingContext", source: UserSettingsPage));
+            serviceSensors.Children.Add(CreateSensorPreview("SensorServiceButton1", "CurrentUserSettings.SensorServiceButton1", 0, 0));
+            serviceSensors.Children.Add(CreateSensorPreview("SensorServiceButton2", "CurrentUserSettings.SensorServiceButton2", 0, 1));
+            serviceSensors.Children.Add(CreateSensorPreview("SensorServiceButton3", "CurrentUserSettings.SensorServiceButton3", 0, 2));
+            return serviceSensors;
+        }
+
+        /// <summary>A filtered website of the web tab.</summary>
+        private object LoadWebFilterTemplate() => ((DataTemplate)FindResource("WebFilterTemplate")).CreateContent();
+
+        /// <summary>A mobile website of the web tab.</summary>
+        private object LoadMobileWebsiteTemplate() => ((DataTemplate)FindResource("MobileWebsiteTemplate")).CreateContent();
 
         private DSolidColorPicker CreateColorPicker(string colorPath, string senderName, IValueConverter converter)
         {

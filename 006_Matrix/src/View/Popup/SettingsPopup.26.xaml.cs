@@ -182,6 +182,7 @@ namespace Matrix.View.Popup
             webFiltersAccessModePicker.SetBinding(Picker.ItemsSourceProperty, new Binding(".",
                 converter: (IValueConverter)FindResource("EnumToArrayConverter"),
                 source: FindResource("AccessModeEnum")));
+            webFiltersAccessModePicker.SetBinding(Picker.SelectedItemProperty, new Binding("CurrentUserSettings.SelectedWebFiltersAccessMode"));
             filtersActions.Children.Add(webFiltersAccessModePicker);
 
             var addFilteredWebsiteButton = new ReactiveLayout
@@ -206,7 +207,7 @@ namespace Matrix.View.Popup
             {
                 SelectionMode = SelectionMode.Single,
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { Span = 1 },
-                ItemTemplate = new DataTemplate(LoadFavoriteWebsiteTemplate)
+                ItemTemplate = new DataTemplate(LoadWebFilterTemplate)
             };
             filtersList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("CurrentUserSettings.WebFilters"));
             filtersFrame.Content = filtersList;
@@ -243,7 +244,7 @@ namespace Matrix.View.Popup
             {
                 SelectionMode = SelectionMode.Single,
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { Span = 1 },
-                ItemTemplate = new DataTemplate(LoadFavoriteWebsiteTemplate)
+                ItemTemplate = new DataTemplate(LoadMobileWebsiteTemplate)
             };
             mobileList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("CurrentUserSettings.MobileWebsites"));
             mobileFrame.Content = mobileList;

@@ -50,10 +50,10 @@ namespace Matrix.View.Popup {
             ((global::Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("SensorSelectButton", sensorButton);
             sensorButton.StyleId = "SensorSelectButton";
 
-            // Binds the grid's BindingContext to its own BindingContext (Self), so the grid keeps
-            // whatever item context it is given and its children inherit it.
+            // Binds the grid's BindingContext to the templated view's, so the grid shows the sensor
+            // that view is given and its children inherit it.
             grid.SetBinding(global::Xamarin.Forms.BindableObject.BindingContextProperty,
-                new global::Xamarin.Forms.Binding("BindingContext", source: new global::Xamarin.Forms.RelativeBindingSource(global::Xamarin.Forms.RelativeBindingSourceMode.Self)));
+                new global::Xamarin.Forms.Binding("BindingContext", source: global::Xamarin.Forms.RelativeBindingSource.TemplatedParent));
             grid.Style = FindStyle("SensorGridStyle");
 
             sensorButton.SetBinding(global::Xamarin.Forms.Element.AutomationIdProperty, new global::Xamarin.Forms.Binding("ButtonName"));
@@ -62,10 +62,10 @@ namespace Matrix.View.Popup {
             // reaches the shared ConfigureSensorCommand through UserSettingsPage.
             sensorButton.SetBinding(global::Matrix.View.Controls.ReactiveLayout.TapCommandProperty,
                 new global::Xamarin.Forms.Binding("BindingContext.ConfigureSensorCommand", source: UserSettingsPage));
-            // FindAncestor passes the nearest ancestor's BindingContext, which is the sensor item,
-            // as the command parameter, so the command knows which sensor to configure.
+            // FindAncestor passes the nearest grid's BindingContext, which is the sensor item, as
+            // the command parameter, so the command knows which sensor to configure.
             sensorButton.SetBinding(global::Matrix.View.Controls.ReactiveLayout.TapCommandParameterProperty,
-                new global::Xamarin.Forms.Binding("BindingContext", source: new global::Xamarin.Forms.RelativeBindingSource(global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestor)));
+                new global::Xamarin.Forms.Binding("BindingContext", source: new global::Xamarin.Forms.RelativeBindingSource(global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestor, typeof(global::Xamarin.Forms.Grid))));
             grid.Children.Add(sensorButton);
 
             var keyLabel = new global::Xamarin.Forms.Label {

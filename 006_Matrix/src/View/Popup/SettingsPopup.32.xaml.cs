@@ -110,7 +110,7 @@ namespace Matrix.View.Popup
                 homeDevicesList.HeightRequest = 150d;
                 homeDevicesList.ItemSize = 150d;
                 homeDevicesList.ItemSpacing = new Thickness(10d);
-                homeDevicesList.ItemsSource = FindResource("HomeAutomationDevices");
+                homeDevicesList.ItemsSource = (System.Collections.IEnumerable)FindResource("HomeAutomationDevices");
                 homeDevicesList.Orientation = Syncfusion.ListView.XForms.Orientation.Horizontal;
                 // Selection is two-way bound to the current home device, so choosing a tile
                 // updates the user settings, and the remotes list below is bound to that same

@@ -30,6 +30,7 @@ namespace Matrix.View.Popup
             BindingContext = App.Container.Resolve<UserSettingsViewModel>();
 
             InitializeComponent();
+            BuildPage();
             InitializePage();
         }
 
@@ -41,6 +42,7 @@ namespace Matrix.View.Popup
             BindingContext = App.Container.Resolve<UserSettingsViewModel>();
 
             InitializeComponent();
+            BuildPage();
             InitializePage();
         }
 
