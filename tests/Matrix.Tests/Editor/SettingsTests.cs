@@ -75,11 +75,17 @@ namespace Matrix.Tests
             typeof(AppViewModel).GetProperty(nameof(AppViewModel.FirstInstallation)).SetValue(AppViewModel.App, false);
             var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Settings" });
             var state = App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>();
-            var page = new ChooseUserView();
-            page.SendAppearing();
-            // The page lists the users and chooses again the one already signed in, if any.
-            await Until(() => Tree(page).Any(e => e.BindingContext is User u && u.ID == user.ID)
-                && (state.CurrentUser == null || Get(page.BindingContext, "SelectedUser") == state.CurrentUser) && Top == null && Idle);
+            // Past the sign-in, the app goes to the users page.
+            await App.Container.Resolve<Matrix.Shared.Interfaces.Services.INavigationService>().NavigateTo(() => new ChooseUserView());
+            var page = (ChooseUserView)((NavigationPage)Application.Current.MainPage).CurrentPage;
+            // The page lists the users and chooses again the one already signed in, if it is listed: once it stays so
+            // for half a second, what that choice started has ended.
+            Func<bool> listed = () => Tree(page).Any(e => e.BindingContext is User u && u.ID == user.ID) && Top == null && Idle;
+            for (int steady = 0; steady < 10; steady = listed() ? steady + 1 : 0)
+            {
+                await Until(listed);
+                await Task.Delay(50);
+            }
             Press(Card(page, user));
             // The app shows its loading popup while it clears the navigation, then swaps the user's browser data.
             await Until(() => state.CurrentUser?.ID == user.ID && Top == null && Idle && AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted);
