@@ -23,10 +23,10 @@ namespace Matrix.Helpers
       }
       else
       {
-        // Values with a backslash are taken as relative to the app folder. Any other value yields
-        // null.
-        if (value.ToString().Contains("\\"))
-          imagePath = AppViewModel.Folder + value.ToString();
+        // Paths (values with the platform's separator) are taken as relative to the app folder,
+        // unless they are already in it. Any other value yields null.
+        if (value.ToString().Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
+          imagePath = value.ToString().StartsWith(AppViewModel.Folder) ? value.ToString() : AppViewModel.Folder + value.ToString();
       }
 
       return imagePath;

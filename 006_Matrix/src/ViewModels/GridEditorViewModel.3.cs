@@ -1,3 +1,4 @@
+using Autofac;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -518,7 +519,7 @@ namespace Matrix.ViewModels
         {
             try
             {
-                ImageManagementViewModel imvm = DependencyService.Get<ImageManagementViewModel>();
+                ImageManagementViewModel imvm = App.Container.Resolve<ImageManagementViewModel>();
                 // The owner must be set before the default image is applied, so the reset targets
                 // the cell content image.
                 imvm.SetImageOwnerCommand.Execute("ContentImage");

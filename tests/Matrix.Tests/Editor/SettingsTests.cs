@@ -45,7 +45,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>The page's view tree, the views its templates made included.</summary>
-        static IEnumerable<Element> Tree(Element element) =>
+        internal static IEnumerable<Element> Tree(Element element) =>
             new[] { element }.Concat((element is Xamarin.CommunityToolkit.UI.Views.Popup popup ? new Element[] { popup.Content } : ((IElementController)element).LogicalChildren.ToArray()).SelectMany(Tree));
 
         static T Named<T>(Element root, string name) where T : Element =>

@@ -552,7 +552,7 @@ namespace Matrix.Shared.ViewModels
                     //remove the path before my data
                     if (_filePath.Contains("LocalState"))
                     {
-                        _filePath = _filePath.Split(new[] { "LocalState\\" }, StringSplitOptions.None)[1];
+                        _filePath = _filePath.Split(new[] { "LocalState" + Path.DirectorySeparatorChar }, StringSplitOptions.None)[1];
                     }
                     else if (_filePath.Contains("File:"))
                     {

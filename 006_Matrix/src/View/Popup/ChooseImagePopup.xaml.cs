@@ -40,6 +40,10 @@ namespace Matrix.View.Popup
                 BindingContext = App.Container.Resolve<ImageManagementViewModel>();
                 
             InitializeComponent();
+            // The code-behind pieces build the mode, tag and symbol templates.
+            ModesList.ItemTemplate = CreateImageItemTemplate();
+            TagsList.ItemTemplate = CreateTextItemTemplate();
+            BindableLayout.SetItemTemplate(SymbolsLayout, new DataTemplate(new ItemTemplateLoader { root = this }.LoadDataTemplate));
             // The popup closes itself when the view model sends "PickerImageChosen"; the
             // subscription is keyed to this page instance.
             MessagingCenter.Subscribe<ImageManagementViewModel>(this, "PickerImageChosen", PickerImageChosen);

@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Autofac;
+using Matrix.DataAccess;
+using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Models;
+using Matrix.View.Controls;
+using Matrix.View.Controls.CustomGrid;
+using Matrix.View.Controls.CustomGrid.ContentControls;
+using Matrix.View.Editor;
+using Matrix.View.Popup;
+using Matrix.View.Popup.WaitingPopups;
+using Rg.Plugins.Popup.Services;
+using SkiaSharp;
+using Syncfusion.ListView.XForms;
+using Xamarin.Forms;
+using Xunit;
+using Grid = Matrix.Shared.Models.Grid;
+using Popup = Xamarin.CommunityToolkit.UI.Views.Popup;
+
+namespace Matrix.Tests
+{
+    /// <summary>
+    /// The editor's jobs, from the pages as a user signed in behind the licence check presses their controls.
+    /// </summary>
+    [Collection("Process environment")]
+    public class EditorTests
+    {
+        static T Resolve<T>() => App.Container.Resolve<T>();
+
+        /// <summary>A new user, made current, and its sets page, reached as the licensed start reaches it.</summary>
+        static async Task<StructureSetsView> OpenSetsPage()
+        {
+            await HeadTests.SharedApp.Value;
+            var user = await Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Editor" });
+            await Resolve<ICurrentStateService>().SetCurrentUser(user);
+            await Resolve<INavigationService>().NavigateTo<StructureSetsView>(() => StructureSetsView.CreateInstance(user.ID), null);
+            return await Until(() => Shown as StructureSetsView);
+        }
+
+        static Page Shown => Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
+
+        /// <summary>Waits for the app's asynchronous work (commands run as async void) to give a value.</summary>
+        static async Task<T> Until<T>(Func<T> value, int seconds = 20) where T : class
+        {
+            for (int i = 0; i < seconds * 20; i++)
+            {
+                if (value() is T result) return result;
+                await Task.Delay(50);
+            }
+            throw new TimeoutException();
+        }
+
+        static Task Until(Func<bool> condition, int seconds = 20) => Until(() => condition() ? "" : null, seconds);
+
+        static IEnumerable<Element> Tree(Element root) => SettingsTests.Tree(root);
+
+        static ICommand Command(BindableObject page, string name) =>
+            (ICommand)page.BindingContext.GetType().GetProperty(name).GetValue(page.BindingContext);
+
+        /// <summary>The button in the tree that runs the view model's command of that name.</summary>
+        static ReactiveLayout Button(Element root, BindableObject page, string command) =>
+            Tree(root).OfType<ReactiveLayout>().First(b => b.TapCommand == Command(page, command));
+
+        /// <summary>The button in the tree whose tap the page's handler of that name answers.</summary>
+        static ReactiveLayout Handled(Element root, string handler) =>
+            Tree(root).OfType<ReactiveLayout>().First(b => (typeof(ReactiveLayout).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(b) as Delegate)?.GetInvocationList().Any(d => d.Method.Name == handler) == true);
+
+        /// <summary>A tap, as the platform delivers it to an enabled view's tap recognizer.</summary>
+        static void Tap(Xamarin.Forms.View view)
+        {
+            Assert.True(view.IsEnabled, view.StyleId + " is disabled");
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().First(g => g.NumberOfTapsRequired == 1).SendTapped(view);
+        }
+
+        /// <summary>
+        /// The toolkit popup of that type shown over the page: a popup follows its host page's size, so it is among the
+        /// page's size listeners while it is open.
+        /// </summary>
+        static Task<T> Popup<T>(Page page) where T : Popup => Until(() =>
+            (typeof(VisualElement).GetField(nameof(VisualElement.SizeChanged), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page) as Delegate)
+                ?.GetInvocationList().Select(d => d.Target).OfType<T>().LastOrDefault(p => !p.Result.IsCompleted));
+
+        /// <summary>The item view the list shows for the item.</summary>
+        static Xamarin.Forms.View Item(SfListView list, Func<object, bool> item) =>
+            Tree(list).OfType<Xamarin.Forms.View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && item(v.BindingContext));
+
+        static IEnumerable<string> Texts(Element root) => Tree(root).OfType<Label>().Select(l => l.Text);
+
+        static async Task AddSet(StructureSetsView page, string name)
+        {
+            Tap(page.FindByName<ReactiveLayout>("AddStructureSetButton"));
+            var popup = await Popup<AddStructureSetPopup>(page);
+            popup.FindByName<Entry>("NameTextBox").Text = name;
+            Tap(popup.FindByName<ReactiveLayout>("DoneButton"));
+            await Until(() => Texts(page.FindByName<SfListView>("StructureSetsList")).Contains(name));
+        }
+
+        static async Task<StructureSet> SetNamed(string userID, string name) =>
+            (await Resolve<IGenericRepository<StructureSet>>().SearchAsync(s => s.User_ID == userID && s.Name == name)).SingleOrDefault();
+
+        /// <summary>A new set's grids page, reached through the set card's grids button.</summary>
+        static async Task<GridsView> OpenGridsPage()
+        {
+            var sets = await OpenSetsPage();
+            await AddSet(sets, "Set");
+            Tap(Button(sets.FindByName<SfListView>("StructureSetsList"), sets, "GoToGridsViewCommand"));
+            return await Until(() => Shown as GridsView);
+        }
+
+        /// <summary>Selects the grid's card on the grids page and presses its edit button.</summary>
+        static async Task<GridEditorView> Edit(GridsView grids, string name)
+        {
+            var list = grids.FindByName<SfListView>("GridsList");
+            Tap(Item(list, item => (item as Grid)?.Name == name));
+            Tap(Button(list, grids, "EditSelectedGridCommand"));
+            var editor = await Until(() => Shown as GridEditorView);
+            await Until(() => editor.FindByName<Label>("PageTitle").Text == name);
+            // The loading popup closes once the grid is loaded.
+            await Until(() => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any());
+            return editor;
+        }
+
+        [Fact]
+        public async Task GridsPage_AddsAGrid_AndOpensItInTheEditor()
+        {
+            var grids = await OpenGridsPage();
+            var list = grids.FindByName<SfListView>("GridsList");
+            await Until(() => Texts(list).Contains("Grid 1"));
+
+            Tap(grids.FindByName<ReactiveLayout>("AddGridButton"));
+            var popup = await Popup<AddGridPopup>(grids);
+            popup.FindByName<Entry>("NameTextBox").Text = "Words";
+            Tap(popup.FindByName<ReactiveLayout>("DoneReactiveLayout"));
+            await Until(() => Texts(list).Contains("Words"));
+
+            var editor = await Edit(grids, "Words");
+            // The editor shows the new grid's 5 by 4 places.
+            await Until(() => Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Count() == 5 * 4);
+        }
+
+        static object Value(object item, string property) => item?.GetType().GetProperty(property)?.GetValue(item);
+
+        /// <summary>The place of the editor's grid at that column and row.</summary>
+        static CustomGridCell Place(GridEditorView editor, int column, int row) =>
+            Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().OrderByDescending(c => c.HasContent).FirstOrDefault(c => c.Column == column && c.Row == row);
+
+        /// <summary>Adds a text and image cell at the place, through the add button's popup and the content types popup.</summary>
+        static async Task AddCell(GridEditorView editor, int column, int row)
+        {
+            Tap(Place(editor, column, row));
+            Tap(editor.FindByName<ReactiveLayout>("AddButton"));
+            Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellContainerCommand"));
+            var types = await Popup<Matrix.View.Popup.GridEditorView.ContentTypesPopup>(editor);
+            Tap(Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == "TextImage"));
+            Tap(types.FindByName<ReactiveLayout>("DoneReactiveLayout"));
+            await Until(() => Place(editor, column, row)?.HasContent == true);
+        }
+
+        [Fact]
+        public async Task Editor_AddsTwoCells_GivesThemTextColourAndImage_UndoesRedoes_SavesAndReopens_AndRemovesTheImage()
+        {
+            var grids = await OpenGridsPage();
+            await Until(() => Texts(grids.FindByName<SfListView>("GridsList")).Contains("Grid 1"));
+            var editor = await Edit(grids, "Grid 1");
+            await Until(() => Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Count() == 15 * 10);
+
+            await AddCell(editor, 0, 0);
+            await AddCell(editor, 1, 0);
+
+            var picture = Path.Combine(Directory.CreateTempSubdirectory().FullName, "sun.png");
+            using (var bitmap = new SKBitmap(8, 8))
+            using (var file = File.Create(picture))
+            {
+                bitmap.Erase(SKColors.Yellow);
+                SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).SaveTo(file);
+            }
+            await Fill(editor, 0, 0, "yes", picture, "Green");
+            await Fill(editor, 1, 0, "no", picture, "Orange");
+            Assert.Contains("yes", Texts(Place(editor, 0, 0)));
+            Assert.Contains("no", Texts(Place(editor, 1, 0)));
+            Assert.NotNull(Picture(editor, 0, 0));
+            Assert.NotNull(Picture(editor, 1, 0));
+            Assert.Equal(Green, Colour(editor, 0, 0));
+            Assert.Equal(Orange, Colour(editor, 1, 0));
+
+            Tap(editor.FindByName<ReactiveLayout>("UndoButton"));
+            Assert.Equal(Color.White, Colour(editor, 1, 0));
+            Assert.Contains("no", Texts(Place(editor, 1, 0)));
+            Tap(editor.FindByName<ReactiveLayout>("RedoButton"));
+            Assert.Equal(Orange, Colour(editor, 1, 0));
+
+            Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
+            Tap(editor.FindByName<ReactiveLayout>("BackToGridsButton"));
+            grids = await Until(() => Shown as GridsView);
+            editor = await Edit(grids, "Grid 1");
+            await Until(() => Place(editor, 1, 0) is CustomGridCell place && Texts(place).Contains("no"));
+            Assert.Contains("yes", Texts(Place(editor, 0, 0)));
+            Assert.Equal(Green, Colour(editor, 0, 0));
+            Assert.Equal(Orange, Colour(editor, 1, 0));
+            Assert.NotNull(Picture(editor, 0, 0));
+
+            Tap(Place(editor, 0, 0));
+            Tap(editor.FindByName<ReactiveLayout>("RemoveImageButton"));
+            Assert.Null(Picture(editor, 0, 0));
+            Assert.NotNull(Picture(editor, 1, 0));
+        }
+
+        static readonly Color Green = Color.FromHex("41A85F"), Orange = Color.FromHex("F37934");
+
+        /// <summary>The background colour the cell at the place is drawn with.</summary>
+        static Color Colour(GridEditorView editor, int column, int row) =>
+            ((SolidColorBrush)Tree(Place(editor, column, row)).OfType<Xamarin.Forms.Shapes.Rectangle>().First().Fill).Color;
+
+        /// <summary>The picture file the cell at the place shows, if any.</summary>
+        static string Picture(GridEditorView editor, int column, int row) =>
+            Tree(Place(editor, column, row)).OfType<Image>().Select(i => (i.Source as FileImageSource)?.File).FirstOrDefault(File.Exists);
+
+        /// <summary>The selected cell's background colour button, in the appearance panel.</summary>
+        static ReactiveLayout BackgroundButton(GridEditorView editor) =>
+            Tree(editor.FindByName<StackLayout>("TextImageAppearanceOptions")).OfType<ReactiveLayout>().First(b => b.StyleId == "CellBackgroundColorButton");
+
+        /// <summary>
+        /// Selects the cell at the place, writes its text, gives it the picture chosen from the device in the image popup,
+        /// and picks its background colour.
+        /// </summary>
+        static async Task Fill(GridEditorView editor, int column, int row, string text, string picture, string colour)
+        {
+            Tap(Place(editor, column, row));
+            editor.FindByName<Editor>("CellTextEditor").Text = text;
+
+            Tap(editor.FindByName<ReactiveLayout>("AddImageButton"));
+            var images = await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() as ChooseImagePopup);
+            Tap(Item(images.FindByName<SfListView>("ModesList"), mode => (string)Value(mode, "Text") == "ImageFromDevice"));
+            Environment.SetEnvironmentVariable("PICK_FILE", picture);
+            try
+            {
+                Tap(images.FindByName<ReactiveLayout>("ImageFromDeviceButton"));
+                // The popup closes once the picture is stored.
+                await Until(() => !PopupNavigation.Instance.PopupStack.Contains(images));
+            }
+            finally { Environment.SetEnvironmentVariable("PICK_FILE", null); }
+
+            Tap(BackgroundButton(editor));
+            var colours = Tree(editor.FindByName<DSolidColorPicker>("CellBackgroundColorPicker")).OfType<SfListView>().First();
+            Tap(Item(colours, item => (string)Value(item, "ItemColorName") == colour));
+        }
+
+        [Fact]
+        public async Task SetsPage_AddsTwoSetsWithStructureAndGrid_RenamesOne_DeletesOne_AndKeepsDoneOffForAnEmptyName()
+        {
+            var page = await OpenSetsPage();
+            var userID = Resolve<ICurrentStateService>().CurrentUser.ID;
+            var list = page.FindByName<SfListView>("StructureSetsList");
+
+            Tap(page.FindByName<ReactiveLayout>("AddStructureSetButton"));
+            var empty = await Popup<AddStructureSetPopup>(page);
+            Assert.False(empty.FindByName<ReactiveLayout>("DoneButton").IsEnabled);
+            Tap(Handled(empty, "CancelReactiveLayout_Tapped"));
+
+            await AddSet(page, "Home");
+            await AddSet(page, "School");
+            Assert.Contains("Home", Texts(list));
+            foreach (var name in new[] { "Home", "School" })
+            {
+                var set = await SetNamed(userID, name);
+                var structure = (await Resolve<IGenericRepository<Structure>>().SearchAsync(s => s.ParentStructureSetId == set.ID)).Single();
+                Assert.Equal(structure.ID, set.ChildStructureId);
+                Assert.Single(await Resolve<IGenericRepository<Grid>>().SearchAsync(g => g.Structure_ID == structure.ID));
+            }
+
+            Tap(Item(list, item => (item as StructureSet)?.Name == "Home"));
+            Tap(Button(list, page, "ShowEntityOptionsMatrixPopupCommand"));
+            Tap((await Popup<EntityOptionsMatrixPopup>(page)).FindByName<ReactiveLayout>("RenameReactiveLayout"));
+            var rename = await Popup<RenameEntityPopup>(page);
+            rename.FindByName<Entry>("NameEntry").Text = "Home and garden";
+            Tap(rename.FindByName<ReactiveLayout>("DoneReactiveLayout"));
+            var renamed = await Until(() => SetNamed(userID, "Home and garden").Result);
+            Assert.Equal("Home and garden", (await Resolve<IGenericRepository<Structure>>().GetByIdAsync(renamed.ChildStructureId)).Name);
+
+            Tap(Item(list, item => (item as StructureSet)?.Name == "School"));
+            Tap(Button(list, page, "DeleteCommand"));
+            Tap(Handled(await Popup<DeleteEntityPopup>(page), "deleteTapped"));
+            await Until(() => !Texts(list).Contains("School"));
+            Assert.Null(await SetNamed(userID, "School"));
+        }
+    }
+}
