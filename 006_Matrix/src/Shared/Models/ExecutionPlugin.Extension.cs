@@ -22,9 +22,9 @@ namespace Matrix.Shared.Models
             // decides both.
             Assembly assembly = Assembly.GetAssembly(typeof(Plugin));
 
-            // Matching is by substring of the full name, so a Name of A.B also matches a type
-            // named A.BC, and the first match in assembly order wins.
-            Type type = assembly.GetTypes().FirstOrDefault(f => f.FullName.Contains(plugin.Name));
+            // Matching is by substring of the full name among the plugin classes, so a Name of
+            // A.B also matches a plugin class named A.BC, and the first match in assembly order wins.
+            Type type = assembly.GetTypes().FirstOrDefault(f => typeof(IPlugin).IsAssignableFrom(f) && f.FullName.Contains(plugin.Name));
 
             var p = (IPlugin)assembly.CreateInstance(type.FullName);
 
@@ -54,8 +54,8 @@ namespace Matrix.Shared.Models
                 if (assembly == null)
                     return null;
 
-                // Returns null when no type name contains the plugin's Name.
-                Type type = assembly.GetTypes().FirstOrDefault(t => t.FullName?.Contains(plugin.Name) ?? false);
+                // Returns null when no plugin class name contains the plugin's Name.
+                Type type = assembly.GetTypes().FirstOrDefault(t => typeof(IPlugin).IsAssignableFrom(t) && (t.FullName?.Contains(plugin.Name) ?? false));
                 if (type == null)
                     return null;
 

@@ -2,7 +2,9 @@ using Autofac;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
+using Matrix.Shared.Plugins.Text;
 using Matrix.Shared.ViewModels;
+using Matrix.View.Controls.IControls.DSymbolArea;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
@@ -45,6 +47,7 @@ namespace Matrix.Shared.Plugins
         protected PluginBase()
         {
             CurrentStateService = App.Container?.Resolve<ICurrentStateService>();
+            Injector = DependencyService.Get<ItextInjector>();
         }
 
         public virtual void Init()
@@ -67,7 +70,47 @@ namespace Matrix.Shared.Plugins
         {
         }
 
-        public virtual Task RunConfig(object conf) => Task.CompletedTask;
+        /// <summary>
+        /// Hands an action the plugin does not handle itself to the controls subscribed to it: the
+        /// message is the action's type (its value when it has none) and carries its value. The
+        /// write-text action ("PushText") carries the text instead: the configured text, else the
+        /// text and image of the current cell, as a symbol for the text bar and as text for the
+        /// document editor.
+        /// </summary>
+        public virtual Task RunConfig(object conf)
+        {
+            var action = (conf as ConfigBase)?.PluginWorkItemData;
+            var message = string.IsNullOrWhiteSpace(action?.ActionType) ? action?.ActionValue : action.ActionType;
+            if (message == "PushText")
+            {
+                var symbol = TextToPush(conf as TextConfiguration);
+                if (symbol != null)
+                {
+                    MessagingCenter.Send<PluginBase, DSymbolItem>(this, message, symbol);
+                    MessagingCenter.Send<PluginBase, string>(this, message, symbol.SymbolName);
+                }
+            }
+            else if (!string.IsNullOrWhiteSpace(message))
+            {
+                MessagingCenter.Send<PluginBase, string>(this, message, action.ActionValue);
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The configured text, else the text and image of the current cell's text content; null
+        /// when there is neither.
+        /// </summary>
+        DSymbolItem TextToPush(TextConfiguration conf)
+        {
+            if (!string.IsNullOrEmpty(conf?.TextToPush))
+                return new DSymbolItem(Guid.NewGuid().ToString(), conf.TextToPush);
+            var content = CurrentStateService?.CurrentContent;
+            if (content?.ContentType != "Matrix.View.Controls.IControls.TextImage.TextImage")
+                return null;
+            var textImage = JsonConvert.DeserializeObject<TextImageConf>(content.Value);
+            return string.IsNullOrEmpty(textImage?.ContentText) ? null : new DSymbolItem(content.ID, textImage.ContentText, textImage.SourceImagePath);
+        }
 
         public virtual Task Execute(object parameter) => Task.CompletedTask;
 
@@ -87,8 +130,9 @@ namespace Matrix.Shared.Plugins
 
         /// <summary>
         /// True when the parameter is an execution plugin whose configuration holds a
-        /// configurationType (the class name, looked up beside the plugin first); the
-        /// configuration is then read into CurrentConfiguration.
+        /// configurationType (the class name, looked up beside the plugin first, where a name
+        /// ending in it counts: "EmailConfiguration" is DEmailConfiguration); the configuration is
+        /// then read into CurrentConfiguration.
         /// </summary>
         protected bool CanRunConfig(object parameter, string configurationType)
         {
@@ -97,7 +141,7 @@ namespace Matrix.Shared.Plugins
             if (conf == null)
                 return false;
             var types = GetType().Assembly.GetTypes();
-            var type = types.FirstOrDefault(t => t.FullName == GetType().Namespace + "." + configurationType)
+            var type = types.FirstOrDefault(t => t.Namespace == GetType().Namespace && t.Name.EndsWith(configurationType))
                 ?? types.FirstOrDefault(t => t.Name == configurationType);
             if (type == null)
                 return false;

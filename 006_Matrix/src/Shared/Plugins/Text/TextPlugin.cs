@@ -102,7 +102,8 @@ namespace Matrix.Shared.Plugins.Text
             {
                 //NOTE: simple text injection based on the current state (single or shifted letter)
                 string textToInject = $"{config.ShiftPluginExecutionMode}Shift";
-                // The injector is resolved once and reused by later Shift and letter actions.
+                // The plugin takes the head's injector when it is made; it is resolved here again
+                // only if none was registered then.
                 Injector ??= DependencyService.Get<ItextInjector>();
                 await Injector.Inject(textToInject, config.PluginWorkItemData.ActionType);
             }
@@ -114,8 +115,7 @@ namespace Matrix.Shared.Plugins.Text
                 var stringToBePushed = config.PluginWorkItemData.Header == "Letters" ? config.PluginWorkItemData.Name : config.PluginWorkItemData.ActionValue;
                 if (!string.IsNullOrWhiteSpace(stringToBePushed))
                 {
-                    // Injector is only assigned by the Shift branch, so letters are neither pushed
-                    // nor injected until a Shift action has run once.
+                    // Without the head's injector letters are neither pushed nor injected.
                     if (Injector != null)
                     {
                         // A one-time or blocked shift gives upper case; any other state leaves the
