@@ -1,4 +1,5 @@
-// Stand-in for the UWP host API (Windows.UI.Input.Preview.Injection): input injection needs the inputInjectionBrokered capability of a packaged app, so TryCreate finds none here.
+// Stand-in for the UWP host API (Windows.UI.Input.Preview.Injection): the app holds the input-injection capability, so TryCreate
+// gives an injector; injected keys reach this app's window (the only one here), pen and mouse input reach no screen.
 using System.Collections.Generic;
 
 namespace Windows.UI.Input.Preview.Injection
@@ -11,7 +12,7 @@ namespace Windows.UI.Input.Preview.Injection
     {
         InputInjector() { }
 
-        public static InputInjector TryCreate() => null;
+        public static InputInjector TryCreate() => new InputInjector();
 
         public void InitializePenInjection(InjectedInputVisualizationMode visualMode) { }
         public void InjectPenInput(InjectedInputPenInfo input) { }

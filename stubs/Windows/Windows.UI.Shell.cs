@@ -188,7 +188,22 @@ namespace Windows.UI.Input.Preview.Injection
 
     public partial class InputInjector
     {
-        public void InjectKeyboardInput(IEnumerable<InjectedInputKeyboardInfo> input) { }
+        /// <summary>
+        /// The keys reach the window that has the focus, this app's: its dispatcher raises each as the keyboard would (a
+        /// Unicode character as one character event).
+        /// </summary>
+        public void InjectKeyboardInput(IEnumerable<InjectedInputKeyboardInfo> input)
+        {
+            foreach (var key in input)
+            {
+                var up = key.KeyOptions.HasFlag(InjectedInputKeyOptions.KeyUp);
+                var character = key.KeyOptions.HasFlag(InjectedInputKeyOptions.Unicode);
+                if (character && up) continue;
+                var type = character ? UI.Core.CoreAcceleratorKeyEventType.Character : up ? UI.Core.CoreAcceleratorKeyEventType.KeyUp : UI.Core.CoreAcceleratorKeyEventType.KeyDown;
+                UI.Core.CoreWindow.GetForCurrentThread().Dispatcher.RaiseAcceleratorKey(new UI.Core.AcceleratorKeyEventArgs(type,
+                    (Windows.System.VirtualKey)(character ? key.ScanCode : key.VirtualKey), new UI.Core.CorePhysicalKeyStatus { IsKeyReleased = up }));
+            }
+        }
     }
 }
 
