@@ -959,7 +959,8 @@ namespace Matrix.UWP
             this.ConfigPlaybackEvents(item);
 
             this.mediaPlayer ??= new MediaPlayer();
-            // Adding the handler on every call means MediaEnded fires it once per earlier call.
+            // The handler is added once, so each phrase ends once.
+            this.mediaPlayer.MediaEnded -= this.mediaPlayer_MediaEnded;
             this.mediaPlayer.MediaEnded += this.mediaPlayer_MediaEnded;
             this.mediaPlayer.Source = item;
             this.mediaPlayer.Play();

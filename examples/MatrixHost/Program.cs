@@ -22,7 +22,8 @@ namespace MatrixHost
             // A UWP app runs in its installed folder, where the head's files (its dictionaries) are.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             StartHead();
-            Forms.Init();
+            // The head hands the platform the assemblies of its renderers.
+            Forms.Init(null, new[] { typeof(Speak_UWP).Assembly });
             RegisterHeadServices();
             var app = new Matrix.App(folder);
             while (app.MainPage == null) Thread.Sleep(100);

@@ -26,7 +26,7 @@ namespace Matrix.Tests
         /// </summary>
         internal static readonly Lazy<Task<Matrix.App>> SharedApp = new Lazy<Task<Matrix.App>>(() => Task.Run(async () =>
         {
-            Forms.Init();
+            Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(Directory.CreateTempSubdirectory().FullName);
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
@@ -41,6 +41,8 @@ namespace Matrix.Tests
             var line = host.StandardOutput.ReadLineAsync();
             var page = line.Wait(60000) ? line.Result : null;
             host.Kill();
+            // The next host listens on the same port: this one has let it go once it has ended.
+            host.WaitForExit();
             return page;
         }
 
