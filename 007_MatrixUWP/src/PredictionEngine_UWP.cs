@@ -62,9 +62,6 @@ namespace Matrix.UWP
             // Moves the language-change handler from the old settings object to the new one.
             e.OldValue.PropertyChanged -= UserSettings_PropertyChanged;
             e.NewValue.PropertyChanged += UserSettings_PropertyChanged;
-            // New settings are another user's: the engine loads that user's dictionaries.
-            if (e.NewValue != UserSettings)
-                Init();
         }
 
         /// <summary>

@@ -52,8 +52,6 @@ namespace Matrix.Tests
             var line = host.StandardOutput.ReadLineAsync();
             var page = line.Wait(60000) ? line.Result : null;
             host.Kill();
-            // The next host listens on the same port: this one has let it go once it has ended.
-            host.WaitForExit();
             return page;
         }
 

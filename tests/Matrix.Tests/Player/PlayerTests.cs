@@ -245,8 +245,6 @@ namespace Matrix.Tests
         public async Task PredictionCells_FillWithCompletionsOfWhatTheCellsTyped()
         {
             await HeadTests.SharedApp.Value;
-            // The head's engine, made for the user signed in before.
-            DependencyService.Get<IPredictionEngine>();
             var user = NewUser();
             var db = System.IO.Path.Combine(AppViewModel.Folder, "Profiles", user.ID, "Dictionary_ENU.db");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(db));
@@ -261,6 +259,9 @@ namespace Matrix.Tests
                 new CellSpec { Name = "Bar", ContentType = "Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", Content = new DSymbolAreaConfiguration() },
                 letter("H"), letter("E"), letter("L"),
                 Prediction("P1"), Prediction("P2"), Prediction("P3"));
+            // This process has signed in other users before: the engine loads this user's dictionary, as the app has it do
+            // when another user is chosen (ChooseUserViewModel.LoadPredictionDB).
+            DependencyService.Get<IPredictionEngine>().Init();
 
             await Tap(page, "H");
             await Tap(page, "E");
