@@ -26,7 +26,7 @@ namespace Matrix.Tests
         /// </summary>
         internal static readonly Lazy<Task<Matrix.App>> SharedApp = new Lazy<Task<Matrix.App>>(() => Task.Run(async () =>
         {
-            Forms.Init();
+            Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
