@@ -26,7 +26,6 @@ namespace Matrix.Tests
         /// </summary>
         internal static readonly Lazy<Task<Matrix.App>> SharedApp = new Lazy<Task<Matrix.App>>(() => Task.Run(async () =>
         {
-            // As the head starts the platform: with the assemblies of its renderers.
             Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
