@@ -46,6 +46,8 @@ namespace Matrix.Tests
                 await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
             Assert.True(await Connected(), "the console did not connect");
             var state = App.Container.Resolve<ICurrentStateService>();
+            // A user as the app makes one, with a profile folder (where the browser data of the user is kept when another signs in).
+            UtilityMethods.CreateProfileFolder("console-jobs");
             await state.SetCurrentUser(new User { ID = "console-jobs" });
         }
 

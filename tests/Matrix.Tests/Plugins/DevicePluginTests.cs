@@ -10,8 +10,8 @@ using Matrix.Shared.Plugins.PcControl;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
-using Xamarin.Forms;
 using Windows.Foundation.Collections;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Matrix.Tests.Plugins

@@ -9,6 +9,7 @@ using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Alarm;
 using Matrix.Shared.Plugins.Multimedia;
+using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.SelectionLayer;
@@ -45,15 +46,30 @@ namespace Matrix.Tests.Plugins
 
         static T Service<T>() => App.Container.Resolve<T>();
 
+        /// <summary>The user of these tests, made as the app makes a user (with a profile folder).</summary>
+        static readonly Lazy<Task<User>> TheUser = new Lazy<Task<User>>(async () =>
+        {
+            var user = await Service<IGenericRepository<User>>().InsertAsync(new User { ID = "U-plugins", Name = "Plugins", UserSettings = JsonConvert.SerializeObject(new UserSettings()) });
+            UtilityMethods.CreateProfileFolder(user.ID);
+            return user;
+        });
+
         public static async Task<PluginJob> OnNewCell(Action<UserSettings> settingsOfTheUser = null)
         {
             // The shared app, the current one again (another test may have created an application since).
             Application.Current = await HeadTests.SharedApp.Value;
-            var job = new PluginJob();
+            var job = new PluginJob { User = await TheUser.Value };
+            var state = Service<ICurrentStateService>();
+            if (state.CurrentUser?.ID != job.User.ID)
+            {
+                // As the user page does, the user changes once the last change has moved its browser data.
+                await UserViewModel.WaitForUserChangeCompletion();
+                await state.SetCurrentUser(job.User);
+                await UserViewModel.WaitForUserChangeCompletion();
+            }
+            // The user's settings, as the settings page sets them.
+            settingsOfTheUser?.Invoke(state.CurrentUserSettings);
             var name = Guid.NewGuid().ToString("N");
-            var settings = new UserSettings();
-            settingsOfTheUser?.Invoke(settings);
-            job.User = await Service<IGenericRepository<User>>().InsertAsync(new User { ID = "U-" + name, Name = name, UserSettings = JsonConvert.SerializeObject(settings) });
             job.Set = await Service<IGenericRepository<StructureSet>>().InsertAsync(new StructureSet { ID = "SS-" + name, Name = name, DBName = "Set_" + name, User_ID = job.User.ID });
             job.Structure = await Service<IGenericRepository<Structure>>().InsertAsync(new Structure { ID = "S-" + name, Name = "Home", ParentStructureSetId = job.Set.ID, ParentUserId = job.User.ID });
             job.Grid = await Service<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "G-" + name, Name = "Main", Structure_ID = job.Structure.ID, Rows = 1, Columns = 3 });
@@ -61,8 +77,6 @@ namespace Matrix.Tests.Plugins
             job.Cell = await Service<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + name, Name = "cell", CellContainer_ID = job.Container.ID });
             await Service<IGenericRepository<Content>>().InsertAsync(new Content { ID = "O-" + name, Name = "cell", Cell_ID = job.Cell.ID, ContentType = "Matrix.View.Controls.IControls.TextImage.TextImage", Value = JsonConvert.SerializeObject(new TextImageConf { ContentText = "cell" }) });
             job.Container.Cells = new TableSource<Cell> { job.Cell };
-            var state = Service<ICurrentStateService>();
-            await state.SetCurrentUser(job.User);
             await state.SetCurrentStructureSetAndStructure(job.Set, job.Structure);
             await state.SetCurrentGrid(job.Grid);
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += job.Keep;
@@ -190,21 +204,28 @@ namespace Matrix.Tests.Plugins
 
         ShapeContainer Shape => Tree(Player).OfType<ShapeContainer>().FirstOrDefault(s => (s.BindingContext as CellContainer)?.ID == Container.ID);
 
-        /// <summary>Selects the cell in the player as a pointer does: it enters the cell, and the selection layer selects the cell it marks.</summary>
+        /// <summary>Touches the cell in the player, as the platform reports a touch to the cell's shape: the pointer enters, presses, releases.</summary>
         public async Task SelectCell()
         {
-            // The player takes no selection while it is busy (loading the grid, running a cell).
-            await Until(() => !((PlayerViewModel)Player.BindingContext).IsBusy);
-            Shape.OnPointerEntered();
-            await Tree(Player).OfType<SelectionLayer>().Single().UpdateSelectedItemAndRunExecuteCommandandWaitableColorChanging(false);
+            var state = Service<ICurrentStateService>();
+            await state.SetCurrentCell(null);
+            // The player takes no touch while it is busy (loading the grid, running a cell): a person touches the cell again.
+            for (int i = 0; state.CurrentCell?.ID != Cell.ID && i < 3; i++)
+            {
+                await Until(() => !((PlayerViewModel)Player.BindingContext).IsBusy);
+                Shape.OnPointerEntered();
+                Shape.OnPointerPressed();
+                Shape.OnPointerReleased();
+                await Until(() => state.CurrentCell?.ID == Cell.ID, 3);
+            }
         }
 
         public PlayerPlayStructure Player;
 
         /// <summary>Waits for a condition the run brings about.</summary>
-        public static async Task<bool> Until(Func<bool> condition)
+        public static async Task<bool> Until(Func<bool> condition, int seconds = 10)
         {
-            for (int i = 0; !condition() && i < 100; i++) await Task.Delay(100);
+            for (int i = 0; !condition() && i < seconds * 10; i++) await Task.Delay(100);
             return condition();
         }
 

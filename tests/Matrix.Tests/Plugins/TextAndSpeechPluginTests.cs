@@ -1,0 +1,56 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Matrix.Shared.Interfaces;
+using Matrix.Shared.Plugins.Speak;
+using Matrix.Shared.Plugins.Text;
+using Matrix.View.Controls.IControls.DSymbolArea;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Matrix.Tests.Plugins
+{
+    /// <summary>Text written and text spoken by a cell: typed in the plugin's editor, run in the player.</summary>
+    [Collection("Process environment")]
+    public class TextAndSpeechPluginTests
+    {
+        /// <summary>Types the text in the editor's text box, then presses its button whose command is the one named.</summary>
+        static void TypeAndPress(Page editor, string text, string command)
+        {
+            PluginJob.Tree(editor).OfType<Editor>().Single().Text = text;
+            PluginJob.Tap(PluginJob.EditorButton(editor, command));
+        }
+
+        [Fact]
+        public async Task WriteCustomText_TypedInItsEditor_IsWrittenInTheTextBarWhenItsCellRuns()
+        {
+            using var job = await PluginJob.Choosing("Writing", "Writing_WriteCustomText", "Configure");
+            await job.AddCell("Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", new DSymbolAreaConfiguration());
+            TypeAndPress(PluginJob.Top, "good morning", "SetCustomTextCommand");
+            Assert.Equal("good morning", (await job.Configured<TextConfiguration>()).TextToPush);
+
+            var player = await job.RunInPlayer();
+
+            var textBar = PluginJob.Tree(player).OfType<DSymbolArea>().Single();
+            Assert.True(await PluginJob.Until(() => PluginJob.Tree(textBar).OfType<Label>().Any(symbol => symbol.Text == "good morning")));
+        }
+
+        [Fact]
+        public async Task ReadCustomText_TypedInItsEditor_IsSpokenWhenItsCellRuns()
+        {
+            using var job = await PluginJob.Choosing("TextToSpeech", "ReadCustomText", "Configure");
+            TypeAndPress(PluginJob.Top, "hello there", "SetReadSpecificTextConfCommand");
+            Assert.Equal("hello there", (await job.Configured<SpeakConfiguration>()).DefaultTextToSpeech);
+
+            var speech = DependencyService.Get<ITextToSpeech>();
+            var spoken = false;
+            PhraseChangedHandler ended = () => spoken = true;
+            speech.CurrentPhraseEndReached += ended;
+            try
+            {
+                await job.RunInPlayer();
+                Assert.True(await PluginJob.Until(() => spoken));
+            }
+            finally { speech.CurrentPhraseEndReached -= ended; }
+        }
+    }
+}
