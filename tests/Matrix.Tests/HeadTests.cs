@@ -30,8 +30,12 @@ namespace Matrix.Tests
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
+            StartedAsFirstInstallation = Matrix.Shared.ViewModels.AppViewModel.App.FirstInstallation;
             return app;
         }));
+
+        /// <summary>Whether the shared app, started on an empty folder, took its start for a first installation.</summary>
+        internal static bool StartedAsFirstInstallation;
 
         /// <summary>A loopback port no other process listens on, for the App Service listener of the app a test starts.</summary>
         internal static string FreePort()

@@ -288,7 +288,8 @@ namespace Matrix.Tests
                 ("aac-files/Resources/Alarms.zip", Pack(("Alarms/ring.mp3", Sound(0.2)))),
                 ("aac-files/Resources/SymbolStix_crypted.zip", Pack(("SS/apple.png", new byte[] { 1 })))
             }).ToArray());
-            // As the app marks a start on an empty data folder.
+            // The app marks its start on an empty data folder (the tests may have run the user chooser since).
+            Assert.True(HeadTests.StartedAsFirstInstallation);
             typeof(AppViewModel).GetProperty(nameof(AppViewModel.FirstInstallation)).SetValue(AppViewModel.App, true);
 
             // Past the sign-in, the app goes to the user chooser: it fetches the initial data, then offers the users to
