@@ -79,7 +79,6 @@ namespace Matrix.Tests.Plugins
             job.Container.Cells = new TableSource<Cell> { job.Cell };
             await state.SetCurrentStructureSetAndStructure(job.Set, job.Structure);
             await state.SetCurrentGrid(job.Grid);
-            PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += job.Keep;
             return job;
         }
 
@@ -110,6 +109,7 @@ namespace Matrix.Tests.Plugins
         /// <summary>The plugin page on the cell, as the grid editor opens it (the cell with its container).</summary>
         public async Task OpenPluginPage()
         {
+            PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += Keep;
             Cell.CellContainer = Container;
             Page = new PluginManagementView(Cell);
             // As a person does, the page is opened once the app's loading popup has gone (the app has started); a popup still
