@@ -92,8 +92,11 @@ namespace Matrix.Tests
             await cells.InsertRangeAsync(new List<Cell> { new Cell { ID = "X1", Name = "yes", CellContainer_ID = "C1" }, new Cell { ID = "X2", Name = "no", CellContainer_ID = "C1" } });
             var builder = new ContainerBuilder();
             builder.RegisterType<CurrentStateService>().As<ICurrentStateService>();
+            // The shared app's work may still be running on its own container: it is given back after the read.
+            var appContainer = App.Container;
             App.Container = builder.Build();
             var grid = await new UnitOfWork(db).GridRepository.GetAsync("G1");
+            App.Container = appContainer;
             Assert.Equal(new[] { "no", "yes" }, grid.CellContainers.Single().Cells.Select(c => c.Name).OrderBy(n => n));
 
             await cells.DeleteAsync("X2");
