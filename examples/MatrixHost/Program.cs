@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services.Utility;
+using Matrix.Shared.ViewModels;
 using Matrix.UWP;
 using Xamarin.Forms;
 
@@ -54,7 +56,10 @@ namespace MatrixHost
             return listener;
         }
 
-        /// <summary>The services the head (007) implements, as its App.defaulAppLoad registers them.</summary>
+        /// <summary>
+        /// The services the head (007) implements, as its App.defaulAppLoad registers them; and, as it subscribes them there, the
+        /// head's App (StartHead's) starts listening to the keyboard when the app asks.
+        /// </summary>
         public static void RegisterHeadServices()
         {
             DependencyService.Register<ITextToSpeech, Speak_UWP>();
@@ -69,7 +74,17 @@ namespace MatrixHost
             DependencyService.Register<ISetManager, SetManager>();
             DependencyService.Register<IFolderPicker, FolderPicker>();
             DependencyService.Register<IMatrixUpdater, UWPMatrixUpdater>();
+            keyboardListener = Windows.UI.Xaml.Application.Current;
+            MessagingCenter.Subscribe<AppViewModel>(keyboardListener, "StartListeningForKeyDown", sender => HeadListens("StartListeningForKeyDown"));
+            MessagingCenter.Subscribe<AppViewModel>(keyboardListener, "StartListeningForKeyUp", sender => HeadListens("StartListeningForKeyUp"));
         }
+
+        /// <summary>The head's App that listens to the keyboard, kept here (MessagingCenter holds its subscribers weakly).</summary>
+        static Windows.UI.Xaml.Application keyboardListener;
+
+        /// <summary>The head App's own StartListeningForKeyDown/Up: its handler takes the window's keys.</summary>
+        static void HeadListens(string start) =>
+            keyboardListener.GetType().GetMethod(start, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(keyboardListener, null);
 
         /// <summary>The page on top: the current page of a navigation page, else the main page itself.</summary>
         public static Page ShownPage(Application app) => app.MainPage is NavigationPage nav ? nav.CurrentPage : app.MainPage;

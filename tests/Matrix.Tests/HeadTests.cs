@@ -26,6 +26,10 @@ namespace Matrix.Tests
         /// </summary>
         internal static readonly Lazy<Task<Matrix.App>> SharedApp = new Lazy<Task<Matrix.App>>(() => Task.Run(async () =>
         {
+            // The head's App, its App Service listener on a free port and let go (no console connects to this app).
+            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", FreePort());
+            MatrixHost.Program.StartHead().Stop();
+            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", null);
             Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
