@@ -43,11 +43,11 @@ namespace Matrix.Tests
                 PopupNavigation.Instance.PopAllAsync(false).Wait();
         }
 
-        /// <summary>A new user chosen in the test app (its profile folder made, prediction in English).</summary>
-        static async Task<User> ChooseUser()
+        /// <summary>A new user, or the one given, chosen in the test app (its profile folder made, prediction in English).</summary>
+        static async Task<User> ChooseUser(User chosen = null)
         {
             await HeadTests.SharedApp.Value;
-            var user = new User { ID = "U" + Guid.NewGuid().ToString("N") };
+            var user = chosen ?? new User { ID = "U" + Guid.NewGuid().ToString("N") };
             Directory.CreateDirectory(Path.Combine(AppViewModel.Folder, "Profiles", user.ID));
             var state = App.Container.Resolve<ICurrentStateService>();
             await state.SetCurrentUser(user);
@@ -235,13 +235,19 @@ namespace Matrix.Tests
         [Fact]
         public async Task Editor_TypedWord_SuggestsTheSymbolsOfTheDownloadedDatabase()
         {
-            await ChooseUser();
+            var grids = await EditorTests.OpenGridsPage();
+            await ChooseUser(App.Container.Resolve<ICurrentStateService>().CurrentUser);
             using var server = ServeFiles(
                 ("aac-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple", "apricot", "banana")))));
             await Download(new string[0], "Symbols Manager");
 
-            var editor = App.Container.Resolve<ViewModels.GridEditorViewModel>();
-            editor.UpdateImageSuggestions("ap");
+            // The word typed in the text of a cell of the grid editor.
+            var page = await EditorTests.Edit(grids, "Grid 1");
+            await EditorTests.AddCell(page, 0, 0);
+            Tap(EditorTests.Place(page, 0, 0));
+            page.FindByName<Editor>("CellTextEditor").Text = "ap";
+
+            var editor = (ViewModels.GridEditorViewModel)page.BindingContext;
 
             for (int i = 0; i < 100 && !(editor.ImageSuggestions?.Count > 0); i++)
                 await Task.Delay(100);

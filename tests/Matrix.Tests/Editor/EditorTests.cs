@@ -33,11 +33,12 @@ namespace Matrix.Tests
     {
         static T Resolve<T>() => App.Container.Resolve<T>();
 
-        /// <summary>A new user, made current, and its sets page, reached as the licensed start reaches it.</summary>
+        /// <summary>A new user (with its profile folder, as the app makes one), made current, and its sets page, reached as the licensed start reaches it.</summary>
         static async Task<StructureSetsView> OpenSetsPage()
         {
             await HeadTests.SharedApp.Value;
             var user = await Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Editor" });
+            Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(user.ID);
             await Resolve<ICurrentStateService>().SetCurrentUser(user);
             await Resolve<INavigationService>().NavigateTo<StructureSetsView>(() => StructureSetsView.CreateInstance(user.ID), null);
             return await Until(() => Shown as StructureSetsView);
@@ -106,7 +107,7 @@ namespace Matrix.Tests
             (await Resolve<IGenericRepository<StructureSet>>().SearchAsync(s => s.User_ID == userID && s.Name == name)).SingleOrDefault();
 
         /// <summary>A new set's grids page, reached through the set card's grids button.</summary>
-        static async Task<GridsView> OpenGridsPage()
+        internal static async Task<GridsView> OpenGridsPage()
         {
             var sets = await OpenSetsPage();
             await AddSet(sets, "Set");
@@ -114,13 +115,17 @@ namespace Matrix.Tests
             return await Until(() => Shown as GridsView);
         }
 
-        /// <summary>Selects the grid's card on the grids page and presses its edit button.</summary>
-        static async Task<GridEditorView> Edit(GridsView grids, string name)
+        /// <summary>Selects the grid's card on the grids page, once listed, and presses its edit button.</summary>
+        internal static async Task<GridEditorView> Edit(GridsView grids, string name)
         {
             var list = grids.FindByName<SfListView>("GridsList");
-            Tap(Item(list, item => (item as Grid)?.Name == name));
+            await Until(() => Texts(list).Contains(name));
+            var card = Item(list, item => (item as Grid)?.Name == name);
+            Tap(card);
             Tap(Button(list, grids, "EditSelectedGridCommand"));
             var editor = await Until(() => Shown as GridEditorView);
+            // Until the editor works on this grid, it shows the one it edited before.
+            await Until(() => (Value(editor.BindingContext, "WorkingGrid") as Grid)?.ID == ((Grid)card.BindingContext).ID);
             await Until(() => editor.FindByName<Label>("PageTitle").Text == name);
             // The loading popup closes once the grid is loaded.
             await Until(() => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any());
@@ -148,11 +153,11 @@ namespace Matrix.Tests
         static object Value(object item, string property) => item?.GetType().GetProperty(property)?.GetValue(item);
 
         /// <summary>The place of the editor's grid at that column and row.</summary>
-        static CustomGridCell Place(GridEditorView editor, int column, int row) =>
+        internal static CustomGridCell Place(GridEditorView editor, int column, int row) =>
             Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().OrderByDescending(c => c.HasContent).FirstOrDefault(c => c.Column == column && c.Row == row);
 
         /// <summary>Adds a text and image cell at the place, through the add button's popup and the content types popup.</summary>
-        static async Task AddCell(GridEditorView editor, int column, int row)
+        internal static async Task AddCell(GridEditorView editor, int column, int row)
         {
             Tap(Place(editor, column, row));
             Tap(editor.FindByName<ReactiveLayout>("AddButton"));
@@ -167,7 +172,6 @@ namespace Matrix.Tests
         public async Task Editor_AddsTwoCells_GivesThemTextColourAndImage_UndoesRedoes_SavesAndReopens_AndRemovesTheImage()
         {
             var grids = await OpenGridsPage();
-            await Until(() => Texts(grids.FindByName<SfListView>("GridsList")).Contains("Grid 1"));
             var editor = await Edit(grids, "Grid 1");
             await Until(() => Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Count() == 15 * 10);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
@@ -7,6 +8,7 @@ using Matrix.DataAccess;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Models;
 using Matrix.Shared.Models.DBModels;
+using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Editor;
@@ -23,9 +25,12 @@ namespace Matrix.Tests
     using View = Xamarin.Forms.View;
     using Grid = Xamarin.Forms.Grid;
 
-    /// <summary>The settings page as a signed-in user opens it from the users page, and the grid-interaction test.</summary>
+    /// <summary>
+    /// The settings page as a signed-in user opens it from the users page, and the grid-interaction test; the app's console
+    /// runs, for the infrared codes.
+    /// </summary>
     [Collection("Process environment")]
-    public class SettingsTests
+    public class SettingsTests : IClassFixture<AppWithConsole>
     {
         /// <summary>Waits for what the pages do after a press (popups pushed and popped, settings loaded).</summary>
         static async Task Until(Func<bool> condition)
@@ -179,6 +184,50 @@ namespace Matrix.Tests
             var reopened = await OpenSettingsFromTheCard(page, user);
             Assert.Equal(120, Named<Stepper>(Tab(reopened, "Audio"), "VoiceSpeedStepper").Value);
             Press(Named<ReactiveLayout>(reopened, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
+        }
+
+        [Fact]
+        public async Task Infrared_KeyCodeLearnedFromTheRemoteEdit_IsSavedWithTheRemote()
+        {
+            var (page, user) = await SignedIn.Value;
+            var current = App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>().CurrentUserSettings;
+            // The user's TV and its remote, the TV chosen (the tab's device tiles select nothing).
+            var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power", IsAvailable = true };
+            current.UserHomeDevices = new ObservableCollection<HomeDevice> { new HomeDevice { DeviceType = HomeDevicesEnum.Tv, Name = "TV", DeviceRemotesList = new ObservableCollection<RemoteControl>
+                { new RemoteControl { Id = "living-room", Name = "Living room", DeviceType = HomeDevicesEnum.Tv, RemoteButtons = new ObservableCollection<GenericDeviceItem> { power } } } } };
+            current.CurrentHomeDevice = current.UserHomeDevices[0];
+            await Plugins.DevicePluginTests.ConsoleSettled();
+            var settings = await OpenSettingsFromTheCard(page, user);
+
+            // No control of the tab shows its remote-editing side: its swap layout's command does.
+            var swap = Named<SwapLayout>(Tab(settings, "HomeAutomation"), "HomeAutomationSwap");
+            swap.SwapContentsCommand.Execute("SwapToBranch");
+            var keys = Tree(swap).OfType<CustomCollectionView>().Single();
+            Press(Tree(keys).OfType<View>().First(v => v.BindingContext == power && v.GestureRecognizers.Any()));
+            Press(Tree(keys).OfType<ReactiveLayout>().First(b => b.BindingContext == power && b.Text == "Configure"));
+            await Until(() => Top is CodeAcquisitionPopup && Idle);
+            var acquisition = Top;
+
+            // The remote is pointed at the receiver and pressed until the code comes (learning again when it ended without one).
+            var acquire = Tree(acquisition).OfType<ButtonCommandExtension>().First(b => b.Command == AppViewModel.App.UserDB.AcquireIrCommand);
+            for (int i = 0; current.AcquiredCode != Plugins.DevicePluginTests.PowerCode && i < 50; i++)
+            {
+                if (acquire.IsEnabled)
+                    ((IButtonController)acquire).SendClicked();
+                await Task.WhenAny(Plugins.DevicePluginTests.Ask(new Windows.Foundation.Collections.ValueSet { ["action"] = "transmitUirt", ["code"] = Plugins.DevicePluginTests.PowerCode }), Task.Delay(200));
+            }
+            // The learned code is the key's; the popup is closed (its own Save needs the user view model's current user, which
+            // nothing sets).
+            Assert.Equal(Plugins.DevicePluginTests.PowerCode, power.Code);
+            ((IButtonController)Named<ButtonCommandExtension>(acquisition, "CloseButton")).SendClicked();
+            await Until(() => Top == settings && Idle);
+
+            Press(Tree(swap).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "SaveCommand")));
+            await Until(() => swap.IsMainContentVisible);
+            await Until(() => JsonConvert.DeserializeObject<UserSettings>(App.Container.Resolve<MatrixDBContext>().Users.AsNoTracking().Single(u => u.ID == user.ID).UserSettings)
+                .UserHomeDevices.SingleOrDefault()?.DeviceRemotesList.Single().RemoteButtons.Single().Code == Plugins.DevicePluginTests.PowerCode);
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
             await Until(() => Top == null);
         }
 

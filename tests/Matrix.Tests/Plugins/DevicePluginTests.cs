@@ -20,17 +20,17 @@ namespace Matrix.Tests.Plugins
     [Collection("Process environment")]
     public class DevicePluginTests : IClassFixture<AppWithConsole>
     {
-        const string PowerCode = "0000 006D 0022 0002";
+        internal const string PowerCode = "0000 006D 0022 0002";
         readonly AppWithConsole console;
 
         public DevicePluginTests(AppWithConsole console) { this.console = console; }
 
         /// <summary>What the console does when asked, sent as the app sends it, to the console the app talks to.</summary>
-        static Task<ValueSet> Ask(ValueSet message) =>
+        internal static Task<ValueSet> Ask(ValueSet message) =>
             ConsoleLinker.Instance.Connection.SendMessageAsync(message).AsTask().ContinueWith(response => response.Result.Message);
 
         /// <summary>The app talks to the console that connected last: the one that stays connected.</summary>
-        static async Task ConsoleSettled()
+        internal static async Task ConsoleSettled()
         {
             for (var connection = ConsoleLinker.Instance.Connection; ; connection = ConsoleLinker.Instance.Connection)
             {

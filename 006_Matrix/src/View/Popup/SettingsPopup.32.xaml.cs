@@ -298,7 +298,7 @@ namespace Matrix.View.Popup
                 saveButton.SetBinding(VisualElement.IsEnabledProperty,
                     new Binding("HasErrors", converter: (IValueConverter)FindResource("InverseBooleanConverter"), source: remoteControlNameInput));
                 saveButton.Style = (Style)FindResource("ReactivePopupDownButton");
-                saveButton.SetBinding(ReactiveLayout.TapCommandProperty, new Binding("SaveUserSettingsCommand"));
+                saveButton.SetBinding(ReactiveLayout.TapCommandProperty, new Binding("SaveCommand"));
                 saveButton.Text = Translate("Save");
                 saveButton.VerticalOptions = LayoutOptions.Center;
                 var saveSwap = new NewCommand();
