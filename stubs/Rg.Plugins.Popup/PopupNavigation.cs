@@ -37,14 +37,19 @@ namespace Rg.Plugins.Popup.Services
 
         readonly List<PopupPage> stack = new List<PopupPage>();
 
-        public IReadOnlyList<PopupPage> PopupStack => stack.ToList();
+        // Pushes and pops come from any thread here (no UI thread serializes them): the stack is changed under a lock.
+        public IReadOnlyList<PopupPage> PopupStack { get { lock (stack) return stack.ToList(); } }
 
         public async Task PushAsync(PopupPage page, bool animate = true)
         {
-            if (stack.Contains(page))
-                throw new RGPageInvalidException("The page has been pushed already. Pop or remove the page before to push it again");
-            stack.Add(page);
-            page.Parent = Application.Current;
+            lock (stack)
+            {
+                if (stack.Contains(page))
+                    throw new RGPageInvalidException("The page has been pushed already. Pop or remove the page before to push it again");
+                stack.Add(page);
+                // The application's list of resource listeners takes the page: one change at a time.
+                page.Parent = Application.Current;
+            }
             animate = animate && page.Animation != null;
             if (animate) page.Animation.Preparing(page.Content, page);
             page.IsPlatformEnabled = true;
@@ -54,28 +59,29 @@ namespace Rg.Plugins.Popup.Services
         }
 
         public Task PopAsync(bool animate = true) =>
-            stack.Count == 0 ? throw new IndexOutOfRangeException("No Page in PopupStack") : RemovePageAsync(stack[stack.Count - 1], animate);
+            PopupStack.LastOrDefault() is PopupPage top ? RemovePageAsync(top, animate) : throw new IndexOutOfRangeException("No Page in PopupStack");
 
         public async Task PopAllAsync(bool animate = true)
         {
-            if (stack.Count == 0) throw new IndexOutOfRangeException("No Page in PopupStack");
-            await Task.WhenAll(stack.ToList().Select(p => RemovePageAsync(p, animate)));
+            var pages = PopupStack;
+            if (pages.Count == 0) throw new IndexOutOfRangeException("No Page in PopupStack");
+            await Task.WhenAll(pages.Select(p => RemovePageAsync(p, animate)));
         }
 
         public async Task RemovePageAsync(PopupPage page, bool animate = true)
         {
-            if (!stack.Contains(page))
+            if (!PopupStack.Contains(page))
                 throw new RGPageInvalidException("The page has not been pushed yet or has been removed already");
             animate = animate && page.Animation != null;
             page.OnDisappearingAnimationBegin();
             if (animate) await page.Animation.Disappearing(page.Content, page);
-            stack.Remove(page);
+            lock (stack) stack.Remove(page);
             page.SendDisappearing();
             if (animate) page.Animation.Disposing(page.Content, page);
-            page.Parent = null;
+            lock (stack) page.Parent = null;
         }
 
-        public Task<int> GetPositionInPopupStackAsync(PopupPage page) => Task.FromResult(stack.IndexOf(page));
+        public Task<int> GetPositionInPopupStackAsync(PopupPage page) => Task.FromResult(PopupStack.ToList().IndexOf(page));
     }
 }
 

@@ -239,6 +239,8 @@ namespace Matrix.Tests
             Tap(Place(editor, column, row));
             editor.FindByName<Editor>("CellTextEditor").Text = text;
 
+            // As a person does, the image button is pressed once the popup last asked for has appeared.
+            await Until(() => SettingsTests.Idle);
             Tap(editor.FindByName<ReactiveLayout>("AddImageButton"));
             var images = await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() as ChooseImagePopup);
             Tap(Item(images.FindByName<SfListView>("ModesList"), mode => (string)Value(mode, "Text") == "ImageFromDevice"));

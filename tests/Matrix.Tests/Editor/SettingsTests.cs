@@ -40,7 +40,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>No popup is being pushed: the app's navigation takes the next one (it drops a popup asked for while one appears).</summary>
-        static bool Idle
+        internal static bool Idle
         {
             get
             {
@@ -211,7 +211,7 @@ namespace Matrix.Tests
 
             // The remote is pointed at the receiver and pressed until the code comes (learning again when it ended without one).
             var acquire = Tree(acquisition).OfType<ButtonCommandExtension>().First(b => b.Command == AppViewModel.App.UserDB.AcquireIrCommand);
-            for (int i = 0; current.AcquiredCode != Plugins.DevicePluginTests.PowerCode && i < 50; i++)
+            for (int i = 0; power.Code != Plugins.DevicePluginTests.PowerCode && i < 50; i++)
             {
                 if (acquire.IsEnabled)
                     ((IButtonController)acquire).SendClicked();
