@@ -41,14 +41,21 @@ namespace Matrix.Tests
         /// <summary>Whether the shared app, started on an empty folder, took its start for a first installation.</summary>
         internal static bool StartedAsFirstInstallation;
 
-        /// <summary>A loopback port no other process listens on, for the App Service listener of the app a test starts.</summary>
+        /// <summary>
+        /// A loopback port no other process listens on, for the App Service listener of the app a test starts: below the
+        /// ephemeral range (32768 and up), whose ports the system also hands to outgoing connections while the listener starts.
+        /// </summary>
         internal static string FreePort()
         {
-            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString();
-            free.Stop();
-            return port;
+            while (true)
+            {
+                var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, Random.Shared.Next(20000, 32768));
+                try { free.Start(); }
+                catch (System.Net.Sockets.SocketException) { continue; }
+                var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString();
+                free.Stop();
+                return port;
+            }
         }
 
         /// <summary>The page the example host prints when it starts the app on the folder.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -41,9 +42,13 @@ namespace Matrix.Tests
             path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer")) + ":" + path);
             head = MatrixHost.Program.StartHead();
-            // A console that found no display (Xvfb resetting between clients) is started again.
+            // A console that found no display (Xvfb resetting between clients) has ended: it is started again. One still starting is
+            // waited for (a second console would take the connection the first made).
             for (int i = 0; i < 3 && !await Connected(); i++)
-                await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
+                if (!ConsoleProcesses().Any())
+                {
+                    await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
+                }
             Assert.True(await Connected(), "the console did not connect");
             var state = App.Container.Resolve<ICurrentStateService>();
             // A user as the app makes one, with a profile folder (where the browser data of the user is kept when another signs in).
@@ -65,10 +70,13 @@ namespace Matrix.Tests
             foreach (var name in new[] { "MATRIX_APPSERVICE_PORT", "MATRIX_FULLTRUST_PROCESS", "BROWSER" })
                 Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("PATH", path);
-            foreach (var process in Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(Console)))
+            foreach (var process in ConsoleProcesses())
                 process.Kill();
             for (int i = 0; ConsoleLinker.Instance.Connection != null && i < 100; i++) await Task.Delay(100);
         }
+
+        static IEnumerable<Process> ConsoleProcesses() =>
+            Process.GetProcesses().Where(p => File.Exists($"/proc/{p.Id}/cmdline") && File.ReadAllText($"/proc/{p.Id}/cmdline").Contains(Console));
     }
 
     /// <summary>The app's jobs that its console does, from the app's side.</summary>

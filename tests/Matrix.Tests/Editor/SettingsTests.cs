@@ -209,9 +209,10 @@ namespace Matrix.Tests
             await Until(() => Top is CodeAcquisitionPopup && Idle);
             var acquisition = Top;
 
-            // The remote is pointed at the receiver and pressed until the code comes (learning again when it ended without one).
+            // The remote is pointed at the receiver and pressed until the code comes and the learning has ended (learning again when it
+            // ended without one).
             var acquire = Tree(acquisition).OfType<ButtonCommandExtension>().First(b => b.Command == AppViewModel.App.UserDB.AcquireIrCommand);
-            for (int i = 0; power.Code != Plugins.DevicePluginTests.PowerCode && i < 50; i++)
+            for (int i = 0; (current.IsAcquiring || power.Code != Plugins.DevicePluginTests.PowerCode) && i < 50; i++)
             {
                 if (acquire.IsEnabled)
                     ((IButtonController)acquire).SendClicked();
