@@ -216,7 +216,8 @@ namespace Matrix.Tests
             {
                 if (acquire.IsEnabled)
                     ((IButtonController)acquire).SendClicked();
-                await Task.WhenAny(Plugins.DevicePluginTests.Ask(new Windows.Foundation.Collections.ValueSet { ["action"] = "transmitUirt", ["code"] = Plugins.DevicePluginTests.PowerCode }), Task.Delay(200));
+                // A press of the remote a fifth of a second (the answer waited for a second at most).
+                await Task.WhenAll(Task.WhenAny(Plugins.DevicePluginTests.Ask(new Windows.Foundation.Collections.ValueSet { ["action"] = "transmitUirt", ["code"] = Plugins.DevicePluginTests.PowerCode }), Task.Delay(1000)), Task.Delay(200));
             }
             // The learned code is the key's; the popup is closed (its own Save needs the user view model's current user, which
             // nothing sets).

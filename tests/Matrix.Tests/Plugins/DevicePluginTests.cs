@@ -60,7 +60,8 @@ namespace Matrix.Tests.Plugins
             {
                 if (!learning.Learning)
                     PluginJob.Tap(PluginJob.EditorButton(editor, "AcquireIrCodeCommand"));
-                await Task.WhenAny(Ask(new ValueSet { ["action"] = "transmitUirt", ["code"] = PowerCode }), Task.Delay(200));
+                // A press of the remote a fifth of a second (the answer waited for a second at most).
+                await Task.WhenAll(Task.WhenAny(Ask(new ValueSet { ["action"] = "transmitUirt", ["code"] = PowerCode }), Task.Delay(1000)), Task.Delay(200));
             }
             PluginJob.Tap(PluginJob.EditorButton(editor, "SendConfigurationCommand"));
             var configuration = await job.Configured<HomeAutomationConfiguration>();
