@@ -62,10 +62,12 @@ namespace Matrix.Tests.Plugins
             var state = Service<ICurrentStateService>();
             if (state.CurrentUser?.ID != job.User.ID)
             {
-                // As the user page does, the user changes once the last change has moved its browser data.
-                await UserViewModel.WaitForUserChangeCompletion();
+                // As the user page does, the user changes once the last change has ended: the app has reset the player and
+                // cleared its navigation under its loading popup, and moved the user's browser data.
+                Func<bool> changed = () => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any() && AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted;
+                await Until(changed);
                 await state.SetCurrentUser(job.User);
-                await UserViewModel.WaitForUserChangeCompletion();
+                await Until(changed);
             }
             // The user's settings, as the settings page sets them.
             settingsOfTheUser?.Invoke(state.CurrentUserSettings);
