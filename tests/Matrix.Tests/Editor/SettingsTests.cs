@@ -69,16 +69,22 @@ namespace Matrix.Tests
         static View Card(ChooseUserView page, User user) =>
             Tree(Tree(page).OfType<DListView>().First()).OfType<View>().First(v => v.BindingContext is User u && u.ID == user.ID && v.Parent is Grid);
 
-        /// <summary>
-        /// A user of the app, signed in on the users page: the page appears, the user's card is
-        /// tapped, and what the app does when a user is chosen has ended. One for these tests.
-        /// </summary>
-        static readonly Lazy<Task<(ChooseUserView page, User user)>> SignedIn = new Lazy<Task<(ChooseUserView, User)>>(async () =>
+        /// <summary>The user of these tests.</summary>
+        static readonly Lazy<Task<User>> TheUser = new Lazy<Task<User>>(async () =>
         {
             await HeadTests.SharedApp.Value;
             // The app has been started before: no first-installation downloads.
             typeof(AppViewModel).GetProperty(nameof(AppViewModel.FirstInstallation)).SetValue(AppViewModel.App, false);
-            var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Settings" });
+            return await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Settings" });
+        });
+
+        /// <summary>
+        /// The user signed in on the users page: the page appears, the user's card is tapped, and what the app does when a
+        /// user is chosen has ended.
+        /// </summary>
+        static async Task<(ChooseUserView page, User user)> SignedIn()
+        {
+            var user = await TheUser.Value;
             var state = App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>();
             // Past the sign-in, the app goes to the users page.
             await App.Container.Resolve<Matrix.Shared.Interfaces.Services.INavigationService>().NavigateTo(() => new ChooseUserView());
@@ -95,7 +101,7 @@ namespace Matrix.Tests
             // The app shows its loading popup while it clears the navigation, then swaps the user's browser data.
             await Until(() => state.CurrentUser?.ID == user.ID && Top == null && Idle && AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted);
             return (page, user);
-        });
+        }
 
         /// <summary>The settings popup opened by pressing the settings button of the user's card.</summary>
         static async Task<SettingsPopup> OpenSettingsFromTheCard(ChooseUserView page, User user)
@@ -118,7 +124,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task Settings_OpenFromTheUsersCard_AndFromItsEditPopup()
         {
-            var (page, user) = await SignedIn.Value;
+            var (page, user) = await SignedIn();
 
             var fromCard = await OpenSettingsFromTheCard(page, user);
             Assert.Equal(user.ID, ((User)Get(fromCard.BindingContext, "CurrentUser")).ID);
@@ -137,7 +143,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task Settings_EachTabShowsTheControlsOfItsSettings()
         {
-            var (page, user) = await SignedIn.Value;
+            var (page, user) = await SignedIn();
             var settings = await OpenSettingsFromTheCard(page, user);
             var viewModel = settings.BindingContext;
             var current = (UserSettings)Get(viewModel, "CurrentUserSettings");
@@ -171,7 +177,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task Settings_ChangedOnATab_AreSaved_AndShownWhenReopened()
         {
-            var (page, user) = await SignedIn.Value;
+            var (page, user) = await SignedIn();
             var settings = await OpenSettingsFromTheCard(page, user);
 
             Named<Stepper>(Tab(settings, "Audio"), "VoiceSpeedStepper").Value = 120;
@@ -190,7 +196,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task Infrared_KeyCodeLearnedFromTheRemoteEdit_IsSavedWithTheRemote()
         {
-            var (page, user) = await SignedIn.Value;
+            var (page, user) = await SignedIn();
             var current = App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>().CurrentUserSettings;
             // The user's TV and its remote, the TV chosen (the tab's device tiles select nothing).
             var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power", IsAvailable = true };
@@ -236,7 +242,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task GridInteractionTest_OpensFromTheAccessibilityTab()
         {
-            var (page, user) = await SignedIn.Value;
+            var (page, user) = await SignedIn();
             var settings = await OpenSettingsFromTheCard(page, user);
             var accessibility = Tab(settings, "Accessibility");
 
