@@ -23,6 +23,7 @@ namespace MatrixHost
             var folder = Directory.CreateDirectory(args[0]).FullName;
             // A UWP app runs in its installed folder, where the head's files (its dictionaries) are.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            UseUserFolders();
             StartHead();
             // The head hands the platform the assemblies of its renderers.
             Forms.Init(null, new[] { typeof(Speak_UWP).Assembly });
@@ -43,6 +44,16 @@ namespace MatrixHost
             Environment.SetEnvironmentVariable("UWP_LOCALFOLDER", folder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
             return Windows.Storage.ApplicationData.Current.LocalFolder.Path;
+        }
+
+        /// <summary>
+        /// Gives the process the user's known folders, as Windows always has them: Documents, Pictures, Videos and Music in the
+        /// user's home, made if missing (the head's App makes its Matrix folders in them as it starts).
+        /// </summary>
+        public static void UseUserFolders()
+        {
+            foreach (var folder in new[] { Environment.SpecialFolder.MyDocuments, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyVideos, Environment.SpecialFolder.MyMusic })
+                Directory.CreateDirectory(Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify));
         }
 
         /// <summary>

@@ -77,9 +77,9 @@ namespace Windows.Storage
             Task.Run(() => File.Exists(path) ? new StorageFile(IOPath.GetFullPath(path)) : throw new FileNotFoundException(path)).AsAsyncOperation();
 
         public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode) =>
-            Task.Run(() => (IRandomAccessStream)new RandomAccessStream(accessMode == FileAccessMode.Read ? File.OpenRead(Path) : File.Open(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite))).AsAsyncOperation();
+            Task.Run(() => (IRandomAccessStream)new RandomAccessStream(accessMode == FileAccessMode.Read ? OpenRead() : OpenWrite())).AsAsyncOperation();
 
-        public Task<Stream> OpenStreamForWriteAsync() => Task.FromResult<Stream>(File.Open(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite));
+        public Task<Stream> OpenStreamForWriteAsync() => Task.FromResult<Stream>(OpenWrite());
 
         public IAsyncOperation<StorageFile> CopyAsync(StorageFolder destinationFolder, string desiredNewName, NameCollisionOption option) => Task.Run(() =>
         {

@@ -76,7 +76,13 @@ namespace Windows.Storage
         public DateTimeOffset DateCreated => File.GetCreationTime(Path);
         public StorageItemContentProperties Properties { get; } = new StorageItemContentProperties();
 
-        public Task<Stream> OpenStreamForReadAsync() => Task.FromResult<Stream>(File.OpenRead(Path));
+        public Task<Stream> OpenStreamForReadAsync() => Task.FromResult<Stream>(OpenRead());
+
+        // As on the platform, a file open for reading may be written, moved or deleted meanwhile, and a file open for writing
+        // may be read.
+        Stream OpenRead() => new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+
+        Stream OpenWrite() => File.Open(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
 
         public IAsyncOperation<BasicProperties> GetBasicPropertiesAsync() => Task.Run(() => new BasicProperties(new FileInfo(Path))).AsAsyncOperation();
     }

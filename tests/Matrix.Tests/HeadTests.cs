@@ -26,6 +26,10 @@ namespace Matrix.Tests
         /// </summary>
         internal static readonly Lazy<Task<Matrix.App>> SharedApp = new Lazy<Task<Matrix.App>>(() => Task.Run(async () =>
         {
+            // A new user of this machine: a home with none of the user's folders yet (dotnet keeps its packages where they are).
+            Environment.SetEnvironmentVariable("NUGET_PACKAGES", Environment.GetEnvironmentVariable("NUGET_PACKAGES") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget", "packages"));
+            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory().FullName);
+            MatrixHost.Program.UseUserFolders();
             // The head's App, its App Service listener on a free port and let go (no console connects to this app).
             Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", FreePort());
             MatrixHost.Program.StartHead().Stop();

@@ -39,8 +39,6 @@ namespace Matrix.Tests
             Directory.CreateDirectory(Path.Combine(AppViewModel.Folder, set.DBName));
 
             var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Matrix", "Exports", name + ".ssmtx");
-            // The head's App makes Documents/Matrix/Exports when it starts (InitMatrixFolder).
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
             await Call("IEntityExportService", "ExportStructureSet", set);
             Environment.SetEnvironmentVariable("PICK_FILE", file);
             try { await Call("IEntityImportService", "ImportStructureSetFromFile", set.User_ID); }

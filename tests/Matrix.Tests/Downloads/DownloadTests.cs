@@ -145,6 +145,21 @@ namespace Matrix.Tests
             }
         });
 
+        /// <summary>A user's file as the app exports it (Documents/Matrix/Exports), of a new user of the name given, removed again.</summary>
+        static async Task<byte[]> UserFile(string name)
+        {
+            await HeadTests.SharedApp.Value;
+            var users = App.Container.Resolve<DataAccess.IGenericRepository<User>>();
+            var user = await users.InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = name, PreviewImage = "AutoUserPreview.png", UserSettings = JsonConvert.SerializeObject(new UserSettings()) });
+            Directory.CreateDirectory(Path.Combine(AppViewModel.Folder, "Profiles", user.ID));
+            var export = typeof(App).Assembly.GetType("Matrix.Shared.Interfaces.Services.IEntityExportService");
+            await (Task)export.GetMethod("ExportUser").Invoke(App.Container.Resolve(export), new object[] { user });
+            await users.DeleteAsync(user.ID);
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Matrix", "Exports", name + ".umtx");
+            try { return File.ReadAllBytes(file); }
+            finally { File.Delete(file); }
+        }
+
         /// <summary>The element and every element under it.</summary>
         static IEnumerable<Element> Tree(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
@@ -277,6 +292,34 @@ namespace Matrix.Tests
             Assert.Same(model.WebImages, view.FindByName<DListView>("WebImagesList").ItemsSource);
         }
 
+        [Fact]
+        public async Task UsersPage_Download_AddsTheUserChosenFromTheServersFiles()
+        {
+            await HeadTests.SharedApp.Value;
+            // The app has been started before: no first-installation downloads.
+            typeof(AppViewModel).GetProperty(nameof(AppViewModel.FirstInstallation)).SetValue(AppViewModel.App, false);
+            var id = Guid.NewGuid().ToString("N");
+            var folder = "content-files/Resources/Users-umtx/" + new System.Globalization.CultureInfo(App.Culture).ThreeLetterWindowsLanguageName.ToUpper();
+            using var server = ServeFiles(($"{folder}/Anna{id}.umtx", await UserFile("Anna" + id)), ($"{folder}/Bruno{id}.umtx", await UserFile("Bruno" + id)));
+            await App.Container.Resolve<INavigationService>().NavigateTo(() => new View.Editor.ChooseUserView());
+            View.Editor.ChooseUserView page = null;
+            for (int i = 0; i < 100 && (page = MatrixHost.Program.ShownPage(Application.Current) as View.Editor.ChooseUserView) == null; i++)
+                await Task.Delay(100);
+            var model = page.BindingContext;
+            object Value(string property) => model.GetType().GetProperty(property).GetValue(model);
+
+            Tap(Tree(page).OfType<ReactiveLayout>().First(button => button.TapCommand == Value("DownloadUserCommand")));
+            var files = await EditorTests.Popup<SelectUserFilePopup>(page, 60);
+            Tap(SettingsTests.Tree(files).OfType<ReactiveLayout>().Single(button => button.Text == $"Bruno{id}.umtx"));
+            // The imported user is named after its file.
+            for (int i = 0; i < 600 && (Value("SelectedUser") as User)?.Name != "New Bruno" + id; i++)
+                await Task.Delay(100);
+
+            var listed = ((IEnumerable<User>)Value("Users")).Select(user => user.Name).ToList();
+            Assert.Contains("New Bruno" + id, listed);
+            Assert.DoesNotContain("New Anna" + id, listed);
+        }
+
         static readonly string[] Languages = { "ITA", "ENU", "RUS", "DEU", "ESN", "FRA" };
 
         /// <summary>A dictionary pack of each language the app offers, under the container and folder given.</summary>
@@ -327,10 +370,11 @@ namespace Matrix.Tests
                 await new DataAccess.GenericRepositoryService<Grid>(db).InsertRangeAsync(new List<Grid> { new Grid { ID = "G1", Name = "Main", Structure_ID = "T1" }, new Grid { ID = "G2", Name = "Food", Structure_ID = "T1" } });
             }
             AppViewModel.ConfigurationDBPath = appDatabase;
+            var newUser = "Dialog" + Guid.NewGuid().ToString("N");
             using var server = ServeFiles(Dictionaries("resource-files/Resources").Concat(new[]
             {
                 ("resource-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple")))),
-                ("aac-files/Resources/Users-umtx/Dialog_ENU.umtx", new byte[] { 2 })
+                ("aac-files/Resources/Users-umtx/Dialog_ENU.umtx", await UserFile(newUser))
             }).ToArray());
 
             // The app as the example host starts it on the folder, in US English: its update starts.
@@ -350,7 +394,6 @@ namespace Matrix.Tests
             {
                 host.Kill();
             }
-            Assert.True(File.Exists(Path.Combine(folder, "Dialog_ENU.umtx")));
             Assert.All(Languages, language => Assert.True(File.Exists(Path.Combine(folder, "Profiles", $"Dictionary_{language}.db"))));
             Assert.True(File.Exists(Path.Combine(folder, "Profiles", "symbolsDB.db")));
 
@@ -359,7 +402,7 @@ namespace Matrix.Tests
             AppViewModel.ConfigurationDBPath = Path.Combine(folder, "Matrix.db");
             using (var db = new Shared.Models.DBModels.MatrixDBContext())
             {
-                Assert.Equal("Anna", db.Users.Single().Name);
+                Assert.Equal(new[] { "Anna", newUser }, db.Users.ToList().Select(u => u.Name).OrderBy(n => n));
                 Assert.Equal(new[] { "Food", "Main" }, db.Grids.ToList().Where(g => g.Structure_ID == "T1").Select(g => g.Name).OrderBy(n => n));
             }
             AppViewModel.ConfigurationDBPath = appDatabase;

@@ -84,9 +84,9 @@ namespace Matrix.Tests
         /// The toolkit popup of that type shown over the page: a popup follows its host page's size, so it is among the
         /// page's size listeners while it is open.
         /// </summary>
-        static Task<T> Popup<T>(Page page) where T : Popup => Until(() =>
+        internal static Task<T> Popup<T>(Page page, int seconds = 20) where T : Popup => Until(() =>
             (typeof(VisualElement).GetField(nameof(VisualElement.SizeChanged), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page) as Delegate)
-                ?.GetInvocationList().Select(d => d.Target).OfType<T>().LastOrDefault(p => !p.Result.IsCompleted));
+                ?.GetInvocationList().Select(d => d.Target).OfType<T>().LastOrDefault(p => !p.Result.IsCompleted), seconds);
 
         /// <summary>The item view the list shows for the item.</summary>
         static Xamarin.Forms.View Item(SfListView list, Func<object, bool> item) =>
@@ -256,6 +256,36 @@ namespace Matrix.Tests
             Tap(BackgroundButton(editor));
             var colours = Tree(editor.FindByName<DSolidColorPicker>("CellBackgroundColorPicker")).OfType<SfListView>().First();
             Tap(Item(colours, item => (string)Value(item, "ItemColorName") == colour));
+        }
+
+        [Fact]
+        public async Task OnAHomeWithoutTheUsersFolders_AUserMadeOnTheUsersPageGetsMediaFolders_AndAnExportedSetLandsInDocuments()
+        {
+            await HeadTests.SharedApp.Value;
+            // The app has been started before: no first-installation downloads.
+            typeof(Matrix.Shared.ViewModels.AppViewModel).GetProperty("FirstInstallation").SetValue(Matrix.Shared.ViewModels.AppViewModel.App, false);
+            await Resolve<INavigationService>().NavigateTo(() => new ChooseUserView());
+            var users = await Until(() => Shown as ChooseUserView);
+            var name = "Home" + Guid.NewGuid().ToString("N");
+            Tap(Tree(users).OfType<ReactiveLayout>().First(b => b.IsVisible && b.TapCommandsList.Any(c => c.Command == Command(users, "AddCommand"))));
+            var add = await Popup<AddEditUserPopup>(users);
+            add.FindByName<Entry>("NameEntry").Text = name;
+            Tap(Handled(add, "ReactiveLayout_Tapped"));
+            // The new user is chosen: the app loads the user's data under its popups.
+            await Until(() => Resolve<ICurrentStateService>().CurrentUser?.Name == name && !PopupNavigation.Instance.PopupStack.Any() && SettingsTests.Idle, 60);
+            // The user's folders, in the user's home.
+            string Home(Environment.SpecialFolder folder) => Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify);
+            Assert.All(new[] { Environment.SpecialFolder.MyDocuments, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyVideos, Environment.SpecialFolder.MyMusic },
+                folder => Assert.True(Directory.Exists(Path.Combine(Home(folder), "Matrix", "Profiles", name)), folder.ToString()));
+
+            var sets = await OpenSetsPage();
+            await AddSet(sets, name);
+            var list = sets.FindByName<SfListView>("StructureSetsList");
+            Tap(Item(list, item => (item as StructureSet)?.Name == name));
+            Tap(Button(list, sets, "ShowEntityOptionsMatrixPopupCommand"));
+            Tap((await Popup<EntityOptionsMatrixPopup>(sets)).FindByName<ReactiveLayout>("ExportReactiveLayout"));
+            var export = Path.Combine(Home(Environment.SpecialFolder.MyDocuments), "Matrix", "Exports", name + ".ssmtx");
+            await Until(() => File.Exists(export) && !PopupNavigation.Instance.PopupStack.Any(), 60);
         }
 
         [Fact]

@@ -303,6 +303,22 @@ namespace Matrix.Tests
         }
     
         [Fact]
+        public async Task ListAndMediaCells_ShowInThePlayer_AndTheAppGoesOn()
+        {
+            const string Controls = "Matrix.View.Controls.IControls.";
+            var page = await OpenPlayer(
+                new CellSpec { Name = "Picture", ContentType = Controls + "Multimedia.Pictures.PicturePreview.PicturePreview", Content = new View.Controls.IControls.Multimedia.Pictures.PicturePreview.PicturePreviewConfiguration() },
+                new CellSpec { Name = "Audio", ContentType = Controls + "Multimedia.Audios.AudioPlayer.AudioPlayer", Content = new View.Controls.IControls.Multimedia.Audios.AudioPlayer.AudioPlayerConfiguration() },
+                new CellSpec { Name = "Contact", ContentType = Controls + "Contacts.ContactPreview.ContactPreview", Content = new View.Controls.IControls.Contacts.ContactPreview.ContactPreviewConfiguration() },
+                new CellSpec { Name = "Bar", ContentType = Controls + "DSymbolArea.DSymbolArea", Content = new DSymbolAreaConfiguration() },
+                Text("Hello", "hello", Writing(new PluginWorkItem { Name = "Writing_WriteCellText", ActionType = "PushText" })));
+
+            Assert.Equal(new[] { "PicturePreview", "AudioPlayer", "ContactPreview" }, Shapes(page).Take(3).Select(s => s.ContentManager.CurrentControl.GetType().Name));
+            await Tap(page, "Hello");
+            Assert.Equal("hello ", Control<DSymbolArea>(page).FindByName<Entry>("TextInputEntry").Text);
+        }
+
+        [Fact]
         public async Task EmailCell_FindsItsConfiguration_AndStartsANewMessage()
         {
             // The email plugin asks for its configuration as "EmailConfiguration"; the class is DEmailConfiguration.

@@ -294,7 +294,7 @@ namespace Matrix.Shared.ViewModels.Views
                         new Asset
                         {
                             GroupName = "Symbols-Pictograms",
-                            Name = "ARASAAC Installer",
+                            Name = "ARASAAC Downloader",
                             FileName = "ArasaacDownloader.zip",
                             SourcePath = "Resources/ArasaacDownloader.zip",
                             DestinationPath = Path.Combine(localFolderPath, "Arasaac.zip")
