@@ -116,6 +116,7 @@ namespace EyeTrackingConsole
         [STAThread]
         public static void Main()
         {
+            MillMouseProgram.KeepSettingsFile();
             dgif = new DGif();
             dlens = new DLens();
             autoClick = new AutoClick();
@@ -185,6 +186,9 @@ namespace EyeTrackingConsole
                     case "SetEyeTrackerPluginCellSelectedCommand":
                         autoClick.EyeTrackerPluginCellSelectedCommand = (string)message["key"];
                         autoClick.IsETCommandLooping = (bool)message["executeInLoop"];
+                        // The cell's command starts a new dwell at the pointer: the last click's dwell, kept until the
+                        // pointer leaves it, ends here.
+                        autoClick.AbortAutoClick(Cursor.Position.X, Cursor.Position.Y);
                         break;
                     case "AbortAutoClickCommand":
                         autoClick.IsETCommandLooping = false;
@@ -205,9 +209,9 @@ namespace EyeTrackingConsole
                         MatrixUWPHandle = Process.GetProcessById((int)message["processID"]).MainWindowHandle;
                         break;
                     case "StartTracking":
+                        // The app starts tracking again whenever the tracker or its settings change.
+                        StopTracking();
                         eyeTrackerHelper.Dpi = (int)message["dpi"];
-                        frameAcquirer?.Stop();
-                        frameAcquirer = null;
                         if ((string)message["selectedEyeTracker"] == "LorvitixV3")
                             LorvitixTracker.Start(message["eyeTrackerCode"] as string, message["userCalibrationPath"] as string);
                         else
@@ -221,10 +225,7 @@ namespace EyeTrackingConsole
                         autoClick.StartThreadTrackMouseMovements();
                         break;
                     case "stop":
-                        frameAcquirer?.Stop();
-                        frameAcquirer = null;
-                        if (EvriRex.LorvitixSDKv3.Running) EvriRex.LorvitixSDKv3.StopEyeTracker();
-                        autoClick.StopThreadTrackMouseMovements();
+                        StopTracking();
                         break;
                     case "StartCalibration":
                         LorvitixTracker.StartCalibration((int)message["tn"], (int)message["td"]);
@@ -276,7 +277,17 @@ namespace EyeTrackingConsole
                         File.Copy((string)message["file"], (string)message["dest"], true);
                         break;
                     case "UnzipAndRunExecutable":
-                        UnzipAndRun((string)message["zipFilePath"], (string)message["exeFilePath"], (string)message["arasaacDirectoryPath"]);
+                        try
+                        {
+                            UnzipAndRun((string)message["zipFilePath"], (string)message["exeFilePath"], (string)message["arasaacDirectoryPath"]);
+                        }
+                        catch (Exception e)
+                        {
+                            // An archive that cannot be read or a program that cannot run ends as a program that failed:
+                            // the app is told the error's code.
+                            Console.WriteLine(e.Message);
+                            SendExitCode(e.HResult);
+                        }
                         break;
                     case "FocusOnMainWindow":
                         NativeMethods.SetForegroundWindow(Process.GetCurrentProcess().MainWindowHandle);
@@ -340,6 +351,15 @@ namespace EyeTrackingConsole
             args.Request.SendResponseAsync(response);
         }
 
+        /// <summary>Stops the tracker and the mouse-movement thread that StartTracking started.</summary>
+        private static void StopTracking()
+        {
+            frameAcquirer?.Stop();
+            frameAcquirer = null;
+            if (EvriRex.LorvitixSDKv3.Running) EvriRex.LorvitixSDKv3.StopEyeTracker();
+            autoClick.StopThreadTrackMouseMovements();
+        }
+
         /// <summary>
         /// Settings that name an AutoClick property set it; the mouse program takes the smoothness
         /// and the eyes to track, the tracker its settings. StartTracking names the tracker's
@@ -400,7 +420,9 @@ namespace EyeTrackingConsole
                 }
             var program = Process.Start(new ProcessStartInfo(exeFilePath) { WorkingDirectory = directory });
             program.EnableRaisingEvents = true;
-            program.Exited += (sender, e) => connection.SendMessageAsync(new ValueSet { { "data", "AppExited" }, { "exitCode", program.ExitCode } });
+            program.Exited += (sender, e) => SendExitCode(program.ExitCode);
         }
+
+        private static void SendExitCode(int exitCode) => connection.SendMessageAsync(new ValueSet { { "data", "AppExited" }, { "exitCode", exitCode } });
     }
 }
