@@ -27,6 +27,8 @@ public class ConsoleFixture : IDisposable
         free.Start();
         Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", ((IPEndPoint)free.LocalEndpoint).Port.ToString());
         free.Stop();
+        // A machine where the Mill Mouse program has never run: no settings of it in the user's configuration.
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
         var activated = new TaskCompletionSource<AppServiceTriggerDetails>();
         listener = AppServiceConnection.Listen(args =>
         {
@@ -131,10 +133,7 @@ public class ConsoleTests : IClassFixture<ConsoleFixture>
     [Fact]
     public void MouseProgramSettingsAreWrittenToItsIniFile()
     {
-        var config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Directory.CreateDirectory(Path.Combine(config, "Mill Mouse"));
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-        var file = Path.Combine(config, "Mill Mouse", "mm.ini");
+        var file = Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "Mill Mouse", "mm.ini");
         app.Send(("action", "SetIsPlayerInConsoleApp"), ("isPlayer", false), ("isInteractionEyetracker", false));
         app.Send(("action", "UpdateSettings"), ("Smoothness", 150));
         Assert.False(File.Exists(file)); // outside the player the mouse program is left alone

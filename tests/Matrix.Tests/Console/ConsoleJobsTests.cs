@@ -39,6 +39,8 @@ namespace Matrix.Tests
             Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", HeadTests.FreePort());
             Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", Console);
             Environment.SetEnvironmentVariable("BROWSER", Recorder);
+            // A machine where the Mill Mouse program has never run: no settings of it in the user's configuration.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);
             path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer")) + ":" + path);
             head = MatrixHost.Program.StartHead();
@@ -54,6 +56,9 @@ namespace Matrix.Tests
             // A user as the app makes one, with a profile folder (where the browser data of the user is kept when another signs in).
             UtilityMethods.CreateProfileFolder("console-jobs");
             await state.SetCurrentUser(new User { ID = "console-jobs" });
+            // Signed in once the app's user change has ended (its loading popup gone, the browser data moved).
+            for (int i = 0; (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.OfType<Matrix.View.Popup.WaitingPopups.LoadingPopup>().Any() || !AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted) && i < 100; i++)
+                await Task.Delay(100);
         }
 
         static async Task<bool> Connected()
@@ -67,7 +72,7 @@ namespace Matrix.Tests
             AppViewModel.App.IsPlayer = false;
             await App.Container.Resolve<ICurrentStateService>().SetCurrentUser(null);
             head.Stop();
-            foreach (var name in new[] { "MATRIX_APPSERVICE_PORT", "MATRIX_FULLTRUST_PROCESS", "BROWSER" })
+            foreach (var name in new[] { "MATRIX_APPSERVICE_PORT", "MATRIX_FULLTRUST_PROCESS", "BROWSER", "XDG_CONFIG_HOME" })
                 Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("PATH", path);
             foreach (var process in ConsoleProcesses())
@@ -149,6 +154,22 @@ namespace Matrix.Tests
 
             Assert.Equal(2, reported.Count);
             Assert.Equal((int)reported[0] + 10, reported[1]);
+        }
+
+        [Fact]
+        public async Task UnzipAndRun_OfAMissingArchive_TellsTheAppItFailed()
+        {
+            var installed = new TaskCompletionSource<object>();
+            EventHandler<object> ended = (sender, result) => installed.TrySetResult(result);
+            ConsoleLinker.Instance.ArasaacInstallationEvent += ended;
+            try
+            {
+                var folder = Directory.CreateTempSubdirectory().FullName;
+                await ConsoleLinker.Instance.UnzipAndRunExecutable(Path.Combine(folder, "Arasaac.zip"), Path.Combine(folder, "Arasaac", "Arasaac_Downloader.exe"), folder);
+                Assert.Same(installed.Task, await Task.WhenAny(installed.Task, Task.Delay(20000)));
+                Assert.Equal(false, await installed.Task);
+            }
+            finally { ConsoleLinker.Instance.ArasaacInstallationEvent -= ended; }
         }
 
         [Fact]
