@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using Matrix.DataAccess;
@@ -10,6 +11,7 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.Tests.Plugins;
+using Matrix.View.Controls;
 using Xunit;
 
 namespace Matrix.Tests
@@ -32,38 +34,57 @@ namespace Matrix.Tests
             int clicks = 0;
             EventHandler ended = (sender, e) => clicks++;
             ConsoleLinker.Instance.ClickSimulationEnded += ended;
-            var jobs = new List<PluginJob>();
+            // The user's gaze moves the pointer, a sensor selects the cell; the console clicks after half a second where
+            // the pointer stays, below the grid at the top of the screen.
+            using var job = await PluginJob.Choosing("EyeTracker", "ET_Click", "Add", settings =>
+            {
+                settings.OcularParameters.SelectedEyeTracker = EyeTrackers.ExternalTracker;
+                settings.OcularParameters.PcControlAutoclickDurationSeconds = 0.5f;
+                settings.OcularParameters.TrackingClick = OcularSelection.Sensor;
+                settings.GridInteractionType = GridInteractionType.Tracker;
+            });
             try
             {
-                foreach (var plugin in new[] { "ET_Click", "ET_RightClick", "ET_DoubleClick" })
+                var cells = new List<(string Plugin, Cell Cell, CellContainer Container)> { ("ET_Click", job.Cell, job.Container) };
+                foreach (var plugin in new[] { "ET_RightClick", "ET_DoubleClick" })
                 {
-                    // The user's gaze moves the pointer, a sensor selects the cell; the console clicks after half a second
-                    // where the pointer stays, below the grid at the top of the screen.
-                    var job = await PluginJob.Choosing("EyeTracker", plugin, "Add", settings =>
-                    {
-                        settings.OcularParameters.SelectedEyeTracker = EyeTrackers.ExternalTracker;
-                        settings.OcularParameters.PcControlAutoclickDurationSeconds = 0.5f;
-                        settings.OcularParameters.TrackingClick = OcularSelection.Sensor;
-                        settings.GridInteractionType = GridInteractionType.Tracker;
-                    });
-                    // The player is left at the end only (the page under it resizes the app's window as it comes back).
-                    jobs.Add(job);
-                    job.Grid.GridType = GridType.ComputerControl;
-                    job.Grid.GridPosition = GridPosition.TopCenter;
-                    await App.Container.Resolve<IGenericRepository<Grid>>().UpdateAsync(job.Grid.ID, job.Grid);
-                    Assert.True(await PluginJob.Until(() => ConsoleLinker.Instance.EyeTrackerActivated));
-                    var before = clicks;
+                    // A cell beside the last, its plugin chosen on the plugin page.
+                    await PluginJob.Until(() => job.Created.Count == cells.Count);
+                    job.Press("Close");
+                    job.Cell = await job.AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = plugin });
+                    job.Container = await App.Container.Resolve<IGenericRepository<CellContainer>>().GetByIdAsync(job.Cell.CellContainer_ID);
+                    job.Container.Cells = new TableSource<Cell> { job.Cell };
+                    await job.OpenPluginPage();
+                    job.Choose("EyeTracker", plugin);
+                    job.Press("Add");
+                    cells.Add((plugin, job.Cell, job.Container));
+                }
+                await PluginJob.Until(() => job.Created.Count == cells.Count);
+                job.Grid.GridType = GridType.ComputerControl;
+                job.Grid.GridPosition = GridPosition.TopCenter;
+                await App.Container.Resolve<IGenericRepository<Grid>>().UpdateAsync(job.Grid.ID, job.Grid);
+                Assert.True(await PluginJob.Until(() => ConsoleLinker.Instance.EyeTrackerActivated));
+                await job.OpenPlayer();
 
-                    await job.RunInPlayer();
+                var player = (PlayerViewModel)job.Player.BindingContext;
+                var state = App.Container.Resolve<ICurrentStateService>();
+                foreach (var (plugin, cell, container) in cells)
+                {
+                    // The gaze rests on the cell until the player marks it, then the sensor is pressed and released.
+                    var shape = PluginJob.Tree(job.Player).OfType<ShapeContainer>().Single(s => (s.BindingContext as CellContainer)?.ID == container.ID);
+                    var before = clicks;
+                    shape.OnPointerEntered();
+                    Assert.True(await PluginJob.Until(() => (player.PreselectedItem as CellContainer)?.ID == container.ID));
+                    shape.OnPointerPressed();
+                    shape.OnPointerReleased();
 
                     Assert.True(await PluginJob.Until(() => clicks > before, 15), plugin + " brought no click back");
+                    Assert.Equal(cell.ID, state.CurrentCell?.ID);
                 }
             }
             finally
             {
                 ConsoleLinker.Instance.ClickSimulationEnded -= ended;
-                jobs.Reverse();
-                jobs.ForEach(job => job.Dispose());
                 App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.GridInteractionType = GridInteractionType.TouchAndMouse;
                 Ocular.TrackingClick = OcularSelection.Autoclick;
                 Ocular.PcControlAutoclickDurationSeconds = 2.5f;

@@ -111,6 +111,8 @@ namespace Matrix.Tests.Plugins
         /// <summary>The plugin page on the cell, as the grid editor opens it (the cell with its container).</summary>
         public async Task OpenPluginPage()
         {
+            // Kept once, whichever of the grid's cells the page is opened on.
+            PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell -= Keep;
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += Keep;
             Cell.CellContainer = Container;
             Page = new PluginManagementView(Cell);
