@@ -1,10 +1,11 @@
-// Stand-in for ExtendedControls.ExtCollectionView.XForms: ExtendedCollectionView lays out one templated view per item in a scrolling stack; a tap selects an item, drawn with the selected-item template.
+// Stand-in for ExtendedControls.ExtCollectionView.XForms: ExtendedCollectionView lays out one templated view per item in a scrolling stack; a tap selects an item, drawn with the selected-item template; an item dragged over the others and dropped on one raises the drag events (the drop column is the index of the item dropped on).
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using ExtendedControls.ExtCollectionView.XForms.EventArgs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using DropEventArgs = ExtendedControls.ExtCollectionView.XForms.EventArgs.DropEventArgs;
 
 namespace ExtendedControls.ExtCollectionView.XForms.EventArgs
 {
@@ -67,6 +68,9 @@ namespace ExtendedControls.ExtCollectionView.XForms.Control
         public OrientationModeEnum OrientationMode { get => (OrientationModeEnum)GetValue(OrientationModeProperty); set => SetValue(OrientationModeProperty, value); }
 
         public event System.EventHandler<SelectedItemsChangedEventArgs> SelectionChanged;
+        public event System.EventHandler<DragStartedEventArgs> ItemDragStarted;
+        public event System.EventHandler<IntersectionEventArgs> ItemIntersecting;
+        public event System.EventHandler<DropEventArgs> ItemDropped;
 
         readonly StackLayout stack = new StackLayout();
 
@@ -95,8 +99,10 @@ namespace ExtendedControls.ExtCollectionView.XForms.Control
         void Refresh()
         {
             stack.Children.Clear();
+            int column = 0;
             foreach (var item in ItemsSource ?? Enumerable.Empty<object>())
             {
+                int index = column++;
                 var template = Equals(item, SelectedItem) && SelectedItemTemplate != null ? SelectedItemTemplate : ItemTemplate;
                 var content = template?.SelectDataTemplate(item, this).CreateContent();
                 var view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
@@ -104,6 +110,17 @@ namespace ExtendedControls.ExtCollectionView.XForms.Control
                 if (stack.Orientation == StackOrientation.Horizontal) view.WidthRequest = ItemsSize;
                 else view.HeightRequest = ItemsSize;
                 view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => SelectedItem = item) });
+                var drag = new DragGestureRecognizer();
+                drag.DragStarting += (s, e) => ItemDragStarted?.Invoke(this, new DragStartedEventArgs { DraggedItem = item });
+                var drop = new DropGestureRecognizer();
+                drop.DragOver += (s, e) => ItemIntersecting?.Invoke(this, new IntersectionEventArgs { IntersectingWith = item });
+                drop.Drop += (s, e) =>
+                {
+                    e.Handled = true;
+                    ItemDropped?.Invoke(this, new DropEventArgs { DropColumn = index });
+                };
+                view.GestureRecognizers.Add(drag);
+                view.GestureRecognizers.Add(drop);
                 stack.Children.Add(view);
             }
         }

@@ -32,8 +32,8 @@ namespace Matrix.Shared.Services
         private static readonly string DBName = "symbolsDB.db";
 
         private static readonly string araasacFolder = "ARASAAC_IT";
-        private static readonly string symbolstixFolder = "SS\\";
-        private static readonly string metacomFolder = "MCOM\\";
+        private static readonly string symbolstixFolder = "SS";
+        private static readonly string metacomFolder = "MCOM";
 
         private static readonly Dictionary<string, string> LanguageMap = new(StringComparer.OrdinalIgnoreCase)
 {

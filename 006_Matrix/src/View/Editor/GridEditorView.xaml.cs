@@ -95,6 +95,7 @@ namespace Matrix.View.Editor
             TextImageAppearanceOptions.Children.Add(new ContentView { ControlTemplate = new ControlTemplate(CreateTextImageOptions) });
             SpecialCellsAccessibilityOptionsContentView.ControlTemplate = (ControlTemplate)Resources["SpecialCellOtherOptionsTemplate"];
             DynamicSpecialCellsContentsOptions.Content = (Xamarin.Forms.View)LoadSpecialCellsTemplate();
+            BindableLayout.SetItemTemplate(SymbolSuggestions, CreateSymbolImageTemplate());
         }
 
         /// <summary>

@@ -281,7 +281,7 @@ namespace Matrix.View.Popup
                 cancelButton.Style = (Style)FindResource("ReactivePopupDownButton");
                 // Cancel uses the same save command as Save, passing "Abort" as the parameter so
                 // the command can tell the two apart.
-                cancelButton.SetBinding(ReactiveLayout.TapCommandProperty, new Binding("SaveUserSettingsCommand"));
+                cancelButton.SetBinding(ReactiveLayout.TapCommandProperty, new Binding("SaveCommand"));
                 cancelButton.SetValue(ReactiveLayout.TapCommandParameterProperty, "Abort");
                 cancelButton.Text = Translate("CancelButton");
                 cancelButton.VerticalOptions = LayoutOptions.Center;

@@ -217,6 +217,11 @@ namespace Matrix.Shared.Plugins.Text
             {
                 AI_ProcessExecute(AITaskPresets.Custom, config.AIInstructions, config.ResetAIEveryQuery);
             }
+            //NOTE: the document or text command chosen in the text editor goes to the text controls
+            else if (config.PluginWorkItemData.ActionType == "EditText" && !string.IsNullOrWhiteSpace(config.SelectedCommandType))
+            {
+                MessagingCenter.Send<PluginBase, string>(this, "EditText", config.SelectedCommandType);
+            }
             else
             {
                 await base.RunConfig(conf);

@@ -29,6 +29,8 @@ public partial class TextEditorView : PopupPage, IView
     public TextEditorView()
     {
         InitializeComponent();
+        CommandsList.ItemTemplate = CreateCardTemplate();
+        CommandsList.SelectedItemTemplate = CreateSelectedCardTemplate();
     }
 
 
