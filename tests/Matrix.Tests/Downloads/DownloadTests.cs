@@ -233,26 +233,45 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task Editor_TypedWord_SuggestsTheSymbolsOfTheDownloadedDatabase()
+        public async Task Editor_TypedWord_ShowsTheSymbolsOfTheDownloadedDatabase_TheOneTappedBecomesTheCellsSavedImage()
         {
             var grids = await EditorTests.OpenGridsPage();
             await ChooseUser(App.Container.Resolve<ICurrentStateService>().CurrentUser);
+            var png = new MemoryStream();
+            using (var bitmap = new SkiaSharp.SKBitmap(8, 8))
+                SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).SaveTo(png);
             using var server = ServeFiles(
-                ("aac-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple", "apricot", "banana")))));
-            await Download(new string[0], "Symbols Manager");
+                ("aac-files/Resources/symbolsDB_crypted.zip", Pack(("symbolsDB.db", Symbols("SymbolStix", "apple", "apricot", "banana")))),
+                ("aac-files/Resources/SymbolStix_crypted.zip", Pack(("SS/symbols/apricot.png", png.ToArray()))));
+            await Download(new string[0], "Symbols Manager", "SymbolStix Symbols");
 
-            // The word typed in the text of a cell of the grid editor.
+            // The word typed in the text of a cell of the grid editor: its symbols are shown under the text.
             var page = await EditorTests.Edit(grids, "Grid 1");
             await EditorTests.AddCell(page, 0, 0);
             Tap(EditorTests.Place(page, 0, 0));
             page.FindByName<Editor>("CellTextEditor").Text = "ap";
-
-            var editor = (ViewModels.GridEditorViewModel)page.BindingContext;
-
-            for (int i = 0; i < 100 && !(editor.ImageSuggestions?.Count > 0); i++)
+            var suggestions = page.FindByName<StackLayout>("SymbolSuggestions");
+            Func<IEnumerable<string>> shown = () => Tree(suggestions).OfType<Label>().Select(label => label.Text).ToList();
+            for (int i = 0; i < 100 && !shown().Any(); i++)
                 await Task.Delay(100);
-            Assert.Equal(new[] { "apple", "apricot" }, editor.ImageSuggestions.Select(suggestion => suggestion.Word));
-            Assert.EndsWith("apple.png", editor.ImageSuggestions[0].ImagePath);
+            Assert.Equal(new[] { "apple", "apricot" }, shown());
+
+            Tap(suggestions.Children.Single(tile => Tree(tile).OfType<Label>().Single().Text == "apricot"));
+            var picture = Path.Combine(AppViewModel.Folder, "SS", "symbols", "apricot.png");
+            Assert.Equal(picture, EditorTests.Picture(page, 0, 0));
+
+            page = await EditorTests.SaveAndReopen(page, "Grid 1");
+            for (int i = 0; i < 100 && EditorTests.Picture(page, 0, 0) == null; i++)
+                await Task.Delay(100);
+            Assert.Equal(picture, EditorTests.Picture(page, 0, 0));
+
+            // A word with no symbol shows none.
+            Tap(EditorTests.Place(page, 0, 0));
+            page.FindByName<Editor>("CellTextEditor").Text = "zebra";
+            suggestions = page.FindByName<StackLayout>("SymbolSuggestions");
+            for (int i = 0; i < 100 && shown().Any(); i++)
+                await Task.Delay(100);
+            Assert.Empty(shown());
         }
 
         [Fact]

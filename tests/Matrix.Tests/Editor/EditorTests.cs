@@ -33,6 +33,14 @@ namespace Matrix.Tests
     {
         static T Resolve<T>() => App.Container.Resolve<T>();
 
+        /// <summary>Saves the grid with the editor's save button, goes back to the grids page and opens the grid again.</summary>
+        internal static async Task<GridEditorView> SaveAndReopen(GridEditorView editor, string name)
+        {
+            Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
+            Tap(editor.FindByName<ReactiveLayout>("BackToGridsButton"));
+            return await Edit(await Until(() => Shown as GridsView), name);
+        }
+
         /// <summary>A new user (with its profile folder, as the app makes one), made current, and its sets page, reached as the licensed start reaches it.</summary>
         static async Task<StructureSetsView> OpenSetsPage()
         {
@@ -65,7 +73,7 @@ namespace Matrix.Tests
             (ICommand)page.BindingContext.GetType().GetProperty(name).GetValue(page.BindingContext);
 
         /// <summary>The button in the tree that runs the view model's command of that name.</summary>
-        static ReactiveLayout Button(Element root, BindableObject page, string command) =>
+        internal static ReactiveLayout Button(Element root, BindableObject page, string command) =>
             Tree(root).OfType<ReactiveLayout>().First(b => b.TapCommand == Command(page, command));
 
         /// <summary>The button in the tree whose tap the page's handler of that name answers.</summary>
@@ -156,14 +164,14 @@ namespace Matrix.Tests
         internal static CustomGridCell Place(GridEditorView editor, int column, int row) =>
             Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().OrderByDescending(c => c.HasContent).FirstOrDefault(c => c.Column == column && c.Row == row);
 
-        /// <summary>Adds a text and image cell at the place, through the add button's popup and the content types popup.</summary>
-        internal static async Task AddCell(GridEditorView editor, int column, int row)
+        /// <summary>Adds a cell (text and image, else the control named) at the place, through the add button's popup and the content types popup.</summary>
+        internal static async Task AddCell(GridEditorView editor, int column, int row, string control = "TextImage")
         {
             Tap(Place(editor, column, row));
             Tap(editor.FindByName<ReactiveLayout>("AddButton"));
             Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellContainerCommand"));
             var types = await Popup<Matrix.View.Popup.GridEditorView.ContentTypesPopup>(editor);
-            Tap(Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == "TextImage"));
+            Tap(Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == control));
             Tap(types.FindByName<ReactiveLayout>("DoneReactiveLayout"));
             await Until(() => Place(editor, column, row)?.HasContent == true);
         }
@@ -200,10 +208,7 @@ namespace Matrix.Tests
             Tap(editor.FindByName<ReactiveLayout>("RedoButton"));
             Assert.Equal(Orange, Colour(editor, 1, 0));
 
-            Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
-            Tap(editor.FindByName<ReactiveLayout>("BackToGridsButton"));
-            grids = await Until(() => Shown as GridsView);
-            editor = await Edit(grids, "Grid 1");
+            editor = await SaveAndReopen(editor, "Grid 1");
             await Until(() => Place(editor, 1, 0) is CustomGridCell place && Texts(place).Contains("no"));
             Assert.Contains("yes", Texts(Place(editor, 0, 0)));
             Assert.Equal(Green, Colour(editor, 0, 0));
@@ -223,7 +228,7 @@ namespace Matrix.Tests
             ((SolidColorBrush)Tree(Place(editor, column, row)).OfType<Xamarin.Forms.Shapes.Rectangle>().First().Fill).Color;
 
         /// <summary>The picture file the cell at the place shows, if any.</summary>
-        static string Picture(GridEditorView editor, int column, int row) =>
+        internal static string Picture(GridEditorView editor, int column, int row) =>
             Tree(Place(editor, column, row)).OfType<Image>().Select(i => (i.Source as FileImageSource)?.File).FirstOrDefault(File.Exists);
 
         /// <summary>The selected cell's background colour button, in the appearance panel.</summary>
