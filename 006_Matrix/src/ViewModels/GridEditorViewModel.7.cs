@@ -281,6 +281,8 @@ namespace Matrix.ViewModels
             AfectedCellContainerTracker.Add(new EntityAction<CellContainer>(EntityEditingStatus.Created, cellContainer, SaveVersion));
             cellContainer.Cells.ForEach(c =>
             {
+                // The new cell shows the control chosen for it.
+                c.Contents.First().ContentType = contentType;
                 AfectedCellsTracker.Add(new EntityAction<Cell>(EntityEditingStatus.Created, c, SaveVersion));
             });
 

@@ -41,12 +41,14 @@ namespace Matrix.Tests
             return await Edit(await Until(() => Shown as GridsView), name);
         }
 
-        /// <summary>A new user (with its profile folder, as the app makes one), made current, and its sets page, reached as the licensed start reaches it.</summary>
+        /// <summary>A new user (with its profile and documents folders, as the app makes them), made current, and its sets page, reached as the licensed start reaches it.</summary>
         static async Task<StructureSetsView> OpenSetsPage()
         {
             await HeadTests.SharedApp.Value;
             var user = await Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Editor" });
             Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(user.ID);
+            var folders = DependencyService.Get<Matrix.Shared.Interfaces.IFolderManager>();
+            await folders.CreateFolderAsync(folders.GetDocumentsMatrixProfilesFolderPath(), user.Name);
             await Resolve<ICurrentStateService>().SetCurrentUser(user);
             await Resolve<INavigationService>().NavigateTo<StructureSetsView>(() => StructureSetsView.CreateInstance(user.ID), null);
             return await Until(() => Shown as StructureSetsView);

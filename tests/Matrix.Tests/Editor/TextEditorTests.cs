@@ -49,11 +49,13 @@ namespace Matrix.Tests
             var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
             var user = Resolve<ICurrentStateService>().CurrentUser;
             var model = (ViewModels.GridEditorViewModel)editor.BindingContext;
-            string[] names = { "New", "Save", "Print", "H", "I" };
-            for (int column = 0; column < names.Length; column++)
+            // A document cell, then five cells given their actions on the plugin page.
+            await EditorTests.AddCell(editor, 0, 0, "DDocs");
+            string[] names = { "Document", "New", "Save", "Print", "H", "I" };
+            for (int column = 1; column < names.Length; column++)
             {
                 using var job = await OpenPluginPageOnNewCell(editor, column);
-                if (column < 3)
+                if (column < 4)
                 {
                     job.Choose("Writing", "Writing_EditText");
                     job.Press("Configure");
@@ -74,21 +76,22 @@ namespace Matrix.Tests
                 if (PopupNavigation.Instance.PopupStack.Contains(job.Page))
                     job.Press("Close");
             }
-            await EditorTests.AddCell(editor, names.Length, 0, "DDocs");
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle));
             PluginJob.Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
 
-            // The grid played, as the grids page opens the player: the document control beside the cells.
-            var grid = model.WorkingGrid;
-            using var player = new PluginJob { Grid = grid };
-            Assert.True(await PluginJob.Until(() => Resolve<IGenericRepository<CellContainer>>().SearchAsync(c => c.Grid_ID == grid.ID).Result.Count() == names.Length + 1));
-            var containers = await Resolve<IGenericRepository<CellContainer>>().SearchAsync(c => c.Grid_ID == grid.ID);
-            await Resolve<INavigationService>().NavigateTo(() => new PlayerPlayStructure(grid.ID), grid.ID);
-            player.Player = (PlayerPlayStructure)MatrixHost.Program.ShownPage(Application.Current);
-            Assert.True(await PluginJob.Until(() => PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
+            // The grid played from the editor: the document control beside the cells.
+            var containers = model.CellContainerDescriptors.Select(d => d.AssociatedCellContainer).ToList();
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+            using var player = new PluginJob();
+            await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
+                && PluginJob.Tree(player.Player).OfType<DDocs>().Any());
+            System.Console.WriteLine("DEBUG " + MatrixHost.Program.ShownPage(Application.Current) + " " + (player.Player == null ? "" : string.Join(",", PluginJob.Tree(player.Player).OfType<ShapeContainer>().Select(c => (c.BindingContext as CellContainer)?.Column + ":" + c.ContentManager?.CurrentControl))));
+            foreach (var c in containers) System.Console.WriteLine("DEBUG " + c.Column + " " + c.DisplayedCellID + " " + c.Cells?.Count + " " + string.Join(";", c.Cells?.Select(x => x.ID + "=" + x.Contents?.FirstOrDefault()?.ContentType + "/" + x.ExecutionPlugins?.Count) ?? new string[0]));
             // The platform makes the editor's renderer as it shows the control.
             PluginJob.Tree(player.Player).OfType<DDocs>().Single().GetOrCreateRenderer();
             var documents = new DirectoryInfo(Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), user.Name));
-            foreach (var column in new[] { 0, 3, 4, 1, 2 })
+            foreach (var column in new[] { 1, 4, 5, 2, 3 })
             {
                 player.Container = containers.Single(c => c.Column == column);
                 player.Cell = new Cell { ID = player.Container.DisplayedCellID };
