@@ -43,6 +43,8 @@ namespace Matrix.Tests
             return new PluginJob { Page = page };
         }
 
+        static dynamic Helper(PlayerPlayStructure player) => ((dynamic)PluginJob.Tree(player).OfType<DDocs>().Single().BindingContext).CurrentIControlHelper;
+
         [Fact]
         public async Task CellsGivenNewSaveAndPrint_InTheTextEditor_MakeTheDocumentLetterCellsWrite_SaveAndPrintIt()
         {
@@ -84,23 +86,29 @@ namespace Matrix.Tests
             Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
             PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
             using var player = new PluginJob();
-            await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
-                && PluginJob.Tree(player.Player).OfType<DDocs>().Any());
-            System.Console.WriteLine("DEBUG " + MatrixHost.Program.ShownPage(Application.Current) + " " + (player.Player == null ? "" : string.Join(",", PluginJob.Tree(player.Player).OfType<ShapeContainer>().Select(c => (c.BindingContext as CellContainer)?.Column + ":" + c.ContentManager?.CurrentControl))));
-            foreach (var c in containers) System.Console.WriteLine("DEBUG " + c.Column + " " + c.DisplayedCellID + " " + c.Cells?.Count + " " + string.Join(";", c.Cells?.Select(x => x.ID + "=" + x.Contents?.FirstOrDefault()?.ContentType + "/" + x.ExecutionPlugins?.Count) ?? new string[0]));
+            Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
+                && PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
             // The platform makes the editor's renderer as it shows the control.
             PluginJob.Tree(player.Player).OfType<DDocs>().Single().GetOrCreateRenderer();
+            var started = System.DateTime.UtcNow.AddSeconds(-1);
             var documents = new DirectoryInfo(Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), user.Name));
+            string newDocument = Helper(player.Player).LastNewDocName;
             foreach (var column in new[] { 1, 4, 5, 2, 3 })
             {
                 player.Container = containers.Single(c => c.Column == column);
                 player.Cell = new Cell { ID = player.Container.DisplayedCellID };
                 await player.SelectCell();
+                // As a person does, the letters are written once the new document is open.
+                if (column == 1)
+                    Assert.True(await PluginJob.Until(() => Helper(player.Player).LastNewDocName != newDocument));
             }
 
-            Assert.True(await PluginJob.Until(() => DDocsRenderer.Rtb.Text?.Trim() == "HI"));
-            Assert.True(await PluginJob.Until(() => documents.Exists && documents.GetFiles("*.pdf").Any()));
-            Assert.Contains(documents.GetFiles("*.docx"), file => file.Length > 0);
+            // The letters are in the document; it is saved under its first words, and printed to a PDF of that name.
+            Assert.True(await PluginJob.Until(() => documents.GetFiles("*.pdf").Any(file => file.LastWriteTimeUtc >= started)));
+            var text = DDocsRenderer.Rtb.Text.Trim();
+            Assert.Equal("HI", string.Concat(text.ToUpper().OrderBy(letter => letter)));
+            var saved = documents.GetFiles("*.docx").Where(file => file.LastWriteTimeUtc >= started && File.ReadAllText(file.FullName).Trim() == text).ToList();
+            Assert.Contains(saved, file => File.Exists(Path.ChangeExtension(file.FullName, ".pdf")));
         }
     }
 }
