@@ -223,6 +223,47 @@ namespace Matrix.Tests
             Assert.NotNull(Picture(editor, 1, 0));
         }
 
+        /// <summary>A card dragged onto another and dropped there, as the platform raises it on the cards' drag and drop recognizers.</summary>
+        static async Task Drag(Xamarin.Forms.View card, Xamarin.Forms.View onto)
+        {
+            object Send(GestureRecognizer recognizer, string name, object args) =>
+                recognizer.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(recognizer, new[] { args });
+            var drop = onto.GestureRecognizers.OfType<DropGestureRecognizer>().Single();
+            var data = ((DragStartingEventArgs)Send(card.GestureRecognizers.OfType<DragGestureRecognizer>().Single(), "SendDragStarting", card)).Data;
+            Send(drop, "SendDragOver", new DragEventArgs(data));
+            await (Task)Send(drop, "SendDrop", new Xamarin.Forms.DropEventArgs(data.View));
+        }
+
+        /// <summary>The cells of the container at the place, bottom layer first, as the editor's bottom cards list shows them.</summary>
+        static async Task<List<Xamarin.Forms.View>> Cards(GridEditorView editor, int column, int row)
+        {
+            Tap(Place(editor, column, row));
+            var cards = (StackLayout)editor.FindByName<ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView>("BottomCardsList").Content;
+            await Until(() => cards.Children.Count == 2);
+            return cards.Children.ToList();
+        }
+
+        static string CellOf(Xamarin.Forms.View card) => ((Matrix.Shared.Utility.Descriptors.CellDescriptor)card.BindingContext).AssociatedCell.ID;
+
+        [Fact]
+        public async Task BottomCards_ACardDroppedOnTheOther_SwapsTheLayersOfAContainersTwoCells_SavedAndReopened()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            // A folder: a container of two cells, one over the other.
+            Tap(Place(editor, 0, 0));
+            Tap(editor.FindByName<ReactiveLayout>("AddButton"));
+            Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellFolderCommand"));
+            await Until(() => Place(editor, 0, 0)?.HasContent == true);
+            var cards = await Cards(editor, 0, 0);
+            var (bottom, top) = (CellOf(cards[0]), CellOf(cards[1]));
+
+            await Drag(cards[0], cards[1]);
+            await Until(() => ((Matrix.ViewModels.GridEditorViewModel)editor.BindingContext).CellDescriptors.Select(d => d.AssociatedCell.ID).SequenceEqual(new[] { top, bottom }));
+
+            editor = await SaveAndReopen(editor, "Grid 1");
+            Assert.Equal(new[] { top, bottom }, (await Cards(editor, 0, 0)).Select(CellOf));
+        }
+
         static readonly Color Green = Color.FromHex("41A85F"), Orange = Color.FromHex("F37934");
 
         /// <summary>The background colour the cell at the place is drawn with.</summary>
