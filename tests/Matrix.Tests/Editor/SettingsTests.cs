@@ -225,7 +225,8 @@ namespace Matrix.Tests
             ((IButtonController)Named<ButtonCommandExtension>(acquisition, "CloseButton")).SendClicked();
             await Until(() => Top == settings && Idle);
 
-            Press(Tree(swap).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "SaveCommand")));
+            // Save, not Cancel, which runs the same command with "Abort".
+            Press(Tree(swap).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "SaveCommand") && b.TapCommandParameter == null));
             await Until(() => swap.IsMainContentVisible);
             await Until(() => JsonConvert.DeserializeObject<UserSettings>(App.Container.Resolve<MatrixDBContext>().Users.AsNoTracking().Single(u => u.ID == user.ID).UserSettings)
                 .UserHomeDevices.SingleOrDefault()?.DeviceRemotesList.Single().RemoteButtons.Single().Code == Plugins.DevicePluginTests.PowerCode);

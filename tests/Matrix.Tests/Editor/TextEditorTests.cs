@@ -49,7 +49,6 @@ namespace Matrix.Tests
         public async Task CellsGivenNewSaveAndPrint_InTheTextEditor_MakeTheDocumentLetterCellsWrite_SaveAndPrintIt()
         {
             var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
-            var user = Resolve<ICurrentStateService>().CurrentUser;
             var model = (ViewModels.GridEditorViewModel)editor.BindingContext;
             // A document cell, then five cells given their actions on the plugin page.
             await EditorTests.AddCell(editor, 0, 0, "DDocs");
@@ -88,8 +87,16 @@ namespace Matrix.Tests
             using var player = new PluginJob();
             Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
                 && PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
-            // The platform makes the editor's renderer as it shows the control.
-            PluginJob.Tree(player.Player).OfType<DDocs>().Single().GetOrCreateRenderer();
+            // The platform makes the editor's renderer as it shows the control, and lets it go as the control leaves.
+            var renderer = PluginJob.Tree(player.Player).OfType<DDocs>().Single().GetOrCreateRenderer();
+            try { await Play(player, containers); }
+            finally { renderer.SetElement(null); }
+        }
+
+        /// <summary>Touches the cells New, H, I, Save and Print in the player, then looks for what they have written.</summary>
+        static async Task Play(PluginJob player, List<CellContainer> containers)
+        {
+            var user = Resolve<ICurrentStateService>().CurrentUser;
             var started = System.DateTime.UtcNow.AddSeconds(-1);
             var documents = new DirectoryInfo(Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), user.Name));
             string newDocument = Helper(player.Player).LastNewDocName;
