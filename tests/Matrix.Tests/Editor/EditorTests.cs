@@ -33,12 +33,22 @@ namespace Matrix.Tests
     {
         static T Resolve<T>() => App.Container.Resolve<T>();
 
-        /// <summary>A new user (with its profile folder, as the app makes one), made current, and its sets page, reached as the licensed start reaches it.</summary>
+        /// <summary>Saves the grid with the editor's save button, goes back to the grids page and opens the grid again.</summary>
+        internal static async Task<GridEditorView> SaveAndReopen(GridEditorView editor, string name)
+        {
+            Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
+            Tap(editor.FindByName<ReactiveLayout>("BackToGridsButton"));
+            return await Edit(await Until(() => Shown as GridsView), name);
+        }
+
+        /// <summary>A new user (with its profile and documents folders, as the app makes them), made current, and its sets page, reached as the licensed start reaches it.</summary>
         static async Task<StructureSetsView> OpenSetsPage()
         {
             await HeadTests.SharedApp.Value;
             var user = await Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Editor" });
             Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(user.ID);
+            var folders = DependencyService.Get<Matrix.Shared.Interfaces.IFolderManager>();
+            await folders.CreateFolderAsync(folders.GetDocumentsMatrixProfilesFolderPath(), user.Name);
             await Resolve<ICurrentStateService>().SetCurrentUser(user);
             await Resolve<INavigationService>().NavigateTo<StructureSetsView>(() => StructureSetsView.CreateInstance(user.ID), null);
             return await Until(() => Shown as StructureSetsView);
@@ -65,7 +75,7 @@ namespace Matrix.Tests
             (ICommand)page.BindingContext.GetType().GetProperty(name).GetValue(page.BindingContext);
 
         /// <summary>The button in the tree that runs the view model's command of that name.</summary>
-        static ReactiveLayout Button(Element root, BindableObject page, string command) =>
+        internal static ReactiveLayout Button(Element root, BindableObject page, string command) =>
             Tree(root).OfType<ReactiveLayout>().First(b => b.TapCommand == Command(page, command));
 
         /// <summary>The button in the tree whose tap the page's handler of that name answers.</summary>
@@ -156,14 +166,14 @@ namespace Matrix.Tests
         internal static CustomGridCell Place(GridEditorView editor, int column, int row) =>
             Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().OrderByDescending(c => c.HasContent).FirstOrDefault(c => c.Column == column && c.Row == row);
 
-        /// <summary>Adds a text and image cell at the place, through the add button's popup and the content types popup.</summary>
-        internal static async Task AddCell(GridEditorView editor, int column, int row)
+        /// <summary>Adds a cell (text and image, else the control named) at the place, through the add button's popup and the content types popup.</summary>
+        internal static async Task AddCell(GridEditorView editor, int column, int row, string control = "TextImage")
         {
             Tap(Place(editor, column, row));
             Tap(editor.FindByName<ReactiveLayout>("AddButton"));
             Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellContainerCommand"));
             var types = await Popup<Matrix.View.Popup.GridEditorView.ContentTypesPopup>(editor);
-            Tap(Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == "TextImage"));
+            Tap(Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == control));
             Tap(types.FindByName<ReactiveLayout>("DoneReactiveLayout"));
             await Until(() => Place(editor, column, row)?.HasContent == true);
         }
@@ -200,10 +210,7 @@ namespace Matrix.Tests
             Tap(editor.FindByName<ReactiveLayout>("RedoButton"));
             Assert.Equal(Orange, Colour(editor, 1, 0));
 
-            Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
-            Tap(editor.FindByName<ReactiveLayout>("BackToGridsButton"));
-            grids = await Until(() => Shown as GridsView);
-            editor = await Edit(grids, "Grid 1");
+            editor = await SaveAndReopen(editor, "Grid 1");
             await Until(() => Place(editor, 1, 0) is CustomGridCell place && Texts(place).Contains("no"));
             Assert.Contains("yes", Texts(Place(editor, 0, 0)));
             Assert.Equal(Green, Colour(editor, 0, 0));
@@ -216,6 +223,47 @@ namespace Matrix.Tests
             Assert.NotNull(Picture(editor, 1, 0));
         }
 
+        /// <summary>A card dragged onto another and dropped there, as the platform raises it on the cards' drag and drop recognizers.</summary>
+        static async Task Drag(Xamarin.Forms.View card, Xamarin.Forms.View onto)
+        {
+            object Send(GestureRecognizer recognizer, string name, object args) =>
+                recognizer.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(recognizer, new[] { args });
+            var drop = onto.GestureRecognizers.OfType<DropGestureRecognizer>().Single();
+            var data = ((DragStartingEventArgs)Send(card.GestureRecognizers.OfType<DragGestureRecognizer>().Single(), "SendDragStarting", card)).Data;
+            Send(drop, "SendDragOver", new DragEventArgs(data));
+            await (Task)Send(drop, "SendDrop", new Xamarin.Forms.DropEventArgs(data.View));
+        }
+
+        /// <summary>The cells of the container at the place, bottom layer first, as the editor's bottom cards list shows them.</summary>
+        static async Task<List<Xamarin.Forms.View>> Cards(GridEditorView editor, int column, int row)
+        {
+            Tap(Place(editor, column, row));
+            var cards = (StackLayout)editor.FindByName<ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView>("BottomCardsList").Content;
+            await Until(() => cards.Children.Count == 2);
+            return cards.Children.ToList();
+        }
+
+        static string CellOf(Xamarin.Forms.View card) => ((Matrix.Shared.Utility.Descriptors.CellDescriptor)card.BindingContext).AssociatedCell.ID;
+
+        [Fact]
+        public async Task BottomCards_ACardDroppedOnTheOther_SwapsTheLayersOfAContainersTwoCells_SavedAndReopened()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            // A folder: a container of two cells, one over the other.
+            Tap(Place(editor, 0, 0));
+            Tap(editor.FindByName<ReactiveLayout>("AddButton"));
+            Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellFolderCommand"));
+            await Until(() => Place(editor, 0, 0)?.HasContent == true);
+            var cards = await Cards(editor, 0, 0);
+            var (bottom, top) = (CellOf(cards[0]), CellOf(cards[1]));
+
+            await Drag(cards[0], cards[1]);
+            await Until(() => ((Matrix.ViewModels.GridEditorViewModel)editor.BindingContext).CellDescriptors.Select(d => d.AssociatedCell.ID).SequenceEqual(new[] { top, bottom }));
+
+            editor = await SaveAndReopen(editor, "Grid 1");
+            Assert.Equal(new[] { top, bottom }, (await Cards(editor, 0, 0)).Select(CellOf));
+        }
+
         static readonly Color Green = Color.FromHex("41A85F"), Orange = Color.FromHex("F37934");
 
         /// <summary>The background colour the cell at the place is drawn with.</summary>
@@ -223,7 +271,7 @@ namespace Matrix.Tests
             ((SolidColorBrush)Tree(Place(editor, column, row)).OfType<Xamarin.Forms.Shapes.Rectangle>().First().Fill).Color;
 
         /// <summary>The picture file the cell at the place shows, if any.</summary>
-        static string Picture(GridEditorView editor, int column, int row) =>
+        internal static string Picture(GridEditorView editor, int column, int row) =>
             Tree(Place(editor, column, row)).OfType<Image>().Select(i => (i.Source as FileImageSource)?.File).FirstOrDefault(File.Exists);
 
         /// <summary>The selected cell's background colour button, in the appearance panel.</summary>

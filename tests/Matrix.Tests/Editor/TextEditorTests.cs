@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Autofac;
+using Matrix.DataAccess;
+using Matrix.Shared.Interfaces;
+using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Models;
+using Matrix.Tests.Plugins;
+using Matrix.UWP.Renderers;
+using Matrix.View.Controls;
+using Matrix.View.Controls.IControls.DDocs;
+using Matrix.View.Player;
+using Matrix.View.Plugins.Text;
+using Matrix.View.Popup;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.UWP;
+using Xunit;
+using Cell = Matrix.Shared.Models.Cell;
+using ExtendedCollectionView = ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView;
+
+namespace Matrix.Tests
+{
+    /// <summary>The text cell's editor page: the document and text command a cell runs, chosen on its cards.</summary>
+    [Collection("Process environment")]
+    public class TextEditorTests
+    {
+        static T Resolve<T>() => App.Container.Resolve<T>();
+
+        /// <summary>Adds a cell at the column, selects it and opens the plugin page with its add button in the cell's actions panel.</summary>
+        static async Task<PluginJob> OpenPluginPageOnNewCell(View.Editor.GridEditorView editor, int column)
+        {
+            await EditorTests.AddCell(editor, column, 0);
+            PluginJob.Tap(EditorTests.Place(editor, column, 0));
+            // As a person does, a button is pressed once the popup last asked for has appeared.
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle));
+            PluginJob.Tap(EditorTests.Button(editor.FindByName<DPopupLayout>("CommandsPanel"), editor, "GoToPluginManagementViewCommand"));
+            PluginManagementView page = null;
+            Assert.True(await PluginJob.Until(() => (page = PopupNavigation.Instance.PopupStack.LastOrDefault() as PluginManagementView) != null));
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle));
+            return new PluginJob { Page = page };
+        }
+
+        static dynamic Helper(PlayerPlayStructure player) => ((dynamic)PluginJob.Tree(player).OfType<DDocs>().Single().BindingContext).CurrentIControlHelper;
+
+        [Fact]
+        public async Task CellsGivenNewSaveAndPrint_InTheTextEditor_MakeTheDocumentLetterCellsWrite_SaveAndPrintIt()
+        {
+            var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
+            var model = (ViewModels.GridEditorViewModel)editor.BindingContext;
+            // A document cell, then five cells given their actions on the plugin page.
+            await EditorTests.AddCell(editor, 0, 0, "DDocs");
+            string[] names = { "Document", "New", "Save", "Print", "H", "I" };
+            for (int column = 1; column < names.Length; column++)
+            {
+                using var job = await OpenPluginPageOnNewCell(editor, column);
+                if (column < 4)
+                {
+                    job.Choose("Writing", "Writing_EditText");
+                    job.Press("Configure");
+                    Assert.True(await PluginJob.Until(() => PluginJob.Top is TextEditorView));
+                    var textEditor = (TextEditorView)PluginJob.Top;
+                    var cards = (StackLayout)textEditor.FindByName<ExtendedCollectionView>("CommandsList").Content;
+                    PluginJob.Tap(cards.Children.Single(card => (string)card.BindingContext == names[column]));
+                    ((IButtonController)textEditor.FindByName<Button>("NextButton")).SendClicked();
+                }
+                else
+                {
+                    job.Choose("Writing", "Letters");
+                    job.Press("Open");
+                    job.Pick(names[column]);
+                    job.Press("Add");
+                }
+                Assert.True(await PluginJob.Until(() => model.SelectedCell?.ExecutionPlugins?.Count == 1));
+                if (PopupNavigation.Instance.PopupStack.Contains(job.Page))
+                    job.Press("Close");
+            }
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle));
+            PluginJob.Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
+
+            // The grid played from the editor: the document control beside the cells.
+            var containers = model.CellContainerDescriptors.Select(d => d.AssociatedCellContainer).ToList();
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+            using var player = new PluginJob();
+            Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
+                && PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
+            // The platform makes the editor's renderer as it shows the control, and lets it go as the control leaves.
+            var renderer = PluginJob.Tree(player.Player).OfType<DDocs>().Single().GetOrCreateRenderer();
+            try { await Play(player, containers); }
+            finally { renderer.SetElement(null); }
+        }
+
+        /// <summary>Touches the cells New, H, I, Save and Print in the player, then looks for what they have written.</summary>
+        static async Task Play(PluginJob player, List<CellContainer> containers)
+        {
+            var user = Resolve<ICurrentStateService>().CurrentUser;
+            var started = System.DateTime.UtcNow.AddSeconds(-1);
+            var documents = new DirectoryInfo(Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), user.Name));
+            string newDocument = Helper(player.Player).LastNewDocName;
+            foreach (var column in new[] { 1, 4, 5, 2, 3 })
+            {
+                player.Container = containers.Single(c => c.Column == column);
+                player.Cell = new Cell { ID = player.Container.DisplayedCellID };
+                await player.SelectCell();
+                // As a person does, the letters are written once the new document is open.
+                if (column == 1)
+                    Assert.True(await PluginJob.Until(() => Helper(player.Player).LastNewDocName != newDocument));
+            }
+
+            // The letters are in the document; it is saved under its first words, and printed to a PDF of that name.
+            Assert.True(await PluginJob.Until(() => documents.GetFiles("*.pdf").Any(file => file.LastWriteTimeUtc >= started)));
+            var text = DDocsRenderer.Rtb.Text.Trim();
+            Assert.Equal("HI", string.Concat(text.ToUpper().OrderBy(letter => letter)));
+            var saved = documents.GetFiles("*.docx").Where(file => file.LastWriteTimeUtc >= started && File.ReadAllText(file.FullName).Trim() == text).ToList();
+            Assert.Contains(saved, file => File.Exists(Path.ChangeExtension(file.FullName, ".pdf")));
+        }
+    }
+}
