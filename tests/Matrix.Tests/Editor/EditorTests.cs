@@ -170,7 +170,10 @@ namespace Matrix.Tests
         internal static async Task AddCell(GridEditorView editor, int column, int row, string control = "TextImage")
         {
             Tap(Place(editor, column, row));
-            Tap(editor.FindByName<ReactiveLayout>("AddButton"));
+            // The add button is enabled once the place's selection has reached the view model.
+            var add = editor.FindByName<ReactiveLayout>("AddButton");
+            await Until(() => add.IsEnabled);
+            Tap(add);
             Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellContainerCommand"));
             var types = await Popup<Matrix.View.Popup.GridEditorView.ContentTypesPopup>(editor);
             Tap(Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == control));
