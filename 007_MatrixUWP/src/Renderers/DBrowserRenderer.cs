@@ -829,14 +829,11 @@ namespace Matrix.UWP.Renderers
 			}
 		}
 		/// <summary>
-		/// The m argument is not read. The home page is taken from the quick link titled
-		/// "HomePageFromSettings".
+		/// The m argument is not read. The home page is the one saved in the user's settings.
 		/// </summary>
 		void HomePage(string m)
 		{
-			var uri = _browserVM?.QuickLinks?
-				.Where(ql => ql.Title == "HomePageFromSettings")
-				.FirstOrDefault().Uri;
+			var uri = _browserVM?.UserSettings?.HomePage;
 
 			Navigate(uri);
 		}

@@ -112,7 +112,16 @@ namespace Matrix.Shared.Plugins
             return string.IsNullOrEmpty(textImage?.ContentText) ? null : new DSymbolItem(content.ID, textImage.ContentText, textImage.SourceImagePath);
         }
 
-        public virtual Task Execute(object parameter) => Task.CompletedTask;
+        /// <summary>
+        /// Runs the plugin's own configuration, the class its IstanceType attribute names, as the
+        /// other plugins run theirs.
+        /// </summary>
+        public virtual async Task Execute(object parameter)
+        {
+            var configurationType = (GetType().GetCustomAttributes(typeof(IstanceType), true).FirstOrDefault() as IstanceType)?.getConfigurationType();
+            if (configurationType != null && CanRunConfig(parameter, configurationType.Split('.').Last()) && CurrentConfiguration != null)
+                await RunConfig(CurrentConfiguration);
+        }
 
         /// <summary>
         /// Runs the plugin for the execution plugin given, on behalf of the cell, grid or view
