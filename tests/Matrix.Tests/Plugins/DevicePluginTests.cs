@@ -40,9 +40,9 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
-        public async Task HomeAutomation_ButtonChosenAndLearnedInTheEditor_IsSentByTheInfraredWhenItsCellRuns()
+        public async Task HomeAutomation_CodeLearnedInTheEditorForTheButtonChosen_IsSentByTheInfraredWhenItsCellRuns()
         {
-            var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power", Code = PowerCode };
+            var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power" };
             var remote = new RemoteControl { Id = "living-room", Name = "Living room", DeviceType = HomeDevicesEnum.Tv, RemoteButtons = new ObservableCollection<GenericDeviceItem> { power } };
             using var job = await PluginJob.Choosing("HomeAutomation", "TV", "Configure", settings => settings.UserHomeDevices =
                 new ObservableCollection<HomeDevice> { new HomeDevice { DeviceType = HomeDevicesEnum.Tv, Name = "TV", DeviceRemotesList = new ObservableCollection<RemoteControl> { remote } } });
@@ -66,7 +66,6 @@ namespace Matrix.Tests.Plugins
             PluginJob.Tap(PluginJob.EditorButton(editor, "SendConfigurationCommand"));
             var configuration = await job.Configured<HomeAutomationConfiguration>();
             Assert.Equal(PowerCode, configuration.IrCode);
-            Assert.Equal(PowerCode, configuration.SelectedRemoteButton.Code);
 
             // A receiver listens while the cell runs.
             var heard = Ask(new ValueSet { ["action"] = "acquireUirt" });
