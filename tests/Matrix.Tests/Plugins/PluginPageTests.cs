@@ -96,24 +96,46 @@ namespace Matrix.Tests.Plugins
 
         void Keep(object sender, ExecutionPlugin plugin) => Created.Add(plugin);
 
-        /// <summary>A cell beside the first one, showing a control (its content type and configuration).</summary>
+        /// <summary>A cell beside the first one, showing a control (its content type and configuration); the grid widens to hold it.</summary>
         public async Task<Cell> AddCell(string contentType, object configuration)
         {
             var id = Guid.NewGuid().ToString("N");
-            var container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + id, Name = "Box", Grid_ID = Grid.ID, Column = ++columns, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + id });
+            if (++columns >= Grid.Columns)
+            {
+                Grid.Columns = columns + 1;
+                await Service<IGenericRepository<Grid>>().UpdateAsync(Grid.ID, Grid);
+            }
+            var container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + id, Name = "Box", Grid_ID = Grid.ID, Column = columns, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + id });
             var cell = await Service<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + id, Name = "control", CellContainer_ID = container.ID });
             await Service<IGenericRepository<Content>>().InsertAsync(new Content { ID = "O-" + id, Name = "control", Cell_ID = cell.ID, ContentType = contentType, Value = JsonConvert.SerializeObject(configuration) });
+            cell.CellContainer = container;
+            container.Cells = new TableSource<Cell> { cell };
+            return cell;
+        }
+
+        /// <summary>A text cell beside the others, a category's plugin chosen for it on the plugin page and added.</summary>
+        public async Task<Cell> AddPluginCell(string category, string plugin)
+        {
+            var cell = await AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = plugin });
+            var made = Created.Count;
+            await OpenPluginPage(cell);
+            Choose(category, plugin);
+            Press("Add");
+            await Until(() => Created.Count > made);
             return cell;
         }
 
         int columns;
 
-        /// <summary>The plugin page on the cell, as the grid editor opens it (the cell with its container).</summary>
-        public async Task OpenPluginPage()
+        /// <summary>The plugin page on the cell (the first one if none is given), as the grid editor opens it (the cell with its container), the page last opened closed.</summary>
+        public async Task OpenPluginPage(Cell cell = null)
         {
+            if (Page != null && PopupNavigation.Instance.PopupStack.Contains(Page))
+                Press("Close");
+            PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell -= Keep;
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += Keep;
             Cell.CellContainer = Container;
-            Page = new PluginManagementView(Cell);
+            Page = new PluginManagementView(cell ?? Cell);
             // As a person does, the page is opened once the app's loading popup has gone (the app has started); a popup still
             // opening makes the navigation drop the request: ask again.
             await Until(() => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any());
@@ -204,21 +226,27 @@ namespace Matrix.Tests.Plugins
             return Player;
         }
 
-        ShapeContainer Shape => Tree(Player).OfType<ShapeContainer>().FirstOrDefault(s => (s.BindingContext as CellContainer)?.ID == Container.ID);
+        ShapeContainer Shape => ShapeOf(Cell);
 
-        /// <summary>Touches the cell in the player, as the platform reports a touch to the cell's shape: the pointer enters, presses, releases.</summary>
-        public async Task SelectCell()
+        ShapeContainer ShapeOf(Cell cell) => Tree(Player).OfType<ShapeContainer>().FirstOrDefault(s => (s.BindingContext as CellContainer)?.ID == cell.CellContainer_ID);
+
+        /// <summary>
+        /// Touches the cell (the first one if none is given) in the player, as the platform reports a touch to the cell's shape: the
+        /// pointer enters, presses, releases.
+        /// </summary>
+        public async Task SelectCell(Cell cell = null)
         {
+            cell ??= Cell;
             var state = Service<ICurrentStateService>();
             await state.SetCurrentCell(null);
             // The player takes no touch while it is busy (loading the grid, running a cell): a person touches the cell again.
-            for (int i = 0; state.CurrentCell?.ID != Cell.ID && i < 3; i++)
+            for (int i = 0; state.CurrentCell?.ID != cell.ID && i < 3; i++)
             {
                 await Until(() => !((PlayerViewModel)Player.BindingContext).IsBusy);
-                Shape.OnPointerEntered();
-                Shape.OnPointerPressed();
-                Shape.OnPointerReleased();
-                await Until(() => state.CurrentCell?.ID == Cell.ID, 3);
+                ShapeOf(cell).OnPointerEntered();
+                ShapeOf(cell).OnPointerPressed();
+                ShapeOf(cell).OnPointerReleased();
+                await Until(() => state.CurrentCell?.ID == cell.ID, 3);
             }
         }
 
