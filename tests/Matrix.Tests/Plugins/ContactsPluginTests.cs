@@ -25,7 +25,7 @@ namespace Matrix.Tests.Plugins
     [Collection("Process environment")]
     public class ContactsPluginTests
     {
-        const string EditorType = "Matrix.View.Controls.IControls.Contacts.ContactEditor.ContactEditor";
+        internal const string EditorType = "Matrix.View.Controls.IControls.Contacts.ContactEditor.ContactEditor";
         const string PreviewType = "Matrix.View.Controls.IControls.Contacts.ContactPreview.ContactPreview";
 
         /// <summary>A new contact (the add cell touched), its fields typed in the contact editor, saved (the save cell touched).</summary>
@@ -112,7 +112,7 @@ namespace Matrix.Tests.Plugins
             finally { smtp.Stop(); }
         }
 
-        static void NoContacts(UserSettings settings) => settings.UserContactsList = new ObservableCollection<UserContact>();
+        internal static void NoContacts(UserSettings settings) => settings.UserContactsList = new ObservableCollection<UserContact>();
 
         /// <summary>An SMTP server taking one message from a client that signs in: the recipients it names.</summary>
         static async Task<string[]> Receive(TcpListener listener)

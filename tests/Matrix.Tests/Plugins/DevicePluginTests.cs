@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -10,6 +11,7 @@ using Matrix.Shared.Plugins.PcControl;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
+using Matrix.View.Controls.IControls.Contacts.ContactEditor;
 using Windows.Foundation.Collections;
 using Xamarin.Forms;
 using Xunit;
@@ -76,6 +78,38 @@ namespace Matrix.Tests.Plugins
                 await Task.WhenAny(heard, Task.Delay(1000));
             }
             Assert.Equal(PowerCode, (await heard)["code"]);
+        }
+
+        [Fact]
+        public async Task Phone_ContactCalledByItsCell_ReachesThePhoneLink_AnEmptyNumberDoesNot()
+        {
+            using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", settings =>
+            {
+                ContactsPluginTests.NoContacts(settings);
+                settings.UsePhone = true;
+            });
+            await ConsoleSettled();
+            await job.AddCell(ContactsPluginTests.EditorType, new ContactEditorConfiguration());
+            var save = await job.AddPluginCell("Contacts", "CO_SaveContact");
+            var callContact = await job.AddPluginCell("Contacts", "CO_Call");
+            var call = await job.AddPluginCell("Phone", "PM_Call");
+            await job.OpenPlayer();
+
+            // The numbers the phone link reports waiting to be called (no phone service connects here).
+            var waiting = new ConcurrentQueue<string>();
+            EventHandler<string> reported = (helper, number) => { if (number != null) waiting.Enqueue(number); };
+            var phone = AppViewModel.App.PlayerService.CurrentPhoneCallsHelper;
+            phone.NumberToCallOnConnectChanged += reported;
+            try
+            {
+                // No number typed on the keypad.
+                await job.SelectCell(call);
+                await ContactsPluginTests.TypeContact(job, save, "Carla", "5550003", "");
+                await job.SelectCell(callContact);
+                Assert.True(await PluginJob.Until(() => waiting.Contains("5550003")), "reported: " + string.Join(",", waiting));
+            }
+            finally { phone.NumberToCallOnConnectChanged -= reported; }
+            Assert.Equal(new[] { "5550003" }, waiting);
         }
 
         [Fact]
