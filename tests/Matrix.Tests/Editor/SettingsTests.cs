@@ -53,15 +53,15 @@ namespace Matrix.Tests
         internal static IEnumerable<Element> Tree(Element element) =>
             new[] { element }.Concat((element is Xamarin.CommunityToolkit.UI.Views.Popup popup ? new Element[] { popup.Content } : ((IElementController)element).LogicalChildren.ToArray()).SelectMany(Tree));
 
-        static T Named<T>(Element root, string name) where T : Element =>
+        internal static T Named<T>(Element root, string name) where T : Element =>
             Tree(root).OfType<T>().First(e => e.StyleId == name);
 
         /// <summary>Taps a control as the platform does: its tap recognizer fires.</summary>
-        static void Press(View view) =>
+        internal static void Press(View view) =>
             view.GestureRecognizers.OfType<TapGestureRecognizer>().First(g => g.NumberOfTapsRequired == 1).SendTapped(view);
 
         /// <summary>A property of one of the app's internal view-models, as its pages bind it.</summary>
-        static object Get(object viewModel, string property) => viewModel.GetType().GetProperty(property).GetValue(viewModel);
+        internal static object Get(object viewModel, string property) => viewModel.GetType().GetProperty(property).GetValue(viewModel);
 
         static PopupPage Top => PopupNavigation.Instance.PopupStack.LastOrDefault();
 
@@ -106,7 +106,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>Chooses a tab in the settings list, as the user taps it, and returns its body.</summary>
-        static View Tab(SettingsPopup settings, string title)
+        internal static View Tab(SettingsPopup settings, string title)
         {
             var list = Named<ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView>(settings, "SettingsListView");
             var item = Tree(list).OfType<View>().First(v => v.BindingContext is DrawerMenuItem menu && (string)menu.Title == title && v.GestureRecognizers.Count > 0);
