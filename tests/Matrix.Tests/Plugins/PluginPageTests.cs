@@ -96,46 +96,43 @@ namespace Matrix.Tests.Plugins
 
         void Keep(object sender, ExecutionPlugin plugin) => Created.Add(plugin);
 
-        /// <summary>A cell beside the first one, showing a control (its content type and configuration); the grid widens to hold it.</summary>
+        /// <summary>A cell beside the first one, showing a control (its content type and configuration).</summary>
         public async Task<Cell> AddCell(string contentType, object configuration)
         {
             var id = Guid.NewGuid().ToString("N");
-            if (++columns >= Grid.Columns)
-            {
-                Grid.Columns = columns + 1;
-                await Service<IGenericRepository<Grid>>().UpdateAsync(Grid.ID, Grid);
-            }
-            var container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + id, Name = "Box", Grid_ID = Grid.ID, Column = columns, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + id });
+            var container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + id, Name = "Box", Grid_ID = Grid.ID, Column = ++columns, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + id });
             var cell = await Service<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + id, Name = "control", CellContainer_ID = container.ID });
             await Service<IGenericRepository<Content>>().InsertAsync(new Content { ID = "O-" + id, Name = "control", Cell_ID = cell.ID, ContentType = contentType, Value = JsonConvert.SerializeObject(configuration) });
-            cell.CellContainer = container;
-            container.Cells = new TableSource<Cell> { cell };
-            return cell;
-        }
-
-        /// <summary>A text cell beside the others, a category's plugin chosen for it on the plugin page and added.</summary>
-        public async Task<Cell> AddPluginCell(string category, string plugin)
-        {
-            var cell = await AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = plugin });
-            var made = Created.Count;
-            await OpenPluginPage(cell);
-            Choose(category, plugin);
-            Press("Add");
-            await Until(() => Created.Count > made);
             return cell;
         }
 
         int columns;
 
-        /// <summary>The plugin page on the cell (the first one if none is given), as the grid editor opens it (the cell with its container), the page last opened closed.</summary>
-        public async Task OpenPluginPage(Cell cell = null)
+        /// <summary>A cell beside the others whose plugin is chosen on its plugin page: a category's plugin added.</summary>
+        public async Task<Cell> AddPluginCell(string category, string plugin)
         {
-            if (Page != null && PopupNavigation.Instance.PopupStack.Contains(Page))
+            var cell = await AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = plugin });
+            cell.CellContainer = await Service<IGenericRepository<CellContainer>>().GetByIdAsync(cell.CellContainer_ID);
+            if (PopupNavigation.Instance.PopupStack.Contains(Page))
                 Press("Close");
+            await OpenPluginPage(cell);
+            Choose(category, plugin);
+            Press("Add");
+            return cell;
+        }
+
+        /// <summary>The plugin page on the cell, as the grid editor opens it (the cell with its container).</summary>
+        public Task OpenPluginPage()
+        {
+            Cell.CellContainer = Container;
+            return OpenPluginPage(Cell);
+        }
+
+        async Task OpenPluginPage(Cell cell)
+        {
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell -= Keep;
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += Keep;
-            Cell.CellContainer = Container;
-            Page = new PluginManagementView(cell ?? Cell);
+            Page = new PluginManagementView(cell);
             // As a person does, the page is opened once the app's loading popup has gone (the app has started); a popup still
             // opening makes the navigation drop the request: ask again.
             await Until(() => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any());
@@ -231,8 +228,8 @@ namespace Matrix.Tests.Plugins
         ShapeContainer ShapeOf(Cell cell) => Tree(Player).OfType<ShapeContainer>().FirstOrDefault(s => (s.BindingContext as CellContainer)?.ID == cell.CellContainer_ID);
 
         /// <summary>
-        /// Touches the cell (the first one if none is given) in the player, as the platform reports a touch to the cell's shape: the
-        /// pointer enters, presses, releases.
+        /// Touches the cell (the first one, else the one given) in the player, as the platform reports a touch to the cell's shape:
+        /// the pointer enters, presses, releases.
         /// </summary>
         public async Task SelectCell(Cell cell = null)
         {
