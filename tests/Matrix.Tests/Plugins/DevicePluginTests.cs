@@ -4,8 +4,10 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
 using ExtendedControls.ExtCollectionView.XForms.Control;
 using Matrix.Shared.Enums;
+using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Plugins.HomeAutomation;
 using Matrix.Shared.Plugins.PcControl;
 using Matrix.Shared.Utility;
@@ -108,7 +110,11 @@ namespace Matrix.Tests.Plugins
                 await job.SelectCell(callContact);
                 Assert.True(await PluginJob.Until(() => waiting.Contains("5550003")), "reported: " + string.Join(",", waiting));
             }
-            finally { phone.NumberToCallOnConnectChanged -= reported; }
+            finally
+            {
+                phone.NumberToCallOnConnectChanged -= reported;
+                App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.UsePhone = false;
+            }
             Assert.Equal(new[] { "5550003" }, waiting);
         }
 
