@@ -1,7 +1,7 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the platform of an application shows its main page, the modal pages over it
 // and the current page of each navigation page in them. A page appears when it comes on the screen and disappears when it leaves
-// it; the alerts and action sheets of a shown page are printed and answered as a person dismissing them would (the cancel button,
-// else the first), unless a test answers them itself (AnswerAlert).
+// it, and its views get their renderers as it comes on it (Renderers.cs); the alerts and action sheets of a shown page are printed
+// and answered as a person dismissing them would (the cancel button, else the first), unless a test answers them itself (AnswerAlert).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -72,12 +72,15 @@ namespace Xamarin.Forms.Platform.UWP
                 foreach (var page in gone)
                 {
                     page.PropertyChanged -= OnPropertyChanged;
+                    page.DescendantAdded -= OnDescendantAdded;
                     page.SendDisappearing();
                 }
                 foreach (var page in come)
                 {
                     page.IsPlatformEnabled = true;
                     page.PropertyChanged += OnPropertyChanged;
+                    page.DescendantAdded += OnDescendantAdded;
+                    Render(page);
                 }
                 // A page whose appearing took an earlier one off the screen again does not appear.
                 foreach (var page in come)

@@ -1,7 +1,10 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the renderer base classes the head's renderers derive from, and
-// ExportRenderer. A renderer here holds its element and native control; nothing draws them (no screen).
+// ExportRenderer. Every view of a page shown, and every view added to it, gets its renderer (the one registered for its type,
+// else the default) as the platform lays the page out. A renderer here holds its element and native control; nothing draws them
+// (no screen).
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using WPanel = Windows.UI.Xaml.Controls.Panel;
@@ -76,6 +79,7 @@ namespace Xamarin.Forms.Platform.UWP
         }
     }
 
+    public class DefaultRenderer : VisualElementRenderer<VisualElement, FrameworkElement> { }
     public class PageRenderer : VisualElementRenderer<Page, FrameworkElement> { }
     public class FrameRenderer : NativeViewRenderer<Frame, Border> { }
     public class ButtonRenderer : NativeViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
@@ -137,13 +141,35 @@ namespace Xamarin.Forms.Platform.UWP
         public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
         public static void SetRenderer(VisualElement element, IVisualElementRenderer value) => element.SetValue(RendererProperty, value);
 
-        /// <summary>The renderer registered (ExportRenderer) for the element's type, set to the element; null when none is.</summary>
+        /// <summary>The renderer registered (ExportRenderer) for the element's type, else the default one, set to the element.</summary>
         public static IVisualElementRenderer CreateRenderer(VisualElement element)
         {
-            var renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element);
-            renderer?.SetElement(element);
+            var renderer = NewRenderer(element);
+            renderer.SetElement(element);
             return renderer;
         }
+
+        static IVisualElementRenderer NewRenderer(VisualElement element) =>
+            Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element) ?? new DefaultRenderer();
+
+        /// <summary>Gives the element and each element in it that has none its renderer, the container's before its children's.</summary>
+        static void Render(Element element)
+        {
+            if (element is VisualElement visual)
+            {
+                IVisualElementRenderer renderer;
+                lock (RendererProperty)
+                {
+                    if (GetRenderer(visual) != null) renderer = null;
+                    else SetRenderer(visual, renderer = NewRenderer(visual));
+                }
+                renderer?.SetElement(visual);
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                Render(child);
+        }
+
+        static void OnDescendantAdded(object sender, ElementEventArgs e) => Render(e.Element);
     }
 
     /// <summary>The head's main page: loads the Xamarin.Forms application whose pages it shows.</summary>

@@ -45,6 +45,7 @@ using ImageSource = Xamarin.Forms.ImageSource;
 using Stretch = Windows.UI.Xaml.Media.Stretch;
 using FlowDirection = Windows.UI.Xaml.FlowDirection;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.DCamera.DCamera), typeof(Matrix.UWP.Renderers.CameraPreviewRenderer))]
 namespace Matrix.UWP.Renderers
 {
     public class CameraPreviewRenderer : ViewRenderer<DCamera, CaptureElement>, IControlCameraPreviewPlatformRenderer

@@ -5,6 +5,7 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Media;
 using ListViewRenderer = Xamarin.Forms.Platform.UWP.ListViewRenderer;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.CustomListView), typeof(Matrix.UWP.Renderers.CustomListViewRenderer))]
 namespace Matrix.UWP.Renderers
 {
     /// <summary>

@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using CollectionViewRenderer = Xamarin.Forms.Platform.UWP.CollectionViewRenderer;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.DCollectionView), typeof(Matrix.UWP.Renderers.DCollectionViewRenderer))]
 namespace Matrix.UWP.Renderers
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using LabelRenderer = Xamarin.Forms.Platform.UWP.LabelRenderer;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.DLabel), typeof(Matrix.UWP.Renderers.DLabelRenderer))]
 namespace Matrix.UWP.Renderers
 {
     /// <summary>

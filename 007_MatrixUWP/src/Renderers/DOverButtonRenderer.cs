@@ -1,6 +1,7 @@
 using Matrix.View.Controls;
 using Xamarin.Forms.Platform.UWP;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.DOverButton), typeof(Matrix.UWP.Renderers.DOverButtonRenderer))]
 namespace Matrix.UWP.Renderers
 {
     public class DOverButtonRenderer : Xamarin.Forms.Platform.UWP.ButtonRenderer

@@ -1,5 +1,6 @@
 using Matrix.View.Controls;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.DPathLayout), typeof(Matrix.UWP.Renderers.DPathLayoutRenderer))]
 namespace Matrix.UWP.Renderers
 {
     public class DPathLayoutRenderer : Xamarin.Forms.Platform.UWP.FrameRenderer

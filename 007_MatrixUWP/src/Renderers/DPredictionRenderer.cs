@@ -31,6 +31,7 @@ using Xam.Plugin.SimpleColorPicker;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.DPrediction.DPrediction), typeof(Matrix.UWP.Renderers.DPredictionRenderer))]
 namespace Matrix.UWP.Renderers
 {
     public partial class DPredictionRenderer : VisualElementRenderer<DPrediction, Windows.UI.Xaml.Controls.Panel>

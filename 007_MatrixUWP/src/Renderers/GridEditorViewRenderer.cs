@@ -8,6 +8,7 @@ using Windows.UI.Xaml.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Editor.GridEditorView), typeof(Matrix.UWP.Renderers.GridEditorViewRenderer))]
 namespace Matrix.UWP.Renderers
 {
     /// <summary>

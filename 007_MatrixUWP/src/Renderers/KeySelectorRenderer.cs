@@ -8,6 +8,7 @@ using Windows.Services.Store;
 using Windows.UI.Xaml;
 using Matrix.View.Controls;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.KeySelector), typeof(Matrix.UWP.Renderers.KeySelectorRenderer))]
 namespace Matrix.UWP.Renderers
 {
     public class KeySelectorRenderer : VisualElementRenderer<Xamarin.Forms.View, Panel>

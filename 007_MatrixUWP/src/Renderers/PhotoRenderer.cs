@@ -12,6 +12,7 @@ using Matrix.View.Controls.IControls;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.Photos.Photo.Photo), typeof(Matrix.UWP.Renderers.PhotoRenderer))]
 namespace Matrix.UWP.Renderers
 {
     /// <summary>

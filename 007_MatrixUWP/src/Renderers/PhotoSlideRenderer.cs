@@ -13,6 +13,7 @@ using Windows.Storage;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.PhotoSlide.PhotoSlide), typeof(Matrix.UWP.Renderers.PhotoSlideRenderer))]
 namespace Matrix.UWP.Renderers
 {
     /// <summary>

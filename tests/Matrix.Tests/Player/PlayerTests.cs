@@ -27,7 +27,6 @@ using Matrix.View.Controls.IControls.PredictionCell;
 using Matrix.View.Player;
 using Newtonsoft.Json;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.UWP;
 using Xunit;
 using Cell = Matrix.Shared.Models.Cell;
 using Grid = Matrix.Shared.Models.Grid;
@@ -293,8 +292,8 @@ namespace Matrix.Tests
                 new CellSpec { Name = "Document", ContentType = "Matrix.View.Controls.IControls.DDocs.DDocs", Content = new DDocsConfiguration() },
                 Text("Hello", "Hello world", Writing(new PluginWorkItem { Name = "Writing_WriteCellText", ActionType = "PushText" })),
                 Text("Delete", "delete word", Writing(new PluginWorkItem { Name = "DeleteWord", ActionType = "EditText", ActionValue = "DeleteWord" })));
-            // The platform makes the editor's renderer as it shows the control.
-            await UiThread.Run(() => Control<DDocs>(page).GetOrCreateRenderer());
+            // The platform has made the editor's renderer as it showed the control.
+            await Until(() => DDocsRenderer.Rtb != null);
 
             await Tap(page, "Hello");
             Assert.Equal("Hello world", DDocsRenderer.Rtb.Text);

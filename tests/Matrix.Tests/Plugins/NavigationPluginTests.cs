@@ -6,7 +6,6 @@ using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Plugins.Jump;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.UWP;
 using Xunit;
 using Grid = Matrix.Shared.Models.Grid;
 
@@ -36,9 +35,8 @@ namespace Matrix.Tests.Plugins
             await job.Configured<Matrix.Shared.Plugins.Browser.BrowserConfiguration>();
 
             var player = await job.OpenPlayer();
-            // The platform gives the browser shown its renderer; the address is typed in its bar.
+            // The platform has given the browser shown its renderer; the address is typed in its bar.
             var browser = PluginJob.Tree(player).OfType<DBrowser>().Single();
-            Assert.NotNull(browser.GetOrCreateRenderer());
             await PluginJob.Until(() => browser.LastPlatformRendererInstance != null);
             browser.UpperSearchBar.Text = "www.example.org";
             await job.SelectCell();

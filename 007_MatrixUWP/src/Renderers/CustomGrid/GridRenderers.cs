@@ -1,7 +1,15 @@
 // Stand-ins for the head's renderers whose sources are not in the first commit. App lists their assembly for Forms.Init
-// and the grid editor reads whether the pointer left the custom grid; they register for no view, so nothing uses them to draw.
+// and the grid editor reads whether the pointer left the custom grid; each is registered for its view and draws nothing.
 using Windows.UI.Xaml.Controls;
 using Xamarin.Forms.Platform.UWP;
+
+[assembly: ExportRenderer(typeof(Matrix.View.Controls.DynamicAnimations), typeof(Matrix.UWP.Renderers.DynamicAnimationsRenderer))]
+[assembly: ExportRenderer(typeof(Matrix.View.Controls.ShapeContainer), typeof(Matrix.UWP.Renderers.ShapeContainerRenderer))]
+[assembly: ExportRenderer(typeof(Matrix.View.Controls.CustomGrid.CustomGrid), typeof(Matrix.UWP.Renderers.CustomGrid.CustomGridRenderer))]
+[assembly: ExportRenderer(typeof(Matrix.View.Controls.CustomGrid.SelectionControls.CentralArea), typeof(Matrix.UWP.Renderers.CustomGrid.SelectionControls.CentralAreaRenderer))]
+[assembly: ExportRenderer(typeof(Matrix.View.Controls.CustomGrid.SelectionControls.Handle), typeof(Matrix.UWP.Renderers.CustomGrid.SelectionControls.HandleRenderer))]
+[assembly: ExportRenderer(typeof(Matrix.View.Controls.CustomGrid.SelectionControls.SelectionBorder), typeof(Matrix.UWP.Renderers.CustomGrid.SelectionControls.SelectionBorderRenderer))]
+[assembly: ExportRenderer(typeof(Matrix.View.Controls.CustomGrid.PlayerCustomGrid.PlayerCustomGrid), typeof(Matrix.UWP.Renderers.PlayerCustomGrid.PlayerCustomGridRenderer))]
 
 namespace Matrix.UWP.Renderers
 {

@@ -25,6 +25,7 @@ using Windows.UI;
 using Matrix.Shared.Plugins;
 using Matrix.View.Controls.IControls.PredictionCell;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.Internet.BrowserSearchArea.BrowserSearchArea), typeof(Matrix.UWP.Renderers.IControls.BrowserSearchAreaRenderer))]
 namespace Matrix.UWP.Renderers.IControls
 {
     public partial class BrowserSearchAreaRenderer : VisualElementRenderer<BrowserSearchArea, Windows.UI.Xaml.Controls.Panel>

@@ -14,6 +14,7 @@ using Xamarin.Forms.Platform.UWP;
 using WebView2 = Microsoft.UI.Xaml.Controls.WebView2;
 using MailMessage = Matrix.Shared.Utility.EmailHelper.MailMessage;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.DEmail.EmailReader.EmailReader), typeof(Matrix.UWP.Renderers.IControls.Email.EmailReaderRenderer))]
 namespace Matrix.UWP.Renderers.IControls.Email
 {
     using View = Xamarin.Forms.View;

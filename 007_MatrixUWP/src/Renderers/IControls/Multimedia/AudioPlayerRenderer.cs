@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using AudioPlayerControl = Matrix.View.Controls.IControls.Multimedia.Audios.AudioPlayer.AudioPlayer;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.Multimedia.Audios.AudioPlayer.AudioPlayer), typeof(Matrix.UWP.Renderers.IControls.Multimedia.AudioPlayerRenderer))]
 namespace Matrix.UWP.Renderers.IControls.Multimedia
 {
     using View = Xamarin.Forms.View;

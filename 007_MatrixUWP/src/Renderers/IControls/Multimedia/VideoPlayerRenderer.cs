@@ -15,6 +15,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using VideoPlayerControl = Matrix.View.Controls.IControls.Multimedia.Videos.VideoPlayer.VideoPlayer;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.Multimedia.Videos.VideoPlayer.VideoPlayer), typeof(Matrix.UWP.Renderers.IControls.Multimedia.VideoPlayerRenderer))]
 namespace Matrix.UWP.Renderers.IControls.Multimedia
 {
     using View = Xamarin.Forms.View;
