@@ -380,15 +380,42 @@ namespace Windows.Media.Capture
         public IMediaEncodingProperties GetMediaStreamProperties(MediaStreamType mediaStreamType) => new VideoEncodingProperties();
     }
 
-    /// <summary>No camera is attached here: initializing fails the way it does on a PC without one.</summary>
+    /// <summary>
+    /// The camera (a device) of the id DeviceInformation lists: its frames are the images of that folder, in name order, as they
+    /// are when each photo is taken; with no camera, or no image there, initializing fails as it does on a PC without one.
+    /// </summary>
     public sealed class MediaCapture : IDisposable
     {
+        string folder;
+        int next;
+
         public VideoDeviceController VideoDeviceController { get; } = new VideoDeviceController();
-        public IAsyncAction InitializeAsync(MediaCaptureInitializationSettings settings) => Task.FromException(new UnauthorizedAccessException("No capture device")).AsAsyncAction();
-        public IAsyncAction StartPreviewAsync() => Task.FromException(new InvalidOperationException("No capture device")).AsAsyncAction();
+
+        public IAsyncAction InitializeAsync(MediaCaptureInitializationSettings settings) => Task.Run(() =>
+        {
+            if (settings.VideoDeviceId == null || Frames(settings.VideoDeviceId).Length == 0)
+                throw new UnauthorizedAccessException("No capture device");
+            folder = settings.VideoDeviceId;
+        }).AsAsyncAction();
+
+        static string[] Frames(string folder) => Directory.Exists(folder) ? Directory.GetFiles(folder).OrderBy(f => f).ToArray() : new string[0];
+
+        public IAsyncAction StartPreviewAsync() => (folder == null ? Task.FromException(new InvalidOperationException("No capture device")) : Task.CompletedTask).AsAsyncAction();
         public IAsyncAction StopPreviewAsync() => Task.CompletedTask.AsAsyncAction();
         public IAsyncAction SetEncodingPropertiesAsync(MediaStreamType mediaStreamType, IMediaEncodingProperties mediaEncodingProperties, object encoderProperties) => Task.CompletedTask.AsAsyncAction();
-        public IAsyncAction CapturePhotoToStreamAsync(ImageEncodingProperties type, IRandomAccessStream stream) => Task.FromException(new InvalidOperationException("No capture device")).AsAsyncAction();
-        public void Dispose() { }
+
+        /// <summary>The next frame, encoded as a JPEG into the stream, which is left at its start for the decoder.</summary>
+        public IAsyncAction CapturePhotoToStreamAsync(ImageEncodingProperties type, IRandomAccessStream stream) => Task.Run(() =>
+        {
+            var frames = folder == null ? new string[0] : Frames(folder);
+            if (frames.Length == 0) throw new InvalidOperationException("No capture device");
+            using (var frame = SkiaSharp.SKBitmap.Decode(frames[next++ % frames.Length]) ?? throw new InvalidDataException("Not an image"))
+            using (var image = SkiaSharp.SKImage.FromBitmap(frame))
+            using (var jpeg = image.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 90))
+                jpeg.SaveTo(stream.AsStream());
+            stream.Seek(0);
+        }).AsAsyncAction();
+
+        public void Dispose() => folder = null;
     }
 }

@@ -74,7 +74,7 @@ namespace Windows.Storage
         public string FileType => IOPath.GetExtension(Path);
         public string ContentType => ContentTypes.TryGetValue(FileType.ToLowerInvariant(), out var type) ? type : "";
         public DateTimeOffset DateCreated => File.GetCreationTime(Path);
-        public StorageItemContentProperties Properties { get; } = new StorageItemContentProperties();
+        public StorageItemContentProperties Properties => new StorageItemContentProperties(this);
 
         public Task<Stream> OpenStreamForReadAsync() => Task.FromResult<Stream>(File.OpenRead(Path));
 

@@ -163,15 +163,24 @@ namespace Windows.Devices.Enumeration
 
     public sealed class EnclosureLocation { public Panel Panel { get; internal set; } }
 
-    /// <summary>No devices are attached here: every class lists none.</summary>
+    /// <summary>
+    /// The devices attached: one camera (an external one, its id the folder) while the folder the CAMERA_FRAMES setting names
+    /// exists, as the camera SDK stand-ins have it; no other device.
+    /// </summary>
     public sealed class DeviceInformation
     {
         public string Id { get; internal set; }
         public string Name { get; internal set; }
         public EnclosureLocation EnclosureLocation { get; internal set; }
 
-        public static IAsyncOperation<IReadOnlyList<DeviceInformation>> FindAllAsync(DeviceClass deviceClass) =>
-            Task.FromResult((IReadOnlyList<DeviceInformation>)new List<DeviceInformation>()).AsAsyncOperation();
+        public static IAsyncOperation<IReadOnlyList<DeviceInformation>> FindAllAsync(DeviceClass deviceClass)
+        {
+            var frames = global::System.Environment.GetEnvironmentVariable("CAMERA_FRAMES");
+            var devices = new List<DeviceInformation>();
+            if (deviceClass == DeviceClass.VideoCapture && !string.IsNullOrEmpty(frames) && global::System.IO.Directory.Exists(frames))
+                devices.Add(new DeviceInformation { Id = frames, Name = new global::System.IO.DirectoryInfo(frames).Name });
+            return Task.FromResult((IReadOnlyList<DeviceInformation>)devices).AsAsyncOperation();
+        }
     }
 }
 

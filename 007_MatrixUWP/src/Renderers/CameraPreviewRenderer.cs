@@ -94,6 +94,50 @@ namespace Matrix.UWP.Renderers
 
         #endregion
 
+        #region Element
+
+        /// <summary>
+        /// Joins the camera control to this renderer: the control reaches it (LastPlatformRendererInstance) and the image
+        /// messages come to it; the first element gets the preview element and the camera, set up as ReverseCamera sets them up.
+        /// </summary>
+        protected override async void OnElementChanged(ElementChangedEventArgs<DCamera> e)
+        {
+            base.OnElementChanged(e);
+
+            if (e.OldElement != null)
+                UnsubscribeFromMessaging();
+
+            if (e.NewElement == null)
+                return;
+
+            DCameraControl = e.NewElement;
+            DCameraControl.LastPlatformRendererInstance = this;
+            SubscribeToMessaging();
+
+            if (Control != null)
+                return;
+            try
+            {
+                _app = Application.Current;
+                _app.Suspending += OnAppSuspending;
+                _app.Resuming += OnAppResuming;
+
+                _captureElement = new CaptureElement
+                {
+                    Stretch = Stretch.UniformToFill
+                };
+
+                await SetupCamera(Panel.Back);
+
+                SetNativeControl(_captureElement);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        #endregion
+
         #region Camera Initialization, Orientation and Aspect Ratio
 
         private async Task SetupCamera(Panel panel)
