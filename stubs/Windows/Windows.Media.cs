@@ -104,12 +104,13 @@ namespace Windows.Media.Playback
             PlaybackSession.SetState(MediaPlaybackState.Playing);
             Task.Run(async () =>
             {
-                while (PlaybackSession.Position < length && run == playing)
+                // A pause or another source during the wait ends this run where it stood.
+                while (PlaybackSession.Position < length)
                 {
                     await Task.Delay(50);
+                    if (run != playing) return;
                     PlaybackSession.Advance(PlaybackSession.Position + TimeSpan.FromMilliseconds(50));
                 }
-                if (run != playing) return;
                 PlaybackSession.SetState(MediaPlaybackState.Paused);
                 MediaEnded?.Invoke(this, null);
             });

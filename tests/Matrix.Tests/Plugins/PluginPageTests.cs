@@ -108,12 +108,31 @@ namespace Matrix.Tests.Plugins
 
         int columns;
 
-        /// <summary>The plugin page on the cell, as the grid editor opens it (the cell with its container).</summary>
-        public async Task OpenPluginPage()
+        /// <summary>A cell beside the others whose plugin is chosen on its plugin page: a category's plugin added.</summary>
+        public async Task<Cell> AddPluginCell(string category, string plugin)
         {
-            PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += Keep;
+            var cell = await AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = plugin });
+            cell.CellContainer = await Service<IGenericRepository<CellContainer>>().GetByIdAsync(cell.CellContainer_ID);
+            if (PopupNavigation.Instance.PopupStack.Contains(Page))
+                Press("Close");
+            await OpenPluginPage(cell);
+            Choose(category, plugin);
+            Press("Add");
+            return cell;
+        }
+
+        /// <summary>The plugin page on the cell, as the grid editor opens it (the cell with its container).</summary>
+        public Task OpenPluginPage()
+        {
             Cell.CellContainer = Container;
-            Page = new PluginManagementView(Cell);
+            return OpenPluginPage(Cell);
+        }
+
+        async Task OpenPluginPage(Cell cell)
+        {
+            PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell -= Keep;
+            PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell += Keep;
+            Page = new PluginManagementView(cell);
             // As a person does, the page is opened once the app's loading popup has gone (the app has started); a popup still
             // opening makes the navigation drop the request: ask again.
             await Until(() => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any());
@@ -204,21 +223,27 @@ namespace Matrix.Tests.Plugins
             return Player;
         }
 
-        ShapeContainer Shape => Tree(Player).OfType<ShapeContainer>().FirstOrDefault(s => (s.BindingContext as CellContainer)?.ID == Container.ID);
+        ShapeContainer Shape => ShapeOf(Cell);
 
-        /// <summary>Touches the cell in the player, as the platform reports a touch to the cell's shape: the pointer enters, presses, releases.</summary>
-        public async Task SelectCell()
+        ShapeContainer ShapeOf(Cell cell) => Tree(Player).OfType<ShapeContainer>().FirstOrDefault(s => (s.BindingContext as CellContainer)?.ID == cell.CellContainer_ID);
+
+        /// <summary>
+        /// Touches the cell (the first one, else the one given) in the player, as the platform reports a touch to the cell's shape:
+        /// the pointer enters, presses, releases.
+        /// </summary>
+        public async Task SelectCell(Cell cell = null)
         {
+            cell ??= Cell;
             var state = Service<ICurrentStateService>();
             await state.SetCurrentCell(null);
             // The player takes no touch while it is busy (loading the grid, running a cell): a person touches the cell again.
-            for (int i = 0; state.CurrentCell?.ID != Cell.ID && i < 3; i++)
+            for (int i = 0; state.CurrentCell?.ID != cell.ID && i < 3; i++)
             {
                 await Until(() => !((PlayerViewModel)Player.BindingContext).IsBusy);
-                Shape.OnPointerEntered();
-                Shape.OnPointerPressed();
-                Shape.OnPointerReleased();
-                await Until(() => state.CurrentCell?.ID == Cell.ID, 3);
+                ShapeOf(cell).OnPointerEntered();
+                ShapeOf(cell).OnPointerPressed();
+                ShapeOf(cell).OnPointerReleased();
+                await Until(() => state.CurrentCell?.ID == cell.ID, 3);
             }
         }
 
