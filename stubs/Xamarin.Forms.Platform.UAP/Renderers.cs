@@ -44,9 +44,17 @@ namespace Xamarin.Forms.Platform.UWP
         public void SetElement(VisualElement element)
         {
             var old = Element;
-            if (old != null) old.PropertyChanged -= OnElementPropertyChanged;
+            if (old != null)
+            {
+                old.PropertyChanged -= OnElementPropertyChanged;
+                old.FocusChangeRequested -= OnFocusChangeRequested;
+            }
             Element = (TElement)element;
-            if (Element != null) Element.PropertyChanged += OnElementPropertyChanged;
+            if (Element != null)
+            {
+                Element.PropertyChanged += OnElementPropertyChanged;
+                Element.FocusChangeRequested += OnFocusChangeRequested;
+            }
             var args = new ElementChangedEventArgs<TElement>(old, Element);
             OnElementChanged(args);
             ElementChanged?.Invoke(this, args);
@@ -57,6 +65,13 @@ namespace Xamarin.Forms.Platform.UWP
             Control = control;
             Children.Clear();
             Children.Add(control);
+        }
+
+        // The native control takes or leaves the keyboard focus that the element asks for (Focus, Unfocus).
+        void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            ((IVisualElementController)Element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+            e.Result = true;
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
@@ -152,24 +167,31 @@ namespace Xamarin.Forms.Platform.UWP
         static IVisualElementRenderer NewRenderer(VisualElement element) =>
             Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element) ?? new DefaultRenderer();
 
-        /// <summary>Gives the element and each element in it that has none its renderer, the container's before its children's.</summary>
-        static void Render(Element element)
+        /// <summary>
+        /// Gives the page and each element in it its renderer, the container's before its children's: a new one to each the first
+        /// time the page is shown (its renderer lays out its children anew), else to those that have none.
+        /// </summary>
+        static void Render(Page page) => Render(page, GetRenderer(page) == null, true);
+
+        static void Render(Element element, bool again, bool children)
         {
             if (element is VisualElement visual)
             {
                 IVisualElementRenderer renderer;
                 lock (RendererProperty)
                 {
-                    if (GetRenderer(visual) != null) renderer = null;
+                    if (!again && GetRenderer(visual) != null) renderer = null;
                     else SetRenderer(visual, renderer = NewRenderer(visual));
                 }
                 renderer?.SetElement(visual);
             }
-            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
-                Render(child);
+            if (children)
+                foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                    Render(child, again, true);
         }
 
-        static void OnDescendantAdded(object sender, ElementEventArgs e) => Render(e.Element);
+        // A view added to a shown page gets a new renderer, as does each view in it (each is reported added in its turn).
+        static void OnDescendantAdded(object sender, ElementEventArgs e) => Render(e.Element, true, false);
     }
 
     /// <summary>The head's main page: loads the Xamarin.Forms application whose pages it shows.</summary>

@@ -43,5 +43,31 @@ namespace Matrix.Tests.Plugins
 
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.org/"), "uri " + browser.BrowserVM.CurrentUri);
         }
+
+        [Fact]
+        public async Task GoToSearchBar_FocusesTheBrowsersBar_AndABrowserInTheNextPlayerNavigates()
+        {
+            using (var job = await PluginJob.Choosing("Navigation", "BP_GoToSearchBar", "Add"))
+            {
+                await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+                var player = await job.OpenPlayer();
+                var browser = PluginJob.Tree(player).OfType<DBrowser>().Single();
+                await PluginJob.Until(() => browser.LastPlatformRendererInstance != null);
+                Assert.False(browser.UpperSearchBar.IsFocused);
+                await job.SelectCell();
+                Assert.True(await PluginJob.Until(() => browser.UpperSearchBar.IsFocused));
+            }
+
+            // The player is closed; the next one has a browser of its own.
+            using (var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add"))
+            {
+                await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+                var browser = PluginJob.Tree(await job.OpenPlayer()).OfType<DBrowser>().Single();
+                Assert.True(await PluginJob.Until(() => browser.LastPlatformRendererInstance != null), "no renderer");
+                browser.UpperSearchBar.Text = "www.example.net";
+                await job.SelectCell();
+                Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.net/"), "uri " + browser.BrowserVM.CurrentUri);
+            }
+        }
     }
 }
