@@ -45,6 +45,7 @@ using ImageSource = Xamarin.Forms.ImageSource;
 using Stretch = Windows.UI.Xaml.Media.Stretch;
 using FlowDirection = Windows.UI.Xaml.FlowDirection;
 
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Matrix.View.Controls.IControls.DCamera.DCamera), typeof(Matrix.UWP.Renderers.CameraPreviewRenderer))]
 namespace Matrix.UWP.Renderers
 {
     public class CameraPreviewRenderer : ViewRenderer<DCamera, CaptureElement>, IControlCameraPreviewPlatformRenderer
@@ -89,6 +90,50 @@ namespace Matrix.UWP.Renderers
             // replaces its source.
             _mediaPlayer = _mediaPlayer ?? new MediaPlayer();
             DoubleTapped += CameraPreviewRenderer_DoubleTapped;
+        }
+
+        #endregion
+
+        #region Element
+
+        /// <summary>
+        /// Joins the camera control to this renderer: the control reaches it (LastPlatformRendererInstance) and the image
+        /// messages come to it; the first element gets the preview element and the camera, set up as ReverseCamera sets them up.
+        /// </summary>
+        protected override async void OnElementChanged(ElementChangedEventArgs<DCamera> e)
+        {
+            base.OnElementChanged(e);
+
+            if (e.OldElement != null)
+                UnsubscribeFromMessaging();
+
+            if (e.NewElement == null)
+                return;
+
+            DCameraControl = e.NewElement;
+            DCameraControl.LastPlatformRendererInstance = this;
+            SubscribeToMessaging();
+
+            if (Control != null)
+                return;
+            try
+            {
+                _app = Application.Current;
+                _app.Suspending += OnAppSuspending;
+                _app.Resuming += OnAppResuming;
+
+                _captureElement = new CaptureElement
+                {
+                    Stretch = Stretch.UniformToFill
+                };
+
+                await SetupCamera(Panel.Back);
+
+                SetNativeControl(_captureElement);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         #endregion
