@@ -1,7 +1,10 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the renderer base classes the head's renderers derive from, and
-// ExportRenderer. A renderer here holds its element and native control; nothing draws them (no screen).
+// ExportRenderer. Every view of a page shown, and every view added to it, gets its renderer (the one registered for its type,
+// else the default) as the platform lays the page out. A renderer here holds its element and native control; nothing draws them
+// (no screen).
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using WPanel = Windows.UI.Xaml.Controls.Panel;
@@ -41,9 +44,17 @@ namespace Xamarin.Forms.Platform.UWP
         public void SetElement(VisualElement element)
         {
             var old = Element;
-            if (old != null) old.PropertyChanged -= OnElementPropertyChanged;
+            if (old != null)
+            {
+                old.PropertyChanged -= OnElementPropertyChanged;
+                old.FocusChangeRequested -= OnFocusChangeRequested;
+            }
             Element = (TElement)element;
-            if (Element != null) Element.PropertyChanged += OnElementPropertyChanged;
+            if (Element != null)
+            {
+                Element.PropertyChanged += OnElementPropertyChanged;
+                Element.FocusChangeRequested += OnFocusChangeRequested;
+            }
             var args = new ElementChangedEventArgs<TElement>(old, Element);
             OnElementChanged(args);
             ElementChanged?.Invoke(this, args);
@@ -54,6 +65,13 @@ namespace Xamarin.Forms.Platform.UWP
             Control = control;
             Children.Clear();
             Children.Add(control);
+        }
+
+        // The native control takes or leaves the keyboard focus that the element asks for (Focus, Unfocus).
+        void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            ((IVisualElementController)Element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+            e.Result = true;
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
@@ -76,6 +94,7 @@ namespace Xamarin.Forms.Platform.UWP
         }
     }
 
+    public class DefaultRenderer : VisualElementRenderer<VisualElement, FrameworkElement> { }
     public class PageRenderer : VisualElementRenderer<Page, FrameworkElement> { }
     public class FrameRenderer : NativeViewRenderer<Frame, Border> { }
     public class ButtonRenderer : NativeViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
@@ -137,13 +156,42 @@ namespace Xamarin.Forms.Platform.UWP
         public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
         public static void SetRenderer(VisualElement element, IVisualElementRenderer value) => element.SetValue(RendererProperty, value);
 
-        /// <summary>The renderer registered (ExportRenderer) for the element's type, set to the element; null when none is.</summary>
+        /// <summary>The renderer registered (ExportRenderer) for the element's type, else the default one, set to the element.</summary>
         public static IVisualElementRenderer CreateRenderer(VisualElement element)
         {
-            var renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element);
-            renderer?.SetElement(element);
+            var renderer = NewRenderer(element);
+            renderer.SetElement(element);
             return renderer;
         }
+
+        static IVisualElementRenderer NewRenderer(VisualElement element) =>
+            Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element) ?? new DefaultRenderer();
+
+        /// <summary>
+        /// Gives the page and each element in it its renderer, the container's before its children's: a new one to each the first
+        /// time the page is shown (its renderer lays out its children anew), else to those that have none.
+        /// </summary>
+        static void Render(Page page) => Render(page, GetRenderer(page) == null, true);
+
+        static void Render(Element element, bool again, bool children)
+        {
+            if (element is VisualElement visual)
+            {
+                IVisualElementRenderer renderer;
+                lock (RendererProperty)
+                {
+                    if (!again && GetRenderer(visual) != null) renderer = null;
+                    else SetRenderer(visual, renderer = NewRenderer(visual));
+                }
+                renderer?.SetElement(visual);
+            }
+            if (children)
+                foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                    Render(child, again, true);
+        }
+
+        // A view added to a shown page gets a new renderer, as does each view in it (each is reported added in its turn).
+        static void OnDescendantAdded(object sender, ElementEventArgs e) => Render(e.Element, true, false);
     }
 
     /// <summary>The head's main page: loads the Xamarin.Forms application whose pages it shows.</summary>

@@ -1,15 +1,19 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
 using ExtendedControls.ExtCollectionView.XForms.Control;
 using Matrix.Shared.Enums;
+using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Plugins.HomeAutomation;
 using Matrix.Shared.Plugins.PcControl;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
+using Matrix.View.Controls.IControls.Contacts.ContactEditor;
 using Windows.Foundation.Collections;
 using Xamarin.Forms;
 using Xunit;
@@ -40,9 +44,9 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
-        public async Task HomeAutomation_ButtonChosenAndLearnedInTheEditor_IsSentByTheInfraredWhenItsCellRuns()
+        public async Task HomeAutomation_CodeLearnedInTheEditorForTheButtonChosen_IsSentByTheInfraredWhenItsCellRuns()
         {
-            var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power", Code = PowerCode };
+            var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power" };
             var remote = new RemoteControl { Id = "living-room", Name = "Living room", DeviceType = HomeDevicesEnum.Tv, RemoteButtons = new ObservableCollection<GenericDeviceItem> { power } };
             using var job = await PluginJob.Choosing("HomeAutomation", "TV", "Configure", settings => settings.UserHomeDevices =
                 new ObservableCollection<HomeDevice> { new HomeDevice { DeviceType = HomeDevicesEnum.Tv, Name = "TV", DeviceRemotesList = new ObservableCollection<RemoteControl> { remote } } });
@@ -66,7 +70,6 @@ namespace Matrix.Tests.Plugins
             PluginJob.Tap(PluginJob.EditorButton(editor, "SendConfigurationCommand"));
             var configuration = await job.Configured<HomeAutomationConfiguration>();
             Assert.Equal(PowerCode, configuration.IrCode);
-            Assert.Equal(PowerCode, configuration.SelectedRemoteButton.Code);
 
             // A receiver listens while the cell runs.
             var heard = Ask(new ValueSet { ["action"] = "acquireUirt" });
@@ -77,6 +80,42 @@ namespace Matrix.Tests.Plugins
                 await Task.WhenAny(heard, Task.Delay(1000));
             }
             Assert.Equal(PowerCode, (await heard)["code"]);
+        }
+
+        [Fact]
+        public async Task Phone_ContactCalledByItsCell_ReachesThePhoneLink_AnEmptyNumberDoesNot()
+        {
+            using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", settings =>
+            {
+                ContactsPluginTests.NoContacts(settings);
+                settings.UsePhone = true;
+            });
+            await ConsoleSettled();
+            await job.AddCell(ContactsPluginTests.EditorType, new ContactEditorConfiguration());
+            var save = await job.AddPluginCell("Contacts", "CO_SaveContact");
+            var callContact = await job.AddPluginCell("Contacts", "CO_Call");
+            var call = await job.AddPluginCell("Phone", "PM_Call");
+            await job.OpenPlayer();
+
+            // The numbers the phone link reports waiting to be called (no phone service connects here).
+            var waiting = new ConcurrentQueue<string>();
+            EventHandler<string> reported = (helper, number) => { if (number != null) waiting.Enqueue(number); };
+            var phone = AppViewModel.App.PlayerService.CurrentPhoneCallsHelper;
+            phone.NumberToCallOnConnectChanged += reported;
+            try
+            {
+                // No number typed on the keypad.
+                await job.SelectCell(call);
+                await ContactsPluginTests.TypeContact(job, save, "Carla", "5550003", "");
+                await job.SelectCell(callContact);
+                Assert.True(await PluginJob.Until(() => waiting.Contains("5550003")), "reported: " + string.Join(",", waiting));
+            }
+            finally
+            {
+                phone.NumberToCallOnConnectChanged -= reported;
+                App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.UsePhone = false;
+            }
+            Assert.Equal(new[] { "5550003" }, waiting);
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Plugins.Jump;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.UWP;
 using Xunit;
 using Grid = Matrix.Shared.Models.Grid;
 
@@ -36,14 +35,39 @@ namespace Matrix.Tests.Plugins
             await job.Configured<Matrix.Shared.Plugins.Browser.BrowserConfiguration>();
 
             var player = await job.OpenPlayer();
-            // The platform gives the browser shown its renderer; the address is typed in its bar.
+            // The platform has given the browser shown its renderer; the address is typed in its bar.
             var browser = PluginJob.Tree(player).OfType<DBrowser>().Single();
-            Assert.NotNull(browser.GetOrCreateRenderer());
             await PluginJob.Until(() => browser.LastPlatformRendererInstance != null);
             browser.UpperSearchBar.Text = "www.example.org";
             await job.SelectCell();
 
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.org/"), "uri " + browser.BrowserVM.CurrentUri);
+        }
+
+        [Fact]
+        public async Task GoToSearchBar_FocusesTheBrowsersBar_AndABrowserInTheNextPlayerNavigates()
+        {
+            using (var job = await PluginJob.Choosing("Navigation", "BP_GoToSearchBar", "Add"))
+            {
+                await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+                var player = await job.OpenPlayer();
+                var browser = PluginJob.Tree(player).OfType<DBrowser>().Single();
+                await PluginJob.Until(() => browser.LastPlatformRendererInstance != null);
+                Assert.False(browser.UpperSearchBar.IsFocused);
+                await job.SelectCell();
+                Assert.True(await PluginJob.Until(() => browser.UpperSearchBar.IsFocused));
+            }
+
+            // The player is closed; the next one has a browser of its own.
+            using (var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add"))
+            {
+                await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+                var browser = PluginJob.Tree(await job.OpenPlayer()).OfType<DBrowser>().Single();
+                Assert.True(await PluginJob.Until(() => browser.LastPlatformRendererInstance != null), "no renderer");
+                browser.UpperSearchBar.Text = "www.example.net";
+                await job.SelectCell();
+                Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.net/"), "uri " + browser.BrowserVM.CurrentUri);
+            }
         }
     }
 }
