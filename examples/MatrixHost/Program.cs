@@ -62,9 +62,6 @@ namespace MatrixHost
         /// </summary>
         public static System.Net.Sockets.TcpListener StartHead()
         {
-            // The user's profile has its libraries, as a Windows user's has them: the head's App makes its folders in them.
-            foreach (var library in new[] { Environment.SpecialFolder.MyDocuments, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyMusic, Environment.SpecialFolder.MyVideos })
-                Environment.GetFolderPath(library, Environment.SpecialFolderOption.Create);
             var listener = Windows.UI.Xaml.Application.ListenForAppServices();
             Activator.CreateInstance(typeof(Speak_UWP).Assembly.GetType("Matrix.UWP.App"));
             return listener;
