@@ -65,6 +65,8 @@ namespace Matrix.Tests
         public async Task DisposeAsync()
         {
             AppViewModel.App.IsPlayer = false;
+            // The user changes in the app of these tests (another test may have created an application since).
+            Application.Current = App;
             await App.Container.Resolve<ICurrentStateService>().SetCurrentUser(null);
             head.Stop();
             foreach (var name in new[] { "MATRIX_APPSERVICE_PORT", "MATRIX_FULLTRUST_PROCESS", "BROWSER" })
@@ -149,6 +151,31 @@ namespace Matrix.Tests
 
             Assert.Equal(2, reported.Count);
             Assert.Equal((int)reported[0] + 10, reported[1]);
+        }
+
+        [Fact]
+        public async Task ResourcesPopup_Arasaac_IsDownloaded_ItsDownloaderUnzippedAndRunByTheConsole_AndThePopupLearnsItEnded()
+        {
+            // The ARASAAC downloader: a program that fetches the pictograms into its folder (here it writes one) and ends.
+            var downloader = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Arasaac_Downloader");
+            File.WriteAllText(downloader + ".cs", "class Downloader { static void Main() { System.IO.File.WriteAllText(\"Arasaac/pictogram.txt\", \"arasaac\"); } }");
+            using (var compiler = Process.Start("mcs", $"-out:{downloader}.exe {downloader}.cs")) compiler.WaitForExit();
+            using var server = DownloadTests.ServeFiles(("aac-files/Resources/ArasaacDownloader.zip", DownloadTests.Pack(("Arasaac/Arasaac_Downloader.exe", File.ReadAllBytes(downloader + ".exe")))));
+            try
+            {
+                var popup = await DownloadTests.Download(new string[0], "ARASAAC Downloader");
+
+                var model = (Shared.ViewModels.Views.ResourcesToDownloadViewModel)popup.BindingContext;
+                for (int i = 0; i < 300 && model.InstallingAssetsCount < 2; i++)
+                    await Task.Delay(100);
+                Assert.Equal(2, model.InstallingAssetsCount);
+                Assert.Equal("arasaac", File.ReadAllText(Path.Combine(AppViewModel.Folder, "Arasaac", "pictogram.txt")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MATRIX_FILE_SERVER", null);
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
+            }
         }
 
         [Fact]

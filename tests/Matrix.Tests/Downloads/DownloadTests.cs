@@ -59,7 +59,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>The file server stand-in on a folder of the files given (paths under their container), the app pointed at it.</summary>
-        static FileServer.FileServer ServeFiles(params (string Path, byte[] Content)[] files)
+        internal static FileServer.FileServer ServeFiles(params (string Path, byte[] Content)[] files)
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             foreach (var (path, content) in files)
@@ -73,7 +73,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>A pack: the files given, zipped.</summary>
-        static byte[] Pack(params (string Entry, byte[] Content)[] files)
+        internal static byte[] Pack(params (string Entry, byte[] Content)[] files)
         {
             var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
@@ -175,7 +175,7 @@ namespace Matrix.Tests
         /// Opens the resources popup with the settings' command, ticks the whole groups and the single resources named (opening
         /// their group), presses Download and waits until the installation is done or the download has errors.
         /// </summary>
-        static async Task<ResourcesToDownloadPopup> Download(string[] groups, params string[] resources)
+        internal static async Task<ResourcesToDownloadPopup> Download(string[] groups, params string[] resources)
         {
             var settings = App.Container.Resolve(typeof(App).Assembly.GetType("Matrix.ViewModels.UserSettingsViewModel"));
             ((ICommand)settings.GetType().GetProperty("OpenResourcesToDownloadPopupCommand").GetValue(settings)).Execute(null);

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using ExtendedControls.ExtCollectionView.XForms.Control;
 using Matrix.Shared.Enums;
@@ -10,13 +12,14 @@ using Matrix.Shared.Plugins.PcControl;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
+using Matrix.View.Controls.IControls.DSymbolArea;
 using Windows.Foundation.Collections;
 using Xamarin.Forms;
 using Xunit;
 
 namespace Matrix.Tests.Plugins
 {
-    /// <summary>Cells whose work the console does: the infrared remote, and the browser it opens.</summary>
+    /// <summary>Cells whose work the console does: the infrared remote, the browser it opens, and the AI, whose server it starts.</summary>
     [Collection("Process environment")]
     public class DevicePluginTests : IClassFixture<AppWithConsole>
     {
@@ -92,6 +95,82 @@ namespace Matrix.Tests.Plugins
 
             var log = console.Recorder + ".log";
             Assert.True(await PluginJob.Until(() => File.Exists(log) && File.ReadAllLines(log).Contains("https://example.org/plugin")));
+        }
+
+        /// <summary>
+        /// A local server answering the Ollama API the app calls (on its own address, this machine's): the models it has, and a
+        /// chat answered with the reply set, streamed a word at a time. It keeps the text of each chat's last message.
+        /// </summary>
+        sealed class OllamaServer : IDisposable
+        {
+            readonly HttpListener listener = new HttpListener();
+            public readonly List<string> Queries = new List<string>();
+            public string Reply;
+
+            public OllamaServer()
+            {
+                listener.Prefixes.Add("http://localhost:11434/");
+                listener.Start();
+                Task.Run(async () =>
+                {
+                    while (listener.IsListening)
+                        try { _ = Answer(await listener.GetContextAsync()); }
+                        catch (Exception) { }
+                });
+            }
+
+            async Task Answer(HttpListenerContext context)
+            {
+                using var response = context.Response;
+                var write = new StreamWriter(response.OutputStream) { AutoFlush = true };
+                var time = "\"created_at\":\"2025-01-01T00:00:00Z\"";
+                if (context.Request.Url.AbsolutePath == "/api/tags")
+                    await write.WriteAsync("{\"models\":[" + string.Join(",", new[] { "gemma3:1b", "granite3.3:2b", "gemma3:4b" }.Select(model =>
+                        $"{{\"name\":\"{model}\",\"model\":\"{model}\",\"modified_at\":\"2025-01-01T00:00:00Z\",\"size\":1,\"digest\":\"0\"}}")) + "]}");
+                else if (context.Request.Url.AbsolutePath == "/api/chat")
+                {
+                    var chat = Newtonsoft.Json.Linq.JObject.Parse(await new StreamReader(context.Request.InputStream).ReadToEndAsync());
+                    lock (Queries) Queries.Add((string)chat["messages"].Last["content"]);
+                    response.SendChunked = true;
+                    // As a model does: it thinks, then writes quickly.
+                    await Task.Delay(1200);
+                    foreach (var word in System.Text.RegularExpressions.Regex.Split(Reply, @"(?=\s)"))
+                    {
+                        await Task.Delay(10);
+                        await write.WriteAsync($"{{\"model\":\"{chat["model"]}\",{time},\"message\":{{\"role\":\"assistant\",\"content\":{Newtonsoft.Json.JsonConvert.ToString(word)}}},\"done\":false}}\n");
+                    }
+                    await write.WriteAsync($"{{\"model\":\"{chat["model"]}\",{time},\"message\":{{\"role\":\"assistant\",\"content\":\"\"}},\"done\":true,\"done_reason\":\"stop\"}}\n");
+                }
+                else
+                    response.StatusCode = 404;
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        [Fact]
+        public async Task AICells_TranslateAndFixTheTextBar_WithTheRepliesOfTheLocalAIServer()
+        {
+            using var ollama = new OllamaServer();
+            // The user has turned the AI on in the settings.
+            using (var translate = await PluginJob.Choosing("Writing", "AI_Translate", "Configure", settings => settings.MatrixAIIsActive = true))
+            {
+                await translate.AddCell("Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", new DSymbolAreaConfiguration());
+                PluginJob.Tap(PluginJob.EditorButton(PluginJob.Top, "SendConfigurationCommand"));
+                ollama.Reply = "buongiorno a tutti voi che siete qui oggi con noi a parlare";
+                var player = await translate.RunInPlayer();
+                var entry = PluginJob.Tree(player).OfType<DSymbolArea>().Single().FindByName<Entry>("TextInputEntry");
+                Assert.True(await PluginJob.Until(() => entry.Text?.Trim() == "buongiorno a tutti voi che siete qui oggi con noi a parlare", 30), entry.Text);
+            }
+            using (var fix = await PluginJob.Choosing("Writing", "AI_FixText", "Add"))
+            {
+                await fix.AddCell("Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", new DSymbolAreaConfiguration());
+                ollama.Reply = "Buongiorno a tutti voi, che siete qui oggi con noi a parlare.";
+                var player = await fix.RunInPlayer();
+                var entry = PluginJob.Tree(player).OfType<DSymbolArea>().Single().FindByName<Entry>("TextInputEntry");
+                Assert.True(await PluginJob.Until(() => entry.Text?.Trim() == "Buongiorno a tutti voi, che siete qui oggi con noi a parlare.", 30), entry.Text);
+            }
+            Assert.Equal(2, ollama.Queries.Count);
         }
     }
 }
