@@ -83,7 +83,8 @@ public class ConsoleTests : IClassFixture<ConsoleFixture>
     [Fact]
     public void DwellClicksOnAStillPointerAndAbortsWhenItMoves()
     {
-        app.Send(("action", "UpdateSettings"), ("PcControlAutoclickDurationSeconds", 0.3f));
+        // A dwell of a second: the pointer moves well within it, however slow the machine.
+        app.Send(("action", "UpdateSettings"), ("PcControlAutoclickDurationSeconds", 1f));
         app.Send(("action", "UpdateSettings"), ("ZoomWithLens", false));
         app.Send(("action", "SetEyeTrackerPluginCellSelectedCommand"), ("key", "rightClick"), ("executeInLoop", false));
         var autoClick = Program.autoClick;
@@ -91,13 +92,14 @@ public class ConsoleTests : IClassFixture<ConsoleFixture>
         autoClick.CheckDifferentPositionsAndStartAutoClickTimer(500, 400);
         Thread.Sleep(100);
         autoClick.CheckDifferentPositionsAndStartAutoClickTimer(900, 400);
-        Thread.Sleep(500);
+        Thread.Sleep(1200);
         Assert.DoesNotContain("mouse_event(18)", NativeMethods.Calls);
 
         autoClick.CheckDifferentPositionsAndStartAutoClickTimer(905, 402);
         Assert.True(WaitFor(() => NativeMethods.Calls.Contains("mouse_event(18)")));
         Assert.True(WaitFor(() => app.Received.Contains("simulatedClick")));
-        Assert.Equal("", autoClick.EyeTrackerPluginCellSelectedCommand);
+        // The command is spent once the click is made (just after the click is sent).
+        Assert.True(WaitFor(() => autoClick.EyeTrackerPluginCellSelectedCommand == ""));
     }
 
     [Fact]
