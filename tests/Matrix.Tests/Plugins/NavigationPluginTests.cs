@@ -36,10 +36,11 @@ namespace Matrix.Tests.Plugins
             await job.Configured<Matrix.Shared.Plugins.Browser.BrowserConfiguration>();
 
             var player = await job.OpenPlayer();
-            // The platform gives the browser shown its renderer; the address is typed in its bar.
+            // The platform gives the browser shown its renderer, which prepares it once its web view has started (the search
+            // bar's command set, the plugins' messages subscribed); the address is typed in its bar.
             var browser = PluginJob.Tree(player).OfType<DBrowser>().Single();
             Assert.NotNull(browser.GetOrCreateRenderer());
-            await PluginJob.Until(() => browser.LastPlatformRendererInstance != null);
+            Assert.True(await PluginJob.Until(() => browser.UpperSearchBar.SearchCommand != null));
             browser.UpperSearchBar.Text = "www.example.org";
             await job.SelectCell();
 
