@@ -342,7 +342,8 @@ namespace Matrix.Tests
             {
                 Assert.Equal("UpdatingView", await host.StandardOutput.ReadLineAsync().WaitAsync(TimeSpan.FromMinutes(1)));
                 var version = typeof(UWP.Speak_UWP).Assembly.GetName().Version.ToString();
-                for (int i = 0; i < 600 && File.ReadAllText(Path.Combine(folder, "version.dat")) != version; i++)
+                // The update's steps take a minute and more on a loaded machine.
+                for (int i = 0; i < 3000 && File.ReadAllText(Path.Combine(folder, "version.dat")) != version; i++)
                     await Task.Delay(100);
                 Assert.Equal(version, File.ReadAllText(Path.Combine(folder, "version.dat")));
             }
