@@ -150,12 +150,17 @@ namespace Windows.Media.Core
         public static MediaSource CreateFromStorageFile(StorageFile file) => new MediaSource(() => File.OpenRead(file.Path), file.ContentType);
         public static MediaSource CreateFromUri(Uri uri) => new MediaSource(() => uri.IsFile ? File.OpenRead(uri.LocalPath) : null, "");
 
-        /// <summary>The playing time of a RIFF/WAVE source (byte rate and data size from its header); other kinds play at once.</summary>
+        /// <summary>
+        /// The playing time of a RIFF/WAVE source (byte rate and data size from its header) or of an MP4 one (its movie header);
+        /// other kinds play at once.
+        /// </summary>
         internal TimeSpan Length()
         {
             var stream = open();
             if (stream == null) return TimeSpan.Zero;
             var reader = new BinaryReader(stream);
+            if (stream.Length >= 8 && new string(reader.ReadChars(8)).EndsWith("ftyp")) return Mp4Length(stream, stream.Length);
+            stream.Position = 0;
             if (stream.Length < 12 || new string(reader.ReadChars(4)) != "RIFF") return TimeSpan.Zero;
             reader.ReadInt32();
             if (new string(reader.ReadChars(4)) != "WAVE") throw new InvalidDataException("not a WAVE file");
@@ -180,6 +185,31 @@ namespace Windows.Media.Core
                 else stream.Position += size;
             }
             throw new InvalidDataException("WAVE without data");
+        }
+
+        // The boxes from the stream's position to the end given: the movie box's header holds the time scale and the duration.
+        static TimeSpan Mp4Length(Stream stream, long end)
+        {
+            stream.Position = 0;
+            while (stream.Position + 8 <= end)
+            {
+                var start = stream.Position;
+                var header = new byte[8];
+                stream.Read(header, 0, 8);
+                var size = (header[0] << 24) | (header[1] << 16) | (header[2] << 8) | header[3];
+                var type = global::System.Text.Encoding.ASCII.GetString(header, 4, 4);
+                if (type == "moov") end = start + size;
+                else if (type == "mvhd")
+                {
+                    var body = new byte[20];
+                    stream.Read(body, 0, 20);
+                    uint Word(int at) => (uint)((body[at] << 24) | (body[at + 1] << 16) | (body[at + 2] << 8) | body[at + 3]);
+                    return TimeSpan.FromSeconds((double)Word(16) / Word(12));
+                }
+                else stream.Position = start + size;
+                if (size < 8) break;
+            }
+            throw new InvalidDataException("MP4 without a movie header");
         }
     }
 
