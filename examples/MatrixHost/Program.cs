@@ -23,6 +23,7 @@ namespace MatrixHost
             var folder = Directory.CreateDirectory(args[0]).FullName;
             // A UWP app runs in its installed folder, where the head's files (its dictionaries) are.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            UseUserFolders();
             StartHead();
             // The head hands the platform the assemblies of its renderers.
             Forms.Init(null, new[] { typeof(Speak_UWP).Assembly });
@@ -46,14 +47,21 @@ namespace MatrixHost
         }
 
         /// <summary>
+        /// Gives the process the user's known folders, as Windows always has them: Documents, Pictures, Videos and Music in the
+        /// user's home, made if missing (the head's App makes its Matrix folders in them as it starts).
+        /// </summary>
+        public static void UseUserFolders()
+        {
+            foreach (var folder in new[] { Environment.SpecialFolder.MyDocuments, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyVideos, Environment.SpecialFolder.MyMusic })
+                Directory.CreateDirectory(Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify));
+        }
+
+        /// <summary>
         /// The head's App (which starts the console, MATRIX_FULLTRUST_PROCESS), activated in the background by each console that
         /// connects (port MATRIX_APPSERVICE_PORT).
         /// </summary>
         public static System.Net.Sockets.TcpListener StartHead()
         {
-            // The user's profile has its libraries, as a Windows user's has them: the head's App makes its folders in them.
-            foreach (var library in new[] { Environment.SpecialFolder.MyDocuments, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyMusic, Environment.SpecialFolder.MyVideos })
-                Environment.GetFolderPath(library, Environment.SpecialFolderOption.Create);
             var listener = Windows.UI.Xaml.Application.ListenForAppServices();
             Activator.CreateInstance(typeof(Speak_UWP).Assembly.GetType("Matrix.UWP.App"));
             return listener;
