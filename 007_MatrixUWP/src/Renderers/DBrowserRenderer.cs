@@ -41,6 +41,9 @@ namespace Matrix.UWP.Renderers
 
         private long _sourceCallbackToken { get; set; } // Unique token for unregistering the WebView2 source change callback
 
+        // The renderer whose Init last took the shared view: only it releases the view when it is disposed.
+        private static DBrowserRenderer _webViewOwner;
+
 		#endregion
 
 		public DBrowserRenderer()
@@ -67,6 +70,7 @@ namespace Matrix.UWP.Renderers
             // present and only created here when missing, for example after CustomDispose has set
             // it to null.
             App.MainWebView ??= new Microsoft.UI.Xaml.Controls.WebView2();
+            _webViewOwner = this;
 
 			// CoreWebView2 is null until this completes. The focus flags, the callback and the
 			// hooked events below all assume it has completed.
@@ -1163,6 +1167,10 @@ namespace Matrix.UWP.Renderers
 				// callback stays tied to a closed control.
 				App.MainWebView.UnregisterPropertyChangedCallback(WebView2.SourceProperty, _sourceCallbackToken);
 
+				// A renderer of a closed player leaves the view to the renderer that has taken it since (the next player's).
+				if (_webViewOwner != this)
+					return;
+
 				// Stop any web navigation or resource loading
 				if (App.MainWebView.CoreWebView2 != null)
 				{
@@ -1171,9 +1179,9 @@ namespace Matrix.UWP.Renderers
 
 				// Release the WebView2 control
 				App.MainWebView.Close();
-				// Cleared so the next Init creates a new WebView2. Any other renderer still
-				// holding the old one loses its content.
+				// Cleared so the next Init creates a new WebView2.
 				App.MainWebView = null;
+				_webViewOwner = null;
 			}
 		}
 

@@ -103,6 +103,7 @@ namespace Matrix.Tests
             var structure = new Structure { ID = "T" + id, Name = "Home", ParentStructureSetId = set.ID, ParentUserId = user.ID };
             var grid = new Grid { ID = "G" + id, Name = "Main", Structure_ID = structure.ID, Rows = 1, Columns = cells.Length, IsStartingGrid = true, PreviewImage = "AutoGridPreview.jpg" };
             await Get<IGenericRepository<User>>().InsertAsync(user);
+            await Plugins.PluginJob.MakeFolders(user);
             await Get<IGenericRepository<StructureSet>>().InsertAsync(set);
             await Get<IGenericRepository<Structure>>().InsertAsync(structure);
             await Get<IGenericRepository<Grid>>().InsertAsync(grid);

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Autofac;
 using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
+using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Alarm;
@@ -46,13 +47,26 @@ namespace Matrix.Tests.Plugins
 
         static T Service<T>() => App.Container.Resolve<T>();
 
-        /// <summary>The user of these tests, made as the app makes a user (with a profile folder).</summary>
+        /// <summary>The user of these tests, made as the app makes a user (with its folders).</summary>
         static readonly Lazy<Task<User>> TheUser = new Lazy<Task<User>>(async () =>
         {
             var user = await Service<IGenericRepository<User>>().InsertAsync(new User { ID = "U-plugins", Name = "Plugins", UserSettings = JsonConvert.SerializeObject(new UserSettings()) });
-            UtilityMethods.CreateProfileFolder(user.ID);
+            await MakeFolders(user);
             return user;
         });
+
+        /// <summary>
+        /// The folders the app makes for a user it makes (the users page's CreateUserFolders): the profile folder with its custom
+        /// symbols, and the user's folder in each library.
+        /// </summary>
+        internal static async Task MakeFolders(User user)
+        {
+            UtilityMethods.CreateProfileFolder(user.ID);
+            UtilityMethods.CreateProfileFolder(user.ID + "\\CustomSymbols");
+            var folders = DependencyService.Get<IFolderManager>();
+            foreach (var library in new[] { folders.GetDocumentsMatrixProfilesFolderPath(), folders.GetPicturesMatrixProfilesFolderPath(), folders.GetVideosMatrixProfilesFolderPath(), folders.GetMusicMatrixProfilesFolderPath() })
+                Assert.True(await folders.CreateFolderAsync(library, user.Name), library);
+        }
 
         public static async Task<PluginJob> OnNewCell(Action<UserSettings> settingsOfTheUser = null)
         {
