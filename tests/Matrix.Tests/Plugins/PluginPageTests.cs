@@ -7,6 +7,7 @@ using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Alarm;
 using Matrix.Shared.Plugins.Multimedia;
@@ -121,6 +122,19 @@ namespace Matrix.Tests.Plugins
         }
 
         int columns;
+
+        /// <summary>
+        /// The action the grid editor gives a cell showing a list control's item (its default action, a writing action of the
+        /// name given), kept with the plugins made.
+        /// </summary>
+        public async Task AddListItemAction(Cell cell, string action)
+        {
+            var plugin = Service<IExecutionPluginService>().GenerateDefault("PL_Matrix.Shared.Plugins.Text.TextPlugin", cell.ID);
+            var editor = new Matrix.Shared.Plugins.Text.TextPluginConfigurationViewModel(Service<INavigationService>(), Service<IConfigurationService>());
+            editor.Init();
+            plugin.Configurations.Add(await editor.SetConfiguration(plugin, new PluginWorkItem { Name = action, ActionType = action, ActionValue = action, Erasable = false }, cell));
+            Created.Add(plugin);
+        }
 
         /// <summary>A cell beside the others whose plugin is chosen on its plugin page: a category's plugin added.</summary>
         public async Task<Cell> AddPluginCell(string category, string plugin)

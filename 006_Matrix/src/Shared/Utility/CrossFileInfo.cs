@@ -82,17 +82,14 @@ namespace Matrix.Shared.Utility
             Properties = properties;
             if (string.IsNullOrWhiteSpace(FullPath))
                 return;
-            string[] pathArray = FullPath.Split('\\');
-            int n = pathArray.Length;
-            Name = pathArray[n - 1];
+            Name = System.IO.Path.GetFileName(FullPath);
             int nameLen = Name.Length;
             string[] nameArray = Name.Split('.');
             int naLen = nameArray.Length;
             int extensionIndex = nameLen - nameArray[naLen - 1].Length - 1;
             Extension = Name.Substring(extensionIndex);
             DisplayName = Name.Substring(0, extensionIndex);
-            string directoryPath = System.IO.Path.Combine(pathArray.Where(element => element != Name).ToArray());
-            DirectoryPath = directoryPath;
+            DirectoryPath = System.IO.Path.GetDirectoryName(FullPath);
         }
         private void SetNull()
         { 
