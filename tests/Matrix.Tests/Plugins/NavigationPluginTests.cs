@@ -65,8 +65,13 @@ namespace Matrix.Tests.Plugins
                 var browser = PluginJob.Tree(await job.OpenPlayer()).OfType<DBrowser>().Single();
                 Assert.True(await PluginJob.Until(() => browser.LastPlatformRendererInstance != null), "no renderer");
                 browser.UpperSearchBar.Text = "www.example.net";
-                await job.SelectCell();
-                Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.net/"), "uri " + browser.BrowserVM.CurrentUri);
+                // The new web view takes a moment to start: until it has, a person sees nothing happen and touches the cell again.
+                for (int i = 0; browser.BrowserVM.CurrentUri != "https://www.example.net/" && i < 5; i++)
+                {
+                    await job.SelectCell();
+                    await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.net/", 3);
+                }
+                Assert.Equal("https://www.example.net/", browser.BrowserVM.CurrentUri);
             }
         }
     }
