@@ -5,7 +5,9 @@ using System.Threading.Tasks;
 using Autofac;
 using Matrix.DataAccess;
 using Matrix.DataAccess.UnitOfWork;
+using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Alarm;
 using Matrix.Shared.Plugins.Multimedia;
@@ -46,13 +48,26 @@ namespace Matrix.Tests.Plugins
 
         static T Service<T>() => App.Container.Resolve<T>();
 
-        /// <summary>The user of these tests, made as the app makes a user (with a profile folder).</summary>
+        /// <summary>The user of these tests, made as the app makes a user (with its folders).</summary>
         static readonly Lazy<Task<User>> TheUser = new Lazy<Task<User>>(async () =>
         {
             var user = await Service<IGenericRepository<User>>().InsertAsync(new User { ID = "U-plugins", Name = "Plugins", UserSettings = JsonConvert.SerializeObject(new UserSettings()) });
-            UtilityMethods.CreateProfileFolder(user.ID);
+            await MakeFolders(user);
             return user;
         });
+
+        /// <summary>
+        /// The folders the app makes for a user it makes (the users page's CreateUserFolders): the profile folder with its custom
+        /// symbols, and the user's folder in each library.
+        /// </summary>
+        internal static async Task MakeFolders(User user)
+        {
+            UtilityMethods.CreateProfileFolder(user.ID);
+            UtilityMethods.CreateProfileFolder(user.ID + "\\CustomSymbols");
+            var folders = DependencyService.Get<IFolderManager>();
+            foreach (var library in new[] { folders.GetDocumentsMatrixProfilesFolderPath(), folders.GetPicturesMatrixProfilesFolderPath(), folders.GetVideosMatrixProfilesFolderPath(), folders.GetMusicMatrixProfilesFolderPath() })
+                Assert.True(await folders.CreateFolderAsync(library, user.Name), library);
+        }
 
         public static async Task<PluginJob> OnNewCell(Action<UserSettings> settingsOfTheUser = null)
         {
@@ -107,6 +122,19 @@ namespace Matrix.Tests.Plugins
         }
 
         int columns;
+
+        /// <summary>
+        /// The action the grid editor gives a cell showing a list control's item (its default action, a writing action of the
+        /// name given), kept with the plugins made.
+        /// </summary>
+        public async Task AddListItemAction(Cell cell, string action)
+        {
+            var plugin = Service<IExecutionPluginService>().GenerateDefault("PL_Matrix.Shared.Plugins.Text.TextPlugin", cell.ID);
+            var editor = new Matrix.Shared.Plugins.Text.TextPluginConfigurationViewModel(Service<INavigationService>(), Service<IConfigurationService>());
+            editor.Init();
+            plugin.Configurations.Add(await editor.SetConfiguration(plugin, new PluginWorkItem { Name = action, ActionType = action, ActionValue = action, Erasable = false }, cell));
+            Created.Add(plugin);
+        }
 
         /// <summary>A cell beside the others whose plugin is chosen on its plugin page: a category's plugin added.</summary>
         public async Task<Cell> AddPluginCell(string category, string plugin)
