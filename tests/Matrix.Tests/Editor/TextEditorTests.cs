@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,7 +15,6 @@ using Matrix.View.Plugins.Text;
 using Matrix.View.Popup;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.UWP;
 using Xunit;
 using Cell = Matrix.Shared.Models.Cell;
 using ExtendedCollectionView = ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView;
@@ -87,15 +85,7 @@ namespace Matrix.Tests
             using var player = new PluginJob();
             Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
                 && PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
-            // The platform makes the editor's renderer as it shows the control, and lets it go as the control leaves.
-            var renderer = PluginJob.Tree(player.Player).OfType<DDocs>().Single().GetOrCreateRenderer();
-            try { await Play(player, containers); }
-            finally { renderer.SetElement(null); }
-        }
-
-        /// <summary>Touches the cells New, H, I, Save and Print in the player, then looks for what they have written.</summary>
-        static async Task Play(PluginJob player, List<CellContainer> containers)
-        {
+            // Touches the cells New, H, I, Save and Print in the player, then looks for what they have written.
             var user = Resolve<ICurrentStateService>().CurrentUser;
             var started = System.DateTime.UtcNow.AddSeconds(-1);
             var documents = new DirectoryInfo(Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), user.Name));
@@ -103,7 +93,7 @@ namespace Matrix.Tests
             foreach (var column in new[] { 1, 4, 5, 2, 3 })
             {
                 player.Container = containers.Single(c => c.Column == column);
-                player.Cell = new Cell { ID = player.Container.DisplayedCellID };
+                player.Cell = new Cell { ID = player.Container.DisplayedCellID, CellContainer_ID = player.Container.ID };
                 await player.SelectCell();
                 // As a person does, the letters are written once the new document is open.
                 if (column == 1)
