@@ -1,7 +1,8 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the platform of an application shows its main page, the modal pages over it
 // and the current page of each navigation page in them. A page appears when it comes on the screen and disappears when it leaves
-// it, and its views get their renderers as it comes on it (Renderers.cs); the alerts and action sheets of a shown page are printed
-// and answered as a person dismissing them would (the cancel button, else the first), unless a test answers them itself (AnswerAlert).
+// it, and its views get their renderers as it comes on it and lose them as it leaves for good (Renderers.cs); the alerts and
+// action sheets of a shown page are printed and answered as a person dismissing them would (the cancel button, else the first),
+// unless a test answers them itself (AnswerAlert).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -73,13 +74,18 @@ namespace Xamarin.Forms.Platform.UWP
                 {
                     page.PropertyChanged -= OnPropertyChanged;
                     page.DescendantAdded -= OnDescendantAdded;
+                    page.DescendantRemoved -= OnDescendantRemoved;
                     page.SendDisappearing();
+                    // A modal page popped, or a main page replaced, has left for good.
+                    if (page.Parent == null || page.Parent is Application && page != application.MainPage && !modalStack.Contains(page))
+                        LetGo(page);
                 }
                 foreach (var page in come)
                 {
                     page.IsPlatformEnabled = true;
                     page.PropertyChanged += OnPropertyChanged;
                     page.DescendantAdded += OnDescendantAdded;
+                    page.DescendantRemoved += OnDescendantRemoved;
                     Render(page);
                 }
                 // A page whose appearing took an earlier one off the screen again does not appear.

@@ -76,7 +76,12 @@ namespace Xamarin.Forms.Platform.UWP
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
-        protected virtual void Dispose(bool disposing) { }
+        // A renderer let go leaves its element, as the platform's own do.
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing && Element != null) SetElement(null);
+        }
+
         public void Dispose() => Dispose(true);
     }
 
@@ -190,8 +195,23 @@ namespace Xamarin.Forms.Platform.UWP
                     Render(child, again, true);
         }
 
+        /// <summary>Lets go the renderers of an element that has left the screen for good and of each element in it.</summary>
+        static void LetGo(Element element)
+        {
+            if (element is VisualElement visual && GetRenderer(visual) is IVisualElementRenderer renderer)
+            {
+                SetRenderer(visual, null);
+                renderer.Dispose();
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                LetGo(child);
+        }
+
         // A view added to a shown page gets a new renderer, as does each view in it (each is reported added in its turn).
         static void OnDescendantAdded(object sender, ElementEventArgs e) => Render(e.Element, true, false);
+
+        // A view removed from a shown page, or a page popped from a shown navigation page, loses its renderer.
+        static void OnDescendantRemoved(object sender, ElementEventArgs e) => LetGo(e.Element);
     }
 
     /// <summary>The head's main page: loads the Xamarin.Forms application whose pages it shows.</summary>

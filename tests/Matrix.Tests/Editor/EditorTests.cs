@@ -166,15 +166,21 @@ namespace Matrix.Tests
         internal static CustomGridCell Place(GridEditorView editor, int column, int row) =>
             Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().OrderByDescending(c => c.HasContent).FirstOrDefault(c => c.Column == column && c.Row == row);
 
-        /// <summary>Adds a cell (text and image, else the control named) at the place, through the add button's popup and the content types popup.</summary>
-        internal static async Task AddCell(GridEditorView editor, int column, int row, string control = "TextImage")
+        /// <summary>Selects the empty place, once the editor shows it, and presses the add button's button that runs the command.</summary>
+        static async Task PressAdd(GridEditorView editor, int column, int row, string command)
         {
-            Tap(Place(editor, column, row));
+            Tap(await Until(() => Place(editor, column, row) is CustomGridCell place && !place.HasContent ? place : null));
             // The add button is enabled once the place's selection has reached the view model.
             var add = editor.FindByName<ReactiveLayout>("AddButton");
             await Until(() => add.IsEnabled);
             Tap(add);
-            Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellContainerCommand"));
+            Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, command));
+        }
+
+        /// <summary>Adds a cell (text and image, else the control named) at the place, through the add button's popup and the content types popup.</summary>
+        internal static async Task AddCell(GridEditorView editor, int column, int row, string control = "TextImage")
+        {
+            await PressAdd(editor, column, row, "AddCellContainerCommand");
             var types = await Popup<Matrix.View.Popup.GridEditorView.ContentTypesPopup>(editor);
             Tap(Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == control));
             Tap(types.FindByName<ReactiveLayout>("DoneReactiveLayout"));
@@ -253,9 +259,7 @@ namespace Matrix.Tests
         {
             var editor = await Edit(await OpenGridsPage(), "Grid 1");
             // A folder: a container of two cells, one over the other.
-            Tap(Place(editor, 0, 0));
-            Tap(editor.FindByName<ReactiveLayout>("AddButton"));
-            Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, "AddCellFolderCommand"));
+            await PressAdd(editor, 0, 0, "AddCellFolderCommand");
             await Until(() => Place(editor, 0, 0)?.HasContent == true);
             var cards = await Cards(editor, 0, 0);
             var (bottom, top) = (CellOf(cards[0]), CellOf(cards[1]));
