@@ -169,10 +169,14 @@ namespace Matrix.Tests
         /// <summary>Selects the empty place, once the editor shows it, and presses the add button's button that runs the command.</summary>
         static async Task PressAdd(GridEditorView editor, int column, int row, string command)
         {
-            Tap(await Until(() => Place(editor, column, row) is CustomGridCell place && !place.HasContent ? place : null));
-            // The add button is enabled once the place's selection has reached the view model.
+            // The add button is enabled once the place's selection has reached the view model; a selection the grid's loading
+            // cleared meanwhile leaves it off, and a person taps the place again.
             var add = editor.FindByName<ReactiveLayout>("AddButton");
-            await Until(() => add.IsEnabled);
+            for (int i = 0; i == 0 || i < 4 && !add.IsEnabled; i++)
+            {
+                Tap(await Until(() => Place(editor, column, row) is CustomGridCell place && !place.HasContent ? place : null));
+                await Until(() => add.IsEnabled ? "" : null, 5).ContinueWith(t => { });
+            }
             Tap(add);
             Tap(Button(editor.FindByName<DPopupView>("UpButtonsBarPopups"), editor, command));
         }

@@ -72,8 +72,8 @@ namespace Matrix.Tests.Plugins
 
             var player = await job.OpenPlayer();
             var browser = PluginJob.Tree(player).OfType<DBrowser>().Single();
-            Assert.NotNull(browser.GetOrCreateRenderer());
-            await PluginJob.Until(() => browser.LastPlatformRendererInstance != null);
+            // The platform has given the browser shown its renderer, which prepares it once its web view has started.
+            Assert.True(await PluginJob.Until(() => browser.LastPlatformRendererInstance != null && browser.UpperSearchBar.SearchCommand != null));
             await job.SelectCell();
 
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://example.org/home"), "uri " + browser.BrowserVM.CurrentUri);
