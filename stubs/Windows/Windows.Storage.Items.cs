@@ -60,6 +60,8 @@ namespace Windows.Storage
 
         public IAsyncAction RenameAsync(string desiredName, NameCollisionOption option) => Task.Run(() =>
         {
+            // An item renamed to the name it has keeps it: it does not collide with itself.
+            if (IOPath.Combine(IOPath.GetDirectoryName(Path), desiredName) == Path) return;
             var path = Names.Resolve(IOPath.GetDirectoryName(Path), desiredName, option);
             if (option == NameCollisionOption.ReplaceExisting && Directory.Exists(path)) Directory.Delete(path, true);
             Directory.Move(Path, path);
@@ -92,6 +94,8 @@ namespace Windows.Storage
 
         public IAsyncAction RenameAsync(string desiredName, NameCollisionOption option) => Task.Run(() =>
         {
+            // An item renamed to the name it has keeps it: it does not collide with itself.
+            if (IOPath.Combine(IOPath.GetDirectoryName(Path), desiredName) == Path) return;
             var path = Names.Resolve(IOPath.GetDirectoryName(Path), desiredName, option);
             if (option == NameCollisionOption.ReplaceExisting && File.Exists(path)) File.Delete(path);
             File.Move(Path, path);

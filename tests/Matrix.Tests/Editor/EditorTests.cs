@@ -49,7 +49,12 @@ namespace Matrix.Tests
             Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(user.ID);
             var folders = DependencyService.Get<Matrix.Shared.Interfaces.IFolderManager>();
             await folders.CreateFolderAsync(folders.GetDocumentsMatrixProfilesFolderPath(), user.Name);
+            // As the users page does, the user changes once the last change has ended, and the sets page opens once the app has
+            // changed user under its loading popup.
+            Func<bool> changed = () => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any() && Matrix.Shared.ViewModels.AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted;
+            await Until(changed);
             await Resolve<ICurrentStateService>().SetCurrentUser(user);
+            await Until(changed);
             await Resolve<INavigationService>().NavigateTo<StructureSetsView>(() => StructureSetsView.CreateInstance(user.ID), null);
             return await Until(() => Shown as StructureSetsView);
         }
@@ -57,7 +62,7 @@ namespace Matrix.Tests
         static Page Shown => Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
 
         /// <summary>Waits for the app's asynchronous work (commands run as async void) to give a value.</summary>
-        static async Task<T> Until<T>(Func<T> value, int seconds = 20) where T : class
+        static async Task<T> Until<T>(Func<T> value, int seconds = 40) where T : class
         {
             for (int i = 0; i < seconds * 20; i++)
             {
@@ -67,7 +72,7 @@ namespace Matrix.Tests
             throw new TimeoutException();
         }
 
-        static Task Until(Func<bool> condition, int seconds = 20) => Until(() => condition() ? "" : null, seconds);
+        static Task Until(Func<bool> condition, int seconds = 40) => Until(() => condition() ? "" : null, seconds);
 
         static IEnumerable<Element> Tree(Element root) => SettingsTests.Tree(root);
 

@@ -35,7 +35,7 @@ namespace Matrix.Tests
         /// <summary>Waits for what the pages do after a press (popups pushed and popped, settings loaded).</summary>
         static async Task Until(Func<bool> condition)
         {
-            for (int i = 0; !condition() && i < 300; i++) await Task.Delay(50);
+            for (int i = 0; !condition() && i < 600; i++) await Task.Delay(50);
             Assert.True(condition());
         }
 

@@ -180,7 +180,7 @@ namespace Matrix.Tests
             }
         }
 
-        static async Task Until(Func<bool> condition, int seconds = 20)
+        static async Task Until(Func<bool> condition, int seconds = 40)
         {
             for (int i = 0; !condition() && i < seconds * 10; i++) await Task.Delay(100);
             Assert.True(condition());

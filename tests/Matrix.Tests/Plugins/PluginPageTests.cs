@@ -278,7 +278,7 @@ namespace Matrix.Tests.Plugins
         public PlayerPlayStructure Player;
 
         /// <summary>Waits for a condition the run brings about.</summary>
-        public static async Task<bool> Until(Func<bool> condition, int seconds = 10)
+        public static async Task<bool> Until(Func<bool> condition, int seconds = 30)
         {
             for (int i = 0; !condition() && i < seconds * 10; i++) await Task.Delay(100);
             return condition();

@@ -142,7 +142,8 @@ namespace Matrix.View.Controls.IControls.DPdfReader
                     {
                         PdfList.Add(file);
                     }
-
+                    // Once filled, the list is shown in the cells, as the media helpers do after loading.
+                    SetAutoConfiguration();
                 }
 
             });
