@@ -13,7 +13,8 @@ namespace MatrixHost
     /// <summary>
     /// Does what the UWP runtime does for the head before its App creates Matrix.App: creates the head's App and hands it the
     /// console's App Service connections, starts the Xamarin.Forms platform, registers the head's services as the head's App
-    /// registers them, creates the app on the data folder given as argument, prints the page it shows and keeps running.
+    /// registers them, creates the app on the data folder given as argument (all on the app's main thread), prints the page it
+    /// shows and keeps running.
     /// </summary>
     public static class Program
     {
@@ -24,15 +25,32 @@ namespace MatrixHost
             // A UWP app runs in its installed folder, where the head's files (its dictionaries) are.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             UseUserFolders();
-            StartHead();
-            // The head hands the platform the assemblies of its renderers.
-            Forms.Init(null, new[] { typeof(Speak_UWP).Assembly });
-            RegisterHeadServices();
-            var app = new Matrix.App(UseDataFolder(folder));
-            while (app.MainPage == null) Thread.Sleep(100);
-            Console.WriteLine(ShownPage(app).GetType().Name);
+            OnMainThread(() =>
+            {
+                StartHead();
+                // The head hands the platform the assemblies of its renderers.
+                Forms.Init(null, new[] { typeof(Speak_UWP).Assembly });
+                RegisterHeadServices();
+                var app = new Matrix.App(UseDataFolder(folder));
+                // The first page the app sets, printed as it comes on the screen.
+                void Shown(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+                {
+                    if (app.MainPage == null) return;
+                    app.PropertyChanged -= Shown;
+                    Console.WriteLine(ShownPage(app).GetType().Name);
+                }
+                app.PropertyChanged += Shown;
+                Shown(app, null);
+            }).Wait();
             Thread.Sleep(Timeout.Infinite);
         }
+
+        /// <summary>
+        /// Runs the work on the app's main thread, the window's dispatcher, where the UWP runtime creates the head's App and
+        /// launches it; the task ends once the work has run.
+        /// </summary>
+        public static System.Threading.Tasks.Task OnMainThread(Action work) =>
+            Windows.UI.Xaml.Window.Current.Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () => work()).AsTask();
 
         /// <summary>
         /// Gives the app's process the package's data folder, as the UWP runtime does: the folder is the package's LocalState

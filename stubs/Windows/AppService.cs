@@ -34,6 +34,7 @@ namespace Windows.ApplicationModel.AppService
         BinaryReader _reader;
         NetworkStream _stream;
         bool _disposed;
+        volatile bool _closed;
         int _lastId;
         readonly ConcurrentDictionary<int, TaskCompletionSource<AppServiceResponse>> _pending = new ConcurrentDictionary<int, TaskCompletionSource<AppServiceResponse>>();
 
@@ -58,7 +59,8 @@ namespace Windows.ApplicationModel.AppService
             var id = Interlocked.Increment(ref _lastId);
             var pending = new TaskCompletionSource<AppServiceResponse>(TaskCreationOptions.RunContinuationsAsynchronously);
             _pending[id] = pending;
-            if (!Write(RequestFrame, id, message) && _pending.TryRemove(id, out _))
+            // A message sent once the connection has closed (its reading ended) fails, as one the connection could not write.
+            if ((_closed || !Write(RequestFrame, id, message)) && _pending.TryRemove(id, out _))
                 pending.TrySetResult(new AppServiceResponse(AppServiceResponseStatus.Failure, null));
             return pending.Task.AsAsyncOperation();
         }
@@ -124,6 +126,7 @@ namespace Windows.ApplicationModel.AppService
                 }
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is SocketException) { }
+            _closed = true;
             foreach (var id in _pending.Keys)
                 if (_pending.TryRemove(id, out var pending))
                     pending.TrySetResult(new AppServiceResponse(AppServiceResponseStatus.Failure, null));

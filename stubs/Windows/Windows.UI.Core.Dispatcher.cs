@@ -1,5 +1,7 @@
-// Stand-in for the UWP host API (Windows.UI.Core): the window's dispatcher runs work on the calling thread (there is no UI thread here) and raises accelerator keys.
+// Stand-in for the UWP host API (Windows.UI.Core): the window's dispatcher is the app's main thread, running the work sent to it one item at a time, in order; it raises accelerator keys.
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.System;
@@ -30,14 +32,45 @@ namespace Windows.UI.Core
     {
         internal static CoreDispatcher Current { get; } = new CoreDispatcher();
 
+        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        readonly Thread thread;
+
+        // The main thread: what it awaits comes back to it (its synchronization context posts to the queue); what it throws goes to
+        // the application's UnhandledException, and ends the process unless a handler marks it handled.
+        CoreDispatcher()
+        {
+            thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new MainThreadContext(this));
+                foreach (var item in work.GetConsumingEnumerable())
+                    try { item(); }
+                    catch (Exception e) when (Xaml.Application.Current?.Handles(e) == true) { }
+            }) { IsBackground = true, Name = "Main thread" };
+            thread.Start();
+        }
+
         public event TypedEventHandler<CoreDispatcher, AcceleratorKeyEventArgs> AcceleratorKeyActivated;
 
-        public bool HasThreadAccess => true;
+        public bool HasThreadAccess => Thread.CurrentThread == thread;
 
+        // The callback's exception goes to the action returned.
         public IAsyncAction RunAsync(CoreDispatcherPriority priority, DispatchedHandler agileCallback)
         {
-            agileCallback();
-            return Task.CompletedTask.AsAsyncAction();
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            work.Add(() =>
+            {
+                try { agileCallback(); done.SetResult(true); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            return done.Task.AsAsyncAction();
+        }
+
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly CoreDispatcher dispatcher;
+            public MainThreadContext(CoreDispatcher dispatcher) { this.dispatcher = dispatcher; }
+            public override void Post(SendOrPostCallback d, object state) => dispatcher.work.Add(() => d(state));
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         /// <summary>Raises a key as the window's keyboard would.</summary>

@@ -167,6 +167,15 @@ namespace Windows.UI.Xaml
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
         public event UnhandledExceptionEventHandler UnhandledException;
+
+        /// <summary>An exception the main thread's work threw, raised to the handlers: whether one marked it handled.</summary>
+        internal bool Handles(Exception exception)
+        {
+            var args = new UnhandledExceptionEventArgs(exception);
+            UnhandledException?.Invoke(this, args);
+            return args.Handled;
+        }
+
         public event SuspendingEventHandler Suspending;
         public event EventHandler<object> Resuming;
         public event EnteredBackgroundEventHandler EnteredBackground;

@@ -1,8 +1,8 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the platform of an application shows its main page, the modal pages over it
 // and the current page of each navigation page in them. A page appears when it comes on the screen and disappears when it leaves
 // it, and its views get their renderers as it comes on it and lose them as it leaves for good (Renderers.cs); the alerts and
-// action sheets of a shown page are printed and answered as a person dismissing them would (the cancel button, else the first),
-// unless a test answers them itself (AnswerAlert).
+// action sheets of a shown page are printed and answered on the main thread as a person dismissing them would (the cancel
+// button, else the first), unless a test answers them itself (AnswerAlert).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -23,10 +23,10 @@ namespace Xamarin.Forms.Platform.UWP
 
         static Platform()
         {
-            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Platform), Page.AlertSignalName, (page, alert) =>
-                alert.SetResult(Answer(alert.Title, alert.Message, new[] { alert.Accept, alert.Cancel }, alert.Cancel) is string pressed && pressed == alert.Accept));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Platform), Page.ActionSheetSignalName, (page, sheet) =>
-                sheet.SetResult(Answer(sheet.Title, null, (sheet.Buttons ?? new string[0]).Append(sheet.Destruction).Append(sheet.Cancel), sheet.Cancel)));
+            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Platform), Page.AlertSignalName, (page, alert) => Device.BeginInvokeOnMainThread(() =>
+                alert.SetResult(Answer(alert.Title, alert.Message, new[] { alert.Accept, alert.Cancel }, alert.Cancel) is string pressed && pressed == alert.Accept)));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Platform), Page.ActionSheetSignalName, (page, sheet) => Device.BeginInvokeOnMainThread(() =>
+                sheet.SetResult(Answer(sheet.Title, null, (sheet.Buttons ?? new string[0]).Append(sheet.Destruction).Append(sheet.Cancel), sheet.Cancel))));
         }
 
         /// <summary>The application's pages are shown from now on: its modal pages are pushed here.</summary>

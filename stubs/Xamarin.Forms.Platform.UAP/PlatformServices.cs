@@ -1,4 +1,4 @@
-// Stand-in for the Xamarin.Forms platform (UWP head): the platform services, run on the calling thread and the thread pool.
+// Stand-in for the Xamarin.Forms platform (UWP head): the platform services; work for the main thread goes to the window's dispatcher, as on UWP.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -6,6 +6,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -20,14 +21,22 @@ namespace Xamarin.Forms.Platform.UWP
         // Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption
         static readonly double[] NamedSizes = { 14, 10, 12, 16, 22, 14, 46, 24, 20, 12 };
 
-        // No dispatcher without a window: the calling thread is the main thread.
-        public bool IsInvokeRequired => false;
+        static Windows.UI.Core.CoreDispatcher Dispatcher => Windows.UI.Xaml.Window.Current.Dispatcher;
+
+        public bool IsInvokeRequired => !Dispatcher.HasThreadAccess;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
         public string RuntimePlatform => Device.UWP;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => OnMainThread(action);
+
+        // As the platform does, what the action throws is thrown again on the main thread, to the application's UnhandledException.
+        static Task OnMainThread(Action action) => Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () =>
+        {
+            try { action(); }
+            catch (Exception e) { SynchronizationContext.Current.Post(_ => ExceptionDispatchInfo.Capture(e).Throw(), null); }
+        }).AsTask();
 
         public Ticker CreateTicker() => new TimerTicker();
 
@@ -60,29 +69,32 @@ namespace Xamarin.Forms.Platform.UWP
 
         public void QuitApplication() => Environment.Exit(0);
 
+        // The callback runs on the main thread, as a DispatcherTimer's.
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Task.Run(async () =>
             {
-                do await Task.Delay(interval).ConfigureAwait(false);
-                while (callback());
+                var again = true;
+                do
+                {
+                    await Task.Delay(interval).ConfigureAwait(false);
+                    await OnMainThread(() => again = callback()).ConfigureAwait(false);
+                }
+                while (again);
             });
         }
 
+        // Ticks run on the main thread, one at a time: a tick comes while none waits there.
         class TimerTicker : Ticker
         {
             Timer timer;
+            int waiting;
 
-            protected override void EnableTimer() => timer = new Timer(_ => Tick(), null, 0, 16);
-
-            // No main thread here: ticks run one at a time, and one that copies the list while another thread adds to it is skipped.
-            void Tick()
+            protected override void EnableTimer() => timer = new Timer(_ =>
             {
-                if (!Monitor.TryEnter(this)) return;
-                try { SendSignals(-1); }
-                catch (ArgumentException) { }
-                finally { Monitor.Exit(this); }
-            }
+                if (Interlocked.Exchange(ref waiting, 1) == 0)
+                    OnMainThread(() => { waiting = 0; SendSignals(-1); });
+            }, null, 0, 16);
 
             protected override void DisableTimer()
             {

@@ -30,13 +30,17 @@ namespace Matrix.Tests
             Environment.SetEnvironmentVariable("NUGET_PACKAGES", Environment.GetEnvironmentVariable("NUGET_PACKAGES") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget", "packages"));
             Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory().FullName);
             MatrixHost.Program.UseUserFolders();
-            // The head's App, its App Service listener on a free port and let go (no console connects to this app).
-            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", FreePort());
-            MatrixHost.Program.StartHead().Stop();
-            Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", null);
-            Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
-            MatrixHost.Program.RegisterHeadServices();
-            var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
+            Matrix.App app = null;
+            await MatrixHost.Program.OnMainThread(() =>
+            {
+                // The head's App, its App Service listener on a free port and let go (no console connects to this app).
+                Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", FreePort());
+                MatrixHost.Program.StartHead().Stop();
+                Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", null);
+                Forms.Init(null, new[] { typeof(Matrix.UWP.Speak_UWP).Assembly });
+                MatrixHost.Program.RegisterHeadServices();
+                app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
+            });
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
             StartedAsFirstInstallation = Matrix.Shared.ViewModels.AppViewModel.App.FirstInstallation;
             return app;

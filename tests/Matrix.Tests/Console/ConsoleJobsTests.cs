@@ -55,7 +55,7 @@ namespace Matrix.Tests
             var state = App.Container.Resolve<ICurrentStateService>();
             // A user as the app makes one, with a profile folder (where the browser data of the user is kept when another signs in).
             UtilityMethods.CreateProfileFolder("console-jobs");
-            await state.SetCurrentUser(new User { ID = "console-jobs" });
+            await LeavesTheAppAsFound.Run(() => state.SetCurrentUser(new User { ID = "console-jobs" }));
             // Signed in once the app's user change has ended (its loading popup gone, the browser data moved).
             for (int i = 0; (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.OfType<Matrix.View.Popup.WaitingPopups.LoadingPopup>().Any() || !AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted) && i < 100; i++)
                 await Task.Delay(100);
@@ -69,10 +69,13 @@ namespace Matrix.Tests
 
         public async Task DisposeAsync()
         {
-            AppViewModel.App.IsPlayer = false;
             // The user changes in the app of these tests (another test may have created an application since).
-            Application.Current = App;
-            await App.Container.Resolve<ICurrentStateService>().SetCurrentUser(null);
+            await LeavesTheAppAsFound.Run(() =>
+            {
+                AppViewModel.App.IsPlayer = false;
+                Application.Current = App;
+                return App.Container.Resolve<ICurrentStateService>().SetCurrentUser(null);
+            });
             head.Stop();
             foreach (var name in new[] { "MATRIX_APPSERVICE_PORT", "MATRIX_FULLTRUST_PROCESS", "BROWSER", "XDG_CONFIG_HOME" })
                 Environment.SetEnvironmentVariable(name, null);

@@ -36,7 +36,7 @@ namespace Matrix.Tests
             ConsoleLinker.Instance.ClickSimulationEnded += ended;
             // The user's gaze moves the pointer, a sensor selects the cell; the console clicks after half a second where
             // the pointer stays, below the grid at the top of the screen.
-            using var job = await PluginJob.Choosing("EyeTracker", "ET_Click", "Add", settings =>
+            await using var job = await PluginJob.Choosing("EyeTracker", "ET_Click", "Add", settings =>
             {
                 settings.OcularParameters.SelectedEyeTracker = EyeTrackers.ExternalTracker;
                 settings.OcularParameters.PcControlAutoclickDurationSeconds = 0.5f;

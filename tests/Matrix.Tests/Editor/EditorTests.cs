@@ -222,11 +222,12 @@ namespace Matrix.Tests
             Assert.Equal(Green, Colour(editor, 0, 0));
             Assert.Equal(Orange, Colour(editor, 1, 0));
 
+            // What is undone and redone reaches the screen after the tap.
             Tap(editor.FindByName<ReactiveLayout>("UndoButton"));
-            Assert.Equal(Color.White, Colour(editor, 1, 0));
+            await Until(() => Colour(editor, 1, 0) == Color.White);
             Assert.Contains("no", Texts(Place(editor, 1, 0)));
             Tap(editor.FindByName<ReactiveLayout>("RedoButton"));
-            Assert.Equal(Orange, Colour(editor, 1, 0));
+            await Until(() => Colour(editor, 1, 0) == Orange);
 
             editor = await SaveAndReopen(editor, "Grid 1");
             await Until(() => Place(editor, 1, 0) is CustomGridCell place && Texts(place).Contains("no"));
@@ -237,7 +238,7 @@ namespace Matrix.Tests
 
             Tap(Place(editor, 0, 0));
             Tap(editor.FindByName<ReactiveLayout>("RemoveImageButton"));
-            Assert.Null(Picture(editor, 0, 0));
+            await Until(() => Picture(editor, 0, 0) == null);
             Assert.NotNull(Picture(editor, 1, 0));
         }
 
@@ -320,6 +321,8 @@ namespace Matrix.Tests
             Tap(BackgroundButton(editor));
             var colours = Tree(editor.FindByName<DSolidColorPicker>("CellBackgroundColorPicker")).OfType<SfListView>().First();
             Tap(Item(colours, item => (string)Value(item, "ItemColorName") == colour));
+            // A person goes on once the cell shows its colour.
+            await Until(() => Colour(editor, column, row) != Color.White);
         }
 
         [Fact]
@@ -381,7 +384,8 @@ namespace Matrix.Tests
             var rename = await Popup<RenameEntityPopup>(page);
             rename.FindByName<Entry>("NameEntry").Text = "Home and garden";
             Tap(rename.FindByName<ReactiveLayout>("DoneReactiveLayout"));
-            var renamed = await Until(() => SetNamed(userID, "Home and garden").Result);
+            StructureSet renamed = null;
+            for (int i = 0; (renamed = await SetNamed(userID, "Home and garden")) == null && i < 800; i++) await Task.Delay(50);
             Assert.Equal("Home and garden", (await Resolve<IGenericRepository<Structure>>().GetByIdAsync(renamed.ChildStructureId)).Name);
 
             Tap(Item(list, item => (item as StructureSet)?.Name == "School"));

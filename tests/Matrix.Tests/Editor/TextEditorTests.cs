@@ -53,7 +53,7 @@ namespace Matrix.Tests
             string[] names = { "Document", "New", "Save", "Print", "H", "I" };
             for (int column = 1; column < names.Length; column++)
             {
-                using var job = await OpenPluginPageOnNewCell(editor, column);
+                await using var job = await OpenPluginPageOnNewCell(editor, column);
                 if (column < 4)
                 {
                     job.Choose("Writing", "Writing_EditText");
@@ -82,7 +82,7 @@ namespace Matrix.Tests
             var containers = model.CellContainerDescriptors.Select(d => d.AssociatedCellContainer).ToList();
             Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
             PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
-            using var player = new PluginJob();
+            await using var player = new PluginJob();
             Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
                 && PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
             // Touches the cells New, H, I, Save and Print in the player, then looks for what they have written.

@@ -42,7 +42,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task Contacts_TypedAndSaved_AreBrowsedInThePreview_AndOneRemoved()
         {
-            using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", NoContacts);
+            await using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", NoContacts);
             await job.AddCell(EditorType, new ContactEditorConfiguration());
             await job.AddCell(PreviewType, new ContactPreviewConfiguration());
             var save = await job.AddPluginCell("Contacts", "CO_SaveContact");
@@ -80,7 +80,7 @@ namespace Matrix.Tests.Plugins
             smtp.Start();
             try
             {
-                using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", settings =>
+                await using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", settings =>
                 {
                     NoContacts(settings);
                     settings.EmailSettings = new EMailSettings { SMTPServer = "127.0.0.1", SMTPPort = port, UserEmail = "me@example.org", UserPassword = "secret" };

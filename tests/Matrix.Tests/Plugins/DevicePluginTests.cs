@@ -51,7 +51,7 @@ namespace Matrix.Tests.Plugins
         {
             var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power" };
             var remote = new RemoteControl { Id = "living-room", Name = "Living room", DeviceType = HomeDevicesEnum.Tv, RemoteButtons = new ObservableCollection<GenericDeviceItem> { power } };
-            using var job = await PluginJob.Choosing("HomeAutomation", "TV", "Configure", settings => settings.UserHomeDevices =
+            await using var job = await PluginJob.Choosing("HomeAutomation", "TV", "Configure", settings => settings.UserHomeDevices =
                 new ObservableCollection<HomeDevice> { new HomeDevice { DeviceType = HomeDevicesEnum.Tv, Name = "TV", DeviceRemotesList = new ObservableCollection<RemoteControl> { remote } } });
             await ConsoleSettled();
             var editor = PluginJob.Top;
@@ -88,7 +88,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task Phone_ContactCalledByItsCell_ReachesThePhoneLink_AnEmptyNumberDoesNot()
         {
-            using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", settings =>
+            await using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", settings =>
             {
                 ContactsPluginTests.NoContacts(settings);
                 settings.UsePhone = true;
@@ -124,7 +124,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task RunBrowser_AddressTypedInItsEditor_IsOpenedWhenItsCellRuns()
         {
-            using var job = await PluginJob.Choosing("DeviceControl", "AWM_RunBrowser", "Configure");
+            await using var job = await PluginJob.Choosing("DeviceControl", "AWM_RunBrowser", "Configure");
             var editor = PluginJob.Top;
             PluginJob.Tree(editor).OfType<Editor>().Single().Text = "https://example.org/plugin";
             PluginJob.Tap(PluginJob.EditorButton(editor, "SetRunBrowserPluginCommand"));
@@ -192,7 +192,7 @@ namespace Matrix.Tests.Plugins
         {
             using var ollama = new OllamaServer();
             // The user has turned the AI on in the settings.
-            using (var translate = await PluginJob.Choosing("Writing", "AI_Translate", "Configure", settings => settings.MatrixAIIsActive = true))
+            await using (var translate = await PluginJob.Choosing("Writing", "AI_Translate", "Configure", settings => settings.MatrixAIIsActive = true))
             {
                 await translate.AddCell("Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", new DSymbolAreaConfiguration());
                 PluginJob.Tap(PluginJob.EditorButton(PluginJob.Top, "SendConfigurationCommand"));
@@ -201,7 +201,7 @@ namespace Matrix.Tests.Plugins
                 var entry = PluginJob.Tree(player).OfType<DSymbolArea>().Single().FindByName<Entry>("TextInputEntry");
                 Assert.True(await PluginJob.Until(() => entry.Text?.Trim() == "buongiorno a tutti voi che siete qui oggi con noi a parlare", 30), entry.Text);
             }
-            using (var fix = await PluginJob.Choosing("Writing", "AI_FixText", "Add"))
+            await using (var fix = await PluginJob.Choosing("Writing", "AI_FixText", "Add"))
             {
                 await fix.AddCell("Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", new DSymbolAreaConfiguration());
                 ollama.Reply = "Buongiorno a tutti voi, che siete qui oggi con noi a parlare.";

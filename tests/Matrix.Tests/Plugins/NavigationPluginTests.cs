@@ -18,7 +18,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task JumpToHome_ChosenOnThePluginPage_TakesThePlayerToTheStartingGrid()
         {
-            using var job = await PluginJob.Choosing("Jumps", "JumpToHome", "Add");
+            await using var job = await PluginJob.Choosing("Jumps", "JumpToHome", "Add");
             var home = await App.Container.Resolve<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "H-" + job.Grid.ID, Name = "Home", Structure_ID = job.Structure.ID, IsStartingGrid = true });
             Assert.Equal("JumpToHome", (await job.Configured<JumpConfiguration>()).PluginWorkItemData.ActionType);
 
@@ -30,7 +30,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task NavigateTo_ChosenOnThePluginPage_TakesTheBrowserToTheAddressTyped()
         {
-            using var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add");
+            await using var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add");
             await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
             await job.Configured<Matrix.Shared.Plugins.Browser.BrowserConfiguration>();
 
@@ -49,7 +49,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task GoToSearchBar_FocusesTheBrowsersBar_AndABrowserInTheNextPlayerNavigates()
         {
-            using (var job = await PluginJob.Choosing("Navigation", "BP_GoToSearchBar", "Add"))
+            await using (var job = await PluginJob.Choosing("Navigation", "BP_GoToSearchBar", "Add"))
             {
                 await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
                 var player = await job.OpenPlayer();
@@ -61,7 +61,7 @@ namespace Matrix.Tests.Plugins
             }
 
             // The player is closed; the next one has a browser of its own.
-            using (var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add"))
+            await using (var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add"))
             {
                 await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
                 var browser = PluginJob.Tree(await job.OpenPlayer()).OfType<DBrowser>().Single();

@@ -33,7 +33,7 @@ namespace Matrix.Tests.Plugins
     /// editor opens it, its controls pressed as the platform presses them; the execution plugin the page makes kept as the
     /// grid editor keeps it, and saved as the editor saves it.
     /// </summary>
-    internal sealed class PluginJob : IDisposable
+    internal sealed class PluginJob : IAsyncDisposable
     {
         public User User;
         public StructureSet Set;
@@ -284,18 +284,18 @@ namespace Matrix.Tests.Plugins
             return condition();
         }
 
-        public void Dispose()
+        public async ValueTask DisposeAsync()
         {
             if (Player != null)
             {
                 // Leaving the player, as its toolbar does.
                 AppViewModel.App.IsPlayer = false;
                 for (int i = 0; MatrixHost.Program.ShownPage(Application.Current) is PlayerPlayStructure && i < 5; i++)
-                    Service<INavigationService>().PopAsync().Wait();
+                    await Service<INavigationService>().PopAsync();
             }
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell -= Keep;
-            foreach (var popup in PopupNavigation.Instance.PopupStack.Where(p => p == Page || p.BindingContext is ConfigurationViewModel))
-                PopupNavigation.Instance.RemovePageAsync(popup, false).Wait();
+            foreach (var popup in PopupNavigation.Instance.PopupStack.Where(p => p == Page || p.BindingContext is ConfigurationViewModel).ToList())
+                await PopupNavigation.Instance.RemovePageAsync(popup, false);
         }
     }
 
@@ -305,7 +305,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task Search_ListsThePluginsNamedSo_AndAddsTheOneChosenWithItsPlugin()
         {
-            using var job = await PluginJob.OnNewCell();
+            await using var job = await PluginJob.OnNewCell();
             await job.OpenPluginPage();
 
             job.Search("bell");
@@ -321,7 +321,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task Multimedia_RootFolderEditor_RefusesToSaveWithNoFolder_TheFolderPickedReachesThePlayer()
         {
-            using var job = await PluginJob.Choosing("Photo and Media", "ChangeMultimediaRootFolder", "Configure");
+            await using var job = await PluginJob.Choosing("Photo and Media", "ChangeMultimediaRootFolder", "Configure");
             var editor = PluginJob.Top;
             Assert.IsType<Matrix.View.Plugins.Multimedia.ChangeMultimediaRootFolderEditorView>(editor);
 

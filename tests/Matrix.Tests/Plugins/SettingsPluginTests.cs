@@ -25,7 +25,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task Alarm_ChosenOnThePluginPage_RingsWhenItsCellRuns()
         {
-            using var job = await PluginJob.Choosing("Alarms", "Ring", "Add");
+            await using var job = await PluginJob.Choosing("Alarms", "Ring", "Add");
             Assert.Equal(AlarmConfiguration.AlarmType.Ring, (await job.Configured<AlarmConfiguration>()).SelectedAlarmType);
 
             // The alarm sounds are downloaded into the app's folder.
@@ -44,7 +44,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task SelectionPause_ConfiguredToActivate_PausesThePlayerWhenItsCellRuns()
         {
-            using var job = await PluginJob.Choosing("MatrixSettings", "MatrixSettings_SelectionPause", "Configure");
+            await using var job = await PluginJob.Choosing("MatrixSettings", "MatrixSettings_SelectionPause", "Configure");
             var editor = PluginJob.Top;
             PluginJob.Tree(editor).OfType<Picker>().Single().SelectedItem = PluginExecutionModes.Activate;
             PluginJob.Tap(PluginJob.EditorButton(editor, "SetSelectionPauseCommand"));
@@ -59,7 +59,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task HomePage_SavedOnTheSettingsWebTab_IsOpenedByItsCellInTheBrowser()
         {
-            using var job = await PluginJob.Choosing("Navigation", "BP_HomePage", "Add");
+            await using var job = await PluginJob.Choosing("Navigation", "BP_HomePage", "Add");
             await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
             // The settings page, as the editor's toolbar opens it: the address typed on its Web tab, saved as it closes.
             var settings = new SettingsPopup();

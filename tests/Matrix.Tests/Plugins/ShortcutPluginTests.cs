@@ -27,7 +27,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task Shortcut_KeysPressedInItsEditor_AreSentWhenItsCellRuns()
         {
-            using var job = await PluginJob.Choosing("DeviceControl", "Shortcut", "Configure");
+            await using var job = await PluginJob.Choosing("DeviceControl", "Shortcut", "Configure");
             var editor = Assert.IsType<ShortcutEditorView>(PluginJob.Top);
             PressControlC();
             Assert.Equal("Control+C", editor.FindByName<Label>("CurrentShortcutLabel").Text);

@@ -23,7 +23,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task WriteCustomText_TypedInItsEditor_IsWrittenInTheTextBarWhenItsCellRuns()
         {
-            using var job = await PluginJob.Choosing("Writing", "Writing_WriteCustomText", "Configure");
+            await using var job = await PluginJob.Choosing("Writing", "Writing_WriteCustomText", "Configure");
             await job.AddCell("Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", new DSymbolAreaConfiguration());
             TypeAndPress(PluginJob.Top, "good morning", "SetCustomTextCommand");
             Assert.Equal("good morning", (await job.Configured<TextConfiguration>()).TextToPush);
@@ -37,7 +37,7 @@ namespace Matrix.Tests.Plugins
         [Fact]
         public async Task ReadCustomText_TypedInItsEditor_IsSpokenWhenItsCellRuns()
         {
-            using var job = await PluginJob.Choosing("TextToSpeech", "ReadCustomText", "Configure");
+            await using var job = await PluginJob.Choosing("TextToSpeech", "ReadCustomText", "Configure");
             TypeAndPress(PluginJob.Top, "hello there", "SetReadSpecificTextConfCommand");
             Assert.Equal("hello there", (await job.Configured<SpeakConfiguration>()).DefaultTextToSpeech);
 
