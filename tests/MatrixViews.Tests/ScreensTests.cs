@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Autofac;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
@@ -39,9 +40,15 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public void EveryPageAndPopupOfTheViewsOpens()
+        public Task EveryPageAndPopupOfTheViewsOpens()
         {
             Forms.Init();
+            // The app and its screens on the app's main thread, as the platform shows them.
+            return Device.InvokeOnMainThreadAsync(OpenEveryScreen);
+        }
+
+        static void OpenEveryScreen()
+        {
             var folder = Directory.CreateTempSubdirectory().FullName;
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new StartupContext());
