@@ -30,8 +30,16 @@ namespace MatrixHost
             RegisterHeadServices();
             var app = new Matrix.App(UseDataFolder(folder));
             while (app.MainPage == null) Thread.Sleep(100);
+            SizeWindow();
             Console.WriteLine(ShownPage(app).GetType().Name);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>The app takes its window's size, as the head's window gives it once sized (the screen, App.SetMaximizedUWPSize).</summary>
+        public static void SizeWindow()
+        {
+            var bounds = Windows.UI.Xaml.Window.Current.Bounds;
+            AppViewModel.App.AppSize = new Size(bounds.Width, bounds.Height);
         }
 
         /// <summary>

@@ -1,12 +1,14 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the platform of an application shows its main page, the modal pages over it
 // and the current page of each navigation page in them. A page appears when it comes on the screen and disappears when it leaves
-// it, and its views get their renderers as it comes on it and lose them as it leaves for good (Renderers.cs); the alerts and
-// action sheets of a shown page are printed and answered as a person dismissing them would (the cancel button, else the first),
-// unless a test answers them itself (AnswerAlert).
+// it, and its views get their renderers as it comes on it and lose them as it leaves for good (Renderers.cs); a page coming on
+// the screen is laid out to the window's bounds, and the layouts whose children's measure changed are laid out again then
+// (LayoutCycle); the alerts and action sheets of a shown page are printed and answered as a person dismissing them would (the
+// cancel button, else the first), unless a test answers them itself (AnswerAlert).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
 
@@ -87,7 +89,10 @@ namespace Xamarin.Forms.Platform.UWP
                     page.DescendantAdded += OnDescendantAdded;
                     page.DescendantRemoved += OnDescendantRemoved;
                     Render(page);
+                    var window = Windows.UI.Xaml.Window.Current.Bounds;
+                    page.Layout(new Rectangle(window.X, window.Y, window.Width, window.Height));
                 }
+                LayoutCycle.Run();
                 // A page whose appearing took an earlier one off the screen again does not appear.
                 foreach (var page in come)
                     if (shown.Contains(page)) page.SendAppearing();
@@ -136,5 +141,26 @@ namespace Xamarin.Forms.Platform.UWP
 
         static InvalidOperationException NotOnANavigationPage() =>
             new InvalidOperationException("Pages are pushed, popped, inserted and removed on a NavigationPage.");
+    }
+
+    /// <summary>
+    /// The platform's layout cycle: Forms asks it to lay out again a layout whose children's measure changed. The layouts asked for
+    /// are laid out together once, as a page comes on the screen; not while a layout runs, nor on each change (no frames here).
+    /// </summary>
+    class LayoutCycle : IPlatformInvalidate
+    {
+        static Layout asked;
+        static int running;
+
+        public void Invalidate(VisualElement element) => asked = element as Layout ?? asked;
+
+        internal static void Run()
+        {
+            if (!(asked is Layout layout) || Interlocked.Exchange(ref running, 1) == 1) return;
+            // No main thread here: a layout whose list another thread adds to meanwhile stops; the next one lays out the rest.
+            try { layout.ResolveLayoutChanges(); }
+            catch (InvalidOperationException) { }
+            finally { running = 0; }
+        }
     }
 }

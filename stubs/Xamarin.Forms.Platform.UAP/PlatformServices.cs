@@ -45,8 +45,21 @@ namespace Xamarin.Forms.Platform.UWP
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => NamedSizes[(int)size];
 
-        // No native controls to measure.
-        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
+        /// <summary>
+        /// A view's own size, as its native control measures it: a text's lines at its font size (a character half the size wide,
+        /// a line 1.2 times it high), wrapped to the width given; other views have none (their size requests give it).
+        /// </summary>
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
+        {
+            var text = view is Label label ? label.Text ?? label.FormattedText?.ToString() : view is Button button ? button.Text
+                : view is InputView input ? (string.IsNullOrEmpty(input.Text) ? input.Placeholder : input.Text) : null;
+            if (text == null && !(view is InputView)) return new SizeRequest();
+            var size = (view as IFontElement)?.FontSize ?? NamedSizes[0];
+            var lines = (text ?? "").Split('\n');
+            var width = lines.Max(line => line.Length) * size / 2;
+            var rows = lines.Sum(line => Math.Max(1, Math.Ceiling(line.Length * size / 2 / Math.Max(size, widthConstraint))));
+            return new SizeRequest(new Size(Math.Min(width, widthConstraint), rows * size * 1.2));
+        }
 
         public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
         {

@@ -189,6 +189,8 @@ namespace Xamarin.Forms.Platform.UWP
                     else SetRenderer(visual, renderer = NewRenderer(visual));
                 }
                 renderer?.SetElement(visual);
+                // The element is laid out from now on (its native control is there to measure and place).
+                visual.IsPlatformEnabled = true;
             }
             if (children)
                 foreach (var child in ((IElementController)element).LogicalChildren.ToList())

@@ -38,6 +38,7 @@ namespace Matrix.Tests
             MatrixHost.Program.RegisterHeadServices();
             var app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
+            MatrixHost.Program.SizeWindow();
             StartedAsFirstInstallation = Matrix.Shared.ViewModels.AppViewModel.App.FirstInstallation;
             return app;
         }));
