@@ -37,12 +37,20 @@ namespace MatrixHost
                 {
                     if (app.MainPage == null) return;
                     app.PropertyChanged -= Shown;
+                    SizeWindow();
                     Console.WriteLine(ShownPage(app).GetType().Name);
                 }
                 app.PropertyChanged += Shown;
                 Shown(app, null);
             }).Wait();
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>The app takes its window's size, as the head's window gives it once sized (the screen, App.SetMaximizedUWPSize).</summary>
+        public static void SizeWindow()
+        {
+            var bounds = Windows.UI.Xaml.Window.Current.Bounds;
+            AppViewModel.App.AppSize = new Size(bounds.Width, bounds.Height);
         }
 
         /// <summary>

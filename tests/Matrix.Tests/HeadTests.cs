@@ -42,6 +42,7 @@ namespace Matrix.Tests
                 app = new Matrix.App(MatrixHost.Program.UseDataFolder(Directory.CreateTempSubdirectory().FullName));
             });
             for (int i = 0; app.MainPage == null && i < 300; i++) await Task.Delay(100);
+            await MatrixHost.Program.OnMainThread(MatrixHost.Program.SizeWindow);
             StartedAsFirstInstallation = Matrix.Shared.ViewModels.AppViewModel.App.FirstInstallation;
             return app;
         }));
