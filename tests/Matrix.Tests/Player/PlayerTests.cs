@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -143,7 +142,7 @@ namespace Matrix.Tests
             var shape = Shapes(page).Single(s => ((CellContainer)s.BindingContext).Name == name);
             var player = (PlayerViewModel)page.BindingContext;
             await Until(() => !player.IsBusy);
-            await UiThread.Run(() =>
+            await Input(() =>
             {
                 shape.OnPointerEntered();
                 shape.OnPointerPressed();
@@ -155,29 +154,14 @@ namespace Matrix.Tests
         }
 
         /// <summary>
-        /// The app's UI thread: the platform raises input on it, and what the app awaits there goes on there, one piece at
-        /// a time. What an event handler throws is left to the head, which marks it handled.
+        /// A person's input, which the platform raises on the main thread: what an event handler throws goes to the head's
+        /// UnhandledException, which marks it handled.
         /// </summary>
-        sealed class UiThread : SynchronizationContext
+        static Task Input(Action action)
         {
-            static readonly UiThread Instance = new UiThread();
-            readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
-
-            UiThread() => new Thread(() =>
-            {
-                SetSynchronizationContext(this);
-                foreach (var (callback, state) in queue.GetConsumingEnumerable())
-                    try { callback(state); } catch (Exception) { }
-            }) { IsBackground = true }.Start();
-
-            public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
-
-            public static Task Run(Action action)
-            {
-                var done = new TaskCompletionSource<bool>();
-                Instance.Post(_ => { action(); done.SetResult(true); }, null);
-                return done.Task;
-            }
+            var done = new TaskCompletionSource<bool>();
+            Device.BeginInvokeOnMainThread(() => { try { action(); } finally { done.SetResult(true); } });
+            return done.Task;
         }
 
         static async Task Until(Func<bool> condition, int seconds = 40)
@@ -236,7 +220,8 @@ namespace Matrix.Tests
             await Tap(page, "Hello");
             await Tap(page, "B");
             await Tap(page, "B");
-            Assert.Equal("hello bb", bar.Text);
+            // The second touch of the same cell: its letter shows once the cell has run again.
+            await Until(() => bar.Text == "hello bb");
             await Tap(page, "Read");
             Assert.Equal("hello bb", await speech.Spoken());
         }
