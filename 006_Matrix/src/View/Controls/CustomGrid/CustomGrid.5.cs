@@ -38,10 +38,10 @@ public partial class CustomGrid : Grid
 		oppositeX += overlapTolerance;
 		oppositeY += overlapTolerance;
 
-		// An area is kept only when it strictly contains the given box: its left and top edges lie
-		// before x and y, and its far edges lie beyond oppositeX and oppositeY. An area whose edge
-		// equals the box edge is left out.
-		foreach (var element in _baseGrid.Children.Where(element => element is ContentControls.CellSingleArea cell && element.X < x && element.Y < y && cell.OppositeX > oppositeX && cell.OppositeY > oppositeY).ToList())
+		// An area is kept when it overlaps the given box: its left and top edges lie before
+		// oppositeX and oppositeY, and its far edges lie beyond x and y. An area that only touches
+		// the box on an edge is left out.
+		foreach (var element in _baseGrid.Children.Where(element => element is ContentControls.CellSingleArea cell && element.X < oppositeX && element.Y < oppositeY && cell.OppositeX > x && cell.OppositeY > y).ToList())
 		{
 			overlaps = overlaps ?? new List<CellSingleArea>();
 
