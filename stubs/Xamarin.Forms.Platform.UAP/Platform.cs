@@ -1,9 +1,10 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the platform of an application shows its main page, the modal pages over it
 // and the current page of each navigation page in them. A page appears when it comes on the screen and disappears when it leaves
 // it, and its views get their renderers as it comes on it and lose them as it leaves for good (Renderers.cs); a page coming on
-// the screen is laid out to the window's bounds, and the layouts whose children's measure changed are laid out again then
-// (LayoutCycle); the alerts and action sheets of a shown page are printed and answered on the main thread as a person dismissing
-// them would (the cancel button, else the first), unless a test answers them itself (AnswerAlert).
+// the screen is laid out to the window's bounds, and the layouts whose children's measure changed are laid out again then and
+// after the main thread's current work (LayoutCycle); the alerts and action sheets of a shown page are printed and answered on
+// the main thread as a person dismissing them would (the cancel button, else the first), unless a test answers them itself
+// (AnswerAlert).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -145,14 +146,20 @@ namespace Xamarin.Forms.Platform.UWP
 
     /// <summary>
     /// The platform's layout cycle: Forms asks it to lay out again a layout whose children's measure changed. The layouts asked for
-    /// are laid out together once, as a page comes on the screen; not while a layout runs, nor on each change (no frames here).
+    /// are laid out together once, as a page comes on the screen and after the main thread's current work, as a frame would; not
+    /// while a layout runs.
     /// </summary>
     class LayoutCycle : IPlatformInvalidate
     {
         static Layout asked;
-        static int running;
+        static int running, queued;
 
-        public void Invalidate(VisualElement element) => asked = element as Layout ?? asked;
+        public void Invalidate(VisualElement element)
+        {
+            asked = element as Layout ?? asked;
+            if (Interlocked.Exchange(ref queued, 1) == 0)
+                Device.BeginInvokeOnMainThread(() => { queued = 0; Run(); });
+        }
 
         internal static void Run()
         {

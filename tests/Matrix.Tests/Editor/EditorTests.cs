@@ -12,6 +12,7 @@ using Matrix.Shared.Models;
 using Matrix.View.Controls;
 using Matrix.View.Controls.CustomGrid;
 using Matrix.View.Controls.CustomGrid.ContentControls;
+using Matrix.View.Controls.CustomGrid.SelectionControls;
 using Matrix.View.Editor;
 using Matrix.View.Popup;
 using Matrix.View.Popup.WaitingPopups;
@@ -279,6 +280,57 @@ namespace Matrix.Tests
 
             editor = await SaveAndReopen(editor, "Grid 1");
             Assert.Equal(new[] { top, bottom }, (await Cards(editor, 0, 0)).Select(CellOf));
+        }
+
+        /// <summary>The view's place on the page: its place in each of its parents, added up.</summary>
+        static Point OnPage(VisualElement view) =>
+            view.Parent is VisualElement parent ? OnPage(parent).Offset(view.X, view.Y) : new Point(view.X, view.Y);
+
+        /// <summary>
+        /// The pointer pressed in the middle of the selection's central area or handle, moved by the step and released, as the head's
+        /// grid renderer hands it on: the area or handle takes it first, then the grid, at the pointer's place on the page. The grid
+        /// is laid out again between the move and the release, once the moved cell shows it.
+        /// </summary>
+        static async Task Pull(CustomGrid grid, Xamarin.Forms.View pressed, CustomGridCell cell, Size step)
+        {
+            var middle = new Point(pressed.Width / 2, pressed.Height / 2);
+            var start = OnPage(pressed).Offset(middle.X, middle.Y);
+            var end = start.Offset(step.Width, step.Height);
+            var (area, handle) = (pressed as CentralArea, pressed as Handle);
+            grid.PointerAbsoluteCoordinates = start;
+            area?.OnPointerPressed(start, middle);
+            handle?.OnHandlePressed(start, middle);
+            grid.OnPointerPressed();
+            var before = cell.Bounds;
+            grid.PointerAbsoluteCoordinates = end;
+            area?.OnPointerMoved(end, middle);
+            handle?.OnHandleMoved(end, middle);
+            grid.OnPointerMoved();
+            await Until(() => cell.Bounds != before);
+            area?.OnPointerReleased();
+            handle?.OnHandleReleased(end, middle);
+            grid.OnPointerReleased();
+        }
+
+        [Fact]
+        public async Task Grid_ACellDraggedAPlaceOnAndPulledByItsCorner_IsSavedAndReopenedAtItsNewPlaceAndSize()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            await AddCell(editor, 0, 0);
+            var grid = editor.FindByName<CustomGrid>("CustomGrid");
+            var cell = Place(editor, 0, 0);
+            var place = new Size(Place(editor, 1, 0).X - cell.X, Place(editor, 0, 1).Y - cell.Y);
+            Tap(cell);
+            Func<SelectionBorder> border = () => Tree(grid).OfType<SelectionBorder>().FirstOrDefault();
+            await Pull(grid, (await Until(border)).CentralArea, cell, place);
+            await Until(() => cell.Column == 1 && cell.Row == 1);
+            await Pull(grid, (await Until(border)).Handles.Single(h => h.AutomationId == "BottomRightHandle"), cell, new Size(place.Width / 2 + 1, place.Height / 2 + 1));
+            await Until(() => cell.ColumnSpan == 2 && cell.RowSpan == 2);
+
+            editor = await SaveAndReopen(editor, "Grid 1");
+            var reopened = await Until(() => Place(editor, 1, 1) is CustomGridCell c && c.HasContent ? c : null);
+            Assert.Equal((2, 2), (reopened.ColumnSpan, reopened.RowSpan));
+            Assert.Single(Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Where(c => c.HasContent));
         }
 
         static readonly Color Green = Color.FromHex("41A85F"), Orange = Color.FromHex("F37934");
