@@ -657,7 +657,7 @@ namespace Matrix.Shared.ViewModels.Views
                             }
 
                             // Pass the file unzip
-                            UnZipAssetInItsFolder(item);
+                            await UnZipAssetInItsFolder(item);
 
                             downloadResult &= status;
                         }
