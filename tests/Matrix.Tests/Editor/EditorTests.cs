@@ -330,7 +330,7 @@ namespace Matrix.Tests
             editor = await SaveAndReopen(editor, "Grid 1");
             var reopened = await Until(() => Place(editor, 1, 1) is CustomGridCell c && c.HasContent ? c : null);
             Assert.Equal((2, 2), (reopened.ColumnSpan, reopened.RowSpan));
-            Assert.Single(Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Where(c => c.HasContent));
+            Assert.Single(Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>(), c => c.HasContent);
         }
 
         static readonly Color Green = Color.FromHex("41A85F"), Orange = Color.FromHex("F37934");
