@@ -360,6 +360,8 @@ namespace Matrix.ViewModels
                 {
                     AfectedCellContainerTracker.Add(new EntityAction<CellContainer>(item.Status, descriptor.AssociatedCellContainer, item.PrevData, item.NewData, SaveVersion));
                     AfectedCellContainerDescriptorTracker.Add(new EntityAction<CellContainerDescriptor> (item.Status, descriptor, item.PrevData, item.NewData, SaveVersion));
+                    // The descriptor, and through it the container that Save stores, takes the grid's new position.
+                    LoadState_ModifyCellContainerDescriptor(AfectedCellContainerDescriptorTracker.Last(), false);
                 }
             }
         }

@@ -313,22 +313,23 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task Grid_ACellDraggedAPlaceOnAndPulledByItsCorner_IsSavedAndReopenedAtItsNewPlaceAndSize()
+        public async Task Grid_ASavedCellDraggedTwoPlacesOnAndPulledByItsCorner_IsSavedAndReopenedAtItsNewPlaceAndSize()
         {
             var editor = await Edit(await OpenGridsPage(), "Grid 1");
             await AddCell(editor, 0, 0);
+            editor = await SaveAndReopen(editor, "Grid 1");
             var grid = editor.FindByName<CustomGrid>("CustomGrid");
-            var cell = Place(editor, 0, 0);
+            var cell = await Until(() => Place(editor, 0, 0) is CustomGridCell c && c.HasContent ? c : null);
             var place = new Size(Place(editor, 1, 0).X - cell.X, Place(editor, 0, 1).Y - cell.Y);
             Tap(cell);
             Func<SelectionBorder> border = () => Tree(grid).OfType<SelectionBorder>().FirstOrDefault();
-            await Pull(grid, (await Until(border)).CentralArea, cell, place);
-            await Until(() => cell.Column == 1 && cell.Row == 1);
+            await Pull(grid, (await Until(border)).CentralArea, cell, new Size(place.Width * 2, place.Height * 2));
+            await Until(() => cell.Column == 2 && cell.Row == 2);
             await Pull(grid, (await Until(border)).Handles.Single(h => h.AutomationId == "BottomRightHandle"), cell, new Size(place.Width / 2 + 1, place.Height / 2 + 1));
             await Until(() => cell.ColumnSpan == 2 && cell.RowSpan == 2);
 
             editor = await SaveAndReopen(editor, "Grid 1");
-            var reopened = await Until(() => Place(editor, 1, 1) is CustomGridCell c && c.HasContent ? c : null);
+            var reopened = await Until(() => Place(editor, 2, 2) is CustomGridCell c && c.HasContent ? c : null);
             Assert.Equal((2, 2), (reopened.ColumnSpan, reopened.RowSpan));
             Assert.Single(Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>(), c => c.HasContent);
         }
