@@ -442,6 +442,8 @@ namespace Matrix.ViewModels
 						cellContainerDescriptor = CellContainerDescriptors.FirstOrDefault(element => element.AssociatedCellContainer?.ID == parentCellContainer.ID);
 
 					CellDescriptor cd = addCellDescriptor(newCell, cellContainerDescriptor);
+					// A container of one cell listed no cards: the list now shows all its cells.
+					setCellDescriptors(cellContainerDescriptor.LoadedCellDescriptors);
 
 					AfectedCellDescriptorTracker.Add(
 						new EntityAction<CellDescriptor>(EntityEditingStatus.Created, cd, SaveVersion));

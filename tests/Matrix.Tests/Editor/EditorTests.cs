@@ -266,12 +266,27 @@ namespace Matrix.Tests
         static string CellOf(Xamarin.Forms.View card) => ((Matrix.Shared.Utility.Descriptors.CellDescriptor)card.BindingContext).AssociatedCell.ID;
 
         [Fact]
-        public async Task BottomCards_ACardDroppedOnTheOther_SwapsTheLayersOfAContainersTwoCells_SavedAndReopened()
+        public Task BottomCards_ACardDroppedOnTheOther_SwapsTheLayersOfAFoldersTwoCells_SavedAndReopened() => SwapLayers(async editor =>
         {
-            var editor = await Edit(await OpenGridsPage(), "Grid 1");
             // A folder: a container of two cells, one over the other.
             await PressAdd(editor, 0, 0, "AddCellFolderCommand");
             await Until(() => Place(editor, 0, 0)?.HasContent == true);
+        });
+
+        [Fact]
+        public Task BottomCards_ATextCellGivenASecondCellByTheCardsHeadersAddButton_HasItsLayersSwapped_SavedAndReopened() => SwapLayers(async editor =>
+        {
+            await AddCell(editor, 0, 0);
+            Tap(Place(editor, 0, 0));
+            Tap(editor.FindByName<ReactiveLayout>("CardListOpenButton"));
+            await Until(() => editor.FindByName<Label>("CellsInsideFolderBadge").Text == "2" && editor.FindByName<DBackdropView>("CellFolderPanel").IsOpen);
+        });
+
+        /// <summary>A container of two cells made at the editor's first place; the bottom card dropped on the top one, saved and reopened.</summary>
+        static async Task SwapLayers(Func<GridEditorView, Task> make)
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            await make(editor);
             var cards = await Cards(editor, 0, 0);
             var (bottom, top) = (CellOf(cards[0]), CellOf(cards[1]));
 
