@@ -1,7 +1,9 @@
-// Stand-in for Syncfusion's DocIORenderer and Pdf: a document's text laid out on PDF pages by SkiaSharp.
+// Stand-in for Syncfusion's DocIORenderer and Pdf: a document's text (a Word document's or a text's) laid out on PDF pages
+// by SkiaSharp.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SkiaSharp;
 
 namespace Syncfusion.Pdf
@@ -45,10 +47,11 @@ namespace Syncfusion.DocIORenderer
 {
     public sealed class DocIORenderer : IDisposable
     {
-        /// <summary>Reads the document's text from the start of the stream.</summary>
+        /// <summary>Reads the document's paragraphs (a Word document's, else the lines of a text) from the start of the stream.</summary>
         public Syncfusion.Pdf.PdfDocument ConvertToPDF(Stream stream)
         {
-            stream.Position = 0;
+            if (Syncfusion.UI.Xaml.RichTextBoxAdv.WordFile.IsWord(stream))
+                return new Syncfusion.Pdf.PdfDocument(Syncfusion.UI.Xaml.RichTextBoxAdv.WordFile.Read(stream).Select(p => p.Text).ToList());
             var lines = new List<string>();
             var reader = new StreamReader(stream);
             for (var line = reader.ReadLine(); line != null; line = reader.ReadLine()) lines.Add(line);

@@ -1,5 +1,6 @@
-// Stand-in for Syncfusion's SfRichTextBoxAdv (UWP): a document of plain-text paragraphs with one selection; positions are
-// "section;paragraph;offset" indexes. Files are read and written as text (no Word format); formatting is kept per paragraph.
+// Stand-in for Syncfusion's SfRichTextBoxAdv (UWP): a document of paragraphs with one selection; positions are
+// "section;paragraph;offset" indexes. A Word file is read and a .docx file or Docx stream written as a Word document
+// (WordFile.cs); other files as text. Formatting is kept per paragraph.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -259,16 +260,35 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
         public async Task LoadAsync(StorageFile file)
         {
             using (var stream = await file.OpenStreamForReadAsync())
-            using (var reader = new StreamReader(stream))
-                Document.Text = await reader.ReadToEndAsync();
+                if (WordFile.IsWord(stream))
+                {
+                    var blocks = Document.Sections[0].Blocks;
+                    blocks.Clear();
+                    blocks.AddRange(WordFile.Read(stream));
+                    if (blocks.Count == 0) blocks.Add(new ParagraphAdv());
+                }
+                else
+                    using (var reader = new StreamReader(stream))
+                        Document.Text = await reader.ReadToEndAsync();
             undo = redo = null;
             Selection.Select(Document.DocumentStart, Document.DocumentStart);
         }
 
-        public void Save(StorageFile file) => File.WriteAllText(file.Path, Document.Text.Replace("\r", Environment.NewLine));
+        public void Save(StorageFile file)
+        {
+            if (file.FileType.Equals(".docx", StringComparison.OrdinalIgnoreCase))
+                using (var stream = new FileStream(file.Path, FileMode.Create, FileAccess.Write, FileShare.Read)) Save(stream, FormatType.Docx);
+            else
+                File.WriteAllText(file.Path, Document.Text.Replace("\r", Environment.NewLine));
+        }
 
         public void Save(Stream stream, FormatType formatType)
         {
+            if (formatType == FormatType.Docx)
+            {
+                WordFile.Write(Document.Paragraphs, stream);
+                return;
+            }
             var writer = new StreamWriter(stream);
             writer.Write(Document.Text.Replace("\r", Environment.NewLine));
             writer.Flush();

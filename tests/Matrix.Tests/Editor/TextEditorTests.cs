@@ -44,7 +44,7 @@ namespace Matrix.Tests
         static dynamic Helper(PlayerPlayStructure player) => ((dynamic)PluginJob.Tree(player).OfType<DDocs>().Single().BindingContext).CurrentIControlHelper;
 
         [Fact]
-        public async Task CellsGivenNewSaveAndPrint_InTheTextEditor_MakeTheDocumentLetterCellsWrite_SaveAndPrintIt()
+        public async Task CellsGivenNewSaveAndPrint_InTheTextEditor_MakeTheDocumentLetterCellsWrite_SaveAsAWordDocumentAndPrintIt_PlayedAgainItOpens()
         {
             var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
             var model = (ViewModels.GridEditorViewModel)editor.BindingContext;
@@ -100,12 +100,27 @@ namespace Matrix.Tests
                     Assert.True(await PluginJob.Until(() => Helper(player.Player).LastNewDocName != newDocument));
             }
 
-            // The letters are in the document; it is saved under its first words, and printed to a PDF of that name.
+            // The letters are in the document; it is saved under its first words as a Word document of its paragraphs, and
+            // printed to a PDF of that name.
             Assert.True(await PluginJob.Until(() => documents.GetFiles("*.pdf").Any(file => file.LastWriteTimeUtc >= started)));
             var text = DDocsRenderer.Rtb.Text.Trim();
             Assert.Equal("HI", string.Concat(text.ToUpper().OrderBy(letter => letter)));
-            var saved = documents.GetFiles("*.docx").Where(file => file.LastWriteTimeUtc >= started && File.ReadAllText(file.FullName).Trim() == text).ToList();
+            var saved = documents.GetFiles("*.docx").Where(file => file.LastWriteTimeUtc >= started && Paragraphs(file.FullName) == text).ToList();
             Assert.Contains(saved, file => File.Exists(Path.ChangeExtension(file.FullName, ".pdf")));
+
+            // The grid played again: its document cell opens the saved document with its text.
+            var written = DDocsRenderer.Rtb;
+            await player.DisposeAsync();
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && MatrixHost.Program.ShownPage(Application.Current) == editor));
+            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+            Assert.True(await PluginJob.Until(() => DDocsRenderer.Rtb != written && DDocsRenderer.Rtb.Text.Trim() == text));
+        }
+
+        /// <summary>The paragraphs of a Word document, one line each, as a word processor reads them.</summary>
+        static string Paragraphs(string file)
+        {
+            using var word = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(file, false);
+            return string.Join("\r", word.MainDocumentPart.Document.Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().Select(p => p.InnerText)).Trim();
         }
     }
 }
