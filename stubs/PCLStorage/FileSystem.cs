@@ -1,4 +1,5 @@
-// Stand-in for PCLStorage (UWP): files and folders over System.IO; local storage is the package's LocalState folder.
+// Stand-in for PCLStorage (UWP): files and folders over System.IO; local storage is the package's LocalState folder. As on its
+// platform, '\' separates the folders of a path or name.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -45,9 +46,9 @@ namespace PCLStorage
         {
             public IFolder LocalStorage => new Folder(Windows.Storage.ApplicationData.Current.LocalFolder.Path);
 
-            public Task<IFile> GetFileFromPathAsync(string path) => Task.FromResult<IFile>(File.Exists(path) ? new FileItem(path) : null);
+            public Task<IFile> GetFileFromPathAsync(string path) => Task.FromResult<IFile>(File.Exists(path = Folder.Local(path)) ? new FileItem(path) : null);
 
-            public Task<IFolder> GetFolderFromPathAsync(string path) => Task.FromResult<IFolder>(Directory.Exists(path) ? new Folder(path) : null);
+            public Task<IFolder> GetFolderFromPathAsync(string path) => Task.FromResult<IFolder>(Directory.Exists(path = Folder.Local(path)) ? new Folder(path) : null);
         }
     }
 
@@ -55,15 +56,17 @@ namespace PCLStorage
     {
         public Folder(string path) { Path = path; }
 
+        internal static string Local(string path) => path?.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+
         public string Name => System.IO.Path.GetFileName(Path);
         public string Path { get; }
 
         public async Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option) =>
-            new FileItem((await new Windows.Storage.StorageFolder(Path).CreateFileAsync(desiredName, (Windows.Storage.CreationCollisionOption)option)).Path);
+            new FileItem((await new Windows.Storage.StorageFolder(Path).CreateFileAsync(Local(desiredName), (Windows.Storage.CreationCollisionOption)option)).Path);
 
         public Task<IFolder> CreateFolderAsync(string desiredName, CreationCollisionOption option)
         {
-            var path = System.IO.Path.Combine(Path, desiredName);
+            var path = System.IO.Path.Combine(Path, Local(desiredName));
             if (Directory.Exists(path) && option == CreationCollisionOption.FailIfExists) throw new IOException(path + " exists");
             if (Directory.Exists(path) && option == CreationCollisionOption.ReplaceExisting) Directory.Delete(path, true);
             return Task.FromResult<IFolder>(new Folder(Directory.CreateDirectory(path).FullName));
@@ -71,7 +74,7 @@ namespace PCLStorage
 
         public Task<IFolder> GetFolderAsync(string name)
         {
-            var path = System.IO.Path.Combine(Path, name);
+            var path = System.IO.Path.Combine(Path, Local(name));
             return Directory.Exists(path) ? Task.FromResult<IFolder>(new Folder(path)) : throw new DirectoryNotFoundException(path);
         }
 

@@ -713,7 +713,7 @@ namespace Matrix.ViewModels
 
                 // The per-user folder is removed recursively under the Profiles folder, named by
                 // ID. Media folders are named by user name instead.
-                Directory.Delete(Path.Combine(AppViewModel.Folder + "\\Profiles", userID), true);
+                Directory.Delete(Path.Combine(AppViewModel.Folder, "Profiles", userID), true);
             }
             catch (Exception)
             {
@@ -754,7 +754,7 @@ namespace Matrix.ViewModels
                 Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(newUser.ID);
                 // CustomSymbols sits inside the profile folder named by ID. The media folders are
                 // named by user name.
-                Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(newUser.ID + "\\CustomSymbols");
+                Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(Path.Combine(newUser.ID, "CustomSymbols"));
                 await folderManager.CreateFolderAsync(folderManager.GetDocumentsMatrixProfilesFolderPath(), newUser.Name);
                 await folderManager.CreateFolderAsync(folderManager.GetPicturesMatrixProfilesFolderPath(), newUser.Name);
                 await folderManager.CreateFolderAsync(folderManager.GetVideosMatrixProfilesFolderPath(), newUser.Name);

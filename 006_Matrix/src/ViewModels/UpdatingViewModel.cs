@@ -833,7 +833,7 @@ namespace Matrix.ViewModels
                         if (newUser != null)
                         {
                             Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(newUser.ID);
-                            Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(newUser.ID + "\\CustomSymbols");
+                            Matrix.Shared.Utility.UtilityMethods.CreateProfileFolder(System.IO.Path.Combine(newUser.ID, "CustomSymbols"));
                             await folderManager.CreateFolderAsync(folderManager.GetDocumentsMatrixProfilesFolderPath(), newUser.Name);
                             await folderManager.CreateFolderAsync(folderManager.GetPicturesMatrixProfilesFolderPath(), newUser.Name);
                             await folderManager.CreateFolderAsync(folderManager.GetVideosMatrixProfilesFolderPath(), newUser.Name);

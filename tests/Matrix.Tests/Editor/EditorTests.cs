@@ -378,7 +378,7 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task OnAHomeWithoutTheUsersFolders_AUserMadeOnTheUsersPageGetsMediaFolders_AndAnExportedSetLandsInDocuments()
+        public async Task OnAHomeWithoutTheUsersFolders_AUserMadeOnTheUsersPageGetsMediaFolders_RenamedTheyCarryItsName_DeletedNoneIsLeft_AndAnExportedSetLandsInDocuments()
         {
             await HeadTests.SharedApp.Value;
             // The app has been started before: no first-installation downloads.
@@ -392,10 +392,26 @@ namespace Matrix.Tests
             Tap(Handled(add, "ReactiveLayout_Tapped"));
             // The new user is chosen: the app loads the user's data under its popups.
             await Until(() => Resolve<ICurrentStateService>().CurrentUser?.Name == name && !PopupNavigation.Instance.PopupStack.Any() && SettingsTests.Idle, 60);
-            // The user's folders, in the user's home.
+            // The user's folders, in the user's home, and its profile folder with its custom symbols.
             string Home(Environment.SpecialFolder folder) => Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify);
-            Assert.All(new[] { Environment.SpecialFolder.MyDocuments, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyVideos, Environment.SpecialFolder.MyMusic },
-                folder => Assert.True(Directory.Exists(Path.Combine(Home(folder), "Matrix", "Profiles", name)), folder.ToString()));
+            var libraries = new[] { Environment.SpecialFolder.MyDocuments, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyVideos, Environment.SpecialFolder.MyMusic };
+            bool UsersFolders(string user) => libraries.All(folder => Directory.Exists(Path.Combine(Home(folder), "Matrix", "Profiles", user)));
+            Assert.True(UsersFolders(name));
+            var user = Resolve<ICurrentStateService>().CurrentUser;
+            var profiles = Path.Combine(Matrix.Shared.ViewModels.AppViewModel.Folder, "Profiles");
+            Assert.True(Directory.Exists(Path.Combine(profiles, user.ID, "CustomSymbols")));
+
+            // Renamed with the edit button of its card, its folders carry the new name.
+            Tap(Button(SettingsTests.Card(users, user), users, "EditCommand"));
+            var edit = await Popup<AddEditUserPopup>(users);
+            edit.FindByName<Entry>("NameEntry").Text = "Renamed" + name;
+            Tap(Handled(edit, "ReactiveLayout_Tapped"));
+            await Until(() => UsersFolders("Renamed" + name) && !libraries.Any(folder => Directory.Exists(Path.Combine(Home(folder), "Matrix", "Profiles", name))));
+            // Deleted with its card's delete button, none of its folders is left.
+            Tap(Button(SettingsTests.Card(users, user), users, "DeleteCommand"));
+            Tap(Handled(await Popup<DeleteEntityPopup>(users), "deleteTapped"));
+            await Until(() => !Directory.EnumerateFileSystemEntries(profiles, user.ID + "*").Any()
+                && !libraries.Any(folder => Directory.Exists(Path.Combine(Home(folder), "Matrix", "Profiles", "Renamed" + name))));
 
             var sets = await OpenSetsPage();
             await AddSet(sets, name);
@@ -422,6 +438,9 @@ namespace Matrix.Tests
             await AddSet(page, "Home");
             await AddSet(page, "School");
             Assert.Contains("Home", Texts(list));
+            // The new set's media folders.
+            var media = Path.Combine(Matrix.Shared.ViewModels.AppViewModel.Folder, (await SetNamed(userID, "Home")).DBName, "Media");
+            await Until(() => new[] { "Images", "Documents", "Video" }.All(folder => Directory.Exists(Path.Combine(media, folder))));
             foreach (var name in new[] { "Home", "School" })
             {
                 var set = await SetNamed(userID, name);

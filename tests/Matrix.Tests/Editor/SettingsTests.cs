@@ -66,7 +66,7 @@ namespace Matrix.Tests
         static PopupPage Top => PopupNavigation.Instance.PopupStack.LastOrDefault();
 
         /// <summary>The user's card on the users page.</summary>
-        static View Card(ChooseUserView page, User user) =>
+        internal static View Card(ChooseUserView page, User user) =>
             Tree(Tree(page).OfType<DListView>().First()).OfType<View>().First(v => v.BindingContext is User u && u.ID == user.ID && v.Parent is Grid);
 
         /// <summary>The user of these tests.</summary>

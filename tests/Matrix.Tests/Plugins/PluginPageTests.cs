@@ -63,7 +63,7 @@ namespace Matrix.Tests.Plugins
         internal static async Task MakeFolders(User user)
         {
             UtilityMethods.CreateProfileFolder(user.ID);
-            UtilityMethods.CreateProfileFolder(user.ID + "\\CustomSymbols");
+            UtilityMethods.CreateProfileFolder(System.IO.Path.Combine(user.ID, "CustomSymbols"));
             var folders = DependencyService.Get<IFolderManager>();
             foreach (var library in new[] { folders.GetDocumentsMatrixProfilesFolderPath(), folders.GetPicturesMatrixProfilesFolderPath(), folders.GetVideosMatrixProfilesFolderPath(), folders.GetMusicMatrixProfilesFolderPath() })
                 Assert.True(await folders.CreateFolderAsync(library, user.Name), library);

@@ -180,7 +180,7 @@ namespace Matrix.Shared.Services
 					newUser.Name = "New " + Path.GetFileNameWithoutExtension(destinationPath);
 					UtilityMethods.CreateProfileFolder(newUser.ID);
 					// The profile folder must exist before its CustomSymbols subfolder is created.
-					UtilityMethods.CreateProfileFolder(newUser.ID + "\\CustomSymbols"); //store resources inside the profile folder
+					UtilityMethods.CreateProfileFolder(System.IO.Path.Combine(newUser.ID, "CustomSymbols")); //store resources inside the profile folder
 
 					// Create custom local folder for file export and import
 					await folderManager.CreateFolderAsync(folderManager.GetDocumentsMatrixProfilesFolderPath(), newUser.Name);

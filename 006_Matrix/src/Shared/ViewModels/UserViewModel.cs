@@ -621,8 +621,8 @@ namespace Matrix.Shared.ViewModels
                 await folderManager.DeleteFolderAsync(System.IO.Path.Combine(VideosFolderPath, user.Name));
 
 
-                System.IO.Directory.Delete(System.IO.Path.Combine(AppViewModel.Folder + "\\Profiles", user.ID), true);
-                System.IO.Directory.Delete(System.IO.Path.Combine(AppViewModel.Folder + "\\Profiles", user.Name), true);
+                System.IO.Directory.Delete(System.IO.Path.Combine(AppViewModel.Folder, "Profiles", user.ID), true);
+                System.IO.Directory.Delete(System.IO.Path.Combine(AppViewModel.Folder, "Profiles", user.Name), true);
             }
             catch(Exception) { }
         }
@@ -1054,7 +1054,7 @@ namespace Matrix.Shared.ViewModels
                     var oldMusicFolderName = Path.Combine(folderPath4, Name);
                     folderManager.RenameFolderAsync(oldMusicFolderName, TemporaryUserName);
 
-                    var oldProfileFolderName = Path.Combine(AppViewModel.Folder + "\\Profiles", Name);
+                    var oldProfileFolderName = Path.Combine(AppViewModel.Folder, "Profiles", Name);
                     folderManager.RenameFolderAsync(oldProfileFolderName, TemporaryUserName);
 
                     Current.Name = TemporaryUserName;

@@ -107,7 +107,7 @@ namespace Matrix.Shared.Utility.EmailHelper
 
                     // The log file is recreated on each download, so only the latest session's
                     // traffic is kept.
-                    using (var sr = File.Create(imapFolder + "\\Imap.log"))
+                    using (var sr = File.Create(Path.Combine(imapFolder, "Imap.log")))
                     {
                         ImapClient client = new ImapClient(new MailKit.ProtocolLogger(sr));
 

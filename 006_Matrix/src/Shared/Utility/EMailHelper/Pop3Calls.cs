@@ -84,7 +84,7 @@ namespace Matrix.Shared.Utility.EmailHelper
                 {
                     // The log is recreated on every run, so only the latest session's protocol
                     // trace is kept.
-                    using (var sr = File.Create(inboxFolder + "\\pop3.log"))
+                    using (var sr = File.Create(Path.Combine(inboxFolder, "pop3.log")))
                     {
                         var logger = new ProtocolLogger(sr);
                         var client = new Pop3Client(logger);
@@ -149,7 +149,7 @@ namespace Matrix.Shared.Utility.EmailHelper
                 var inboxFolder = Path.Combine(Folder, "Inbox");
                 try
                 {
-                    using (var sr = File.Create(inboxFolder + "\\pop3.log"))
+                    using (var sr = File.Create(Path.Combine(inboxFolder, "pop3.log")))
                     {
                         var logger = new ProtocolLogger(sr);
                         var client = new Pop3Client(logger); 

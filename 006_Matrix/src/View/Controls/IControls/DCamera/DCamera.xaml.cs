@@ -35,7 +35,7 @@ namespace Matrix.View.Controls.IControls.DCamera
                 defaultValue: PhotoSourceEnum.Player,
                 defaultBindingMode: BindingMode.TwoWay,
                 propertyChanged: (bindable, oldValue, newValue) =>
-                    { if (((DCamera)bindable).PhotoSource == PhotoSourceEnum.Player) ((DCamera)bindable).ImageFolderPath = userImagesPath + "\\Matrix"; }
+                    { if (((DCamera)bindable).PhotoSource == PhotoSourceEnum.Player) ((DCamera)bindable).ImageFolderPath = System.IO.Path.Combine(userImagesPath, "Matrix"); }
             );
         public PhotoSourceEnum PhotoSource
         {
