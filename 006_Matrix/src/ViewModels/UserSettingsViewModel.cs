@@ -455,6 +455,17 @@ namespace Matrix.ViewModels
         {
             try
             {
+                // "Abort" (the remote edit's Cancel) reloads the stored settings into the object
+                // the page and the player share, as the user view model's SaveUserSettings does,
+                // and the page shows them again.
+                if (parameter?.ToString() == "Abort")
+                {
+                    JsonConvert.PopulateObject(CurrentUser.UserSettings ?? JsonConvert.SerializeObject(new UserSettings()), CurrentUserSettings,
+                        new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+                    OnPropertyChanged(nameof(CurrentUserSettings));
+                    return;
+                }
+
                 if (IsFavoriteUserFlag != CurrentUser.IsFavoriteUser)
                 {
                     CurrentUser.IsFavoriteUser = IsFavoriteUserFlag;

@@ -13,6 +13,7 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Editor;
 using Matrix.View.Popup;
+using Matrix.View.Popup.Settings.Views.HomeAutomation;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
@@ -75,16 +76,19 @@ namespace Matrix.Tests
             await HeadTests.SharedApp.Value;
             // The app has been started before: no first-installation downloads.
             typeof(AppViewModel).GetProperty(nameof(AppViewModel.FirstInstallation)).SetValue(AppViewModel.App, false);
-            return await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Settings" });
+            var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Settings" });
+            await Plugins.PluginJob.MakeFolders(user);
+            return user;
         });
 
         /// <summary>
-        /// The user signed in on the users page: the page appears, the user's card is tapped, and what the app does when a
-        /// user is chosen has ended.
+        /// The user (of these tests, else the one given) signed in on the users page: the page appears, the user's card is
+        /// tapped, and what the app does when a user is chosen has ended.
         /// </summary>
-        static async Task<(ChooseUserView page, User user)> SignedIn()
+        internal static async Task<(ChooseUserView page, User user)> SignedIn(User user = null)
         {
-            var user = await TheUser.Value;
+            var theUser = await TheUser.Value;
+            user ??= theUser;
             var state = App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>();
             // Past the sign-in, the app goes to the users page.
             await App.Container.Resolve<Matrix.Shared.Interfaces.Services.INavigationService>().NavigateTo(() => new ChooseUserView());
@@ -109,6 +113,16 @@ namespace Matrix.Tests
             Press(Named<ReactiveLayout>(Card(page, user), "UserSettingsButton"));
             await Until(() => Top is SettingsPopup settings && Get(settings.BindingContext, "CurrentUserSettings") != null && Idle);
             return (SettingsPopup)Top;
+        }
+
+        /// <summary>The phone switched on or off in the settings page, where it keeps the contacts; the page closed (saved).</summary>
+        internal static async Task PhoneSwitched(User user, bool on)
+        {
+            var (page, _) = await SignedIn(user);
+            var settings = await OpenSettingsFromTheCard(page, user);
+            Named<Switch>(Tab(settings, "Contacts"), "UsePhoneSwitch").IsToggled = on;
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
         }
 
         /// <summary>Chooses a tab in the settings list, as the user taps it, and returns its body.</summary>
@@ -193,22 +207,146 @@ namespace Matrix.Tests
             await Until(() => Top == null);
         }
 
+        /// <summary>The settings of the user, as the page shows them.</summary>
+        static UserSettings Settings(SettingsPopup settings) => (UserSettings)Get(settings.BindingContext, "CurrentUserSettings");
+
+        /// <summary>The Home automation tab with the TV chosen among its device tiles.</summary>
+        static View TvChosen(SettingsPopup settings)
+        {
+            var tab = Tab(settings, "HomeAutomation");
+            Press(Tree(Named<Syncfusion.ListView.XForms.SfListView>(tab, "HomeDevicesList")).OfType<View>()
+                .First(v => v.BindingContext is HomeDevice { DeviceType: HomeDevicesEnum.Tv } && v.GestureRecognizers.Any()));
+            return tab;
+        }
+
+        /// <summary>
+        /// A remote of the TV edited: chosen in the tab's list, its edit button pressed (the button tiles' popup it opens cancelled),
+        /// the tab's remote editor shown.
+        /// </summary>
+        static async Task<SwapLayout> RemoteEdited(ChooseUserView page, View tab, string id)
+        {
+            var remotes = Named<DListView>(tab, "UserRemoteControlsListView");
+            Press(Tree(remotes).OfType<View>().First(v => v.BindingContext is RemoteControl r && r.Id == id && v.GestureRecognizers.Any()));
+            Press(Tree(remotes).OfType<ReactiveLayout>().First(b => b.StyleId == "RemoteControllerEditButton" && b.BindingContext is RemoteControl r && r.Id == id));
+            Press(Named<ReactiveLayout>(await EditorTests.Popup<GetRemoteControllerPopup>(page), "CancelReactiveLayout"));
+            var swap = Named<SwapLayout>(tab, "HomeAutomationSwap");
+            await Until(() => swap.IsBranchContentVisible);
+            return swap;
+        }
+
+        /// <summary>
+        /// A key's code learned in the remote's popup: the key chosen, its Configure pressed, the user's remote pointed at the
+        /// console's receiver and pressed (here the console's emitter sends the code) until the code comes, learning again (Retry)
+        /// when it ended without one; then the code's panel closed.
+        /// </summary>
+        static async Task Learned(GetRemoteControllerPopup popup, string key, string code)
+        {
+            var keys = Named<Syncfusion.ListView.XForms.SfListView>(popup, "RemoteControllerButtons");
+            var item = ((IEnumerable<GenericDeviceItem>)keys.ItemsSource).Single(b => b.Name == key);
+            Press(Tree(keys).OfType<View>().First(v => v.BindingContext == item && v.GestureRecognizers.Any()));
+            Press(Tree(keys).OfType<ReactiveLayout>().First(b => b.BindingContext == item && b.Text == "Configure"));
+            var learning = Named<ContentView>(popup, "IrAcquisitionView");
+            for (int i = 0; item.Code != code && i < 50; i++)
+            {
+                if (learning.ClassId == "Error")
+                    Press(Tree(popup).OfType<ReactiveLayout>().First(b => b.Text == "Retry"));
+                // A press of the remote a fifth of a second (the answer waited for a second at most).
+                await Task.WhenAll(Task.WhenAny(Plugins.DevicePluginTests.Ask(new Windows.Foundation.Collections.ValueSet { ["action"] = "transmitUirt", ["code"] = code }), Task.Delay(1000)), Task.Delay(200));
+            }
+            Assert.Equal(code, item.Code);
+            var panel = Named<DPopupView>(popup, "IrCodeAcquisitionPopup");
+            Press(Tree(panel).OfType<ReactiveLayout>().Single(b => b.TapCommand == panel.CloseCommand));
+            await Until(() => !panel.IsOpen);
+        }
+
+        /// <summary>The user's remotes of the TV as stored.</summary>
+        static IEnumerable<RemoteControl> StoredRemotes(User user) =>
+            JsonConvert.DeserializeObject<UserSettings>(App.Container.Resolve<MatrixDBContext>().Users.AsNoTracking().Single(u => u.ID == user.ID).UserSettings ?? "{}")
+                .UserHomeDevices?.SingleOrDefault(d => d.DeviceType == HomeDevicesEnum.Tv)?.DeviceRemotesList ?? Enumerable.Empty<RemoteControl>();
+
+        [Fact]
+        public async Task HomeAutomation_RemoteAddedWithTwoLearnedKeys_IsSaved_ItsKeysCellSendsItsCode_ItsRenameCancelledOrSaved()
+        {
+            const string VolumeCode = "0000 006D 0022 0003";
+            var (page, user) = await SignedIn();
+            await Plugins.DevicePluginTests.ConsoleSettled();
+            var settings = await OpenSettingsFromTheCard(page, user);
+            // The user touches the cells in the player.
+            Named<Picker>(Tab(settings, "Accessibility"), "GridInteractionTypePicker").SelectedItem = GridInteractionType.TouchAndMouse;
+            var tab = TvChosen(settings);
+
+            // Add (enabled now that a device is chosen) shows the new remote's keys.
+            var add = Tree(tab).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "AddRemoteControllerCommand"));
+            Assert.True(add.IsEnabled);
+            Press(add);
+            var popup = await EditorTests.Popup<GetRemoteControllerPopup>(page);
+            var remote = (RemoteControl)popup.BindingContext;
+            var name = remote.Name;
+            await Learned(popup, "Power", Plugins.DevicePluginTests.PowerCode);
+            await Learned(popup, "IncreaseVolume", VolumeCode);
+            Press(Named<ReactiveLayout>(popup, "DoneReactiveLayout"));
+
+            // Listed under the TV, and saved when the page closes.
+            await Until(() => Tree(Named<DListView>(tab, "UserRemoteControlsListView")).Any(e => e is Label l && l.Text == name && l.BindingContext == remote));
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
+            var stored = StoredRemotes(user).Single(r => r.Id == remote.Id);
+            Assert.Equal(Plugins.DevicePluginTests.PowerCode, stored.RemoteButtons.Single(b => b.Name == "Power").Code);
+            Assert.Equal(VolumeCode, stored.RemoteButtons.Single(b => b.Name == "IncreaseVolume").Code);
+
+            // Renamed in the tab's remote editor and cancelled: the old name stays, shown and stored.
+            settings = await OpenSettingsFromTheCard(page, user);
+            tab = TvChosen(settings);
+            var swap = await RemoteEdited(page, tab, remote.Id);
+            Named<Entry>(swap, "RemoteControlNameEntry").Text = "Living room TV";
+            Press(Tree(swap).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "SaveCommand") && (string)b.TapCommandParameter == "Abort"));
+            await Until(() => swap.IsMainContentVisible);
+            Assert.Equal(name, Settings(settings).CurrentHomeDevice.DeviceRemotesList.Single(r => r.Id == remote.Id).Name);
+            Assert.Contains(Tree(Named<DListView>(tab, "UserRemoteControlsListView")), e => e is Label l && l.Text == name);
+            Assert.DoesNotContain(Tree(Named<DListView>(tab, "UserRemoteControlsListView")), e => e is Label l && l.Text == "Living room TV");
+            Assert.Equal(name, StoredRemotes(user).Single(r => r.Id == remote.Id).Name);
+
+            // Renamed and saved.
+            swap = await RemoteEdited(page, tab, remote.Id);
+            Named<Entry>(swap, "RemoteControlNameEntry").Text = "Living room TV";
+            Press(Tree(swap).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "SaveCommand") && b.TapCommandParameter == null));
+            await Until(() => swap.IsMainContentVisible && StoredRemotes(user).Single(r => r.Id == remote.Id).Name == "Living room TV");
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
+
+            // A home-automation cell for the remote's Power key, chosen in its editor, sends the code learned for it.
+            await using var job = await Plugins.PluginJob.Choosing("HomeAutomation", "TV", "Configure", user: user);
+            var editor = Plugins.PluginJob.Top;
+            var remotes = Plugins.PluginJob.Tree(editor).OfType<ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView>().Single();
+            remotes.SelectedItem = remotes.ItemsSource.Cast<RemoteControl>().Single(r => r.Id == remote.Id);
+            var keys = Plugins.PluginJob.Tree(editor).OfType<DListView>().Single();
+            keys.SelectedItem = keys.ItemsSource.Cast<GenericDeviceItem>().Single(b => b.Name == "Power");
+            Plugins.PluginJob.Tap(Plugins.PluginJob.EditorButton(editor, "SendConfigurationCommand"));
+            Assert.Equal(Plugins.DevicePluginTests.PowerCode, (await job.Configured<Matrix.Shared.Plugins.HomeAutomation.HomeAutomationConfiguration>()).SelectedRemoteButton.Code);
+            // A receiver listens while the cell runs.
+            var heard = Plugins.DevicePluginTests.Ask(new Windows.Foundation.Collections.ValueSet { ["action"] = "acquireUirt" });
+            await job.OpenPlayer();
+            for (int i = 0; !heard.IsCompleted && i < 10; i++)
+            {
+                await job.SelectCell();
+                await Task.WhenAny(heard, Task.Delay(1000));
+            }
+            Assert.Equal(Plugins.DevicePluginTests.PowerCode, (await heard)["code"]);
+        }
+
         [Fact]
         public async Task Infrared_KeyCodeLearnedFromTheRemoteEdit_IsSavedWithTheRemote()
         {
             var (page, user) = await SignedIn();
             var current = App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>().CurrentUserSettings;
-            // The user's TV and its remote, the TV chosen (the tab's device tiles select nothing).
+            // The user's TV and its remote.
             var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power", IsAvailable = true };
             current.UserHomeDevices = new ObservableCollection<HomeDevice> { new HomeDevice { DeviceType = HomeDevicesEnum.Tv, Name = "TV", DeviceRemotesList = new ObservableCollection<RemoteControl>
                 { new RemoteControl { Id = "living-room", Name = "Living room", DeviceType = HomeDevicesEnum.Tv, RemoteButtons = new ObservableCollection<GenericDeviceItem> { power } } } } };
-            current.CurrentHomeDevice = current.UserHomeDevices[0];
             await Plugins.DevicePluginTests.ConsoleSettled();
             var settings = await OpenSettingsFromTheCard(page, user);
 
-            // No control of the tab shows its remote-editing side: its swap layout's command does.
-            var swap = Named<SwapLayout>(Tab(settings, "HomeAutomation"), "HomeAutomationSwap");
-            swap.SwapContentsCommand.Execute("SwapToBranch");
+            var swap = await RemoteEdited(page, TvChosen(settings), "living-room");
             var keys = Tree(swap).OfType<CustomCollectionView>().Single();
             Press(Tree(keys).OfType<View>().First(v => v.BindingContext == power && v.GestureRecognizers.Any()));
             Press(Tree(keys).OfType<ReactiveLayout>().First(b => b.BindingContext == power && b.Text == "Configure"));
@@ -241,7 +379,7 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task GridInteractionTest_OpensFromTheAccessibilityTab()
+        public async Task GridInteractionTest_OpensFromTheAccessibilityTab_ItsSensorsPopupFromIt()
         {
             var (page, user) = await SignedIn();
             var settings = await OpenSettingsFromTheCard(page, user);
@@ -257,6 +395,17 @@ namespace Matrix.Tests
             Assert.Single(Tree(test).OfType<ScansionableGrid>());
             var current = (UserSettings)Get(settings.BindingContext, "CurrentUserSettings");
             Assert.Same(current.SensorUpButton, Named<ReactiveLayout>(test, "SensorUpButton").BindingContext);
+
+            // Its configure-sensors button opens the user's sensors; the one tapped is shown to be configured; Cancel closes it.
+            Press(Tree(test).OfType<ReactiveLayout>().Single(b => b.TapCommandParameter is NavigationInfo { NavigationTarget: "Matrix.View.Popup.ConfigureSensorsPopup" }));
+            await Until(() => Top is ConfigureSensorsPopup && Idle);
+            var sensors = Top;
+            Assert.Same(current.SensorUpButton, Named<ReactiveLayout>(sensors, "SensorUpButton").BindingContext);
+            Press(Named<ReactiveLayout>(sensors, "SensorUpButton"));
+            Assert.Same(current.SensorUpButton, Named<ReactiveLayout>(sensors, "SelectedSensor").BindingContext);
+            Press(Tree(sensors).OfType<ReactiveLayout>().Single(b => (string)b.TapCommandParameter == "Abort"));
+            await Until(() => Top == test && Idle);
+
             Press(Tree(test).OfType<ReactiveLayout>().First(b => b.TapCommandParameter is NavigationInfo { Command: Commands.PopupNavigationPop }));
             await Until(() => Top == settings);
             Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));

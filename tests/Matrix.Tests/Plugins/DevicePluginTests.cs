@@ -72,7 +72,7 @@ namespace Matrix.Tests.Plugins
             }
             PluginJob.Tap(PluginJob.EditorButton(editor, "SendConfigurationCommand"));
             var configuration = await job.Configured<HomeAutomationConfiguration>();
-            Assert.Equal(PowerCode, configuration.IrCode);
+            Assert.Equal(PowerCode, configuration.SelectedRemoteButton.Code);
 
             // A receiver listens while the cell runs.
             var heard = Ask(new ValueSet { ["action"] = "acquireUirt" });
@@ -86,36 +86,43 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
-        public async Task Phone_ContactCalledByItsCell_ReachesThePhoneLink_AnEmptyNumberDoesNot()
+        public async Task Phone_SwitchedOnInTheSettings_AContactCalledByItsCellReachesThePhoneLink_AnEmptyNumberDoesNot_SwitchedOffNothingIs()
         {
-            await using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", settings =>
-            {
-                ContactsPluginTests.NoContacts(settings);
-                settings.UsePhone = true;
-            });
+            await using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", ContactsPluginTests.NoContacts);
             await ConsoleSettled();
             await job.AddCell(ContactsPluginTests.EditorType, new ContactEditorConfiguration());
             var save = await job.AddPluginCell("Contacts", "CO_SaveContact");
             var callContact = await job.AddPluginCell("Contacts", "CO_Call");
             var call = await job.AddPluginCell("Phone", "PM_Call");
-            await job.OpenPlayer();
+            if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(job.Page))
+                job.Press("Close");
 
             // The numbers the phone link reports waiting to be called (no phone service connects here).
             var waiting = new ConcurrentQueue<string>();
             EventHandler<string> reported = (helper, number) => { if (number != null) waiting.Enqueue(number); };
-            var phone = AppViewModel.App.PlayerService.CurrentPhoneCallsHelper;
-            phone.NumberToCallOnConnectChanged += reported;
             try
             {
+                // The user switches the phone on in the settings page; the player opened then has the phone.
+                await SettingsTests.PhoneSwitched(job.User, true);
+                await job.OpenPlayer();
+                AppViewModel.App.PlayerService.CurrentPhoneCallsHelper.NumberToCallOnConnectChanged += reported;
                 // No number typed on the keypad.
                 await job.SelectCell(call);
                 await ContactsPluginTests.TypeContact(job, save, "Carla", "5550003", "");
                 await job.SelectCell(callContact);
                 Assert.True(await PluginJob.Until(() => waiting.Contains("5550003")), "reported: " + string.Join(",", waiting));
+
+                // Switched off, the player has no phone: the contact's call cell sends nothing.
+                await SettingsTests.PhoneSwitched(job.User, false);
+                await job.OpenPlayer();
+                if (AppViewModel.App.PlayerService.CurrentPhoneCallsHelper is { } phone)
+                    phone.NumberToCallOnConnectChanged += reported;
+                await job.SelectCell(callContact);
+                await job.SelectCell(call);
+                await Task.Delay(3000);
             }
             finally
             {
-                phone.NumberToCallOnConnectChanged -= reported;
                 App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.UsePhone = false;
             }
             Assert.Equal(new[] { "5550003" }, waiting);

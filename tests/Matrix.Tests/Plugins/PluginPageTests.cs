@@ -69,11 +69,12 @@ namespace Matrix.Tests.Plugins
                 Assert.True(await folders.CreateFolderAsync(library, user.Name), library);
         }
 
-        public static async Task<PluginJob> OnNewCell(Action<UserSettings> settingsOfTheUser = null)
+        /// <summary>A new cell of the user's (the user of these tests, else the one given).</summary>
+        public static async Task<PluginJob> OnNewCell(Action<UserSettings> settingsOfTheUser = null, User user = null)
         {
             // The shared app, the current one again (another test may have created an application since).
             Application.Current = await HeadTests.SharedApp.Value;
-            var job = new PluginJob { User = await TheUser.Value };
+            var job = new PluginJob { User = user ?? await TheUser.Value };
             var state = Service<ICurrentStateService>();
             if (state.CurrentUser?.ID != job.User.ID)
             {
@@ -100,9 +101,9 @@ namespace Matrix.Tests.Plugins
         }
 
         /// <summary>On a new cell, the plugin page opened, a category's plugin chosen and one of the page's buttons pressed.</summary>
-        public static async Task<PluginJob> Choosing(string category, string plugin, string button, Action<UserSettings> settingsOfTheUser = null)
+        public static async Task<PluginJob> Choosing(string category, string plugin, string button, Action<UserSettings> settingsOfTheUser = null, User user = null)
         {
-            var job = await OnNewCell(settingsOfTheUser);
+            var job = await OnNewCell(settingsOfTheUser, user);
             await job.OpenPluginPage();
             job.Choose(category, plugin);
             job.Press(button);
@@ -110,6 +111,8 @@ namespace Matrix.Tests.Plugins
         }
 
         void Keep(object sender, ExecutionPlugin plugin) => Created.Add(plugin);
+
+        readonly List<ExecutionPlugin> saved = new List<ExecutionPlugin>();
 
         /// <summary>A cell beside the first one, showing a control (its content type and configuration).</summary>
         public async Task<Cell> AddCell(string contentType, object configuration)
@@ -212,12 +215,13 @@ namespace Matrix.Tests.Plugins
             return JsonConvert.DeserializeObject<T>(Created.Single().Configurations.Single().Value);
         }
 
-        /// <summary>Saves the plugins made, as the grid editor saves the cell's new plugins.</summary>
+        /// <summary>Saves the plugins made since the last save, as the grid editor saves the cell's new plugins.</summary>
         public async Task Save()
         {
             var work = Service<IUnitOfWork>();
-            foreach (var plugin in Created)
+            foreach (var plugin in Created.Except(saved).ToList())
             {
+                saved.Add(plugin);
                 var configurations = plugin.Configurations.ToList();
                 plugin.Cell = null;
                 plugin.Configurations = new TableSource<Configuration>();

@@ -12,7 +12,11 @@ namespace Matrix.View.Popup
         /// Layout, triggers and save/cancel commands all live in the XAML; the popup's
         /// BindingContext drives mode triggers.
         /// </summary>
-        public ConfigureSensorsPopup()
+        /// <remarks>
+        /// Pushed with its navigation parent (the grid-interaction test), which the app's popup
+        /// navigation hands to the constructor, as popups pushed with a parent take it.
+        /// </remarks>
+        public ConfigureSensorsPopup(string navigationParent)
         {
             // Must run first: it builds the named elements the XAML triggers reference.
             InitializeComponent();

@@ -20,6 +20,8 @@ namespace Matrix.View.Popup
 			base.OnAppearing();
             // Key releases are listened for only while this popup is showing.
             AppViewModel.App.StartListeningForKeyUp();
+            // While it shows, a released key goes to the sensor being configured.
+            AppViewModel.App.UserDB.IsSensorPopupOpen = true;
 		}
 
         protected override void OnDisappearing()
@@ -37,7 +39,8 @@ namespace Matrix.View.Popup
 
 		void SensorUpButton_Tapped(object sender, System.EventArgs e)
 		{
-
+			// The sensor tapped is the one configured: shown beside the sensors, it takes the next key.
+			AppViewModel.App.UserDB.UpdateCurrentSensorButton(((Xamarin.Forms.BindableObject)sender).BindingContext);
 		}
 	}
 }

@@ -12,6 +12,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
@@ -366,10 +367,21 @@ namespace Matrix.View.Popup
             internal abstract object LoadDataTemplate();
         }
 
-        /// <summary>A home device: its image and name, framed alike when it is selected.</summary>
+        /// <summary>
+        /// A home device: its image and name, framed alike when it is selected. The list's own
+        /// selection is off, so a tapped tile makes its device the list's selected item, which is
+        /// bound to the current home device.
+        /// </summary>
         private class DeviceItemTemplate : HomeAutomationItemTemplate
         {
-            internal override object LoadDataTemplate() => root.CreateSettingItemTemplate().CreateContent();
+            internal override object LoadDataTemplate()
+            {
+                var tile = (Xamarin.Forms.View)root.CreateSettingItemTemplate().CreateContent();
+                var choose = new TapGestureRecognizer();
+                choose.Tapped += (sender, e) => ((SfListView)parentValues[1]).SelectedItem = tile.BindingContext;
+                tile.GestureRecognizers.Add(choose);
+                return tile;
+            }
         }
 
         private sealed class SelectedDeviceItemTemplate : DeviceItemTemplate
@@ -382,10 +394,23 @@ namespace Matrix.View.Popup
             internal override object LoadDataTemplate() => ((DataTemplate)root.FindResource("RemoteItemTemplate")).CreateContent();
         }
 
-        /// <summary>The selected remote controller, with its edit and delete buttons.</summary>
+        /// <summary>
+        /// The selected remote controller, with its edit and delete buttons; edit also shows the
+        /// tab's remote editor (the swap layout's branch: the remote's name and buttons, Cancel
+        /// and Save).
+        /// </summary>
         private sealed class SelectedRemoteItemTemplate : HomeAutomationItemTemplate
         {
-            internal override object LoadDataTemplate() => root.CreateRemoteControllerTemplate().CreateContent();
+            internal override object LoadDataTemplate()
+            {
+                var remote = (ThicknedFrame)root.CreateRemoteControllerTemplate().CreateContent();
+                var edit = (ReactiveLayout)((Grid)remote.ContentTemplate).Children.First(c => c.StyleId == "RemoteControllerEditButton");
+                var showEditor = new NewCommand();
+                showEditor.SetBinding(NewCommand.CommandProperty, new Binding("SwapContentsCommand", source: parentValues[6]));
+                showEditor.SetValue(NewCommand.CommandParameterProperty, "SwapToBranch");
+                edit.TapCommandsList.Add(showEditor);
+                return remote;
+            }
         }
 
         /// <summary>A button of the remote: its image, its name and whether it has a code.</summary>

@@ -116,6 +116,18 @@ namespace Matrix.View.Popup
 			listAddContactButton.VerticalOptions = LayoutOptions.Center;
 			leftOptions.Children.Add(listAddContactButton);
 
+			// The phone, under the contacts it calls: the player's call controls and the console's
+			// phone link work only while it is on.
+			leftOptions.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			var usePhone = new StackLayout { Orientation = StackOrientation.Horizontal, Margin = new Thickness(10) };
+			Grid.SetRow(usePhone, 3);
+			usePhone.Children.Add(new Label { HorizontalOptions = LayoutOptions.StartAndExpand, Style = (Style)FindStaticResource("TextStyleLight"), Text = Translate("Phone"), VerticalOptions = LayoutOptions.Center });
+			var usePhoneSwitch = new Switch();
+			RegisterTemplateName(nameScope, "UsePhoneSwitch", usePhoneSwitch);
+			usePhoneSwitch.SetBinding(Switch.IsToggledProperty, "CurrentUserSettings.UsePhone");
+			usePhone.Children.Add(usePhoneSwitch);
+			leftOptions.Children.Add(usePhone);
+
 			mainStack.Children.Add(leftOptions);
 
 			// Contact details column

@@ -174,6 +174,9 @@ namespace Matrix.View.Popup
                 userRemoteControlsListView.SetBinding(Syncfusion.ListView.XForms.SfListView.ItemsSourceProperty,
                     new Binding("CurrentUserSettings.CurrentHomeDevice.DeviceRemotesList"));
                 userRemoteControlsListView.Orientation = Syncfusion.ListView.XForms.Orientation.Vertical;
+                // The remote chosen in the list is the current one, which the branch edits.
+                userRemoteControlsListView.SetBinding(Syncfusion.ListView.XForms.SfListView.SelectedItemProperty,
+                    new Binding("CurrentUserSettings.CurrentRemoteControl", BindingMode.TwoWay));
 
                 var remoteContent = new RemoteItemTemplate { root = root };
                 var remoteTemplate = new DataTemplate(remoteContent.LoadDataTemplate);

@@ -143,6 +143,7 @@ namespace Matrix.Shared.Plugins.HomeAutomation
         /// <summary/>
         public GenericDeviceItem SelectedRemoteButton
         {
+            // This stored button's Code is the infrared code the plugin sends when it runs.
             get { return _remoteButton; }
             set
             {

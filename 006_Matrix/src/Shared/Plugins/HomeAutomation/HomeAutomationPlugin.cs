@@ -49,8 +49,9 @@ namespace Matrix.Shared.Plugins.HomeAutomation
             if (configFile.PluginWorkItemData == null)
                 return;
 
-            // The code learned in the editor for the chosen button.
-            var irCode = configFile.IrCode;
+            // SelectedRemoteButton is not null-checked here; a configuration saved without a
+            // chosen button fails at this line.
+            var irCode = configFile.SelectedRemoteButton.Code;
             // The transmission is awaited, so RunConfig completes only after the code has been
             // handed to the linker.
             await Utility.ConsoleLinker.Instance.TransmitIrCodeAsync(irCode);

@@ -90,8 +90,11 @@ using Command = Xamarin.Forms.Command;
                 var old = _acquiredCode;
                 _acquiredCode = value;
                 // Each new code is also written into the configuration and marks the signal as
-                // acquired, so these three always change together.
+                // acquired, so these three always change together; it is the chosen button's code,
+                // which the plugin sends.
                 CurrentValue.IrCode = value;
+                if (SelectedRemoteButton != null)
+                    SelectedRemoteButton.Code = value;
                 SignalAcquired = true;
                 OnPropertyChanged(old);
             }

@@ -36,6 +36,9 @@ namespace Matrix.View.Popup.Settings.Views.HomeAutomation {
 			this.remoteController = remoteController;
 
 			InitializeComponent();
+			// A button's tile; the selected one also has its test and configure buttons.
+			RemoteControllerButtons.ItemTemplate = CreateRemoteControllerButtonTemplate();
+			RemoteControllerButtons.SelectedItemTemplate = new DataTemplate(LoadDataTemplate);
 
 			BindingContext = remoteController;
 		}
