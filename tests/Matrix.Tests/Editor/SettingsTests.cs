@@ -13,6 +13,7 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Editor;
 using Matrix.View.Popup;
+using Matrix.View.Popup.Settings.Views.Email;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
@@ -30,8 +31,12 @@ namespace Matrix.Tests
     /// runs, for the infrared codes.
     /// </summary>
     [Collection("Process environment")]
-    public class SettingsTests : IClassFixture<AppWithConsole>
+    public class SettingsTests : IClassFixture<AppWithConsole>, IClassFixture<Plugins.MailServer>
     {
+        readonly Plugins.MailServer mail;
+
+        public SettingsTests(Plugins.MailServer mail) => this.mail = mail;
+
         /// <summary>Waits for what the pages do after a press (popups pushed and popped, settings loaded).</summary>
         static async Task Until(Func<bool> condition)
         {
@@ -238,6 +243,51 @@ namespace Matrix.Tests
                 .UserHomeDevices.SingleOrDefault()?.DeviceRemotesList.Single().RemoteButtons.Single().Code == Plugins.DevicePluginTests.PowerCode);
             Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
             await Until(() => Top == null);
+        }
+
+        [Fact]
+        public async Task EmailAccount_AddedAfterChoosingAProvider_IsSavedWhenTheServerTakesItsPassword_BackAndCancelSaveNothing()
+        {
+            var (page, user) = await SignedIn();
+            var settings = await OpenSettingsFromTheCard(page, user);
+            var current = (UserSettings)Get(settings.BindingContext, "CurrentUserSettings");
+            // The account popup opened by Add, once a provider is chosen.
+            async Task<EmailAccountConfigurationPopup> Account(string provider)
+            {
+                Press(Named<ReactiveLayout>(Tab(settings, "User"), "AddEmailAccountButton"));
+                Press(Named<ReactiveLayout>(await EditorTests.Popup<EmailProvidersPopup>(page), provider));
+                return await EditorTests.Popup<EmailAccountConfigurationPopup>(page);
+            }
+            var account = await Account("OtherReactiveLayout");
+            foreach (var (entry, text) in new[] { ("ServerEntry", "127.0.0.1"), ("PortEntry", mail.Port), ("SMTPServerEntry", "127.0.0.1"), ("SMTPPortEntry", "25"),
+                ("UserEmailEntry", Plugins.MailServer.Address), ("UserPasswordEntry", "wrong") })
+                Named<Entry>(account, entry).Text = text;
+            Press(Named<ReactiveLayout>(account, "ConnectAccountReactive"));
+            await Until(() => Named<StackLayout>(account, "ConnectionFailedView").IsVisible && Top == settings && Idle);
+            Assert.False(account.Result.IsCompleted);
+            Assert.Null(current.EmailSettings);
+
+            Named<Entry>(account, "UserPasswordEntry").Text = Plugins.MailServer.Password;
+            Press(Named<ReactiveLayout>(account, "ConnectAccountReactive"));
+            await Until(() => current.EmailSettings != null && Top == settings && Idle);
+            Assert.Equal(("127.0.0.1", int.Parse(mail.Port), Plugins.MailServer.Address, true), (current.EmailSettings.Server, current.EmailSettings.Port, current.EmailSettings.UserEmail, current.EmailSettings.IMAP));
+
+            // Back shows the providers again; an account of another provider cancelled leaves the one there.
+            var google = await Account("GoogleReactiveLayout");
+            Assert.Equal("imap.gmail.com", Named<Entry>(google, "ServerEntry").Text);
+            Press(Named<ReactiveLayout>(google, "BackReactiveLayout"));
+            Press(Named<ReactiveLayout>(await EditorTests.Popup<EmailProvidersPopup>(page), "GoogleReactiveLayout"));
+            var cancelled = await EditorTests.Popup<EmailAccountConfigurationPopup>(page);
+            Named<Entry>(cancelled, "UserEmailEntry").Text = "other@gmail.com";
+            Press(Named<ReactiveLayout>(cancelled, "CancelReactiveLayout"));
+            await Until(() => cancelled.Result.IsCompleted);
+            Assert.Equal(Plugins.MailServer.Address, current.EmailSettings.UserEmail);
+
+            // The close button saves the account in the user's settings.
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
+            var stored = JsonConvert.DeserializeObject<UserSettings>(App.Container.Resolve<MatrixDBContext>().Users.AsNoTracking().Single(u => u.ID == user.ID).UserSettings).EmailSettings;
+            Assert.Equal(("127.0.0.1", int.Parse(mail.Port), Plugins.MailServer.Address, Plugins.MailServer.Password), (stored.Server, stored.Port, stored.UserEmail, stored.UserPassword));
         }
 
         [Fact]

@@ -170,16 +170,11 @@ namespace Matrix.Shared.Utility.EmailHelper
                                             message.WriteTo(path);
                                         }
 
-                                        await Task.Run(() =>
-                                        {
-                                            // Listeners are called on the UI thread, with the
-                                            // MimeMessage as sender and the summary as arguments;
-                                            // the loop does not wait for them to finish.
-                                            Device.BeginInvokeOnMainThread(async () =>
-                                            {
-                                                EmailFileAdded?.Invoke(message, mailInfo);
-                                            });
-                                        });
+                                        // Listeners are called on the UI thread, with the
+                                        // MimeMessage as sender and the summary as arguments;
+                                        // the loop waits for them, so each message is taken
+                                        // while its download still runs.
+                                        await Device.InvokeOnMainThreadAsync(() => EmailFileAdded?.Invoke(message, mailInfo));
 
                                         limit--;
                                     }

@@ -2,6 +2,7 @@ using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Security;
 using MimeKit;
+using Newtonsoft.Json;
 using System;
 
 namespace Matrix.Shared.Utility.EmailHelper
@@ -69,6 +70,9 @@ namespace Matrix.Shared.Utility.EmailHelper
 
         public MailKit.UniqueId uid { get; set; }
 
+        // Its parts' content streams cannot be written as JSON; the facade above carries what a
+        // list item shows.
+        [JsonIgnore]
         public MimeMessage MimeMessage { get; }
 
         /// <summary>

@@ -773,19 +773,20 @@ namespace Matrix.View.Controls.IControls.DEmail
                     {
                         // The token exists only while an IMAP download runs. Other code uses a
                         // non-null source to mean "download in progress".
-                        _isDownloadingEmailsToken = new CancellationTokenSource();
+                        var token = _isDownloadingEmailsToken = new CancellationTokenSource();
 
                         // 1000 is passed to ImapCalls.DownloadMessages unchanged; its meaning is
                         // defined there.
-                        await ImapCalls.DownloadMessages(_provider, _username, _password, _port, 1000, folderAttributes, _isDownloadingEmailsToken.Token);
+                        await ImapCalls.DownloadMessages(_provider, _username, _password, _port, 1000, folderAttributes, token.Token);
 
                         if (ImapFolder == null)
                             InitFoldersPaths();
 
                         // Cleared even if the download was cancelled, so the next request sees no
-                        // active download.
-                        _isDownloadingEmailsToken?.Dispose();
-                        _isDownloadingEmailsToken = null;
+                        // active download; a download started in its place keeps its own.
+                        token.Dispose();
+                        if (_isDownloadingEmailsToken == token)
+                            _isDownloadingEmailsToken = null;
                     }
                     else
                     {

@@ -1,0 +1,179 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using Autofac;
+using Matrix.Shared.Plugins;
+using Matrix.Shared.ViewModels;
+using Matrix.View.Controls.IControls.DEmail.EmailPreview;
+using Matrix.View.Controls.IControls.DEmail.EmailReader;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Matrix.Tests.Plugins
+{
+    /// <summary>
+    /// The user's mail server: Debian's Dovecot, this user's own instance on a free loopback port, IMAP with TLS from the first
+    /// byte; its certificate is trusted by this machine's user (the user's root store), as a user's machine trusts its mail
+    /// server's. One user, whose inbox is empty until messages are delivered.
+    /// </summary>
+    public sealed class MailServer : IDisposable
+    {
+        public const string Address = "me@example.org", Password = "right";
+        public readonly string Port = HeadTests.FreePort();
+        readonly string folder = Directory.CreateTempSubdirectory().FullName;
+        readonly string maildir, config;
+        readonly X509Certificate2 certificate;
+        readonly Process dovecot;
+
+        public MailServer()
+        {
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddIpAddress(IPAddress.Loopback);
+            names.AddDnsName("localhost");
+            request.CertificateExtensions.Add(names.Build());
+            // Its own authority: the machine's chain takes it as the root it trusts.
+            request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromSubjectKeyIdentifier(new X509SubjectKeyIdentifierExtension(request.PublicKey, false)));
+            certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            File.WriteAllText(Path.Combine(folder, "cert.pem"), certificate.ExportCertificatePem());
+            File.WriteAllText(Path.Combine(folder, "key.pem"), key.ExportPkcs8PrivateKeyPem());
+            using (var trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                trusted.Open(OpenFlags.ReadWrite);
+                trusted.Add(X509CertificateLoader.LoadCertificate(certificate.RawData));
+            }
+            File.WriteAllText(Path.Combine(folder, "passwd"), $"{Address}:{{PLAIN}}{Password}::::\n");
+
+            // The user's maildir, open to the mail's owner: Dovecot serves no mail, and runs no login, as root, so run by root its
+            // own users log in and the mail is nobody's.
+            maildir = Path.Combine(folder, "home", Address, "Maildir");
+            foreach (var dir in new[] { folder, Path.Combine(folder, "home"), Path.Combine(folder, "home", Address), maildir }.Concat(new[] { "new", "cur", "tmp" }.Select(d => Path.Combine(maildir, d))))
+            {
+                Directory.CreateDirectory(dir);
+                File.SetUnixFileMode(dir, (UnixFileMode)0x1FF);
+            }
+            var root = Id("-u") == "0";
+            config = Path.Combine(folder, "dovecot.conf");
+            File.WriteAllText(config, $@"base_dir = {folder}/run
+state_dir = {folder}/state
+log_path = {folder}/dovecot.log
+protocols = imap
+listen = 127.0.0.1
+ssl = required
+ssl_cert = <{folder}/cert.pem
+ssl_key = <{folder}/key.pem
+{(root ? "" : $"default_internal_user = {Id("-un")}\ndefault_internal_group = {Id("-gn")}\ndefault_login_user = {Id("-un")}")}
+passdb {{
+  driver = passwd-file
+  args = {folder}/passwd
+}}
+userdb {{
+  driver = static
+  args = {(root ? "uid=nobody gid=nogroup" : $"uid={Id("-un")} gid={Id("-gn")}")} home={folder}/home/%u
+}}
+mail_location = maildir:~/Maildir
+service imap-login {{
+  chroot =
+  inet_listener imap {{
+    port = 0
+  }}
+  inet_listener imaps {{
+    port = {Port}
+    ssl = yes
+  }}
+}}
+service anvil {{
+  chroot =
+}}
+");
+            dovecot = Process.Start("dovecot", "-F -c " + config);
+            for (int i = 0; i < 100; i++)
+            {
+                try { using var client = new System.Net.Sockets.TcpClient("127.0.0.1", int.Parse(Port)); return; }
+                catch (System.Net.Sockets.SocketException) { System.Threading.Thread.Sleep(100); }
+            }
+        }
+
+        static string Id(string option)
+        {
+            using var id = Process.Start(new ProcessStartInfo("id", option) { RedirectStandardOutput = true });
+            return id.StandardOutput.ReadToEnd().Trim();
+        }
+
+        /// <summary>The user's account on this server as the settings hold it.</summary>
+        public EMailSettings Account => new EMailSettings { Server = "127.0.0.1", Port = int.Parse(Port), UserEmail = Address, UserPassword = Password, IMAP = true };
+
+        /// <summary>A message delivered to the user's inbox.</summary>
+        public void Deliver(string from, string subject, string date, string body) =>
+            File.WriteAllText(Path.Combine(maildir, "new", Guid.NewGuid().ToString("N")),
+                $"From: {from}\r\nTo: {Address}\r\nSubject: {subject}\r\nDate: {date}\r\nMessage-ID: <{Guid.NewGuid():N}@example.org>\r\n\r\n{body}\r\n");
+
+        int Logged(string what) => File.ReadLines(Path.Combine(folder, "dovecot.log")).Count(l => l.Contains(what));
+
+        /// <summary>The user's sessions the server has ended.</summary>
+        public int Sessions => Logged("Logged out");
+
+        /// <summary>No session open: each login has ended.</summary>
+        public bool Idle => Logged("Login:") == Sessions;
+
+        public void Dispose()
+        {
+            // Stopped as its administrator stops it: its processes end with it.
+            Process.Start("dovecot", $"-c {config} stop").WaitForExit();
+            dovecot.WaitForExit();
+            using var trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            trusted.Open(OpenFlags.ReadWrite);
+            trusted.Remove(certificate);
+        }
+    }
+
+    /// <summary>The user's inbox, downloaded from the user's mail server by cells in the player.</summary>
+    [Collection("Process environment")]
+    public class EmailPluginTests : IClassFixture<MailServer>
+    {
+        const string PreviewType = "Matrix.View.Controls.IControls.DEmail.EmailPreview.EmailPreview";
+        readonly MailServer mail;
+
+        public EmailPluginTests(MailServer mail) => this.mail = mail;
+
+        [Fact]
+        public async Task Inbox_DownloadedByItsCell_IsShownInThePreviews_AndAMessageTouchedIsOpenedInTheReader()
+        {
+            await using var job = await PluginJob.Choosing("Email", "DE_Download", "Add", settings => settings.EmailSettings = mail.Account);
+            var previews = new[] { await job.AddCell(PreviewType, new EmailPreviewConfiguration()), await job.AddCell(PreviewType, new EmailPreviewConfiguration()) };
+            // Each preview cell gets its default action, as the grid editor gives it.
+            foreach (var preview in previews)
+                App.Container.Resolve<PluginsManager>().AddListItemIControlDefaultPlugin(preview, PreviewType);
+            Assert.True(await PluginJob.Until(() => job.Created.Count == 3));
+            await job.AddCell("Matrix.View.Controls.IControls.DEmail.EmailReader.EmailReader", new EmailReaderConfiguration());
+            var player = await job.OpenPlayer();
+            // The player has read the inbox, empty, as it opened: its sessions have ended, and no other has begun for a second.
+            for (int sessions = -1; sessions != mail.Sessions; await Task.Delay(1000))
+            {
+                Assert.True(await PluginJob.Until(() => mail.Sessions > 0 && mail.Idle));
+                sessions = mail.Sessions;
+            }
+
+            mail.Deliver("Anna <anna@example.org>", "Lunch", "Mon, 14 Dec 2026 10:00:00 +0000", "At noon?");
+            mail.Deliver("Bruno <bruno@example.org>", "Tickets", "Mon, 14 Dec 2026 11:00:00 +0000", "Two for Friday.");
+            await job.SelectCell();
+
+            // Newest first, one a cell.
+            var shown = previews.Select(cell => PluginJob.Tree(player).OfType<EmailPreview>().Single(p => ((EmailPreviewViewModel)p.BindingContext).Current.Cell_ID == cell.ID)).ToArray();
+            Func<int, string[]> texts = i => PluginJob.Tree(shown[i]).OfType<Label>().Select(l => l.Text).ToArray();
+            Assert.True(await PluginJob.Until(() => texts(0).SequenceEqual(new[] { "Bruno", "Tickets" }) && texts(1).SequenceEqual(new[] { "Anna", "Lunch" })),
+                string.Join(", ", Enumerable.Range(0, 2).SelectMany(texts)));
+
+            await job.SelectCell(previews[1]);
+            var reader = PluginJob.Tree(player).OfType<EmailReader>().Single();
+            Assert.True(await PluginJob.Until(() => reader.FindByName<Label>("SubjectLabel").FormattedText.Spans[0].Text == "Lunch"));
+            Assert.False(reader.FindByName<Xamarin.Forms.View>("NoMessageSelectedInfoView").IsVisible);
+        }
+    }
+}
