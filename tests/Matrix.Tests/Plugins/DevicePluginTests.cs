@@ -17,6 +17,7 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls.Contacts.ContactEditor;
 using Matrix.View.Controls.IControls.DSymbolArea;
+using Matrix.View.Controls.IControls.Phone.Calls.NumericKeypad;
 using Windows.Foundation.Collections;
 using Xamarin.Forms;
 using Xunit;
@@ -86,13 +87,15 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
-        public async Task Phone_SwitchedOnInTheSettings_AContactCalledByItsCellReachesThePhoneLink_AnEmptyNumberDoesNot_SwitchedOffNothingIs()
+        public async Task Phone_SwitchedOnInTheSettings_ANumberTypedOnTheKeypadOrAContactIsCalledByItsCell_SwitchedOffNothingIs()
         {
             await using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", ContactsPluginTests.NoContacts);
             await ConsoleSettled();
             await job.AddCell(ContactsPluginTests.EditorType, new ContactEditorConfiguration());
             var save = await job.AddPluginCell("Contacts", "CO_SaveContact");
             var callContact = await job.AddPluginCell("Contacts", "CO_Call");
+            await job.AddCell("Matrix.View.Controls.IControls.Phone.Calls.NumericKeypad.NumericKeypad", new NumericKeypadConfiguration());
+            var five = await job.AddPluginCell("Phone", "DM_5");
             var call = await job.AddPluginCell("Phone", "PM_Call");
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(job.Page))
                 job.Press("Close");
@@ -106,26 +109,31 @@ namespace Matrix.Tests.Plugins
                 await SettingsTests.PhoneSwitched(job.User, true);
                 await job.OpenPlayer();
                 AppViewModel.App.PlayerService.CurrentPhoneCallsHelper.NumberToCallOnConnectChanged += reported;
-                // No number typed on the keypad.
+                // Nothing typed yet: the call cell sends nothing; then a number typed by the keypad's key cell is called.
                 await job.SelectCell(call);
+                await job.SelectCell(five);
+                await job.SelectCell(five);
+                await job.SelectCell(call);
+                Assert.True(await PluginJob.Until(() => waiting.Contains("55")), "reported: " + string.Join(",", waiting));
                 await ContactsPluginTests.TypeContact(job, save, "Carla", "5550003", "");
                 await job.SelectCell(callContact);
                 Assert.True(await PluginJob.Until(() => waiting.Contains("5550003")), "reported: " + string.Join(",", waiting));
 
-                // Switched off, the player has no phone: the contact's call cell sends nothing.
+                // Switched off, neither the keypad's number nor the contact's call cell sends anything.
                 await SettingsTests.PhoneSwitched(job.User, false);
                 await job.OpenPlayer();
                 if (AppViewModel.App.PlayerService.CurrentPhoneCallsHelper is { } phone)
                     phone.NumberToCallOnConnectChanged += reported;
-                await job.SelectCell(callContact);
+                await job.SelectCell(five);
                 await job.SelectCell(call);
+                await job.SelectCell(callContact);
                 await Task.Delay(3000);
             }
             finally
             {
                 App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.UsePhone = false;
             }
-            Assert.Equal(new[] { "5550003" }, waiting);
+            Assert.Equal(new[] { "55", "5550003" }, waiting);
         }
 
         [Fact]
