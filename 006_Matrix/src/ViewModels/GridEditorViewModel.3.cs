@@ -586,7 +586,7 @@ namespace Matrix.ViewModels
                 if (cellTemplateToEdit != null)
                 {
                     // Show the Edit Cell Style popup.
-                    CellStyle resultCellStyle = await navigationService.ShowPopupAsync<EditCellStylePopup>(new EditCellStylePopup(null)) as CellStyle;
+                    CellStyle resultCellStyle = await navigationService.ShowPopupAsync<EditCellStylePopup>(new EditCellStylePopup(cellTemplateToEdit)) as CellStyle;
 
                     if (resultCellStyle != null)
                     {

@@ -377,6 +377,79 @@ namespace Matrix.Tests
             await Until(() => Colour(editor, column, row) != Color.White);
         }
 
+        /// <summary>Presses the view and waits for the popup view it opens (or closes) to have ended its animation, as a person waits to see it.</summary>
+        static async Task PressAndWait(Xamarin.Forms.View view, DPopupView popup, bool opens)
+        {
+            var ended = new TaskCompletionSource<bool>();
+            DPopupView.OpenClosedDelegate end = (s, e) => ended.TrySetResult(true);
+            if (opens) popup.Opened += end; else popup.Closed += end;
+            Tap(view);
+            await ended.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            popup.Opened -= end;
+            popup.Closed -= end;
+        }
+
+        /// <summary>Picks the colour in the style popup's colour picker opened from the button, then closes the picker by tapping beside it.</summary>
+        static async Task PickColour(Matrix.View.Popup.GridEditorView.EditCellStylePopup popup, string button, string colour)
+        {
+            var picker = popup.FindByName<DPopupView>("ColorPickerPopup");
+            await PressAndWait(popup.FindByName<ReactiveLayout>(button), picker, true);
+            Tap(Item(Tree(popup.FindByName<DSolidColorPicker>("ColorPicker")).OfType<SfListView>().First(), item => (string)Value(item, "ItemColorName") == colour));
+            await PressAndWait(picker.FindByName<BoxView>("ShadowField"), picker, false);
+        }
+
+        [Fact]
+        public async Task CellStyle_MadeWithPickedColoursFontAndShape_IsListedStoredAndApplied_ThenEdited_AndCancelLeavesTheList()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            await AddCell(editor, 0, 0);
+            await AddCell(editor, 1, 0);
+            var model = (Matrix.ViewModels.GridEditorViewModel)editor.BindingContext;
+            Tap(Place(editor, 0, 0));
+            await Until(() => editor.FindByName<StackLayout>("StyleOptions").IsVisible);
+            Tap(editor.FindByName<ReactiveLayout>("NewStyleButton"));
+            var popup = await Popup<Matrix.View.Popup.GridEditorView.EditCellStylePopup>(editor);
+            popup.FindByName<Entry>("NameTextBox").Text = "Warm";
+            await PickColour(popup, "CellBackgroundColorButton", "Green");
+            await PickColour(popup, "TextColorButton", "Orange");
+            Tree(popup.FindByName<Syncfusion.XForms.ComboBox.SfComboBox>("FontList")).OfType<Picker>().Single().SelectedItem = "Verdana";
+            Tap(Item(popup.FindByName<ShapesList>("ShapesList"), item => (string)Value(item, "Name") == "Circle"));
+            Tap(popup.FindByName<ReactiveLayout>("DoneReactiveLayout"));
+
+            var userID = Resolve<ICurrentStateService>().CurrentUser.ID;
+            CellStyle stored = null;
+            for (int i = 0; (stored = (await Resolve<Matrix.Shared.Interfaces.Services.Core.IStyleService>().GetAllByUserId(userID)).FirstOrDefault(s => s.Name == "Warm")) == null && i < 800; i++) await Task.Delay(50);
+            Assert.Equal((Green.ToHex(), Orange.ToHex(), "Verdana", Matrix.Shared.Models.Style.Shape.Circle), (stored.BackgroundColor, stored.TextColor, stored.FontFamily, stored.SelectedShape));
+
+            // The style list, opened from the style button, lists it; a tap on it applies it to the selected cell.
+            Tap(Place(editor, 1, 0));
+            await PressAndWait(editor.FindByName<ReactiveLayout>("StylePreview"), editor.FindByName<DPopupView>("LateralPanelsPopups"), true);
+            var styles = Tree(editor.FindByName<DPopupView>("LateralPanelsPopups")).OfType<SfListView>().Single(l => l.ItemsSource == model.UserCellStyles);
+            Assert.Contains("Warm", Texts(styles));
+            Tap(Item(styles, item => (item as CellStyle)?.Name == "Warm"));
+            await Until(() => Tree(Place(editor, 1, 0)).OfType<Xamarin.Forms.Shapes.Shape>().Any(shape => (shape.Fill as SolidColorBrush)?.Color == Green));
+
+            // The applied style edited: its popup shows its values; the list holds the edited style in its place.
+            var names = model.UserCellStyles.Select(s => s.Name).ToList();
+            Tap(editor.FindByName<ReactiveLayout>("EditStyleButton"));
+            popup = await Popup<Matrix.View.Popup.GridEditorView.EditCellStylePopup>(editor);
+            Assert.Equal("Verdana", popup.FindByName<Syncfusion.XForms.ComboBox.SfComboBox>("FontList").SelectedItem);
+            popup.FindByName<Entry>("NameTextBox").Text = "Warmer";
+            await PickColour(popup, "CellBackgroundColorButton", "Orange");
+            Tap(popup.FindByName<ReactiveLayout>("DoneReactiveLayout"));
+            names[names.IndexOf("Warm")] = "Warmer";
+            await Until(() => model.UserCellStyles.Select(s => s.Name).SequenceEqual(names));
+            Assert.Equal((Orange.ToHex(), Orange.ToHex()), (model.UserCellStyles.Single(s => s.Name == "Warmer").BackgroundColor, model.UserCellStyles.Single(s => s.Name == "Warmer").TextColor));
+
+            // A new style cancelled leaves the list as it was.
+            Tap(editor.FindByName<ReactiveLayout>("NewStyleButton"));
+            popup = await Popup<Matrix.View.Popup.GridEditorView.EditCellStylePopup>(editor);
+            popup.FindByName<Entry>("NameTextBox").Text = "Cold";
+            Tap(popup.FindByName<ReactiveLayout>("CancelReactiveLayout"));
+            await Until(() => popup.Result.IsCompleted);
+            Assert.Equal(names, model.UserCellStyles.Select(s => s.Name));
+        }
+
         [Fact]
         public async Task OnAHomeWithoutTheUsersFolders_AUserMadeOnTheUsersPageGetsMediaFolders_AndAnExportedSetLandsInDocuments()
         {

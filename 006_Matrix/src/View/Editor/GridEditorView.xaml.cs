@@ -110,8 +110,8 @@ namespace Matrix.View.Editor
                 (nameof(InsertButton), LoadManageRowColumnsTemplate()),
                 (nameof(LayoutButton), LoadGridLayoutPopupTemplate()),
                 (nameof(GridOptionsButton), LoadGridOptionsPopup()));
-            var cellStyles = new ListView { ItemTemplate = CreateCellStyleTemplate() };
-            cellStyles.SetBinding(ListView.ItemsSourceProperty, nameof(GridEditorViewModel.UserCellStyles));
+            var cellStyles = new Syncfusion.ListView.XForms.SfListView { ItemTemplate = CreateCellStyleTemplate(), ItemSize = 100d };
+            cellStyles.SetBinding(Syncfusion.ListView.XForms.SfListView.ItemsSourceProperty, nameof(GridEditorViewModel.UserCellStyles));
             LateralPanelsPopups.PopupTemplate = PopupParts(LateralPanelsPopups,
                 ("ResizedFontStyleButton", ((DataTemplate)Resources["CurrentCellDesignTemplate"]).CreateContent()),
                 ("ResizedOtherAppearanceOptionsButton", CreateCellDesignTemplate().CreateContent()),

@@ -35,6 +35,7 @@ namespace Matrix.View.Popup.GridEditorView
 
             //Initialize component and event handlers
             InitializeComponent();
+            FontList.ItemTemplate = CreateFontItemTemplate();
 
             //Set values from template
             if (template != null)
