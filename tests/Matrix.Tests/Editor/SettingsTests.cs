@@ -122,6 +122,23 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task UsersPage_TheChosenUsersCardHasItsButtons_TheOthersNone_AndChoosingTheOtherSwapsThem()
+        {
+            var other = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Other" });
+            var (page, user) = await SignedIn();
+            // The card's edit, settings, delete and Login buttons.
+            Func<User, bool> buttons = u => new[] { "EditCommand", "GoToSettingsCommand", "DeleteCommand", "LoginCommand" }
+                .All(command => Tree(Card(page, u)).OfType<ReactiveLayout>().Any(b => b.TapCommand != null && b.TapCommand == Get(page.BindingContext, command)));
+            Func<User, bool> none = u => !Tree(Card(page, u)).OfType<ReactiveLayout>().Any(b => b.TapCommand != null);
+            Assert.True(buttons(user) && none(other));
+
+            Press(Card(page, other));
+            await Until(() => buttons(other) && none(user));
+            // What the app does when a user is chosen ends before the next test chooses its own.
+            await Until(() => Top == null && Idle && AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted);
+        }
+
+        [Fact]
         public async Task Settings_OpenFromTheUsersCard_AndFromItsEditPopup()
         {
             var (page, user) = await SignedIn();

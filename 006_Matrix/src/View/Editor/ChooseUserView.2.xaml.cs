@@ -326,10 +326,7 @@ namespace Matrix.View.Editor
             loginBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "LoginCommand");
             UsersList.Behaviors.Add(loginBehavior);
 
-            var itemTemplateLoader = new bcu { root = this };
-            var itemTemplate = new Xamarin.Forms.DataTemplate(itemTemplateLoader.LoadDataTemplate);
-            itemTemplateLoader.parentValues = new object[] { itemTemplate, UsersList, usersStack, usersGrid, usersBorder, contentGrid, rootGrid, this };
-            UsersList.SetValue(SfListView.ItemTemplateProperty, itemTemplate);
+            UsersList.SetValue(SfListView.ItemTemplateProperty, CreateUserItemTemplate());
 
             var selectedItemTemplateLoader = new bcu { root = this };
             var selectedItemTemplate = new Xamarin.Forms.DataTemplate(selectedItemTemplateLoader.LoadDataTemplate);
