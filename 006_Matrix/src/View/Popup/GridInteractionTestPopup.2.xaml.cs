@@ -27,6 +27,7 @@ namespace Matrix.View.Popup
 		{
 			// Named sensor buttons exist only after this call.
 			InitializeComponent();
+			Resources["PlayAndStopButtonsTemplate"] = new ControlTemplate(() => CreateAutoscanButtonsTemplate().CreateContent());
 		}
     #endregion
 	}

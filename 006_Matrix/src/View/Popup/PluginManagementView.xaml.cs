@@ -41,6 +41,8 @@ namespace Matrix.View.Popup
             BindingContext = App.Container.Resolve<PluginManagementViewModel>();
 
             InitializeComponent();
+            PluginsList.ItemTemplate = CreatePluginItemTemplate();
+            InfoView.Content = (Xamarin.Forms.View)CreateInfoTemplate().CreateContent();
         }
 
         protected override async void OnAppearing()
@@ -66,6 +68,7 @@ namespace Matrix.View.Popup
 
         private void InfoButtonClicked(object sender, EventArgs e)
         {
+            InfoView.IsVisible = !InfoView.IsVisible;
         }
     }
 }
