@@ -182,11 +182,13 @@ namespace Matrix.Shared.Utility.EmailHelper
                             }
 
                             client.Disconnect(true);
-                            // Raised on the worker thread, not the UI thread, and only when a
-                            // provider was given.
-                            MessagesDownloadEnd?.Invoke(null, EventArgs.Empty);
                         }
                     }
+                    // Raised on the worker thread, not the UI thread, and only when a provider
+                    // was given, once the log is closed, so a download started in its place can
+                    // open it.
+                    if (provider != null)
+                        MessagesDownloadEnd?.Invoke(null, EventArgs.Empty);
                 }
                 catch (Exception ex)
                 {

@@ -775,18 +775,24 @@ namespace Matrix.View.Controls.IControls.DEmail
                         // non-null source to mean "download in progress".
                         var token = _isDownloadingEmailsToken = new CancellationTokenSource();
 
-                        // 1000 is passed to ImapCalls.DownloadMessages unchanged; its meaning is
-                        // defined there.
-                        await ImapCalls.DownloadMessages(_provider, _username, _password, _port, 1000, folderAttributes, token.Token);
+                        try
+                        {
+                            // 1000 is passed to ImapCalls.DownloadMessages unchanged; its meaning is
+                            // defined there.
+                            await ImapCalls.DownloadMessages(_provider, _username, _password, _port, 1000, folderAttributes, token.Token);
 
-                        if (ImapFolder == null)
-                            InitFoldersPaths();
-
-                        // Cleared even if the download was cancelled, so the next request sees no
-                        // active download; a download started in its place keeps its own.
-                        token.Dispose();
-                        if (_isDownloadingEmailsToken == token)
-                            _isDownloadingEmailsToken = null;
+                            if (ImapFolder == null)
+                                InitFoldersPaths();
+                        }
+                        finally
+                        {
+                            // Cleared even if the download was cancelled or failed, so the next
+                            // request sees no active download; a download started in its place
+                            // keeps its own.
+                            token.Dispose();
+                            if (_isDownloadingEmailsToken == token)
+                                _isDownloadingEmailsToken = null;
+                        }
                     }
                     else
                     {
