@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion's SfRichTextBoxAdv (UWP): a document of paragraphs with one selection; positions are
 // "section;paragraph;offset" indexes. A Word file is read and a .docx file or Docx stream written as a Word document
-// (WordFile.cs); other files as text. Formatting is kept per paragraph.
+// (WordFile.cs); other files as text. Character formatting is kept per span of text, alignment per paragraph; an edit
+// changes only the paragraphs it reaches, and text typed takes the character format at the caret.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -35,6 +36,9 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
         public bool Bold { get; set; }
         public bool Italic { get; set; }
         public Underline Underline { get; set; }
+
+        internal CharacterFormat Clone() => (CharacterFormat)MemberwiseClone();
+        internal bool Matches(CharacterFormat other) => FontSize == other.FontSize && FontColor.Equals(other.FontColor) && Bold == other.Bold && Italic == other.Italic && Underline == other.Underline;
     }
 
     public sealed class ParagraphFormat
@@ -45,7 +49,7 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
     public sealed class SpanAdv : Node
     {
         public string Text { get; set; } = "";
-        public CharacterFormat CharacterFormat { get; } = new CharacterFormat();
+        public CharacterFormat CharacterFormat { get; internal set; } = new CharacterFormat();
     }
 
     public class BlockAdv : CompositeNode { }
@@ -59,13 +63,49 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
             get => string.Concat(Inlines.Select(i => i.Text));
             set
             {
-                var format = Inlines.FirstOrDefault()?.CharacterFormat;
                 Inlines.Clear();
-                if (value.Length == 0) return;
-                var span = new SpanAdv { Text = value };
-                if (format != null) { span.CharacterFormat.FontSize = format.FontSize; span.CharacterFormat.FontColor = format.FontColor; }
-                Inlines.Add(span);
+                if (value.Length > 0) Inlines.Add(new SpanAdv { Text = value });
             }
+        }
+
+        /// <summary>The format of the paragraph's mark, which text typed into the paragraph while it is empty takes.</summary>
+        internal CharacterFormat Mark { get; set; } = new CharacterFormat();
+
+        /// <summary>The format of the character before the offset (at the start, of the first one; the mark's where there is none).</summary>
+        internal CharacterFormat FormatAt(int offset)
+        {
+            int end = 0;
+            foreach (var span in Inlines)
+                if (offset <= (end += span.Text.Length)) return span.CharacterFormat;
+            return Inlines.LastOrDefault()?.CharacterFormat ?? Mark;
+        }
+
+        /// <summary>Takes the text after the offset out of the paragraph, as its spans.</summary>
+        internal List<SpanAdv> Cut(int offset)
+        {
+            var tail = new List<SpanAdv>();
+            int start = 0;
+            foreach (var span in Inlines.ToList())
+            {
+                int length = span.Text.Length;
+                if (start >= offset) { tail.Add(span); Inlines.Remove(span); }
+                else if (start + length > offset)
+                {
+                    tail.Add(new SpanAdv { Text = span.Text.Substring(offset - start), CharacterFormat = span.CharacterFormat.Clone() });
+                    span.Text = span.Text.Substring(0, offset - start);
+                }
+                start += length;
+            }
+            return tail;
+        }
+
+        /// <summary>Adds the text at the paragraph's end in the format, to its last span where that has the same format.</summary>
+        internal void Append(string text, CharacterFormat format)
+        {
+            if (text.Length == 0) return;
+            var last = Inlines.LastOrDefault();
+            if (last != null && last.CharacterFormat.Matches(format)) last.Text += text;
+            else Inlines.Add(new SpanAdv { Text = text, CharacterFormat = format.Clone() });
         }
     }
 
@@ -140,6 +180,28 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
             return DocumentEnd;
         }
 
+        /// <summary>Puts the text, its lines as paragraphs, in the format in place of what lies between the positions; the
+        /// paragraphs the edit does not reach keep their formats, and a paragraph a line break opens takes the one it breaks.</summary>
+        internal void Replace(TextPosition start, TextPosition end, string text, CharacterFormat format)
+        {
+            var blocks = Sections[0].Blocks;
+            var paragraphs = Paragraphs;
+            var paragraph = paragraphs[start.ParagraphIndex];
+            var tail = paragraphs[end.ParagraphIndex].Cut(end.Offset);
+            paragraph.Cut(start.Offset);
+            foreach (var joined in paragraphs.Skip(start.ParagraphIndex + 1).Take(end.ParagraphIndex - start.ParagraphIndex)) blocks.Remove(joined);
+            var lines = text.Split('\r');
+            paragraph.Append(lines[0], format);
+            foreach (var line in lines.Skip(1))
+            {
+                var next = new ParagraphAdv { Mark = format.Clone() };
+                next.ParagraphFormat.TextAlignment = paragraph.ParagraphFormat.TextAlignment;
+                blocks.Insert(blocks.IndexOf(paragraph) + 1, paragraph = next);
+                paragraph.Append(line, format);
+            }
+            paragraph.Inlines.AddRange(tail);
+        }
+
         void SetText(string text)
         {
             var blocks = Sections[0].Blocks;
@@ -153,11 +215,15 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
     {
         readonly SfRichTextBoxAdv owner;
 
-        internal SelectionAdv(SfRichTextBoxAdv owner) { this.owner = owner; Start = End = owner.Document.DocumentStart; }
+        CharacterFormat format;
+
+        internal SelectionAdv(SfRichTextBoxAdv owner) { this.owner = owner; Select(owner.Document.DocumentStart, owner.Document.DocumentStart); }
 
         public TextPosition Start { get; private set; }
         public TextPosition End { get; private set; }
-        public CharacterFormat CharacterFormat => Start.Paragraph.Inlines.FirstOrDefault()?.CharacterFormat ?? new CharacterFormat();
+        /// <summary>The format of the selection's first character; at a caret, the format the text typed there takes (set on an
+        /// empty paragraph, its mark's).</summary>
+        public CharacterFormat CharacterFormat => format;
         public ParagraphFormat ParagraphFormat => Start.Paragraph.ParagraphFormat;
         public string Text => owner.Document.Text.Substring(Start.Absolute, End.Absolute - Start.Absolute);
 
@@ -166,6 +232,9 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
             if (start.Absolute > end.Absolute) (start, end) = (end, start);
             Start = start;
             End = end;
+            bool caret = start.Absolute == end.Absolute;
+            format = Start.Paragraph.FormatAt(caret ? Start.Offset : Start.Offset + 1);
+            if (caret && Start.Paragraph.Inlines.Count > 0) format = format.Clone();
         }
 
         public void InsertText(string text) => Replace(text);
@@ -175,10 +244,10 @@ namespace Syncfusion.UI.Xaml.RichTextBoxAdv
         void Replace(string text)
         {
             if (text == null) return;
-            var all = owner.Document.Text;
+            text = text.Replace("\r\n", "\r").Replace('\n', '\r');
             var at = Start.Absolute;
-            owner.Document.Text = all.Substring(0, at) + text + all.Substring(End.Absolute);
-            Start = End = owner.Document.At(at + text.Length);
+            owner.Document.Replace(Start, End, text, format);
+            Select(owner.Document.At(at + text.Length), owner.Document.At(at + text.Length));
             owner.Changed();
         }
     }

@@ -48,13 +48,13 @@ namespace Matrix.Tests
         {
             var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
             var model = (ViewModels.GridEditorViewModel)editor.BindingContext;
-            // A document cell, then five cells given their actions on the plugin page.
+            // A document cell, then seven cells given their actions on the plugin page.
             await EditorTests.AddCell(editor, 0, 0, "DDocs");
-            string[] names = { "Document", "New", "Save", "Print", "H", "I" };
+            string[] names = { "Document", "New", "Save", "Print", "Bold", "AlignCenter", "H", "I" };
             for (int column = 1; column < names.Length; column++)
             {
                 await using var job = await OpenPluginPageOnNewCell(editor, column);
-                if (column < 4)
+                if (column < 6)
                 {
                     job.Choose("Writing", "Writing_EditText");
                     job.Press("Configure");
@@ -85,12 +85,12 @@ namespace Matrix.Tests
             await using var player = new PluginJob();
             Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
                 && PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
-            // Touches the cells New, H, I, Save and Print in the player, then looks for what they have written.
+            // Touches the cells New, Bold, H, AlignCenter, Bold, I, Save and Print in the player, then looks for what they have written.
             var user = Resolve<ICurrentStateService>().CurrentUser;
             var started = System.DateTime.UtcNow.AddSeconds(-1);
             var documents = new DirectoryInfo(Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), user.Name));
             string newDocument = Helper(player.Player).LastNewDocName;
-            foreach (var column in new[] { 1, 4, 5, 2, 3 })
+            foreach (var column in new[] { 1, 4, 6, 5, 4, 7, 2, 3 })
             {
                 player.Container = containers.Single(c => c.Column == column);
                 player.Cell = new Cell { ID = player.Container.DisplayedCellID, CellContainer_ID = player.Container.ID };
@@ -106,7 +106,14 @@ namespace Matrix.Tests
             var text = DDocsRenderer.Rtb.Text.Trim();
             Assert.Equal("HI", string.Concat(text.ToUpper().OrderBy(letter => letter)));
             var saved = documents.GetFiles("*.docx").Where(file => file.LastWriteTimeUtc >= started && Paragraphs(file.FullName) == text).ToList();
-            Assert.Contains(saved, file => File.Exists(Path.ChangeExtension(file.FullName, ".pdf")));
+            var printed = Assert.Single(saved, file => File.Exists(Path.ChangeExtension(file.FullName, ".pdf")));
+            // Bold was pressed before H and again before I: H is bold, I is not, and the paragraph is centred.
+            using (var word = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(printed.FullName, false))
+            {
+                var paragraph = word.MainDocumentPart.Document.Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().Single(p => p.InnerText.Length > 0);
+                Assert.Equal("center", paragraph.ParagraphProperties.Justification.Val.InnerText);
+                Assert.Equal(new[] { true, false }, paragraph.Elements<DocumentFormat.OpenXml.Wordprocessing.Run>().Select(run => run.RunProperties.Bold != null));
+            }
 
             // The grid played again: its document cell opens the saved document with its text.
             var written = DDocsRenderer.Rtb;
