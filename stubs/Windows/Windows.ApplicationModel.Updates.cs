@@ -1,5 +1,6 @@
 // Stand-in for the UWP host API: the head's package (its folder, and as the package manager finds it, with no App Installer
-// source, so no update information), and the launcher that opens a file or an address with the desktop's program for it.
+// source, so no update information), and the launcher that opens a file with the desktop's program for it, and an address in
+// the default browser (Debian's sensible-browser, which takes BROWSER).
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
@@ -58,9 +59,9 @@ namespace Windows.System
 
     public static class Launcher
     {
-        /// <summary>Opens the address with the desktop's program for it.</summary>
+        /// <summary>Opens the address in the default browser.</summary>
         public static IAsyncOperation<bool> LaunchUriAsync(Uri uri, LauncherOptions options) =>
-            Task.Run(() => { using (Process.Start(new ProcessStartInfo("xdg-open", "\"" + uri.AbsoluteUri + "\"") { UseShellExecute = false })) return true; }).AsAsyncOperation();
+            Task.Run(() => { using (Process.Start(new ProcessStartInfo("sensible-browser", "\"" + uri.AbsoluteUri + "\"") { UseShellExecute = false })) return true; }).AsAsyncOperation();
 
         public static IAsyncOperation<bool> LaunchFileAsync(StorageFile file) =>
             Task.Run(() => { using (Process.Start(new ProcessStartInfo("xdg-open", "\"" + file.Path + "\"") { UseShellExecute = false })) return true; }).AsAsyncOperation();

@@ -1,6 +1,5 @@
-// Stand-in for Xamarin.Essentials: opens the page with this machine's handler for links.
+// Stand-in for Xamarin.Essentials: opens the page with the UWP launcher, as the library does on UWP.
 using System;
-using System.Diagnostics;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -11,10 +10,6 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(string uri, BrowserLaunchMode launchMode) => OpenAsync(new Uri(uri), launchMode);
 
-        public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode)
-        {
-            Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
-            return Task.CompletedTask;
-        }
+        public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode) => Windows.System.Launcher.LaunchUriAsync(uri, new Windows.System.LauncherOptions()).AsTask();
     }
 }

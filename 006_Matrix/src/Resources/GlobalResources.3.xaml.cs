@@ -42,9 +42,6 @@ namespace Matrix.Resources
                 panelBorder.WidthRequest = 425;
                 panelBorder.VerticalOptions = LayoutOptions.FillAndExpand;
                 panelBorder.HorizontalOptions = LayoutOptions.End;
-                // Binds the border's BindingContext to its own BindingContext so the command and
-                // user bindings below resolve against whatever context the template host supplies.
-                panelBorder.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.Self));
 
                 var scroll = new ScrollView();
                 var content = new StackLayout { Spacing = 0 };

@@ -138,6 +138,8 @@ namespace Matrix.Resources {
                     // therefore sees them, and any key it repeats triggers the duplicate-key
                     // failure.
                     InitializeComponent();
+                    // The user panel that UserPanelTemplate builds: the grid editor's right menu.
+                    Add("UserPanelTemplate", new global::Xamarin.Forms.DataTemplate(new UserPanelTemplate().LoadDataTemplate));
                     // This is set only after every Add and InitializeComponent have succeeded. If
                     // any step throws, the instance stays null and the next construction tries the
                     // whole setup again.

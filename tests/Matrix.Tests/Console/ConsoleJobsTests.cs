@@ -25,7 +25,7 @@ namespace Matrix.Tests
     public sealed class AppWithConsole : IAsyncLifetime
     {
         static readonly string Console = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../EyeTrackingConsole.Tests/bin", new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net48/EyeTrackingConsole.Tests.exe"));
-        public readonly string Recorder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "record.sh");
+        public readonly string Recorder = NewRecorder();
         public App App;
         System.Net.Sockets.TcpListener head;
         string path;
@@ -34,8 +34,6 @@ namespace Matrix.Tests
         {
             App = await HeadTests.SharedApp.Value;
             Application.Current = App;
-            File.WriteAllText(Recorder, "#!/bin/sh\necho \"$@\" >> \"$0.log\"\n");
-            File.SetUnixFileMode(Recorder, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             Environment.SetEnvironmentVariable("MATRIX_APPSERVICE_PORT", HeadTests.FreePort());
             Environment.SetEnvironmentVariable("MATRIX_FULLTRUST_PROCESS", Console);
             Environment.SetEnvironmentVariable("BROWSER", Recorder);
@@ -59,6 +57,15 @@ namespace Matrix.Tests
             // Signed in once the app's user change has ended (its loading popup gone, the browser data moved).
             for (int i = 0; (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.OfType<Matrix.View.Popup.WaitingPopups.LoadingPopup>().Any() || !AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted) && i < 100; i++)
                 await Task.Delay(100);
+        }
+
+        /// <summary>A script that logs what it is given, a line a run, in its path with ".log" added.</summary>
+        internal static string NewRecorder()
+        {
+            var recorder = Path.Combine(Directory.CreateTempSubdirectory().FullName, "record.sh");
+            File.WriteAllText(recorder, "#!/bin/sh\necho \"$@\" >> \"$0.log\"\n");
+            File.SetUnixFileMode(recorder, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            return recorder;
         }
 
         static async Task<bool> Connected()

@@ -166,6 +166,22 @@ namespace Matrix.Tests
             await Until(() => Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Count() == 5 * 4);
         }
 
+        [Fact]
+        public async Task Editor_RightMenusHelpButton_OpensTheHelpPageInTheBrowser()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            var browser = AppWithConsole.NewRecorder();
+            Environment.SetEnvironmentVariable("BROWSER", browser);
+            try
+            {
+                Tap(editor.FindByName<ReactiveLayout>("OpenRightMenu"));
+                Tap(Button(editor.FindByName<DPopupView>("FreePopups"), editor, "OpenInfoAndHelp"));
+                await Until(() => File.Exists(browser + ".log") && File.ReadAllText(browser + ".log").EndsWith("\n"));
+                Assert.Equal("https://www.assistive-vendor.example/en/contact-us/\n", File.ReadAllText(browser + ".log"));
+            }
+            finally { Environment.SetEnvironmentVariable("BROWSER", null); }
+        }
+
         static object Value(object item, string property) => item?.GetType().GetProperty(property)?.GetValue(item);
 
         /// <summary>The place of the editor's grid at that column and row.</summary>

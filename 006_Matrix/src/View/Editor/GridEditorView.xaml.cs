@@ -125,7 +125,8 @@ namespace Matrix.View.Editor
             FreePopups.PopupTemplate = PopupParts(FreePopups,
                 (nameof(OpenTextEditorButton), CreateTextEditorPopupTemplate().CreateContent()),
                 ("ManageGridCommandsButton", ManageGridCommandsPopup),
-                (nameof(CellTextEditor), ((DataTemplate)Resources["CellTextPopupTemplate"]).CreateContent()));
+                (nameof(CellTextEditor), ((DataTemplate)Resources["CellTextPopupTemplate"]).CreateContent()),
+                (nameof(OpenRightMenu), ((DataTemplate)Application.Current.Resources["UserPanelTemplate"]).CreateContent()));
         }
 
         /// <summary>
