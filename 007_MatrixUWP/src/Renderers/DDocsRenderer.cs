@@ -943,7 +943,7 @@ namespace Matrix.UWP.Renderers
                             }
                             else
                             {
-                                changedFileName = inComingFilename;
+                                changedFileName = originalFile.DisplayName;
                             }
 
                             var willDDocsSave = CurrentIControlHelper.CurrentDocument;

@@ -85,19 +85,29 @@ namespace Matrix.Tests
             await using var player = new PluginJob();
             Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
                 && PluginJob.Tree(player.Player).OfType<DDocs>().Any()));
-            // Touches the cells New, H, I, Save and Print in the player, then looks for what they have written.
+            // Touches the cells New, Save, H, I, Save and Print in the player, then looks for what they have written.
             var user = Resolve<ICurrentStateService>().CurrentUser;
             var started = System.DateTime.UtcNow.AddSeconds(-1);
             var documents = new DirectoryInfo(Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), user.Name));
             string newDocument = Helper(player.Player).LastNewDocName;
-            foreach (var column in new[] { 1, 4, 5, 2, 3 })
+            foreach (var column in new[] { 1, 2, 4, 5, 2, 3 })
             {
                 player.Container = containers.Single(c => c.Column == column);
                 player.Cell = new Cell { ID = player.Container.DisplayedCellID, CellContainer_ID = player.Container.ID };
                 await player.SelectCell();
                 // As a person does, the letters are written once the new document is open.
                 if (column == 1)
+                {
                     Assert.True(await PluginJob.Until(() => Helper(player.Player).LastNewDocName != newDocument));
+                    newDocument = Helper(player.Player).LastNewDocName;
+                }
+                // Saved with nothing written, the new document keeps its name, with one extension.
+                else if (column == 2 && newDocument != "")
+                {
+                    Assert.True(await PluginJob.Until(() => Helper(player.Player).LastNewDocName == ""));
+                    Assert.True(File.Exists(Path.Combine(documents.FullName, newDocument)), newDocument);
+                    newDocument = "";
+                }
             }
 
             // The letters are in the document; it is saved under its first words as a Word document of its paragraphs, and
