@@ -44,6 +44,18 @@ namespace Matrix.Tests
             path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/explorer")) + ":" + path);
             head = MatrixHost.Program.StartHead();
+            await ConsoleConnected();
+            var state = App.Container.Resolve<ICurrentStateService>();
+            // A user as the app makes one, with a profile folder (where the browser data of the user is kept when another signs in).
+            UtilityMethods.CreateProfileFolder("console-jobs");
+            await LeavesTheAppAsFound.Run(() => state.SetCurrentUser(new User { ID = "console-jobs" }));
+            // Signed in once the app's user change has ended (its loading popup gone, the browser data moved).
+            for (int i = 0; (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.OfType<Matrix.View.Popup.WaitingPopups.LoadingPopup>().Any() || !AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted) && i < 100; i++)
+                await Task.Delay(100);
+        }
+
+        static async Task ConsoleConnected()
+        {
             // A console that found no display (Xvfb resetting between clients) has ended: it is started again. One still starting is
             // waited for (a second console would take the connection the first made).
             for (int i = 0; i < 3 && !await Connected(); i++)
@@ -52,13 +64,24 @@ namespace Matrix.Tests
                     await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
                 }
             Assert.True(await Connected(), "the console did not connect");
-            var state = App.Container.Resolve<ICurrentStateService>();
-            // A user as the app makes one, with a profile folder (where the browser data of the user is kept when another signs in).
-            UtilityMethods.CreateProfileFolder("console-jobs");
-            await LeavesTheAppAsFound.Run(() => state.SetCurrentUser(new User { ID = "console-jobs" }));
-            // Signed in once the app's user change has ended (its loading popup gone, the browser data moved).
-            for (int i = 0; (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.OfType<Matrix.View.Popup.WaitingPopups.LoadingPopup>().Any() || !AppViewModel.App.ChangeUserBrowserDataTask.IsCompleted) && i < 100; i++)
-                await Task.Delay(100);
+        }
+
+        /// <summary>
+        /// The console started again, its tracker running: the app stops the tracker when a user is chosen, and could start it
+        /// again only with an accepted code.
+        /// </summary>
+        public static async Task ConsoleStartedAgain()
+        {
+            await ConsoleEnded();
+            await Windows.ApplicationModel.FullTrustProcessLauncher.LaunchFullTrustProcessForCurrentAppAsync();
+            await ConsoleConnected();
+        }
+
+        static async Task ConsoleEnded()
+        {
+            foreach (var process in ConsoleProcesses())
+                process.Kill();
+            for (int i = 0; ConsoleLinker.Instance.Connection != null && i < 100; i++) await Task.Delay(100);
         }
 
         static async Task<bool> Connected()
@@ -80,9 +103,7 @@ namespace Matrix.Tests
             foreach (var name in new[] { "MATRIX_APPSERVICE_PORT", "MATRIX_FULLTRUST_PROCESS", "BROWSER", "XDG_CONFIG_HOME" })
                 Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("PATH", path);
-            foreach (var process in ConsoleProcesses())
-                process.Kill();
-            for (int i = 0; ConsoleLinker.Instance.Connection != null && i < 100; i++) await Task.Delay(100);
+            await ConsoleEnded();
         }
 
         static IEnumerable<Process> ConsoleProcesses() =>
@@ -107,6 +128,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task Calibration_FromItsPage_MovesEachTargetShowsTheResultsAndCloses()
         {
+            await AppWithConsole.ConsoleStartedAgain();
             App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.OcularParameters.TargetNumber = 5;
             var targets = new System.Collections.Generic.HashSet<Point>();
             int done = 0;

@@ -281,10 +281,13 @@ namespace Matrix.Tests
             await Until(() => !panel.IsOpen);
         }
 
+        /// <summary>The user's settings as stored.</summary>
+        static UserSettings Stored(User user) =>
+            JsonConvert.DeserializeObject<UserSettings>(App.Container.Resolve<MatrixDBContext>().Users.AsNoTracking().Single(u => u.ID == user.ID).UserSettings ?? "{}");
+
         /// <summary>The user's remotes of the TV as stored.</summary>
         static IEnumerable<RemoteControl> StoredRemotes(User user) =>
-            JsonConvert.DeserializeObject<UserSettings>(App.Container.Resolve<MatrixDBContext>().Users.AsNoTracking().Single(u => u.ID == user.ID).UserSettings ?? "{}")
-                .UserHomeDevices?.SingleOrDefault(d => d.DeviceType == HomeDevicesEnum.Tv)?.DeviceRemotesList ?? Enumerable.Empty<RemoteControl>();
+            Stored(user).UserHomeDevices?.SingleOrDefault(d => d.DeviceType == HomeDevicesEnum.Tv)?.DeviceRemotesList ?? Enumerable.Empty<RemoteControl>();
 
         [Fact]
         public async Task HomeAutomation_RemoteAddedWithTwoLearnedKeys_IsSaved_ItsKeysCellSendsItsCode_ItsRenameCancelledOrSaved()
@@ -385,8 +388,7 @@ namespace Matrix.Tests
                 // A press of the remote a fifth of a second (the answer waited for a second at most).
                 await Task.WhenAll(Task.WhenAny(Plugins.DevicePluginTests.Ask(new Windows.Foundation.Collections.ValueSet { ["action"] = "transmitUirt", ["code"] = Plugins.DevicePluginTests.PowerCode }), Task.Delay(1000)), Task.Delay(200));
             }
-            // The learned code is the key's; the popup is closed (its own Save needs the user view model's current user, which
-            // nothing sets).
+            // The learned code is the key's; the popup is closed.
             Assert.Equal(Plugins.DevicePluginTests.PowerCode, power.Code);
             ((IButtonController)Named<ButtonCommandExtension>(acquisition, "CloseButton")).SendClicked();
             await Until(() => Top == settings && Idle);
@@ -470,8 +472,28 @@ namespace Matrix.Tests
             Assert.Same(current.SensorUpButton, Named<ReactiveLayout>(sensors, "SensorUpButton").BindingContext);
             Press(Named<ReactiveLayout>(sensors, "SensorUpButton"));
             Assert.Same(current.SensorUpButton, Named<ReactiveLayout>(sensors, "SelectedSensor").BindingContext);
+            // A key pressed on the keyboard is the sensor's, stored at once.
+            async Task KeyStored(Windows.System.VirtualKey key)
+            {
+                foreach (var type in new[] { Windows.UI.Core.CoreAcceleratorKeyEventType.KeyDown, Windows.UI.Core.CoreAcceleratorKeyEventType.KeyUp })
+                    Windows.UI.Core.CoreWindow.GetForCurrentThread().Dispatcher.RaiseAcceleratorKey(new Windows.UI.Core.AcceleratorKeyEventArgs(type, key, new Windows.UI.Core.CorePhysicalKeyStatus()));
+                await Until(() => Stored(user).SensorUpButton.ButtonKeyValue == key.ToString());
+            }
+            await KeyStored(Windows.System.VirtualKey.A);
+            // A second key, then Cancel: the stored key stays the sensor's.
+            await KeyStored(Windows.System.VirtualKey.B);
             Press(Tree(sensors).OfType<ReactiveLayout>().Single(b => (string)b.TapCommandParameter == "Abort"));
             await Until(() => Top == test && Idle);
+            Assert.Equal(("B", "B"), (current.SensorUpButton.ButtonKeyValue, Stored(user).SensorUpButton.ButtonKeyValue));
+            // A third key, then Save.
+            Press(Tree(test).OfType<ReactiveLayout>().Single(b => b.TapCommandParameter is NavigationInfo { NavigationTarget: "Matrix.View.Popup.ConfigureSensorsPopup" }));
+            await Until(() => Top is ConfigureSensorsPopup && Top != sensors && Idle);
+            sensors = Top;
+            Press(Named<ReactiveLayout>(sensors, "SensorUpButton"));
+            await KeyStored(Windows.System.VirtualKey.C);
+            Press(Tree(sensors).OfType<ReactiveLayout>().Single(b => b.TapCommandParameter == null && b.Text == "Save"));
+            await Until(() => Top == test && Idle);
+            Assert.Equal("C", Stored(user).SensorUpButton.ButtonKeyValue);
 
             Press(Tree(test).OfType<ReactiveLayout>().First(b => b.TapCommandParameter is NavigationInfo { Command: Commands.PopupNavigationPop }));
             await Until(() => Top == settings);

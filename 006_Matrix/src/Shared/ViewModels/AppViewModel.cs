@@ -425,6 +425,9 @@ namespace Matrix.Shared.ViewModels
             // code tiles) read the current user's settings through it.
             UserDB = new UserViewModel { UserSettings = stateService.CurrentUserSettings };
             stateService.UserSettingsChanged += (sender, e) => UserDB.UserSettings = e.NewValue;
+            // It follows the chosen user too, into which its saves write; choosing the user makes
+            // it a copy of the settings, so it is given the user's settings again.
+            stateService.UserChanged += (sender, e) => { UserDB.Current = e.NewValue; UserDB.UserSettings = stateService.CurrentUserSettings; };
         }
 
         private async void AppViewModel_UserChanged(object sender, Matrix.Shared.Utility.Events.PropertyValueChangedEventArgs<User> e)

@@ -480,11 +480,18 @@ namespace Matrix.Shared.ViewModels
             userChangeTaskCompletionSource = new TaskCompletionSource<bool>();
 
             // The browser-data copy runs off the UI thread; callers that need the profile's
-            // browser data in place must await WaitForUserChangeCompletion first.
+            // browser data in place must await WaitForUserChangeCompletion first. The wait ends
+            // even when a copy fails (on a first start the browser has made no folder yet).
             Task.Run(() =>
             {
-                HandleUserBrowserDataChange(oldValue?.ID, newValue?.ID);
-                userChangeTaskCompletionSource.SetResult(true);
+                try
+                {
+                    HandleUserBrowserDataChange(oldValue?.ID, newValue?.ID);
+                }
+                finally
+                {
+                    userChangeTaskCompletionSource.SetResult(true);
+                }
             });
 
 
