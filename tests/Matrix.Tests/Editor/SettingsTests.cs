@@ -292,7 +292,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task HomeAutomation_RemoteAddedWithTwoLearnedKeys_IsSaved_ItsKeysCellSendsItsCode_ItsRenameCancelledOrSaved()
         {
-            const string VolumeCode = "0000 006D 0022 0003";
+            const string VolumeCode = "0000 006D 0022 0003", MuteCode = "0000 006D 0022 0004";
             var (page, user) = await SignedIn();
             await Plugins.DevicePluginTests.ConsoleSettled();
             var settings = await OpenSettingsFromTheCard(page, user);
@@ -336,8 +336,19 @@ namespace Matrix.Tests
             Named<Entry>(swap, "RemoteControlNameEntry").Text = "Living room TV";
             Press(Tree(swap).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "SaveCommand") && b.TapCommandParameter == null));
             await Until(() => swap.IsMainContentVisible && StoredRemotes(user).Single(r => r.Id == remote.Id).Name == "Living room TV");
+
+            // A second remote with one key learned is saved with its own code only; the first one's keys are as they were.
+            Press(Tree(tab).OfType<ReactiveLayout>().Single(b => b.TapCommand == Get(settings.BindingContext, "AddRemoteControllerCommand")));
+            popup = await EditorTests.Popup<GetRemoteControllerPopup>(page);
+            var second = (RemoteControl)popup.BindingContext;
+            await Learned(popup, "Mute", MuteCode);
+            Press(Named<ReactiveLayout>(popup, "DoneReactiveLayout"));
+            await Until(() => Settings(settings).CurrentHomeDevice.DeviceRemotesList.Contains(second));
             Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
             await Until(() => Top == null);
+            Func<string, IEnumerable<(string, string)>> codes = id => StoredRemotes(user).Single(r => r.Id == id).RemoteButtons.Where(b => b.Code != null).Select(b => (b.Name, b.Code));
+            Assert.Equal(new[] { ("Mute", MuteCode) }, codes(second.Id));
+            Assert.Equal(new[] { ("Power", Plugins.DevicePluginTests.PowerCode), ("IncreaseVolume", VolumeCode) }, codes(remote.Id));
 
             // A home-automation cell for the remote's Power key, chosen in its editor, sends the code learned for it.
             await using var job = await Plugins.PluginJob.Choosing("HomeAutomation", "TV", "Configure", user: user);

@@ -2254,7 +2254,8 @@ namespace Matrix.Shared.ViewModels
                     break;
             }
 
-            return buttonsList;
+            // Copies of the listed keys, so a code learned on one remote stays on it.
+            return JsonConvert.DeserializeObject<ObservableCollection<GenericDeviceItem>>(JsonConvert.SerializeObject(buttonsList));
         }
 
         /// <summary>
