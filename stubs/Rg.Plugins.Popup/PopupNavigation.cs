@@ -1,4 +1,5 @@
-// Stand-in for Rg.Plugins.Popup: PopupNavigation keeps the stack of open popups; each sits over the app, appears and animates.
+// Stand-in for Rg.Plugins.Popup: PopupNavigation keeps the stack of open popups; each sits over the app, shown by the Forms platform,
+// appears and animates.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +53,8 @@ namespace Rg.Plugins.Popup.Services
             }
             animate = animate && page.Animation != null;
             if (animate) page.Animation.Preparing(page.Content, page);
-            page.IsPlatformEnabled = true;
+            // As the library's platform part does, the Forms platform shows the page: its views get their renderers.
+            Xamarin.Forms.Platform.UWP.Platform.OpenPopup(page);
             page.SendAppearing();
             if (animate) await page.Animation.Appearing(page.Content, page);
             page.OnAppearingAnimationEnd();
@@ -77,6 +79,7 @@ namespace Rg.Plugins.Popup.Services
             if (animate) await page.Animation.Disappearing(page.Content, page);
             lock (stack) stack.Remove(page);
             page.SendDisappearing();
+            Xamarin.Forms.Platform.UWP.Platform.ClosePopup(page);
             if (animate) page.Animation.Disposing(page.Content, page);
             lock (stack) page.Parent = null;
         }

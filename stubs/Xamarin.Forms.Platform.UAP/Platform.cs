@@ -2,9 +2,9 @@
 // and the current page of each navigation page in them. A page appears when it comes on the screen and disappears when it leaves
 // it, and its views get their renderers as it comes on it and lose them as it leaves for good (Renderers.cs); a page coming on
 // the screen is laid out to the window's bounds, and the layouts whose children's measure changed are laid out again then and
-// after the main thread's current work (LayoutCycle); the alerts and action sheets of a shown page are printed and answered on
-// the main thread as a person dismissing them would (the cancel button, else the first), unless a test answers them itself
-// (AnswerAlert).
+// after the main thread's current work (LayoutCycle); the views of a popup opened over them get their renderers as a page's do
+// (OpenPopup); the alerts and action sheets of a shown page are printed and answered on the main thread as a person dismissing
+// them would (the cancel button, else the first), unless a test answers them itself (AnswerAlert).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -76,8 +76,7 @@ namespace Xamarin.Forms.Platform.UWP
                 foreach (var page in gone)
                 {
                     page.PropertyChanged -= OnPropertyChanged;
-                    page.DescendantAdded -= OnDescendantAdded;
-                    page.DescendantRemoved -= OnDescendantRemoved;
+                    Hide(page);
                     page.SendDisappearing();
                     // A modal page popped, or a main page replaced, has left for good.
                     if (page.Parent == null || page.Parent is Application && page != application.MainPage && !modalStack.Contains(page))
@@ -85,11 +84,8 @@ namespace Xamarin.Forms.Platform.UWP
                 }
                 foreach (var page in come)
                 {
-                    page.IsPlatformEnabled = true;
                     page.PropertyChanged += OnPropertyChanged;
-                    page.DescendantAdded += OnDescendantAdded;
-                    page.DescendantRemoved += OnDescendantRemoved;
-                    Render(page);
+                    Show(page);
                     var window = Windows.UI.Xaml.Window.Current.Bounds;
                     page.Layout(new Rectangle(window.X, window.Y, window.Width, window.Height));
                 }
@@ -98,6 +94,34 @@ namespace Xamarin.Forms.Platform.UWP
                 foreach (var page in come)
                     if (shown.Contains(page)) page.SendAppearing();
             }
+        }
+
+        /// <summary>A page comes on the screen: its views get their renderers, and the views added to it or removed from it later gain or lose theirs.</summary>
+        static void Show(Page page)
+        {
+            page.IsPlatformEnabled = true;
+            page.DescendantAdded += OnDescendantAdded;
+            page.DescendantRemoved += OnDescendantRemoved;
+            Render(page);
+        }
+
+        static void Hide(Page page)
+        {
+            page.DescendantAdded -= OnDescendantAdded;
+            page.DescendantRemoved -= OnDescendantRemoved;
+        }
+
+        /// <summary>
+        /// A popup opened over the pages (the popup library's platform part, as Rg.Plugins.Popup's): its views get their renderers as a
+        /// page's do. Its appearing is the popup library's; it is not laid out.
+        /// </summary>
+        public static void OpenPopup(Page popup) => Show(popup);
+
+        /// <summary>A popup closed has left the screen for good: its renderers go.</summary>
+        public static void ClosePopup(Page popup)
+        {
+            Hide(popup);
+            LetGo(popup);
         }
 
         public IReadOnlyList<Page> ModalStack

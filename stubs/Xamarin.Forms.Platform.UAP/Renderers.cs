@@ -3,11 +3,18 @@
 // else the default) as the platform lays the page out. A renderer here holds its element and native control; nothing draws them
 // (no screen).
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
+using Xamarin.Forms.Internals;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using WPanel = Windows.UI.Xaml.Controls.Panel;
+
+[assembly: Xamarin.Forms.Platform.UWP.ExportRenderer(typeof(Xamarin.Forms.CollectionView), typeof(Xamarin.Forms.Platform.UWP.CollectionViewRenderer))]
 
 namespace Xamarin.Forms.Platform.UWP
 {
@@ -103,7 +110,92 @@ namespace Xamarin.Forms.Platform.UWP
     public class PageRenderer : VisualElementRenderer<Page, FrameworkElement> { }
     public class FrameRenderer : NativeViewRenderer<Frame, Border> { }
     public class ButtonRenderer : NativeViewRenderer<Button, Windows.UI.Xaml.Controls.Button> { }
-    public class CollectionViewRenderer : NativeViewRenderer<GroupableItemsView, Windows.UI.Xaml.Controls.ListView> { }
+
+    /// <summary>
+    /// The platform's part of a CollectionView, in its plainest form: a view for each item of ItemsSource, made from ItemTemplate (or
+    /// the template its selector picks for the item; none: the item's text) with the item as its BindingContext, is the
+    /// CollectionView's logical child, in the Selected or Normal visual state; the views are remade, as the native list realises its
+    /// items after the main thread's current work, when ItemsSource, its collection or the templates change; the EmptyView is shown
+    /// while there are no items. A tap on an item's view selects it as SelectionMode allows (Forms raises SelectionChanged and runs
+    /// SelectionChangedCommand). No scrolling or virtualisation.
+    /// </summary>
+    public class CollectionViewRenderer : NativeViewRenderer<GroupableItemsView, Windows.UI.Xaml.Controls.ListView>
+    {
+        readonly List<View> views = new List<View>();
+        INotifyCollectionChanged collection;
+        int queued;
+
+        protected override void OnElementChanged(ElementChangedEventArgs<GroupableItemsView> e)
+        {
+            base.OnElementChanged(e);
+            if (e.OldElement != null) e.OldElement.SelectionChanged -= OnSelectionChanged;
+            Follow(e.NewElement?.ItemsSource);
+            if (e.NewElement == null) return;
+            e.NewElement.SelectionChanged += OnSelectionChanged;
+            Remake();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName) Follow(Element.ItemsSource);
+            if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName || e.PropertyName == ItemsView.ItemTemplateProperty.PropertyName
+                || e.PropertyName == ItemsView.EmptyViewProperty.PropertyName)
+                Remake();
+        }
+
+        void Follow(IEnumerable source)
+        {
+            if (collection != null) collection.CollectionChanged -= OnCollectionChanged;
+            collection = source as INotifyCollectionChanged;
+            if (collection != null) collection.CollectionChanged += OnCollectionChanged;
+        }
+
+        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Remake();
+
+        void Remake()
+        {
+            if (Interlocked.Exchange(ref queued, 1) == 0)
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    queued = 0;
+                    if (Element != null) MakeViews(Element);
+                });
+        }
+
+        void MakeViews(GroupableItemsView list)
+        {
+            foreach (var child in ((IElementController)list).LogicalChildren.ToList())
+                list.RemoveLogicalChild(child);
+            views.Clear();
+            foreach (var item in list.ItemsSource?.Cast<object>().ToList() ?? new List<object>())
+            {
+                var content = list.ItemTemplate?.SelectDataTemplate(item, list).CreateContent();
+                var view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
+                view.BindingContext = item;
+                view.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => Select(item)) });
+                views.Add(view);
+                list.AddLogicalChild(view);
+            }
+            if (views.Count == 0 && list.EmptyView is View empty) list.AddLogicalChild(empty);
+            OnSelectionChanged(list, null);
+        }
+
+        void Select(object item)
+        {
+            if (Element?.SelectionMode == SelectionMode.Single) Element.SelectedItem = item;
+            else if (Element?.SelectionMode == SelectionMode.Multiple && !Element.SelectedItems.Remove(item)) Element.SelectedItems.Add(item);
+        }
+
+        void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var list = (SelectableItemsView)sender;
+            foreach (var view in views)
+            {
+                var selected = list.SelectionMode == SelectionMode.Multiple ? list.SelectedItems.Contains(view.BindingContext) : Equals(list.SelectedItem, view.BindingContext);
+                VisualStateManager.GoToState(view, selected ? VisualStateManager.CommonStates.Selected : VisualStateManager.CommonStates.Normal);
+            }
+        }
+    }
 
     public class ListViewRenderer : NativeViewRenderer<ListView, Windows.UI.Xaml.Controls.ListView>
     {
