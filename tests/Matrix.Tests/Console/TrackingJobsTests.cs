@@ -55,7 +55,7 @@ namespace Matrix.Tests
                     job.Container = await App.Container.Resolve<IGenericRepository<CellContainer>>().GetByIdAsync(job.Cell.CellContainer_ID);
                     job.Container.Cells = new TableSource<Cell> { job.Cell };
                     await job.OpenPluginPage();
-                    job.Choose("EyeTracker", plugin);
+                    await job.Choose("EyeTracker", plugin);
                     job.Press("Add");
                     cells.Add((plugin, job.Cell, job.Container));
                 }

@@ -211,6 +211,26 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task Writing_PhrasesList_ShowsTheUsersPhrases_AsViewsOfItsTemplate()
+        {
+            var phrases = new[] { "Good morning", "See you later" };
+            var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Phrases",
+                UserSettings = JsonConvert.SerializeObject(new UserSettings { UserPhrases = new ObservableCollection<string>(phrases) }) });
+            await Plugins.PluginJob.MakeFolders(user);
+            var (page, _) = await SignedIn(user);
+            var settings = await OpenSettingsFromTheCard(page, user);
+
+            // Each phrase is a view of the list's template (CreatePhraseHistoryItemTemplate), showing its phrase in its normal state.
+            var list = Named<CollectionView>(Tab(settings, "Writing"), "UserPhrasesList");
+            Func<IEnumerable<View>> views = () => ((IElementController)list).LogicalChildren.Cast<View>();
+            await Until(() => views().Select(v => Tree(v).OfType<Label>().FirstOrDefault()?.Text).SequenceEqual(phrases));
+            Assert.All(views(), v => Assert.True(v is ContentView { HeightRequest: 75d, Content: MouseOverContentView }));
+
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
+        }
+
+        [Fact]
         public async Task Settings_ChangedOnATab_AreSaved_AndShownWhenReopened()
         {
             var (page, user) = await SignedIn();

@@ -56,7 +56,7 @@ namespace Matrix.Tests
                 await using var job = await OpenPluginPageOnNewCell(editor, column);
                 if (column < 4)
                 {
-                    job.Choose("Writing", "Writing_EditText");
+                    await job.Choose("Writing", "Writing_EditText");
                     job.Press("Configure");
                     Assert.True(await PluginJob.Until(() => PluginJob.Top is TextEditorView));
                     var textEditor = (TextEditorView)PluginJob.Top;
@@ -66,9 +66,9 @@ namespace Matrix.Tests
                 }
                 else
                 {
-                    job.Choose("Writing", "Letters");
+                    await job.Choose("Writing", "Letters");
                     job.Press("Open");
-                    job.Pick(names[column]);
+                    await job.Pick(names[column]);
                     job.Press("Add");
                 }
                 Assert.True(await PluginJob.Until(() => model.SelectedCell?.ExecutionPlugins?.Count == 1));

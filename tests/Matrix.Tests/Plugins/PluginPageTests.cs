@@ -105,7 +105,7 @@ namespace Matrix.Tests.Plugins
         {
             var job = await OnNewCell(settingsOfTheUser, user);
             await job.OpenPluginPage();
-            job.Choose(category, plugin);
+            await job.Choose(category, plugin);
             job.Press(button);
             return job;
         }
@@ -147,7 +147,7 @@ namespace Matrix.Tests.Plugins
             if (PopupNavigation.Instance.PopupStack.Contains(Page))
                 Press("Close");
             await OpenPluginPage(cell);
-            Choose(category, plugin);
+            await Choose(category, plugin);
             Press("Add");
             return cell;
         }
@@ -172,10 +172,10 @@ namespace Matrix.Tests.Plugins
         }
 
         /// <summary>Taps a category, then one of its plugins.</summary>
-        public void Choose(string category, string plugin)
+        public async Task Choose(string category, string plugin)
         {
-            Lists(Page)[0].SelectedItem = Model.PluginCategories.Single(c => c.Name == category);
-            Lists(Page)[1].SelectedItem = Model.PluginsOfSelectedCategory.Single(p => p.Name == plugin);
+            await TapItem(0, category);
+            await Pick(plugin);
         }
 
         public void Search(string text)
@@ -187,7 +187,16 @@ namespace Matrix.Tests.Plugins
 
         public IEnumerable<string> Shown => Model.PluginsOfSelectedCategory.Select(p => p.Name);
 
-        public void Pick(string plugin) => Lists(Page)[1].SelectedItem = Model.PluginsOfSelectedCategory.Single(p => p.Name == plugin);
+        public Task Pick(string plugin) => TapItem(1, plugin);
+
+        /// <summary>Taps the view of the item of that name in one of the page's lists (categories, plugins), once the list shows it.</summary>
+        async Task TapItem(int list, string name)
+        {
+            Func<Xamarin.Forms.View> view = () => ((IElementController)Lists(Page)[list]).LogicalChildren.OfType<Xamarin.Forms.View>()
+                .FirstOrDefault(v => v.BindingContext is PluginWorkItem item && item.Name == name);
+            Assert.True(await Until(() => view() != null), name);
+            Tap(view());
+        }
 
         /// <summary>Presses a button of the plugin page.</summary>
         public void Press(string button) => ((IButtonController)Tree(Page).OfType<Button>().Single(b => b.Text == button)).SendClicked();
@@ -314,7 +323,7 @@ namespace Matrix.Tests.Plugins
 
             job.Search("bell");
             Assert.Equal(new[] { "Bell" }, job.Shown);
-            job.Pick("Bell");
+            await job.Pick("Bell");
             job.Press("Add");
 
             // The plugin found is the one of its own category.
