@@ -296,6 +296,9 @@ namespace Matrix.Tests.Plugins
                 AppViewModel.App.IsPlayer = false;
                 for (int i = 0; MatrixHost.Program.ShownPage(Application.Current) is PlayerPlayStructure && i < 5; i++)
                     await Service<INavigationService>().PopAsync();
+                // The player lets its controls go (the browser, the media players) in work it sends to the main thread as it
+                // leaves; a person's next touch comes after that work, and so does the next job.
+                await MatrixHost.Program.OnMainThread(() => { });
             }
             PluginManagementViewModel.ExecutionPluginCreatedForSelectedCell -= Keep;
             foreach (var popup in PopupNavigation.Instance.PopupStack.Where(p => p == Page || p.BindingContext is ConfigurationViewModel).ToList())
