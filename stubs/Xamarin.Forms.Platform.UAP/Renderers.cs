@@ -274,12 +274,18 @@ namespace Xamarin.Forms.Platform.UWP
         {
             if (element is VisualElement visual)
             {
-                IVisualElementRenderer renderer;
+                IVisualElementRenderer renderer, replaced = null;
                 lock (RendererProperty)
                 {
                     if (!again && GetRenderer(visual) != null) renderer = null;
-                    else SetRenderer(visual, renderer = NewRenderer(visual));
+                    else
+                    {
+                        replaced = GetRenderer(visual);
+                        SetRenderer(visual, renderer = NewRenderer(visual));
+                    }
                 }
+                // A renderer replaced is let go: it leaves its element to the new one.
+                replaced?.Dispose();
                 renderer?.SetElement(visual);
                 // The element is laid out from now on (its native control is there to measure and place).
                 visual.IsPlatformEnabled = true;
@@ -301,8 +307,14 @@ namespace Xamarin.Forms.Platform.UWP
                 LetGo(child);
         }
 
-        // A view added to a shown page gets a new renderer, as does each view in it (each is reported added in its turn).
-        static void OnDescendantAdded(object sender, ElementEventArgs e) => Render(e.Element, true, false);
+        // A view added to a shown page gets a new renderer, as does each view in it (each is reported added in its turn): one, the
+        // one its own page gives, though the shown pages around that page report it too.
+        static void OnDescendantAdded(object sender, ElementEventArgs e)
+        {
+            var page = e.Element.Parent;
+            while (page != null && !(page is Page)) page = page.Parent;
+            if (page == sender) Render(e.Element, true, false);
+        }
 
         // A view removed from a shown page, or a page popped from a shown navigation page, loses its renderer.
         static void OnDescendantRemoved(object sender, ElementEventArgs e) => LetGo(e.Element);

@@ -13,6 +13,7 @@ using Matrix.Shared.Models;
 using Matrix.Shared.Models.PredictionDbTables;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Email;
+using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Plugins.Shortcut;
 using Matrix.Shared.Plugins.Speak;
 using Matrix.Shared.Plugins.Text;
@@ -285,6 +286,45 @@ namespace Matrix.Tests
             Assert.Equal("Hello world", DDocsRenderer.Rtb.Text);
             await Tap(page, "Delete");
             Assert.Equal("Hello ", DDocsRenderer.Rtb.Text);
+        }
+
+        [Fact]
+        public async Task JumpToCell_BringsUpADocument_WhoseCellsTypeEachLetterOnce_InBoldAsPressed()
+        {
+            // The jump cell's container holds a second card, a document, that the jump editor sets it to bring up.
+            Func<Cell, Task<ExecutionPlugin>> jump = async cell =>
+            {
+                var card = await Get<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "D" + cell.ID, Name = "Document", CellContainer_ID = cell.CellContainer_ID, ZIndex = 1 });
+                await Get<IGenericRepository<Content>>().InsertAsync(new Content { ID = "E" + cell.ID, Name = "Document", Cell_ID = card.ID, ContentType = "Matrix.View.Controls.IControls.DDocs.DDocs", Value = JsonConvert.SerializeObject(new DDocsConfiguration()) });
+                return await PluginAction<JumpPluginConfigurationViewModel>("Matrix.Shared.Plugins.Jump.JumpPlugin", new PluginWorkItem { Name = "JumpToCell", WorkItemType = PluginWorkItem.WorkItemTypeEnum.Config }, editor =>
+                {
+                    editor.CurrentValue.JumpInfo.JumpType = JumpType.ToCard;
+                    editor.CurrentValue.JumpInfo.TargetIdsList["Card"] = card.ID;
+                    editor.SendConfiguration();
+                })(cell);
+            };
+            Func<string, CellSpec> command = name => Text(name, name, PluginAction<TextPluginConfigurationViewModel>("Matrix.Shared.Plugins.Text.TextPlugin",
+                new PluginWorkItem { Name = "Writing_EditText", ActionType = "EditText" }, editor => { editor.CurrentValue.SelectedCommandType = name; editor.SendConfiguration(); }));
+            Func<string, CellSpec> letter = name => Text(name, name, Writing(new PluginWorkItem { Header = "Letters", Name = name, ActionType = "PushShiftRelatedText" }));
+            var page = await OpenPlayer(Text("Jump", "document", jump), command("New"), command("Bold"), letter("H"), letter("I"), command("Save"));
+            var documents = System.IO.Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), Get<ICurrentStateService>().CurrentUser.Name);
+            var shown = DDocsRenderer.Rtb;
+
+            await Tap(page, "Jump");
+            await Until(() => DDocsRenderer.Rtb != shown);
+            await Tap(page, "New");
+            // As a person does, the letters are written once the new document is open.
+            await Until(() => AppViewModel.App.PlayerService.CurrentTextDocumentsHelper.LastNewDocName is string name && System.IO.File.Exists(System.IO.Path.Combine(documents, name)));
+            foreach (var cell in new[] { "Bold", "H", "I", "Save" })
+                await Tap(page, cell);
+
+            // Saved under its first word: the letters once each, both bold.
+            await Until(() => System.IO.Directory.GetFiles(documents, "*.docx").Any(file => !System.IO.Path.GetFileName(file).StartsWith("New_")));
+            Assert.Equal("HI", DDocsRenderer.Rtb.Text.Trim().ToUpper());
+            using var word = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(System.IO.Directory.GetFiles(documents, "*.docx").Single(), false);
+            var runs = word.MainDocumentPart.Document.Body.Descendants<DocumentFormat.OpenXml.Wordprocessing.Run>().Where(run => run.InnerText.Length > 0).ToList();
+            Assert.Equal("HI", string.Concat(runs.Select(run => run.InnerText)).ToUpper());
+            Assert.All(runs, run => Assert.NotNull(run.RunProperties?.Bold));
         }
     
         [Fact]
