@@ -64,9 +64,8 @@ namespace Microsoft.Web.WebView2.Core
         public void Stop() { }
         public IAsyncOperation<string> ExecuteScriptAsync(string javaScript) => Task.FromResult("null").AsAsyncOperation();
 
-        internal bool Starting(Uri uri)
+        internal bool Starting(CoreWebView2NavigationStartingEventArgs args)
         {
-            var args = new CoreWebView2NavigationStartingEventArgs(uri.AbsoluteUri);
             NavigationStarting?.Invoke(this, args);
             return !args.Cancel;
         }
@@ -117,11 +116,17 @@ namespace Microsoft.UI.Xaml.Controls
         public void Reload() { if (Source != null) Navigate(Source, false); }
         public void Close() => CoreWebView2 = null;
 
-        internal void Navigate(Uri uri, bool newEntry)
+        /// <summary>
+        /// As the engine does, the navigation starts after the call that asks for it has returned: the core's starting event, then
+        /// the control's with the same arguments; a cancel from either stops it.
+        /// </summary>
+        internal async void Navigate(Uri uri, bool newEntry)
         {
+            await Task.Yield();
             var args = new CoreWebView2NavigationStartingEventArgs(uri.AbsoluteUri);
+            var cancelled = CoreWebView2 != null && !CoreWebView2.Starting(args);
             NavigationStarting?.Invoke(this, args);
-            if (args.Cancel || CoreWebView2 != null && !CoreWebView2.Starting(uri)) return;
+            if (cancelled || args.Cancel) return;
             if (newEntry)
             {
                 history.RemoveRange(current + 1, history.Count - current - 1);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
@@ -11,7 +13,7 @@ using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.Tests.Plugins
 {
-    /// <summary>Cells that move the player: to the structure's home grid, and the browser to the address typed.</summary>
+    /// <summary>Cells that move the player: to the structure's home grid, and the browser to the address typed (one of another app to that app).</summary>
     [Collection("Process environment")]
     public class NavigationPluginTests
     {
@@ -28,7 +30,7 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
-        public async Task NavigateTo_ChosenOnThePluginPage_TakesTheBrowserToTheAddressTyped()
+        public async Task NavigateTo_ChosenOnThePluginPage_TakesTheBrowserToTheAddressTyped_AndAMailAddressToTheLauncher()
         {
             await using var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add");
             await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
@@ -44,6 +46,18 @@ namespace Matrix.Tests.Plugins
             await job.SelectCell();
 
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.org/"), "uri " + browser.BrowserVM.CurrentUri);
+
+            // A mail address is handed to the system's launcher, which opens it in the default browser (BROWSER).
+            var launched = AppWithConsole.NewRecorder();
+            Environment.SetEnvironmentVariable("BROWSER", launched);
+            try
+            {
+                browser.UpperSearchBar.Text = "mailto:someone@example.org";
+                await job.SelectCell();
+                Assert.True(await PluginJob.Until(() => File.Exists(launched + ".log") && File.ReadAllText(launched + ".log").EndsWith("\n")));
+                Assert.Equal("mailto:someone@example.org\n", File.ReadAllText(launched + ".log"));
+            }
+            finally { Environment.SetEnvironmentVariable("BROWSER", null); }
         }
 
         [Fact]

@@ -1,24 +1,29 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
+using Matrix.DataAccess;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Alarm;
 using Matrix.Shared.Plugins.MatrixSettings;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
 using Matrix.View.Popup;
+using Matrix.View.Popup.Settings.Views.Web;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using Xunit;
 
 namespace Matrix.Tests.Plugins
 {
-    /// <summary>The alarm and the player's own settings, chosen for a cell and run by it in the player; the browser's home page from the settings page.</summary>
+    /// <summary>The alarm and the player's own settings, chosen for a cell and run by it in the player; the browser's home page and web settings from the settings page.</summary>
     [Collection("Process environment")]
     public class SettingsPluginTests
     {
@@ -77,6 +82,79 @@ namespace Matrix.Tests.Plugins
             await job.SelectCell();
 
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://example.org/home"), "uri " + browser.BrowserVM.CurrentUri);
+        }
+
+        /// <summary>
+        /// The settings page, as the editor's toolbar opens it: on its Web tab the filters' mode picked and each site added with an Add
+        /// button (its address typed in the site's popup, Done); saved as it closes.
+        /// </summary>
+        static async Task WebTabSet(AccessMode mode, params (string add, string site)[] sites)
+        {
+            var settings = new SettingsPopup();
+            await App.Container.Resolve<INavigationService>().ShowRGPopupAsync(settings);
+            Assert.True(await PluginJob.Until(() => PluginJob.Top == settings && SettingsTests.Get(settings.BindingContext, "CurrentUserSettings") != null && SettingsTests.Idle));
+            var web = SettingsTests.Tab(settings, "Web");
+            SettingsTests.Named<Picker>(web, "WebFiltersAccessModePicker").SelectedItem = mode;
+            foreach (var (add, site) in sites)
+            {
+                SettingsTests.Press(SettingsTests.Named<ReactiveLayout>(web, add));
+                var popup = await EditorTests.Popup<CreateWebsitePopup>(MatrixHost.Program.ShownPage(Application.Current));
+                SettingsTests.Tree(popup).OfType<Entry>().Single(e => e.GetBinding(Entry.TextProperty) is Binding b && b.Path == "WebsiteUri").Text = site;
+                SettingsTests.Press(SettingsTests.Named<ReactiveLayout>(popup, "DoneReactiveLayout"));
+                Assert.True(await PluginJob.Until(() => SettingsTests.Tree(web).Any(e => e.BindingContext is WebsitesInfo w && w.WebsiteUri == site)), site);
+            }
+            SettingsTests.Press(SettingsTests.Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            Assert.True(await PluginJob.Until(() => PluginJob.Top != settings));
+        }
+
+        /// <summary>The browser of the job's player, once its renderer has prepared it.</summary>
+        static async Task<DBrowser> Browser(PluginJob job)
+        {
+            var browser = PluginJob.Tree(await job.OpenPlayer()).OfType<DBrowser>().Single();
+            Assert.True(await PluginJob.Until(() => browser.LastPlatformRendererInstance != null && browser.UpperSearchBar.SearchCommand != null));
+            return browser;
+        }
+
+        /// <summary>The site typed in the browser's bar and the navigate cell touched: whether the browser then shows its access-denied view, or the site.</summary>
+        static async Task<bool> Typed(PluginJob job, DBrowser browser, string site, bool denied)
+        {
+            browser.UpperSearchBar.Text = site;
+            await job.SelectCell();
+            return await PluginJob.Until(() => denied ? browser.ErrorView != null && browser.BrowserVM.CurrentUri == site
+                : browser.ErrorView == null && browser.BrowserVM.CurrentUri == "https://" + site + "/");
+        }
+
+        /// <summary>The user agent of the web view the browser shows.</summary>
+        static string Agent(DBrowser browser) =>
+            ((Microsoft.UI.Xaml.Controls.WebView2)((NativeViewWrapper)browser.IControlView.Content).NativeElement).CoreWebView2.Settings.UserAgent;
+
+        [Fact]
+        public async Task WebFiltersAndMobileSites_SetOnTheSettingsWebTab_AreFollowedByTheBrowser()
+        {
+            await HeadTests.SharedApp.Value;
+            var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Web " + Guid.NewGuid().ToString("N"), UserSettings = JsonConvert.SerializeObject(new UserSettings()) });
+            await PluginJob.MakeFolders(user);
+            // Block mode with one site listed (typed without its scheme); a mobile site (typed with it).
+            await using (var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add", user: user))
+            {
+                await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+                await WebTabSet(AccessMode.Block, ("AddFilteredWebsiteButton", "www.example.com"), ("AddMobileWebsiteButton", "https://www.example.net/"));
+                var browser = await Browser(job);
+                Assert.True(await Typed(job, browser, "www.example.com", denied: true), "blocked " + browser.BrowserVM.CurrentUri);
+                Assert.True(await Typed(job, browser, "www.example.net", denied: false), "mobile " + browser.BrowserVM.CurrentUri);
+                Assert.Contains("Mobile", Agent(browser));
+                Assert.True(await Typed(job, browser, "www.example.org", denied: false), "other " + browser.BrowserVM.CurrentUri);
+                Assert.DoesNotContain("Mobile", Agent(browser));
+            }
+            // Allow mode: only the listed site.
+            await using (var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add", user: user))
+            {
+                await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+                await WebTabSet(AccessMode.Allow);
+                var browser = await Browser(job);
+                Assert.True(await Typed(job, browser, "www.example.org", denied: true), "not listed " + browser.BrowserVM.CurrentUri);
+                Assert.True(await Typed(job, browser, "www.example.com", denied: false), "listed " + browser.BrowserVM.CurrentUri);
+            }
         }
     }
 }
