@@ -153,6 +153,10 @@ service anvil {{
             Assert.True(await PluginJob.Until(() => job.Created.Count == 3));
             await job.AddCell("Matrix.View.Controls.IControls.DEmail.EmailReader.EmailReader", new EmailReaderConfiguration());
             var player = await job.OpenPlayer();
+            // The player shows a preview in each preview cell as it opens.
+            Func<Matrix.Shared.Models.Cell, EmailPreview> shownIn = cell => PluginJob.Tree(player).OfType<EmailPreview>()
+                .SingleOrDefault(p => ((EmailPreviewViewModel)p.BindingContext)?.Current?.Cell_ID == cell.ID);
+            Assert.True(await PluginJob.Until(() => previews.All(cell => shownIn(cell) != null)));
             // The player has read the inbox, empty, as it opened: its sessions have ended, and no other has begun for a second.
             for (int sessions = -1; sessions != mail.Sessions; await Task.Delay(1000))
             {
@@ -165,7 +169,7 @@ service anvil {{
             await job.SelectCell();
 
             // Newest first, one a cell.
-            var shown = previews.Select(cell => PluginJob.Tree(player).OfType<EmailPreview>().Single(p => ((EmailPreviewViewModel)p.BindingContext).Current.Cell_ID == cell.ID)).ToArray();
+            var shown = previews.Select(shownIn).ToArray();
             Func<int, string[]> texts = i => PluginJob.Tree(shown[i]).OfType<Label>().Select(l => l.Text).ToArray();
             Assert.True(await PluginJob.Until(() => texts(0).SequenceEqual(new[] { "Bruno", "Tickets" }) && texts(1).SequenceEqual(new[] { "Anna", "Lunch" })),
                 string.Join(", ", Enumerable.Range(0, 2).SelectMany(texts)));
