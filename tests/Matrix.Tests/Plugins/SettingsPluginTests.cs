@@ -9,11 +9,13 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
+using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Alarm;
 using Matrix.Shared.Plugins.MatrixSettings;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
+using Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview;
 using Matrix.View.Popup;
 using Matrix.View.Popup.Settings.Views.Web;
 using Newtonsoft.Json;
@@ -23,7 +25,7 @@ using Xunit;
 
 namespace Matrix.Tests.Plugins
 {
-    /// <summary>The alarm and the player's own settings, chosen for a cell and run by it in the player; the browser's home page and web settings from the settings page.</summary>
+    /// <summary>The alarm and the player's own settings, chosen for a cell and run by it in the player; the browser's home page, web settings and favorite websites from the settings page.</summary>
     [Collection("Process environment")]
     public class SettingsPluginTests
     {
@@ -154,6 +156,39 @@ namespace Matrix.Tests.Plugins
                 var browser = await Browser(job);
                 Assert.True(await Typed(job, browser, "www.example.org", denied: true), "not listed " + browser.BrowserVM.CurrentUri);
                 Assert.True(await Typed(job, browser, "www.example.com", denied: false), "listed " + browser.BrowserVM.CurrentUri);
+            }
+        }
+
+        [Fact]
+        public async Task FavoriteCells_ShowTheWebTabsFavorites_PagedByNextAndPrevious_AndTheOneTouchedOpensInTheBrowser()
+        {
+            await HeadTests.SharedApp.Value;
+            const string Favorite = "Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview.FavoriteWebsitePreview";
+            foreach (var sites in new[] { new[] { "www.example.com", "www.example.net", "www.example.org" }, new[] { "www.example.com", "www.example.net" } })
+            {
+                var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Web " + Guid.NewGuid().ToString("N"), UserSettings = JsonConvert.SerializeObject(new UserSettings()) });
+                await PluginJob.MakeFolders(user);
+                await using var job = await PluginJob.Choosing("Navigation", "ShowNextFavoriteWebsites", "Add", user: user);
+                var previous = await job.AddPluginCell("Navigation", "ShowPreviousFavoriteWebsites");
+                await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+                var favorites = new[] { await job.AddCell(Favorite, new FavoriteWebsitePreviewConfiguration()), await job.AddCell(Favorite, new FavoriteWebsitePreviewConfiguration()) };
+                // Each favorite cell gets the default action the grid editor gives it as the control is put on it.
+                foreach (var cell in favorites)
+                    App.Container.Resolve<PluginsManager>().AddListItemIControlDefaultPlugin(cell, Favorite);
+                await WebTabSet(AccessMode.Block, sites.Select(site => ("AddFavoriteWebsiteButton", site)).ToArray());
+                var browser = await Browser(job);
+                Func<string> shown = () => string.Join(" ", favorites.Select(c => (PluginJob.Tree(job.Player).Select(e => e.BindingContext).OfType<FavoriteWebsitePreviewViewModel>()
+                    .FirstOrDefault(m => m.Current?.Cell_ID == c.ID)?.CurrentValue?.AssociatedItem as WebsitesInfo)?.WebsiteUri));
+                var firstTwo = sites[0] + " " + sites[1];
+                Assert.True(await PluginJob.Until(() => shown() == firstTwo), shown());
+                // Three: Next shows the third, Previous the first two again; two: Previous, then Next, keep both shown.
+                foreach (var (cell, expected) in sites.Length == 3 ? new[] { (job.Cell, sites[2] + " "), (previous, firstTwo) } : new[] { (previous, firstTwo), (job.Cell, firstTwo) })
+                {
+                    await job.SelectCell(cell);
+                    Assert.True(await PluginJob.Until(() => shown() == expected), shown());
+                }
+                await job.SelectCell(favorites[1]);
+                Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://" + sites[1] + "/"), "uri " + browser.BrowserVM.CurrentUri);
             }
         }
     }

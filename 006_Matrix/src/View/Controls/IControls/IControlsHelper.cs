@@ -303,10 +303,10 @@ namespace Matrix.View.Controls.IControls
             }
 
             int involvedListCount = involvedList.Count();
-            // A list that fits on one page has nothing earlier to show.
+            // A list that fits on one page has nothing earlier to show; its last item is the last shown.
             if (involvedListCount <= contents.Count)
             {
-                return currentIndex;
+                return involvedListCount - 1;
             }
 
             // With 3 cells and startingIndex 5, the page starts at 2; the returned value is the

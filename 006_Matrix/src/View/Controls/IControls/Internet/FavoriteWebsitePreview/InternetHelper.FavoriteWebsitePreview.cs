@@ -73,7 +73,7 @@ namespace Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview
             base.SubscribeToMessaging();
             // Messages from plugins are ignored unless their text is exactly "DisplayFavorite", so
             // other payloads on this channel have no effect.
-            MessagingCenter.Subscribe<PluginBase, string>(this, "DisplayFavorite", (s, m) => DisplayFavorite(m));
+            MessagingCenter.Subscribe<Shared.Plugins.Browser.BrowserPlugin, string>(this, "DisplayFavorite", (s, m) => DisplayFavorite(m));
             MessagingCenter.Subscribe<IControlsHelper, Dictionary<object, object>>(this, "SetFavoriteWebsitePreviewCurrentValue", (s, args) =>
             {
                 SetCurrentValue(args);
@@ -83,7 +83,7 @@ namespace Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview
         public override void UnsubscribeFromMessaging()
         {
             base.UnsubscribeFromMessaging();
-            MessagingCenter.Unsubscribe<PluginBase, string>(this, "DisplayFavorite");
+            MessagingCenter.Unsubscribe<Shared.Plugins.Browser.BrowserPlugin, string>(this, "DisplayFavorite");
             MessagingCenter.Unsubscribe<IControlsHelper, Dictionary<object, object>>(this, "SetFavoriteWebsitePreviewCurrentValue");
         }
 
