@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the platform of an application shows its main page, the modal pages over it
-// and the current page of each navigation page in them. A page appears when it comes on the screen and disappears when it leaves
+// and the current page of each navigation page in them. A page appears after the main thread's current work if still on the screen, and disappears when it leaves
 // it, and its views get their renderers as it comes on it and lose them as it leaves for good (Renderers.cs); a page coming on
 // the screen is laid out to the window's bounds, and the layouts whose children's measure changed are laid out again then and
 // after the main thread's current work (LayoutCycle); the views of a popup opened over them get their renderers as a page's do
@@ -90,9 +90,13 @@ namespace Xamarin.Forms.Platform.UWP
                     page.Layout(new Rectangle(window.X, window.Y, window.Width, window.Height));
                 }
                 LayoutCycle.Run();
-                // A page whose appearing took an earlier one off the screen again does not appear.
-                foreach (var page in come)
-                    if (shown.Contains(page)) page.SendAppearing();
+                // As a page is loaded into the window, after the main thread's current work: one that left the screen before then, or
+                // that another's appearing took off it, neither appears nor (never having appeared) disappears.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    foreach (var page in come)
+                        if (shown.Contains(page)) page.SendAppearing();
+                });
             }
         }
 

@@ -122,26 +122,35 @@ namespace Matrix.Tests
         static async Task<StructureSet> SetNamed(string userID, string name) =>
             (await Resolve<IGenericRepository<StructureSet>>().SearchAsync(s => s.User_ID == userID && s.Name == name)).SingleOrDefault();
 
-        /// <summary>A new set's grids page, reached through the set card's grids button.</summary>
-        internal static async Task<GridsView> OpenGridsPage()
+        /// <summary>A new set's grids page, or that of the set called Set on the sets page given, reached through the set card's grids button.</summary>
+        internal static async Task<GridsView> OpenGridsPage(StructureSetsView sets = null)
         {
-            var sets = await OpenSetsPage();
-            await AddSet(sets, "Set");
-            Tap(Button(sets.FindByName<SfListView>("StructureSetsList"), sets, "GoToGridsViewCommand"));
+            if (sets == null) await AddSet(sets = await OpenSetsPage(), "Set");
+            var list = sets.FindByName<SfListView>("StructureSetsList");
+            await Until(() => Texts(list).Contains("Set"));
+            Tap(Item(list, item => (item as StructureSet)?.Name == "Set"));
+            Tap(Button(list, sets, "GoToGridsViewCommand"));
             return await Until(() => Shown as GridsView);
         }
 
-        /// <summary>Selects the grid's card on the grids page, once listed, and presses its edit button.</summary>
-        internal static async Task<GridEditorView> Edit(GridsView grids, string name)
+        /// <summary>Selects the grid's card on the grids page, once listed, and presses its button that runs the command.</summary>
+        internal static async Task<Grid> Press(GridsView grids, string name, string command)
         {
             var list = grids.FindByName<SfListView>("GridsList");
             await Until(() => Texts(list).Contains(name));
             var card = Item(list, item => (item as Grid)?.Name == name);
             Tap(card);
-            Tap(Button(list, grids, "EditSelectedGridCommand"));
+            Tap(Button(list, grids, command));
+            return (Grid)card.BindingContext;
+        }
+
+        /// <summary>Selects the grid's card on the grids page, once listed, and presses its edit button.</summary>
+        internal static async Task<GridEditorView> Edit(GridsView grids, string name)
+        {
+            var grid = await Press(grids, name, "EditSelectedGridCommand");
             var editor = await Until(() => Shown as GridEditorView);
             // Until the editor works on this grid, it shows the one it edited before.
-            await Until(() => (Value(editor.BindingContext, "WorkingGrid") as Grid)?.ID == ((Grid)card.BindingContext).ID);
+            await Until(() => (Value(editor.BindingContext, "WorkingGrid") as Grid)?.ID == grid.ID);
             await Until(() => editor.FindByName<Label>("PageTitle").Text == name);
             // The loading popup closes once the grid is loaded.
             await Until(() => !PopupNavigation.Instance.PopupStack.OfType<LoadingPopup>().Any());

@@ -98,17 +98,28 @@ namespace Matrix.Tests
             Application.Current = app;
             // The head's speech lists its voices as it starts.
             await Until(() => DependencyService.Get<ITextToSpeech>().PiperVoices != null);
-            var id = user.StartingSetID.Substring(1);
-            var set = new StructureSet { ID = user.StartingSetID, Name = "Set", User_ID = user.ID, DBName = "Set_" + id, PreviewImage = "AutoStructurePreview.png" };
-            var structure = new Structure { ID = "T" + id, Name = "Home", ParentStructureSetId = set.ID, ParentUserId = user.ID };
-            var grid = new Grid { ID = "G" + id, Name = "Main", Structure_ID = structure.ID, Rows = 1, Columns = cells.Length, IsStartingGrid = true, PreviewImage = "AutoGridPreview.jpg" };
             await Get<IGenericRepository<User>>().InsertAsync(user);
             await Plugins.PluginJob.MakeFolders(user);
+            var state = Get<ICurrentStateService>();
+            await state.SetCurrentUser(user);
+            var (set, structure, grid) = await AddSet(user, cells);
+            await state.SetCurrentStructureSetAndStructure(set, structure);
+            await Get<INavigationService>().NavigateTo(() => PlayerPlayStructure.CreateInstance(grid.ID), grid.ID);
+            var page = Assert.IsType<PlayerPlayStructure>(MatrixHost.Program.ShownPage(app));
+            await Until(() => Shapes(page).Count() == cells.Length && Shapes(page).All(s => s.ContentManager?.CurrentControl != null));
+            return page;
+        }
+
+        /// <summary>Saves a set of the user's with one structure and one grid, a row of the cells given.</summary>
+        static async Task<(StructureSet, Structure, Grid)> AddSet(User user, params CellSpec[] cells)
+        {
+            var id = user.ID.Substring(1);
+            var set = new StructureSet { ID = "S" + id, Name = "Set", User_ID = user.ID, DBName = "Set_" + id, PreviewImage = "AutoStructurePreview.png" };
+            var structure = new Structure { ID = "T" + id, Name = "Home", ParentStructureSetId = set.ID, ParentUserId = user.ID };
+            var grid = new Grid { ID = "G" + id, Name = "Main", Structure_ID = structure.ID, Rows = 1, Columns = cells.Length, IsStartingGrid = true, PreviewImage = "AutoGridPreview.jpg" };
             await Get<IGenericRepository<StructureSet>>().InsertAsync(set);
             await Get<IGenericRepository<Structure>>().InsertAsync(structure);
             await Get<IGenericRepository<Grid>>().InsertAsync(grid);
-            var state = Get<ICurrentStateService>();
-            await state.SetCurrentUser(user);
             for (int i = 0; i < cells.Length; i++)
             {
                 var cell = new Cell { ID = "X" + i + id, Name = cells[i].Name, CellContainer_ID = "C" + i + id };
@@ -123,12 +134,7 @@ namespace Matrix.Tests
                     await Get<IGenericRepository<Configuration>>().InsertAsync(conf);
                 }
             }
-
-            await state.SetCurrentStructureSetAndStructure(set, structure);
-            await Get<INavigationService>().NavigateTo(() => PlayerPlayStructure.CreateInstance(grid.ID), grid.ID);
-            var page = Assert.IsType<PlayerPlayStructure>(MatrixHost.Program.ShownPage(app));
-            await Until(() => Shapes(page).Count() == cells.Length && Shapes(page).All(s => s.ContentManager?.CurrentControl != null));
-            return page;
+            return (set, structure, grid);
         }
 
         /// <summary>The control a cell shows.</summary>
@@ -286,6 +292,32 @@ namespace Matrix.Tests
             Assert.Equal("Hello world", DDocsRenderer.Rtb.Text);
             await Tap(page, "Delete");
             Assert.Equal("Hello ", DDocsRenderer.Rtb.Text);
+        }
+
+        [Fact]
+        public async Task GridPlayedFromTheGridsPage_TheSignInPageNotAppearingOnTheWay_HasLiveControls_ADocumentTypedInto()
+        {
+            var app = await HeadTests.SharedApp.Value;
+            var user = NewUser();
+            user.StartingSetID = null;
+            await Get<IGenericRepository<User>>().InsertAsync(user);
+            await Plugins.PluginJob.MakeFolders(user);
+            var (users, _) = await SettingsTests.SignedIn(user);
+            await AddSet(user, new CellSpec { Name = "Document", ContentType = "Matrix.View.Controls.IControls.DDocs.DDocs", Content = new DDocsConfiguration() },
+                Text("Hello", "Hello world", Writing(new PluginWorkItem { Name = "Writing_WriteCellText", ActionType = "PushText" })));
+            var appeared = 0;
+            Assert.IsType<View.Editor.AuthenticationPage>(((NavigationPage)app.MainPage).RootPage).Appearing += (s, e) => appeared++;
+            var shown = DDocsRenderer.Rtb;
+
+            // The users page's login, the set's grids button, the grid's Play.
+            SettingsTests.Press(EditorTests.Button(SettingsTests.Card(users, user), users, "LoginCommand"));
+            await Until(() => MatrixHost.Program.ShownPage(app) is View.Editor.StructureSetsView);
+            await EditorTests.Press(await EditorTests.OpenGridsPage((View.Editor.StructureSetsView)MatrixHost.Program.ShownPage(app)), "Main", "PlaySelectedGridCommand");
+            await Until(() => MatrixHost.Program.ShownPage(app) is PlayerPlayStructure page && Shapes(page).Count(s => s.ContentManager?.CurrentControl != null) == 2);
+            await Until(() => DDocsRenderer.Rtb != shown);
+            await Tap((PlayerPlayStructure)MatrixHost.Program.ShownPage(app), "Hello");
+            Assert.Equal("Hello world", DDocsRenderer.Rtb.Text);
+            Assert.Equal(0, appeared);
         }
 
         [Fact]

@@ -301,7 +301,8 @@ namespace Matrix.Tests.Plugins
         {
             if (Player != null)
             {
-                // Leaving the player, as its toolbar does.
+                // Leaving the player, as its toolbar does, once it has appeared: a person's touch comes after the main thread's current work.
+                await MatrixHost.Program.OnMainThread(() => { });
                 AppViewModel.App.IsPlayer = false;
                 for (int i = 0; MatrixHost.Program.ShownPage(Application.Current) is PlayerPlayStructure && i < 5; i++)
                     await Service<INavigationService>().PopAsync();
