@@ -352,6 +352,9 @@ namespace Matrix.View.Editor
             }).ConfigureAwait(false);
             Device.BeginInvokeOnMainThread(async () =>
             {
+                // The grid's binding updates from the load came before this: a queued one of its items could take the loaded ones
+                // while it still had the last grid's rows and columns, so it is built again with the loaded grid's.
+                CustomGrid.InitializeCustomGrid();
                 SetGridSizeInEditorComputerControl();
                 // The grid is loaded: the loading popup pushed above closes.
                 await navigationService.PopRGPopupAsync();
