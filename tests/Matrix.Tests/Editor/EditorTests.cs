@@ -105,7 +105,7 @@ namespace Matrix.Tests
                 ?.GetInvocationList().Select(d => d.Target).OfType<T>().LastOrDefault(p => !p.Result.IsCompleted), seconds);
 
         /// <summary>The item view the list shows for the item.</summary>
-        static Xamarin.Forms.View Item(SfListView list, Func<object, bool> item) =>
+        internal static Xamarin.Forms.View Item(SfListView list, Func<object, bool> item) =>
             Tree(list).OfType<Xamarin.Forms.View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && item(v.BindingContext));
 
         static IEnumerable<string> Texts(Element root) => Tree(root).OfType<Label>().Select(l => l.Text);

@@ -231,6 +231,37 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task Writing_PredictionLanguageChosen_TheAppGoesOnInIt_RussianOffersItsGrammarActionsOnThePluginPage()
+        {
+            // What the app's main thread throws and nothing catches, which ends a UWP app.
+            var thrown = new List<Exception>();
+            Windows.UI.Xaml.UnhandledExceptionEventHandler unhandled = (s, e) => thrown.Add(e.Exception);
+            Windows.UI.Xaml.Application.Current.UnhandledException += unhandled;
+            try
+            {
+                foreach (var (language, russian) in new[] { (Language.Русский, true), (Language.Français, false) })
+                {
+                    var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = language.ToString() });
+                    await Plugins.PluginJob.MakeFolders(user);
+                    var (page, _) = await SignedIn(user);
+                    var settings = await OpenSettingsFromTheCard(page, user);
+                    Named<Picker>(Tab(settings, "Writing"), "PredictionLanguagePicker").SelectedItem = language;
+                    Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+                    await Until(() => Top == null);
+                    Assert.Equal(language, Stored(user).UserPredictionLanguage);
+
+                    // The prediction engine has taken the language's dictionary; the plugin page offers the language's writing actions.
+                    await using var job = await Plugins.PluginJob.OnNewCell(user: user);
+                    await job.OpenPluginPage();
+                    await job.Choose("Writing", "CustomFontColor");
+                    Assert.Empty(thrown);
+                    Assert.Equal(russian, job.Shown.Contains("Grammar_SetCase") && job.Shown.Contains("DynamicNoun"));
+                }
+            }
+            finally { Windows.UI.Xaml.Application.Current.UnhandledException -= unhandled; }
+        }
+
+        [Fact]
         public async Task Settings_ChangedOnATab_AreSaved_AndShownWhenReopened()
         {
             var (page, user) = await SignedIn();

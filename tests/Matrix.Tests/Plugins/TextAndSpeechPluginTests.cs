@@ -3,6 +3,9 @@ using System.Threading.Tasks;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Plugins.Speak;
 using Matrix.Shared.Plugins.Text;
+using Matrix.UWP.Renderers;
+using Matrix.View.Controls;
+using Matrix.View.Controls.IControls.DDocs;
 using Matrix.View.Controls.IControls.DSymbolArea;
 using Xamarin.Forms;
 using Xunit;
@@ -32,6 +35,24 @@ namespace Matrix.Tests.Plugins
 
             var textBar = PluginJob.Tree(player).OfType<DSymbolArea>().Single();
             Assert.True(await PluginJob.Until(() => PluginJob.Tree(textBar).OfType<Label>().Any(symbol => symbol.Text == "good morning")));
+        }
+
+        [Fact]
+        public async Task CustomFontColor_TappedInItsPicker_IsStored_AndTheDocumentWritesInItWhenItsCellRuns()
+        {
+            await using var job = await PluginJob.Choosing("Writing", "CustomFontColor", "Configure");
+            await job.AddCell("Matrix.View.Controls.IControls.DDocs.DDocs", new DDocsConfiguration());
+            var colours = PluginJob.Tree(PluginJob.Top).OfType<DSolidColorPicker>().Single();
+            PluginJob.Tap(EditorTests.Item(PluginJob.Tree(colours).OfType<Syncfusion.ListView.XForms.SfListView>().First(), item => (item as ColorItem)?.ItemColorName == "Brick"));
+            PluginJob.Tap(PluginJob.EditorButton(PluginJob.Top, "SendConfigurationCommand"));
+            Assert.Equal(Color.FromHex("b8312f").ToHex(), (await job.Configured<TextConfiguration>()).TextColor);
+
+            // The document cell's editor, made as the player shows it, takes the colour when the cell runs.
+            var shown = DDocsRenderer.Rtb;
+            await job.OpenPlayer();
+            Assert.True(await PluginJob.Until(() => DDocsRenderer.Rtb != shown));
+            await job.SelectCell();
+            Assert.True(await PluginJob.Until(() => DDocsRenderer.Rtb.Selection.CharacterFormat.FontColor.Equals(Windows.UI.Color.FromArgb(255, 0xb8, 0x31, 0x2f))));
         }
 
         [Fact]
