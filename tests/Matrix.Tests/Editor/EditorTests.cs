@@ -43,7 +43,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>A new user (with its profile and documents folders, as the app makes them), made current, and its sets page, reached as the licensed start reaches it.</summary>
-        static async Task<StructureSetsView> OpenSetsPage()
+        internal static async Task<StructureSetsView> OpenSetsPage()
         {
             await HeadTests.SharedApp.Value;
             var user = await Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Editor" });
@@ -110,7 +110,7 @@ namespace Matrix.Tests
 
         static IEnumerable<string> Texts(Element root) => Tree(root).OfType<Label>().Select(l => l.Text);
 
-        static async Task AddSet(StructureSetsView page, string name)
+        internal static async Task AddSet(StructureSetsView page, string name)
         {
             Tap(page.FindByName<ReactiveLayout>("AddStructureSetButton"));
             var popup = await Popup<AddStructureSetPopup>(page);

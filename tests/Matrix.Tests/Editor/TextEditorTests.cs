@@ -28,7 +28,7 @@ namespace Matrix.Tests
         static T Resolve<T>() => App.Container.Resolve<T>();
 
         /// <summary>Adds a cell at the column, selects it and opens the plugin page with its add button in the cell's actions panel.</summary>
-        static async Task<PluginJob> OpenPluginPageOnNewCell(View.Editor.GridEditorView editor, int column)
+        internal static async Task<PluginJob> OpenPluginPageOnNewCell(View.Editor.GridEditorView editor, int column)
         {
             await EditorTests.AddCell(editor, column, 0);
             PluginJob.Tap(EditorTests.Place(editor, column, 0));

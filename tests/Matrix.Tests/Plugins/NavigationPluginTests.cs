@@ -1,19 +1,29 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using Matrix.DataAccess;
 using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Jump;
+using Matrix.View.Controls;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
+using Matrix.View.Editor;
+using Matrix.View.Player;
+using Matrix.View.Plugins.Jump;
+using Matrix.View.Popup;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
+using Cell = Matrix.Shared.Models.Cell;
 using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.Tests.Plugins
 {
-    /// <summary>Cells that move the player: to the structure's home grid, and the browser to the address typed (one of another app to that app).</summary>
+    /// <summary>Cells that move the player: to the structure's home grid, to a grid or set chosen in the jump editors, and the browser to the address typed (one of another app to that app).</summary>
     [Collection("Process environment")]
     public class NavigationPluginTests
     {
@@ -27,6 +37,112 @@ namespace Matrix.Tests.Plugins
             await job.RunInPlayer();
 
             Assert.True(await PluginJob.Until(() => App.Container.Resolve<ICurrentStateService>().CurrentGrid?.ID == home.ID));
+        }
+
+        /// <summary>What a person sees of the popup: a hidden view, and all in it, count as absent.</summary>
+        static IEnumerable<Element> Seen(Element root) => root is VisualElement view && !view.IsVisible ? Enumerable.Empty<Element>()
+            : new[] { root }.Concat(((IElementController)root).LogicalChildren.SelectMany(Seen));
+
+        /// <summary>The tile the popup shows for the grid or set of that name, once it shows it.</summary>
+        static async Task<Xamarin.Forms.View> Tile(PopupPage editor, string name)
+        {
+            Func<Xamarin.Forms.View> tile = () => Seen(editor).OfType<Xamarin.Forms.View>().FirstOrDefault(v => v.GestureRecognizers.Any()
+                && ((v.BindingContext as Grid)?.Name ?? (v.BindingContext as StructureSet)?.Name) == name);
+            Assert.True(await PluginJob.Until(() => tile() != null), name + " not shown");
+            return tile();
+        }
+
+        /// <summary>Taps the button the popup shows with that text, once it is enabled.</summary>
+        static async Task Press(PopupPage editor, string text)
+        {
+            var button = Seen(editor).OfType<ReactiveLayout>().Single(b => b.Text == text);
+            Assert.True(await PluginJob.Until(() => button.IsEnabled), text + " disabled");
+            PluginJob.Tap(button);
+        }
+
+        /// <summary>
+        /// On a new cell of the grid in the editor, the plugin's editor opened with Configure from the plugin page's Jumps list and
+        /// closed with Cancel, which stores nothing; then opened again.
+        /// </summary>
+        static async Task<PluginJob> ConfigureAfterCancel<T>(GridEditorView editor, string plugin) where T : PopupPage
+        {
+            var job = await TextEditorTests.OpenPluginPageOnNewCell(editor, 0);
+            var cell = ((Matrix.ViewModels.GridEditorViewModel)editor.BindingContext).SelectedCell;
+            for (int i = 0; ; i++)
+            {
+                await job.Choose("Jumps", plugin);
+                job.Press("Configure");
+                T opened = null;
+                Assert.True(await PluginJob.Until(() => (opened = PluginJob.Top as T) != null && SettingsTests.Idle));
+                if (i == 1) return job;
+                await Press(opened, "Cancel");
+                Assert.True(await PluginJob.Until(() => PluginJob.Top == job.Page && SettingsTests.Idle));
+                Assert.Empty(cell.ExecutionPlugins);
+            }
+        }
+
+        /// <summary>The jump stored on the cell, the grid saved with the editor's button and played from it, and the cell touched there.</summary>
+        static async Task<PluginJob> SaveAndTouchInThePlayer(GridEditorView editor, PluginJob job)
+        {
+            var model = (Matrix.ViewModels.GridEditorViewModel)editor.BindingContext;
+            // As a person does, the plugin page, if still open, is closed once the editor has gone.
+            Assert.True(await PluginJob.Until(() => model.SelectedCell?.ExecutionPlugins?.Count == 1 && SettingsTests.Idle
+                && !PopupNavigation.Instance.PopupStack.Any(p => p.BindingContext is JumpPluginConfigurationViewModel)));
+            var container = model.SelectedCellContainer;
+            if (PopupNavigation.Instance.PopupStack.Contains(job.Page))
+                job.Press("Close");
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+            var player = new PluginJob { Container = container, Cell = new Cell { ID = container.DisplayedCellID, CellContainer_ID = container.ID } };
+            Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
+                && PluginJob.Tree(player.Player).OfType<ShapeContainer>().Any(s => (s.BindingContext as CellContainer)?.ID == container.ID)));
+            await player.SelectCell();
+            return player;
+        }
+
+        [Fact]
+        public async Task JumpToGrid_ShowsTheSetsGrids_TheOneTappedIsStoredByDone_AndTheCellsTouchShowsIt()
+        {
+            var grids = await EditorTests.OpenGridsPage();
+            PluginJob.Tap(grids.FindByName<ReactiveLayout>("AddGridButton"));
+            var add = await EditorTests.Popup<AddGridPopup>(grids);
+            add.FindByName<Entry>("NameTextBox").Text = "Second";
+            PluginJob.Tap(add.FindByName<ReactiveLayout>("DoneReactiveLayout"));
+            var editor = await EditorTests.Edit(grids, "Grid 1");
+            await using var job = await ConfigureAfterCancel<JumpToGridEditorView>(editor, "JumpToGrid");
+            var jump = PluginJob.Top;
+
+            PluginJob.Tap(await Tile(jump, "Second"));
+            await Press(jump, "Done");
+
+            await using var player = await SaveAndTouchInThePlayer(editor, job);
+            Assert.True(await PluginJob.Until(() => App.Container.Resolve<ICurrentStateService>().CurrentGrid?.Name == "Second"));
+        }
+
+        [Fact]
+        public async Task JumpToStructure_ListsTheOtherSets_TheOneTappedIsStoredByForwardDirectAndDone_AndTheCellsTouchOpensIt()
+        {
+            var sets = await EditorTests.OpenSetsPage();
+            await EditorTests.AddSet(sets, "Set");
+            await EditorTests.AddSet(sets, "Other");
+            var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(sets), "Grid 1");
+            await using var job = await ConfigureAfterCancel<JumpToStructureEditorView>(editor, "JumpToStructure");
+            var jump = PluginJob.Top;
+
+            var other = await Tile(jump, "Other");
+            PluginJob.Tap(other);
+            await Press(jump, "Forward");
+            // Direct checked: the platform hands a tap to each of the box's tap recognizers.
+            var box = Seen(jump).OfType<DCheckBox>().Single().FindByName<ThicknedFrame>("CheckBox");
+            foreach (var tap in box.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                tap.SendTapped(box);
+            await Press(jump, "Done");
+
+            var set = (StructureSet)other.BindingContext;
+            await using var player = await SaveAndTouchInThePlayer(editor, job);
+            Assert.True(await PluginJob.Until(() => App.Container.Resolve<ICurrentStateService>().CurrentStructureSet?.ID == set.ID));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace Matrix.View.Plugins.Jump
         /// <summary>
         /// The row under the lists that the "DownButtons" template stands for.
         /// </summary>
-        private object CreateDownButtons() => new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.End };
+        private object CreateDownButtons() => CreateButtonsTemplate().CreateContent();
 
         private void InitializeComponent()
         {
@@ -210,6 +210,13 @@ namespace Matrix.View.Plugins.Jump
             StructuresList.SetValue(SfListView.ItemTemplateProperty, new DataTemplate(CreateStructureListItem));
             StructuresList.SetValue(SfListView.SelectedItemTemplateProperty, CreateStructureListItemTemplate());
 
+            // Made before the main contents take the "DownButtons" template: each row's Done binds it.
+            DirectCheck = new DCheckBox
+            {
+                Style = GetResource<Style>("CheckSquarish"),
+                HorizontalOptions = LayoutOptions.Start
+            };
+
             var mainButtons = new ContentView
             {
                 ControlTemplate = downButtons,
@@ -323,12 +330,6 @@ namespace Matrix.View.Plugins.Jump
             var modeInfo = new DInfoLabel
             {
                 InfoText = Translate("JumpToStructureModeDescription"),
-                HorizontalOptions = LayoutOptions.Start
-            };
-
-            DirectCheck = new DCheckBox
-            {
-                Style = GetResource<Style>("CheckSquarish"),
                 HorizontalOptions = LayoutOptions.Start
             };
 
