@@ -26,6 +26,9 @@ namespace Windows.UI.Xaml
 
         public Core.CoreWindow CoreWindow { get; } = new Core.CoreWindow();
 
+        /// <summary>The control focused last (Control.Focus).</summary>
+        internal Controls.Control FocusedElement { get; set; }
+
         /// <summary>The window's place on the screen, in view pixels: the whole screen (Windows.Graphics.Display).</summary>
         public Foundation.Rect Bounds
         {

@@ -199,7 +199,8 @@ namespace Windows.UI.Input.Preview.Injection
     {
         /// <summary>
         /// The keys reach the window that has the focus, this app's: its dispatcher raises each as the keyboard would (a
-        /// Unicode character as one character event).
+        /// Unicode character as one character event), and a character goes on, on the main thread, to the window's focused
+        /// element when that is a RichEditBox, which types it.
         /// </summary>
         public void InjectKeyboardInput(IEnumerable<InjectedInputKeyboardInfo> input)
         {
@@ -211,6 +212,11 @@ namespace Windows.UI.Input.Preview.Injection
                 var type = character ? UI.Core.CoreAcceleratorKeyEventType.Character : up ? UI.Core.CoreAcceleratorKeyEventType.KeyUp : UI.Core.CoreAcceleratorKeyEventType.KeyDown;
                 UI.Core.CoreWindow.GetForCurrentThread().Dispatcher.RaiseAcceleratorKey(new UI.Core.AcceleratorKeyEventArgs(type,
                     (Windows.System.VirtualKey)(character ? key.ScanCode : key.VirtualKey), new UI.Core.CorePhysicalKeyStatus { IsKeyReleased = up }));
+                if (character)
+                {
+                    var text = ((char)key.ScanCode).ToString();
+                    _ = UI.Xaml.Window.Current.Dispatcher.RunAsync(UI.Core.CoreDispatcherPriority.Normal, () => (UI.Xaml.Window.Current.FocusedElement as UI.Xaml.Controls.RichEditBox)?.Type(text));
+                }
             }
         }
     }

@@ -19,7 +19,13 @@ namespace Windows.UI.Xaml.Controls
         public Brush Foreground { get; set; }
         public double FontSize { get; set; } = 14;
         public FontFamily FontFamily { get; set; }
-        public bool Focus(FocusState value) => true;
+
+        /// <summary>Makes the control the window's focused element, the one injected characters reach.</summary>
+        public bool Focus(FocusState value)
+        {
+            Window.Current.FocusedElement = this;
+            return true;
+        }
     }
 
     public class ContentControl : Control
@@ -136,6 +142,14 @@ namespace Windows.UI.Xaml.Controls
         public bool PreventKeyboardDisplayOnProgrammaticFocus { get; set; }
         public event RoutedEventHandler SelectionChanged;
         public event RoutedEventHandler TextChanged;
+
+        /// <summary>A character the keyboard sends while the box has the focus: typed at the selection.</summary>
+        internal void Type(string text)
+        {
+            Document.Selection.TypeText(text);
+            TextChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            SelectionChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+        }
     }
 }
 

@@ -114,11 +114,11 @@ namespace Matrix.Tests.Plugins
 
         readonly List<ExecutionPlugin> saved = new List<ExecutionPlugin>();
 
-        /// <summary>A cell beside the first one, showing a control (its content type and configuration).</summary>
-        public async Task<Cell> AddCell(string contentType, object configuration)
+        /// <summary>A cell beside the first one (or on the grid given), showing a control (its content type and configuration).</summary>
+        public async Task<Cell> AddCell(string contentType, object configuration, Grid grid = null)
         {
             var id = Guid.NewGuid().ToString("N");
-            var container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + id, Name = "Box", Grid_ID = Grid.ID, Column = ++columns, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + id });
+            var container = await Service<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + id, Name = "Box", Grid_ID = (grid ?? Grid).ID, Column = ++columns, RowSpan = 1, ColumnSpan = 1, DisplayedCellID = "X-" + id });
             var cell = await Service<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + id, Name = "control", CellContainer_ID = container.ID });
             await Service<IGenericRepository<Content>>().InsertAsync(new Content { ID = "O-" + id, Name = "control", Cell_ID = cell.ID, ContentType = contentType, Value = JsonConvert.SerializeObject(configuration) });
             return cell;
@@ -139,15 +139,23 @@ namespace Matrix.Tests.Plugins
             Created.Add(plugin);
         }
 
-        /// <summary>A cell beside the others whose plugin is chosen on its plugin page: a category's plugin added.</summary>
-        public async Task<Cell> AddPluginCell(string category, string plugin)
+        /// <summary>
+        /// A cell beside the others (or on the grid given) whose plugin is chosen on its plugin page: a category's plugin added, or
+        /// the item of the plugin's list (opened) given.
+        /// </summary>
+        public async Task<Cell> AddPluginCell(string category, string plugin, string item = null, Grid grid = null)
         {
-            var cell = await AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = plugin });
+            var cell = await AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = item ?? plugin }, grid);
             cell.CellContainer = await Service<IGenericRepository<CellContainer>>().GetByIdAsync(cell.CellContainer_ID);
             if (PopupNavigation.Instance.PopupStack.Contains(Page))
                 Press("Close");
             await OpenPluginPage(cell);
             await Choose(category, plugin);
+            if (item != null)
+            {
+                Press("Open");
+                await Pick(item);
+            }
             Press("Add");
             return cell;
         }

@@ -8,12 +8,16 @@ using Matrix.DataAccess;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Interfaces.Services;
+using Matrix.Shared.Interfaces.Services.Core;
 using Matrix.Shared.Models;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Plugins.Alarm;
+using Matrix.Shared.Plugins.Jump;
 using Matrix.Shared.Plugins.MatrixSettings;
+using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
+using Matrix.View.Controls.IControls.Internet.BrowserSearchArea;
 using Matrix.View.Controls.IControls.Internet.DBrowser;
 using Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview;
 using Matrix.View.Popup;
@@ -22,10 +26,14 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.UWP;
 using Xunit;
+using Grid = Matrix.Shared.Models.Grid;
 
 namespace Matrix.Tests.Plugins
 {
-    /// <summary>The alarm and the player's own settings, chosen for a cell and run by it in the player; the browser's home page, web settings and favorite websites from the settings page.</summary>
+    /// <summary>
+    /// The alarm and the player's own settings, chosen for a cell and run by it in the player; the browser's home page, web settings
+    /// and favorite websites from the settings page; the browser's search area typed into and searched.
+    /// </summary>
     [Collection("Process environment")]
     public class SettingsPluginTests
     {
@@ -190,6 +198,41 @@ namespace Matrix.Tests.Plugins
                 await job.SelectCell(favorites[1]);
                 Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://" + sites[1] + "/"), "uri " + browser.BrowserVM.CurrentUri);
             }
+        }
+
+        [Fact]
+        public async Task LetterCells_TypeIntoTheBrowsersSearchArea_WhoseTextTheYouTubeSearchCellSearches()
+        {
+            // A browser and a jump cell to a second grid (the content-types popup keeps a browser and a search area off one grid)
+            // that holds the search area, the letter cells C, A, T and a YouTube search cell chosen on the plugin page.
+            await using var job = await PluginJob.OnNewCell();
+            var second = await App.Container.Resolve<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "S-" + job.Grid.ID, Name = "Search", Structure_ID = job.Structure.ID, Rows = 1, Columns = 8 });
+            // The jump the JumpToGrid editor stores on the cell as its Done does (a grid chosen).
+            var jump = App.Container.Resolve<IExecutionPluginService>().GenerateDefault("PL_Matrix.Shared.Plugins.Jump.JumpPlugin", job.Cell.ID);
+            var editor = new JumpPluginConfigurationViewModel(App.Container.Resolve<INavigationService>(), App.Container.Resolve<IConfigurationService>());
+            editor.Init();
+            jump.Configurations.Add(await editor.SetConfiguration(jump, new PluginWorkItem { Name = "JumpToGrid", WorkItemType = PluginWorkItem.WorkItemTypeEnum.Config }, job.Cell));
+            editor.CurrentValue.JumpInfo.JumpType = JumpType.ToGrid;
+            editor.CurrentValue.JumpInfo.TargetIdsList["Grid"] = second.ID;
+            editor.SendConfiguration();
+            job.Created.Add(jump);
+            await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
+            await job.AddCell("Matrix.View.Controls.IControls.Internet.BrowserSearchArea.BrowserSearchArea", new BrowserSearchAreaConfiguration(), second);
+            var letters = new[] { await job.AddPluginCell("Writing", "Letters", "C", second), await job.AddPluginCell("Writing", "Letters", "A", second), await job.AddPluginCell("Writing", "Letters", "T", second) };
+            var search = await job.AddPluginCell("Social", "YouTube", "YT_StartSearch", second);
+            var browser = await Browser(job);
+
+            var first = job.Player;
+            await job.SelectCell();
+            // The player shown for the second grid, once the search area's renderer has put its editor in it.
+            Func<BrowserSearchArea> area = () => PluginJob.Tree(job.Player).OfType<BrowserSearchArea>().SingleOrDefault();
+            Assert.True(await PluginJob.Until(() => (job.Player = (View.Player.PlayerPlayStructure)MatrixHost.Program.ShownPage(Application.Current)) != first && area()?.MainGrid.Children.Count > 0));
+            foreach (var letter in letters)
+                await job.SelectCell(letter);
+            // Once each, in order; their case follows the shift key.
+            Assert.True(await PluginJob.Until(() => area().CurrentText?.ToLower() == "cat"), area().CurrentText);
+            await job.SelectCell(search);
+            Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.youtube.com/results?search_query=" + area().CurrentText), "uri " + browser.BrowserVM.CurrentUri);
         }
     }
 }
