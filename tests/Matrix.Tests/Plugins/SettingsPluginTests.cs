@@ -229,8 +229,8 @@ namespace Matrix.Tests.Plugins
             Assert.True(await PluginJob.Until(() => (job.Player = (View.Player.PlayerPlayStructure)MatrixHost.Program.ShownPage(Application.Current)) != first && area()?.MainGrid.Children.Count > 0));
             foreach (var letter in letters)
                 await job.SelectCell(letter);
-            // Once each, in order; their case follows the shift key.
-            Assert.True(await PluginJob.Until(() => area().CurrentText?.ToLower() == "cat"), area().CurrentText);
+            // Once each, in order; after the first letter the search area's shift is Normal: lower case.
+            Assert.True(await PluginJob.Until(() => area().CurrentText == "cat"), area().CurrentText);
             await job.SelectCell(search);
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.youtube.com/results?search_query=" + area().CurrentText), "uri " + browser.BrowserVM.CurrentUri);
         }
