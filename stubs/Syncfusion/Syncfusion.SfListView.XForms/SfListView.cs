@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion SfListView (Syncfusion.SfListView.XForms): a scrolling grid of views made from ItemTemplate over DataSource.DisplayItems; a tap selects.
+// Stand-in for Syncfusion SfListView (Syncfusion.SfListView.XForms): a scrolling grid of views made from ItemTemplate over DataSource.DisplayItems, once the list is shown; a tap selects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -158,8 +158,24 @@ namespace Syncfusion.ListView.XForms
                 scroll.ScrollToAsync(view, (Xamarin.Forms.ScrollToPosition)position, !disableAnimation);
         }
 
+        // The list makes its item views as it is laid out: while it, or a view it is in, is hidden it makes none, and makes them once that is shown.
+        bool Hidden()
+        {
+            var hidden = false;
+            for (var element = (Element)this; element != null; element = element.Parent)
+                if (element is VisualElement view)
+                {
+                    view.PropertyChanged -= OnShown;
+                    if (!view.IsVisible) { hidden = true; view.PropertyChanged += OnShown; }
+                }
+            return hidden;
+        }
+
+        void OnShown(object sender, System.ComponentModel.PropertyChangedEventArgs e) { if (e.PropertyName == nameof(IsVisible)) Refresh(); }
+
         internal void Refresh()
         {
+            if (Hidden()) return;
             var vertical = Orientation == Orientation.Vertical;
             var span = Math.Max(1, (LayoutManager as GridLayout)?.SpanCount ?? 1);
             var panel = new Grid { RowSpacing = 0, ColumnSpacing = 0 };

@@ -198,7 +198,7 @@ namespace Matrix.Tests
             Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().OrderByDescending(c => c.HasContent).FirstOrDefault(c => c.Column == column && c.Row == row);
 
         /// <summary>Selects the empty place, once the editor shows it, and presses the add button's button that runs the command.</summary>
-        static async Task PressAdd(GridEditorView editor, int column, int row, string command)
+        internal static async Task PressAdd(GridEditorView editor, int column, int row, string command)
         {
             // The add button is enabled once the place's selection has reached the view model; a selection the grid's loading
             // cleared meanwhile leaves it off, and a person taps the place again.

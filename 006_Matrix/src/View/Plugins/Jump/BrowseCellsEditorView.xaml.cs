@@ -18,6 +18,8 @@ namespace Matrix.View.Plugins.Jump
         public BrowseCellsEditorView()
         {
             InitializeComponent();
+            // Each folder shows its first card.
+            CellFoldersList.ItemTemplate = CreateShapeTemplate();
         }
 
         public object Context { get { return BindingContext; } set { BindingContext = value; } }

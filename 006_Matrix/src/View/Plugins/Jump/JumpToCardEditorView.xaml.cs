@@ -9,6 +9,8 @@ namespace Matrix.View.Plugins.Jump {
     public JumpToCardEditorView() {
       // Must run first so XAML-defined controls exist before use.
       InitializeComponent();
+      // Each card of the folder shows its content; the chosen one is the XAML's card with its Done.
+      CardsList.ItemTemplate = CreateCurrentCardTemplate();
     }
 
     /// <summary>
