@@ -50,6 +50,18 @@ namespace EyeTrackingConsole
             Hide();
         }));
 
-        public void FollowCoordinates(int x, int y) => BeginInvoke(new Action(() => Location = new Point(x - Width / 2, y + 20)));
+        /// <summary>
+        /// Called for each pointer sample; a move is posted only when the place changes, so a still pointer does not fill
+        /// the UI thread's queue ahead of the lens and its click.
+        /// </summary>
+        public void FollowCoordinates(int x, int y)
+        {
+            var location = new Point(x - Width / 2, y + 20);
+            if (location == followed) return;
+            followed = location;
+            BeginInvoke(new Action(() => Location = location));
+        }
+
+        Point followed;
     }
 }
