@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
+using Matrix.Shared.ViewModels;
 using Windows.System;
 using Windows.UI.Input.Preview.Injection;
 
@@ -11,7 +12,8 @@ namespace Matrix.UWP
 {
     /// <summary>
     /// Types into the window that has the focus: text as characters, edit commands ("CursorRight", "Enter") and shortcuts
-    /// ("Control", "C") as keys, and keeps the shift state the text plugin sets ("OnShift", "OffShift", ...). Injection
+    /// ("Control", "C") as keys; a Shift cell's "&lt;mode&gt;Shift" ("ChangeShift", "ActivateShift", "BlockShift", "DeactivateShift")
+    /// sets the player's shift state and types nothing. Injection
     /// needs the input-injection capability; without it (InputInjector.TryCreate gives null) nothing is typed.
     /// </summary>
     public class TextInjector : ItextInjector
@@ -24,12 +26,16 @@ namespace Matrix.UWP
 
         readonly InputInjector injector = InputInjector.TryCreate();
 
-        public PluginExecutionState CurrentShiftKeyState { get; private set; }
+        public PluginExecutionState CurrentShiftKeyState => AppViewModel.App.PlayerService.CurrentShiftKeyState;
 
         public Task Inject(string text, string actionType)
         {
-            if (text.EndsWith("Shift") && Enum.TryParse(text.Substring(0, text.Length - 5), out PluginExecutionState shift))
-                CurrentShiftKeyState = shift;
+            if (text.EndsWith("Shift") && Enum.TryParse(text.Substring(0, text.Length - 5), out AdvancedPluginExecutionModes shift))
+            {
+                if (shift == AdvancedPluginExecutionModes.Change) AppViewModel.App.PlayerService.IncrementCurrentShiftKeyState();
+                else AppViewModel.App.PlayerService.SetCurrentShiftKeyState(shift == AdvancedPluginExecutionModes.Activate ? PluginExecutionState.OneTime
+                    : shift == AdvancedPluginExecutionModes.Block ? PluginExecutionState.Blocked : PluginExecutionState.Disabled);
+            }
             else if (actionType == "EditText" && Key(text) is VirtualKey key)
                 Send(Down(key), Up(key));
             else

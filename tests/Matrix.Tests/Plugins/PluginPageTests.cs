@@ -140,10 +140,10 @@ namespace Matrix.Tests.Plugins
         }
 
         /// <summary>
-        /// A cell beside the others (or on the grid given) whose plugin is chosen on its plugin page: a category's plugin added, or
-        /// the item of the plugin's list (opened) given.
+        /// A cell beside the others (or on the grid given) whose plugin is chosen on its plugin page: a category's plugin added (or
+        /// the page's other button given pressed), or the item of the plugin's list (opened) given.
         /// </summary>
-        public async Task<Cell> AddPluginCell(string category, string plugin, string item = null, Grid grid = null)
+        public async Task<Cell> AddPluginCell(string category, string plugin, string item = null, Grid grid = null, string button = "Add")
         {
             var cell = await AddCell("Matrix.View.Controls.IControls.TextImage.TextImage", new TextImageConf { ContentText = item ?? plugin }, grid);
             cell.CellContainer = await Service<IGenericRepository<CellContainer>>().GetByIdAsync(cell.CellContainer_ID);
@@ -156,7 +156,7 @@ namespace Matrix.Tests.Plugins
                 Press("Open");
                 await Pick(item);
             }
-            Press("Add");
+            Press(button);
             return cell;
         }
 

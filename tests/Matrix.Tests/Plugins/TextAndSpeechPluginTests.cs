@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Plugins.Speak;
 using Matrix.Shared.Plugins.Text;
@@ -35,6 +36,43 @@ namespace Matrix.Tests.Plugins
 
             var textBar = PluginJob.Tree(player).OfType<DSymbolArea>().Single();
             Assert.True(await PluginJob.Until(() => PluginJob.Tree(textBar).OfType<Label>().Any(symbol => symbol.Text == "good morning")));
+        }
+
+        /// <summary>The Shift editor on top: the execution mode picked, Done.</summary>
+        static void SetShift(AdvancedPluginExecutionModes mode)
+        {
+            PluginJob.Tree(PluginJob.Top).OfType<Picker>().Single().SelectedItem = mode;
+            PluginJob.Tap(PluginJob.EditorButton(PluginJob.Top, "SetShiftCommand"));
+        }
+
+        [Fact]
+        public async Task ShiftCells_ConfiguredInTheirEditor_SetTheCaseOfTheLettersTouchedAfterThem_AndTypeNothing()
+        {
+            await using var job = await PluginJob.Choosing("Writing", "Shift", "Configure");
+            SetShift(AdvancedPluginExecutionModes.Activate);
+            var block = await job.AddPluginCell("Writing", "Shift", button: "Configure");
+            SetShift(AdvancedPluginExecutionModes.Block);
+            var deactivate = await job.AddPluginCell("Writing", "Shift", button: "Configure");
+            SetShift(AdvancedPluginExecutionModes.Deactivate);
+            await job.AddCell("Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", new DSymbolAreaConfiguration());
+            var (a, b) = (await job.AddPluginCell("Writing", "Letters", "A"), await job.AddPluginCell("Writing", "Letters", "B"));
+            // Whatever reaches the window as typed characters.
+            var typed = "";
+            Windows.Foundation.TypedEventHandler<Windows.UI.Core.CoreDispatcher, Windows.UI.Core.AcceleratorKeyEventArgs> key = (s, e) =>
+            {
+                if (e.EventType == Windows.UI.Core.CoreAcceleratorKeyEventType.Character) typed += (char)e.VirtualKey;
+            };
+            var window = Windows.UI.Core.CoreWindow.GetForCurrentThread().Dispatcher;
+            window.AcceleratorKeyActivated += key;
+            try
+            {
+                var bar = PluginJob.Tree(await job.OpenPlayer()).OfType<DSymbolArea>().Single().FindByName<Entry>("TextInputEntry");
+                foreach (var cell in new[] { a, job.Cell, b, a, block, b, a, deactivate, b })
+                    await job.SelectCell(cell);
+                Assert.True(await PluginJob.Until(() => bar.Text == "ABaBAb"), bar.Text);
+            }
+            finally { window.AcceleratorKeyActivated -= key; }
+            Assert.DoesNotContain("Shift", typed);
         }
 
         [Fact]

@@ -122,6 +122,7 @@ namespace Matrix.Shared.Interfaces.Services
         /// to the default state.
         /// </summary>
         void SetCurrentShiftKeyState(PluginExecutionState requiredShiftKeyState);
+        void IncrementCurrentShiftKeyState();
         void ResetShiftStatus();
         #endregion
 
