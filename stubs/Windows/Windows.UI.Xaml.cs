@@ -126,6 +126,9 @@ namespace Windows.UI.Xaml
         public Media.Brush FocusVisualSecondaryBrush { get; set; }
 
         public event RoutedEventHandler Loaded;
+
+        /// <summary>Raised by the platform once the element is in the shown page's tree (stubs/Xamarin.Forms.Platform.UAP).</summary>
+        internal void OnLoaded() => Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
     }
 
     public class ResourceDictionary : Dictionary<object, object> { }

@@ -1,7 +1,7 @@
 // Stand-in for the Xamarin.Forms platform (UWP head): the renderer base classes the head's renderers derive from, and
 // ExportRenderer. Every view of a page shown, and every view added to it, gets its renderer (the one registered for its type,
-// else the default) as the platform lays the page out. A renderer here holds its element and native control; nothing draws them
-// (no screen).
+// else the default) as the platform lays the page out, and is loaded (Loaded) after the main thread's current work. A renderer here
+// holds its element and native control; nothing draws them (no screen).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -287,6 +287,10 @@ namespace Xamarin.Forms.Platform.UWP
                 // A renderer replaced is let go: it leaves its element to the new one.
                 replaced?.Dispose();
                 renderer?.SetElement(visual);
+                // As UWP loads an element entering the shown tree, its renderer gets Loaded after the main thread's current work, if it
+                // is still the element's then (its native children get none here).
+                if (renderer != null)
+                    Device.BeginInvokeOnMainThread(() => { if (GetRenderer(visual) == renderer) renderer.ContainerElement.OnLoaded(); });
                 // The element is laid out from now on (its native control is there to measure and place).
                 visual.IsPlatformEnabled = true;
             }

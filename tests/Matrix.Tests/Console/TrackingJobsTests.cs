@@ -8,6 +8,7 @@ using Matrix.DataAccess;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces.Services;
 using Matrix.Shared.Models;
+using Matrix.Shared.Plugins.MatrixSettings;
 using Matrix.Shared.Utility;
 using Matrix.Shared.ViewModels;
 using Matrix.Tests.Plugins;
@@ -89,6 +90,63 @@ namespace Matrix.Tests
                 Ocular.TrackingClick = OcularSelection.Autoclick;
                 Ocular.PcControlAutoclickDurationSeconds = 2.5f;
                 Ocular.SelectedEyeTracker = EyeTrackers.None;
+            }
+        }
+
+        [Fact]
+        public async Task DwellOnACell_InTrackerInteraction_RunsTheCellWithNoPress_LeavingBeforeItsAnimationEndsRunsNothing()
+        {
+            var user = await App.Container.Resolve<IGenericRepository<User>>().InsertAsync(new User { ID = Guid.NewGuid().ToString(), Name = "Dwell" });
+            await PluginJob.MakeFolders(user);
+            try
+            {
+                // Tracker interaction with the external tracker, chosen and activated on the settings page's Accessibility tab; the page
+                // closed (saved).
+                var (page, _) = await SettingsTests.SignedIn(user);
+                var settings = await SettingsTests.OpenSettingsFromTheCard(page, user);
+                var accessibility = SettingsTests.Tab(settings, "Accessibility");
+                await MatrixHost.Program.OnMainThread(() =>
+                {
+                    SettingsTests.Named<Xamarin.Forms.Picker>(accessibility, "GridInteractionTypePicker").SelectedItem = GridInteractionType.Tracker;
+                    SettingsTests.Named<Xamarin.Forms.Picker>(accessibility, "EyeTrackerPicker").SelectedItem = EyeTrackers.ExternalTracker;
+                    SettingsTests.Press(SettingsTests.Named<ReactiveLayout>(accessibility, "CheckEyeTrackerDeviceKeyButton"));
+                });
+                Assert.True(await PluginJob.Until(() => ConsoleLinker.Instance.EyeTrackerActivated));
+                await MatrixHost.Program.OnMainThread(() => SettingsTests.Press(SettingsTests.Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout")));
+                Assert.True(await PluginJob.Until(() => PluginJob.Top == null));
+
+                // A cell whose plugin sets the autoclick time: half a second, chosen in its editor's stepper and saved.
+                await using var job = await PluginJob.Choosing("MatrixSettings", "MatrixSettings_SetAutoclickSpeed", "Configure", user: user);
+                var editor = PluginJob.Top;
+                var times = PluginJob.Tree(editor).OfType<NumbersPicker>().Single();
+                await MatrixHost.Program.OnMainThread(() => times.SelectedItem = times.ItemsSource.Cast<float>().First(t => Math.Round(t, 1) == 0.5));
+                await MatrixHost.Program.OnMainThread(() => PluginJob.Tap(PluginJob.EditorButton(editor, "SetAutoclickSpeedCommand")));
+                Assert.Equal(0.5f, (await job.Configured<MatrixSettingsConfiguration>()).SelectedAutoclickSpeed, 2);
+                await job.OpenPlayer();
+
+                var player = (PlayerViewModel)job.Player.BindingContext;
+                var state = App.Container.Resolve<ICurrentStateService>();
+                var shape = PluginJob.Tree(job.Player).OfType<ShapeContainer>().Single(s => (s.BindingContext as CellContainer)?.ID == job.Container.ID);
+                var time = Ocular.AutoclickDurationSeconds;
+                // The gaze rests on the cell until the player marks it and leaves it before the mark's animation (the autoclick time)
+                // ends: the cell does not run.
+                await MatrixHost.Program.OnMainThread(shape.OnPointerEntered);
+                Assert.True(await PluginJob.Until(() => (player.PreselectedItem as CellContainer)?.ID == job.Container.ID));
+                await MatrixHost.Program.OnMainThread(shape.OnPointerExited);
+                await Task.Delay(TimeSpan.FromSeconds(time + 2));
+                Assert.Equal(time, Ocular.AutoclickDurationSeconds);
+                Assert.NotEqual(job.Cell.ID, state.CurrentCell?.ID);
+
+                // The gaze rests on it: once the animation ends the cell runs, with no press, and sets the autoclick time.
+                await MatrixHost.Program.OnMainThread(shape.OnPointerEntered);
+                Assert.True(await PluginJob.Until(() => state.CurrentCell?.ID == job.Cell.ID && Ocular.AutoclickDurationSeconds == 0.5f), "the cell did not run");
+                await MatrixHost.Program.OnMainThread(shape.OnPointerExited);
+            }
+            finally
+            {
+                await ConsoleLinker.Instance.StopEyeTracker();
+                App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.GridInteractionType = GridInteractionType.TouchAndMouse;
+                (Ocular.SelectedEyeTracker, Ocular.AutoclickDurationSeconds) = (EyeTrackers.None, 1.5f);
             }
         }
 

@@ -113,7 +113,7 @@ namespace Matrix.Tests
         }
 
         /// <summary>The settings popup opened by pressing the settings button of the user's card.</summary>
-        static async Task<SettingsPopup> OpenSettingsFromTheCard(ChooseUserView page, User user)
+        internal static async Task<SettingsPopup> OpenSettingsFromTheCard(ChooseUserView page, User user)
         {
             Press(Named<ReactiveLayout>(Card(page, user), "UserSettingsButton"));
             await Until(() => Top is SettingsPopup settings && Get(settings.BindingContext, "CurrentUserSettings") != null && Idle);

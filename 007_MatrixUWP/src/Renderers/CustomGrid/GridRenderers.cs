@@ -1,5 +1,6 @@
 // Stand-ins for the head's renderers whose sources are not in the first commit. App lists their assembly for Forms.Init
-// and the grid editor reads whether the pointer left the custom grid; each is registered for its view and draws nothing.
+// and the grid editor reads whether the pointer left the custom grid; each is registered for its view and draws nothing (the
+// animations' renderer starts its element's animation).
 using Windows.UI.Xaml.Controls;
 using Xamarin.Forms.Platform.UWP;
 
@@ -13,7 +14,11 @@ using Xamarin.Forms.Platform.UWP;
 
 namespace Matrix.UWP.Renderers
 {
-    public class DynamicAnimationsRenderer : VisualElementRenderer<Xamarin.Forms.View, Panel> { }
+    /// <summary>Once loaded on the shown page, starts its element's animation (the element waits for its host to call Loaded).</summary>
+    public class DynamicAnimationsRenderer : VisualElementRenderer<Matrix.View.Controls.DynamicAnimations, Panel>
+    {
+        public DynamicAnimationsRenderer() { Loaded += (sender, e) => Element?.Loaded(); }
+    }
     public class ShapeContainerRenderer : VisualElementRenderer<Xamarin.Forms.View, Panel> { }
     public class TimingClass { }
 }
