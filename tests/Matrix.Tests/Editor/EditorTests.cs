@@ -176,6 +176,18 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task GridsOptionsPopup_ShowsATextOnEveryButton_AndTheEditorsUndoItsText()
+        {
+            var grids = await OpenGridsPage();
+            await Press(grids, "Grid 1", "ShowEntityOptionsMatrixPopupCommand");
+            var popup = await Popup<EntityOptionsMatrixPopup>(grids);
+            Assert.All(Tree(popup).OfType<ReactiveLayout>(), b => Assert.Contains(Texts(b), t => !string.IsNullOrEmpty(t)));
+            Tap(popup.FindByName<ReactiveLayout>("CloseReactiveLayout"));
+            var editor = await Edit(grids, "Grid 1");
+            Assert.Contains("Undo", Texts(editor.FindByName<ReactiveLayout>("UndoButton")));
+        }
+
+        [Fact]
         public async Task Editor_RightMenusHelpButton_OpensTheHelpPageInTheBrowser()
         {
             var editor = await Edit(await OpenGridsPage(), "Grid 1");
