@@ -1,13 +1,19 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
+using Matrix.Shared.Models;
 using Matrix.Shared.Plugins.Speak;
 using Matrix.Shared.Plugins.Text;
 using Matrix.UWP.Renderers;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls.DDocs;
 using Matrix.View.Controls.IControls.DSymbolArea;
+using Matrix.View.Controls.IControls.TextImage;
+using Matrix.View.Player;
+using Matrix.View.Plugins.Text;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 
@@ -73,6 +79,55 @@ namespace Matrix.Tests.Plugins
             }
             finally { window.AcceleratorKeyActivated -= key; }
             Assert.DoesNotContain("Shift", typed);
+        }
+
+        [Fact]
+        public async Task LetterCells_ChosenOnThePluginPage_ShowTheirLetterInThePlayer_InTheCaseTheShiftGives()
+        {
+            var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
+            var model = (Matrix.ViewModels.GridEditorViewModel)editor.BindingContext;
+            // In the editor: the text bar, then Shift cells and letter cells (no text typed) given their plugin on the plugin page.
+            await EditorTests.AddCell(editor, 0, 0, "DSymbolArea");
+            string[] items = { "Deactivate", "Block", "A", "B" };
+            var containers = new List<CellContainer>();
+            for (int column = 1; column <= items.Length; column++)
+            {
+                await using var job = await TextEditorTests.OpenPluginPageOnNewCell(editor, column);
+                await job.Choose("Writing", column < 3 ? "Shift" : "Letters");
+                if (column < 3)
+                {
+                    job.Press("Configure");
+                    Assert.True(await PluginJob.Until(() => PluginJob.Top is ShiftPluginEditorView));
+                    SetShift(System.Enum.Parse<AdvancedPluginExecutionModes>(items[column - 1]));
+                }
+                else
+                {
+                    job.Press("Open");
+                    await job.Pick(items[column - 1]);
+                    job.Press("Add");
+                }
+                Assert.True(await PluginJob.Until(() => model.SelectedCell?.ExecutionPlugins?.Count == 1 && SettingsTests.Idle));
+                containers.Add(model.SelectedCellContainer);
+                if (PopupNavigation.Instance.PopupStack.Contains(job.Page))
+                    job.Press("Close");
+            }
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+
+            // The player: the text the letter cells' controls show, as a user reads it, before and after each Shift cell is touched.
+            await using var player = new PluginJob();
+            System.Func<string> shown = () => string.Join(",", containers.Skip(2).Select(container => PluginJob.Tree(player.Player).OfType<ShapeContainer>()
+                .Where(shape => (shape.BindingContext as CellContainer)?.ID == container.ID).SelectMany(shape => PluginJob.Tree(shape))
+                .OfType<TextImage>().SingleOrDefault()?.FindByName<Label>("MainLabel").Text));
+            Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null && shown() == "A,B"), shown());
+            foreach (var (shift, text) in new[] { (containers[0], "a,b"), (containers[1], "A,B") })
+            {
+                player.Cell = new Matrix.Shared.Models.Cell { ID = shift.DisplayedCellID, CellContainer_ID = shift.ID };
+                await player.SelectCell();
+                Assert.True(await PluginJob.Until(() => shown() == text), shown());
+            }
         }
 
         [Fact]
