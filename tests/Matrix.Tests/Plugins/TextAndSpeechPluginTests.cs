@@ -4,9 +4,11 @@ using Matrix.Shared.Enums;
 using Matrix.Shared.Interfaces;
 using Matrix.Shared.Plugins.Speak;
 using Matrix.Shared.Plugins.Text;
+using Matrix.Shared.ViewModels;
 using Matrix.UWP.Renderers;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls.DDocs;
+using Matrix.View.Controls.IControls.DPrediction;
 using Matrix.View.Controls.IControls.DSymbolArea;
 using Xamarin.Forms;
 using Xunit;
@@ -73,6 +75,55 @@ namespace Matrix.Tests.Plugins
             }
             finally { window.AcceleratorKeyActivated -= key; }
             Assert.DoesNotContain("Shift", typed);
+        }
+
+        /// <summary>The text editor on top: the card of the command named tapped, Next.</summary>
+        static void SetCommand(string name)
+        {
+            var cards = (StackLayout)PluginJob.Top.FindByName<ExtendedControls.ExtCollectionView.XForms.Control.ExtendedCollectionView>("CommandsList").Content;
+            PluginJob.Tap(cards.Children.Single(card => (string)card.BindingContext == name));
+            ((IButtonController)PluginJob.Top.FindByName<Button>("NextButton")).SendClicked();
+        }
+
+        [Fact]
+        public async Task LettersInTheWritingBarAndInADocument_AfterAWordsFirstAreLowerCase_AChangeShiftMidWordCapitalisesOne()
+        {
+            // The writing bar: a, b, b, Change, a, b.
+            await using (var job = await PluginJob.Choosing("Writing", "Shift", "Configure"))
+            {
+                SetShift(AdvancedPluginExecutionModes.Change);
+                await job.AddCell("Matrix.View.Controls.IControls.DPrediction.DPrediction", new PredictionConf());
+                var (a, b) = (await job.AddPluginCell("Writing", "Letters", "A"), await job.AddPluginCell("Writing", "Letters", "B"));
+                var bar = ((DPredictionRenderer)Xamarin.Forms.Platform.UWP.Platform.GetRenderer(PluginJob.Tree(await job.OpenPlayer()).OfType<DPrediction>().Single())).CurrentEditor.Document;
+                // The bar opens on the player's last text, its caret where it was.
+                var (text, caret) = ("", bar.Selection.StartPosition);
+                bar.GetText(Windows.UI.Text.TextGetOptions.NoHidden, out var before);
+                foreach (var cell in new[] { a, b, b, job.Cell, a, b })
+                    await job.SelectCell(cell);
+                Assert.True(await PluginJob.Until(() => { bar.GetText(Windows.UI.Text.TextGetOptions.NoHidden, out text); return text.Length == before.Length + 5; }), text);
+                Assert.Matches("^[Aa]bbAb$", text.Substring(caret, 5));
+            }
+
+            // A document's New, three letters, Save.
+            await using var docs = await PluginJob.Choosing("Writing", "Writing_EditText", "Configure");
+            SetCommand("New");
+            var save = await docs.AddPluginCell("Writing", "Writing_EditText", button: "Configure");
+            SetCommand("Save");
+            await docs.AddCell("Matrix.View.Controls.IControls.DDocs.DDocs", new DDocsConfiguration());
+            var (x, y) = (await docs.AddPluginCell("Writing", "Letters", "A"), await docs.AddPluginCell("Writing", "Letters", "B"));
+            var documents = System.IO.Path.Combine(DependencyService.Get<IFolderManager>().GetDocumentsMatrixProfilesFolderPath(), docs.User.Name);
+            var (shown, started) = (DDocsRenderer.Rtb, System.DateTime.UtcNow.AddSeconds(-1));
+            await docs.OpenPlayer();
+            Assert.True(await PluginJob.Until(() => DDocsRenderer.Rtb != shown));
+            await docs.SelectCell();
+            // As a person does, the letters are written once the new document is open.
+            Assert.True(await PluginJob.Until(() => AppViewModel.App.PlayerService.CurrentTextDocumentsHelper.LastNewDocName is string name && System.IO.File.Exists(System.IO.Path.Combine(documents, name))));
+            foreach (var cell in new[] { x, y, x, save })
+                await docs.SelectCell(cell);
+            System.Func<string> saved = () => System.IO.Directory.GetFiles(documents, "*.docx").FirstOrDefault(file => !System.IO.Path.GetFileName(file).StartsWith("New_") && System.IO.File.GetLastWriteTimeUtc(file) >= started);
+            Assert.True(await PluginJob.Until(() => saved() != null));
+            using var word = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(saved(), false);
+            Assert.Matches("^[Aa]ba$", word.MainDocumentPart.Document.Body.InnerText);
         }
 
         [Fact]

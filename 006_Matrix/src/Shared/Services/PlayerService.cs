@@ -864,15 +864,22 @@ namespace Matrix.Shared.Services
         /// <inheritdoc/>
         public void IncrementCurrentShiftKeyState()
         {
-            // Each call cycles Disabled → OneTime → Blocked → Disabled. Any other state is left
-            // unchanged.
+            // Each call cycles Disabled → OneTime → Blocked → Disabled. A text control's lower case
+            // (Deactivated, Idle, Normal) steps as Disabled, its sentence start (Activated, Dormant,
+            // Running) as OneTime. Any other state is left unchanged.
             switch (CurrentShiftKeyState)
             {
                 case PluginExecutionState.Disabled:
+                case PluginExecutionState.Deactivated:
+                case PluginExecutionState.Idle:
+                case PluginExecutionState.Normal:
                     SetCurrentShiftKeyState(PluginExecutionState.OneTime);
                     break;
 
                 case PluginExecutionState.OneTime:
+                case PluginExecutionState.Activated:
+                case PluginExecutionState.Dormant:
+                case PluginExecutionState.Running:
                     SetCurrentShiftKeyState(PluginExecutionState.Blocked);
                     break;
 

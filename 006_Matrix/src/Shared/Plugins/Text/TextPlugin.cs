@@ -118,13 +118,13 @@ namespace Matrix.Shared.Plugins.Text
                     // Without the head's injector letters are neither pushed nor injected.
                     if (Injector != null)
                     {
-                        // A one-time or blocked shift, or the search area's sentence start (Running), gives
-                        // upper case; a disabled shift, or the search area's Normal, lower case; any other
-                        // state leaves the text as configured.
+                        // A one-time or blocked shift, or a text control's sentence start (Running, Activated,
+                        // Dormant), gives upper case; a disabled shift, or a text control's lower case (Normal,
+                        // Deactivated, Idle), lower case; any other state leaves the text as configured.
                         stringToBePushed = AppViewModel.App.PlayerService.CurrentShiftKeyState switch
                         {
-                            PluginExecutionState.Disabled or PluginExecutionState.Normal => stringToBePushed.ToLower(),
-                            PluginExecutionState.OneTime or PluginExecutionState.Blocked or PluginExecutionState.Running => stringToBePushed.ToUpper(),
+                            PluginExecutionState.Disabled or PluginExecutionState.Normal or PluginExecutionState.Deactivated or PluginExecutionState.Idle => stringToBePushed.ToLower(),
+                            PluginExecutionState.OneTime or PluginExecutionState.Blocked or PluginExecutionState.Running or PluginExecutionState.Activated or PluginExecutionState.Dormant => stringToBePushed.ToUpper(),
                             _ => stringToBePushed
                         };
                         //NOTE: sends the text to the dPrediction
