@@ -82,6 +82,15 @@ namespace Matrix.Tests.Plugins
         }
 
         /// <summary>The jump stored on the cell, the grid saved with the editor's button and played from it, and the cell touched there.</summary>
+        /// <summary>Once the editor is idle with no popup, its save button, then its play button.</summary>
+        internal static async Task SaveAndPlay(GridEditorView editor)
+        {
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
+            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
+            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+        }
+
         static async Task<PluginJob> SaveAndTouchInThePlayer(GridEditorView editor, PluginJob job)
         {
             var model = (Matrix.ViewModels.GridEditorViewModel)editor.BindingContext;
@@ -91,10 +100,7 @@ namespace Matrix.Tests.Plugins
             var container = model.SelectedCellContainer;
             if (PopupNavigation.Instance.PopupStack.Contains(job.Page))
                 job.Press("Close");
-            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
-            PluginJob.Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
-            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
-            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+            await SaveAndPlay(editor);
             var player = new PluginJob { Container = container, Cell = new Cell { ID = container.DisplayedCellID, CellContainer_ID = container.ID } };
             Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
                 && PluginJob.Tree(player.Player).OfType<ShapeContainer>().Any(s => (s.BindingContext as CellContainer)?.ID == container.ID)));

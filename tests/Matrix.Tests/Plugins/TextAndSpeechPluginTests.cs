@@ -162,10 +162,7 @@ namespace Matrix.Tests.Plugins
                 if (PopupNavigation.Instance.PopupStack.Contains(job.Page))
                     job.Press("Close");
             }
-            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
-            PluginJob.Tap(editor.FindByName<ReactiveLayout>("SaveButton"));
-            Assert.True(await PluginJob.Until(() => SettingsTests.Idle && !PopupNavigation.Instance.PopupStack.Any()));
-            PluginJob.Tap(EditorTests.Button(editor, editor, "PlayCurrentGrid"));
+            await NavigationPluginTests.SaveAndPlay(editor);
 
             // The player: the text the letter cells' controls show, as a user reads it, before and after each Shift cell is touched.
             await using var player = new PluginJob();
