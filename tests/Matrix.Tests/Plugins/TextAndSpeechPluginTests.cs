@@ -133,6 +133,38 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
+        public async Task WriteCellText_ToggledInTheGridEditor_WritesTheCellsTextInTheWritingBarOnceATouch()
+        {
+            var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
+            var model = (Matrix.ViewModels.GridEditorViewModel)editor.BindingContext;
+            // In the editor: the writing bar, then a text cell "ciao" with its Write cell text box ticked.
+            await EditorTests.AddCell(editor, 0, 0, "DPrediction");
+            await EditorTests.AddCell(editor, 1, 0);
+            PluginJob.Tap(EditorTests.Place(editor, 1, 0));
+            Assert.True(await PluginJob.Until(() => model.SelectedCellContainer?.Column == 1 && SettingsTests.Idle));
+            editor.FindByName<Editor>("CellTextEditor").Text = "ciao";
+            PluginJob.Tap(editor.FindByName<DCheckBox>("WriteCellTextPluginDCheckBox").FindByName<Xamarin.Forms.View>("CheckBox"));
+            Assert.True(await PluginJob.Until(() => model.SelectedCell?.ExecutionPlugins?.Count == 1));
+            var container = model.SelectedCellContainer;
+            await NavigationPluginTests.SaveAndPlay(editor);
+
+            // The player: the cell touched twice, the bar's text read as the letters test reads it.
+            await using var player = new PluginJob { Cell = new Matrix.Shared.Models.Cell { ID = container.DisplayedCellID, CellContainer_ID = container.ID } };
+            DPredictionRenderer shown = null;
+            Assert.True(await PluginJob.Until(() => (player.Player = MatrixHost.Program.ShownPage(Application.Current) as PlayerPlayStructure) != null
+                && PluginJob.Tree(player.Player).OfType<DPrediction>().SingleOrDefault() is DPrediction bar
+                && (shown = Xamarin.Forms.Platform.UWP.Platform.GetRenderer(bar) as DPredictionRenderer)?.CurrentEditor != null));
+            var document = shown.CurrentEditor.Document;
+            var (text, caret) = ("", document.Selection.StartPosition);
+            document.GetText(Windows.UI.Text.TextGetOptions.NoHidden, out var before);
+            await player.SelectCell();
+            await player.SelectCell();
+            Assert.True(await PluginJob.Until(() => { document.GetText(Windows.UI.Text.TextGetOptions.NoHidden, out text); return text.Length >= before.Length + 8; }), text);
+            Assert.Equal(before.Length + 8, text.Length);
+            Assert.Equal("ciaociao", text.Substring(caret, 8));
+        }
+
+        [Fact]
         public async Task LetterCells_ChosenOnThePluginPage_ShowTheirLetterInThePlayer_InTheCaseTheShiftGives()
         {
             var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");

@@ -75,9 +75,10 @@ namespace Matrix.Shared.Plugins
         /// message is the action's type (its value when it has none) and carries its value. The
         /// write-text action ("PushText") carries the text instead: the configured text, else the
         /// text and image of the current cell, as a symbol for the text bar and as text for the
-        /// document editor.
+        /// document editor; while no control has taken it (CanDoInjection still true), the text is
+        /// typed through the injector, as letters are, into the writing bar or the search area.
         /// </summary>
-        public virtual Task RunConfig(object conf)
+        public virtual async Task RunConfig(object conf)
         {
             var action = (conf as ConfigBase)?.PluginWorkItemData;
             var message = string.IsNullOrWhiteSpace(action?.ActionType) ? action?.ActionValue : action.ActionType;
@@ -88,13 +89,14 @@ namespace Matrix.Shared.Plugins
                 {
                     MessagingCenter.Send<PluginBase, DSymbolItem>(this, message, symbol);
                     MessagingCenter.Send<PluginBase, string>(this, message, symbol.SymbolName);
+                    if (CanDoInjection && Injector != null)
+                        await Injector.Inject(symbol.SymbolName, message);
                 }
             }
             else if (!string.IsNullOrWhiteSpace(message))
             {
                 MessagingCenter.Send<PluginBase, string>(this, message, action.ActionValue);
             }
-            return Task.CompletedTask;
         }
 
         /// <summary>
