@@ -30,10 +30,10 @@ namespace Matrix.Tests
             var name = "Set" + Guid.NewGuid().ToString("N");
             var set = new StructureSet { ID = Guid.NewGuid().ToString(), Name = name, User_ID = "U-" + name, PreviewImage = "AutoStructurePreview.png" };
             set.DBName = "Set_" + set.ID;
-            await Repo<IGenericRepository<User>>().InsertAsync(new User { ID = set.User_ID, Name = name });
+            var user = await Repo<IGenericRepository<User>>().InsertAsync(new User { ID = set.User_ID, Name = name, PreviewImage = "AutoUserPreview.png" });
             await Repo<IGenericRepository<StructureSet>>().InsertAsync(set);
             await Repo<IGenericRepository<Structure>>().InsertAsync(new Structure { ID = "S-" + name, Name = "Home", ParentStructureSetId = set.ID, ParentUserId = set.User_ID });
-            await Repo<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "G-" + name, Name = "Main", Structure_ID = "S-" + name, PreviewImage = "AutoGridPreview.jpg" });
+            await Repo<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "G-" + name, Name = "Main", Structure_ID = "S-" + name, PreviewImage = "AutoGridPreview.jpg", IsStartingGrid = true });
             await Repo<IGenericRepository<CellContainer>>().InsertAsync(new CellContainer { ID = "C-" + name, Name = "Box", Grid_ID = "G-" + name });
             await Repo<IGenericRepository<Cell>>().InsertAsync(new Cell { ID = "X-" + name, Name = "yes", CellContainer_ID = "C-" + name });
             Directory.CreateDirectory(Path.Combine(AppViewModel.Folder, set.DBName));
@@ -51,6 +51,14 @@ namespace Matrix.Tests
             var cell = (await Repo<IGenericRepository<Cell>>().SearchAsync(c => c.CellContainer_ID == container.ID)).Single();
             Assert.Equal(new[] { name + "1", "Main", "Box", "yes" }, new[] { copy.Name, grid.Name, container.Name, cell.Name });
             Assert.NotEqual("X-" + name, cell.ID);
+
+            // The sets page's Export all: the alert shown after it names the file written.
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try { await Call("IEntityExportService", "ExportAllStructureSets", user); }
+            finally { Console.SetOut(console); File.Delete(Path.ChangeExtension(file, ".mtxproj")); }
+            Assert.Contains("Success: The file was exported to " + Path.ChangeExtension(file, ".mtxproj") + " [", printed.ToString());
         }
     }
 }
