@@ -82,11 +82,12 @@ namespace CameraAcquisitionLib
             {
                 // Any unconsumed earlier change flag is overwritten here as well.
                 _roiChanged = _actualROI.X != _actualResolution.X + value;
+                int previousOffset = _actualROI.X - _actualResolution.X;
                 _actualROI.X = _actualResolution.X + value;
-                // The width shrinks by twice the offset, which keeps the ROI symmetric about its
-                // old centre. For example, width 640 with offset 10 gives width 620. No clamping
+                // The width shrinks by twice the change in offset, which keeps the ROI symmetric about its
+                // old centre. For example, width 640 at offset 0 with offset 10 gives width 620. No clamping
                 // is done, so a large offset can make the width zero or negative.
-                _actualROI.Width = _actualROI.Width - (2 * value);
+                _actualROI.Width = _actualROI.Width - (2 * (value - previousOffset));
                 _adjustROI();
             }
         }

@@ -104,11 +104,12 @@ namespace CameraAcquisitionLib
                 // The value is relative to the resolution's left edge and is not clamped, unlike
                 // the vertical offset.
                 _roiChanged = _actualROI.X == (_actualResolution.X + value) ? false : true;
+                int previousOffset = _actualROI.X - _actualResolution.X;
                 _actualROI.X = (_actualResolution.X + value);
-                // Width shrinks by twice the offset to keep the ROI symmetric. This assumes the
-                // previous offset was 0, so setting it repeatedly keeps shrinking the width. For
-                // example, width 800 with offset 50 becomes 700, and offset 50 again gives 600.
-                _actualROI.Width = _actualROI.Width - (2 * value); //keep centred
+                // Width shrinks by twice the change in offset to keep the ROI symmetric. For
+                // example, width 800 at offset 0 with offset 50 becomes 700, and offset 50 again
+                // keeps 700.
+                _actualROI.Width = _actualROI.Width - (2 * (value - previousOffset)); //keep centred
                 _adjustROI();
             }
         }

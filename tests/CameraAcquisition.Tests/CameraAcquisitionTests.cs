@@ -219,6 +219,15 @@ namespace CameraAcquisition.Tests
         }
 
         [Fact]
+        public void BeldaRelROIManager_keeps_the_width_when_the_same_offset_is_set_again()
+        {
+            var roi = new BeldaRelROIManager(new Size(1280, 1024), new Size(640, 480), Point.Empty);
+            roi.SetROI(10, 0);
+            roi.SetROI(10, 0);
+            Assert.Equal(new Rectangle(330, 272, 620, 480), roi.ActualROI);
+        }
+
+        [Fact]
         public void ImageExtensions_round_trip_an_image_through_its_encoded_bytes()
         {
             using (var image = new Bitmap(4, 3))
