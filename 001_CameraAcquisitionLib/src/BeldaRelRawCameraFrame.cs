@@ -187,10 +187,12 @@ namespace CameraAcquisitionLib
                     Bitmap bmp = new Bitmap(_frameSize.Width, _frameSize.Height, PixelFormat.Format8bppIndexed);
                     bmp.Palette = palette;
                     BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, _frameSize.Width, _frameSize.Height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
-                    // This is one contiguous copy, so it assumes the stride equals the width. A
-                    // width that is not a multiple of 4 produces sheared rows, because GDI+ pads
-                    // each row. A buffer larger than Stride*Height overruns the locked area.
-                    Marshal.Copy(_frame, 0, bmpData.Scan0, _frame.Length);
+                    // Rows are copied one at a time, because GDI+ pads each row so the stride
+                    // can be larger than the width.
+                    for (int y = 0; y < _frameSize.Height; y++)
+                    {
+                        Marshal.Copy(_frame, y * _frameSize.Width, new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), _frameSize.Width);
+                    }
                     bmp.UnlockBits(bmpData);
                     return bmp;
                 }
