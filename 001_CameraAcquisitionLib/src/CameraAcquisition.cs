@@ -238,7 +238,7 @@ namespace CameraAcquisitionLib
                     try
                     {
 
-                        camera.GainAuto.Value = GainAutoEnums.Continuous.ToString();
+                        camera.GainAuto.Value = value ? GainAutoEnums.Continuous.ToString() : GainAutoEnums.Off.ToString();
                     }
                     catch (Exception ex)
                     {
@@ -323,6 +323,7 @@ namespace CameraAcquisitionLib
                 {
                     if (!_isAcquiring)
                     {
+                        if (!camera.IsInitialized()) camera.Init();
                         m_grabImages = true;
                         Task.Run(() => setGPIOStrobe());
                         _widthROI = MaxWidth;
@@ -400,10 +401,10 @@ namespace CameraAcquisitionLib
         {
             _moveROICallback = callback;
             Rectangle ROI = _actual_ROI;
-            ROI.Y = _verticalOffsetROI;
-            // Height is set to the centred offset rather than to _heightROI. For example, with 720
-            // and 300 the height becomes 210.
-            ROI.Height = (MaxHeight / 2) - (_heightROI / 2);
+            ROI.Y = (MaxHeight / 2) - (_heightROI / 2);
+            // The band keeps the height _heightROI and is centred vertically. For example, with 720
+            // and 300 it starts at Y = 210.
+            ROI.Height = _heightROI;
             _verticalOffsetROI = ROI.Y;
             _isFullSizeFrame = true;
             _setROIPosition(camera, ROI);
@@ -742,6 +743,23 @@ namespace CameraAcquisitionLib
 
         void IDisposable.Dispose()
         {
+            m_grabImages = false;
+            _isAcquiring = false;
+            try
+            {
+                if (camera != null && camera.IsStreaming()) camera.EndAcquisition();
+                m_grabThread?.Join();
+                if (camera != null)
+                {
+                    if (camera.IsStreaming()) camera.EndAcquisition();
+                    if (camera.IsInitialized()) camera.DeInit();
+                    camera.Dispose();
+                    camera = null;
+                }
+            }
+            catch (SpinnakerException) { }
+            IsCameraPresent = false;
+            _system.Dispose();
         }
     }
 }

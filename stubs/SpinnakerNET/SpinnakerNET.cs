@@ -19,6 +19,7 @@ namespace SpinnakerNET
     public class ManagedSystem
     {
         public ManagedCameraList GetCameras() => new ManagedCameraList(FrameFolder.Connected ? new IManagedCamera[] { new ManagedCamera() } : new IManagedCamera[0]);
+        public void Dispose() { }
     }
 
     public class ManagedCameraList : IEnumerable<IManagedCamera>
@@ -52,6 +53,8 @@ namespace SpinnakerNET
         Node<string> LineSource { get; }
         void Init();
         void DeInit();
+        bool IsInitialized();
+        void Dispose();
         void BeginAcquisition();
         void EndAcquisition();
         bool IsStreaming();
@@ -111,6 +114,10 @@ namespace SpinnakerNET
             _streaming = false;
             _sensor = null;
         }
+
+        public bool IsInitialized() => _sensor != null;
+
+        public void Dispose() => DeInit();
 
         public void BeginAcquisition()
         {

@@ -96,6 +96,22 @@ namespace CameraAcquisition.Tests
             Assert.Equal(CameraManagerSettings.CurrentProcessPriority, Process.GetCurrentProcess().PriorityClass);
         }
 
+        [Fact]
+        public void SpinManager_hands_on_frames_again_after_a_stop_and_a_start()
+        {
+            UseFrames();
+            var manager = new SpinManager(1280, 720);
+            Assert.True(manager.CheckCamera());
+            Assert.True(manager.ToggleCamera());
+            Assert.True(manager.ToggleCamera());
+
+            var frame = new FirstFrame(roi => true);
+            manager.AnalyzerCallback = f => frame.Take(f.Frame, f.FrameSize, f.ROI);
+            Assert.True(manager.ToggleCamera());
+            Until(() => frame.Pixels != null);
+            Assert.True(manager.ToggleCamera());
+        }
+
         /// <summary>Starts a BeldaRel camera manager once its camera is found and stops it at the first frame of a 200-row ROI.</summary>
         static FirstFrame Acquire(Action<Action<BeldaRelRawCameraFrame>> setCallback, Func<bool> isPresent, Func<bool> toggle, Action beforeStart = null)
         {
