@@ -190,12 +190,19 @@ namespace CameraAcquisitionLib
                     Bitmap bmp = new Bitmap(_frameSize.Width, _frameSize.Height, PixelFormat.Format8bppIndexed);
                     bmp.Palette = palette;
                     BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, _frameSize.Width, _frameSize.Height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
-                    // The whole array is copied contiguously to Scan0, which ignores stride
-                    // padding. GDI+ pads each row to a multiple of 4 bytes, so a width of 642
-                    // gives a stride of 644, and the rows shift unless the width is already a
-                    // multiple of 4. An array longer than Stride*Height writes past the locked
-                    // buffer.
-                    Marshal.Copy(_frame, 0, bmpData.Scan0, _frame.Length);
+                    // Each row is copied to its own stride offset from Scan0. GDI+ pads each row
+                    // to a multiple of 4 bytes, so a width of 642 gives a stride of 644. Bytes
+                    // beyond Width*Height in the array are not copied.
+                    for (int y = 0; y < _frameSize.Height; y++)
+                    {
+                        int offset = y * _frameSize.Width;
+                        int count = Math.Min(_frameSize.Width, _frame.Length - offset);
+                        if (count <= 0)
+                        {
+                            break;
+                        }
+                        Marshal.Copy(_frame, offset, new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), count);
+                    }
                     bmp.UnlockBits(bmpData);
                     return bmp;
                 }

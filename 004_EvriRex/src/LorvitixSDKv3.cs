@@ -554,10 +554,18 @@ namespace EvriRex
                     bmp.Palette = palette;
 
                     BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, frame.FrameSize.Width, frame.FrameSize.Height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
-                    // The copy is one block of Frame.Length bytes from Scan0, so it assumes the
-                    // bitmap stride equals the frame width and that the frame holds width × height
-                    // bytes.
-                    Marshal.Copy(frame.Frame, 0, bmpData.Scan0, frame.Frame.Length);
+                    // Each row is copied to its own stride offset from Scan0, as GDI+ pads each row
+                    // to a multiple of 4 bytes. Bytes beyond Width*Height in the array are not copied.
+                    for (int y = 0; y < frame.FrameSize.Height; y++)
+                    {
+                        int offset = y * frame.FrameSize.Width;
+                        int count = Math.Min(frame.FrameSize.Width, frame.Frame.Length - offset);
+                        if (count <= 0)
+                        {
+                            break;
+                        }
+                        Marshal.Copy(frame.Frame, offset, new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), count);
+                    }
                     bmp.UnlockBits(bmpData);
 
                     return bmp;
