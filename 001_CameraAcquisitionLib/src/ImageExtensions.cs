@@ -26,9 +26,12 @@ namespace CameraAcquisitionLib
                 using (MemoryStream ms = new MemoryStream(bitmapData))
                 {
                     // GDI+ requires the source stream to stay open for the bitmap's lifetime.
-                    // Disposing the stream here can make later use of the bitmap fail, depending
-                    // on the format.
-                    image = new Bitmap(ms);
+                    // The decoded bitmap is therefore copied into one that does not depend on
+                    // the stream, so disposing the stream here is safe.
+                    using (Bitmap decoded = new Bitmap(ms))
+                    {
+                        image = new Bitmap(decoded);
+                    }
                 }
                 return image;
             }
