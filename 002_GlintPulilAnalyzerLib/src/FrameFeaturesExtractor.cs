@@ -291,7 +291,7 @@ namespace GlintPulilAnalyzerLib
             _sumElaborationTime += SearchTime;
 
             bool TwoEyesPupilsFound = (CoppiePupillaGlint[0] != null && CoppiePupillaGlint[1] != null); // Eye Tracker, Pupilla trovata
-            bool OneEyePupilFound = (CoppiePupillaGlint[0] != null && !TwoEyesPupilsFound);
+            bool OneEyePupilFound = ((CoppiePupillaGlint[0] != null || CoppiePupillaGlint[1] != null) && !TwoEyesPupilsFound);
 
             CoppiePupilGlintCopy = CoppiePupillaGlint.Where(c => c != null).ToArray();
             if (TwoEyesPupilsFound)
@@ -1630,7 +1630,7 @@ namespace GlintPulilAnalyzerLib
                     {
                         for (int k = 0; k < RectRiduzione.Width; k++)
                         {
-                            byte val = *(ip + j * RectRiduzione.Width + k);
+                            byte val = *(ip + j * First.Step + k);
                             if (val > 240)
                             {
                                 array[j * RectRiduzione.Width + k] = 0;
@@ -1707,13 +1707,13 @@ namespace GlintPulilAnalyzerLib
                 }
             }
             // A pupil fit counts as good when Goodness is below 0.025. When more than two are
-            // good, the bad ones are kept instead; this matches the code as written. Otherwise the
+            // good, the best two good ones are kept. Otherwise the
             // good ones are sorted, and the array is padded back to length 2 with nulls.
             if (DEFINITIVE)
             {
                 double maxGoodness = 0.025;
                 if (CoppiePupillaGlint.Where(c => c != null && c.Goodness < maxGoodness).Count() > 2)
-                    CoppiePupillaGlint = CoppiePupillaGlint.Where(c => c != null && c.Goodness >= maxGoodness).OrderBy(c => c.Goodness).Take(2).ToArray();
+                    CoppiePupillaGlint = CoppiePupillaGlint.Where(c => c != null && c.Goodness < maxGoodness).OrderBy(c => c.Goodness).Take(2).ToArray();
                 else
                 {
                     CoppiePupillaGlint = CoppiePupillaGlint.Where(c => c != null && c.Goodness < maxGoodness).OrderBy(c => c.Goodness).ToArray();

@@ -51,6 +51,8 @@ namespace Emgu.CV
 
         public IntPtr DataPointer => Cv.Data;
 
+        public int Step => (int)Cv.Step();
+
         public Mat Clone() => new Mat(Cv.Clone());
 
         /// <summary>Copies the array's bytes into the matrix, row by row (also into a region of a larger matrix).</summary>

@@ -33,12 +33,13 @@ namespace GlintPupilAnalyzer.Tests
             }
         });
 
-        /// <summary>A bright-pupil frame: for each eye a lit pupil disc 12 px above its one glint.</summary>
+        /// <summary>A bright-pupil frame: for each eye a lit pupil disc, brightest at its centre, 12 px above its one glint.</summary>
         public static CameraFrame BrightFrame(params Point[] glints) => Make(60, 0, data =>
         {
             foreach (var g in glints)
             {
                 Disc(data, g - new Size(0, 12), 14, 180);
+                Disc(data, g - new Size(0, 12), 7, 200);
                 Disc(data, g, 3, 255);
             }
         });
