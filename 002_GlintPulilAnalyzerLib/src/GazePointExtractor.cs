@@ -214,7 +214,7 @@ namespace GlintPulilAnalyzerLib
                 }
             }
         }
-        EyeToBeUsed _eyeForCalibration = EyeToBeUsed.LeftOrRight;
+        EyeToBeUsed _eyeForCalibration = EyeToBeUsed.Both;
         /// <summary>
         /// Occhi che devono essere usati per la raccolta dei dati
         /// </summary>
@@ -472,7 +472,8 @@ namespace GlintPulilAnalyzerLib
                                 X = (float)(alphaExp * ScreenPointGazeSx.X + (1 - alphaExp) * LastScreenPointsSx[LastScreenPointsSx.Count - 1].X),
                                 Y = (float)(alphaExp * ScreenPointGazeSx.Y + (1 - alphaExp) * LastScreenPointsSx[LastScreenPointsSx.Count - 1].Y)
                             };
-                            ScreenPointGazeSxRaw = Utils.GetMeanPoint(ScreenPointGazeSxFOOO, ScreenPointGazeSxRaw, 1, 1);
+                            if (!ScreenPointGazeSxFOOO.IsEmpty)
+                                ScreenPointGazeSxRaw = Utils.GetMeanPoint(ScreenPointGazeSxFOOO, ScreenPointGazeSxRaw, 1, 1);
                         }
                         _adjustPointListDimension(ref LastScreenPointsSx, 2, ScreenPointGazeSxRaw);
                         ScreenPointGazeSx = ScreenPointGazeSxRaw;
@@ -502,7 +503,8 @@ namespace GlintPulilAnalyzerLib
                                 X = (float)(alphaExp * ScreenPointGazeDx.X + (1 - alphaExp) * LastScreenPointsDx[LastScreenPointsDx.Count - 1].X),
                                 Y = (float)(alphaExp * ScreenPointGazeDx.Y + (1 - alphaExp) * LastScreenPointsDx[LastScreenPointsDx.Count - 1].Y)
                             };
-                            ScreenPointGazeDxRaw = Utils.GetMeanPoint(ScreenPointGazeDxFOOO, ScreenPointGazeDxRaw, 1, 1);
+                            if (!ScreenPointGazeDxFOOO.IsEmpty)
+                                ScreenPointGazeDxRaw = Utils.GetMeanPoint(ScreenPointGazeDxFOOO, ScreenPointGazeDxRaw, 1, 1);
                         }
                         _adjustPointListDimension(ref LastScreenPointsDx, 2, ScreenPointGazeDxRaw);
                         ScreenPointGazeDx = ScreenPointGazeDxRaw;
@@ -897,6 +899,8 @@ namespace GlintPulilAnalyzerLib
                         GazePointStatusToSaveModel td = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
                         GazePointModelSolverSx = td.GazePointModelSolver;
                         CalibrationDataPointsSx = td.CalibrationDataPoints;
+                        List<Point> p = Array.ConvertAll(CalibrationDataPointsSx.ToArray(), c => c.ScreenCoordinates).ToList();
+                        CalibrationDataPoints = p;
                     }
                 }
                 if (CalibrationData[1] != null)
@@ -907,6 +911,8 @@ namespace GlintPulilAnalyzerLib
                         GazePointStatusToSaveModel td = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
                         GazePointModelSolverDx = td.GazePointModelSolver;
                         CalibrationDataPointsDx = td.CalibrationDataPoints;
+                        List<Point> p = Array.ConvertAll(CalibrationDataPointsDx.ToArray(), c => c.ScreenCoordinates).ToList();
+                        CalibrationDataPoints = p;
                     }
                 }
                 _isCalibrating = false;
@@ -1247,6 +1253,11 @@ namespace GlintPulilAnalyzerLib
                           }
                    );
                 }
+                if (pXsx == null || pYsx == null)
+                {
+                    error = string.Format("SX:{0} DX:{1}", outcomeSx.ToString(), outcomeDx.ToString());
+                    return;
+                }
                 GazePointModelSolverSx = new GazePointModel()
                 {
                     a = Array.ConvertAll(pXsx, (v) => (float)v),
@@ -1369,6 +1380,11 @@ namespace GlintPulilAnalyzerLib
                     d => Math.Pow(d[0],2)*Math.Pow(d[1],2)
                           }
                    );
+                }
+                if (pXdx == null || pYdx == null)
+                {
+                    error = string.Format("SX:{0} DX:{1}", outcomeSx.ToString(), outcomeDx.ToString());
+                    return;
                 }
                 GazePointModelSolverDx = new GazePointModel()
                 {

@@ -1255,6 +1255,12 @@ namespace GlintPupilAnalyzerLibV2
                         qSX = Fit.LinearMultiDim(GlintVectorsAverage, Ys, _INTERNAL_regressionMethod, d => 1, d => d[0], d => d[1], d => (d[0] * d[1]), d => Math.Pow(d[0], 2), d => Math.Pow(d[1], 2), d => (Math.Pow(d[0], 2) * Math.Pow(d[1], 2)));
                     }
 
+                    if (pSX == null || qSX == null)
+                    {
+                        error = string.Format("SX:{0} DX:{1}", resultLeft.ToString(), resultRight.ToString());
+                        return;
+                    }
+
                     GazePointModelSolverSx = new GazePointModel
                     {
                         a = Array.ConvertAll(pSX, v => (float)v),
@@ -1352,6 +1358,12 @@ namespace GlintPupilAnalyzerLibV2
                     {
                         pDX = Fit.LinearMultiDim(GlintVectorsAverage, Xs, _INTERNAL_regressionMethod, d => 1, d => d[0], d => d[1], d => (d[0] * d[1]), d => Math.Pow(d[0], 2), d => Math.Pow(d[1], 2), d => (Math.Pow(d[0], 2) * Math.Pow(d[1], 2)));
                         qDX = Fit.LinearMultiDim(GlintVectorsAverage, Ys, _INTERNAL_regressionMethod, d => 1, d => d[0], d => d[1], d => (d[0] * d[1]), d => Math.Pow(d[0], 2), d => Math.Pow(d[1], 2), d => (Math.Pow(d[0], 2) * Math.Pow(d[1], 2)));
+                    }
+
+                    if (pDX == null || qDX == null)
+                    {
+                        error = string.Format("SX:{0} DX:{1}", resultLeft.ToString(), resultRight.ToString());
+                        return;
                     }
 
                     GazePointModelSolverDx = new GazePointModel
