@@ -145,7 +145,9 @@ namespace GlintPulilAnalyzerLib
                                 try
                                 {
                                     // The moved seed can lie outside the frame buffer. In that
-                                    // case the read faults and the whole search returns null.
+                                    // case the whole search returns null.
+                                    if (!imageRectangle.Contains(seed[h]))
+                                        return null;
                                     seedValue = ActualFrameInfo.FramePointer[seed[h].Y * image.Width + seed[h].X];
                                 }
                                 catch (AccessViolationException e)
@@ -334,6 +336,8 @@ namespace GlintPulilAnalyzerLib
                                     // returns every point, so this call is a single full
                                     // least-squares fit.
                                     FitCircleClass.FitCircle(redPointsToDraw, out foundCircle, out error, maxIterations: 1, nPoints: redPointsToDraw.Length);
+                                    // Every point was used for the fit, so the error is measured over all of them.
+                                    error = redPointsToDraw.Select(p => Math.Abs(Utils.Distance(foundCircle.Center, p) - foundCircle.Radius)).Where(d => d >= 1).Sum();
 
                                     PointF[] circlePoints = Utils.GetPointsFInCircle(foundCircle, 20);
                                     VectorOfPointF blobT = new VectorOfPointF(circlePoints);

@@ -377,6 +377,8 @@ namespace GlintPulilAnalyzerLib
                             CircleF cnew;
                             double err;
                             FitCircleClass.FitCircle(pts, out cnew, out err, 1, pts.Length);
+                            // Every point was used for the fit, so the error is measured over all of them.
+                            err = pts.Select(p => Math.Abs(Utils.Distance(cnew.Center, p) - cnew.Radius)).Where(d => d >= 1).Sum();
 
                             endPoints = Utils.GetPointsFInCircle(cnew, 20);
                             VectorOfPointF contourVector = new VectorOfPointF(endPoints);
