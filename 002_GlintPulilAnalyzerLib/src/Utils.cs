@@ -88,6 +88,9 @@ namespace GlintPulilAnalyzerLib
             CvInvoke.Subtract(image, GaussianBlur, SubtractedOriginal);
             CvInvoke.Multiply(SubtractedOriginal, One, SubtractedOriginal, k);
             CvInvoke.Add(image, SubtractedOriginal, dst);
+            GaussianBlur.Dispose();
+            SubtractedOriginal.Dispose();
+            One.Dispose();
         }
 
         /// <summary>
@@ -106,9 +109,8 @@ namespace GlintPulilAnalyzerLib
             var RA = e.RotatedRect.Size.Width / 2d;
             var RB = e.RotatedRect.Size.Height / 2d;
             var Center = e.RotatedRect.Center;
-            // The rotation is added to the sampling angle instead of rotating the point. This
-            // gives an axis-aligned ellipse whose points start at the rotation angle, so for a
-            // rotated ellipse the result is not the rotated outline unless RA equals RB.
+            // Each sampled point of the axis-aligned ellipse is rotated by this angle about the
+            // centre, so the points lie on the rotated outline.
             var Angle = ToRadians(e.RotatedRect.Angle * SignY);
             // Requests below 15 are raised to 15, e.g. N = 4 yields up to 15 points.
             double n = N < 15 ? 15 : N; 
@@ -119,8 +121,8 @@ namespace GlintPulilAnalyzerLib
                 var gamma = ToRadians(360 * i / n);
                 PointF p = new PointF
                 {
-                    X = (float)(Center.X + Math.Cos(Angle + gamma) * RA),
-                    Y = (float)(Center.Y + Math.Sin(Angle + gamma) * RB)
+                    X = (float)(Center.X + Math.Cos(gamma) * RA * Math.Cos(Angle) - Math.Sin(gamma) * RB * Math.Sin(Angle)),
+                    Y = (float)(Center.Y + Math.Cos(gamma) * RA * Math.Sin(Angle) + Math.Sin(gamma) * RB * Math.Cos(Angle))
                 };
                 var rp = Point.Round(p);
                 // The list holds PointF, so the check compares against the rounded point, and
@@ -150,8 +152,8 @@ namespace GlintPulilAnalyzerLib
                 var gamma = ToRadians(360 * i / n);
                 var p = new PointF
                 {
-                    X = (float)(Center.X + Math.Cos(Angle + gamma) * RA),
-                    Y = (float)(Center.Y + Math.Sin(Angle + gamma) * RB)
+                    X = (float)(Center.X + Math.Cos(gamma) * RA * Math.Cos(Angle) - Math.Sin(gamma) * RB * Math.Sin(Angle)),
+                    Y = (float)(Center.Y + Math.Cos(gamma) * RA * Math.Sin(Angle) + Math.Sin(gamma) * RB * Math.Cos(Angle))
                 };
                 // Only exactly equal float points are dropped, so duplicates are rare here.
                 if (!AllPoints.Contains(p))
@@ -282,15 +284,10 @@ namespace GlintPulilAnalyzerLib
             {
                 return 0;
             }
-            // Start high so the first corner always replaces it.
-            var distance = double.MaxValue;
-            var VertexPoints = new PointF[] { r.Location, new PointF(r.Right, r.Top), new PointF(r.Right, r.Bottom), new PointF(r.Left, r.Bottom) };
-            for (int i = 0; i < VertexPoints.Length; i++) {
-                var temp = Distance(p, VertexPoints[i]);
-                if (temp < distance) {
-                    distance = temp;
-                }
-            }
+            // Offsets outside the rectangle on each axis; they are 0 for a point inside.
+            var dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right);
+            var dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
+            var distance = Math.Sqrt((double)dx * dx + (double)dy * dy);
             return distance;
         }
 
@@ -306,16 +303,9 @@ namespace GlintPulilAnalyzerLib
             {
                 return 0;
             }
-            var distance = double.MaxValue;
-            var VertexPoints = new PointF[] { r.Location, new PointF(r.Right, r.Top), new PointF(r.Right, r.Bottom), new PointF(r.Left, r.Bottom) };
-            for (int i = 0; i < VertexPoints.Length; i++)
-            {
-                var temp = Distance(p, VertexPoints[i]);
-                if (temp < distance)
-                {
-                    distance = temp;
-                }
-            }
+            var dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right);
+            var dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
+            var distance = Math.Sqrt((double)dx * dx + (double)dy * dy);
             return distance;
         }
 
@@ -331,16 +321,9 @@ namespace GlintPulilAnalyzerLib
             {
                 return 0;
             }
-            var distance = double.MaxValue;
-            var VertexPoints = new PointF[] { r.Location, new PointF(r.Right, r.Top), new PointF(r.Right, r.Bottom), new PointF(r.Left, r.Bottom) };
-            for (int i = 0; i < VertexPoints.Length; i++)
-            {
-                var temp = Distance(p, VertexPoints[i]);
-                if (temp < distance)
-                {
-                    distance = temp;
-                }
-            }
+            var dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right);
+            var dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
+            var distance = Math.Sqrt((double)dx * dx + (double)dy * dy);
             return distance;
         }
 

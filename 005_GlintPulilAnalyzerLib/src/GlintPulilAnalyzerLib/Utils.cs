@@ -102,6 +102,9 @@ namespace GlintPulilAnalyzerLib {
             // result saturated to the byte range.
             CvInvoke.Multiply(delta, identity, delta, k);
             CvInvoke.Add(image, delta, dst);
+            gImage.Dispose();
+            delta.Dispose();
+            identity.Dispose();
         }
         #endregion
 
@@ -257,58 +260,24 @@ namespace GlintPulilAnalyzerLib {
         }
 
         /// <summary>
-        /// Returns the distance to the nearest corner, not to the nearest edge; a point inside the
-        /// rectangle still gets a positive value.
+        /// Returns the distance to the nearest edge; a point inside the rectangle gets 0.
         /// </summary>
         public static double Distance(Point p, Rectangle r) {
             if (p.IsEmpty || r.IsEmpty) return 0;
-            double minDist = double.MaxValue;
-            var PointsToIterate = new PointF[] { 
-                                       r.Location, 
-                                       new PointF(r.Right, r.Top),
-                                       new PointF(r.Right, r.Bottom),
-                                       new PointF(r.Left, r.Bottom)
-                                   };
-            for (int i = 0; i < PointsToIterate.Length; i++) {
-                var currDist = Distance(p, PointsToIterate[i]);
-                if (currDist < minDist)
-                    minDist = currDist;
-            }
-            return minDist;
+            double dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right), dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
+            return Math.Sqrt(dx * dx + dy * dy);
         }
 
         public static double Distance(PointF p, RectangleF r) {
             if (p.IsEmpty || r.IsEmpty) return 0;
-            double minDist = double.MaxValue;
-            var PointsToIterate = new PointF[] { 
-                                       r.Location, 
-                                       new PointF(r.Right, r.Top),
-                                       new PointF(r.Right, r.Bottom),
-                                       new PointF(r.Left, r.Bottom)
-                                   };
-            for (int i = 0; i < PointsToIterate.Length; i++) {
-                var currDist = Distance(p, PointsToIterate[i]);
-                if (currDist < minDist)
-                    minDist = currDist;
-            }
-            return minDist;
+            double dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right), dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
+            return Math.Sqrt(dx * dx + dy * dy);
         }
 
         public static double Distance(PointF p, Rectangle r) {
             if (p.IsEmpty || r.IsEmpty) return 0;
-            double minDist = double.MaxValue;
-            var PointsToIterate = new PointF[] { 
-                                       r.Location, 
-                                       new PointF(r.Right, r.Top),
-                                       new PointF(r.Right, r.Bottom),
-                                       new PointF(r.Left, r.Bottom)
-                                   };
-            for (int i = 0; i < PointsToIterate.Length; i++) {
-                var currDist = Distance(p, PointsToIterate[i]);
-                if (currDist < minDist)
-                    minDist = currDist;
-            }
-            return minDist;
+            double dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right), dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
+            return Math.Sqrt(dx * dx + dy * dy);
         }
 
         public static PointF GetMeanPoint(PointF p1, PointF p2, double W1 = 1, double W2 = 1) {
