@@ -636,9 +636,7 @@ namespace GlintPulilAnalyzerLib
 
             for (countForDiv = 0; countForDiv < maxIterations; countForDiv++)
             {
-                // nPoints must not exceed points.Length, or the loop that draws distinct indices
-                // never ends.
-                randomizer = _getRandomIndices(r, points.Length, nPoints);
+                randomizer = _getRandomIndices(r, points.Length, Math.Min(nPoints, points.Length));
 
                 stepPoint = _getArrayItems(points, randomizer);
 

@@ -35,7 +35,7 @@ namespace GlintPulilAnalyzerLib {
             for (int i = 0; i < maxIterations; i++)
             {
                 // get nPoints random point indices
-                int[] indices = _getRandomIndices(rand, points.Length, nPoints);
+                int[] indices = _getRandomIndices(rand, points.Length, Math.Min(nPoints, points.Length));
                 // get the random points
                 PointF[] chosen = _getArrayItems(points, indices);
                 // fitting circle
