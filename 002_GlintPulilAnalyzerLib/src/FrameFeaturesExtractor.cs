@@ -204,6 +204,9 @@ namespace GlintPulilAnalyzerLib
             // returned.
             if (_isBusy)
                 return _returnNull(out PupilGlintParameters);
+            _isBusy = true;
+            try
+            {
             _actualFrameSize = RawDataFrame.FrameSize;
 
             CoppiePupillaGlint = new PupilGlintClass[2];
@@ -519,12 +522,12 @@ namespace GlintPulilAnalyzerLib
                 Distance = Dist
             };
             PupilGlintParameters = _imageFeaturesToParametri(UscitaFeatures, Technology);
-            // The method returns here, so _isBusy is cleared on both exit paths. Nothing in the
-            // shown code ever sets it to true.
-            _isBusy = false;
 
             return UscitaFeatures;
             #endregion
+            }
+            // The flag is released on every exit, also when the analysis throws.
+            finally { _isBusy = false; }
         }
 
 
@@ -1781,7 +1784,6 @@ namespace GlintPulilAnalyzerLib
             // Besides the empty result, this counts the frame as a miss toward the lost-eye
             // timeout and still returns a preview image.
             PupilGlintParametri = new StrutturaDatiEyeTracker.Parameters() { LeftEye = null, RightEye = null, Distance = 0 };
-            _isBusy = false;
 
             if (RequestedImageUIRes.Width == 0 || RequestedImageUIRes.Height == 0)
                 RequestedImageUIRes = new Size(ImageUI.Width, ImageUI.Height);

@@ -208,8 +208,10 @@ namespace GlintPulilAnalyzerLib
             if (_isBusy) { return _returnNull(out PupilGlintParameters); }
             else
             {
+                _isBusy = true;
                 _actualFrameSize = RawDataFrame.FrameSize;
                 CoppiePupillaGlint = new PupilGlintClass[2];
+                try
                 {
                     Rectangle SubrectAnalisi = _getSubrectImage(RawDataFrame, out PupilGlintParameters, out var returnOnMain, Technology);
                     if (returnOnMain) return _returnNull(out PupilGlintParameters);
@@ -249,7 +251,7 @@ namespace GlintPulilAnalyzerLib
                         _totalFrames++;
                         _sumElaborationTime += _elapsedTime;
                         bool IsBothEyes = !(CoppiePupillaGlint[0] == null || CoppiePupillaGlint[1] == null);
-                        bool IsOneEye = !(CoppiePupillaGlint[0] == null || IsBothEyes);
+                        bool IsOneEye = !IsBothEyes && (CoppiePupillaGlint[0] != null || CoppiePupillaGlint[1] != null);
 
                         CoppiePupilGlintCopy = CoppiePupillaGlint.Where(c => c != null).ToArray();
                         if (IsBothEyes)
@@ -398,6 +400,8 @@ namespace GlintPulilAnalyzerLib
                         return UscitaFeatures;
                     }
                 }
+                // The flag is also released when the analysis throws.
+                finally { _isBusy = false; }
             }
         }
 
@@ -1066,7 +1070,7 @@ namespace GlintPulilAnalyzerLib
                     {
                         for (int col = 0; col < roiGlintSearchArea.Width; col++)
                         {
-                            var value = pointerToMat[row * roiGlintSearchArea.Width + col];
+                            var value = pointerToMat[row * matToProcessThread.Step + col];
                             if (value > 240)
                             {
                                 buf[row * roiGlintSearchArea.Width + col] = 0;
@@ -1168,7 +1172,7 @@ namespace GlintPulilAnalyzerLib
                 RightEye = null,
                 Distance = 0
             };
-            _isBusy = false; FramesNoEyes++; _totalFrames++;
+            FramesNoEyes++; _totalFrames++;
             return new ImageFeaturesClass()
             {
                 PupilGlints = null,
