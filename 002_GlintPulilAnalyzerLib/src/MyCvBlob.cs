@@ -77,15 +77,11 @@ namespace GlintPulilAnalyzerLib
         }
 
 
-        /// <summary>
-        /// The getter truncates the stored value to a whole number, so a set value of 0.7 reads
-        /// back as 0.
-        /// </summary>
         public double Similarity
         {
             get
             {
-                return (int)_similarity;
+                return _similarity;
             }
 
             set

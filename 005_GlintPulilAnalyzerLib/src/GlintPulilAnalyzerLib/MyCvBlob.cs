@@ -96,8 +96,8 @@ namespace GlintPulilAnalyzerLib
 
         public double Similarity 
         { 
-            // The getter truncates to an integer value while the setter keeps the fractional part.
-            get { return (int)_similarity; }
+            // The getter and the setter both keep the fractional part.
+            get { return _similarity; }
             set { _similarity = value; }
         }
 
