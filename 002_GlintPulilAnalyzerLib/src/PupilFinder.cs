@@ -68,11 +68,11 @@ namespace GlintPulilAnalyzerLib
             int endValueOfrSpecial = raysNumber;
             for (int h = 0; h < seed.Length; h++)
             {
-                // The first seed is searched unless it is empty; later seeds are checked against
-                // brightness and glint overlap below.
+                // An empty seed is not searched; later seeds are checked against brightness and
+                // glint overlap below.
                 bool doSearch = !seed[h].IsEmpty;
 
-                if (h > 0)
+                if (h > 0 && doSearch)
                 {
                     byte seedThreshold = 200;
 

@@ -97,7 +97,7 @@ namespace GlintPulilAnalyzerLib
                 //Se non sono vuoti i semi, esegui tray search
                 bool applySeedChange = !seed[j].IsEmpty;
                 // Modifica del punto seed dell'algoritmo
-                if (j > 0)
+                if (j > 0 && applySeedChange)
                 {
                     // soglia gia' datta per isolare il primo punto (discorso algoritmo)
                     byte seedThreshold = 200;
@@ -183,7 +183,7 @@ namespace GlintPulilAnalyzerLib
                                 seedIsCloseToGlint2 = (distGlint2AndSeed <= distGlint1AndSeed) ? PointPolygonTest2 >= minDistForInsideGlint : false;
 
                                 // modifica del seed solo se il punto in sè è un punto molto chiaro e non vicino ai glint
-                                seedValue = ActualFrameInfo.FramePointer[(seed[j].Y * image.Width) + seed[j].X];
+                                seedValue = frameRect.Contains(seed[j]) ? ActualFrameInfo.FramePointer[(seed[j].Y * image.Width) + seed[j].X] : byte.MaxValue;
                                 applySeedChange = (seedValue < seedThreshold) && !seedIsCloseToGlint1 && !seedIsCloseToGlint2;
                             }
                         }
