@@ -102,8 +102,7 @@ namespace GlintPulilAnalyzerLib
         public static Point[] GetPointsInEllipse(Ellipse e, int N, bool ReverseY = false)
         {
             var AllPoints = new List<PointF>();
-            // Here ReverseY negates the rotation. The PointF overload uses the opposite sign
-            // convention, so the same flag gives mirrored rotations in the two methods.
+            // Here ReverseY negates the rotation, as in the PointF overload.
             var SignY = ReverseY ? -1 : 1;
             // RotatedRect sizes are full axes, so they are halved to get semi-axes.
             var RA = e.RotatedRect.Size.Width / 2d;
@@ -135,13 +134,12 @@ namespace GlintPulilAnalyzerLib
         }
 
         /// <summary>
-        /// Same sampling as GetPointsInEllipse but unrounded. ReverseY defaults to a negative
-        /// rotation, the opposite of the Point overload.
+        /// Same sampling as GetPointsInEllipse but unrounded.
         /// </summary>
         public static PointF[] GetPointsFInEllipse(Ellipse e, int N, bool ReverseY = false)
         {
             var AllPoints = new List<PointF>();
-            var SignY = ReverseY ? 1 : -1;
+            var SignY = ReverseY ? -1 : 1;
             var RA = e.RotatedRect.Size.Width / 2d;
             var RB = e.RotatedRect.Size.Height / 2d;
             var Center = e.RotatedRect.Center;

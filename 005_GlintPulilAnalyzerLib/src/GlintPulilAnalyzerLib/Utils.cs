@@ -131,9 +131,8 @@ namespace GlintPulilAnalyzerLib {
                 // 360 * i is integer but k is double, so the step is fractional; for k = 20 the
                 // samples are 18 degrees apart.
                 double t = ToRadians(360 * i / k);
-                // The rotation is added to the parameter angle rather than applied to the point,
-                // so the result is the axis-aligned ellipse traversed from a shifted start.
-                var currPoint = new PointF { X = (float)(center.X + Math.Cos(angle + t) * a), Y = (float)(center.Y + Math.Sin(angle + t) * b) };
+                // The rotation is applied to each point of the axis-aligned ellipse around the center.
+                var currPoint = new PointF { X = (float)(center.X + Math.Cos(t) * a * Math.Cos(angle) - Math.Sin(t) * b * Math.Sin(angle)), Y = (float)(center.Y + Math.Cos(t) * a * Math.Sin(angle) + Math.Sin(t) * b * Math.Cos(angle)) };
                 var p = Point.Round(currPoint);
                 // Points are rounded before the duplicate check, so small ellipses give fewer than
                 // k distinct pixels.
@@ -154,16 +153,16 @@ namespace GlintPulilAnalyzerLib {
         /// <returns>il set di punti</returns>
         public static PointF[] GetPointsFInEllipse(Ellipse e, int N, bool ReverseY = false) { 
             List<PointF> points = new List<PointF>();
-            // The sign convention here is the opposite of GetPointsInEllipse: by default the angle
-            // is negated.
-            float C = ReverseY ? 1 : -1;
+            // The sign convention here matches GetPointsInEllipse: the angle is negated only with
+            // ReverseY.
+            float C = ReverseY ? -1 : 1;
             double a = e.RotatedRect.Size.Width / 2, b = e.RotatedRect.Size.Height / 2;
             PointF center = e.RotatedRect.Center;
             double angle = ToRadians(e.RotatedRect.Angle * C);
             double k = N < 15 ? 15 : N;
             for (int i = 0; i < k; i++) {
                 double t = ToRadians(360 * i / k);
-                var currPoint = new PointF { X = (float)(center.X + Math.Cos(angle + t) * a), Y = (float)(center.Y + Math.Sin(angle + t) * b) };
+                var currPoint = new PointF { X = (float)(center.X + Math.Cos(t) * a * Math.Cos(angle) - Math.Sin(t) * b * Math.Sin(angle)), Y = (float)(center.Y + Math.Cos(t) * a * Math.Sin(angle) + Math.Sin(t) * b * Math.Cos(angle)) };
                 if (!points.Contains(currPoint)) {
                     points.Add(currPoint);
                 }
