@@ -60,11 +60,11 @@ namespace GlintPulilAnalyzerLib
         }
 
         /// <summary>
-        /// GlintVectorData is not cleared, so N and Model still see the old glint vectors. The
-        /// cached average eye position is also kept.
+        /// The cached average eye position is kept.
         /// </summary>
         public void ClearCalibrationData()
         {
+            GlintVectorData.Clear();
             EyePositions.Clear();
             SampleTimes.Clear();
             _calibrationPercentage1cm = null;

@@ -137,6 +137,7 @@ namespace GlintPupilAnalyzerLibV2
 
         public void ClearCalibrationData()
         {
+            GlintVectorData.Clear();
             EyePositions.Clear();
             SampleTimes.Clear();
             _calibrationPercentage1cm = null;
