@@ -940,6 +940,7 @@ namespace GlintPupilAnalyzerLibV2
                         var saveModel = (GazePointStatusToSaveModel)binaryFormatter.Deserialize(ms);
                         GazePointModelSolverSx = saveModel.GazePointModelSolver;
                         CalibrationDataPointsSx = saveModel.CalibrationDataPoints;
+                        CalibrationDataPoints = CalibrationDataPointsSx.ConvertAll(c => c.ScreenCoordinates);
                     }
                 }
 
@@ -951,6 +952,7 @@ namespace GlintPupilAnalyzerLibV2
                         var saveModel = (GazePointStatusToSaveModel)binaryFormatter.Deserialize(ms);
                         GazePointModelSolverDx = saveModel.GazePointModelSolver;
                         CalibrationDataPointsDx = saveModel.CalibrationDataPoints;
+                        CalibrationDataPoints = CalibrationDataPointsDx.ConvertAll(c => c.ScreenCoordinates);
                     }
                 }
 
@@ -1249,7 +1251,7 @@ namespace GlintPupilAnalyzerLibV2
                         pSX = Fit.LinearMultiDim(GlintVectorsAverage, Xs, _INTERNAL_regressionMethodFewPoints, d => 1d, d => d[0], d => d[1]);
                         qSX = Fit.LinearMultiDim(GlintVectorsAverage, Ys, _INTERNAL_regressionMethodFewPoints, d => 1d, d => d[0], d => d[1]);
                     }
-                    else if (CalibrationDataPointsSx.Count >= 6 && CalibrationDataPointsSx.Count <= 25)
+                    else if (CalibrationDataPointsSx.Count >= 6)
                     {
                         pSX = Fit.LinearMultiDim(GlintVectorsAverage, Xs, _INTERNAL_regressionMethod, d => 1, d => d[0], d => d[1], d => (d[0] * d[1]), d => Math.Pow(d[0], 2), d => Math.Pow(d[1], 2), d => (Math.Pow(d[0], 2) * Math.Pow(d[1], 2)));
                         qSX = Fit.LinearMultiDim(GlintVectorsAverage, Ys, _INTERNAL_regressionMethod, d => 1, d => d[0], d => d[1], d => (d[0] * d[1]), d => Math.Pow(d[0], 2), d => Math.Pow(d[1], 2), d => (Math.Pow(d[0], 2) * Math.Pow(d[1], 2)));
@@ -1354,7 +1356,7 @@ namespace GlintPupilAnalyzerLibV2
                         pDX = Fit.LinearMultiDim(GlintVectorsAverage, Xs, _INTERNAL_regressionMethodFewPoints, d => 1d, d => d[0], d => d[1]);
                         qDX = Fit.LinearMultiDim(GlintVectorsAverage, Ys, _INTERNAL_regressionMethodFewPoints, d => 1d, d => d[0], d => d[1]);
                     }
-                    else if (CalibrationDataPointsDx.Count >= 6 && CalibrationDataPointsDx.Count <= 25)
+                    else if (CalibrationDataPointsDx.Count >= 6)
                     {
                         pDX = Fit.LinearMultiDim(GlintVectorsAverage, Xs, _INTERNAL_regressionMethod, d => 1, d => d[0], d => d[1], d => (d[0] * d[1]), d => Math.Pow(d[0], 2), d => Math.Pow(d[1], 2), d => (Math.Pow(d[0], 2) * Math.Pow(d[1], 2)));
                         qDX = Fit.LinearMultiDim(GlintVectorsAverage, Ys, _INTERNAL_regressionMethod, d => 1, d => d[0], d => d[1], d => (d[0] * d[1]), d => Math.Pow(d[0], 2), d => Math.Pow(d[1], 2), d => (Math.Pow(d[0], 2) * Math.Pow(d[1], 2)));
