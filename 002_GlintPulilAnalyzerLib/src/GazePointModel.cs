@@ -96,8 +96,7 @@ namespace GlintPulilAnalyzerLib
         }
 
         /// <summary>
-        /// Multiplies H by the gaze vector (x, y, 1) and keeps the first two rows without dividing
-        /// by the third. The result is therefore correct only when H's bottom row yields 1.
+        /// Multiplies H by the gaze vector (x, y, 1) and divides the first two rows by the third.
         /// </summary>
         public PointF SolveScreenPointHomography(PointF GazeVector)
         {
@@ -107,15 +106,14 @@ namespace GlintPulilAnalyzerLib
 
                 var screenVector = H * gazeVector;
 
-                return new PointF() { X = (float)screenVector[0, 0], Y = (float)screenVector[1, 0] };
+                return new PointF() { X = (float)(screenVector[0, 0] / screenVector[2, 0]), Y = (float)(screenVector[1, 0] / screenVector[2, 0]) };
             }
 
             return PointF.Empty;
         }
 
         /// <summary>
-        /// Unlike the homography method, PerspectiveTransform divides by w, so it handles a full
-        /// projective H_pt.
+        /// PerspectiveTransform divides by w, so it handles a full projective H_pt.
         /// </summary>
         public PointF SolveScreenPointPerspective(PointF GazeVector)
         {

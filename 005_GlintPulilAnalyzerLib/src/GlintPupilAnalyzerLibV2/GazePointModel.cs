@@ -106,7 +106,8 @@ namespace GlintPupilAnalyzerLibV2
                 
                 Matrix<double> ScreenGazePoint_M = H * PointToTransform;
 
-                return new PointF { X = (float)ScreenGazePoint_M[0, 0], Y = (float)ScreenGazePoint_M[1, 0] };
+                double w = ScreenGazePoint_M[2, 0];
+                return new PointF { X = (float)(ScreenGazePoint_M[0, 0] / w), Y = (float)(ScreenGazePoint_M[1, 0] / w) };
 
             }
             else
