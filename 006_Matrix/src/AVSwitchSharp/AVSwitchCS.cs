@@ -254,11 +254,11 @@ namespace AVSwitchSharp
                         return;
                     }
 
-                    // When the reply is audio but no audio delegate is set, the else branch sends
-                    // it to the video delegate instead.
-                    if (audio && null != OutputToInputAudioDelegate)
+                    // When the reply is audio but no audio delegate is set, the reply is dropped.
+                    if (audio)
                     {
-                        OutputToInputAudioDelegate(output, input);
+                        if (null != OutputToInputAudioDelegate)
+                            OutputToInputAudioDelegate(output, input);
                     }
                     else if (null != OutputToInputDelegate)
                     {
