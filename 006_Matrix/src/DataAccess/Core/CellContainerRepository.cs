@@ -28,7 +28,7 @@ namespace Matrix.DataAccess.Core
             // Results are untracked, so editing them does nothing until they are passed to
             // EditAsync.
             return await GetEntities().AsNoTracking()
-                .Where(query).ToListAsync();
+                .Where(query ?? (x => true)).ToListAsync();
         }
 
 
@@ -142,7 +142,7 @@ namespace Matrix.DataAccess.Core
 
         public async Task<IEnumerable<CellContainer>> GetListAsync(Expression<Func<CellContainer, bool>> query = null)
         {
-            return await GetEntities().AsNoTracking().Where(query).ToListAsync();
+            return await GetEntities().AsNoTracking().Where(query ?? (x => true)).ToListAsync();
         }
 
         /// <summary>
