@@ -27,7 +27,7 @@ namespace Matrix.DataAccess.Core
         public async Task<IEnumerable<Cell>> SearchAsync(Expression<Func<Cell, bool>> query = null)
         {
             // Untracked results; pass them to EditAsync to persist changes.
-            return await GetEntities().AsNoTracking().Where(query)
+            return await GetEntities().AsNoTracking().Where(query ?? (x => true))
                 .ToListAsync();
         }
 
@@ -132,7 +132,7 @@ namespace Matrix.DataAccess.Core
 
         public async Task<IEnumerable<Cell>> GetListAsync(Expression<Func<Cell, bool>> query = null)
         {
-            return await GetEntities().AsNoTracking().Where(query).ToListAsync();
+            return await GetEntities().AsNoTracking().Where(query ?? (x => true)).ToListAsync();
         }
 
         protected override IQueryable<Cell> GetEntities()
