@@ -77,8 +77,9 @@ namespace Matrix.DataAccess.Core
                 return null;
             }
 
-            // Unlike the filtered list method, a null query here is not checked before Compile.
-            return JsonConvert.DeserializeObject<List<CellStyle>>(stringCellStyleList).Where(query.Compile()).FirstOrDefault();
+            // As in the filtered list method, a null query applies no filter.
+            var cellStyleList = JsonConvert.DeserializeObject<List<CellStyle>>(stringCellStyleList);
+            return query == null ? cellStyleList.FirstOrDefault() : cellStyleList.Where(query.Compile()).FirstOrDefault();
         }
 
         public async Task<CellStyle> InsertAsync(string userId, CellStyle data)
