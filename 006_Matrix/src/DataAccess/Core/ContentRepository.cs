@@ -120,6 +120,9 @@ namespace Matrix.DataAccess.Core
                 // errors give null.
                 if (ex.Message.Contains("The instance of entity type 'Content' cannot be tracked because another instance with the key"))
                 {
+                    Content tracked = GetLocal(data.ID);
+                    if (tracked != null)
+                        dbContext.Entry(tracked).State = EntityState.Detached;
                     Content value =  (await dbContext.Contents.AddAsync(data)).Entity;
                     return value;
                 }
