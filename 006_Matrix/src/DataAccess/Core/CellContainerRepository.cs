@@ -93,6 +93,9 @@ namespace Matrix.DataAccess.Core
                 // returns null.
                 if (ex.Message.Contains("The instance of entity type 'CellContainer' cannot be tracked because another instance with the key"))
                 {
+                    var tracked = GetLocal(data.ID);
+                    if (tracked != null)
+                        dbContext.Entry(tracked).State = Microsoft.EntityFrameworkCore.EntityState.Detached;
                     var entry = await dbContext.CellContainers.AddAsync(data);
                     return entry.Entity;
                 }

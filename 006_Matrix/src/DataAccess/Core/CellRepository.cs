@@ -85,6 +85,9 @@ namespace Matrix.DataAccess.Core
                 // null.
                 if (ex.Message.Contains("The instance of entity type 'Cell' cannot be tracked because another instance with the key"))
                 {
+                    var tracked = GetLocal(data.ID);
+                    if (tracked != null)
+                        dbContext.Entry(tracked).State = Microsoft.EntityFrameworkCore.EntityState.Detached;
                     var entry = await dbContext.Cells.AddAsync(data);
                     return entry.Entity;
                 }

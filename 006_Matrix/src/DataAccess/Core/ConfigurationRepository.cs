@@ -82,8 +82,11 @@ namespace Matrix.DataAccess.Core
                 // conflict; any other failure returns null.
                 if (ex.Message.Contains("The instance of entity type 'Configuration' cannot be tracked because another instance with the key"))
                 {
-                    // The retry calls AddAsync with the same data, so it can meet the same
-                    // conflict again; an exception here is not caught.
+                    // The instance already tracked under the same key is detached before the
+                    // data is added again.
+                    Configuration tracked = GetLocal(data.ID);
+                    if (tracked != null)
+                        dbContext.Entry(tracked).State = EntityState.Detached;
                     Configuration value = (await dbContext.Configurations.AddAsync(data)).Entity;
                     return value;
                 }

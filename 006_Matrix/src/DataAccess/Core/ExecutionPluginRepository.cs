@@ -89,10 +89,13 @@ namespace Matrix.DataAccess.Core
             }
             catch (Exception ex)
             {
-                // Only this tracking conflict leads to the single retry; it adds the same data
-                // again and is not guarded.
+                // Only this tracking conflict leads to the single retry; the instance already tracked
+                // under the same key is detached before the data is added again.
                 if (ex.Message.Contains("The instance of entity type 'ExecutionPlugin' cannot be tracked because another instance with the key"))
                 {
+                    ExecutionPlugin tracked = GetLocal(data.ID);
+                    if (tracked != null)
+                        dbContext.Entry(tracked).State = EntityState.Detached;
                     ExecutionPlugin value = (await dbContext.ExecutionPlugins.AddAsync(data)).Entity;
                     return value;
                 }
