@@ -22,11 +22,11 @@ namespace Matrix.DataAccess.Core
         #region CRUD Operations
 
         /// <summary>
-        /// A null query is passed straight to Where, so callers should always supply a predicate.
+        /// A null query returns every grid.
         /// </summary>
         public async Task<IEnumerable<Shared.Models.Grid>> SearchAsync(System.Linq.Expressions.Expression<Func<Shared.Models.Grid, bool>> query = default) =>
             await GetEntities()
-            .Where(query)
+            .Where(query ?? (x => true))
             .AsNoTracking()
             .ToListAsync();
 
@@ -95,6 +95,11 @@ namespace Matrix.DataAccess.Core
                 // that exact wording.
                 if (ex.Message.Contains("The instance of entity type 'Grid' cannot be tracked because another instance with the key"))
                 {
+                    var tracked = GetLocal(data.ID);
+
+                    if (tracked != null)
+                        dbContext.Entry(tracked).State = EntityState.Detached;
+
                     var newGrid = await dbContext.Grids.AddAsync(data);
 
                     dbContext.Entry(newGrid.Entity).State = EntityState.Detached;
@@ -159,12 +164,12 @@ namespace Matrix.DataAccess.Core
             .SingleOrDefaultAsync();
 
         /// <summary>
-        /// A null query goes to Where as well, so the default argument cannot be used as it stands.
+        /// A null query returns every grid, as in SearchAsync.
         /// </summary>
         public async Task<IEnumerable<Shared.Models.Grid>> GetListAsync(System.Linq.Expressions.Expression<Func<Shared.Models.Grid, bool>> query = null) =>
             await GetEntities()
             .AsNoTracking()
-            .Where(query)
+            .Where(query ?? (x => true))
             .ToListAsync();
 
         #endregion
