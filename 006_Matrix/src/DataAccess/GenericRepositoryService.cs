@@ -11,8 +11,8 @@ using Matrix.Shared.Models.DBModels;
 namespace Matrix.DataAccess
 {
     /// <summary>
-    /// Entity Framework repository for EntityBase records; most writes swallow exceptions, so
-    /// failures show only as a null result or no change.
+    /// Entity Framework repository for EntityBase records; InsertAsync swallows exceptions, so its
+    /// failures show only as a null result.
     /// </summary>
     public class GenericRepositoryService<TEntity> : BaseRepository<TEntity>, IGenericRepository<TEntity> where TEntity : EntityBase
     {
@@ -66,6 +66,11 @@ namespace Matrix.DataAccess
             }
             catch (Exception ex)
             {
+                foreach (var entity in entities)
+                {
+                    dbContext.Entry<TEntity>(entity).State = EntityState.Detached;
+                }
+                throw;
             }
         }
 
@@ -89,14 +94,15 @@ namespace Matrix.DataAccess
                     return;
                 }
 
-                // The fetched entity is untracked, so Remove attaches it; a tracked copy with the
-                // same key would make this throw and be swallowed.
-                dbContext.Set<TEntity>().Remove(entity);
+                // The fetched entity is untracked, so Remove attaches it; where the context already
+                // tracks a copy with the same key, that copy is removed instead.
+                dbContext.Set<TEntity>().Remove(GetLocal(entity.ID) ?? entity);
 
                 await dbContext.SaveChangesAsync();
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -109,6 +115,7 @@ namespace Matrix.DataAccess
             }
             catch (Exception ex)
             {
+                throw;
             }
 
         }
@@ -151,9 +158,8 @@ namespace Matrix.DataAccess
         {
             try
             {
-                // A null query makes Where throw, which is caught and returns null instead of
-                // every row.
-                var result = await GetEntities().AsNoTracking().Where(query).ToListAsync();
+                // A null query returns every row.
+                var result = await (query == null ? GetEntities() : GetEntities().Where(query)).AsNoTracking().ToListAsync();
                 return result;
             }
             catch (Exception ex)
@@ -170,6 +176,11 @@ namespace Matrix.DataAccess
             try
             {
                 // The id argument is ignored; the entity's own key decides which row is updated.
+                // A copy with the same key that the context already tracks is detached first, so
+                // that this one can be attached.
+                var tracked = GetLocal(entity.ID);
+                if (tracked != null && tracked != entity)
+                    dbContext.Entry<TEntity>(tracked).State = EntityState.Detached;
                 dbContext.Entry<TEntity>(entity).State = EntityState.Modified;
                 dbContext.Set<TEntity>().Update(entity);
                 await dbContext.SaveChangesAsync();
@@ -179,6 +190,8 @@ namespace Matrix.DataAccess
             }
             catch (Exception ex)
             {
+                dbContext.Entry<TEntity>(entity).State = EntityState.Detached;
+                throw;
             }
         }
 
@@ -199,6 +212,7 @@ namespace Matrix.DataAccess
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
@@ -225,8 +239,8 @@ namespace Matrix.DataAccess
 
         protected override TEntity GetLocal(string id)
         {
-            // Single throws if the id is not tracked locally.
-            return dbContext.Set<TEntity>().Local.Single(x => x.ID == id);
+            // Null if the id is not tracked locally.
+            return dbContext.Set<TEntity>().Local.SingleOrDefault(x => x.ID == id);
         }
     }
 }

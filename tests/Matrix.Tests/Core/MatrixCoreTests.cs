@@ -108,6 +108,27 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task AUserGivenAStyleIsThenUpdated()
+        {
+            using var db = NewDatabase();
+            var users = new GenericRepositoryService<User>(db);
+            await users.InsertAsync(new User { ID = "U1", Name = "Anna" });
+            var builder = new ContainerBuilder();
+            builder.RegisterType<CurrentStateService>().As<ICurrentStateService>();
+            var appContainer = App.Container;
+            App.Container = builder.Build();
+            var work = new UnitOfWork(db);
+            App.Container = appContainer;
+            // As the update's steps do: a default style for the user, then the user's settings rewritten.
+            await work.CellStyleRepository.InsertAsync("U1", new CellStyle { ID = "ST1" });
+            await work.CompleteAsync();
+            var user = await users.GetByIdAsync("U1");
+            user.Name = "Bea";
+            await users.UpdateAsync(user.ID, user);
+            Assert.Equal("Bea", (await users.GetByIdAsync("U1")).Name);
+        }
+
+        [Fact]
         public void GrammarServiceConjugatesWithAOneTimePersonaThenThePersistentOne()
         {
             var grammar = GrammarFor(Language.Italiano);

@@ -417,12 +417,13 @@ namespace Matrix.Tests
             Assert.All(Languages, language => Assert.True(File.Exists(Path.Combine(folder, "Profiles", $"Dictionary_{language}.db"))));
             Assert.True(File.Exists(Path.Combine(folder, "Profiles", "symbolsDB.db")));
 
-            // Started again, the app is past the update: the sign-in, and the user's data is still there.
+            // Started again, the app is past the update: the sign-in, and the user's data is still there, beside the
+            // downloaded user, named after its file.
             Assert.Equal("AuthenticationPage", HeadTests.HostShows(folder));
             AppViewModel.ConfigurationDBPath = Path.Combine(folder, "Matrix.db");
             using (var db = new Shared.Models.DBModels.MatrixDBContext())
             {
-                Assert.Equal(new[] { "Anna", newUser }, db.Users.ToList().Select(u => u.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "Anna", "New Dialog_ENU" }, db.Users.ToList().Select(u => u.Name).OrderBy(n => n));
                 Assert.Equal(new[] { "Food", "Main" }, db.Grids.ToList().Where(g => g.Structure_ID == "T1").Select(g => g.Name).OrderBy(n => n));
             }
             AppViewModel.ConfigurationDBPath = appDatabase;
