@@ -55,13 +55,14 @@ namespace Matrix.DataAccess.UnitOfWork
         {
             try
             {
-                // A failed save is caught and shown to the user rather than rethrown, so callers
-                // cannot tell from this call whether anything was saved.
+                // A failed save is shown to the user and then rethrown, so callers
+                // can tell from this call whether anything was saved.
                 await dBContext.SaveChangesAsync();
             }
             catch(Exception ex)
             {
              await MainPage.DisplayAlert ("Error SaveChangesAsync",String.Format("{0}.\n {1}",ex.Message,ex.InnerException), "Ok");
+             throw;
             }
 
             return;
