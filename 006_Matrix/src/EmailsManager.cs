@@ -178,8 +178,8 @@ namespace Matrix
             }
 
             // "Re:" is only added when the subject does not already start with it in any letter
-            // case, so prefixes do not pile up. A null Subject on the original would throw here.
-            if (!message.Subject.StartsWith("Re:", StringComparison.OrdinalIgnoreCase))
+            // case, so prefixes do not pile up. A null Subject on the original is treated as empty.
+            if (!(message.Subject ?? string.Empty).StartsWith("Re:", StringComparison.OrdinalIgnoreCase))
                 m.Subject = "Re: " + message.Subject;
             else
                 m.Subject = message.Subject;
@@ -221,7 +221,7 @@ namespace Matrix
             // given newSubject is used as it is.
             if (newSubject == null)
             {
-                if (!originalMessage.Subject.StartsWith("FW:", StringComparison.OrdinalIgnoreCase))
+                if (!(originalMessage.Subject ?? string.Empty).StartsWith("FW:", StringComparison.OrdinalIgnoreCase))
                     emailToFoward.Subject = "FW: " + originalMessage.Subject;
                 else
                     emailToFoward.Subject = originalMessage.Subject;
@@ -239,7 +239,7 @@ namespace Matrix
                        "To: " + $"{originalMessage.To.FirstOrDefault()?.Name} <{((dynamic)originalMessage.To.FirstOrDefault())?.Address}>" + "<br>" +
                        "Subject: " + originalMessage.Subject +
                        "<br><br>" +
-                       originalMessage.HtmlBody
+                       (originalMessage.HtmlBody ?? System.Net.WebUtility.HtmlEncode(originalMessage.TextBody))
             };
 
             // With attachments the body becomes multipart/mixed with the text first; without them
@@ -289,6 +289,7 @@ namespace Matrix
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 return;
             });
