@@ -10,8 +10,8 @@ namespace Matrix.Helpers
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Any string containing "#" goes to Color.FromHex; other strings give a transparent
-            // brush. A null value throws on ToString.
-            var result = value.ToString().Contains("#") ? Color.FromHex(value.ToString()) : Color.Transparent;
+            // brush. A null value also gives a transparent brush.
+            var result = value != null && value.ToString().Contains("#") ? Color.FromHex(value.ToString()) : Color.Transparent;
             return new SolidColorBrush(result);
         }
 
