@@ -47,9 +47,9 @@ namespace Matrix.Helpers
             if (value == null)
                 return result;
 
-            // Matched as exact strings, so 0.5 formats correctly only where the culture uses a
+            // Matched as exact strings formatted with the invariant culture, so 0.5 always uses a
             // dot; anything else falls back to Small.
-            switch (value.ToString())
+            switch (global::System.Convert.ToString(value, CultureInfo.InvariantCulture))
             {
                 case "0.5":
                     result = GridSpacingEnum.ExtraSmall;
