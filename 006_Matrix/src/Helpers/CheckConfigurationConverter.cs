@@ -12,9 +12,9 @@ namespace Matrix.Helpers
         {
             bool result = false;
             
-            // The parameter must be exactly the type name; a parameter with "Inverse" added
-            // matches no case and stays false before being inverted.
-            switch (parameter)
+            // The parameter is the type name, optionally with "Inverse" added; the suffix
+            // is ignored when matching the type.
+            switch ((parameter as string)?.Replace("Inverse", ""))
             {
                 case nameof(ConfigBase):
                     if (value is ConfigBase)
@@ -36,7 +36,7 @@ namespace Matrix.Helpers
                     break;
             }
 
-            // An "Inverse" parameter flips the result, so "ConfigBaseInverse" always gives true.
+            // An "Inverse" parameter flips the result.
             if (parameter is string && ((string)parameter).Contains("Inverse"))
             {
                 result = !result;
