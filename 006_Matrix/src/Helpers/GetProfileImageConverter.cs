@@ -77,7 +77,7 @@ namespace Matrix.Helpers
                     EntityBase item = (EntityBase)value;
                     // These three names are built-in previews, resolved through
                     // EmbeddedImageConverter rather than from disk.
-                    if (item.PreviewImage.ToString() == "AutoUserPreview.png" || item.PreviewImage.ToString() == "AutoStructurePreview.png" || item.PreviewImage.ToString() == "AutoGridPreview.jpg")
+                    if (item.PreviewImage == "AutoUserPreview.png" || item.PreviewImage == "AutoStructurePreview.png" || item.PreviewImage == "AutoGridPreview.jpg")
                     {
                         EmbeddedImageConverter conv = new EmbeddedImageConverter();
                         imageSource = (ImageSource)conv.Convert((item.PreviewImage).ToString(), targetType, null, null);
