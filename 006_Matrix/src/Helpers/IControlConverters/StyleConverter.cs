@@ -151,9 +151,9 @@ namespace Matrix.Helpers.IControlConverters
 
                         case "CheckPdf":
 
-                            // Lower-case "dPdfReader": Contains is case-sensitive, so "DPdfReader"
+                            // Capitalised "DPdfReader": Contains is case-sensitive, so "dPdfReader"
                             // does not match here.
-                            if (contentType.Contains("dPdfReader"))
+                            if (contentType.Contains("DPdfReader"))
                             {
                                 return true;
                             }
