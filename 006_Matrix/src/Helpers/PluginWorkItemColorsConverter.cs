@@ -24,7 +24,7 @@ namespace Matrix.Helpers
                 return string.Empty;
             }
 
-            if (value is Color color && color == Color.White)
+            if (parameter is Color color && color == Color.White)
             {
                 return workItem.ImagePath2 ?? string.Empty;
             }
