@@ -198,9 +198,8 @@ namespace Janus.Debug
                         {
                             if (command[3] == "-on")
                             {
-                                // The indexer throws KeyNotFoundException for an unknown name. The
-                                // "-off" branch checks the name first instead.
-                                if (!Instance._allPrinters[command[2]])
+                                // An unknown name is ignored, as in the "-off" branch.
+                                if (Instance._allPrinters.ContainsKey(command[2]) && !Instance._allPrinters[command[2]])
                                     EnablePrinter(command[2]);
                             }
                             else if (command[3] == "-off")
