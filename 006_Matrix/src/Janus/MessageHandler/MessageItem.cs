@@ -26,8 +26,9 @@ namespace Janus.MessageHandler
         public MessageItem()
         {
             InhibitTimer = false;
-            // This constructor never assigns _debug, so DebugSystem throws on an item built this
-            // way.
+            // This constructor assigns _debug as well, so DebugSystem can be read on an item built
+            // this way.
+            _debug = Manager.CreatePrinter(this);
             this.Retries = -1;
         }
 
@@ -107,10 +108,10 @@ namespace Janus.MessageHandler
         }
 
         /// <summary>
-        /// The priority argument is not passed on, so Priority stays 0.
+        /// The priority argument is passed on and sets Priority.
         /// </summary>
         public MessageItem(object message, string tag, BlockTagsType Position, int timeout, int retries, int priority)
-            : this(message, tag, Position, timeout, null, retries, 0)
+            : this(message, tag, Position, timeout, null, retries, priority)
         {
 
         }
