@@ -128,9 +128,9 @@ namespace Matrix
 
             // Steps 4 and 6 depend on a running timer and on a spawned ped and vehicle, and none
             // of these survive a reload. A save left at 4 is rolled back to 3 so the meeting and
-            // its props are created again. A save left at 6 is rolled back to 5, which still reads
-            // the position of the ped spawned in step 3.
-            if (storyprogress == 4)
+            // its props are created again. Saves left at 5 or 6 are also rolled back to 3, because
+            // they read the position of the ped spawned in step 3.
+            if (storyprogress == 4 || storyprogress == 5)
             {
                 
                 config.SetValue("x5125", "0x92123", 3);
@@ -139,7 +139,14 @@ namespace Matrix
             if (storyprogress == 6)
             {
                 
-                config.SetValue("x5125", "0x92123", 5);
+                config.SetValue("x5125", "0x92123", 3);
+                config.Save();
+            }
+            // Steps 12 to 14 read the casino ped spawned in step 11, so a save left there is
+            // rolled back to 11, which spawns it again.
+            if (storyprogress >= 12 && storyprogress <= 14)
+            {
+                config.SetValue("x5125", "0x92123", 11);
                 config.Save();
             }
             // Step 8 needs its waypoint blip to exist, and the blip is normally created during the
@@ -161,6 +168,21 @@ namespace Matrix
                 checkpointblip.Sprite = (BlipSprite)473;
                 checkpointblip.Color = BlipColor.Yellow;
                 checkpointblip.Name = "AliExpress";
+            }
+            // Steps 102 and 103 recreate their blips on load for the same reason.
+            if (storyprogress == 102)
+            {
+                checkpointblip = World.CreateBlip(new Vector3(-114.87240f, -602.40240f, 36.280750f));
+                checkpointblip.Sprite = (BlipSprite)374;
+                checkpointblip.Color = BlipColor.Blue;
+                checkpointblip.Name = "Wix";
+                checkpointblip.ShowRoute = true;
+            }
+            if (storyprogress == 103)
+            {
+                checkpointblip = World.CreateBlip(new Vector3(276.2152f, 170.8104f, 103.9239f), 100f);
+                checkpointblip.Color = (BlipColor)61;
+                checkpointblip.Alpha = 100;
             }
             // At step 11 the timer is rearmed with a new random delay of 60 to 120 seconds,
             // counted from load. The mentor's call therefore waits again after every reload.
@@ -445,13 +467,16 @@ namespace Matrix
                 // For the first 2 seconds the camera stays on the player, and after that it points
                 // at the vehicle left for the player. The panel stays on screen until H is
                 // pressed.
-                if (Game.GameTime > timera + 2000)
+                if (Game.GameTime > timera + 2000 && introcam != null && helpveh != null)
                 {
                     introcam.PointAt(helpveh);                  
                 }
-                cobrasprite.Draw();
-                background.Draw();
-                helptext.Draw();
+                if (cobrasprite != null)
+                {
+                    cobrasprite.Draw();
+                    background.Draw();
+                    helptext.Draw();
+                }
                 if (Game.IsKeyPressed(Keys.H))
                 {
                     World.RenderingCamera = null;
@@ -496,7 +521,7 @@ namespace Matrix
             {
                 // This shows the countdown text. During the first 10 seconds it shows the first
                 // digit of the elapsed milliseconds, so 3500 gives "3". After that it shows the
-                // first two digits of the remaining milliseconds, so an elapsed time of 15000
+                // remaining whole seconds, so an elapsed time of 15000
                 // gives 45000, which shows as "45".
                 if (Game.GameTime - timera < 10000)
                 {
@@ -504,7 +529,7 @@ namespace Matrix
                 }
                 else
                 {
-                    UI.ShowSubtitle("~g~" + (60000 - (Game.GameTime - timera)).ToString().Substring(0, 2), 1);
+                    UI.ShowSubtitle("~g~" + ((60000 - (Game.GameTime - timera)) / 1000).ToString(), 1);
                 }
 
                 // Arriving within 20 units of the blip saves step 5. The timeout check below still
@@ -523,10 +548,12 @@ namespace Matrix
                     if (ped1 != null)
                     {
                         ped1.Delete();
+                        ped1 = null;
                     }
                     if (veh1 != null)
                     {
                         veh1.Delete();
+                        veh1 = null;
                     }
                     timera = Game.GameTime;
                     config.SetValue("x5125", "0x92123", 50);
@@ -611,8 +638,16 @@ namespace Matrix
                         Game.FadeScreenOut(1000);
                         Script.Wait(1000);
                         World.CurrentDate = World.CurrentDate.AddHours(5);
-                        ped1.Delete();
-                        veh1.Delete();
+                        if (ped1 != null)
+                        {
+                            ped1.Delete();
+                            ped1 = null;
+                        }
+                        if (veh1 != null)
+                        {
+                            veh1.Delete();
+                            veh1 = null;
+                        }
                         checkpointblip = World.CreateBlip(new Vector3(2749.177f, 3472.351f, 55.6794f));
                         checkpointblip.Sprite = (BlipSprite)473;
                         checkpointblip.Color = BlipColor.Yellow;
@@ -770,9 +805,9 @@ namespace Matrix
             if (storyprogress == 51)
             {
                 UI.Notify("~y~Entrepreneur - What the fuck are you a pussy !? Get your ass up and break the matrix .~y~", true);
-                // This blip is created at the world origin, and step 8 measures the distance to
+                // This blip is created at the news building, and step 8 measures the distance to
                 // whichever blip is stored here.
-                checkpointblip = World.CreateBlip(new Vector3());
+                checkpointblip = World.CreateBlip(new Vector3(-486.26040000f, -399.89840000f, 34.546650000f));
                 checkpointblip.Sprite = (BlipSprite)436;
                 checkpointblip.Color = BlipColor.Red;
                 checkpointblip.Name = "Weazel News";
@@ -799,11 +834,14 @@ namespace Matrix
             {
 
                 // This draws the sprite, panel and text set up by the R choice in step 0. All
-                // three are created only in that step, so a save loaded straight into step 101 has
-                // nothing to draw them from.
-                tristansprite.Draw();
-                background.Draw();
-                helptext.Draw();
+                // three are created only in that step, so a save loaded straight into step 101
+                // draws nothing.
+                if (cobrasprite != null)
+                {
+                    cobrasprite.Draw();
+                    background.Draw();
+                    helptext.Draw();
+                }
                 if (Game.IsKeyPressed(Keys.H))
                 {
                     UI.Notify("~q~Tristan Tate - Now go and create your first videochat website at Wix !~q~");
@@ -1463,6 +1501,10 @@ namespace Matrix
                 string webname = Game.GetUserInput("Your shop name", 20);
                 config.SetValue("CT", "WEBNAME", webname);
                 config.Save();
+                if (sellcase == 0)
+                {
+                    sellcase = 1;
+                }
                 contact.EndCall();
                 next();
             }

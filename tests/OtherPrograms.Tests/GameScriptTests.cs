@@ -6,13 +6,15 @@ namespace OtherPrograms.Tests
 {
     public class GameScriptTests
     {
-        static int StoryStepAfterPressing(string key)
+        static int StoryStepAfterPressing(string key, int savedStep = 0)
         {
             var game = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             var source = Path.GetFullPath(Path.Combine("..", "..", "..", "..", "..", "examples", "GameScriptHost", "game", "scripts", "G&P"));
             Directory.CreateDirectory(Path.Combine(game, "scripts", "G&P"));
             foreach (var file in Directory.GetFiles(source))
                 File.Copy(file, Path.Combine(game, "scripts", "G&P", Path.GetFileName(file)));
+            var ini = Path.Combine(game, "scripts", "G&P", "G&P.ini");
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("0x92123=0", "0x92123=" + savedStep));
 
             var old = Directory.GetCurrentDirectory();
             try { GameScriptHost.Program.Main(new[] { game, key }); }
@@ -28,6 +30,12 @@ namespace OtherPrograms.Tests
             var first = StoryStepAfterPressing("E");
             Assert.InRange(first, 1, 99);
             Assert.True(StoryStepAfterPressing("R") >= 100);
+        }
+
+        [Fact]
+        public void GameSavedAtTheMastersMessage_GoesOnToTheMeetingWithH()
+        {
+            Assert.Equal(4, StoryStepAfterPressing("H", savedStep: 2));
         }
     }
 }
