@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Matrix;
@@ -119,12 +120,12 @@ public class MatrixSoundPlayer
             throw new ArgumentException("Invalid sound type or priority not set.");
         }
 
-        // The Playing check looks only at this sound's own player, while _currentPriority is
-        // shared by all players.
+        // The Playing check looks at this sound's own player and the shared player, because
+        // _currentPriority is shared by all players.
         if (_preloadedSoundsReady.TryGetValue(soundType, out bool isReady) && isReady)
         {
             var player = _preloadedMediaPlayers[soundType];
-            if (player.CurrentMediaPlayerState == MediaPlayerStates.Playing && _currentPriority > newSoundPriority)
+            if ((player.CurrentMediaPlayerState == MediaPlayerStates.Playing || _mediaPlayer.CurrentMediaPlayerState == MediaPlayerStates.Playing) && _currentPriority > newSoundPriority)
             {
                 return;
             }
@@ -135,7 +136,7 @@ public class MatrixSoundPlayer
         }
         else
         {
-            if (_mediaPlayer.CurrentMediaPlayerState == MediaPlayerStates.Playing && _currentPriority > newSoundPriority)
+            if ((_mediaPlayer.CurrentMediaPlayerState == MediaPlayerStates.Playing || _preloadedMediaPlayers.Values.Any(p => p.CurrentMediaPlayerState == MediaPlayerStates.Playing)) && _currentPriority > newSoundPriority)
             {
                 return;
             }
