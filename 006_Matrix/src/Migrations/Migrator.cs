@@ -80,14 +80,14 @@ namespace Matrix.Migrations
                         }
                         catch (Exception ex)
                         {
-                            // A failed entry is still stamped, so it is not retried on the next
+                            // A failed entry is not stamped, so it is retried on the next
                             // start.
-                            returnStatment = await Database.ExecuteSqlCommandAsync("PRAGMA User_Version =" + mig.Version.ToString() + ";");
-
                             if (Database.CurrentTransaction != null)
                             {
                                 Database.CommitTransaction();
                             }
+
+                            throw;
                         }
                     }
                 }
@@ -128,17 +128,17 @@ namespace Matrix.Migrations
                         }
                         catch (Exception ex)
                         {
-                            returnStatment = await Database.ExecuteSqlCommandAsync("PRAGMA User_Version =" + mig.Version.ToString() + ";");
-
                             if (Database.CurrentTransaction != null)
                             {
                                 Database.CommitTransaction();
                             }
+
+                            throw;
                         }
                     }
                 }
-                // Runs whenever the user database opens, even when no migration was applied.
-                PostMigration();
+                // Runs whenever the user database opens; it converts the styles only below version 6.
+                await PostMigrationTask();
             }
             catch (Exception ex)
             {
@@ -155,12 +155,16 @@ namespace Matrix.Migrations
         }
 
         /// <summary>
-        /// async void: callers cannot await it, so it may still be running when UpdateUserDb
-        /// returns, and its exceptions escape the try block there.
+        /// async void: callers cannot await it; UpdateUserDb awaits PostMigrationTask directly.
         /// </summary>
         public async void PostMigration()
         {
-            if(MigrationInfoList.Any(mi => mi.Version == 5 && mi.DatabaseType == DatabaseTypeEnum.UserDb))
+            await PostMigrationTask();
+        }
+
+        private async Task PostMigrationTask()
+        {
+            if((long)_currentDbVersion < 6 && MigrationInfoList.Any(mi => mi.Version == 5 && mi.DatabaseType == DatabaseTypeEnum.UserDb))
             {
                 DBConfiguration db = new DBConfiguration(_databasePath);
                 // Styles is read by reflection from a separate context on the same file.
@@ -202,9 +206,12 @@ namespace Matrix.Migrations
                     GetStyles[i].SelectedTextPosition = textPositionEnum;
                 }
 
-                // Forces version 6 after the conversion; with version 7 or 10 entries present this
-                // can move a later stamp back to 6.
-                await Database.ExecuteSqlCommandAsync("PRAGMA User_Version = 6;");
+                // Raises the version to 6 after the conversion, never lowering a later stamp.
+                GetDbVersion();
+                if ((long)_currentDbVersion < 6)
+                {
+                    await Database.ExecuteSqlCommandAsync("PRAGMA User_Version = 6;");
+                }
                 await db.SaveChangesAsync();
             }
         }
