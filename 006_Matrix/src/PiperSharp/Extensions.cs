@@ -46,7 +46,7 @@ public static class Extensions
         process.EnableRaisingEvents = true;
         process.Exited += (sender, args) => tcs.TrySetResult(null);
         if(cancellationToken != default)
-            cancellationToken.Register(tcs.SetCanceled);
+            cancellationToken.Register(() => tcs.TrySetCanceled());
 
         // Checking again covers a process that exited before the handler was attached.
         return process.HasExited ? Task.CompletedTask : tcs.Task;
