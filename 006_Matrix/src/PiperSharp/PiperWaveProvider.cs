@@ -49,13 +49,15 @@ public class PiperWaveProvider : IWaveProvider, IDisposable
             ?? throw new InvalidOperationException("Could not start Piper process");
 
         // Cancelling kills the process, which ends its output, so Read then returns 0.
+        var process = _process;
         token.Register(() => 
         {
-            if (!_process.HasExited)
+            try
             {
-                try { _process.Kill(); }
-                catch { }
+                if (!process.HasExited)
+                    process.Kill();
             }
+            catch { }
         });
 
         // The text is sent as a single line ending in a newline.
