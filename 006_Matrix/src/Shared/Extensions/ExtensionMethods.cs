@@ -46,7 +46,7 @@ namespace Matrix.Shared.Extensions
             var searchPlaces = originalSource ?? items;
             try
             {
-                searchPlaces = searchPlaces?.Where(i => ((dynamic)i).Name.ToString().ToLower().Contains(searchText.ToLower()));
+                searchPlaces = searchPlaces?.Where(i => ((dynamic)i).Name.ToString().ToLower().Contains(searchText.ToLower())).ToList();
             }
             catch (Exception ex)
             {
