@@ -166,7 +166,7 @@ namespace Matrix.Migrations
         {
             if((long)_currentDbVersion < 6 && MigrationInfoList.Any(mi => mi.Version == 5 && mi.DatabaseType == DatabaseTypeEnum.UserDb))
             {
-                DBConfiguration db = new DBConfiguration(_databasePath);
+                using DBConfiguration db = new DBConfiguration(_databasePath);
                 // Styles is read by reflection from a separate context on the same file.
                 var ait = db.GetType().GetProperty("Styles").GetValue(db);
 

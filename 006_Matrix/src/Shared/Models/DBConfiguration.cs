@@ -21,6 +21,7 @@ namespace Matrix.Shared.Models
     public class DBConfiguration : DbContext
     {
         private string _databasePath;
+        private Microsoft.Data.Sqlite.SqliteConnection _connection;
         public DbSet<StructureSet> StructureSets { get; set; }
 
         public DbSet<User> Users { get; set; }
@@ -71,7 +72,15 @@ namespace Matrix.Shared.Models
 
 
             conn.Open();
+            _connection = conn;
             optionsBuilder.UseSqlite(conn);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            _connection?.Dispose();
+            _connection = null;
         }
 
         /// <summary>
