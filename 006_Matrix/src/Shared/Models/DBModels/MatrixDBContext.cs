@@ -3,6 +3,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.Data.SQLite;
+using System.Threading.Tasks;
 
 namespace Matrix.Shared.Models.DBModels
 {
@@ -14,6 +15,7 @@ namespace Matrix.Shared.Models.DBModels
     public class MatrixDBContext : DbContext
     {
         private string _databasePath;
+        private SqliteConnection _connection;
         private static int instanceCounter = 0;
 
         // Define DbSets for each entity
@@ -41,6 +43,18 @@ namespace Matrix.Shared.Models.DBModels
 
         static int CountInstances() => ++instanceCounter;
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            _connection?.Dispose();
+        }
+
+        public override async ValueTask DisposeAsync()
+        {
+            await base.DisposeAsync();
+            _connection?.Dispose();
+        }
+
         /// <summary>
         /// Each configuration opens its own SqliteConnection and hands it to EF already open. EF
         /// does not close a connection it did not open, so it stays open until the connection
@@ -49,6 +63,7 @@ namespace Matrix.Shared.Models.DBModels
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             var connection = new SqliteConnection("Filename=" + _databasePath);
+            _connection = connection;
             connection.Open();
             optionsBuilder.UseSqlite(connection)
                 .EnableSensitiveDataLogging(true);
