@@ -341,9 +341,9 @@ namespace Matrix.Shared.Models
                 return;
             }
 
-            // Single quotes are doubled before the word is stored or looked up, so a word like
-            // "don't" is kept as "don''t".
-            word = word?.Replace("'", "''") ?? string.Empty;
+            // The word is stored and looked up as given, so a word like "don't" is kept as
+            // "don't".
+            word = word ?? string.Empty;
             string now = DateTime.Now.ToString();
 
             try
