@@ -28,7 +28,7 @@ namespace Matrix.Shared.Models
         /// The foreign-key mapping for the owning user is keyed on this property name. Renaming it
         /// changes the database column and the relationship.
         /// </summary>
-        [ForeignKey(nameof(User_ID))]
+        [ForeignKey(nameof(User))]
         public string User_ID { get { return _userID; } set { SetProperty(ref _userID, value); } }
         public User User { get { return _user; } set => SetProperty(ref _user, value); }
         public string Path { get { return _path; } set => SetProperty(ref _path, value); }
