@@ -179,8 +179,8 @@ namespace Matrix.Shared.Models
         public string TextPosition { get { return _textPosition; } set => SetProperty(ref _textPosition, value); }
 
         /// <summary>
-        /// Changing the image path alone does not re-run SetTextPosition. The layout updates only
-        /// when the position or TextOverImage changes.
+        /// Changing the image path re-runs SetTextPosition, as do changes to the position or
+        /// TextOverImage.
         /// </summary>
         public string SourceImagePath
         {
@@ -191,6 +191,7 @@ namespace Matrix.Shared.Models
             set
             {
                 SetProperty(ref _sourceImagePath, value);
+                SetTextPosition(SelectedTextPosition.ToString());
             }
 
         }
