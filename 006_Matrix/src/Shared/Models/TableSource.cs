@@ -32,7 +32,7 @@ namespace Matrix.Shared.Models
         public void Add(T item)
         {
             item.PropertyChanged += new PropertyChangedEventHandler(Item_PropertyChanged);
-            base.Add(item);
+            base.InsertItem(Count, item);
             // Adding reports a pseudo property name, "AddItem", through the same callback that
             // carries item changes.
             Item_PropertyChanged(item, new PropertyChangedEventArgs("AddItem"));
