@@ -49,8 +49,11 @@ namespace Matrix.Shared.Plugins.HomeAutomation
             if (configFile.PluginWorkItemData == null)
                 return;
 
-            // SelectedRemoteButton is not null-checked here; a configuration saved without a
-            // chosen button fails at this line.
+            // SelectedRemoteButton is null-checked here; a configuration saved without a
+            // chosen button ends the run quietly.
+            if (configFile.SelectedRemoteButton == null)
+                return;
+
             var irCode = configFile.SelectedRemoteButton.Code;
             // The transmission is awaited, so RunConfig completes only after the code has been
             // handed to the linker.
