@@ -226,9 +226,8 @@ using Command = Xamarin.Forms.Command;
         /// <summary/>
         private async void TestIrSignal()
         {
-            // SelectedRemoteButton must not be null here; only an empty or null code is guarded
-            // against.
-            if (!string.IsNullOrEmpty(this.CurrentValue.SelectedRemoteButton.Code))
+            // Nothing is sent when no button is selected or its code is empty or null.
+            if (!string.IsNullOrEmpty(this.CurrentValue.SelectedRemoteButton?.Code))
             {
                 // Not awaited, so the handler returns before transmission finishes and its
                 // exceptions are not observed here.
