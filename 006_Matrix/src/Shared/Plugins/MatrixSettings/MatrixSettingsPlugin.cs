@@ -197,9 +197,9 @@ namespace Matrix.Shared.Plugins.MatrixSettings
                                 {
                                     //currentBrightness = 0 - > 1
                                     currentBrightness += brightnessSpeed;
-                                    // This divides again by the wait in seconds, so the value sent
-                                    // reaches 1 / WaitingTime when the wait ends, not 1.
-                                    double currentBrightnessPerc = (double)(currentBrightness / sConf.WaitingTime);
+                                    // The step is already scaled to the wait, so the value sent
+                                    // reaches 1 when the wait ends.
+                                    double currentBrightnessPerc = Math.Min(currentBrightness, 1);
                                     bool inputTrasparent = false;
 
                                     var cell = ParentCallingEntity as Cell;
