@@ -74,7 +74,8 @@ namespace Matrix.Shared.Plugins.PcControl
 
             // Check if Plugin Work Item has tags assigned
             if (!string.IsNullOrWhiteSpace(CurrentValue.PluginWorkItemData?.Tags))
-                currentTags = CurrentValue.PluginWorkItemData.Tags + newTag;
+                currentTags = CurrentValue.PluginWorkItemData.Tags;
+            currentTags += newTag;
 
             // Add new tags
             AddCellPluginTags(CallingEntity as Cell, currentTags);
