@@ -133,12 +133,18 @@ namespace Matrix.Shared.Plugins.Shortcut
         protected override void CurrentValue_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.CurrentValue_PropertyChanged(sender, e);
+            (DeleteShortcut as Command)?.Refresh();
         }
+        private object _subscribedActionList;
         public override void OnItemPropertyChange(Configuration entity, string propertyName)
         {
             base.CurrentValue_PropertyChanged(entity, new PropertyChangedEventArgs(propertyName));
-            // Attaches a new handler on every call, so repeated changes add further subscriptions.
-            CurrentValue.ActionList.ItemPropertyChanged += (sender, e) => OnItemPropertyChange(this.Current, e);
+            // Attaches a handler only once per action list.
+            if (!ReferenceEquals(_subscribedActionList, CurrentValue.ActionList))
+            {
+                _subscribedActionList = CurrentValue.ActionList;
+                CurrentValue.ActionList.ItemPropertyChanged += (sender, e) => OnItemPropertyChange(this.Current, e);
+            }
         }
         public override void OnPropertyChanged(object oldValue, [CallerMemberName]string propertyName = null)
         {
