@@ -106,7 +106,7 @@ namespace Matrix.Shared.Plugins.Speak
             get => CurrentValue.VoiceSpeed;
             set
             {
-                var oldValue = _voiceSpeed;
+                var oldValue = CurrentValue.VoiceSpeed;
                 if (oldValue != value)
                 {
                     CurrentValue.VoiceSpeed = value;
@@ -121,7 +121,7 @@ namespace Matrix.Shared.Plugins.Speak
             get => CurrentValue.VoiceBoost;
             set
             {
-                var oldValue = _voiceBoost;
+                var oldValue = CurrentValue.VoiceBoost;
                 if (oldValue != value)
                 {
                     CurrentValue.VoiceBoost = value;
