@@ -54,9 +54,12 @@ namespace Matrix.Shared.Plugins.Text
             set
             {
                 _isTextPushAction = value;
-                // The action type is set on every assignment, even when false is assigned, so
-                // setting this flag to false still selects "PushText".
-                SelectedActionType = "PushText";
+                // The action type is set only when true is assigned, so clearing this flag
+                // leaves the current action type.
+                if (value)
+                {
+                    SelectedActionType = "PushText";
+                }
             }
         }
 
@@ -70,9 +73,12 @@ namespace Matrix.Shared.Plugins.Text
             set
             {
                 _isTextEditAction = value;
-                // Like IsTextPushAction, any assignment selects "EditText", so whichever of the
-                // two flags was set last decides the action type.
-                SelectedActionType = "EditText";
+                // Like IsTextPushAction, assigning true selects "EditText", so whichever of the
+                // two flags was set true last decides the action type.
+                if (value)
+                {
+                    SelectedActionType = "EditText";
+                }
             }
         }
 
