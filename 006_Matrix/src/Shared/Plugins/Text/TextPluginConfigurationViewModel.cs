@@ -290,6 +290,11 @@ namespace Matrix.Shared.Plugins.Text
         {
             // Every tag containing "DynamicVerb" is removed before the new one is added, so a cell
             // keeps at most one dynamic verb tag. CurrentValue is not checked for null here.
+            if (CurrentValue.CallingEntity == "Grid")
+            {
+                SendConfiguration();
+                return;
+            }
             string settingTag = "-DynamicVerb_" + CurrentValue.InfinitiveVerb + "-";
             RemoveTagsThatContain((CallingEntity as Cell), "DynamicVerb");
             AddCellPluginTags((CallingEntity as Cell), settingTag);
@@ -300,6 +305,11 @@ namespace Matrix.Shared.Plugins.Text
         {
             // Any older tag containing "DynamicNoun" is removed first, so only the latest noun
             // stays on the cell.
+            if (CurrentValue.CallingEntity == "Grid")
+            {
+                SendConfiguration();
+                return;
+            }
             string settingTag = "-DynamicNoun_" + CurrentValue.DynamicNoun + "-";
             RemoveTagsThatContain((CallingEntity as Cell), "DynamicNoun");
             AddCellPluginTags((CallingEntity as Cell), settingTag);
