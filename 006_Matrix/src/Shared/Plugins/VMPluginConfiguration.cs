@@ -129,9 +129,9 @@ namespace Matrix.Shared.Plugins
         public virtual async Task ShowPluginEditor(ExecutionPlugin executionPlugin, PluginWorkItem pluginWorkItem, 
             object callingEntity, Func<Task> actionInSetConfiguration = null, Configuration configuration = null)
         {
-            // The result is not checked, so the popup opens even when SetConfiguration returned
-            // null.
-            await SetConfiguration(executionPlugin, pluginWorkItem, callingEntity, actionInSetConfiguration, configuration);
+            // The popup does not open when SetConfiguration returned null.
+            if (await SetConfiguration(executionPlugin, pluginWorkItem, callingEntity, actionInSetConfiguration, configuration) == null)
+                return;
 
             // The editor's commands (SendConfigurationCommand, ...) are made as it opens.
             Init();

@@ -216,7 +216,8 @@ namespace Matrix.Shared.Plugins.Text
 
         public override async Task ShowPluginEditor(ExecutionPlugin executionPlugin, PluginWorkItem pluginWorkItem, object callingEntity, Func<Task> actionInSetConfiguration = null, Configuration conf = null)
         {
-            await SetConfiguration(executionPlugin, pluginWorkItem, callingEntity, actionInSetConfiguration, conf);
+            if (await SetConfiguration(executionPlugin, pluginWorkItem, callingEntity, actionInSetConfiguration, conf) == null)
+                return;
             // This editor view is the default, and a non-blank NavigationTarget on the work item
             // overrides it.
             string configType = "Matrix.View.Plugins.Text.TextEditorView";
