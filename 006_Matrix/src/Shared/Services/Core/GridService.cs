@@ -145,9 +145,13 @@ namespace Matrix.Shared.Services.Core
                 cellContainerToDelte = gridToDelete.CellContainers.ToList();
             }
 
-            // Plugins attached directly to the grid are fetched from the database only when the
-            // loaded list is present but empty.
-            if (gridToDelete.ExecutionPlugins != null && gridToDelete.ExecutionPlugins.Count() == 0)
+            // Plugins attached directly to the grid are used as loaded, otherwise fetched from the
+            // database.
+            if (gridToDelete.ExecutionPlugins != null && gridToDelete.ExecutionPlugins.Count() > 0)
+            {
+                executionPluginsToDelete.AddRange(gridToDelete.ExecutionPlugins);
+            }
+            else
             {
                 var executionPlugins = await unitOfWork.ExecutionPluginRepository.GetListAsync(x => x.Entity_ID.Equals(id));
                 executionPluginsToDelete.AddRange(executionPlugins);
@@ -217,9 +221,8 @@ namespace Matrix.Shared.Services.Core
 
             configurationsToDelete.AddRange(dbConfigurationByExecPlugin);
 
-            // Not awaited, so file deletion and the starting-grid handoff run alongside the row
-            // deletions below.
-            deleteUselessImages(contentstoDelete, gridToDelete);
+            // File deletion and the starting-grid handoff finish before the row deletions below.
+            await deleteUselessImages(contentstoDelete, gridToDelete);
 
 
            // Order runs configurations, contents, plugins, cells, containers, grid, so no row
@@ -310,6 +313,7 @@ namespace Matrix.Shared.Services.Core
                 catch (Exception)
                 {
                 }
+            }
 
                 // When the starting grid goes, the first remaining grid in the structure takes
                 // over and its preview becomes the set preview, or the default image if none is
@@ -339,7 +343,6 @@ namespace Matrix.Shared.Services.Core
 
                     }
                 }
-            }
 
             if (!string.IsNullOrEmpty(gridToDelete.EntityBackgroundImage))
             {
