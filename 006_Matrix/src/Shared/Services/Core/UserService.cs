@@ -53,7 +53,7 @@ namespace Matrix.Shared.Services.Core
                 foreach (var oldUser in oldFavoriteUsers)
                 {
                     // Event args are the old favourite's ID and the new favourite's ID.
-                    OldUserIsFavoriteFlagChanged(this, new PropertyValueChangedEventArgs<string>(oldUser.ID, thisUser.ID));
+                    OldUserIsFavoriteFlagChanged?.Invoke(this, new PropertyValueChangedEventArgs<string>(oldUser.ID, thisUser.ID));
                 }
             }
         }
