@@ -94,6 +94,7 @@ namespace Matrix.Shared.Services
         public async Task<UpdateStatus> MigrateData(Version oldVersion, IProgress<(float, string, string)> progress = null)
         {
             UpdateStatus result = UpdateStatus.Loading;
+            bool configurationStepFailed = false;
 
             try
             {
@@ -131,6 +132,7 @@ namespace Matrix.Shared.Services
                                 // A failure while reading the configuration database marks this
                                 // step as failed. Structure sets already migrated stay in place.
                                 result = UpdateStatus.Failed;
+                                configurationStepFailed = true;
                             }
                         }
                     });
@@ -525,7 +527,7 @@ namespace Matrix.Shared.Services
 
 
                 // Reached only when no step threw past its own handler.
-                result = UpdateStatus.Completed;
+                result = configurationStepFailed ? UpdateStatus.Failed : UpdateStatus.Completed;
             }
             catch (Exception)
             {
@@ -649,12 +651,12 @@ namespace Matrix.Shared.Services
                     List<Plugin> plugins = retrievePlugins(connection);
                     // A plugin is inserted only when no plugin with the same ID exists, because
                     // plugins are shared across sets.
-                    plugins.ForEach(async x =>
+                    foreach (var x in plugins)
                     {
                         var existsPlugin = await pluginRepository.AnyAsync(y => y.ID.Equals(x.ID));
                         if (!existsPlugin)
                             await pluginRepository.InsertAsync(x);
-                    });
+                    }
                 }
                 catch (Exception)
                 {
