@@ -52,7 +52,9 @@ namespace Matrix.Tests
             Assert.Equal(new[] { name + "1", "Main", "Box", "yes" }, new[] { copy.Name, grid.Name, container.Name, cell.Name });
             Assert.NotEqual("X-" + name, cell.ID);
 
-            // The sets page's Export all: the alert shown after it names the file written.
+            // The sets page's Export all: the alert shown after it names the file written; a set whose structure has no grid goes too.
+            await Repo<IGenericRepository<StructureSet>>().InsertAsync(new StructureSet { ID = "E-" + name, DBName = "Set_E-" + name, Name = "Empty", User_ID = set.User_ID, PreviewImage = "AutoStructurePreview.png" });
+            await Repo<IGenericRepository<Structure>>().InsertAsync(new Structure { ID = "T-" + name, Name = "Empty", ParentStructureSetId = "E-" + name, ParentUserId = set.User_ID });
             var console = Console.Out;
             var printed = new StringWriter();
             Console.SetOut(printed);

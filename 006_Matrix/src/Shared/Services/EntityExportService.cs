@@ -297,9 +297,14 @@ namespace Matrix.Shared.Services
                 await MainPage.DisplayAlert(successAlert, string.Format(exportMessage, present6thUmtx), ok);
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                await MainPage.DisplayAlert("Error Export", e.Message, "Ok");
+                AppViewModel.App.PopupNavigationCommand.Execute(
+                    new NavigationInfo
+                    {
+                        Command = Commands.PopupNavigationPop
+                    });
             }
         }
 
@@ -501,7 +506,7 @@ namespace Matrix.Shared.Services
                     }
 
                     var startingGrid = grids.FirstOrDefault(g => g.IsStartingGrid);
-                    structure.StartingGridID = startingGrid.ID;
+                    structure.StartingGridID = startingGrid?.ID;
                     foreach (var grid in grids)
                     {
 
@@ -628,7 +633,7 @@ namespace Matrix.Shared.Services
                                             var fileName = Path.GetFileName(cellImage);
                                             var targetPath = Path.Combine(exportStructureSetFolder, structureSet.ID, structure.ID, grid.ID, "Images", fileName);
 
-                                            File.Copy(cellImage, targetPath);
+                                            File.Copy(cellImage, targetPath, true);
                                             // The new path points into the grid's "Images" folder,
                                             // relative to the archive root.
                                             textImageConf.SourceImagePath = Path.Combine(structureSet.ID, structure.ID, grid.ID, "Images", fileName);
