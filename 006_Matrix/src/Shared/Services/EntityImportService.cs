@@ -275,7 +275,7 @@ namespace Matrix.Shared.Services
             InMemoryEntitiesContainer deserializedModels,
             IProgress<(float progress, string userName)> progress,
             Func<T, Task<T>> getDuplicatedEntityFunc,
-            Action<T, T> updateReferencesAction,
+            Func<T, T, Task> updateReferencesAction,
             Func<T, Task<bool>> canAdd,
             Func<T, Task> insertOrUpdateEntityFunc)
         {
@@ -303,7 +303,7 @@ namespace Matrix.Shared.Services
                 var duplicatedEntity = await getDuplicatedEntityFunc(entity);
                 if (duplicatedEntity != null)
                 {
-                    updateReferencesAction(entity, duplicatedEntity);
+                    await updateReferencesAction(entity, duplicatedEntity);
                 }
 
                 // Entities whose parent is not in the database, or every entity when isPersist is
@@ -474,7 +474,7 @@ namespace Matrix.Shared.Services
 
                 insertOrUpdateEntityFunc: (structureSet) => structureSetRepository.InsertAsync(structureSet)
             );
-            await ImportStructuresAsync(deserializedModels, progress);
+            await ImportStructuresAsync(deserializedModels, progress, isPersist);
         }
         public async Task ImportStructuresAsync(InMemoryEntitiesContainer deserializedModels, IProgress<(float, string)> progress, bool isPersist = true)
         {
@@ -486,7 +486,7 @@ namespace Matrix.Shared.Services
                     return dbStructure;
                 },
 
-                updateReferencesAction: (structure, dbStructure) =>
+                updateReferencesAction: async (structure, dbStructure) =>
                 {
                     structure.ID = Guid.NewGuid().ToString();
 
@@ -639,7 +639,7 @@ namespace Matrix.Shared.Services
                 return dbCellContainer;
             },
 
-            updateReferencesAction: (cellContainer, dbCellContainer) =>
+            updateReferencesAction: async (cellContainer, dbCellContainer) =>
             {
                 cellContainer.ID = Guid.NewGuid().ToString();
                   
@@ -703,7 +703,7 @@ namespace Matrix.Shared.Services
                 return dbCell;
             },
 
-            updateReferencesAction: (cell, dbCell) =>
+            updateReferencesAction: async (cell, dbCell) =>
             {
                 cell.ID = Guid.NewGuid().ToString();
 
@@ -758,7 +758,7 @@ namespace Matrix.Shared.Services
         );
             // Plugins are imported after cells, because a plugin's canAdd accepts only a grid or
             // cell that already exists. Configurations are chained from the plugin import.
-            ImportExecutionPluginsAsync(deserializedModels, progress, isPersist);
+            await ImportExecutionPluginsAsync(deserializedModels, progress, isPersist);
             await ImportContentsAsync(deserializedModels, progress, isPersist, importToDifferentStructure);
         }
 
@@ -867,7 +867,7 @@ namespace Matrix.Shared.Services
                 return dbExecutionPlugin;
             },
 
-            updateReferencesAction: (exPlugin, dbExecutionPlugin) =>
+            updateReferencesAction: async (exPlugin, dbExecutionPlugin) =>
             {
                 exPlugin.ID = Guid.NewGuid().ToString();
 
@@ -928,7 +928,7 @@ namespace Matrix.Shared.Services
                 return dbConfiguration;
             },
 
-            updateReferencesAction: (conf, dbConfiguration) =>
+            updateReferencesAction: async (conf, dbConfiguration) =>
             {
                 // Configurations are leaves, so only their own ID changes. Other entities already
                 // rewrote the references to them.
