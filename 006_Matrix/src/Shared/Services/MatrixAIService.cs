@@ -317,7 +317,10 @@ namespace Matrix.Shared.Services
             {
                 try
                 {
-                    await EnsureModelIsDownloaded(CurrentUsedModel);
+                    if (!await EnsureModelIsDownloaded(CurrentUsedModel))
+                    {
+                        return false;
+                    }
 
                 }
                 catch (Exception e)
