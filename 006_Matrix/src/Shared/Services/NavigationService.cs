@@ -57,8 +57,14 @@ namespace Matrix.Shared.Services
                 return null;
 
             isBusy = true;
-            await PopupNavigation.Instance.PushAsync(popup);
-            isBusy = false;
+            try
+            {
+                await PopupNavigation.Instance.PushAsync(popup);
+            }
+            finally
+            {
+                isBusy = false;
+            }
             return popup;
         }
         public async Task<object> ShowRGPopupAsync(string rgPopupName, object context)
@@ -158,7 +164,7 @@ namespace Matrix.Shared.Services
                     // Check if we need to remove and recreate the GridEditorView
                     if (playerPlayStructurePagesSinceGridEditor == 3)
                     {
-                        removeAndDisposeGridEditorView();
+                        await removeAndDisposeGridEditorView();
                         gridEditorViewLoaded = false;
                         playerPlayStructurePagesSinceGridEditor = 0;
                     }
@@ -381,13 +387,10 @@ namespace Matrix.Shared.Services
                     // Skip the initial and current pages
                     if (page != currentPage && page != initialPage)
                     {
-                        // Removal is posted to the main thread, so the stack may still hold these
-                        // pages when this method returns.
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            navigation.RemovePage(page); // Remove the page
-                        });
-                        DisposePage(page); // Dispose of the page
+                        // The page is removed from the stack, on the main thread as this method runs
+                        // on a worker task, before it is disposed.
+                        await Device.InvokeOnMainThreadAsync(() => navigation.RemovePage(page)); // Remove the page
+                        await DisposePage(page); // Dispose of the page
                     }
                 }
                 // After the pages are dropped, cached images and unreachable objects are freed
