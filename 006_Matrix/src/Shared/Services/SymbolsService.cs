@@ -722,7 +722,7 @@ namespace Matrix.Shared.Services
             }
 
             // EXACT NAME MATCH—no trailing “%”
-            sb.Append("WHERE n.text = @exactName ");
+            sb.Append("WHERE LOWER(n.text) = @exactName ");
 
             if (usedBrands.Count > 0)
             {
