@@ -114,6 +114,7 @@ namespace Matrix.Shared.Services.Utility
         private static async Task<bool> DownloadBlobFile(string serverPath, string destinationPath, IProgress<float>? httpProgress, bool showAlert)
         {
             ResourceManager RSManager = new("Matrix.Resources.Resource", typeof(TranslateExtension).GetTypeInfo().Assembly);
+            CancellationToken token = cancel?.Token ?? default;
 
             try
             {
@@ -140,7 +141,7 @@ namespace Matrix.Shared.Services.Utility
                 //URL base for all files
                 string finalURL = OnFileServer(BLOB_BASE_URL + serverPath);
 
-                using HttpResponseMessage response = await httpClient.GetAsync(finalURL, HttpCompletionOption.ResponseHeadersRead, cancel?.Token ?? default);
+                using HttpResponseMessage response = await httpClient.GetAsync(finalURL, HttpCompletionOption.ResponseHeadersRead, token);
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -167,10 +168,10 @@ namespace Matrix.Shared.Services.Utility
                 {
                     // Cancellation is checked before each 8192-byte read, so an abort takes effect
                     // at the next chunk.
-                    if (cancel?.Token.IsCancellationRequested ?? false)
+                    if (token.IsCancellationRequested)
                         throw new OperationCanceledException();
 
-                    var bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, cancel?.Token ?? default);
+                    var bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, token);
 
                     if (bytesRead == 0)
                     {
@@ -178,7 +179,7 @@ namespace Matrix.Shared.Services.Utility
                         continue;
                     }
 
-                    await fileStream.WriteAsync(buffer, 0, bytesRead, cancel?.Token ?? default);
+                    await fileStream.WriteAsync(buffer, 0, bytesRead, token);
 
                     totalBytesRead += bytesRead;
 
@@ -324,11 +325,16 @@ namespace Matrix.Shared.Services.Utility
                         CurrentTaskName = translateExtension.Convert("Downloading", null, null, null).ToString(),
                     };
                     bool dres = false;
+                    bool aborted = false;
+                    pbvm.ProcessAborted += (s, e) => aborted = true;
 
-                    // This retries until a download succeeds, with no attempt limit. Each attempt
-                    // replaces the shared token and opens a new popup.
-                    while (!dres)
+                    // This retries until a download succeeds, with no attempt limit, unless it is
+                    // aborted: then the asset is skipped. Each attempt replaces the shared token and
+                    // opens a new popup.
+                    while (!dres && !aborted)
                         dres = await DownloadBlobFile(sourcePath, asset.DestinationPath, pbvm);
+                    if (!dres)
+                        continue;
 
 
                     //Cal que es finalitzi sempre la descarrega pq es faran crides a les funcions de desxiptar
