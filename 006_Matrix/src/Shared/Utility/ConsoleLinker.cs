@@ -1565,7 +1565,7 @@ namespace Matrix.Shared.Utility
 					winsettings_win_trasparent.Clear();
 					winsettings_win_trasparent.Add("action", "WhatsAppAddSelectedAttachment");
 					winsettings_win_trasparent.Add("set_path", filePath);
-					await SendConnection(winsettings_win_trasparent);
+					win_trasparent_reply = await SendConnection(winsettings_win_trasparent);
 
 					succeeded = (bool)win_trasparent_reply.Message["status"];
 				}
