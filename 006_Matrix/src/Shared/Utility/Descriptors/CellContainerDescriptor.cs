@@ -26,8 +26,7 @@ namespace Matrix.Shared.Utility.Descriptors
             set
             {
                 // The early return avoids redundant notifications and writes. Each position setter
-                // also pushes the new value to AssociatedCellContainer, which must be non-null at
-                // that point, or the setter throws.
+                // also pushes the new value to AssociatedCellContainer when one is set.
                 if (value == column)
                 {
                     return;
@@ -35,7 +34,7 @@ namespace Matrix.Shared.Utility.Descriptors
 
                 column = value;
                 OnPropertyChanged(nameof(Column));
-                AssociatedCellContainer.Column = value;
+                if (AssociatedCellContainer != null) AssociatedCellContainer.Column = value;
             }
         }
 
@@ -55,7 +54,7 @@ namespace Matrix.Shared.Utility.Descriptors
 
                 row = value;
                 OnPropertyChanged(nameof(Row));
-                AssociatedCellContainer.Row = value;
+                if (AssociatedCellContainer != null) AssociatedCellContainer.Row = value;
             }
         }
 
@@ -75,7 +74,7 @@ namespace Matrix.Shared.Utility.Descriptors
 
                 columnSpan = value;
                 OnPropertyChanged(nameof(ColumnSpan));
-                AssociatedCellContainer.ColumnSpan = value;
+                if (AssociatedCellContainer != null) AssociatedCellContainer.ColumnSpan = value;
             }
         }
 
@@ -95,7 +94,7 @@ namespace Matrix.Shared.Utility.Descriptors
 
                 rowSpan = value;
                 OnPropertyChanged(nameof(RowSpan));
-                AssociatedCellContainer.RowSpan = value;
+                if (AssociatedCellContainer != null) AssociatedCellContainer.RowSpan = value;
             }
         }
 
