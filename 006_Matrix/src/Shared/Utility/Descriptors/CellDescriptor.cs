@@ -172,6 +172,7 @@ namespace Matrix.Shared.Utility.Descriptors
             // This runs on every content change and uses this descriptor as the subscriber key. A
             // null source means messages from any Content are accepted, not only DisplayedContent.
             // Dispose removes the subscription by that same key and message name.
+            MessagingCenter.Unsubscribe<Content, PropertyValueChangedEventArgs>(this, "ContentValueChanged");
             MessagingCenter.Subscribe<Content, PropertyValueChangedEventArgs>(this, "ContentValueChanged",
             (Content sender, PropertyValueChangedEventArgs args) =>
             {
