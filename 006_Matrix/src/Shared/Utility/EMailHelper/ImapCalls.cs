@@ -124,11 +124,10 @@ namespace Matrix.Shared.Utility.EmailHelper
                             }
                             else
                             {
-                                // For folders other than Inbox, takes the second subfolder of the
-                                // first personal namespace and picks the first child carrying the
-                                // requested attribute; this throws if fewer than two subfolders
-                                // exist.
-                                emailSourceFolder = client.GetFolder(client.PersonalNamespaces[0]).GetSubfolders(false)[1].GetSubfolders(false).FirstOrDefault(e => (e.Attributes.HasFlag(folderAttributes)));
+                                // For folders other than Inbox, searches all folders of the first
+                                // personal namespace and picks the first one carrying the
+                                // requested attribute.
+                                emailSourceFolder = client.GetFolders(client.PersonalNamespaces[0]).FirstOrDefault(e => (e.Attributes.HasFlag(folderAttributes)));
                             }
 
                             // When no folder matches, nothing is downloaded but the end event is
@@ -139,9 +138,9 @@ namespace Matrix.Shared.Utility.EmailHelper
                                 {
                                     emailSourceFolder.Open(FolderAccess.ReadOnly);
 
-                                    // Fetches flags only, for the whole folder from index 0 to the
-                                    // end; the query parameter is not applied here.
-                                    var items = emailSourceFolder.Fetch(0, -1, MessageSummaryItems.Flags);
+                                    // Fetches flags only, for the messages matching the query.
+                                    var uids = emailSourceFolder.Search(query);
+                                    var items = emailSourceFolder.Fetch(uids, MessageSummaryItems.Flags);
 
                                     // Newest messages first, so the limit keeps the most recent
                                     // ones; a limit of 1000 stops after 1000 messages.
@@ -226,8 +225,12 @@ namespace Matrix.Shared.Utility.EmailHelper
                     Directory.CreateDirectory(dir);
 
                     // download the text body part and save it to a file in our msgdir directory...
-                    var text = (TextPart)client.Inbox.GetBodyPart(item.UniqueId, item.TextBody);
-                    File.WriteAllText(Path.Combine(dir, "body.txt"), text.Text);
+                    if (item.TextBody != null)
+                    {
+                        var text = client.Inbox.GetBodyPart(item.UniqueId, item.TextBody) as TextPart;
+                        if (text != null)
+                            File.WriteAllText(Path.Combine(dir, "body.txt"), text.Text);
+                    }
 
                     // download any attachments and save them to the msgdir directory too...
                     foreach (var attachment in item.Attachments)
@@ -249,7 +252,7 @@ namespace Matrix.Shared.Utility.EmailHelper
                             // Reducing to the bare file name and then checking the full path
                             // prefix keeps writes inside the message folder; anything that
                             // resolves outside it is skipped.
-                            var fileName = Path.GetFileName(part.FileName);
+                            var fileName = Path.GetFileName(string.IsNullOrEmpty(part.FileName) ? attachment.PartSpecifier : part.FileName);
                             var filePath = Path.GetFullPath(Path.Combine(dir, fileName));
                             var dirPrefix = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
