@@ -142,8 +142,7 @@ namespace Matrix.Shared.Utility.EmailHelper
         /// <param name="password">Password.</param>
         public static Task DownloadAsync(string provider, string username, string password, int port, bool newMessages = false)
         {
-            // Any failure ends the task quietly, because the empty catch swallows it. Callers
-            // cannot tell a partial download from a full one.
+            // Any failure ends the download and propagates through the returned task.
             return Task.Run(async () =>
             {
                 var inboxFolder = Path.Combine(Folder, "Inbox");
@@ -166,8 +165,8 @@ namespace Matrix.Shared.Utility.EmailHelper
 
                             DirectoryInfo directory = new DirectoryInfo(inboxFolder);
 
-                            // Throws on an empty Inbox folder, which ends the download silently
-                            // through the catch.
+                            // Throws on an empty Inbox folder, which ends the download and
+                            // faults the returned task.
                             string[] newestFile = directory
                                 .GetFiles()
                                 .OrderByDescending(f => f.LastWriteTime)
@@ -205,6 +204,7 @@ namespace Matrix.Shared.Utility.EmailHelper
                 }
                 catch
                 {
+                    throw;
                 }
             });
         }

@@ -796,14 +796,20 @@ namespace Matrix.View.Controls.IControls.DEmail
                     }
                     else
                     {
-                        // POP3 fills local files first, then loads them. The IMAP path fills the
-                        // list through EmailFileAdded events instead.
-                        await Pop3Calls.DownloadAsync(_provider, _username, _password, _port, true);
-
-                        if (NewFolder == null)
-                            InitFoldersPaths();
-                        await LoadMessages(NewFolder, true);
-                        await LoadMessages(ReadFolder, true);
+                        // POP3 fills local files first, then loads them, also those kept when the
+                        // download fails. The IMAP path fills the list through EmailFileAdded events
+                        // instead.
+                        try
+                        {
+                            await Pop3Calls.DownloadAsync(_provider, _username, _password, _port, true);
+                        }
+                        finally
+                        {
+                            if (NewFolder == null)
+                                InitFoldersPaths();
+                            await LoadMessages(NewFolder, true);
+                            await LoadMessages(ReadFolder, true);
+                        }
                     }
                 });
             }
