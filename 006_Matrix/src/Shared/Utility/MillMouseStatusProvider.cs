@@ -110,8 +110,15 @@ namespace Matrix.Shared.Utility
         /// </summary>
         static void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            MillMouseReady = true;
-            abortTimer();
+            lock (lockObject)
+            {
+                if (!ReferenceEquals(sender, timer) || !millMouseStarted)
+                {
+                    return;
+                }
+                MillMouseReady = true;
+                abortTimer();
+            }
         }
 
         /// <summary>
