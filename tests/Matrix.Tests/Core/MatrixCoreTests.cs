@@ -155,6 +155,8 @@ namespace Matrix.Tests
             grammar.SwitchPlural();
             Assert.Equal("книгами", grammar.ConjugateNoun("книга", true));
             Assert.Equal("книги", grammar.ConjugateNoun("книга"));
+            // An adjective before an animate noun takes the genitive form in the accusative plural.
+            Assert.Equal("больших кошек", grammar.ConjugateNoun("большая кошка"));
             Assert.Equal("читаем", grammar.ConjugateVerb("читать"));
         }
     }

@@ -308,7 +308,7 @@ namespace Matrix.Shared.Utility.NounDeclension
                     // Handle indeclinable nouns - always use base form
                     if (noun.Indeclinable == "1")
                     {
-                        form = noun.Accented ?? noun.Bare;
+                        form = string.IsNullOrEmpty(noun.Accented) ? noun.Bare : noun.Accented;
                     }
                     // Handle singular-only or plural-only nouns
                     else if (plural && noun.SgOnly == "1")
@@ -389,9 +389,8 @@ namespace Matrix.Shared.Utility.NounDeclension
                 var adj = FindAdjective(word);
                 if (adj != null)
                 {
-                    // The ?? operator skips only null. An empty Accented cell is therefore
-                    // returned as an empty string instead of falling back to Bare.
-                    result.Add(adj.Accented ?? adj.Bare);
+                    // An empty Accented cell falls back to Bare, as a null one does.
+                    result.Add(string.IsNullOrEmpty(adj.Accented) ? adj.Bare : adj.Accented);
                     continue;
                 }
 
@@ -399,7 +398,7 @@ namespace Matrix.Shared.Utility.NounDeclension
                 var noun = FindNoun(word);
                 if (noun != null)
                 {
-                    result.Add(noun.Accented ?? noun.Bare);
+                    result.Add(string.IsNullOrEmpty(noun.Accented) ? noun.Bare : noun.Accented);
                     continue;
                 }
 
@@ -589,7 +588,7 @@ namespace Matrix.Shared.Utility.NounDeclension
                     case GrammarCase.Nominative: form = adjective.DeclPlNom; break;
                     case GrammarCase.Genitive: form = adjective.DeclPlGen; break;
                     case GrammarCase.Dative: form = adjective.DeclPlDat; break;
-                    case GrammarCase.Accusative: form = adjective.DeclPlAcc; break;
+                    case GrammarCase.Accusative: form = animate ? adjective.DeclPlGen : adjective.DeclPlAcc; break;
                     case GrammarCase.Instrumental: form = adjective.DeclPlInst; break;
                     case GrammarCase.Prepositional: form = adjective.DeclPlPrep; break;
                     default: form = adjective.DeclPlNom; break;
@@ -633,7 +632,7 @@ namespace Matrix.Shared.Utility.NounDeclension
                         case GrammarCase.Nominative: form = adjective.DeclMNom; break;
                         case GrammarCase.Genitive: form = adjective.DeclMGen; break;
                         case GrammarCase.Dative: form = adjective.DeclMDat; break;
-                        case GrammarCase.Accusative: form = adjective.DeclMAcc; break;
+                        case GrammarCase.Accusative: form = animate ? adjective.DeclMGen : adjective.DeclMAcc; break;
                         case GrammarCase.Instrumental: form = adjective.DeclMInst; break;
                         case GrammarCase.Prepositional: form = adjective.DeclMPrep; break;
                         default: form = adjective.DeclMNom; break;

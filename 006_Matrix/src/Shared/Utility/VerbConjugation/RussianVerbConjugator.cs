@@ -201,7 +201,7 @@ namespace Matrix.Shared.Utility.VerbConjugation
                 case "инфинитив": // infinitive
                     // The accented infinitive is preferred when present, and the result is
                     // stripped of stress marks as usual.
-                    return RemoveAccents(verb.Accented ?? verb.Bare);
+                    return RemoveAccents(string.IsNullOrEmpty(verb.Accented) ? verb.Bare : verb.Accented);
                 default:
                     return VerbConjugatorBase.ToDisplayWhenNotConjugatable;
             }
@@ -220,7 +220,7 @@ namespace Matrix.Shared.Utility.VerbConjugation
             {
                 // Returns the accented infinitive when the table has one, with its stress marks
                 // left in.
-                return verb.Accented ?? verb.Bare;
+                return string.IsNullOrEmpty(verb.Accented) ? verb.Bare : verb.Accented;
             }
 
             // Check if it's a conjugated form of any verb
@@ -228,7 +228,7 @@ namespace Matrix.Shared.Utility.VerbConjugation
             {
                 if (IsFormOfVerb(conjugatedVerb, kvp.Value))
                 {
-                    return kvp.Value.Accented ?? kvp.Value.Bare;
+                    return string.IsNullOrEmpty(kvp.Value.Accented) ? kvp.Value.Bare : kvp.Value.Accented;
                 }
             }
 
@@ -355,7 +355,7 @@ namespace Matrix.Shared.Utility.VerbConjugation
                         else
                         {
                             // Future imperfective: auxiliary "буду" + infinitive
-                            return GetFutureAuxiliary(persona) + " " + (verb.Accented ?? verb.Bare);
+                            return GetFutureAuxiliary(persona) + " " + (string.IsNullOrEmpty(verb.Accented) ? verb.Bare : verb.Accented);
                         }
                     }
                     else // perfective
