@@ -55,7 +55,7 @@ namespace Matrix.Shared.Utility
 				string p = Path.Combine(FileSystem.Current.LocalStorage.Path, dest);
 				IFile destFile = FileSystem.Current.GetFolderFromPathAsync(p).Result
 					.CreateFileAsync(scrFile.Name, CreationCollisionOption.ReplaceExisting).Result;
-				Stream fsrc = scrFile.OpenAsync(FileAccess.ReadAndWrite).Result;
+				Stream fsrc = scrFile.OpenAsync(FileAccess.Read).Result;
 				Stream fdest = destFile.OpenAsync(FileAccess.ReadAndWrite).Result;
 				// The buffer is the whole source size, so one read usually copies everything.
 				byte[] bytes = new byte[fsrc.Length];
@@ -93,10 +93,10 @@ namespace Matrix.Shared.Utility
 			// If the destination directory does not exist, create it.
 			if (createDir)
             {
-                if (!Directory.Exists(destDirName))
+                if (!Directory.Exists(Path.Combine(FileSystem.Current.LocalStorage.Path, destDirName)))
                 {
-                    // Not awaited, so the folder may not exist yet when files are copied into it.
-                    CreateFolder(destDirName);
+                    // Wait so the folder exists before files are copied into it.
+                    CreateFolder(destDirName).Wait();
                 }
                 else
                 {
