@@ -654,17 +654,16 @@ namespace Matrix.Shared.Utility.VerbConjugation
             // Remove commons suffixes for regular verbs
             if (mainVerbPart.EndsWith("ing"))
             {
-                // Strips "ing". A final consonant directly after a vowel is then removed, and "e"
-                // is always appended to the result.
+                // Strips "ing". A doubled final consonant is then reduced to one letter.
                 string baseVerb = mainVerbPart.Substring(0, mainVerbPart.Length - 3);
 
                 // Undo the doubling if it exists
-                if (baseVerb.Length > 1 && IsConsonant(baseVerb[baseVerb.Length - 1]) && !IsConsonant(baseVerb[baseVerb.Length - 2]))
+                if (baseVerb.Length > 1 && baseVerb[baseVerb.Length - 1] == baseVerb[baseVerb.Length - 2] && IsConsonant(baseVerb[baseVerb.Length - 1]))
                 {
                     baseVerb = baseVerb.Substring(0, baseVerb.Length - 1);
                 }
 
-                return baseVerb + "e";
+                return baseVerb;
             }
 
             if (mainVerbPart.EndsWith("ed"))
@@ -1206,15 +1205,15 @@ namespace Matrix.Shared.Utility.VerbConjugation
 
         /// <summary>
         /// The infinitive must match the whole input. The present, past and past-participle lists
-        /// are searched for the input as a substring of the slash-joined text, so "has" matches
-        /// inside "has/have". The two EndsWith checks let an auxiliary phrase match by its last
-        /// word: "had been" ends with " been". A short input can also match inside a longer form of
-        /// an earlier entry, so the result depends on table order.
+        /// are split on '/' and the input must equal one alternative, so "has" matches
+        /// "has/have". The two EndsWith checks let an auxiliary phrase match by its last
+        /// word: "had been" ends with " been". A form shared by several entries resolves
+        /// according to table order.
         /// </summary>
         private bool IsFormOfIrregularVerb(string word, IrregularVerbForms forms)
         {
-            return word == forms.Infinitive || forms.Present.Contains(word) || forms.Past.Contains(word)
-                   || forms.PastParticiple.Contains(word) || word.EndsWith(" " + forms.PastParticiple)
+            return word == forms.Infinitive || forms.Present.Split('/').Contains(word) || forms.Past.Split('/').Contains(word)
+                   || forms.PastParticiple.Split('/').Contains(word) || word.EndsWith(" " + forms.PastParticiple)
                    || word.EndsWith(" " + forms.PresentParticiple);
         }
 
