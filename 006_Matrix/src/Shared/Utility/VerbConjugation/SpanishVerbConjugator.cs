@@ -303,7 +303,7 @@ namespace Matrix.Shared.Utility.VerbConjugation
                 {
                     // For reflexive gerunds, attach the reflexive pronoun
                     string gerund = verb.Gerund;
-                    // The three endings are tested in this order and each branch trims only "do".
+                    // The three endings are tested in this order and each branch trims its whole ending.
                     // "yendo" also ends in "endo" but not in "iendo", so it needs a branch of its
                     // own to get the accented "yéndose".
                     if (gerund.EndsWith("ando") || gerund.EndsWith("iendo") || gerund.EndsWith("yendo"))
@@ -311,17 +311,17 @@ namespace Matrix.Shared.Utility.VerbConjugation
                         if (gerund.EndsWith("ando"))
                         {
                             // Adding the enclitic "se" moves the stress accent onto the gerund
-                            // ending. Trimming the last two characters ("do") and appending
+                            // ending. Trimming the last four characters ("ando") and appending
                             // "ándose" turns "lavando" into "lavándose".
-                            return gerund.Substring(0, gerund.Length - 2) + "ándose";
+                            return gerund.Substring(0, gerund.Length - 4) + "ándose";
                         }
                         else if (gerund.EndsWith("iendo"))
                         {
-                            return gerund.Substring(0, gerund.Length - 2) + "iéndose";
+                            return gerund.Substring(0, gerund.Length - 5) + "iéndose";
                         }
                         else if (gerund.EndsWith("yendo"))
                         {
-                            return gerund.Substring(0, gerund.Length - 2) + "yéndose";
+                            return gerund.Substring(0, gerund.Length - 5) + "yéndose";
                         }
                     }
                     // A gerund with none of the known endings still gets "se" appended, just
