@@ -1705,7 +1705,7 @@ namespace Matrix.Shared.Utility.VerbConjugation
                             {
                                 {Persona.FirstSingular, "-"},
                                 {Persona.SecondSingular, "no seas"},
-                                {Persona.ThirdSingular, "no seais"},
+                                {Persona.ThirdSingular, "no seáis"},
                                 {Persona.FirstPlural, "-"},
                                 {Persona.SecondPlural, "no sea"},
                                 {Persona.ThirdPlural, "no sean"}
