@@ -206,9 +206,9 @@ namespace Matrix.Shared.ViewModels
                     // Key-up listening follows the mode on the static App's player service; with
                     // no App or service nothing is started or stopped.
                     if (value)
-                        App.PlayerService?.StartListeningForKeyUp();
+                        App?.PlayerService?.StartListeningForKeyUp();
                     else
-                        App.PlayerService?.StopListeningForKeyUp();
+                        App?.PlayerService?.StopListeningForKeyUp();
                 }
             }
         }
@@ -694,6 +694,7 @@ namespace Matrix.Shared.ViewModels
 
                     await Task.Run(() =>
                     {
+                        Directory.CreateDirectory(Path.GetDirectoryName(oldUserDataPath));
                         Directory.Move(ebWebViewPath, oldUserDataPath);
                     });
                 }
@@ -817,7 +818,7 @@ namespace Matrix.Shared.ViewModels
                 StructureViewModel.VMGrids.VMCellContainers.VMCells.VMExecutionPlugin.Current = null;
                 StructureViewModel.VMGrids.VMCellContainers.VMCells.VMExecutionPlugin.Load(null);
                 cell.ID = GenerateId();
-                cellToClone.ExecutionPlugins = new Matrix.Shared.Models.TableSource<Matrix.Shared.Models.ExecutionPlugin>();
+                cell.ExecutionPlugins = new Matrix.Shared.Models.TableSource<Matrix.Shared.Models.ExecutionPlugin>();
                 foreach (var executionPluginToClone in StructureViewModel.VMGrids.VMCellContainers.VMCells.VMExecutionPlugin.Items)
                 {
                     Matrix.Shared.Models.ExecutionPlugin execution = StructureViewModel.VMGrids.VMCellContainers.VMCells.VMExecutionPlugin.CopyT(executionPluginToClone);
