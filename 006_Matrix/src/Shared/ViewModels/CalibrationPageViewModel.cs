@@ -556,7 +556,7 @@ namespace Matrix.Shared.ViewModels
                 // Any other string is ignored.
                 if (firstValue == "targetDone")
                 {
-                    CalibrationTargetExternalColor = Xamarin.Forms.Brush.Green;
+                    MainThread.BeginInvokeOnMainThread(() => CalibrationTargetExternalColor = Xamarin.Forms.Brush.Green);
                     AppViewModel.App.SoundPlayer.PlaySound("CalibrationBeep");
                     PupilDataCount = 0;
                 }
