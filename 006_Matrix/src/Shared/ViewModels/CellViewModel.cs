@@ -346,14 +346,13 @@ namespace Matrix.Shared.ViewModels
 				        var executionPlugins = await executionPluginRepository.SearchAsync(ex => ex.Entity_ID == cell.ID);
 				        var contents = await contentsRepository.SearchAsync(co => co.Cell_ID== cell.ID);
 				        cell.ExecutionPlugins = new TableSource<ExecutionPlugin>(executionPlugins);
-				        // The configurations are loaded by async lambdas passed to ForEach, which
-				        // are not awaited; a card's Configurations may still be unset when the
-				        // loop below reads them.
-				        cell.ExecutionPlugins.ToList().ForEach(async ex =>
+				        // The configurations are loaded and awaited one execution plugin at a
+				        // time, so they are set before the loop below reads them.
+				        foreach (var ex in cell.ExecutionPlugins.ToList())
 				        {
 					        var configurations = await configurationsRepository.SearchAsync(co => co.ExecutionPlugin_ID == ex.ID);
 					        ex.Configurations = new TableSource<Configuration>(configurations);
-				        });
+				        }
 				        cell.Contents = new TableSource<Content>(contents);
 			        }
 			        var orderedItems = new List<Cell>();
@@ -559,7 +558,7 @@ namespace Matrix.Shared.ViewModels
                 substr= "-" + substr;
             if (substr.LastOrDefault() != '-')
                 substr = substr + "-";
-            if (!Current.PluginTags.Contains(substr))
+            if (!(Current.PluginTags?.Contains(substr) ?? false))
                 Current.PluginTags += substr;
         }
     }
