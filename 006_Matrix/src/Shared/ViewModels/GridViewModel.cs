@@ -186,11 +186,10 @@ namespace Matrix.Shared.ViewModels
             base.Init();
         }
 
-        public void SaveAndSaveScreen(object item = null)
+        public async void SaveAndSaveScreen(object item = null)
         {
-            // The returned task is not awaited, so SaveScreen starts as soon as the first await
-            // inside perisitCellData yields.
-            perisitCellData();
+            // The returned task is awaited, so SaveScreen starts only after the cells are saved.
+            await perisitCellData();
             this.SaveScreen(item);
         }
 
@@ -370,12 +369,11 @@ namespace Matrix.Shared.ViewModels
             return entity;
         }
 
-        public override void DeleteItem(object item = null)
+        public override async void DeleteItem(object item = null)
         {
             var itemToDelete = item == null ? this.Current : (Grid)item;
-            // The containers deleted are the ones loaded into VMCellContainers, which
-            // OnCurrentChange fills for the current grid, whichever grid is passed in.
-            var cellContainers = VMCellContainers.Items.ToList();
+            // The containers deleted are the ones stored for the grid being deleted.
+            var cellContainers = await VMCellContainers.GetItems(x => x.Grid_ID == itemToDelete.ID);
             VMCellContainers.DeleteItems(cellContainers);
             foreach (var exPlugin in itemToDelete.ExecutionPlugins)
             {
@@ -574,7 +572,7 @@ namespace Matrix.Shared.ViewModels
             var sourceRootFolder = new DirectoryInfo(Path.Combine(AppViewModel.Folder, currentStructureSet.DBName));
             List<DirectoryInfo> sourceSubDirs = sourceRootFolder.GetDirectories().ToList();
 
-            var TargetRootFolder = new DirectoryInfo(Path.Combine(AppViewModel.Folder, currentStructureSet.DBName));
+            var TargetRootFolder = new DirectoryInfo(Path.Combine(AppViewModel.Folder, App.Container.Resolve<Interfaces.Services.ICurrentStateService>().CurrentStructureSet.DBName));
             foreach (var sourceDir in sourceSubDirs)
             {
                 var subdirName = sourceDir.Name;
@@ -703,12 +701,12 @@ namespace Matrix.Shared.ViewModels
             try
             {
                 var parrentStructureID = AppViewModel.App.StructureViewModel.Current.ID;
-                // An empty result returns early and leaves the previous Items in place. Any
-                // exception is swallowed, so a failed load also keeps the old list.
+                // An empty result leaves Items empty. Any exception is swallowed, so a failed
+                // load keeps the old list.
                 var grids = await gar.SearchAsync(x => x.Structure_ID.Equals(parrentStructureID));
                 if (grids == null || grids.Count() == 0)
                 {
-                    return;
+                    Items = new TableSource<Grid>(new List<Grid>());
                 }
                 else
                 {
