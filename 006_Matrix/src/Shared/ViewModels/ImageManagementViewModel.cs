@@ -157,6 +157,7 @@ namespace Matrix.Shared.ViewModels
         }
         private string _symbolSearchText;
         private bool searchActivated;
+        private int symbolSearchVersion;
         
         public ObservableCollection<TextImageSuggestion> SymbolResults
         {
@@ -389,6 +390,8 @@ namespace Matrix.Shared.ViewModels
                 {
                     return;
                 }
+
+                var version = System.Threading.Interlocked.Increment(ref symbolSearchVersion);
                 
                 // Get search brands
                 var brands = string.IsNullOrWhiteSpace(SelectedBrand) ? null : new List<string> { SelectedBrand };
@@ -406,7 +409,13 @@ namespace Matrix.Shared.ViewModels
                 {
                     suggestions.Add(new TextImageSuggestion { Word = Word, ImagePath = System.IO.Path.Combine(AppViewModel.Folder, Path) });
                 }
-                SymbolResults = suggestions;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    if (version == System.Threading.Volatile.Read(ref symbolSearchVersion))
+                    {
+                        SymbolResults = suggestions;
+                    }
+                });
             }
             catch (Exception)
             {
@@ -524,9 +533,8 @@ namespace Matrix.Shared.ViewModels
                             _filePath = Path.Combine(DestinationPath, _fileName);
                             var httpClient = new System.Net.WebClient();
                             var contents = await httpClient.DownloadDataTaskAsync(new Uri(webImage.OriginalImageUrl));
-                            // WriteWebImage is async void and is not awaited, so the owner below
-                            // may be updated before the file has finished writing.
-                            WriteWebImage(contents);
+                            // The file is fully written before the owner below is updated.
+                            await WriteWebImage(contents);
                             break;
                         default:
                             {
@@ -678,14 +686,10 @@ namespace Matrix.Shared.ViewModels
         /// Writes the downloaded bytes to whatever _filePath holds when this runs; the file is
         /// created or overwritten.
         /// </summary>
-        private async void WriteWebImage(byte[] imageData)
+        private async Task WriteWebImage(byte[] imageData)
         {
-            try
-            {
-                using var imageOutputFile = File.Create(this._filePath);
-                await imageOutputFile.WriteAsync(imageData, 0, imageData.Length);
-            }
-            catch { }
+            using var imageOutputFile = File.Create(this._filePath);
+            await imageOutputFile.WriteAsync(imageData, 0, imageData.Length);
         }
         
         /// <summary>
@@ -726,9 +730,7 @@ namespace Matrix.Shared.ViewModels
                     await App.Container.Resolve<IGenericRepository<Models.Grid>>().UpdateAsync(currentStateService.CurrentGrid.ID, currentStateService.CurrentGrid);
                     break;
                 case "GridBackgroundImage":
-                    // Unlike the other owners, this sets the background to the last chosen
-                    // _filePath instead of clearing it.
-                    App.Container.Resolve<GridEditorViewModel>().WorkingGrid.EntityBackgroundImage = this._filePath;
+                    App.Container.Resolve<GridEditorViewModel>().WorkingGrid.EntityBackgroundImage = "";
                     break;
                 case "ContentImage":
                 {
@@ -760,6 +762,7 @@ namespace Matrix.Shared.ViewModels
             }
 
             WebImages?.Clear();
+            webImagePageindex = 1;
 
             var webImages = await SearchWebImages(keyword);
             WebImages = new ObservableCollection<WebImage>(webImages);
@@ -767,7 +770,7 @@ namespace Matrix.Shared.ViewModels
 
         /// <summary>
         /// Each call moves to the next page and replaces the shown list with that page instead of
-        /// appending. The page index is never reset by a new search.
+        /// appending. A new search resets the page index.
         /// </summary>
         private async Task LoadMoreWebImages(object parameter)
         {
