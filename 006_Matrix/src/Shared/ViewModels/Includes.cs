@@ -28,7 +28,8 @@ namespace Matrix.Shared.ViewModels
         {
             Type type = typeof(T);      
 
-            if (!(propertyLambda.Body is MemberExpression member))
+            Expression body = propertyLambda.Body is UnaryExpression unary && unary.NodeType == ExpressionType.Convert ? unary.Operand : propertyLambda.Body;
+            if (!(body is MemberExpression member))
                 throw new ArgumentException(string.Format("Expression '{0}' refers to a method, not a property.", propertyLambda.ToString()));
 
             // Field access also yields a MemberExpression, so it must be rejected here explicitly.
