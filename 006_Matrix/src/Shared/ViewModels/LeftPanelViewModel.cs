@@ -25,9 +25,8 @@ namespace Matrix.Shared.ViewModels
         {
             get
             {
-                // Bindings receive the stored value's ToString() text, or null when unset, rather
-                // than the stored object itself.
-                return _activeEditor?.ToString();
+                // Bindings receive the stored object itself, or null when unset.
+                return _activeEditor;
             }
             set
             {
