@@ -1259,6 +1259,7 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         public async Task ExecuteGridPlugins()
         {
+            bool cursorPosDisabled = false;
             try
             {
                 if(SelectedGrid != null)
@@ -1266,11 +1267,12 @@ namespace Matrix.Shared.ViewModels
                     var pluginRepository = App.Container.Resolve<IGenericRepository<Models.Plugin>>();
                     // The eye tracker stops positioning the cursor while plugins run and is
                     // switched back on 100 ms after the last one. If a plugin throws, the catch
-                    // returns without turning it back on.
+                    // turns it back on before returning.
                     int pluginsCount = SelectedGrid.ExecutionPlugins.Count();
                     if (pluginsCount > 0)
                     {
                         ConsoleLinker.Instance.SetEyetrackerSetCursorPos(false);
+                        cursorPosDisabled = true;
 
                         for (int i = 0; i < SelectedGrid.ExecutionPlugins.Count; i++)
                         {
@@ -1294,6 +1296,10 @@ namespace Matrix.Shared.ViewModels
             }
             catch (Exception exc)
             {
+                if (cursorPosDisabled)
+                {
+                    MoveAgainTheCursor();
+                }
                 return;
             }
         }
@@ -1303,6 +1309,7 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         public async Task ExecuteCellPlugins(Cell cell)
         {
+            bool cursorPosDisabled = false;
             try
             {
                 if (cell != null)
@@ -1315,6 +1322,7 @@ namespace Matrix.Shared.ViewModels
                     if (pluginsCount > 0)
                     {
                         ConsoleLinker.Instance.SetEyetrackerSetCursorPos(false);
+                        cursorPosDisabled = true;
 
                         for (int i = 0; i < cell.ExecutionPlugins.Count; i++)
                         {
@@ -1337,6 +1345,10 @@ namespace Matrix.Shared.ViewModels
             }
             catch (Exception exc)
             {
+                if (cursorPosDisabled)
+                {
+                    MoveAgainTheCursor();
+                }
                 return;
             }
         }
