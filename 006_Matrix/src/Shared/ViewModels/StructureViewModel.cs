@@ -262,7 +262,7 @@ namespace Matrix.Shared.ViewModels
                         {
                             AppViewModel.App.UserDB.VMDBConfiguration = new DBConfigurationViewModel(query: x => false, NoSetCurrent: false)
                             {
-                                Current = AppViewModel.App.UserDB.VMDBConfiguration.Current
+                                Current = AppViewModel.App.UserDB.VMDBConfiguration?.Current
                             };
                         }
                         else
