@@ -149,9 +149,7 @@ namespace Matrix.Shared.ViewModels
         {
             if (oldValue != null)
             {
-                // ParentCell already holds newValue here, so this unsubscribes the new cell, not
-                // oldValue.
-                ParentCell.PropertyChanged -= ParentCell_PropertyChanged;
+                oldValue.PropertyChanged -= ParentCell_PropertyChanged;
             }
 
             if (newValue != null)
@@ -159,8 +157,8 @@ namespace Matrix.Shared.ViewModels
                 ParentCell.PropertyChanged -= ParentCell_PropertyChanged;
                 ParentCell.PropertyChanged += ParentCell_PropertyChanged;
 
-                // Tags only turn text editing off here; CanEditText is never set back to true in
-                // this method.
+                // Text editing is on unless the tags turn it off.
+                CanEditText = true;
                 if (!string.IsNullOrWhiteSpace(newValue.PluginTags))
                 {
                     if (newValue.PluginTags.Contains("-Letter_"))
@@ -168,6 +166,10 @@ namespace Matrix.Shared.ViewModels
                         CanEditText = false;
                     }
                     else if (newValue.PluginTags.Contains("-DynamicVerb_"))
+                    {
+                        CanEditText = false;
+                    }
+                    else if (newValue.PluginTags.Contains("-DynamicNoun_"))
                     {
                         CanEditText = false;
                     }
@@ -244,7 +246,7 @@ namespace Matrix.Shared.ViewModels
                 }
                 // On a change of tags, the verb or noun is read from the tag string itself, not
                 // from the plugins.
-                if (e.PropertyName == "PluginTags")
+                if (e.PropertyName == "PluginTags" && c.PluginTags != null)
                 {
                     if (c.PluginTags.Contains("-DynamicVerb_"))
                     {
