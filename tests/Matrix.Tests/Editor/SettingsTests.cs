@@ -465,6 +465,27 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task Infrared_KeyWithNoCode_ChosenAfterAKeyWithOne_KeepsNoCode()
+        {
+            var (page, user) = await SignedIn();
+            var current = App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>().CurrentUserSettings;
+            var power = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Power", IsAvailable = true, Code = Plugins.DevicePluginTests.PowerCode };
+            var mute = new GenericDeviceItem { DeviceType = HomeDevicesEnum.Tv, Name = "Mute", IsAvailable = true };
+            current.UserHomeDevices = new ObservableCollection<HomeDevice> { new HomeDevice { DeviceType = HomeDevicesEnum.Tv, Name = "TV", DeviceRemotesList = new ObservableCollection<RemoteControl>
+                { new RemoteControl { Id = "living-room", Name = "Living room", DeviceType = HomeDevicesEnum.Tv, RemoteButtons = new ObservableCollection<GenericDeviceItem> { power, mute } } } } };
+            var settings = await OpenSettingsFromTheCard(page, user);
+
+            var keys = Tree(await RemoteEdited(page, TvChosen(settings), "living-room")).OfType<CustomCollectionView>().Single();
+            foreach (var key in new[] { power, mute })
+                Press(Tree(keys).OfType<View>().First(v => v.BindingContext == key && v.GestureRecognizers.Any()));
+            // The text shown for a key with no code is not taken for its code.
+            await Until(() => current.SelectedDeviceButton == mute && Idle);
+            Assert.Null(mute.Code);
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
+        }
+
+        [Fact]
         public async Task EmailAccount_AddedAfterChoosingAProvider_IsSavedWhenTheServerTakesItsPassword_BackAndCancelSaveNothing()
         {
             var (page, user) = await SignedIn();

@@ -1198,13 +1198,15 @@ namespace Matrix.Shared.ViewModels
                 return;
             }
 
+            mailSettings.EmailProvider = mailProvider;
+
             if (mailProvider == MailProviderEnum.None)
             {
                 mailSettings = new EMailSettings();
                 return;
             }
 
-            if (EmailSettings.IMAP)
+            if (mailSettings.IMAP)
             {
                 SetAutoMailSettingsImap(mailSettings);
             }
@@ -1740,10 +1742,11 @@ namespace Matrix.Shared.ViewModels
                 return;
             }
 
-            // If the button has no code yet, a translated placeholder is shown. Through
-            // AcquiredCode, that text is also written back as the button's code.
+            // If the button has no code yet, a translated placeholder is shown. The field is set
+            // directly, so that text is not written back as the button's code.
             var noCodeString = translateConverter.Convert("NoCodeAvailable", null, null, null).ToString();
-            AcquiredCode = !string.IsNullOrEmpty(selectedDeviceButton.Code) ? selectedDeviceButton.Code : noCodeString;
+            _acquiredCode = !string.IsNullOrEmpty(selectedDeviceButton.Code) ? selectedDeviceButton.Code : noCodeString;
+            OnPropertyChanged(nameof(AcquiredCode));
         }
 
         [JsonIgnore]
@@ -1940,12 +1943,13 @@ namespace Matrix.Shared.ViewModels
                 // Matching is case-sensitive and runs over the current filtered list, so
                 // consecutive searches narrow the results further.
                 var filteredList = FilteredContactsList.Where(c => c.ContactName.Contains(searchParam) || c.ContactLastName.Contains(searchParam) || c.ContactEmailAddress.Contains(searchParam)).ToList();
-                FilteredContactsList.Clear();
-                filteredList.ForEach((c) => FilteredContactsList.Add(c));
+                FilteredContactsList = new ObservableCollection<UserContact>(filteredList);
+                OnPropertyChanged(nameof(FilteredContactsList));
                 return;
             }
             // An empty search restores the full list by sharing its instance.
             FilteredContactsList = UserContactsList;
+            OnPropertyChanged(nameof(FilteredContactsList));
         }
         internal void RemoveContact(object par)
         {
