@@ -62,9 +62,9 @@ namespace Matrix.Shared.ViewModels
             }
             var parameter = Expression.Parameter(typeof(T));
             var property = Expression.Property(parameter, propertyName);
-            var constant = Expression.Constant(value);
+            var constant = Expression.Convert(Expression.Constant(value), property.Type);
             return Expression.Lambda<Func<T, bool>>(
-            Expression.Call(typeof(Utility),query,new Type[] { value.GetType() }, property, constant), parameter);
+            Expression.Call(typeof(Utility),query,new Type[] { property.Type }, property, constant), parameter);
         }
         public static Expression<Func<T, bool>> GetExpression<T>(string propertyName, object value, Comparison comparison)
         {
