@@ -152,9 +152,18 @@ namespace Matrix.Shared.ViewModels
 
             PopupNavigationCommand = PopupNavigationCommand == null ? new Command((key) =>
             {
-                // An empty key and parent are passed, and the real target is taken from the
-                // command parameter through the "all" argument.
-                PopupNavigate("", "", null, false, key);
+                // A string key is split like in PreNavigation, but a key with no parent gets an
+                // empty one, as a popup's parent is passed to its constructor; otherwise an empty
+                // key and parent are passed, and the real target is taken from the "all" argument.
+                if (key is string)
+                {
+                    var parent = ((string)key).Split('-');
+                    PopupNavigate(parent[0], parent.Length < 2 ? "" : parent[1], back: parent.Any(a => a.ToUpper() == "INDIETRO"), all: key);
+                }
+                else
+                {
+                    PopupNavigate("", "", null, false, key);
+                }
             }, (key) => CanPopupNavigate(key)) : PopupNavigationCommand;
             PopupNavigationCommand.Refresh();
 
