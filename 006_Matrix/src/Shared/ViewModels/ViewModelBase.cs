@@ -534,6 +534,11 @@ namespace Matrix.Shared.ViewModels
         private object lockRefresh = new object();
 
         /// <summary>
+        /// The repository delete started by the last DeleteItem call
+        /// </summary>
+        private Task pendingDelete;
+
+        /// <summary>
         /// The last refresh
         /// </summary>
         protected DateTime lastRefresh = DateTime.Now;
@@ -977,10 +982,9 @@ namespace Matrix.Shared.ViewModels
             Items?.ToList().ForEach(f => f.ViewModel = this);
 
 
-            // The selection is restored only when Current is null. If no item has the saved ID,
-            // Current stays null. A Current that is already set is kept even if it is no longer in
-            // Items.
-            if (Items.Any() && !NoSetCurrent && Current == null)
+            // The selection is restored by the saved ID. If no item has the saved ID, Current
+            // becomes null.
+            if (Items.Any() && !NoSetCurrent)
                 Current = Items.FirstOrDefault(f => f.ID == currentId);
         }
 
@@ -1116,7 +1120,9 @@ namespace Matrix.Shared.ViewModels
                     Items.Add(newItem);
                     // The list is wrapped in a new TableSource so that the Items setter raises a
                     // change and updates ItemsCount.
-                    Items = new TableSource<T>(Items);
+                    var oldItems = Items;
+                    Items = new TableSource<T>(Items) { ItemPropertyChanged = OnItemPropertyChange };
+                    oldItems.Dispose();
                 }
                 else
                 {
@@ -1124,7 +1130,9 @@ namespace Matrix.Shared.ViewModels
                     // empty.
                     Items = new TableSource<T>(null);
                     Items.Add(newItem);
-                    Items = new TableSource<T>(Items);
+                    var oldItems = Items;
+                    Items = new TableSource<T>(Items) { ItemPropertyChanged = OnItemPropertyChange };
+                    oldItems.Dispose();
                 }
                 try
                 {
@@ -1159,16 +1167,19 @@ namespace Matrix.Shared.ViewModels
         /// Deletes the specified item.
         /// </summary>
         /// <param name="item">The item.</param>
-        public virtual void Delete(object item = null)
+        public virtual async void Delete(object item = null)
         {
             // ItemRemoving is raised before anything is removed, even when item is null, in which
             // case DeleteItem falls back to Current.
             ItemRemoving?.Invoke(this, new ItemEventArgs(item));
             try
             {
-                // DeleteItem is async void. The repository delete may still be running while
+                // DeleteItem is async void. The repository delete it starts is awaited before
                 // Current is re-raised and the list is refreshed.
+                pendingDelete = null;
                 DeleteItem(item);
+                if (pendingDelete != null)
+                    await pendingDelete;
                 // Current is re-raised so that dependents react, before Refresh reloads the list.
                 ForceCurrentChange();
                 Refresh();
@@ -1210,7 +1221,8 @@ namespace Matrix.Shared.ViewModels
                 {
 
                     Items.Remove(entity);
-                    await gar.DeleteAsync(entity.ID, default(T));
+                    pendingDelete = gar.DeleteAsync(entity.ID, default(T));
+                    await pendingDelete;
                 }
                 // ItemRemoved is raised even when there was nothing to delete, with a null entity.
                 ItemRemoved?.Invoke(this, new ItemEventArgs(entity));
