@@ -242,13 +242,15 @@ namespace Matrix.Shared.ViewModels
                 // Turns cursor positioning off while plugins run, so plugin actions are not
                 // disturbed by the eye tracker.
                 ConsoleLinker.Instance.SetEyetrackerSetCursorPos(false);
+                try
+                {
                 foreach (var pl in VMExecutionPlugin.Items.ToList())
                 {
                     VMExecutionPlugin.Current = pl;
                     if (pl.Plugin == null)
                         pl.Plugin = (await pluginRepository.SearchAsync(p => p.ID == pl.Plugin_ID)).SingleOrDefault();
 
-                    var plObj = pl.Plugin.GetObject(pl.ID);
+                    var plObj = pl.Plugin?.GetObject(pl.ID);
 
                     if (plObj != null)
                     {
@@ -256,8 +258,12 @@ namespace Matrix.Shared.ViewModels
                         await plObj.Execute(pl, this);
                     }
                 }
+                }
+                finally
+                {
                 // Not awaited, so ExecutePlugin returns before positioning is turned back on.
                 MoveAgainTheCursor();
+                }
             }
         }
 
@@ -355,8 +361,8 @@ namespace Matrix.Shared.ViewModels
 
             IndexStart = 0;
 
-            // System.Timers fires on a thread-pool thread, so ManualCurrentChange sets Current off
-            // the UI thread.
+            // System.Timers fires on a thread-pool thread, so each tick is marshalled to the UI
+            // thread before Current is changed.
             ScanControllerTimer = new System.Timers.Timer(ScanPeriod);
             ScanControllerTimer.Enabled = true;
             ScanControllerTimer.Elapsed += new ElapsedEventHandler(AutomaticScanWithController);
@@ -366,6 +372,8 @@ namespace Matrix.Shared.ViewModels
 
         public void AutomaticScanWithController(object source, ElapsedEventArgs e)
         {
+            Device.BeginInvokeOnMainThread(() =>
+            {
             Console.WriteLine("IndexStart="+IndexStart);
 
             // Lifted comparison: when Items is null it is false and the index just resets to 0.
@@ -379,6 +387,7 @@ namespace Matrix.Shared.ViewModels
             {
                 IndexStart = 0;
             }
+            });
         }
         public void SequencyScanMultipleCell(int IndxStart, int IndexEnd)
         {
@@ -439,8 +448,8 @@ namespace Matrix.Shared.ViewModels
                 // Row i starts at index i*z.
                 var start = i * z;
 
-                // The upper bound is z rather than start+z, so only row 0 is actually visited.
-                for (int j = start; j < z; j++)
+                // The upper bound is start+z, so each row is visited in turn.
+                for (int j = start; j < start + z; j++)
                 {
                     ManualCurrentChange(j);
                 }
