@@ -178,9 +178,16 @@ namespace Matrix.Shared.ViewModels.Views
                         else
                         {
                             var SelectedGrid = grids.FirstOrDefault();
-                            // If the structure has no grids, SelectedGrid is null and reading its
-                            // ID throws.
-                            await navigationService.NavigateTo<PlayerPlayStructure>(() => PlayerPlayStructure.CreateInstance(SelectedGrid.ID), SelectedGrid.ID);
+                            // If the structure has no grids, the user's structure sets are shown
+                            // instead.
+                            if (SelectedGrid != null)
+                            {
+                                await navigationService.NavigateTo<PlayerPlayStructure>(() => PlayerPlayStructure.CreateInstance(SelectedGrid.ID), SelectedGrid.ID);
+                            }
+                            else
+                            {
+                                await navigationService.NavigateTo<StructureSetsView>(() => StructureSetsView.CreateInstance(preferredUser.ID), preferredUser.ID);
+                            }
                         }
                     }
                     else
