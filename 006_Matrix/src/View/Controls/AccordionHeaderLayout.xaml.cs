@@ -174,7 +174,7 @@ namespace Matrix.View.Controls
 
             // This check runs only once, in the constructor. A later change to Description or
             // DescriptionTemplate does not show Desc again or restore the title margin.
-            if (Description == null || DescriptionTemplate == null)
+            if (Description == null && DescriptionTemplate == null)
             {
                 this.Desc.IsVisible = false;
                 // Tit carries a -3 bottom margin to sit close to the description. With no
