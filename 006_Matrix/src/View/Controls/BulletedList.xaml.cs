@@ -35,6 +35,16 @@ namespace Matrix.View.Controls
             propertyChanged: (bindable, value, newValue) =>
             {
                 var dataTable = (BulletedList)bindable;
+                if (value is ObservableCollection<BulletedListItem> oldItems)
+                {
+                    oldItems.CollectionChanged -= dataTable.Items_CollectionChanged;
+                }
+                if (newValue is ObservableCollection<BulletedListItem> newItems)
+                {
+                    newItems.CollectionChanged -= dataTable.Items_CollectionChanged;
+                    newItems.CollectionChanged += dataTable.Items_CollectionChanged;
+                }
+                dataTable.RebuildItems();
             }
         );
 
@@ -59,9 +69,9 @@ namespace Matrix.View.Controls
         {
             _mainGrid = new Grid();
             _mainStack = new StackLayout();
-            // Handlers are attached only to the collection created here. If a different collection
-            // is assigned to Items later, its changes are not shown.
+            // Handlers are attached to whichever collection is assigned to Items.
             Items = new ObservableCollection<BulletedListItem>();
+            Items.CollectionChanged -= Items_CollectionChanged;
             Items.CollectionChanged += Items_CollectionChanged;
             _mainGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
             _mainGrid.Children.Add(_mainStack, 0, 0);
@@ -71,15 +81,28 @@ namespace Matrix.View.Controls
 
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Removals, resets and moves carry no new items and are ignored, so items already
-            // added stay on screen.
+            // Removals and resets carry no new items, so the displayed list is rebuilt.
             if (e.NewItems == null || e.NewItems.Count == 0)
             {
+                RebuildItems();
                 return;
             }
             // Only the first new item of an event is added. Adding one item at a time, as XAML and
             // Add do, shows every item.
             _mainStack.Children.Add((Xamarin.Forms.View)e.NewItems[0]);
+        }
+
+        private void RebuildItems()
+        {
+            _mainStack.Children.Clear();
+            if (Items == null)
+            {
+                return;
+            }
+            foreach (var item in Items)
+            {
+                _mainStack.Children.Add((Xamarin.Forms.View)item);
+            }
         }
        
     }
