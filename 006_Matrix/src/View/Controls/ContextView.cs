@@ -45,12 +45,19 @@ namespace Matrix.View.Controls
                 // Each call builds fresh content from the template and replaces the previous
                 // Content, so state held in the old content is not carried over.
                 dynamic content = ((ElementTemplate)base.ControlTemplate).CreateContent();
-                // The binding context is copied only when the content is built, so a later
-                // BindingContext change does not reach it here.
+                // The binding context is copied when the content is built; a later
+                // BindingContext change is passed on in OnBindingContextChanged.
                 content.BindingContext = this.BindingContext;  
                 // The template's root must derive from View, or this cast throws.
                 Content= (Xamarin.Forms.View)(content);
             }
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (Content != null)
+                Content.BindingContext = this.BindingContext;
         }
     }
 }
