@@ -265,8 +265,8 @@ namespace Matrix.View.Controls
         }
 
         /// <summary>
-        /// Vertical grid: SpanCount rows of ItemSize height and star-sized columns. Slots are
-        /// filled down each row before moving on.
+        /// Vertical grid: columnCount rows of ItemSize height and SpanCount star-sized columns. Slots
+        /// are filled across each row before moving on.
         /// </summary>
         private void DrawVerticalGridView()
         {
@@ -276,7 +276,7 @@ namespace Matrix.View.Controls
             // SpanCount 4 give 3.
             double columnCount = Math.Ceiling((double)ItemsSource.Count / SpanCount);
 
-            for (int i = 0; i < rowCount; i++)
+            for (int i = 0; i < columnCount; i++)
             {
                 MainGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(ItemSize, GridUnitType.Absolute) });
             }
@@ -307,8 +307,8 @@ namespace Matrix.View.Controls
         }
 
         /// <summary>
-        /// Horizontal grid: columnCount star rows and columns of ItemSize width. Slots are filled
-        /// across each row index first.
+        /// Horizontal grid: SpanCount star rows and columnCount columns of ItemSize width. Slots are
+        /// filled across each row index first.
         /// </summary>
         private void DrawHorizontalGridView()
         {
@@ -316,7 +316,7 @@ namespace Matrix.View.Controls
 
             double columnCount = Math.Ceiling((double)ItemsSource.Count / SpanCount);
 
-            for (int i = 0; i < columnCount; i++)
+            for (int i = 0; i < rowCount; i++)
             {
                 MainGrid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Star });
             }
@@ -692,6 +692,12 @@ namespace Matrix.View.Controls
                 {
                     // After a removal, SelectedItem points at the last remaining selection, or
                     // null when none is left.
+                    if (SelectedItem == SelectedItems.Last())
+                    {
+                        // SelectedItem stays the same, so its callback does not raise the event.
+                        SelectionChanged?.Invoke(this, new ItemsEventArgs(SelectedItems));
+                    }
+
                     SelectedItem = SelectedItems.Last();
                 }
                 else
