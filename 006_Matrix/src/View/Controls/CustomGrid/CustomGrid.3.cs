@@ -538,9 +538,9 @@ namespace Matrix.View.Controls.CustomGrid
                         {
                             RemoveSelectedCell(cellToSelect);
 
-                            // This reads Content without a null check, so a cell that is being
-                            // deselected is expected to have content here.
-                            var gridElement = cellToSelect.Content.BindingContext as IGridElement;
+                            // A cell without content has no bound item, so nothing is removed
+                            // from the selected items for it.
+                            var gridElement = cellToSelect.Content?.BindingContext as IGridElement;
                             if (gridElement != null)
                             {
                                 SelectedItems?.Remove(gridElement);
