@@ -292,9 +292,8 @@ namespace Matrix.View.Controls.CustomGrid
             List<object> removedItems = previousCurrentItems.Except(previousItemsSource).ToList();
 
 
-            // Additions and removals are exclusive: when both occur in one change, only the
-            // additions are applied now. The snapshot is still replaced, so the removals are not
-            // seen again later.
+            // Additions are applied first, then removals. A removed item whose cell was taken over
+            // by an added item is left alone; otherwise the cell still bound to it is removed.
             if (addedItems.Any())
             {
                 foreach (var item in addedItems)
@@ -302,11 +301,15 @@ namespace Matrix.View.Controls.CustomGrid
                     DynamicPopulateCells(item, true);
                 }
             }
-            else if (removedItems.Any())
+            if (removedItems.Any())
             {
                 foreach (var item in removedItems)
                 {
-                    DynamicPopulateCells(item, false);
+                    CustomGridCell removedCell = CustomGridCellList?.FirstOrDefault(x => x.BindingContext == item);
+                    if (removedCell != null)
+                    {
+                        DynamicPopulateCells(item, false, removedCell);
+                    }
                 }
             }
             currentItems = new List<object>(previousItemsSource);
