@@ -557,11 +557,11 @@ namespace Matrix.View.Controls.CustomGrid
 
             foreach (var cell in overlappedCells)
             {
-                // Reaching the dragged cell stops the whole loop, so any cells that come after it
-                // in the list are not handled.
+                // The dragged cell itself is skipped, and the cells after it in the list are
+                // still handled.
                 if (cell == SelectedCell)
                 {
-                    return;
+                    continue;
                 }
                 else if (safelyAreasFirst.Column <= cell.Column && safelyAreasLast.Column >= cell.EndingColumn && safelyAreasFirst.Row <= cell.Row && safelyAreasLast.Row >= cell.EndingRow)
                 {
