@@ -99,6 +99,7 @@ namespace Matrix.View.Controls.CustomGrid
         #endregion
         public CustomGridBase()
         {
+            PropertyChanged += PlayerCustomGrid_PropertyChanged;
         }
 
         private void PlayerCustomGrid_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -141,6 +142,9 @@ namespace Matrix.View.Controls.CustomGrid
         /// </summary>
         internal void ManageItemSpacing()
         {
+            if (Height < 0 || Width < 0)
+                return;
+
             var minimumSide = Math.Min(Height, Width);
             AbsoluteItemSpacing = PercentageItemSpacing * minimumSide / 100;
 
