@@ -339,6 +339,14 @@ namespace Matrix.View.Controls.CustomGrid.SelectionControls
         {
             LastSelectedHandle = sender as Handle;
 
+            if (LastSelectedHandle != null)
+            {
+                LastSelectedHandle.HandleMoved -= Handle_HandleMoved;
+                LastSelectedHandle.HandleReleased -= Handle_HandleReleased;
+                LastSelectedHandle.HandleMoved += Handle_HandleMoved;
+                LastSelectedHandle.HandleReleased += Handle_HandleReleased;
+            }
+
             StartingCoordinates = new Point() { X = X, Y = Y };
             StartingSize = new Size() { Width = Width, Height = Height };
             _startingMargin = this.Margin;
@@ -705,14 +713,14 @@ namespace Matrix.View.Controls.CustomGrid.SelectionControls
         }
 
         /// <summary>
-        /// The translation is derived from the current X and Y and the corner size. The middle row
-        /// and column are set to the cell size, so the total frame equals the cell plus two
-        /// HandleSize borders.
+        /// The translation is taken from the given position; the negative margin already offsets the
+        /// corners. The middle row and column are set to the cell size, so the total frame equals
+        /// the cell plus two HandleSize borders.
         /// </summary>
         public void SetBounds(double placeholderX, double placeholderY, double placeholderHeight, double placeholderWidth)
         {
-            this.TranslationX = X - _column0.Width.Value;
-            this.TranslationY = Y - _row0.Height.Value; 
+            this.TranslationX = placeholderX;
+            this.TranslationY = placeholderY; 
             _row1.Height = new GridLength(placeholderHeight, GridUnitType.Absolute);
             _column1.Width = new GridLength(placeholderWidth, GridUnitType.Absolute);
             
