@@ -77,7 +77,11 @@ namespace Matrix.View.Controls
         public static readonly BindableProperty ContentHeightClosedProperty = BindableProperty.Create(nameof(ContentHeightClosed), typeof(double), typeof(DBackdropView), 0.0, BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) =>
             {
-                ((DBackdropView)bindable).DBackdropContent.HeightRequest = (double)newValue;
+                var view = (DBackdropView)bindable;
+                if (view.IsOpen == false && view.IsOpening == false)
+                {
+                    view.DBackdropContent.HeightRequest = (double)newValue;
+                }
             });
 
         public static readonly BindableProperty HeaderTemplateProperty = BindableProperty.Create(nameof(HeaderTemplate), typeof(Xamarin.Forms.View), typeof(DBackdropView), null, BindingMode.TwoWay,
@@ -160,12 +164,14 @@ namespace Matrix.View.Controls
             propertyChanged: (bindable, oldValue, newValue) =>
             {
                 ((DBackdropView)bindable).HeaderSwipeGesture.Command = (ICommand)newValue;
+                ((DBackdropView)bindable).HeaderSwipeGesture.CommandParameter = newValue;
             });
 
         public static readonly BindableProperty HeaderDoubleTapCommandProperty = BindableProperty.Create(nameof(HeaderDoubleTapCommand), typeof(ICommand), typeof(DBackdropView), null, BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) =>
             {
                 ((DBackdropView)bindable).HeaderDoubleTapGesture.Command = (ICommand)newValue;
+                ((DBackdropView)bindable).HeaderDoubleTapGesture.CommandParameter = newValue;
             });
         #endregion
 
@@ -368,7 +374,7 @@ namespace Matrix.View.Controls
                                        OpenButton.RotateTo(rotationAngle, AnimationSpeed, Easing.SpringOut)
                                     }).ContinueWith(n =>
                                     {
-                                        IsOpening = false;
+                                        Device.BeginInvokeOnMainThread(() => IsOpening = false);
                                     });
         }
 
@@ -399,6 +405,7 @@ namespace Matrix.View.Controls
 
                 // The content is shown before the layout grows so it is revealed during the
                 // animation, not after it.
+                DBackdropContent.HeightRequest = ContentHeightOpened;
                 DBackdropContent.IsVisible = true;
 
                 if (HasAnimation == true)
@@ -497,8 +504,6 @@ namespace Matrix.View.Controls
             {
                 OpenCloseDynamically();
             }
-
-            HeaderSwipeGesture.Command?.Execute(HeaderSwipeCommand);
         }
 
         /// <summary>
@@ -511,8 +516,6 @@ namespace Matrix.View.Controls
             {
                 OpenCloseDynamically();
             }
-
-            HeaderDoubleTapGesture.Command?.Execute(HeaderDoubleTapCommand);
         }
         #endregion
     }
