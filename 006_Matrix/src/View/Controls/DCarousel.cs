@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Syncfusion.SfCarousel.XForms;
 using Xamarin.Forms;
 
@@ -45,7 +46,7 @@ namespace Matrix.View.Controls
         private static void Carousel_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             DCarousel carousel = (DCarousel) sender;
-            carousel.SelectedItem = ((IList) carousel.ItemsSource)[e.SelectedIndex];
+            carousel.SelectedItem = carousel.ItemsSource.Cast<object>().ElementAt(e.SelectedIndex);
         }
 
         //Onizlerin yüksekliginin ve genişliginin ana sayfanin ekran boyutlarina göre ayarlandiginin kisim
