@@ -221,6 +221,8 @@ namespace Matrix.View.Controls
 			// This clears every row definition, including the two Auto rows declared in the XAML.
 			// Each call then rebuilds one Auto row per list item.
 			LabelsGrid.RowDefinitions.Clear();
+			foreach (var oldItem in LabelsGrid.Children.OfType<BulletedListItem>().ToList())
+				LabelsGrid.Children.Remove(oldItem);
 
 			if (BulletedList != null && BulletedList.Any())
 			{
