@@ -80,6 +80,7 @@ namespace Matrix.View.Controls
         /// </summary>
         GridLayout GLayout { get; set; } = new GridLayout();
         private bool check = false;
+        private int lastItemsCount = 0;
 
         public static readonly BindableProperty AutoScrollProperty = BindableProperty.Create(propertyName: "AutoScroll",
             returnType: typeof(bool),
@@ -216,7 +217,7 @@ namespace Matrix.View.Controls
 
         private void DListView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (CanAutoSize)
+            if (CanAutoSize && ItemsSource != null)
             {
                 // Only changes to item size or source trigger a resize. The height follows the
                 // number of items.
@@ -254,7 +255,7 @@ namespace Matrix.View.Controls
                 if (ItemsSource != null)
                 {
                     ((IEnumerable<object>)ItemsSource).ToObservableCollection();
-                    var prev = ItemsCount;
+                    var prev = lastItemsCount;
                     if(ItemsCount < prev)
                     {
                         ItemRemoved?.Invoke(this, null);
@@ -266,6 +267,7 @@ namespace Matrix.View.Controls
                             ItemAdded?.Invoke(this, null);
                         }
                     }
+                    lastItemsCount = ItemsCount;
                 }
             }
 
