@@ -68,23 +68,23 @@ namespace Matrix.View.Controls
 
                     break;
                 case AnimationModeEnum.SlideToLeft:
-                    await PopupView.TranslateTo((double)MasterParent.Width, -20, 200, Easing.CubicIn);
-                    PopupView.TranslationX = MasterParent.Width;
+                    await PopupView.TranslateTo(0, -20, 200, Easing.CubicIn);
+                    PopupView.TranslationX = 0;
 
                     break;
                 case AnimationModeEnum.SlideToRight:
-                    await PopupView.TranslateTo(-(double)MasterParent.Width, -20, 200, Easing.CubicIn);
-                    PopupView.TranslationX = -MasterParent.Width;
+                    await PopupView.TranslateTo(0, -20, 200, Easing.CubicIn);
+                    PopupView.TranslationX = 0;
 
                     break;
                 case AnimationModeEnum.SlideToTop:
-                    await PopupView.TranslateTo(-20, (double)MasterParent.Height, 200, Easing.CubicIn);
-                    PopupView.TranslationY = MasterParent.Height;
+                    await PopupView.TranslateTo(-20, 0, 200, Easing.CubicIn);
+                    PopupView.TranslationY = 0;
 
                     break;
                 case AnimationModeEnum.SlideToBottom:
-                    await PopupView.TranslateTo(-20, -(double)MasterParent.Height, 200, Easing.CubicIn);
-                    PopupView.TranslationY = -MasterParent.Height;
+                    await PopupView.TranslateTo(-20, 0, 200, Easing.CubicIn);
+                    PopupView.TranslationY = 0;
 
                     break;
                 case AnimationModeEnum.None:
