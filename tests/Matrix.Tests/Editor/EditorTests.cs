@@ -203,6 +203,19 @@ namespace Matrix.Tests
             finally { Environment.SetEnvironmentVariable("BROWSER", null); }
         }
 
+        [Fact]
+        public async Task Editor_RightMenu_OpenedAgainWhileItCloses_StaysShown()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            var menu = editor.FindByName<DPopupView>("FreePopups");
+            await PressAndWait(editor.FindByName<ReactiveLayout>("OpenRightMenu"), menu, true);
+            // A tap beside the menu closes it; the menu button, pressed again at once, opens it before the closing has ended.
+            Tap(menu.FindByName<BoxView>("ShadowField"));
+            await PressAndWait(editor.FindByName<ReactiveLayout>("OpenRightMenu"), menu, true);
+            await Task.Delay(4 * (int)menu.AnimationSpeed);
+            Assert.True(menu.IsOpen && menu.IsVisible && !menu.InputTransparent);
+        }
+
         static object Value(object item, string property) => item?.GetType().GetProperty(property)?.GetValue(item);
 
         /// <summary>The place of the editor's grid at that column and row.</summary>

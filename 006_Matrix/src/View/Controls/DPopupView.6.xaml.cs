@@ -56,6 +56,9 @@ public partial class DPopupView : ContentView
 
         await Task.WhenAll(this.ShadowField.FadeTo(0, this.AnimationSpeed), this.popupAnimation);
 
+        if (this.IsOpen)
+            return;
+
         // The view is hidden and made input-transparent only after both animations finish, so the
         // fade-out stays visible.
         this.IsVisible = false;
