@@ -15,14 +15,17 @@ namespace Matrix.View.Controls
         public event EventHandler<PropertyValueChangedEventArgs<double>> ValueChanged;
 
         /// <summary>
-        /// Pushes the new bound straight to the inner slider, which is what actually limits
-        /// dragging.
+        /// Pushes the new bound to the inner slider, which is what actually limits dragging. The
+        /// inner slider takes only a Minimum below its Maximum, so a higher one waits for Maximum.
         /// </summary>
         public static readonly BindableProperty MinimumProperty = BindableProperty.Create("Minimum", typeof(double), typeof(DSlider), default(double), BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => {
-            (bindable as DSlider).CentralSlider.Minimum = (double)newValue;
+            var inner = (bindable as DSlider).CentralSlider;
+            if ((double)newValue < inner.Maximum) { inner.Minimum = (double)newValue; }
         });
         public static readonly BindableProperty MaximumProperty = BindableProperty.Create("Maximum", typeof(double), typeof(DSlider), 9d, BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => {
-            (bindable as DSlider).CentralSlider.Maximum = (double)newValue;
+            var slider = bindable as DSlider;
+            slider.CentralSlider.Maximum = (double)newValue;
+            if (slider.Minimum < (double)newValue) { slider.CentralSlider.Minimum = slider.Minimum; }
         });
         public static readonly BindableProperty ValueProperty = BindableProperty.Create("Value", typeof(double), typeof(DSlider), default(double), BindingMode.TwoWay, propertyChanged: ValuePropertyChanged);
         
@@ -97,9 +100,9 @@ namespace Matrix.View.Controls
         }
 
         /// <summary>
-        /// The inner slider is updated before the lower-bound check, and a value below Minimum is
-        /// replaced by Minimum through the property setter. That re-entry raises ValueChanged once,
-        /// with the clamped value, so subscribers never see the out-of-range value.
+        /// The inner slider is updated before the bound checks, and a value below Minimum or above
+        /// Maximum is replaced by that bound through the property setter. That re-entry raises
+        /// ValueChanged once, with the clamped value, so subscribers never see the out-of-range value.
         /// </summary>
         private static void ValuePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
@@ -110,7 +113,12 @@ namespace Matrix.View.Controls
                 slider.Value = slider.Minimum;
                 return;
             }
-            // Reached only for values at or above Minimum, so each accepted change raises exactly
+            if ((double)newValue > slider.Maximum)
+            {
+                slider.Value = slider.Maximum;
+                return;
+            }
+            // Reached only for values within Minimum and Maximum, so each accepted change raises exactly
             // one event carrying the old and new values.
             slider.OnValuePropertyChanged((double)oldValue, (double)newValue);
         }
