@@ -225,6 +225,8 @@ namespace Matrix.View.Controls
             tipsList.IsVisible = EnableTipsList;
             tipsList.StepValue = TipsListStepValue;
             tipsList.Digits = TipsListDigits;
+            tipsList.Minimum = Minimum;
+            tipsList.Maximum = Maximum;
             decrementButton.Image = DecrementButtonImage;
             // A null style is skipped so the XAML default button style stays in effect.
             if (DecrementButtonStyle != null) decrementButton.Style = DecrementButtonStyle;
@@ -249,7 +251,8 @@ namespace Matrix.View.Controls
         {
             // Picking a tip bypasses the Minimum/Maximum clamp used by the buttons; the picker's
             // own Minimum and Maximum are what bound it. The cast requires SelectedItem to be a
-            // boxed float; a null selection or another numeric type throws here.
+            // boxed float; a null selection is ignored, and another numeric type throws here.
+            if (tipsList.SelectedItem == null) return;
             Value = (float)tipsList.SelectedItem;
         }
 
