@@ -153,7 +153,7 @@ namespace Matrix.View.Controls
             ToggledCommand?.Execute(ToggledCommandParameter);
             // The constructor guarantees an empty collection when nothing is bound, so by default
             // this loop runs zero times. Items execute in the order they appear in the collection.
-            foreach (var c in ToggledCommandsList)
+            foreach (var c in ToggledCommandsList ?? new ObservableCollection<NewCommand>())
             {
                 // Each entry supplies its own command and parameter. The entries are executed one
                 // after another on the same call.
