@@ -18,13 +18,14 @@ namespace Matrix.View.Controls
             propertyChanged: (bindable, oldValue, newValue) =>
             {
                 // The cast always succeeds because the property is declared on DisappearingLayout;
-                // Sender is dynamic, so StyleId, AutomationId and ClassId resolve at run time and
-                // throw if the assigned object lacks them.
+                // StyleId, AutomationId and ClassId are read only when Sender is an Element;
+                // any other object leaves them null.
                 DisappearingLayout layout = (DisappearingLayout)bindable;
+                Element element = newValue as Element;
 
-                layout.SenderName = layout.Sender?.StyleId;
-                layout.SenderAutomationId = layout.Sender?.AutomationId;
-                layout.SenderClassId = layout.Sender?.ClassId;
+                layout.SenderName = element?.StyleId;
+                layout.SenderAutomationId = element?.AutomationId;
+                layout.SenderClassId = element?.ClassId;
             });
 
         public static readonly BindableProperty SenderNameProperty = BindableProperty.Create(
