@@ -193,6 +193,11 @@ namespace Matrix.View.Controls
 		}
 		void DrawShape()
 		{
+			if (CurrentShape != null)
+			{
+				CurrentShape.PropertyChanged -= Shape_PropertyChanged;
+				Children.Remove(CurrentShape);
+			}
 			var shape = GetShape(SelectedAnimation);
 			CurrentShape = shape;
 			switch (SelectedAnimation)
@@ -261,7 +266,7 @@ namespace Matrix.View.Controls
 			// Frame rate 16 ms; the repeat callback always returns false, so the animation runs
 			// once and Repeat has no effect here. Committing under the same handle name lets
 			// StopAnimation abort it.
-			animation.Commit(this, "DynamicAnimationsCurrentAnimation", 16, durationInt, null, (dblPar, blPar) => OnAnimationEnd(), () => false);
+			animation.Commit(this, "DynamicAnimationsCurrentAnimation", 16, durationInt, null, (dblPar, blPar) => { if (!blPar) OnAnimationEnd(); }, () => false);
 		}
 		void OnAnimationEnd()
 		{
