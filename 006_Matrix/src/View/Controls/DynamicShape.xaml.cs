@@ -210,7 +210,7 @@ namespace Matrix.View.Controls {
 			propertyName: nameof(PercentRadius),
 			returnType: typeof(int),
 			declaringType: typeof(DynamicShape),
-			defaultValue: (int)1,
+			defaultValue: (int)0,
 			defaultBindingMode: BindingMode.TwoWay,
 			validateValue: null,
 			propertyChanged: (BindableObject bindable, object value, object newValue) => {
@@ -324,7 +324,9 @@ namespace Matrix.View.Controls {
 
 					// A percentage radius, once the size is known, replaces the RadiusX and
 					// RadiusY values that were copied just above.
-					this.SetPercentRadius();
+					if(PercentRadius > 0) {
+						this.SetPercentRadius();
+					}
 
 					break;
 
