@@ -117,9 +117,9 @@ namespace Matrix.View.Controls
 
         private void EditorShapeContainer_SizeChanged(object sender, EventArgs e)
         {
-            // Size changes redraw only for the text and image view model, because the arrow, cloud
-            // and circle geometry is built from the current Width and Height.
-            if (BindingContext is TextImageViewModel)
+            // Size changes redraw for the text and image view model and the contents view model,
+            // because the arrow, cloud and circle geometry is built from the current Width and Height.
+            if (BindingContext is TextImageViewModel || BindingContext is ContentsViewModel)
             {
                 DrawShape();
             }
