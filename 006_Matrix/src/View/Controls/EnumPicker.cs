@@ -51,9 +51,10 @@ namespace Matrix.View.Controls
             // A null enum value adds nothing, and names already listed stay.
             if (newvalue == null) return;
 
-            // Names are only ever added, never removed, so binding a second enum type appends its
-            // names after the first type's names.
-            foreach (var enumItem in Enum.GetNames(newvalue.GetType()).Where(item => !picker.Items.Contains(item)))
+            // Binding a different enum type replaces the listed names with that type's names.
+            var names = Enum.GetNames(newvalue.GetType());
+            if (!picker.Items.SequenceEqual(names)) picker.Items.Clear();
+            foreach (var enumItem in names.Where(item => !picker.Items.Contains(item)))
                 picker.Items.Add(enumItem);
         }
 
@@ -77,9 +78,9 @@ namespace Matrix.View.Controls
         {
             var picker = sender as EnumPicker;
 
-            // Stops a cleared selection (-1) or an index past the listed names from reading the
-            // value list.
-            if (picker == null || SelectedIndex < 0 || SelectedIndex > Items?.Count - 1)
+            // Stops a cleared selection (-1), an index past the listed names or a null EnumSource
+            // from reading the value list.
+            if (picker == null || EnumSource == null || SelectedIndex < 0 || SelectedIndex > Items?.Count - 1)
                 return;
 
             // The values come from EnumSource's type, so EnumSource must be set before the user
