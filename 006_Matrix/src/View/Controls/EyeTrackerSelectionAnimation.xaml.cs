@@ -146,15 +146,19 @@ namespace Matrix.View.Controls
                         shape.WidthRequest = Height;
                     }
                     break;
-                // These shapes draw nothing, so shape stays null here on the first call, or keeps
-                // the previously removed shape on later calls.
+                // These shapes draw nothing, so shape is cleared and nothing is added.
                 case AutoSelectionShape.CircleCompletion:
+                    shape = null;
                     break;
                 case AutoSelectionShape.CakeCompletion:
+                    shape = null;
                     break;
                 default:
+                    shape = null;
                     break;
             }
+            if (shape == null)
+                return;
             // Stroke and fill share one brush in StartingColor; EndingColor is not applied here.
             shape.Stroke = shape.Fill = new SolidColorBrush(StartingColor);
             Children.Add(shape);
