@@ -120,9 +120,9 @@ namespace Matrix.View.Controls.IControls.Contacts.ContactPreview
         public void SetCustomConfiguration(UserContact userContact)
         {
             // Removes the previous custom contact before adding the new one, so the shared list
-            // holds one entry per tile. The cast throws if the associated item is not a
-            // UserContact.
-            CurrentIControlHelper.CustomAddedContacts.Remove((UserContact)CurrentValue.AssociatedItem);
+            // holds one entry per tile. An associated item loaded from JSON stays a JObject, which
+            // is no entry of the list, so nothing is removed for it.
+            CurrentIControlHelper.CustomAddedContacts.Remove(CurrentValue.AssociatedItem as UserContact);
             CurrentValue.AssociatedItem = userContact;
             CurrentIControlHelper.CustomAddedContacts.Add(userContact);
         }
