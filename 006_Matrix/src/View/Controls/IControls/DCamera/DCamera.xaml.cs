@@ -24,8 +24,8 @@ namespace Matrix.View.Controls.IControls.DCamera
 
         /// <summary>
         /// Runs only when the value actually changes, so the default Player never triggers it.
-        /// ImageFolderPath stays empty until PhotoSource moves from Editor back to Player. The
-        /// backslash join turns a pictures folder "C:\Pics" into "C:\Pics\Matrix".
+        /// The constructor sets ImageFolderPath for the default Player source. The
+        /// join turns a pictures folder "C:\Pics" into "C:\Pics\Matrix".
         /// </summary>
         public static readonly BindableProperty PhotoSourceProperty =
             BindableProperty.Create(
@@ -114,6 +114,7 @@ namespace Matrix.View.Controls.IControls.DCamera
         public DCamera()
         {
             InitializeComponent();
+            if (PhotoSource == PhotoSourceEnum.Player) ImageFolderPath = System.IO.Path.Combine(userImagesPath, "Matrix");
             InitAsync();
         }
 
