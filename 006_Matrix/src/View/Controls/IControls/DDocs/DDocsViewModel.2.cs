@@ -24,9 +24,9 @@ namespace Matrix.View.Controls.IControls.DDocs
         public List<Languages> AvailableLanguages { get; set; }
         /// <summary>
         /// Returns the entry of AvailableLanguages whose LanguageName matches the stored selection,
-        /// so the panel binds to the instance shown in the list rather than the stored one. Throws
-        /// if the stored language's dictionary is no longer installed, because First finds no
-        /// match.
+        /// so the panel binds to the instance shown in the list rather than the stored one. Returns
+        /// null if the stored language's dictionary is no longer installed, because no entry
+        /// matches.
         /// </summary>
         public Languages CurrentLanguage
         {
@@ -36,7 +36,7 @@ namespace Matrix.View.Controls.IControls.DDocs
 
                 if (this.CurrentValue?.SelectedLanguage != null)
                 {
-                    result = this.AvailableLanguages.First(l => l.LanguageName == this.CurrentValue?.SelectedLanguage.LanguageName);
+                    result = this.AvailableLanguages.FirstOrDefault(l => l.LanguageName == this.CurrentValue?.SelectedLanguage.LanguageName);
                 }
 
                 return result;
