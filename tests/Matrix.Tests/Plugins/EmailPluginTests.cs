@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -109,10 +110,10 @@ service anvil {{
         /// <summary>The user's account on this server as the settings hold it.</summary>
         public EMailSettings Account => new EMailSettings { Server = "127.0.0.1", Port = int.Parse(Port), UserEmail = Address, UserPassword = Password, IMAP = true };
 
-        /// <summary>A message delivered to the user's inbox.</summary>
-        public void Deliver(string from, string subject, string date, string body) =>
+        /// <summary>A message delivered to the user's inbox (with the headers given, each ending its line).</summary>
+        public void Deliver(string from, string subject, string date, string body, string headers = "") =>
             File.WriteAllText(Path.Combine(maildir, "new", Guid.NewGuid().ToString("N")),
-                $"From: {from}\r\nTo: {Address}\r\nSubject: {subject}\r\nDate: {date}\r\nMessage-ID: <{Guid.NewGuid():N}@example.org>\r\n\r\n{body}\r\n");
+                $"From: {from}\r\nTo: {Address}\r\nSubject: {subject}\r\nDate: {date}\r\nMessage-ID: <{Guid.NewGuid():N}@example.org>\r\n{headers}\r\n{body}\r\n");
 
         int Logged(string what) => File.ReadLines(Path.Combine(folder, "dovecot.log")).Count(l => l.Contains(what));
 
@@ -178,6 +179,42 @@ service anvil {{
             var reader = PluginJob.Tree(player).OfType<EmailReader>().Single();
             Assert.True(await PluginJob.Until(() => reader.FindByName<Label>("SubjectLabel").FormattedText.Spans[0].Text == "Lunch"));
             Assert.False(reader.FindByName<Xamarin.Forms.View>("NoMessageSelectedInfoView").IsVisible);
+        }
+
+        [Fact]
+        public async Task MessageForwardedAsAnAttachment_OpenedInTheReader_ShowsTheAttachedMessage()
+        {
+            await using var job = await PluginJob.Choosing("Email", "DE_Download", "Add", settings => settings.EmailSettings = mail.Account);
+            var previews = new List<Matrix.Shared.Models.Cell>();
+            for (int i = 0; i < 3; i++)
+            {
+                previews.Add(await job.AddCell(PreviewType, new EmailPreviewConfiguration()));
+                App.Container.Resolve<PluginsManager>().AddListItemIControlDefaultPlugin(previews[i], PreviewType);
+            }
+            Assert.True(await PluginJob.Until(() => job.Created.Count == 4));
+            await job.AddCell("Matrix.View.Controls.IControls.DEmail.EmailReader.EmailReader", new EmailReaderConfiguration());
+            var player = await job.OpenPlayer();
+            Func<Matrix.Shared.Models.Cell, EmailPreview> shownIn = cell => PluginJob.Tree(player).OfType<EmailPreview>()
+                .SingleOrDefault(p => ((EmailPreviewViewModel)p.BindingContext)?.Current?.Cell_ID == cell.ID);
+            Assert.True(await PluginJob.Until(() => previews.All(cell => shownIn(cell) != null)));
+            for (int sessions = -1; sessions != mail.Sessions; await Task.Delay(1000))
+            {
+                Assert.True(await PluginJob.Until(() => mail.Sessions > 0 && mail.Idle));
+                sessions = mail.Sessions;
+            }
+
+            // Older than the other messages of the inbox, so it takes a preview of its own.
+            mail.Deliver("Carla <carla@example.org>", "Fwd: Minutes", "Sun, 13 Dec 2026 09:00:00 +0000",
+                "--b\r\nContent-Type: text/plain\r\n\r\nSee below.\r\n--b\r\nContent-Type: message/rfc822\r\nContent-Disposition: attachment; filename=minutes.eml\r\n\r\n" +
+                "From: Dario <dario@example.org>\r\nSubject: Minutes\r\n\r\nRead them.\r\n--b--",
+                "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=b\r\n");
+            await job.SelectCell();
+            Func<Matrix.Shared.Models.Cell, bool> showsIt = cell => PluginJob.Tree(shownIn(cell)).OfType<Label>().Any(l => l.Text == "Fwd: Minutes");
+            Assert.True(await PluginJob.Until(() => previews.Any(showsIt)));
+
+            await job.SelectCell(previews.First(showsIt));
+            var reader = PluginJob.Tree(player).OfType<EmailReader>().Single();
+            Assert.True(await PluginJob.Until(() => PluginJob.Tree(reader).OfType<Label>().Any(l => l.Text == "minutes.eml")));
         }
     }
 }

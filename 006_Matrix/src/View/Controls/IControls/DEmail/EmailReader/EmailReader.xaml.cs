@@ -145,6 +145,8 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailReader
                 var emailsHelper = viewModel.CurrentIControlHelper;
                 if (emailsHelper != null)
                 {
+                    emailsHelper.MessageDeleting -= EMailsHelper_MessageDeleting;
+                    emailsHelper.MessageDeleted -= EMailsHelper_MessageDeleted;
                     emailsHelper.MessageDeleting += EMailsHelper_MessageDeleting;
                     emailsHelper.MessageDeleted += EMailsHelper_MessageDeleted;
                 }
@@ -243,11 +245,11 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailReader
             previewGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             previewGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-            // Read dynamically because FileName is not declared on MimeEntity; an entity without
-            // it fails at run time.
+            // FileName is not declared on MimeEntity; other entities fall back to the content
+            // disposition's file name.
             Label fileNameLabel = new Label()
             {
-                Text                    = ((dynamic)attachment).FileName,
+                Text                    = (attachment as MimePart)?.FileName ?? attachment.ContentDisposition?.FileName,
                 LineBreakMode           = LineBreakMode.MiddleTruncation,
                 VerticalTextAlignment   = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Center
