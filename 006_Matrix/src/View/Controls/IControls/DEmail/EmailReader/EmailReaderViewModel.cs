@@ -292,10 +292,12 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailReader
                                         if (string.IsNullOrEmpty(fileName))
                                             fileName = "attached-message.eml";
 
-                                        // This path is relative and is not combined with any
-                                        // folder, so it lands wherever the process's current
-                                        // directory points.
-                                        using (var stream = File.Create(fileName))
+                                        // The message file is saved under the current user's
+                                        // folder inside the documents folder, like other documents.
+                                        var folderManager = DependencyService.Get<IFolderManager>();
+                                        var stateService = App.Container.Resolve<ICurrentStateService>();
+                                        var outputFilePath = Path.Combine(folderManager.GetDocumentsMatrixProfilesFolderPath(), stateService.CurrentUser.Name, fileName);
+                                        using (var stream = await folderManager.OpenStreamForWrite(outputFilePath))
                                             rfc822.Message.WriteTo(stream);
                                     }
                                     else
