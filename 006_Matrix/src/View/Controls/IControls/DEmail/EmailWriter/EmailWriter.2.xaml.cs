@@ -160,7 +160,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
             {
                 Binding = new Binding("BindingContext.IsRecipientAreaExpanded", source: IControlView),
                 Value = true,
-                Setters = { new Setter { Property = Label.LineBreakModeProperty, Value = LineBreakMode.NoWrap } }
+                Setters = { new Setter { Property = Label.LineBreakModeProperty, Value = LineBreakMode.CharacterWrap } }
             });
             targetsGrid.Children.Add(MailTargetInfoLabel);
             MainGrid.Children.Add(targetsGrid);
