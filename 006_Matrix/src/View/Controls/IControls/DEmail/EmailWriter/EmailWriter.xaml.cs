@@ -137,6 +137,13 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
                 return;
             }
 
+            if (AttachmentsGrid != null)
+            {
+                MainGrid.Children.Remove(AttachmentsGrid);
+                AttachmentsGrid.Children.Clear();
+                AttachmentsGrid.ColumnDefinitions.Clear();
+            }
+
             for (int i = 0; i < emailAttachments.Count(); i++)
             {
                 // The sequence is listed again on each pass and counted on each loop test, so an
@@ -147,7 +154,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
                 if (attachmentPreview != null)
                 {
                     // The preview grid is created only when the first preview is made, and reused
-                    // afterwards, so later calls add columns to the same grid.
+                    // afterwards, emptied above on each call.
                     AttachmentsGrid = AttachmentsGrid != null ? AttachmentsGrid : new Grid() { ColumnSpacing = 8 };
                     AttachmentsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
                     // Column index i follows the position in the input, not the count of previews
@@ -168,10 +175,10 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
             layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-            // The entity is read through dynamic so that FileName binds at run time; an entity
-            // without that member throws at run time rather than failing to compile.
-            dynamic attachmentObj = attachment;
-            Label titleLbl = new Label { Text = ((string)attachmentObj.FileName), LineBreakMode = LineBreakMode.MiddleTruncation, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center };
+            // The file name comes from the part when the entity is a MimePart, otherwise from the
+            // content disposition or content type, and may be null.
+            var attachmentObj = attachment as MimePart;
+            Label titleLbl = new Label { Text = (attachmentObj?.FileName ?? attachment.ContentDisposition?.FileName ?? attachment.ContentType?.Name), LineBreakMode = LineBreakMode.MiddleTruncation, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center };
             Label mediaTypeLbl = new Label { VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center };
             mediaTypeLbl.Text = attachment.ContentType.MediaType;
             // Cyan is the default for media types not matched below, so image and anything unknown
