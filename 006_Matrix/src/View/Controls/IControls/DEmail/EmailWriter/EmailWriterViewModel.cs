@@ -350,7 +350,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter {
         }
         /// <summary>
         /// Removes only the first entry whose address matches; the name is ignored. If nothing
-        /// matches, candidate is null: Remove is called with null, the list is still republished,
+        /// matches, candidate is null: nothing is removed, the list is still republished,
         /// and the Removed event is raised with a null item.
         /// </summary>
         void ManageRecipientsRemoval(string action, MailboxAddress recipientInfo) {
@@ -363,7 +363,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter {
 
                         var candidate = MailRecipients.Where(element => (( MailboxAddress )element).Address == recipientInfo.Address).FirstOrDefault();
                         var collection = new InternetAddressList(MailRecipients);
-                        var result = collection.Remove(candidate);
+                        var result = candidate != null && collection.Remove(candidate);
                         MailRecipients = collection;
                         MailTargetRemoved?.Invoke(this, new ItemEventArgs(candidate));
                     }
@@ -374,7 +374,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter {
 
                         var candidate = MailCcRecipients.Where(element => (( MailboxAddress )element).Address == recipientInfo.Address).FirstOrDefault();
                         var collection = new InternetAddressList(MailCcRecipients);
-                        var result = collection.Remove(candidate);
+                        var result = candidate != null && collection.Remove(candidate);
                         MailCcRecipients = collection;
                         MailCcRemoved?.Invoke(this, new ItemEventArgs(candidate));
                     }
@@ -385,7 +385,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter {
 
                         var candidate = MailBccRecipients.Where(element => (( MailboxAddress )element).Address == recipientInfo.Address).FirstOrDefault();
                         var collection = new InternetAddressList(MailBccRecipients);
-                        var result = collection.Remove(candidate);
+                        var result = candidate != null && collection.Remove(candidate);
                         MailBccRecipients = collection;
                         MailBccRemoved?.Invoke(this, new ItemEventArgs(candidate));
                     }
@@ -472,7 +472,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter {
 
                     // Any TextPart taken from the Multipart is overwritten just below. The final
                     // body is always a new HTML part, made of MailBodyText followed by the
-                    // existing HTML body, or else the existing body's ToString.
+                    // existing HTML body, or else the existing text body.
                     TextPart textBodyPart = new TextPart();
                     Multipart multipartBody = messageToSend.Body as Multipart;
                     if(multipartBody != null)
@@ -481,7 +481,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter {
                     if(!string.IsNullOrWhiteSpace(messageToSend.HtmlBody))
                         textBodyPart = new TextPart(MimeKit.Text.TextFormat.Html) { Text = MailBodyText + messageToSend.HtmlBody };
                     else
-                        textBodyPart = new TextPart(MimeKit.Text.TextFormat.Html) { Text = MailBodyText + messageToSend.Body?.ToString() };
+                        textBodyPart = new TextPart(MimeKit.Text.TextFormat.Html) { Text = MailBodyText + messageToSend.TextBody };
 
                     // A null recipient list keeps the clone's original headers; a non-null list,
                     // even an empty one, replaces them. Fresh MailboxAddress copies are added so
