@@ -622,14 +622,21 @@ namespace Matrix.View.Controls.IControls.DMonitor
         {
             if (imageData != null)
             {
+                SKBitmap decoded;
                 using (var memoryStream = new SKMemoryStream(imageData))
                 {
-                    // The previous bitmap is replaced without being disposed here. If decoding
+                    // The previous bitmap is disposed on the main thread once replaced. If decoding
                     // fails, bitmap may become null and live mode draws nothing.
-                    bitmap = SKBitmap.Decode(memoryStream);
+                    decoded = SKBitmap.Decode(memoryStream);
                 }
 
-                Device.BeginInvokeOnMainThread(() => canvasView.InvalidateSurface());
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    var previous = bitmap;
+                    bitmap = decoded;
+                    previous?.Dispose();
+                    canvasView.InvalidateSurface();
+                });
             }
         }
 
