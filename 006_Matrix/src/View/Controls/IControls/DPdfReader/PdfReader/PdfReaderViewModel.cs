@@ -10,6 +10,7 @@ using Matrix.Shared.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using SkiaSharp;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -29,6 +30,8 @@ namespace Matrix.View.Controls.IControls.DPdfReader.PdfReader
 
         private string _currentPdfSourcePath;
         private object _currentPdfFile;
+        // Readers alive at the moment; a copied file is kept while another of them shows it.
+        private static readonly List<PdfReaderViewModel> LiveReaders = new List<PdfReaderViewModel>();
 
         private ICurrentStateService CurrentStateService =
             App.Container.Resolve<ICurrentStateService>();
@@ -95,6 +98,13 @@ namespace Matrix.View.Controls.IControls.DPdfReader.PdfReader
             }
 
             CurrentIControlHelper = Shared.ViewModels.AppViewModel.App.PlayerService.CurrentPdfHelper;
+            lock (LiveReaders)
+            {
+                if (!LiveReaders.Contains(this))
+                {
+                    LiveReaders.Add(this);
+                }
+            }
             base.Init();
             SetCurrentPdfSourcePathFromStringCommand = new Command((sourcePath) =>
             {
@@ -185,8 +195,18 @@ namespace Matrix.View.Controls.IControls.DPdfReader.PdfReader
             SetCurrentPdfSourcePathFromStringCommand = null;
             // Unhooked so the long-lived shared helper stops calling into a disposed view model.
             CurrentIControlHelper.CurrentPdfFileChanged -= CurrentIControlHelper_CurrentPdfFileChanged;
-            // Removes the copied file from the profile folder before base disposal.
-            await CurrentIControlHelper?.FolderManager?.DeleteFileAsync(CurrentPdfSourcePath);
+            // Removes the copied file from the profile folder before base disposal, unless another
+            // live reader still shows the same file.
+            bool pathStillShown;
+            lock (LiveReaders)
+            {
+                LiveReaders.Remove(this);
+                pathStillShown = LiveReaders.Exists(r => r.CurrentPdfSourcePath == CurrentPdfSourcePath);
+            }
+            if (!pathStillShown)
+            {
+                await CurrentIControlHelper?.FolderManager?.DeleteFileAsync(CurrentPdfSourcePath);
+            }
             base.Dispose();
         }
     }
