@@ -49,10 +49,10 @@ namespace Matrix.View.Controls.IControls.DPrediction
                 Matrix.Shared.Utility.Languages result = null;
                 if (CurrentValue?.SelectedLanguage != null)
                 {
-                    // First throws when the stored language's dictionary file is no longer
+                    // Yields null when the stored language's dictionary file is no longer
                     // installed, or when AvailableLanguages is still null because Init has not
                     // run.
-                    result = AvailableLanguages.First(l => l.LanguageName == (this.CurrentValue?.SelectedLanguage.LanguageName));
+                    result = AvailableLanguages?.FirstOrDefault(l => l.LanguageName == (this.CurrentValue?.SelectedLanguage.LanguageName));
                 }
                 return result;
             }
