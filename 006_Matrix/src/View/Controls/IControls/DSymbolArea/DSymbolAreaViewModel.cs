@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -64,6 +65,11 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
         bool isAddingCustomSymbol { get; set; }
 
         IPredictionEngine _predictionEngine;
+
+        /// <summary>
+        /// Lets only one redraw edit the displayed collection and the old word list at a time.
+        /// </summary>
+        readonly SemaphoreSlim redrawLock = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// All information needed to make the portal works as required
@@ -344,6 +350,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
                 // stays in the text and the character is inserted at its start.
                 InputText = InputText.Insert(CurrentCursorIndex, inputTextTrimmed);
                 CurrentCursorIndex++;
+                CurrentSelectionLenght = 0;
                 return;
             }
 
@@ -777,38 +784,46 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
         /// </summary>
         async void RedrawSymbolsOptimized()
         {
-            // Create the new list of words.
-            List<string> newWords = SplitByCharType(InputText).ToList();
-
-            // If no previous display exists, initialize from scratch.
-            if (CurrentIControlHelper.OldWords == null || CurrentIControlHelper.OldWords.Count == 0)
+            await redrawLock.WaitAsync();
+            try
             {
-                // Instead of calling ComputeSegments for each word, just create one segment for the entire word list
-                var segments = new List<(int Start, int End)>();
-                
-                // Add just one segment that covers the entire range
-                segments.Add((0, Math.Max(0, newWords.Count - 1)));
-                
-                // The whole word list becomes one segment and is added in order. This assumes
-                // DSymbolsItemDisplayed is empty when OldWords is null or empty.
-                await ProcessSegments(segments, newWords, App.Container.Resolve<ISymbolsService>(), isInitialLoad: true);
+                // Create the new list of words.
+                List<string> newWords = SplitByCharType(InputText).ToList();
+
+                // If no previous display exists, initialize from scratch.
+                if (CurrentIControlHelper.OldWords == null || CurrentIControlHelper.OldWords.Count == 0)
+                {
+                    // Instead of calling ComputeSegments for each word, just create one segment for the entire word list
+                    var segments = new List<(int Start, int End)>();
+                    
+                    // Add just one segment that covers the entire range
+                    segments.Add((0, Math.Max(0, newWords.Count - 1)));
+                    
+                    // The whole word list becomes one segment and is added in order. This assumes
+                    // DSymbolsItemDisplayed is empty when OldWords is null or empty.
+                    await ProcessSegments(segments, newWords, App.Container.Resolve<ISymbolsService>(), isInitialLoad: true);
+                    CurrentIControlHelper.OldWords = newWords;
+                    return;
+                }
+
+                // Compute segments based on new word list.
+                var cleanSegments = ComputeSegments(newWords);
+                // Identify only those segments that have changed.
+                var updatedSegments = IdentifyChangedSegments(cleanSegments, newWords, CurrentIControlHelper.OldWords);
+
+                // Process only changed segments.
+                await ProcessSegments(updatedSegments, newWords, App.Container.Resolve<ISymbolsService>(), isInitialLoad: false);
+
+                // Remove excess symbols.
+                RemoveExcessItems(newWords.Count);
+
+                // Save current word list.
                 CurrentIControlHelper.OldWords = newWords;
-                return;
             }
-
-            // Compute segments based on new word list.
-            var cleanSegments = ComputeSegments(newWords);
-            // Identify only those segments that have changed.
-            var updatedSegments = IdentifyChangedSegments(cleanSegments, newWords, CurrentIControlHelper.OldWords);
-
-            // Process only changed segments.
-            await ProcessSegments(updatedSegments, newWords, App.Container.Resolve<ISymbolsService>(), isInitialLoad: false);
-
-            // Remove excess symbols.
-            RemoveExcessItems(newWords.Count);
-
-            // Save current word list.
-            CurrentIControlHelper.OldWords = newWords;
+            finally
+            {
+                redrawLock.Release();
+            }
         }
 
         /// <summary>
