@@ -406,10 +406,10 @@ namespace Matrix.View.Controls.IControls
 			if (!(itemData is KeyValuePair < object, int > data)||
 				data.Key == null)
 			{ return; }
-			// Add throws on a duplicate key, so the same settings item cannot be queued twice
-			// before the settings view closes.
+			// Queuing the same settings item again before the settings view closes keeps its
+			// latest index.
 			AddedItemsFromSettings = AddedItemsFromSettings ?? new Dictionary<object, int>();
-			AddedItemsFromSettings?.Add(data.Key, data.Value);
+			AddedItemsFromSettings[data.Key] = data.Value;
 			// Removing before adding keeps exactly one subscription, however many items are queued
 			// while the view is open.
 			UserSettingsViewModel.UserSettingsViewClosed -= UserSettingsViewModel_UserSettingsViewClosed;
@@ -503,12 +503,12 @@ namespace Matrix.View.Controls.IControls
 			//Resized element moved
 			if (itemMove.ItemEndingPosition.Row > itemMove.ItemStartingPosition.Row)
 			{
-				// This searches the unordered list, so it relies on CellContainers already being
-				// in row and column order; a missing match gives IndexOf -1.
-				CellContainer moveElement = CellContainers.Where(element => element.Row > itemMove.ItemStartingPosition.Row ||
+				// This searches the ordered list, so the index matches the filling order; a
+				// missing match gives IndexOf -1.
+				CellContainer moveElement = OrderedCellContainers.Where(element => element.Row > itemMove.ItemStartingPosition.Row ||
 					(element.Row == itemMove.ItemStartingPosition.Row && element.Column > itemMove.ItemStartingPosition.Column))
 					.FirstOrDefault();
-				index = CellContainers.IndexOf(moveElement);
+				index = OrderedCellContainers.IndexOf(moveElement);
 			}
 
 			//Resized element resized
@@ -562,18 +562,18 @@ namespace Matrix.View.Controls.IControls
 				//The item has been moved to the right, so the starting index will be the index of the first cell container with same row but greater column
 				else if (firstItemMove.ItemEndingPosition.Column > firstItemMove.ItemStartingPosition.Column)
 				{
-					CellContainer firstGridItem = CellContainers.Where(element =>
+					CellContainer firstGridItem = OrderedCellContainers.Where(element =>
 					element.Row > firstItemMove.ItemStartingPosition.Row ||
 					(element.Row == firstItemMove.ItemStartingPosition.Row && element.Column > firstItemMove.ItemStartingPosition.Column)).FirstOrDefault();
-					index = CellContainers.IndexOf(firstGridItem);
+					index = OrderedCellContainers.IndexOf(firstGridItem);
 				}
 			}
 			//The firstly moved item has been moved down
 			else if (firstItemMove.ItemEndingPosition.Row > firstItemMove.ItemStartingPosition.Row)
 			{
-				CellContainer firstGridItem = CellContainers.Where(element => element.Row > firstItemMove.ItemStartingPosition.Row ||
+				CellContainer firstGridItem = OrderedCellContainers.Where(element => element.Row > firstItemMove.ItemStartingPosition.Row ||
 					(element.Row == firstItemMove.ItemStartingPosition.Row && element.Column > firstItemMove.ItemStartingPosition.Column)).FirstOrDefault();
-				index = CellContainers.IndexOf(firstGridItem);
+				index = OrderedCellContainers.IndexOf(firstGridItem);
 			}
 			SetAutoConfiguration(index);
 		}
