@@ -22,12 +22,14 @@ namespace Matrix.View.Controls.IControls.Internet
             {
                 return currentDBrowser;
             }
-            // Each new non-null browser is added to the background operation list; clearing to
-            // null does not remove the old one from it.
+            // Each new non-null browser is added to the background operation list; the previous
+            // one is removed from it.
             private set
             {
                 if (currentDBrowser == value)
                     return;
+                if (currentDBrowser != null)
+                    AppViewModel.App.PlayerService.LoadedBackgroundOperationIControls.Remove(currentDBrowser);
                 currentDBrowser = value;
                 if (value != null)
                     AppViewModel.App.PlayerService.LoadedBackgroundOperationIControls.Add(value);

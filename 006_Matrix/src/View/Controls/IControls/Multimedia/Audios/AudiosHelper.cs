@@ -32,10 +32,12 @@ namespace Matrix.View.Controls.IControls.Multimedia.Audios
                 if (currentAudioPlayer == value)
                     return;
 
+                if (currentAudioPlayer != null)
+                    AppViewModel.App.PlayerService.LoadedBackgroundOperationIControls.Remove(currentAudioPlayer);
                 currentAudioPlayer = value;
 
                 // Each new non-null player is added to the player service's background operation
-                // list; clearing the player does not remove it from there.
+                // list; the previous one is removed from it.
                 if (value != null)
                     AppViewModel.App.PlayerService.LoadedBackgroundOperationIControls.Add(value);
             }

@@ -15,9 +15,11 @@ namespace Matrix.View.Controls.IControls.Multimedia.Videos
             {
                 if (currentVideoPlayer == value)
                     return;
+                if (currentVideoPlayer != null)
+                    AppViewModel.App.PlayerService.LoadedBackgroundOperationIControls.Remove(currentVideoPlayer);
                 currentVideoPlayer = value;
-                // Each new player is added to the service's background list; setting null removes
-                // nothing from that list.
+                // Each new player is added to the service's background list; the previous one is
+                // removed from it.
                 if (value != null)
                     AppViewModel.App.PlayerService.LoadedBackgroundOperationIControls.Add(value);
             }
