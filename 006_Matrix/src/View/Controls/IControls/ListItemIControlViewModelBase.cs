@@ -97,9 +97,12 @@ namespace Matrix.View.Controls.IControls
             // and the indexer below throws.
             int index = listItemContents.IndexOf(Current);
 
-            // Throws when the settings list has fewer items than there are list-item contents; for
-            // example, the 4th content (index 3) with 3 settings items.
-            object associatedItem = IControlHelperBase.ListFromUserSettings.ToList()[index];
+            // Returns without change when the settings list has fewer items than there are list-item
+            // contents; for example, the 4th content (index 3) with 3 settings items.
+            var settingsItems = IControlHelperBase.ListFromUserSettings.ToList();
+            if (index >= settingsItems.Count)
+                return;
+            object associatedItem = settingsItems[index];
 
             // A null settings slot keeps whatever item was already associated.
             if (associatedItem == null)
@@ -122,9 +125,9 @@ namespace Matrix.View.Controls.IControls
             if (!dictionaryObjectObject.Any())
                 return;
 
-            // Compared dynamically, so a key of another type than the ID does not match, and the
+            // Compared as objects, so a key of another type than the ID does not match, and the
             // comparison runs only when the key is the ID.
-            if ((dynamic)dictionaryObjectObject.Keys.FirstOrDefault() == Current?.ID)
+            if (object.Equals(dictionaryObjectObject.Keys.FirstOrDefault(), Current?.ID))
             {
                 // The properties raise change notifications, so they are set on the UI thread; the
                 // values are read when the callback runs, not now.
@@ -442,10 +445,11 @@ namespace Matrix.View.Controls.IControls
             List<ExecutionPlugin> toRemoveList = new List<ExecutionPlugin>();
 
             // Looks only at the first configuration of each plugin; an empty Configurations list
-            // throws here.
+            // is skipped.
+            if (Current?.Cell == null) return;
             foreach (ExecutionPlugin vrxPlugin in Current.Cell.ExecutionPlugins)
             {
-                if (vrxPlugin.Configurations[0] != null)
+                if (vrxPlugin.Configurations.Count > 0 && vrxPlugin.Configurations[0] != null)
                 {
                     string vrxPluginJsonValue = vrxPlugin.Configurations[0].Value;
                     if (vrxPluginJsonValue.Contains(EraseJsonValue))
