@@ -131,7 +131,7 @@ namespace Matrix.View.Controls.IControls.Contacts.ContactPreview
         public void SetCurrentUserContact(PluginBase arg1, string arg2)
         {
             // Only the tile whose cell is the current cell acts; others ignore the broadcast.
-            if (Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID) return;
+            if (Current == null || Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID) return;
             var assocItem = CurrentValue.AssociatedItem;
             // An associated item loaded from JSON stays a JObject until converted here, and the
             // cast below needs a UserContact.

@@ -115,7 +115,7 @@ namespace Matrix.View.Controls.IControls.DPrediction.PhrasePreview
 
             // Only the preview whose content belongs to the current cell writes, so one message
             // reaches at most the previews of that cell.
-            if (Current.Cell_ID != App.Container.Resolve<Shared.Interfaces.Services.ICurrentStateService>().CurrentCell.ID)
+            if (Current == null || Current.Cell_ID != App.Container.Resolve<Shared.Interfaces.Services.ICurrentStateService>().CurrentCell.ID)
             {
                 return;
             }

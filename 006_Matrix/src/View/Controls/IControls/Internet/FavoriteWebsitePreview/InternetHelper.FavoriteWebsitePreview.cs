@@ -116,7 +116,7 @@ namespace Matrix.View.Controls.IControls.Internet.FavoriteWebsitePreview
 
             // Only the preview in the currently active cell responds, so previews in other cells
             // don't all navigate at once.
-            if (this.Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
+            if (this.Current == null || this.Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
                 return;
 
 

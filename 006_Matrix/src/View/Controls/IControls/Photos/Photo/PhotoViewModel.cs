@@ -103,7 +103,7 @@ namespace Matrix.View.Controls.IControls.Photos.Photo
             var currentState = App.Container.Resolve<ICurrentStateService>();
             // Only the control in the current cell responds, so photo controls in other cells do
             // not overwrite the shared selection.
-            if (Current.Cell_ID != currentState.CurrentCell.ID) return;
+            if (Current == null || Current.Cell_ID != currentState.CurrentCell.ID) return;
 
             CurrentIControlHelper.CurrentPhoto = CurrentValue.AssociatedItem;
             CurrentIControlHelper.LastSelectedContentId = Current.ID;

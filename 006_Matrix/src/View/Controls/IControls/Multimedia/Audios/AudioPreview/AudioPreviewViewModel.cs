@@ -196,7 +196,7 @@ public class AudioPreviewViewModel : ListItemIControlViewModelBase<AudioPreviewC
             return;
 
         // Controlla che il contenuto appartenga alla cella corrente
-        if (Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
+        if (Current == null || Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
             return;
 
         // Assegna la selezione

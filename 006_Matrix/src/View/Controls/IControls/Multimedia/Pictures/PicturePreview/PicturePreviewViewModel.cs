@@ -191,7 +191,7 @@ namespace Matrix.View.Controls.IControls.Multimedia.Pictures.PicturePreview
             var currentContent = App.Container.Resolve<ICurrentStateService>().CurrentCell;
             // Every preview receives the broadcast; only the one whose cell is the current cell
             // responds.
-            if (this.Current.Cell_ID != currentContent.ID)
+            if (this.Current == null || this.Current.Cell_ID != currentContent.ID)
                 return;
 
             var selectedVal = CurrentValue.AssociatedItem;

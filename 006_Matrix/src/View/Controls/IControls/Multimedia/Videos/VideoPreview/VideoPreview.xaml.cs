@@ -251,7 +251,7 @@ namespace Matrix.View.Controls.IControls.Multimedia.Videos.VideoPreview
             // Every preview subscribes to "SelectVideo", so only the one in the cell currently
             // active hands its item on; otherwise each preview on screen would select its own
             // item.
-            if (Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
+            if (Current == null || Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
                 return;
 
             var value = CurrentValue.AssociatedItem;

@@ -136,7 +136,7 @@ namespace Matrix.View.Controls.IControls.Phone.CallLogs.LoggedCallPreview
             if (message != "SelectLoggedCall") return;
             // Every preview tile receives the same broadcast, so only the tile whose content sits
             // in the active screen cell may act on it.
-            if (this.Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID) return;
+            if (this.Current == null || this.Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID) return;
 
             var selectedItem = CurrentValue.AssociatedItem;
             // A call held as a JObject is reparsed through its JSON text before being handed to

@@ -152,7 +152,7 @@ namespace Matrix.View.Controls.IControls.Phone.Calls.CallContactHint
 
             // Only the instance whose content belongs to the current cell handles the selection,
             // so hint cards in other cells don't also open the contact.
-            if (Current.Cell_ID != CurrentStateService.CurrentCell.ID)
+            if (Current == null || Current.Cell_ID != CurrentStateService.CurrentCell.ID)
                 return;
 
             object data = CurrentValue.AssociatedItem;

@@ -65,7 +65,7 @@ namespace Matrix.View.Controls.IControls.Phone.Messages.SmsPreview
                 return;
             // Messages aimed at another cell are ignored, so only the preview belonging to the
             // current cell reacts.
-            if (Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
+            if (Current == null || Current.Cell_ID != App.Container.Resolve<ICurrentStateService>().CurrentCell.ID)
                 return;
             _ = CurrentValue.AssociatedItem;
         }
