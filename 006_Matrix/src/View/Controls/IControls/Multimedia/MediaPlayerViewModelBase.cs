@@ -361,9 +361,9 @@ using Command = Xamarin.Forms.Command;
             this.SetSelectedMediaFileName(newFile);
             PropertyValueChangedEventArgs args = new PropertyValueChangedEventArgs(oldFile, newFile);
             RaiseSelectedFileChanged(args);
-            // Runs even when the new file is null, so clearing the selection still ends in the
-            // Play state.
-            this.Play();
+            // Runs only when a new file is selected; clearing the selection stays in Standby.
+            if (newFile != null)
+                this.Play();
         }
 
 
@@ -638,7 +638,7 @@ using Command = Xamarin.Forms.Command;
         public override void Dispose()
         {
             // Clearing the file first goes through the change handler, which still raises events
-            // and calls Play during disposal.
+            // during disposal.
             SelectedMediaFile = null;
 
             this.UnsubscribeFromMessaging();
