@@ -267,7 +267,7 @@ namespace Matrix.View.Controls.IControls.Multimedia
             {
                 CurrentPlayingTrackIndex = 0;
             }
-            else if (MediaFiles.Any(element => element == SelectedMediaFile))
+            else if (MediaFiles != null && MediaFiles.Any(element => element == SelectedMediaFile))
             {
                 var selectedMediaIndex = MediaFiles.IndexOf(SelectedMediaFile);
                 CurrentPlayingTrackIndex = selectedMediaIndex;
@@ -310,10 +310,9 @@ namespace Matrix.View.Controls.IControls.Multimedia
                         AddToShufflePlayedTracks(newValue);
                         CurrentPlayingTrackIndex = ShufflePlayedTracks.Count - 1;
                     }
-                    // In shuffle mode the index set from the shuffle history is overwritten here
-                    // by the position in MediaFiles, so navigation ends up using the MediaFiles
-                    // position.
-                    CurrentPlayingTrackIndex = MediaFiles.IndexOf(newValue);
+                    // Outside shuffle mode the index is the position in MediaFiles.
+                    else
+                        CurrentPlayingTrackIndex = MediaFiles.IndexOf(newValue);
                 }
 
                 // Selecting a folder or the "..." parent entry browses into it: setting RootFolder
