@@ -56,8 +56,9 @@ namespace Matrix.View.Controls.IControls.Multimedia.Pictures.PicturePreview
 
             RowDefinition footerRow = new RowDefinition { Height = new GridLength(footerSize, GridUnitType.Absolute) };
 
-            // Rows are appended every time the binding context changes, so repeated changes add
-            // more rows to the grid.
+            // Rows are rebuilt every time the binding context changes, so the grid always holds
+            // one image row and one footer row.
+            mygrid.RowDefinitions.Clear();
             mygrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             mygrid.RowDefinitions.Add(footerRow);
         }
