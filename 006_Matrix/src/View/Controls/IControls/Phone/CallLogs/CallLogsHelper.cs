@@ -259,12 +259,19 @@ namespace Matrix.View.Controls.IControls.Phone.CallLogs
                 object items = await _folderManager.GetFileContent(CallLogsStorageFileFullPath);
 
                 // A null result from the folder manager means there is no file, and null is
-                // returned. Malformed JSON throws from the deserializer.
+                // returned. Malformed JSON also returns null.
                 if (items == null)
                     return result;
 
-                var jsonItems = JsonConvert.DeserializeObject<List<LoggedCall>>(items.ToString());
-                result = jsonItems;
+                try
+                {
+                    var jsonItems = JsonConvert.DeserializeObject<List<LoggedCall>>(items.ToString());
+                    result = jsonItems;
+                }
+                catch (JsonException)
+                {
+                    result = null;
+                }
             }
 
             return result;
