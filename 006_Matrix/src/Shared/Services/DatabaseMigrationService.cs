@@ -342,13 +342,13 @@ namespace Matrix.Shared.Services
                         var userSettings = JsonConvert.DeserializeObject<UserSettings>(user.UserSettings);
 
                         // Cerca la voce in base al nome in allvoices
-                        var matchedVoice = allvoices.FirstOrDefault(x => x.VoiceName == userSettings.CurrentUserTtsVoice.VoiceName);
+                        var matchedVoice = allvoices.FirstOrDefault(x => x.VoiceName == userSettings.CurrentUserTtsVoice?.VoiceName);
 
                         if (matchedVoice != null)
                         {
                             userSettings.CurrentUserTtsVoice.VoiceID = matchedVoice.VoiceID;
                         }
-                        else if (userSettings.CurrentUserTtsVoice.VoiceName == "Barbarabtob" )
+                        else if (userSettings.CurrentUserTtsVoice?.VoiceName == "Barbarabtob" )
                         {
                             userSettings.CurrentUserTtsVoice.VoiceID = "hqm-ref-Italian-Barbarabtob-22khz";
                             userSettings.CurrentUserTtsVoice.VoiceName = "Barbara";
