@@ -17,6 +17,7 @@ using Matrix.Shared.ViewModels;
 using Matrix.View.Controls;
 using Matrix.View.Controls.IControls.Contacts.ContactEditor;
 using Matrix.View.Controls.IControls.DSymbolArea;
+using Matrix.View.Controls.IControls.Phone.Calls.CallContactHint;
 using Matrix.View.Controls.IControls.Phone.Calls.NumericKeypad;
 using Windows.Foundation.Collections;
 using Xamarin.Forms;
@@ -134,6 +135,44 @@ namespace Matrix.Tests.Plugins
                 App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.UsePhone = false;
             }
             Assert.Equal(new[] { "55", "5550003" }, waiting);
+        }
+
+        [Fact]
+        public async Task Phone_TheContactsCallCell_CallsTheCurrentContact_NotTheHintChosenForTheNumberTyped()
+        {
+            await using var job = await PluginJob.Choosing("Contacts", "CO_AddContact", "Add", ContactsPluginTests.NoContacts);
+            await ConsoleSettled();
+            await job.AddCell(ContactsPluginTests.EditorType, new ContactEditorConfiguration());
+            var save = await job.AddPluginCell("Contacts", "CO_SaveContact");
+            var callContact = await job.AddPluginCell("Contacts", "CO_Call");
+            await job.AddCell("Matrix.View.Controls.IControls.Phone.Calls.NumericKeypad.NumericKeypad", new NumericKeypadConfiguration());
+            var three = await job.AddPluginCell("Phone", "DM_3");
+            var hint = await job.AddCell("Matrix.View.Controls.IControls.Phone.Calls.CallContactHint.CallContactHint", new CallContactHintConfiguration());
+            await job.AddListItemAction(hint, "SelectCallContactHint");
+            if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(job.Page))
+                job.Press("Close");
+            var waiting = new ConcurrentQueue<string>();
+            try
+            {
+                await SettingsTests.PhoneSwitched(job.User, true);
+                await job.OpenPlayer();
+                var phone = AppViewModel.App.PlayerService.CurrentPhoneCallsHelper;
+                phone.NumberToCallOnConnectChanged += (helper, number) => { if (number != null) waiting.Enqueue(number); };
+                await ContactsPluginTests.TypeContact(job, save, "Carla", "5550003", "");
+                await ContactsPluginTests.TypeContact(job, save, "Dario", "5550004", "");
+                // A 3 typed on the keypad: the hint shows Carla, and its cell chooses her.
+                await job.SelectCell(three);
+                await job.SelectCell(hint);
+                Assert.True(await PluginJob.Until(() => phone.SelectedCallContact?.Number == "5550003"));
+                // The contacts' call cell calls Dario, the contact last saved.
+                await job.SelectCell(callContact);
+                Assert.True(await PluginJob.Until(() => waiting.Any()));
+            }
+            finally
+            {
+                App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.UsePhone = false;
+            }
+            Assert.Equal(new[] { "5550004" }, waiting);
         }
 
         [Fact]

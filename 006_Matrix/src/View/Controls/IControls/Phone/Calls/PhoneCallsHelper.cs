@@ -236,6 +236,9 @@ namespace Matrix.View.Controls.IControls.Phone.Calls
                 // final value.
                 _continueTimer = false;
                 await Task.Delay(3500);
+                // A call that rang or started during the delay keeps its own state and contact.
+                if (CheckBusyPhoneState())
+                    return;
                 if (!connected)
                     CurrentState = PhoneStates.Disconnected;
                 else
@@ -371,6 +374,7 @@ namespace Matrix.View.Controls.IControls.Phone.Calls
             {
                 UpdatePhoneActionState("CallAccepting");
                 SetCurrentState(PhoneStates.CallAcepted);
+                CallTimeDuration = new System.TimeSpan(0, 0, 0, 0, 0);
                 _continueTimer = true;
                 // Timer is started on the main thread and adds one second per tick, e.g. 65 ticks
                 // show 00:01:05.
@@ -548,7 +552,7 @@ namespace Matrix.View.Controls.IControls.Phone.Calls
             Matrix.Shared.Utility.Phone.CallContact call = new Matrix.Shared.Utility.Phone.CallContact(contact.ContactName, contact.ContactPhoneNumber);
             // Contact is set first so the call shows the stored name rather than a lookup result.
             CurrentCallingContact = call;
-            Call(call.Number);
+            Call(call);
         }
 
         private void OnCurrentPhoneNumberToCallChanged(string oldValue, string newValue)
