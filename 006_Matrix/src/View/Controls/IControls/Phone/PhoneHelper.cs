@@ -15,7 +15,16 @@ namespace Matrix.View.Controls.IControls.Phone
         /// <summary>
         /// Until a call number arrives, every saved contact is listed.
         /// </summary>
-        public override IEnumerable<object> ListFromUserSettings => UserSettings.UserContactsList;
+        public override IEnumerable<object> ListFromUserSettings
+        {
+            get => filteredContacts ?? UserSettings.UserContactsList;
+            set
+            {
+                filteredContacts = value;
+                base.ListFromUserSettings = value;
+            }
+        }
+        private IEnumerable<object> filteredContacts;
         #region Class lifecycle methods
         public PhoneHelper()
         {
