@@ -431,6 +431,8 @@ namespace Matrix.View.Controls.IControls.PredictionCell
         {
             UnsubscribeMessaging();            
             PushTextCommand = null;
+            if (AppViewModel.App.PlayerService != null)
+                AppViewModel.App.PlayerService.CurrentShiftKeyStateChanged -= PlayerService_CurrentShiftKeyStateChanged;
             _currentWordsList.Clear();
             _currentWordIndex = 0;
             // Removes this cell from the engine's shared list so a disposed cell is not driven by
