@@ -308,9 +308,9 @@ namespace Matrix.View.Controls
         /// </summary>
         private void PrompterListView_SelectionChanged(object sender, Syncfusion.ListView.XForms.ItemSelectionChangedEventArgs e)
         {
-            // Last() throws when AddedItems is empty. It picks the most recently selected item
+            // LastOrDefault() gives null when AddedItems is empty. It picks the most recently selected item
             // when several arrive together.
-            var currentGallery = e.AddedItems.Last() as PrompterItem;
+            var currentGallery = e.AddedItems.LastOrDefault() as PrompterItem;
             if (currentGallery != null)
             {
                 // The dynamic access needs a source that exposes File, as file-based image sources
