@@ -178,16 +178,18 @@ namespace Matrix.View.Controls
                 return;
             }
 
-            // Clears the inner stack first, so the single marker is not added to it twice.
+            // Clears the inner stack first.
             stack.Children.Clear();
 
             #region Set views
 
             var marker = this.RefreshMarker();
 
-            // A view can have only one parent. If the marker is still a child of this InfoView,
-            // adding it here re-parents it.
-            stack.Children.Add(marker);
+            // A view can have only one parent, so the marker stays the first child of this InfoView.
+            if (!this.Children.Contains(marker))
+            {
+                this.Children.Insert(0, marker);
+            }
             #endregion Set Views
         }
 
