@@ -16,6 +16,10 @@ namespace Matrix.View.Controls
                 , defaultBindingMode: BindingMode.TwoWay
                 , propertyChanged: (bindable, oldValue, newValue) =>
                     {
+                        if (!(bool)newValue)
+                        {
+                            ((LoadingView)bindable).StopAnimation();
+                        }
                     });
 
         /// <summary>
