@@ -183,7 +183,8 @@ public partial class PluginWorkitemViewer
         ColumnDefinitions.Add(new ColumnDefinition());
         
         Children.Add(ImageFrame, 0, 0);
-        Children.Add(TitleLabel, 1, 0);
+        if (TitleLabel != null)
+            Children.Add(TitleLabel, 1, 0);
     }
 
     private void ManageAppearance(ExecutionPlugin exPlugin)
