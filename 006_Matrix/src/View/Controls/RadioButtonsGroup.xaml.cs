@@ -16,7 +16,7 @@ namespace Matrix.View.Controls
         public static readonly BindableProperty RadioButtonsGroupItemsProperty =
             BindableProperty.Create("RadioButtonsGroupItems", typeof(ObservableCollection<DCheckBox>), typeof(RadioButtonsGroup), propertyChanged: (bindable, value, newValue) =>
             {
-
+                ((RadioButtonsGroup)bindable).OnItemsReplaced((ObservableCollection<DCheckBox>)value, (ObservableCollection<DCheckBox>)newValue);
             }, defaultBindingMode: BindingMode.TwoWay);
 
         public ObservableCollection< DCheckBox> RadioButtonsGroupItems
@@ -57,20 +57,58 @@ namespace Matrix.View.Controls
             // Keeps any collection already assigned, and otherwise starts with an empty one so the
             // handler below can attach.
             RadioButtonsGroupItems = RadioButtonsGroupItems ?? new ObservableCollection<DCheckBox>();
+            RadioButtonsGroupItems.CollectionChanged -= RadioButtonsGroupItems_CollectionChanged;
             RadioButtonsGroupItems.CollectionChanged += RadioButtonsGroupItems_CollectionChanged;
             // Each item's tap gesture passes that item as the command parameter, so the group
             // knows which box was tapped.
             ManageGroupCommand = new Command((item) => { ManageGroup((DCheckBox)item); });
         }
 
+        void OnItemsReplaced(ObservableCollection<DCheckBox> oldItems, ObservableCollection<DCheckBox> newItems)
+        {
+            if (oldItems != null)
+            {
+                oldItems.CollectionChanged -= RadioButtonsGroupItems_CollectionChanged;
+                foreach (var old in oldItems)
+                    Children.Remove(old);
+            }
+            if (newItems == null)
+                return;
+            newItems.CollectionChanged -= RadioButtonsGroupItems_CollectionChanged;
+            newItems.CollectionChanged += RadioButtonsGroupItems_CollectionChanged;
+            foreach (var added in newItems)
+                AddItem(added, Children.Count);
+        }
+
         /// <summary>
-        /// Treats every collection change as an append of the last element. That element is added
-        /// to the layout and wired to the group command.
+        /// Mirrors collection changes in the layout. Removed elements leave the layout; added
+        /// elements are placed at their index and wired to the group command.
         /// </summary>
         void RadioButtonsGroupItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            var item = RadioButtonsGroupItems?.Last();
-            Children.Add(item);
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                Children.Clear();
+                foreach (var existing in RadioButtonsGroupItems)
+                    AddItem(existing, Children.Count);
+                return;
+            }
+            if (e.OldItems != null)
+                foreach (DCheckBox old in e.OldItems)
+                    Children.Remove(old);
+            if (e.NewItems == null)
+                return;
+            var index = e.NewStartingIndex;
+            foreach (DCheckBox added in e.NewItems)
+                AddItem(added, index < 0 ? -1 : index++);
+        }
+
+        void AddItem(DCheckBox item, int index)
+        {
+            if (index >= 0 && index <= Children.Count)
+                Children.Insert(index, item);
+            else
+                Children.Add(item);
             var tapGesture = new TapGestureRecognizer() { Command = ManageGroupCommand, CommandParameter = item };
             item.SetGroupSelectionGesture(tapGesture);
             // An item added already checked becomes the current selection, so the initial state
