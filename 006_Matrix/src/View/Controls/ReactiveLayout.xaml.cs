@@ -678,18 +678,22 @@ namespace Matrix.View.Controls
                     break;
                 case EnableGesturesEnum.DoubleTap:
                     layout.GestureRecognizers.Remove(layout.TapGesture);
-                    layout.GestureRecognizers.Add(layout.DoubleTapGesture);
+                    if (!layout.GestureRecognizers.Contains(layout.DoubleTapGesture))
+                        layout.GestureRecognizers.Add(layout.DoubleTapGesture);
                     layout.GestureRecognizers.Remove(layout.SwipeGesture);
                     break;
                 case EnableGesturesEnum.Swipe:
                     layout.GestureRecognizers.Remove(layout.TapGesture);
                     layout.GestureRecognizers.Remove(layout.DoubleTapGesture);
-                    layout.GestureRecognizers.Add(layout.SwipeGesture);
+                    if (!layout.GestureRecognizers.Contains(layout.SwipeGesture))
+                        layout.GestureRecognizers.Add(layout.SwipeGesture);
                     break;
                 case EnableGesturesEnum.All:
                     layout.GestureRecognizers.Add(layout.TapGesture);
-                    layout.GestureRecognizers.Add(layout.DoubleTapGesture);
-                    layout.GestureRecognizers.Add(layout.SwipeGesture);
+                    if (!layout.GestureRecognizers.Contains(layout.DoubleTapGesture))
+                        layout.GestureRecognizers.Add(layout.DoubleTapGesture);
+                    if (!layout.GestureRecognizers.Contains(layout.SwipeGesture))
+                        layout.GestureRecognizers.Add(layout.SwipeGesture);
                     break;
                 default:
                     break;
@@ -713,10 +717,12 @@ namespace Matrix.View.Controls
                  layout.GestureRecognizers.Remove(layout.DoubleTapGesture);
                  executed = true;
              }
-             if (layout.EnableTap == true && executed == true)
+             if (layout.EnableTap == true && executed == false)
              {
-                 layout.GestureRecognizers.Add(layout.TapGesture);
-                 layout.GestureRecognizers.Add(layout.DoubleTapGesture);
+                 if (!layout.GestureRecognizers.Contains(layout.TapGesture))
+                     layout.GestureRecognizers.Add(layout.TapGesture);
+                 if (!layout.GestureRecognizers.Contains(layout.DoubleTapGesture))
+                     layout.GestureRecognizers.Add(layout.DoubleTapGesture);
                  executed = false;
              }
          });
