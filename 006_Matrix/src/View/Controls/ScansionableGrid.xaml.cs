@@ -307,7 +307,8 @@ namespace Matrix.View.Controls
 											// the press from landing at once.
 											ScanTimer.Stop();
 											await Task.Delay(250);
-											ScanTimer.Start();
+											if (IsAutoScanRunning)
+												ScanTimer.Start();
 											break;
 										case 2:
 										{
@@ -327,7 +328,8 @@ namespace Matrix.View.Controls
 
 											SelectionAttempt = 0;
 											await Task.Delay(250);
-											ScanTimer.Start();
+											if (IsAutoScanRunning)
+												ScanTimer.Start();
 											break;
 										}
 									}
@@ -348,7 +350,8 @@ namespace Matrix.View.Controls
 									}
 
 									await Task.Delay(250);
-									ScanTimer.Start();
+									if (IsAutoScanRunning)
+										ScanTimer.Start();
 									break;
 								case "Sequential":
 								{
@@ -364,7 +367,8 @@ namespace Matrix.View.Controls
 											_scanSelectionIsOn = !_scanSelectionIsOn;
 											CurrentScanDirection = LastScanDirection;
 											await Task.Delay(250);
-											ScanTimer.Start();
+											if (IsAutoScanRunning)
+												ScanTimer.Start();
 											break;
 										case 2:
 											_scanSelectionIsOn = false;
@@ -384,7 +388,8 @@ namespace Matrix.View.Controls
 											}
 
 											await Task.Delay(250);
-											ScanTimer.Start();
+											if (IsAutoScanRunning)
+												ScanTimer.Start();
 											break;
 									}
 
@@ -796,6 +801,7 @@ namespace Matrix.View.Controls
 				// A fresh group always needs two Select presses again, unless the edge case below
 				// sets the counter.
 				SelectionAttempt = 0;
+				_contiguousElementsIndex = 0;
 				
 				if (count < TotalColumns)
 				{
@@ -842,9 +848,9 @@ namespace Matrix.View.Controls
 						SelectionAttempt = 2;
 					}
 
-					// The index only wraps when it already sits on the last column. For example,
-					// column 3 plus a count of 2 gives 5, which is one past the last index of 4.
-					if (CurrentColumnIndex < TotalColumns - 1)
+					// The index wraps once the next group would start past the last column. For
+					// example, column 3 plus a count of 2 gives 5, which is one past the last index of 4.
+					if (CurrentColumnIndex + count < TotalColumns)
 					{
 						CurrentColumnIndex += count;
 					}
@@ -919,6 +925,7 @@ namespace Matrix.View.Controls
 			{
 				_previousElement = null;
 				SelectionAttempt = 0;
+				_contiguousElementsIndex = 0;
 
 				if (count < TotalColumns)
 				{
@@ -962,7 +969,7 @@ namespace Matrix.View.Controls
 						SelectionAttempt = 2;
 					}
 
-					if (CurrentColumnIndex > 0)
+					if (CurrentColumnIndex - count >= 0)
 					{
 						CurrentColumnIndex -= count;
 					}
@@ -1037,6 +1044,7 @@ namespace Matrix.View.Controls
 			{
 				_previousElement = null;
 				SelectionAttempt = 0;
+				_contiguousElementsIndex = 0;
 
 				// Vertical groups are bounded by the number of rows, and a group as tall as the
 				// grid falls back to column scanning.
@@ -1157,6 +1165,7 @@ namespace Matrix.View.Controls
 			{
 				_previousElement = null;
 				SelectionAttempt = 0;
+				_contiguousElementsIndex = 0;
 
 				if (count < TotalRows)
 				{
@@ -1300,6 +1309,9 @@ namespace Matrix.View.Controls
 				}
 				else if (CurrentRowIndex != 0 && CurrentRowIndex > 0)
 				{
+					if (CurrentRowIndex > TotalRows - 1)
+						CurrentRowIndex = TotalRows - 1;
+
 					ManageRow(CurrentRowIndex);
 
 					_currentRowScanIndex = CurrentRowIndex;
@@ -1379,6 +1391,9 @@ namespace Matrix.View.Controls
 				}
 				else if (CurrentColumnIndex != 0 && CurrentColumnIndex > 0)
 				{
+					if (CurrentColumnIndex > TotalColumns - 1)
+						CurrentColumnIndex = TotalColumns - 1;
+
 					ManageColumn(CurrentColumnIndex);
 
 					_currentColumnScanIndex = CurrentColumnIndex;
