@@ -331,6 +331,7 @@ namespace Matrix.View.Controls.SelectionLayer
         #region managed Timers
 
         private bool _timerRunning;
+        private int _timerGeneration;
         private Shape currentShape { get; set; }
         private int _timerInSecondsForNullSelection = 1;
 
@@ -1303,9 +1304,10 @@ namespace Matrix.View.Controls.SelectionLayer
                 if (!_timerRunning)
                 {
                     _timerRunning = true;
+                    var generation = ++_timerGeneration;
                     Device.StartTimer(TimeSpan.FromSeconds(_timerScanInSeconds), () =>
                     {
-                        if (_timerRunning && SelectedGridInteractionType == GridInteractionType.AutoScan)
+                        if (_timerRunning && generation == _timerGeneration && SelectedGridInteractionType == GridInteractionType.AutoScan)
                         {
                             ScanModeSelectionStart();
                             return true;
@@ -1646,8 +1648,8 @@ namespace Matrix.View.Controls.SelectionLayer
 
 
                 // Both branches preselect the same item. Only the else branch advances the column
-                // cursor, so an item whose ColumnSpan equals RowsRequest stays put.
-                if ((_columnRowBordersOrdered[_currentIndexColumnElem] as IGridElement).ColumnSpan == RowsRequest) //se una cella occupa tutta la spazio della griglia vuol dire che non la stiamo analizzando in modalità rowColumn, bensì in modalità singola, quindi subito salvo il valore e mi tolgo dalle palle
+                // cursor, so an item whose ColumnSpan equals ColumnsRequest stays put.
+                if ((_columnRowBordersOrdered[_currentIndexColumnElem] as IGridElement).ColumnSpan == ColumnsRequest) //se una cella occupa tutta la spazio della griglia vuol dire che non la stiamo analizzando in modalità rowColumn, bensì in modalità singola, quindi subito salvo il valore e mi tolgo dalle palle
                 {
                     PreselectedItem = _columnRowBordersOrdered[_currentIndexColumnElem];
                 }
