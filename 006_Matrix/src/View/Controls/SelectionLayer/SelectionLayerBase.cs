@@ -25,8 +25,13 @@ namespace Matrix.View.Controls.SelectionLayer
             propertyChanged: (bindable, value, newValue) =>
             {
                 var notificationView = (SelectionLayerBase)bindable;
-                // Views are only added, never removed, so assigning a new source stacks onto the
-                // existing children.
+                // Views and selection state from the previous source are removed before the new
+                // source is drawn.
+                foreach (var child in notificationView.Children.OfType<SelectableView>().ToList())
+                    notificationView.Children.Remove(child);
+                notificationView.SelectedItems?.Clear();
+                notificationView.SelectedViewsDictionary?.Clear();
+                notificationView.SelectedItem = null;
                 notificationView.DrawSelectableViews((IEnumerable<IGridElement>)newValue);
             });
 
@@ -222,7 +227,7 @@ namespace Matrix.View.Controls.SelectionLayer
                 {
                     // Without usable selected content this returns after the item has been added
                     // to SelectedItems but before it enters the dictionary or ItemSelected fires.
-                    if (!(this.SelectedItemTemplate.CreateContent() is Xamarin.Forms.View content)) return;
+                    if (!(this.SelectedItemTemplate?.CreateContent() is Xamarin.Forms.View content)) return;
 
                     content.InputTransparent = true;
 
