@@ -388,7 +388,7 @@ namespace Matrix.View.Controls
                         CurrentStyle = style;
                 }
                 else
-                    CurrentStyle = JsonConvert.DeserializeObject<Style>(content.Value);
+                    CurrentStyle = string.IsNullOrWhiteSpace(content.Value) ? null : JsonConvert.DeserializeObject<Style>(content.Value);
 
                 DrawShape();
             }
