@@ -263,8 +263,8 @@ namespace Matrix.View.Controls
 
                         SecondPanel.HeightRequest = ExpandedSize;
 
-                        FirstPanel.VerticalOptions = LayoutOptions.Start;
-                        SecondPanel.VerticalOptions = LayoutOptions.FillAndExpand;
+                        SecondPanel.VerticalOptions = LayoutOptions.Start;
+                        FirstPanel.VerticalOptions = LayoutOptions.FillAndExpand;
 
                         break;
                     case ExpandMode.Bottom:
@@ -369,7 +369,10 @@ namespace Matrix.View.Controls
         public async void Expand()
         {
             // IsExpanded changes only after both animations finish. A call made while an animation
-            // is running therefore still sees the old state and starts the same direction again.
+            // is running is therefore ignored.
+            if (IsExpanding || IsCollapsing)
+                return;
+
             expanded = IsExpanded;
 
             // This is the distance the shared edge moves. Example: with the defaults, 300 - 75 =
