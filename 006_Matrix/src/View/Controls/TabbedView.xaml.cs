@@ -107,6 +107,9 @@ namespace Matrix.View.Controls
         /// </summary>
         private void OnTabItemsChanged(ObservableCollection<NewTabItem> value, ObservableCollection<NewTabItem> newValue)
         {
+            if (value != null) value.CollectionChanged -= TabItems_CollectionChanged;
+            if (newValue != null) newValue.CollectionChanged += TabItems_CollectionChanged;
+
             if (newValue != null && newValue.Any())
             {
                 foreach (var item in newValue)
@@ -227,20 +230,20 @@ namespace Matrix.View.Controls
                 }
                 else if (CurrentItem.TabBody != null)
                 {
-                    foreach (var tabItem in TabItems)
+                    foreach (var tabView in LoadedTabBodies.Values)
                     {
-                        if (tabItem.Id == CurrentItem.Id && !tabItem.TabBody.IsVisible)
+                        if (tabView == CurrentItem.TabBody && !tabView.IsVisible)
                         {
-                            tabItem.TabBody.InputTransparent = false;
-                            tabItem.TabBody.IsEnabled = true;
-                            tabItem.TabBody.IsVisible = true;
+                            tabView.InputTransparent = false;
+                            tabView.IsEnabled = true;
+                            tabView.IsVisible = true;
                         }
 
-                        if (tabItem.Id != CurrentItem.Id && tabItem.TabBody.IsVisible)
+                        if (tabView != CurrentItem.TabBody && tabView.IsVisible)
                         {
-                            tabItem.TabBody.InputTransparent = true;
-                            tabItem.TabBody.IsEnabled = false;
-                            tabItem.TabBody.IsVisible = false;
+                            tabView.InputTransparent = true;
+                            tabView.IsEnabled = false;
+                            tabView.IsVisible = false;
                         }
                     }
                 }
