@@ -29,6 +29,7 @@ public class TextBox : Entry, IClickOrTap
         Unfocused += (s, e) =>
         {
             string Value = Text;
+            if (binder == null) return;
             SetBinding(TextProperty, binder);
             SetValue(TextProperty, Value);
         };
@@ -77,13 +78,14 @@ public class TextBox : Entry, IClickOrTap
     }
 
     public static readonly BindableProperty CheckNumericProperty =
-        BindableProperty.Create(nameof(CheckNumeric), typeof(object), typeof(TextBox), null, BindingMode.TwoWay);
+        BindableProperty.Create(nameof(CheckNumeric), typeof(object), typeof(TextBox), null, BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((TextBox)bindable).CHKNum = newValue);
 
     public object CheckNumeric
     {
         get { return GetValue(CheckNumericProperty); }
-        // Only the CLR setter updates CHKNum. A value that arrives through a binding on
-        // CheckNumericProperty never reaches the filter.
+        // Both the CLR setter and the property-changed callback update CHKNum, so a value that
+        // arrives through a binding on CheckNumericProperty also reaches the filter.
         set { CHKNum = value; SetValue(CheckNumericProperty, value); }
     }
     public dynamic CHKNum { private get; set; }
