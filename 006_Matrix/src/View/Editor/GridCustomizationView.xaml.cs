@@ -32,6 +32,7 @@ namespace Matrix.View.Editor
             frame.Style = FindStyle("PopupThicknedFrameBase");
 
             gridOptionsPopup.Orientation = StackOrientation.Horizontal;
+            gridOptionsPopup.IsVisible = false;
 
             // Visible only when opened from the grid options button
             var visibleTrigger = new DataTrigger(typeof(StackLayout))
