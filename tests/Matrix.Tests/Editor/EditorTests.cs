@@ -293,6 +293,18 @@ namespace Matrix.Tests
             Assert.NotNull(Picture(editor, 1, 0));
         }
 
+        [Fact]
+        public async Task AppearancePanel_BoldTicked_MakesTheSelectedCellsTextBold()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            await AddCell(editor, 0, 0);
+            Tap(Place(editor, 0, 0));
+            editor.FindByName<Editor>("CellTextEditor").Text = "yes";
+            var bold = Tree(editor.FindByName<StackLayout>("TextImageAppearanceOptions")).OfType<DCheckBox>().First(b => b.EmbeddedText == "B");
+            Tap(bold.FindByName<ThicknedFrame>("CheckBox"));
+            await Until(() => Tree(Place(editor, 0, 0)).OfType<Label>().Any(l => l.Text == "yes" && l.FontAttributes == FontAttributes.Bold));
+        }
+
         /// <summary>A card dragged onto another and dropped there, as the platform raises it on the cards' drag and drop recognizers.</summary>
         static async Task Drag(Xamarin.Forms.View card, Xamarin.Forms.View onto)
         {

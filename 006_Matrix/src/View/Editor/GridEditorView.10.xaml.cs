@@ -16,9 +16,9 @@ namespace Matrix.View.Editor
         private object LoadCharacterOptionsTemplate()
         {
             var characterOptions = new RangeStack { StyleId = "CharacterOptions" };
-            // Binds the stack's context to its own BindingContext so the child bindings that name
+            // Binds the stack's context to its templated parent's, so the child bindings that name
             // characterOptions as source can read "BindingContext.TextColor" through it.
-            characterOptions.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.Self));
+            characterOptions.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.TemplatedParent));
             characterOptions.SetBinding(Element.ClassIdProperty, new Binding("ClassId", source: RelativeBindingSource.Self));
             // Threshold handed to RangeStack; when IsInRange turns true the panel switches to its
             // compact layout through the triggers and IsVisible bindings below.

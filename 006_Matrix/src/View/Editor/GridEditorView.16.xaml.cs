@@ -11,7 +11,7 @@ namespace Matrix.View.Editor
         private DynamicShape CreateShapePreview()
         {
             var preview = new DynamicShape();
-            preview.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.Self));
+            preview.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.TemplatedParent));
             preview.SetBinding(DynamicShape.FillProperty, new Binding("BackgroundColor"));
             preview.SetBinding(DynamicShape.GradientTypeProperty, new Binding("Gradient"));
             preview.SetBinding(DynamicShape.PercentRadiusProperty, new Binding("BorderRadius"));
