@@ -20,6 +20,7 @@ namespace Matrix.View.Editor
             {
                 Orientation = StackOrientation.Horizontal,
                 StyleId = "ManageRowColumnsPopup",
+                IsVisible = false,
 
                 Triggers =
                 {
