@@ -35,6 +35,7 @@ namespace Matrix.View.Editor
             gridLayoutPopup.HorizontalOptions = LayoutOptions.Center;
             gridLayoutPopup.Orientation = StackOrientation.Horizontal;
             gridLayoutPopup.Spacing = 10d;
+            gridLayoutPopup.IsVisible = false;
 
             // The trigger only ever sets visibility on, so when the sender name is anything other
             // than "LayoutButton" the panel keeps whatever IsVisible value it already had.
