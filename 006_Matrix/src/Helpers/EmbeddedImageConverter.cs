@@ -43,7 +43,7 @@ namespace Matrix.Helpers
             if (stream != null)
             {
               result = new byte[stream.Length];
-              stream.ReadAsync(result, 0, (int)stream.Length);
+              stream.Read(result, 0, (int)stream.Length);
             }
           }
 

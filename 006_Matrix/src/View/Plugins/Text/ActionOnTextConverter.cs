@@ -137,7 +137,14 @@ namespace Matrix.View.Plugins.Text
                     using (var ms = assembly.GetManifestResourceStream(embeddedImagePath))
                     {
                         imageAsBytes = new byte[ms.Length];
-                        ms.ReadAsync(imageAsBytes, 0, (int)ms.Length);
+                        int offset = 0;
+                        while (offset < imageAsBytes.Length)
+                        {
+                            int read = ms.Read(imageAsBytes, offset, imageAsBytes.Length - offset);
+                            if (read == 0)
+                                break;
+                            offset += read;
+                        }
                     }
 
                     // The factory makes a fresh MemoryStream over the same bytes on each call, so
