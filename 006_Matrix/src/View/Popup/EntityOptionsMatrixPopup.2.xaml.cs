@@ -141,6 +141,12 @@ namespace Matrix.View.Popup
             }
             catch (Exception ex)
             {
+                var pendingLoader = PopupNavigation.Instance.PopupStack.OfType<Matrix.View.Popup.MatrixLoader>().LastOrDefault();
+                if (pendingLoader != null)
+                {
+                    await PopupNavigation.Instance.RemovePageAsync(pendingLoader);
+                }
+
                 await PopupNavigation.Instance.PushAsync(new MatrixMessagePopup("Matrix", ex.Message.ToString()));
             }
         }
