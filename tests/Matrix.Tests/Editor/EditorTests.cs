@@ -512,12 +512,14 @@ namespace Matrix.Tests
             Tap(editor.FindByName<ReactiveLayout>("EditStyleButton"));
             popup = await Popup<Matrix.View.Popup.GridEditorView.EditCellStylePopup>(editor);
             Assert.Equal("Verdana", popup.FindByName<Syncfusion.XForms.ComboBox.SfComboBox>("FontList").SelectedItem);
+            Assert.Equal("Warm", popup.FindByName<Entry>("NameTextBox").Text);
             popup.FindByName<Entry>("NameTextBox").Text = "Warmer";
             await PickColour(popup, "CellBackgroundColorButton", "Orange");
             Tap(popup.FindByName<ReactiveLayout>("DoneReactiveLayout"));
             names[names.IndexOf("Warm")] = "Warmer";
             await Until(() => model.UserCellStyles.Select(s => s.Name).SequenceEqual(names));
-            Assert.Equal((Orange.ToHex(), Orange.ToHex()), (model.UserCellStyles.Single(s => s.Name == "Warmer").BackgroundColor, model.UserCellStyles.Single(s => s.Name == "Warmer").TextColor));
+            var warmer = model.UserCellStyles.Single(s => s.Name == "Warmer");
+            Assert.Equal((Orange.ToHex(), Orange.ToHex(), Matrix.Shared.Models.Style.Shape.Circle), (warmer.BackgroundColor, warmer.TextColor, warmer.SelectedShape));
 
             // A new style cancelled leaves the list as it was.
             Tap(editor.FindByName<ReactiveLayout>("NewStyleButton"));

@@ -40,6 +40,7 @@ namespace Matrix.View.Popup.GridEditorView
             //Set values from template
             if (template != null)
             {
+                NameTextBox.Text = templateElement.Name;
                 //Colors
                 setColor(Color.FromHex(templateElement.BackgroundColor), "Fill");
                 // Going through setColor also sets lastSelectedBorderColor, which is what gets
@@ -48,6 +49,7 @@ namespace Matrix.View.Popup.GridEditorView
                 BorderThicnkessSelector.Value = templateElement.BorderThickness;
 
                 //Shape
+                lastSelectedShape = templateElement.SelectedShape;
                 RadiusSelector.Value = templateElement.BorderRadius;
 
                 //Text
