@@ -15,7 +15,8 @@ namespace Matrix.View.Popup.Settings.Views.Audio.Components
 			// keep their XAML bindings.
 			if (BindingContext is TtsVoicesPopup popup)
 			{
-				popup.CurrentVoiceForPurposeVoiceInfo.VoiceAccountType = VoiceForPurposeVoiceAccountTypes.Personal;
+				if (popup.CurrentVoiceForPurposeVoiceInfo != null)
+					popup.CurrentVoiceForPurposeVoiceInfo.VoiceAccountType = VoiceForPurposeVoiceAccountTypes.Personal;
 
 				if (popup.CurrentVoiceForPurposeVoiceInfo?.VoiceAccountLoginData != null)
 				{
