@@ -41,16 +41,24 @@ namespace Matrix.View.Popup.Settings.Views.Email
 
             // Handlers are attached only while the popup is shown, so a closed popup never reacts
             // to a later connection check; keep these in step with the removals below.
-            UserSettings.EmailConnectionCompleted += UserSettings_EmailConnectionCompleted;
-            UserSettings.EmailConnectionFailed += UserSettings_EmailConnectionFailed;
+            var settings = UserSettings;
+            if (settings != null)
+            {
+                settings.EmailConnectionCompleted += UserSettings_EmailConnectionCompleted;
+                settings.EmailConnectionFailed += UserSettings_EmailConnectionFailed;
+            }
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
 
-            UserSettings.EmailConnectionCompleted -= UserSettings_EmailConnectionCompleted;
-            UserSettings.EmailConnectionFailed -= UserSettings_EmailConnectionFailed;
+            var settings = UserSettings;
+            if (settings != null)
+            {
+                settings.EmailConnectionCompleted -= UserSettings_EmailConnectionCompleted;
+                settings.EmailConnectionFailed -= UserSettings_EmailConnectionFailed;
+            }
         }
         #endregion
 
