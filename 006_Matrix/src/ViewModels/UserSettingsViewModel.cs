@@ -1096,6 +1096,10 @@ namespace Matrix.ViewModels
             if (deletePopup == null) return;
             if ((bool) deletePopup == false) return;
 
+            // A contact card's delete button passes its contact; the details' button passes none,
+            // for the current contact.
+            if (parameter is UserContact contactToRemove && CurrentUserSettings != null)
+                CurrentUserSettings.CurrentUserContact = contactToRemove;
             CurrentUserSettings?.RemoveContact(null);
         }
 

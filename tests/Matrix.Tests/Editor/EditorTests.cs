@@ -85,7 +85,7 @@ namespace Matrix.Tests
             Tree(root).OfType<ReactiveLayout>().First(b => b.TapCommand == Command(page, command));
 
         /// <summary>The button in the tree whose tap the page's handler of that name answers.</summary>
-        static ReactiveLayout Handled(Element root, string handler) =>
+        internal static ReactiveLayout Handled(Element root, string handler) =>
             Tree(root).OfType<ReactiveLayout>().First(b => (typeof(ReactiveLayout).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(b) as Delegate)?.GetInvocationList().Any(d => d.Method.Name == handler) == true);
 

@@ -211,6 +211,23 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task Contacts_TheDeleteButtonOfAContactsCard_DeletesThatContact()
+        {
+            var (page, user) = await SignedIn();
+            var (anna, bruno) = (new UserContact { ContactName = "Anna" }, new UserContact { ContactName = "Bruno" });
+            App.Container.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>().CurrentUserSettings.UserContactsList = new ObservableCollection<UserContact> { anna, bruno };
+            var settings = await OpenSettingsFromTheCard(page, user);
+            var list = Named<Syncfusion.ListView.XForms.SfListView>(Tab(settings, "Contacts"), "ContactsListView");
+            // Anna chosen; the delete button of Bruno's card pressed, and the deletion confirmed.
+            Press(Tree(list).OfType<View>().First(v => v.BindingContext == anna && v.GestureRecognizers.Any()));
+            Press(Tree(list).OfType<ReactiveLayout>().Last(b => b.BindingContext == bruno && b.TapCommand == Get(settings.BindingContext, "DeleteContactCommand")));
+            Press(EditorTests.Handled(await EditorTests.Popup<DeleteEntityPopup>(page), "deleteTapped"));
+            await Until(() => Settings(settings).UserContactsList.SequenceEqual(new[] { anna }));
+            Press(Named<ReactiveLayout>(settings, "ClosePopupReactiveLayout"));
+            await Until(() => Top == null);
+        }
+
+        [Fact]
         public async Task Writing_PhrasesList_ShowsTheUsersPhrases_AsViewsOfItsTemplate()
         {
             var phrases = new[] { "Good morning", "See you later" };

@@ -106,6 +106,7 @@ namespace Matrix.View.Popup
                 deleteButton.Style = (Style)FindContactTemplateResource("ReactiveMiniRoundButton");
                 deleteButton.SetBinding(ReactiveLayout.TapCommandProperty,
                     new Binding("BindingContext.DeleteContactCommand", source: userSettingsPage));
+                deleteButton.SetBinding(ReactiveLayout.TapCommandParameterProperty, new Binding("."));
                 deleteButton.VerticalOptions = LayoutOptions.Center;
                 grid.Children.Add(deleteButton);
 
