@@ -266,12 +266,16 @@ namespace Matrix.View.Popup
                 switch (device.Name)
                 {
                     case "UsbUirt":
+                        // The change is held back until a UsbUirt answers, so the previous output
+                        // device stays selected when none does.
+                        e.Cancel = true;
                         if (!(await ConsoleLinker.Instance.CheckUirtPresenceAsync()))
                         {
-                            // Cancelling keeps the previous output device selected when no UsbUirt
-                            // answers.
-                            e.Cancel = true;
                             await DisplayAlert("Warning!", "No remote UsbUirt Detected. Please check usb connection.", "OK");
+                        }
+                        else if (sender is SfListView listView)
+                        {
+                            listView.SelectedItem = device;
                         }
                         break;
                     case "GeekLink GT-1":
