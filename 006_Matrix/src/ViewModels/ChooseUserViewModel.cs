@@ -136,10 +136,13 @@ namespace Matrix.ViewModels
 
         private void UserService_UserIsFavoriteFlagChanged(object sender, PropertyValueChangedEventArgs<string> e)
         {
-            // Both old and new favorite IDs must exist in Users. A missing one makes
-            // FirstOrDefault return null, and the assignment then throws.
-            Users.FirstOrDefault(x => x.ID == e.OldValue).IsFavoriteUser = false;
-            Users.FirstOrDefault(x => x.ID == e.NewValue).IsFavoriteUser = true;
+            // An old or new favorite ID that is not in Users is skipped.
+            var oldFavorite = Users.FirstOrDefault(x => x.ID == e.OldValue);
+            if (oldFavorite != null)
+                oldFavorite.IsFavoriteUser = false;
+            var newFavorite = Users.FirstOrDefault(x => x.ID == e.NewValue);
+            if (newFavorite != null)
+                newFavorite.IsFavoriteUser = true;
         }
 
         public override async Task InitializeAsync(object parameter)
