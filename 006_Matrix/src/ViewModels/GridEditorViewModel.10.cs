@@ -147,8 +147,8 @@ namespace Matrix.ViewModels
                         // own.
                         if (ctnt.ContentType.Contains("TextImage"))
                         {
-                            var txtImage = JsonConvert.DeserializeObject<Shared.ViewModels.TextImageConf>(ctnt.Value);
-                            if (!string.IsNullOrEmpty(txtImage.SourceImagePath) && !txtImage.IsSymbolImage)
+                            if (JsonHelper.TryDeserialize(ctnt.Value, out Shared.ViewModels.TextImageConf txtImage)
+                                && !string.IsNullOrEmpty(txtImage.SourceImagePath) && !txtImage.IsSymbolImage)
                             {
                                 this.sourceImagesPathToRemove.Add(txtImage.SourceImagePath);
                             }
@@ -205,8 +205,7 @@ namespace Matrix.ViewModels
             }
             catch (Exception)
             {
-
-                
+                await MainPage.DisplayAlert("Error", "The cell could not be deleted", "Ok");
             }
         }
 
