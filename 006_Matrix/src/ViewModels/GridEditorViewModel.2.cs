@@ -338,9 +338,9 @@ namespace Matrix.ViewModels
             // ContentPropertyChanged.
             if (e.NewItems == null && e.OldItems == null)
             {
-                foreach (var cellDes in LocalSelectedCellDescriptors)
+                foreach (var cellDes in LocalSelectedCellDescriptors ?? Enumerable.Empty<CellDescriptor>())
                     cellDes.ContentPropertyChanged -= ContentPropertyChanged;
-                LocalSelectedCellDescriptors.Clear();
+                LocalSelectedCellDescriptors?.Clear();
             }
             else
             {
