@@ -103,6 +103,8 @@ namespace Matrix.ViewModels
 			catch (System.Exception e)
 			{
 				var errorMessage = "Exception catched on GridEditorViewModel.applyCellStyleToSelectedCells(): " + e.Message;
+				undoRedoManager.EnableSaving(true);
+				updateDescriptors = false;
 			}
 			// This is reached after the try and after the catch, so the flag is cleared even when
 			// applying the style fails.
@@ -415,7 +417,7 @@ namespace Matrix.ViewModels
 			if (arg is CellContainer parentCellContainer)
 			{
 				// The new cell's index is the current number of cells, so it is appended last.
-				Cell newCell = cellService.GenerateDefault(parentCellContainer.ID, parentCellContainer.Cells.Count);
+				Cell newCell = cellService.GenerateDefault(parentCellContainer.ID, parentCellContainer.Cells?.Count ?? 0);
 				if (newCell != null)
 				{
 					PreSaveUndoRedo();
