@@ -448,8 +448,8 @@ namespace Matrix.ViewModels
             var parentCellContainer = LoadState_GetAllCellContainers().FirstOrDefault(x => x.ID == Cell.CellContainer_ID);
 
             // The Contains guard makes recreating idempotent, so an already-present cell is not
-            // inserted twice. Note that Cells is read here before the null check just below.
-            if (!parentCellContainer.Cells.Contains(Cell))
+            // inserted twice. A null Cells collection counts as not containing the cell.
+            if (parentCellContainer.Cells == null || !parentCellContainer.Cells.Contains(Cell))
             {
                 if (parentCellContainer.Cells == null)
                 {
