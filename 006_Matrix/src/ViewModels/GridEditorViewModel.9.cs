@@ -153,7 +153,7 @@ namespace Matrix.ViewModels
             }
             set
             {
-                SetProperty(ref selectedGridExecutionPlugin, value, "selectedGridExecutionPlugin", () =>
+                SetProperty(ref selectedGridExecutionPlugin, value, nameof(SelectedGridExecutionPlugin), () =>
                 {
                     currentStateService.SetCurrentExecutionPlugin(value);
                 });
