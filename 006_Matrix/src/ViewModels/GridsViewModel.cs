@@ -583,7 +583,7 @@ namespace Matrix.ViewModels
         }
 
         /// <summary>
-        /// deletes the currently selected grid and all of its descendants from the collection
+        /// deletes the grid passed as parameter and all of its descendants from the collection
         /// </summary>
         /// <param name="parameter">view bindable command binding parameter</param>
         /// <returns>a task that holds the result</returns>
@@ -599,17 +599,16 @@ namespace Matrix.ViewModels
 
                 if (shouldDelete)
                 {
-                    // The parameter only has to be a Grid; the grid that gets deleted is always
-                    // SelectedGrid.
-                    if (parameter is Grid)
+                    // The parameter has to be a Grid; that grid is the one that gets deleted.
+                    if (parameter is Grid grid)
                     {
                         // change the context
-                        navigationService.HandleGridDeleted<PlayerPlayStructure>(SelectedGrid.ID);
+                        navigationService.HandleGridDeleted<PlayerPlayStructure>(grid.ID);
 
-                        await gridService.DeleteAsync(SelectedGrid.ID);
+                        await gridService.DeleteAsync(grid.ID);
 
                         // Single throws unless exactly one grid in the list has this ID.
-                        var gridToBeRemoved = GridsList.Single(x => x.ID.Equals(SelectedGrid.ID));
+                        var gridToBeRemoved = GridsList.Single(x => x.ID.Equals(grid.ID));
 
                         if (gridToBeRemoved != null)
                         {

@@ -176,6 +176,29 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task GridsPage_WithTwoGridsChosen_DeletesTheGridWhoseDeleteButtonIsPressed()
+        {
+            var grids = await OpenGridsPage();
+            var list = grids.FindByName<SfListView>("GridsList");
+            Tap(grids.FindByName<ReactiveLayout>("AddGridButton"));
+            var popup = await Popup<AddGridPopup>(grids);
+            popup.FindByName<Entry>("NameTextBox").Text = "Words";
+            Tap(popup.FindByName<ReactiveLayout>("DoneReactiveLayout"));
+            await Until(() => Texts(list).Contains("Words"));
+
+            // The new grid is chosen; the menu button lets several cards be chosen, and Grid 1, chosen next, is the page's chosen grid.
+            Tap(Handled(grids, "ManageListItems"));
+            var words = (Grid)Item(list, item => (item as Grid)?.Name == "Words").BindingContext;
+            Tap(Item(list, item => (item as Grid)?.Name == "Grid 1"));
+            Assert.Equal(2, list.SelectedItems.Count);
+            Tap(Tree(list).OfType<ReactiveLayout>().First(b => b.TapCommand == Command(grids, "DeleteCommand") && b.TapCommandParameter == words));
+            Tap(Handled(await Popup<DeleteEntityPopup>(grids), "deleteTapped"));
+            await Until(() => !Texts(list).Contains("Words"));
+            Assert.Contains("Grid 1", Texts(list));
+            Assert.Null(await Resolve<IGenericRepository<Grid>>().GetByIdAsync(words.ID));
+        }
+
+        [Fact]
         public async Task GridsOptionsPopup_ShowsATextOnEveryButton_AndTheEditorsUndoItsText()
         {
             var grids = await OpenGridsPage();
