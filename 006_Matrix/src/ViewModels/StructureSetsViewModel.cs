@@ -400,8 +400,10 @@ internal class StructureSetsViewModel : EditorBaseViewModel
 
     private async Task playSelectedGrid()
     {
-        // This throws when no grid is selected.
-        await navigationService.NavigateTo<PlayerPlayStructure>(() => { return new PlayerPlayStructure(SelectedGrid.ID); }, SelectedGrid.ID);
+        // Nothing happens when no grid is selected.
+        var grid = SelectedGrid;
+        if (grid == null) { return; }
+        await navigationService.NavigateTo<PlayerPlayStructure>(() => { return new PlayerPlayStructure(grid.ID); }, grid.ID);
     }
 
     private async Task editSelectedGrid()
@@ -426,10 +428,13 @@ internal class StructureSetsViewModel : EditorBaseViewModel
             var structureSetToDelete = parameter as StructureSet;
             if (structureSetToDelete != null)
             {
-                if (GridsList != null)
+                var structuresOfDeletedSet = await structuresRepository.SearchAsync(s => s.ParentStructureSetId == structureSetToDelete.ID);
+                foreach (var structure in structuresOfDeletedSet)
                 {
+                    var structureId = structure.ID;
+                    var gridsOfDeletedSet = await gridRepository.SearchAsync(x => x.Structure_ID.Equals(structureId));
                     // IMPORTANT: Always remove the PlayerPlayGridView instance from the stack if the grid is deleted
-                    foreach (var grid in GridsList)
+                    foreach (var grid in gridsOfDeletedSet)
                     {
                         navigationService.HandleGridDeleted<PlayerPlayStructure>(grid.ID);
                     }
@@ -456,7 +461,10 @@ internal class StructureSetsViewModel : EditorBaseViewModel
 
                 // GridsList itself is not cleared, so the old grids stay bound while the empty
                 // flag says otherwise.
-                IsGridsListEmpty = true;
+                if (SelectedStructureSet != null && SelectedStructureSet.ID == structureSetToDelete.ID)
+                {
+                    IsGridsListEmpty = true;
+                }
             }
         }
     }
