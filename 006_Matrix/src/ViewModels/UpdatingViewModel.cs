@@ -558,6 +558,11 @@ namespace Matrix.ViewModels
 
                 //import the new user, if an issue occurs, then it will return null
                 var newUser = await updateUserService.TryToImportUser(umtxPath);
+                if (newUser == null)
+                {
+                    result = UpdateStatus.Failed;
+                    return result;
+                }
 
                 //if any user exists in the database plus the one just imported..
                 var allUsers = await userRepository.GetAllAsync();
