@@ -481,7 +481,8 @@ namespace Matrix.ViewModels
             }
             catch (Exception ex)
             {
-                _ = "Exception catched on UserSettingsViewModel.save(...): " + ex.Message;
+                var exceptionMessage = "Exception caught in UserSettingsViewModel.save: " + ex.Message;
+                await MainPage.DisplayAlert("Settings saving exception", exceptionMessage, "OK");
             }
         }
 
@@ -1276,7 +1277,7 @@ namespace Matrix.ViewModels
                         DeviceType = CurrentUserSettings.CurrentHomeDevice.DeviceType,
                         Emitter = CurrentUserSettings.SelectedOutputDevice,
                         IsDefault = false,
-                        Name = "Remote " + CurrentUserSettings.CurrentHomeDevice.DeviceRemotesList.Count,
+                        Name = "Remote " + (CurrentUserSettings.CurrentHomeDevice.DeviceRemotesList?.Count ?? 0),
                         RemoteButtons =
                             CurrentUserSettings.GetRemoteButtonsList(CurrentUserSettings.CurrentHomeDevice.DeviceType
                                 .ToString()),
