@@ -173,6 +173,7 @@ namespace Matrix
 					if (sSymbols[iCount, iTrail].m_Y > -10 & sSymbols[iCount, iTrail].m_Y < this.Height)
 						gBuffer.DrawString(Microsoft.VisualBasic.Strings.Chr(sSymbols[iCount, iTrail].m_Char).ToString(), fFont, sBrush,
 							(float)sSymbols[iCount, 0].m_X, (float) sSymbols[iCount, iTrail].m_Y);
+					sBrush.Dispose();
 
 					// m_Current grows by 10 each tick, so a delay of 0 moves the column on every
 					// tick, and a delay of 21 moves it on every third tick.
@@ -186,11 +187,12 @@ namespace Matrix
 					iTrail += -1;
 				}
 
-				sBrush = new SolidBrush(Color.FromArgb(sSymbols[iCount, 0].m_Trail)); // Draw head
+				sBrush = new SolidBrush(this.ForeColor); // Draw head
 
 				if (sSymbols[iCount, 0].m_Y > -10 & sSymbols[iCount, 0].m_Y < this.Height)
 					gBuffer.DrawString(Microsoft.VisualBasic.Strings.Chr(sSymbols[iCount, 0].m_Char).ToString(), fFont, sBrush,
 						sSymbols[iCount, 0].m_X, (float) sSymbols[iCount, 0].m_Y);
+				sBrush.Dispose();
 
 				if (sSymbols[iCount, 0].m_Delay <= sSymbols[iCount, 0].m_Current) // Examine timing for head
 				{
