@@ -32,7 +32,7 @@ namespace Matrix.UWP
                         else
                             path += @"\" + route[i];
                     }
-                    StorageFolder folder = await ApplicationData.Current.LocalFolder.GetFolderAsync(path);
+                    StorageFolder folder = path.Length == 0 ? ApplicationData.Current.LocalFolder : await ApplicationData.Current.LocalFolder.GetFolderAsync(path);
                     StorageFile file = await folder.GetFileAsync(route[route.Length - 1]);
 
                     // Assigning a new source replaces whatever the shared player held.
