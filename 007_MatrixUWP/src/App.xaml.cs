@@ -67,6 +67,8 @@ namespace Matrix.UWP
         public static MediaPlayer AudioPlayer { get; set; }
         public static MediaPlayer VideoPlayer { get; set; }
         public MediaPlayer player { get; set; }
+
+        private int _keyListenerCount;
         
         public App()
         {
@@ -536,7 +538,8 @@ namespace Matrix.UWP
             // must therefore run on the thread that sends the MessagingCenter message, and that
             // thread must be the UI thread.
             var dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
-            dispatcher.AcceleratorKeyActivated += Dispatcher_AcceleratorKeyActivated;
+            if (_keyListenerCount++ == 0)
+                dispatcher.AcceleratorKeyActivated += Dispatcher_AcceleratorKeyActivated;
             MessagingCenter.Subscribe<AppViewModel>(this,
                 "StopListeningForKeyUp",
                 sender =>
@@ -553,7 +556,8 @@ namespace Matrix.UWP
                 );
 
             var dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
-            dispatcher.AcceleratorKeyActivated += Dispatcher_AcceleratorKeyActivated;
+            if (_keyListenerCount++ == 0)
+                dispatcher.AcceleratorKeyActivated += Dispatcher_AcceleratorKeyActivated;
 
             MessagingCenter.Subscribe<AppViewModel>(this,
                 "StopListeningForKeyDown",
@@ -565,9 +569,8 @@ namespace Matrix.UWP
         }
 
         /// <summary>
-        /// Both start methods attach this same handler, so if key-down and key-up listening are
-        /// both on, each key event fires it twice and each message is sent twice. Stopping either
-        /// one detaches one copy.
+        /// Both start methods share this handler, which stays attached once while key-down or
+        /// key-up listening is on. It is detached when both have stopped.
         /// </summary>
         void Dispatcher_AcceleratorKeyActivated(CoreDispatcher sender, AcceleratorKeyEventArgs args)
         {
@@ -636,10 +639,11 @@ namespace Matrix.UWP
                 }
                 );
 
-            // This removes one attachment of the shared handler. If key-down listening is still
-            // active, its own attachment stays, and key-up events still arrive through it.
+            // The shared handler is detached only when no listening remains. If key-down listening
+            // is still active, the handler stays, and key-up events still arrive through it.
             var dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
-            dispatcher.AcceleratorKeyActivated -= Dispatcher_AcceleratorKeyActivated;
+            if (--_keyListenerCount == 0)
+                dispatcher.AcceleratorKeyActivated -= Dispatcher_AcceleratorKeyActivated;
         }
 
         void StopListeningForKeyDown()
@@ -657,7 +661,8 @@ namespace Matrix.UWP
                 );
 
             var dispatcher = CoreWindow.GetForCurrentThread().Dispatcher;
-            dispatcher.AcceleratorKeyActivated -= Dispatcher_AcceleratorKeyActivated;
+            if (--_keyListenerCount == 0)
+                dispatcher.AcceleratorKeyActivated -= Dispatcher_AcceleratorKeyActivated;
         }
     }
 }
