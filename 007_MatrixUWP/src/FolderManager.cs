@@ -346,12 +346,14 @@ namespace Matrix.UWP
 
                 var filesRes = await folder.GetFilesAsync();
 
-                // Every file is converted before filtering, so each one opens a read stream and
-                // reads metadata even when the filter then drops it.
+                // Files whose type matches no listed extension are skipped before conversion, so
+                // no read stream is opened for them.
                 List<CrossFileInfo> IFilesInfo = new List<CrossFileInfo>();
 
                 foreach (StorageFile file in filesRes)
                 {
+                    if (fileExtensions != null && fileExtensions.Any() && !fileExtensions.Any(ext => file.FileType.Equals(ext, StringComparison.OrdinalIgnoreCase)))
+                        continue;
                     // A file that fails to convert yields null, which is still added to the list;
                     // the Extension check below would then throw and make the whole call return
                     // null.
@@ -575,10 +577,9 @@ namespace Matrix.UWP
                 {
                     StorageFile f = file as StorageFile;
 
-                    // DeleteAsync is not awaited here, so the existence check below can run before
-                    // the deletion finishes and report false for a file that is deleted moments
-                    // later.
-                    f.DeleteAsync();
+                    // DeleteAsync is waited on here, so the existence check below runs after the
+                    // deletion finishes.
+                    f.DeleteAsync().AsTask().Wait();
 
                     string directory = GetFileDirectoryPathAsync(f.Path).Result;
 
