@@ -60,7 +60,10 @@ namespace Matrix.UWP
         private void CurrentState_UserSettingsChanged(object sender, Shared.Utility.Events.PropertyValueChangedEventArgs<UserSettings> e)
         {
             // Moves the language-change handler from the old settings object to the new one.
-            e.OldValue.PropertyChanged -= UserSettings_PropertyChanged;
+            if (e.OldValue != null)
+            {
+                e.OldValue.PropertyChanged -= UserSettings_PropertyChanged;
+            }
             e.NewValue.PropertyChanged += UserSettings_PropertyChanged;
         }
 
@@ -983,6 +986,8 @@ namespace Matrix.UWP
 			{
 				var results = await _generator.GetNextWordCandidatesAsync(wordsQuantity, wordsList);
 
+				cancellationToken.ThrowIfCancellationRequested();
+
 				var dBOrderedResults = results.ToList();
 
 				// Generator candidates are reordered by this user's usage before filtering, so
@@ -1064,6 +1069,8 @@ namespace Matrix.UWP
 			var predictedWords = await GetPredictedWordsAsync(currentWord, previousWords, table, cancellationToken);
 
 			var combinedWords = await GetCombinedWordsAsync(currentWord, previousWords, predictedWords);
+
+			cancellationToken.ThrowIfCancellationRequested();
 
 			// Ordering by use statistics happens before interleaving, so the interleaved blocks
 			// keep that order.
