@@ -60,6 +60,7 @@ namespace Matrix.UWP.Renderers
         private bool _isInitialized;
 
         private bool          _isPreviewing;
+        private bool          _previewingBeforeSuspend;
         private bool          _externalCamera;
         private bool          _mirroringPreview;
         private Application   _app;
@@ -145,6 +146,7 @@ namespace Matrix.UWP.Renderers
             // The current orientation is read before subscribing, so the first preview start uses
             // the right angle even if no change event fires.
             _displayOrientation = _displayInformation.CurrentOrientation;
+            _displayInformation.OrientationChanged -= OnOrientationChanged;
             _displayInformation.OrientationChanged += OnOrientationChanged;
 
             await InitializeCameraAsync(panel);
@@ -306,6 +308,7 @@ namespace Matrix.UWP.Renderers
             }
             catch (Exception e)
             {
+                stoppingPreview = false;
                 await Matrix.MainPage.DisplayAlert("Camera Error", "Check camera connection and try again.", "OK");
             }
         }
@@ -479,7 +482,7 @@ namespace Matrix.UWP.Renderers
                 BitmapEncoder encoder = await BitmapEncoder.CreateForTranscodingAsync(inputStream, decoder);
 
                 var properties = new BitmapPropertySet {
-                    { "System.Photo.Orientation", new BitmapTypedValue(photoOrientation, PropertyType.UInt32) }
+                    { "System.Photo.Orientation", new BitmapTypedValue(photoOrientation, PropertyType.UInt16) }
                 };
 
                 await encoder.BitmapProperties.SetPropertiesAsync(properties);
@@ -571,7 +574,9 @@ namespace Matrix.UWP.Renderers
                 await CleanupCameraAsync();
 
                 _app = Application.Current;
-                // These handlers are added again on every camera switch.
+                // These handlers are added again on every camera switch, once each.
+                _app.Suspending -= OnAppSuspending;
+                _app.Resuming -= OnAppResuming;
                 _app.Suspending += OnAppSuspending;
                 _app.Resuming += OnAppResuming;
 
@@ -643,16 +648,23 @@ namespace Matrix.UWP.Renderers
             // The deferral holds off suspension until the camera is released, so the device is not
             // left locked by a suspended app.
             var deferral = e.SuspendingOperation.GetDeferral();
+            _previewingBeforeSuspend = _isPreviewing;
             await CleanupCameraAsync();
             deferral.Complete();
         }
 
-        private void OnAppResuming(object sender, object o)
+        private async void OnAppResuming(object sender, object o)
         {
             // On resume the orientation is refreshed, because the screen may have turned while the
             // app was suspended.
             _displayOrientation = _displayInformation.CurrentOrientation;
+            _displayInformation.OrientationChanged -= OnOrientationChanged;
             _displayInformation.OrientationChanged += OnOrientationChanged;
+
+            await InitializeCameraAsync(CurrentCameraDevice?.EnclosureLocation?.Panel ?? Panel.Unknown);
+            // The preview starts again only if it was on when the app was suspended.
+            if (_previewingBeforeSuspend && !_isPreviewing)
+                await StartPreviewAsync();
         }
         #endregion
 
@@ -713,6 +725,15 @@ namespace Matrix.UWP.Renderers
         {
         }
 
-        public void CustomDispose() => _ = CleanupCameraAsync();
+        public void CustomDispose()
+        {
+            // A resume no longer opens the camera of a disposed preview.
+            if (_app != null)
+            {
+                _app.Suspending -= OnAppSuspending;
+                _app.Resuming -= OnAppResuming;
+            }
+            _ = CleanupCameraAsync();
+        }
     }
 }
