@@ -69,8 +69,11 @@ namespace Matrix.UWP.Renderers
                 var lastViewCell = GetViewCell(LastViewItem);
                 if (lastViewCell != null && Element is CustomListView customListView)
                 {
-                    var originalTemplate = (Element as CustomListView).ItemTemplate.CreateContent() as Xamarin.Forms.ViewCell;
-                    lastViewCell.View = originalTemplate.View;
+                    var itemTemplate = customListView.ItemTemplate;
+                    if (itemTemplate is Xamarin.Forms.DataTemplateSelector selector)
+                        itemTemplate = selector.SelectTemplate(LastViewItem.Content, customListView);
+                    if (itemTemplate?.CreateContent() is Xamarin.Forms.ViewCell originalTemplate)
+                        lastViewCell.View = originalTemplate.View;
                 }
             }
 
