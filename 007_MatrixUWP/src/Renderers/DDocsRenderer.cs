@@ -176,8 +176,13 @@ namespace Matrix.UWP.Renderers
                         LoadDocAsync(dDocsVM, document);
                     }
                     Rtb.ContentChanged += Rtb_ContentChanged;
-                    // The toolbar and editor are added once per DDocs; a reused DDocs that already
-                    // has children keeps its existing views.
+                    // The toolbar and editor are added to the DDocs here; a reused DDocs that already
+                    // has children has them replaced, so the new editor is the one shown.
+                    if (newDDocs.Children.Any())
+                    {
+                        newDDocs.Children.Clear();
+                        HorizontalMenuStack?.Children.Clear();
+                    }
                     if (!newDDocs.Children.Any())
                     {
                         InitializeElements(Rtb);
@@ -268,7 +273,12 @@ namespace Matrix.UWP.Renderers
             {
                 PushPredictedText(s.WordToDisplay);
             });
-            MessagingCenter.Subscribe<PluginBase>(this, "Read", ReadAllText);
+            MessagingCenter.Subscribe<PluginBase>(this, "Read", (s) =>
+            {
+                HighlightWord = false;
+                HighlightPhrase = false;
+                ReadAllText(s);
+            });
             MessagingCenter.Subscribe<PluginBase>(this, "ReadAndHighlightWord", (s) =>
             {
                 _paragraphIndex = 0;
@@ -525,11 +535,8 @@ namespace Matrix.UWP.Renderers
                         sender.CanDoInjection = false;
                         // Printing saves the docx first, so the PDF is built from the saved
                         // document.
-                        Task.Run(async () =>
-                        {
-                            await StreamTo("Docx");
-                            PrintToPDF();
-                        });
+                        await StreamTo("Docx");
+                        PrintToPDF();
                         break;
                     case "Copy":
                         sender.CanDoInjection = false;
@@ -570,14 +577,22 @@ namespace Matrix.UWP.Renderers
                     case "FontSizeUp":
                         sender.CanDoInjection = false;
                         // Equal trimmed lengths are taken to mean the whole text is selected; then
-                        // only the inlines of the paragraph holding the selection start are
-                        // enlarged.
+                        // the inlines of every paragraph in each section are enlarged.
                         if (Rtb.Text?.Trim().Length == Rtb.Selection.Text?.Trim().Length)
                         {
                             //All the text was selected
-                            for (int i = 0; i < Rtb.Selection.Start.Paragraph.Inlines.Count; i++)
+                            foreach (var section in Rtb.Document.Sections)
                             {
-                                Rtb.Selection.Start.Paragraph.Inlines[i].CharacterFormat.FontSize += 2;
+                                foreach (var block in section.Blocks)
+                                {
+                                    if (block is ParagraphAdv paragraph)
+                                    {
+                                        for (int i = 0; i < paragraph.Inlines.Count; i++)
+                                        {
+                                            paragraph.Inlines[i].CharacterFormat.FontSize += 2;
+                                        }
+                                    }
+                                }
                             }
                         }
                         else
@@ -594,10 +609,12 @@ namespace Matrix.UWP.Renderers
                         sender.CanDoInjection = false;
                         if (Rtb.Selection.Text?.Trim().Length == Rtb.Text?.Trim().Length)
                         {
-                            //All the text was selected
-                            for (int i = 0; i < Rtb.Selection.Start.Paragraph.Inlines.Count; i++)
+                            //All the text was selected: the inlines of every paragraph are made smaller
+                            foreach (var section in Rtb.Document.Sections)
+                            foreach (var paragraph in section.Blocks.OfType<ParagraphAdv>())
+                            for (int i = 0; i < paragraph.Inlines.Count; i++)
                             {
-                                var inline = Rtb.Selection.Start.Paragraph.Inlines[i];
+                                var inline = paragraph.Inlines[i];
                                 var value = inline.CharacterFormat.FontSize - 2;
                                 // The size never goes below 1; at 2, a step down gives 0, which is
                                 // clamped to 1.
@@ -915,6 +932,7 @@ namespace Matrix.UWP.Renderers
                             {
                                 finalTitle = "Document " + DateTime.Now.ToString("ddMMyy");
                             }
+                            finalTitle = string.Concat(finalTitle.Split(Path.GetInvalidFileNameChars()));
                             var userNameFolderPath = Path.Combine(FolderManager.GetDocumentsMatrixProfilesFolderPath(), Matrix.App.Container.Resolve<ICurrentStateService>().CurrentUser.Name);
                             StorageFile docFile = (StorageFile)await FolderManager.CreateFileAsync(userNameFolderPath, finalTitle + ".docx");
                             viewModel.CurrentIControlHelper.SetCurrentDocument(docFile);
@@ -927,6 +945,7 @@ namespace Matrix.UWP.Renderers
                             string inComingFilename = originalFile.Name;
                             using (Stream writeOutStream = await originalFile.OpenStreamForWriteAsync())
                             {
+                                writeOutStream.SetLength(0);
                                 Rtb.Save(writeOutStream, FormatType.Docx);
                             }
                             string changedFileName = "";
@@ -996,6 +1015,7 @@ namespace Matrix.UWP.Renderers
                             {
                                 finalTitle = "Document " + DateTime.Now.ToString("ddMMyy");
                             }
+                            finalTitle = string.Concat(finalTitle.Split(Path.GetInvalidFileNameChars()));
                             var userNameFolderPath = Path.Combine(FolderManager.GetDocumentsMatrixProfilesFolderPath(), CurrentStateService.CurrentUser.Name);
                             StorageFile docFile = (StorageFile)await FolderManager.CreateFileAsync(userNameFolderPath, finalTitle + ".docx");
                             viewModel.CurrentIControlHelper.SetCurrentDocument(docFile);
@@ -1006,8 +1026,9 @@ namespace Matrix.UWP.Renderers
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Matrix.MainPage.DisplayAlert(ex.Message ?? "", (ex.StackTrace) + " ", "Ok");
             }
         }
         void ReadAndHighlightPhrase(object currentSplittedTextIndex)
@@ -1151,6 +1172,8 @@ namespace Matrix.UWP.Renderers
         {
             if (!HighlightPhrase)
             {
+                // A finished reading also ends word highlighting.
+                HighlightWord = false;
                 return;
             }
             // Each finished phrase starts the next one; after the last phrase the index goes back
@@ -1162,6 +1185,7 @@ namespace Matrix.UWP.Renderers
                 return;
             }
             CurrentSplittedTextIndex = 0;
+            HighlightPhrase = false;
         }
         void Rtb_ContentChanged(object sender, ContentChangedEventArgs args)
         {

@@ -135,9 +135,9 @@ namespace Matrix.View.Controls.IControls.DDocs
 		
 		public void SetCurrentDocument(object document)
 		{
-			// Only a document of the same runtime type as the current one is accepted; throws if
-			// CurrentDocument is null.
-			if (document.GetType() == CurrentDocument.GetType()) {
+			// Only a document of the same runtime type as the current one is accepted; with no
+			// current document (a new one being saved the first time) any document is.
+			if (CurrentDocument == null || document.GetType() == CurrentDocument.GetType()) {
 				CurrentDocument = document;	
 			}
 		}
