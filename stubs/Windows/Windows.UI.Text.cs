@@ -5,7 +5,7 @@ namespace Windows.UI.Text
 {
     public enum TextGetOptions : uint { None = 0, AdjustCrlf = 1, UseCrlf = 2, NoHidden = 8 }
     public enum TextSetOptions : uint { None = 0, UnicodeBidi = 1, FormatRtf = 8192 }
-    public enum TextRangeUnit { Character = 0, Word = 1, Sentence = 2, Paragraph = 3, Line = 4 }
+    public enum TextRangeUnit { Character = 0, Word = 1, Sentence = 2, Paragraph = 3, Line = 4, Story = 5 }
     public enum FindOptions : uint { None = 0, Word = 2, Case = 4 }
     public enum FormatEffect { Off, On, Toggle, Undefined }
 
@@ -55,6 +55,9 @@ namespace Windows.UI.Text
             return value.Length;
         }
 
+        /// <summary>Widens the range to the whole story (the only unit its callers ask for).</summary>
+        public int Expand(TextRangeUnit unit) { var length = end - start; SetRange(0, Document.Text.Length); return end - start - length; }
+
         public int MoveLeft(TextRangeUnit unit, int count, bool extend) => Move(-count, extend);
         public int MoveRight(TextRangeUnit unit, int count, bool extend) => Move(count, extend);
 
@@ -71,8 +74,6 @@ namespace Windows.UI.Text
             Document.Replace(start, end, value);
             SetRange(start + value.Length, start + value.Length);
         }
-
-        public void MatchSelection() => Document.Selection.SetRange(start, end);
     }
 
     public sealed class TextSelection : TextRange

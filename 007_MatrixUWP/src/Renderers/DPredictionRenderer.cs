@@ -782,7 +782,7 @@ namespace Matrix.UWP.Renderers
             this.CurrentEditor?.Document.GetText(Windows.UI.Text.TextGetOptions.None, out header);
             // A collapsed range at the text length puts the caret after the last character.
             var length = header.Length;
-            this.CurrentEditor?.Document.GetRange(length, length).MatchSelection();
+            this.CurrentEditor?.Document.Selection.SetRange(length, length);
         }
 
         private void FindReConjugateAndInsertVerb()
@@ -862,9 +862,8 @@ namespace Matrix.UWP.Renderers
                         this.CurrentEditor.Document.Redo();
                         break;
                     case "SelectAll":
-                        // This selects from the start of the document to the current selection
-                        // end.
-                        this.CurrentEditor.Document.Selection.SetRange(0, this.CurrentEditor.Document.Selection.EndPosition);
+                        // This selects the whole document.
+                        this.CurrentEditor.Document.Selection.Expand(TextRangeUnit.Story);
                         break;
                     case "CursorLeft":
                         sender.CanDoInjection = true;

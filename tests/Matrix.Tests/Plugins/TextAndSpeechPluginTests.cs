@@ -133,6 +133,25 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
+        public async Task SelectAll_WithTheCaretInTheMiddleOfTheWritingBar_SelectsAllItsText()
+        {
+            await using var job = await PluginJob.Choosing("Writing", "Writing_EditText", "Configure");
+            SetCommand("SelectAll");
+            await job.AddCell("Matrix.View.Controls.IControls.DPrediction.DPrediction", new PredictionConf());
+            var bar = ((DPredictionRenderer)Xamarin.Forms.Platform.UWP.Platform.GetRenderer(PluginJob.Tree(await job.OpenPlayer()).OfType<DPrediction>().Single())).CurrentEditor.Document;
+            // The bar's text, the caret put between its words.
+            await MatrixHost.Program.OnMainThread(() =>
+            {
+                bar.SetText(Windows.UI.Text.TextSetOptions.None, "good morning");
+                bar.Selection.SetRange(4, 4);
+            });
+
+            await job.SelectCell();
+            Assert.True(await PluginJob.Until(() => bar.Selection.StartPosition == 0 && bar.Selection.EndPosition == "good morning".Length),
+                bar.Selection.StartPosition + "-" + bar.Selection.EndPosition);
+        }
+
+        [Fact]
         public async Task WriteCellText_ToggledInTheGridEditor_WritesTheCellsTextInTheWritingBarOnceATouch()
         {
             var editor = await EditorTests.Edit(await EditorTests.OpenGridsPage(), "Grid 1");
