@@ -145,7 +145,10 @@ namespace Matrix.UWP.Renderers
             // The check comes after CurrentTextToRead is set, so empty text still clears the word
             // count used by the highlight callback.
             if (string.IsNullOrEmpty(documentText))
+            {
+                HighlightWord = false;
                 return;
+            }
 
             DependencyService.Get<ITextToSpeech>().Speak(CurrentTextToRead);
             documentText = string.Empty;
@@ -193,6 +196,8 @@ namespace Matrix.UWP.Renderers
         {
             try
             {
+                // Phrase mode ends with the phrase read, so the editor's selection changes count again.
+                HighlightPhrase = false;
                 var predictionViewModel = base.Element?.BindingContext as View.Controls.IControls.DPrediction.DPredictionViewModel;
                 if (predictionViewModel?.CurrentIControlHelper != null)
                 {

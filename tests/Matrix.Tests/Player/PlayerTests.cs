@@ -92,6 +92,22 @@ namespace Matrix.Tests
             return new User { ID = "U" + id, Name = "Player" + id, IsFavoriteUser = true, StartingSetID = "S" + id };
         }
 
+        /// <summary>A new user whose dictionary holds "help" and "hello".</summary>
+        static async Task<User> UserWithWords()
+        {
+            await HeadTests.SharedApp.Value;
+            var user = NewUser();
+            var db = System.IO.Path.Combine(AppViewModel.Folder, "Profiles", user.ID, "Dictionary_ENU.db");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(db));
+            using (var words = new PredictionDbContext(db))
+            {
+                words.Database.EnsureCreated();
+                words.HWords.AddRange(new HTable { Word = "help", UseStats = 9 }, new HTable { Word = "hello", UseStats = 3 });
+                words.SaveChanges();
+            }
+            return user;
+        }
+
         static async Task<PlayerPlayStructure> OpenPlayer(User user, params CellSpec[] cells)
         {
             var app = await HeadTests.SharedApp.Value;
@@ -236,16 +252,7 @@ namespace Matrix.Tests
         [Fact]
         public async Task PredictionCells_FillWithCompletionsOfWhatTheCellsTyped()
         {
-            await HeadTests.SharedApp.Value;
-            var user = NewUser();
-            var db = System.IO.Path.Combine(AppViewModel.Folder, "Profiles", user.ID, "Dictionary_ENU.db");
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(db));
-            using (var words = new PredictionDbContext(db))
-            {
-                words.Database.EnsureCreated();
-                words.HWords.AddRange(new HTable { Word = "help", UseStats = 9 }, new HTable { Word = "hello", UseStats = 3 });
-                words.SaveChanges();
-            }
+            var user = await UserWithWords();
             Func<string, CellSpec> letter = name => Text(name, name, Writing(new PluginWorkItem { Header = "Letters", Name = name, ActionType = "PushShiftRelatedText" }));
             var page = await OpenPlayer(user,
                 new CellSpec { Name = "Bar", ContentType = "Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", Content = new DSymbolAreaConfiguration() },
@@ -260,6 +267,31 @@ namespace Matrix.Tests
             await Tap(page, "L");
             var shown = Shapes(page).Select(s => s.ContentManager.CurrentControl).OfType<PredictionCell>().Select(c => ((PredictionCellViewModel)c.BindingContext));
             // Their case follows the shift key.
+            await Until(() => shown.Select(c => c.WordToDisplay?.ToLower()).SequenceEqual(new[] { "\"hel\"", "help", "hello" }));
+        }
+
+        [Fact]
+        public async Task PredictionCells_AfterTheWritingBarReadItsPhrase_FillWithCompletionsOfWhatIsTypedNext()
+        {
+            var user = await UserWithWords();
+            Func<string, CellSpec> letter = name => Text(name, name, Writing(new PluginWorkItem { Header = "Letters", Name = name, ActionType = "PushShiftRelatedText" }));
+            var page = await OpenPlayer(user,
+                new CellSpec { Name = "Bar", ContentType = "Matrix.View.Controls.IControls.DPrediction.DPrediction", Content = new PredictionConf() },
+                Text("Read", "read", Speak("ReadAndHighlightPhrase")), letter("H"), letter("E"), letter("L"),
+                Prediction("P1"), Prediction("P2"), Prediction("P3"));
+            DependencyService.Get<IPredictionEngine>().Init();
+            // The writing bar, emptied of the player's last text.
+            var bar = ((DPredictionRenderer)Xamarin.Forms.Platform.UWP.Platform.GetRenderer(Control<View.Controls.IControls.DPrediction.DPrediction>(page))).CurrentEditor.Document;
+            await MatrixHost.Program.OnMainThread(() => bar.SetText(Windows.UI.Text.TextSetOptions.None, ""));
+            var speech = new Speech();
+
+            // A letter, the phrase it makes read aloud to its end, then two letters more.
+            await Tap(page, "H");
+            await Tap(page, "Read");
+            Assert.NotNull(await speech.Spoken());
+            await Tap(page, "E");
+            await Tap(page, "L");
+            var shown = Shapes(page).Select(s => s.ContentManager.CurrentControl).OfType<PredictionCell>().Select(c => ((PredictionCellViewModel)c.BindingContext));
             await Until(() => shown.Select(c => c.WordToDisplay?.ToLower()).SequenceEqual(new[] { "\"hel\"", "help", "hello" }));
         }
 

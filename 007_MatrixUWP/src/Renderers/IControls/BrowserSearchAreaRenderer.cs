@@ -187,6 +187,8 @@ namespace Matrix.UWP.Renderers.IControls
             CurrentEditor.LostFocus += CurrentEditor_LostFocus;
             CurrentEditor.LosingFocus += CurrentEditor_LosingFocus;
             CurrentEditor.Loaded += CurrentEditor_Loaded;
+            // The end of each phrase spoken reads the next one, and ends phrase mode after the last.
+            DependencyService.Get<ITextToSpeech>().CurrentPhraseEndReached += OnCurrentPhraseEndReached;
         }
 
         void UnhookEvents()
@@ -195,6 +197,7 @@ namespace Matrix.UWP.Renderers.IControls
             CurrentEditor.LostFocus -= CurrentEditor_LostFocus;
             CurrentEditor.LosingFocus -= CurrentEditor_LosingFocus;
             CurrentEditor.Loaded -= CurrentEditor_Loaded;
+            DependencyService.Get<ITextToSpeech>().CurrentPhraseEndReached -= OnCurrentPhraseEndReached;
         }
 
         public void UnsubscribeFromMessaging()
@@ -269,7 +272,7 @@ namespace Matrix.UWP.Renderers.IControls
                         break;
 
                     case "SelectAll":
-                        CurrentEditor.Document.Selection.SetRange(0, CurrentEditor.Document.Selection.EndPosition);
+                        CurrentEditor.Document.Selection.SetRange(0, currentTextValue.Length);
                         break;
 
                     case "CursorLeft":
@@ -588,6 +591,7 @@ namespace Matrix.UWP.Renderers.IControls
             else
             {
                 CurrentSplittedTextIndex = 0;
+                HighlightPhrase = false;
             }
         }
 
@@ -607,7 +611,10 @@ namespace Matrix.UWP.Renderers.IControls
 
             // Empty text is not spoken, and CurrentTextToRead stays empty.
             if (string.IsNullOrEmpty(documentText))
+            {
+                HighlightWord = false;
                 return;
+            }
 
             DependencyService
                 .Get<ITextToSpeech>()
