@@ -49,10 +49,15 @@ namespace Matrix.UWP.Renderers.IControls.Email
                 // element is removed.
                 if (_contentWebView == null)
                 {
-                    _contentWebView = new WebView2();
+                    var webView = new WebView2();
+                    _contentWebView = webView;
                     // CoreWebView2 is null until this completes, so settings can only be changed
                     // after the await.
-                    await _contentWebView.EnsureCoreWebView2Async();
+                    await webView.EnsureCoreWebView2Async();
+                    if (_contentWebView != webView)
+                    {
+                        return;
+                    }
                     // Scripts are turned off before any HTML is loaded, so mail content never runs
                     // script.
                     _contentWebView.CoreWebView2.Settings.IsScriptEnabled = false;
