@@ -63,11 +63,15 @@ namespace Matrix.UWP.Renderers.IControls.Multimedia
                 CurrentMediaPlayer = App.VideoPlayer;
             }
 
-            // The element is created once per renderer and bound to the player current at that
-            // time; it is cleared in CustomDispose so a later Init binds a fresh one.
+            // The element is created once per renderer and bound again whenever the shared player
+            // has changed; it is cleared in CustomDispose so a later Init binds a fresh one.
             if (CurrentVideoPlayerElement == null)
             {
                 CurrentVideoPlayerElement = new MediaPlayerElement();
+            }
+
+            if (CurrentVideoPlayerElement.MediaPlayer != CurrentMediaPlayer)
+            {
                 CurrentVideoPlayerElement.SetMediaPlayer(CurrentMediaPlayer);
             }
 
