@@ -39,6 +39,8 @@ namespace Matrix.UWP.Renderers
                 // visible.
                 newStyle.Setters.Add(new Windows.UI.Xaml.Setter(Control.BackgroundProperty, Color.Transparent.ToWindowsColor()));
 
+                FlyoutPresenterStyle = newStyle;
+
                 ((Target as PageRenderer).RenderTransformOrigin) = new Windows.Foundation.Point(0, 0);
 
             }
