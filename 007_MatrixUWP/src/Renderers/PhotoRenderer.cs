@@ -66,7 +66,10 @@ namespace Matrix.UWP.Renderers
                                 // Zero-length files are skipped rather than passed to the decoder.
                                 if (stream.AsStreamForRead().Length != 0)
                                 {
-                                    var img = SKBitmap.FromImage(SKImage.FromEncodedData(new SKManagedStream(stream.AsStreamForRead())));
+                                    var encodedImage = SKImage.FromEncodedData(new SKManagedStream(stream.AsStreamForRead()));
+                                    if (encodedImage == null)
+                                        continue;
+                                    var img = SKBitmap.FromImage(encodedImage);
 
                                     // The list is created once and appended to, so repeated
                                     // element changes add the same files again.
