@@ -28,6 +28,11 @@ namespace Matrix.UWP.Services
         /// </summary>
         private static readonly ConcurrentDictionary<int, Vector3> _baseOffsets = new();
 
+        /// <summary>
+        /// Counts Cancel calls per element hash code.
+        /// </summary>
+        private static readonly ConcurrentDictionary<int, int> _cancelCounts = new();
+
         public void Cancel(VisualElement element)
         {
             // Stopping leaves the visual at its current value, since the animation sets
@@ -35,6 +40,7 @@ namespace Matrix.UWP.Services
             var fe = GetNativeElement(element);
             if (fe == null) return;
             var visual = ElementCompositionPreview.GetElementVisual(fe);
+            _cancelCounts.AddOrUpdate(element.GetHashCode(), 1, (_, n) => n + 1);
             visual.StopAnimation("Offset");
         }
 
@@ -85,6 +91,7 @@ namespace Matrix.UWP.Services
                 anim.Duration = TimeSpan.FromMilliseconds(durationMs);
                 anim.StopBehavior = AnimationStopBehavior.LeaveCurrentValue;
 
+                var cancelCount = _cancelCounts.GetOrAdd(key, 0);
                 var tcs = new TaskCompletionSource<bool>();
                 var batch = compositor.CreateScopedBatch(CompositionBatchTypes.Animation);
                 // Completion fires both when the movement finishes and when StopAnimation cuts it
@@ -98,8 +105,10 @@ namespace Matrix.UWP.Services
 
                 await tcs.Task;
 
-                // Write the final offset back to the visual after the animation completes.
-                visual.Offset = targetOffset;
+                // Write the final offset back to the visual after the animation completes,
+                // unless Cancel stopped it.
+                if (_cancelCounts.GetOrAdd(key, 0) == cancelCount)
+                    visual.Offset = targetOffset;
             });
         }
 
