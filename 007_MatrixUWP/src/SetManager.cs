@@ -189,9 +189,9 @@ namespace Matrix.UWP
                     StorageFile dbFile = await folderDB.GetFileAsync(structureName + ".db");
 
                     StorageFile dbEncryptedFile = null;
-                    if (File.Exists(Path.Combine(folder.Path, "Database", folder.Name + ".db.cry")))
+                    if (File.Exists(Path.Combine(folder.Path, "Database", structureName + ".db.cry")))
                     {
-                        dbEncryptedFile = await folderDB.GetFileAsync(folder.Name + ".db.cry");
+                        dbEncryptedFile = await folderDB.GetFileAsync(structureName + ".db.cry");
 
                     }
                     if (dbFile != null)
