@@ -166,10 +166,7 @@ namespace Matrix.UWP
         {
             _mediaPlayer.Source = null;
 
-            if (CurrentMediaPlayerState != MediaPlayerStates.Playing)
-            {
-                CurrentMediaPlayerState = MediaPlayerStates.Ready;
-            }
+            CurrentMediaPlayerState = MediaPlayerStates.Ready;
         }
 
         private void PlaybackSession_PlaybackStateChanged(MediaPlaybackSession sender, object args)
