@@ -65,6 +65,7 @@ namespace VALMETROCameraCLR
             // iNums starts at 0, so if the native call writes nothing, every loop below runs zero
             // times and devInfo is left unchanged.
             Ret = CppCamFunc.CameraGetDevList(ptr, ref iNums);
+            if (iNums > devInfo.Length) iNums = devInfo.Length;
             // The count is passed back to the caller before any string conversion is done.
             piNums = iNums;
 
@@ -353,53 +354,53 @@ namespace VALMETROCameraCLR
                     // The byte offsets below follow the native exposure record. iIndex is at 0,
                     // the description at 4 through 35, then the 64-bit fields start at 40, so
                     // bytes 36 through 39 are never read.
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(byIndex, 0), pos, 4); //获取了iIndex
+                    Marshal.Copy(pos, byIndex, 0, 4); //获取了iIndex
                     sDSCameraCap.pExposeDesc[i].iIndex = BitConverter.ToInt32(byIndex, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(byExposure, 0), (IntPtr)((Int64)pos + 4), 32);  //获取了acDescription
+                    Marshal.Copy((IntPtr)((Int64)pos + 4), byExposure, 0, 32);  //获取了acDescription
                     // All 32 bytes are decoded as GB2312. Zero bytes after the text stay in the
                     // string as NUL characters, because nothing trims them.
                     sDSCameraCap.pExposeDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(byExposure);
 
                     // 64-bit fields sit at 40, 48 and 56, each 8 bytes and read in the machine's
                     // native byte order through BitConverter.
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(by8, 0), (IntPtr)((Int64)pos + 40), 8);  //获取了uiTargetMin
+                    Marshal.Copy((IntPtr)((Int64)pos + 40), by8, 0, 8);  //获取了uiTargetMin
                     sDSCameraCap.pExposeDesc[i].uiTargetMin = BitConverter.ToUInt64(by8, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(by8, 0), (IntPtr)((Int64)pos + 48), 8);  //获取了uiTargetMax
+                    Marshal.Copy((IntPtr)((Int64)pos + 48), by8, 0, 8);  //获取了uiTargetMax
                     sDSCameraCap.pExposeDesc[i].uiTargetMax = BitConverter.ToUInt64(by8, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(by8, 0), (IntPtr)((Int64)pos + 56), 8);  //获取了uiTargetDefault
+                    Marshal.Copy((IntPtr)((Int64)pos + 56), by8, 0, 8);  //获取了uiTargetDefault
                     sDSCameraCap.pExposeDesc[i].uiTargetDefault = BitConverter.ToUInt64(by8, 0);
 
 
                     // Four 4-byte float fields follow at 64, 68, 72 and 76, so the 4-byte scratch
                     // buffer is reused for each one.
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(byIndex, 0), (IntPtr)((Int64)pos + 64), 4);  //获取了fAnalogGainMin
+                    Marshal.Copy((IntPtr)((Int64)pos + 64), byIndex, 0, 4);  //获取了fAnalogGainMin
                     sDSCameraCap.pExposeDesc[i].fAnalogGainMin = BitConverter.ToSingle(byIndex, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(byIndex, 0), (IntPtr)((Int64)pos + 68), 4);  //获取了fAnalogGainMax
+                    Marshal.Copy((IntPtr)((Int64)pos + 68), byIndex, 0, 4);  //获取了fAnalogGainMax
                     sDSCameraCap.pExposeDesc[i].fAnalogGainMax = BitConverter.ToSingle(byIndex, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(byIndex, 0), (IntPtr)((Int64)pos + 72), 4);  //获取了fAnalogGainDefault
+                    Marshal.Copy((IntPtr)((Int64)pos + 72), byIndex, 0, 4);  //获取了fAnalogGainDefault
                     sDSCameraCap.pExposeDesc[i].fAnalogGainDefault = BitConverter.ToSingle(byIndex, 0);
 
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(byIndex, 0), (IntPtr)((Int64)pos + 76), 4);  //获取了fAnalogGainStep
+                    Marshal.Copy((IntPtr)((Int64)pos + 76), byIndex, 0, 4);  //获取了fAnalogGainStep
                     sDSCameraCap.pExposeDesc[i].fAnalogGainStep = BitConverter.ToSingle(byIndex, 0);
 
 
                     // Exposure time fields go back to 8-byte width at 80, 88, 96 and 104.
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(by8, 0), (IntPtr)((Int64)pos + 80), 8);  //获取了uiExposeTimeMin
+                    Marshal.Copy((IntPtr)((Int64)pos + 80), by8, 0, 8);  //获取了uiExposeTimeMin
                     sDSCameraCap.pExposeDesc[i].uiExposeTimeMin = BitConverter.ToUInt64(by8, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(by8, 0), (IntPtr)((Int64)pos + 88), 8);  //获取了uiExposeTimeMax
+                    Marshal.Copy((IntPtr)((Int64)pos + 88), by8, 0, 8);  //获取了uiExposeTimeMax
                     sDSCameraCap.pExposeDesc[i].uiExposeTimeMax = BitConverter.ToUInt64(by8, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(by8, 0), (IntPtr)((Int64)pos + 96), 8);  //获取了uiExposeTimeDefault
+                    Marshal.Copy((IntPtr)((Int64)pos + 96), by8, 0, 8);  //获取了uiExposeTimeDefault
                     sDSCameraCap.pExposeDesc[i].uiExposeTimeDefault = BitConverter.ToUInt64(by8, 0);
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(by8, 0), (IntPtr)((Int64)pos + 104), 8);  //获取了uiExposeTimeStep
+                    Marshal.Copy((IntPtr)((Int64)pos + 104), by8, 0, 8);  //获取了uiExposeTimeStep
                     sDSCameraCap.pExposeDesc[i].uiExposeTimeStep = BitConverter.ToUInt64(by8, 0);
 
 
@@ -433,7 +434,7 @@ namespace VALMETROCameraCLR
                     // decoding.
                     SsTrigger[i].acDescription = new Byte[32];
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsTrigger[i].acDescription, 0), pos, 32);  //获取了 触发描述
+                    Marshal.Copy(pos, SsTrigger[i].acDescription, 0, 32);  //获取了 触发描述
                     sDSCameraCap.pTriggerDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsTrigger[i].acDescription);
                     // The trigger index is set from the entry's position in the list, not read
                     // from native memory.
@@ -455,7 +456,7 @@ namespace VALMETROCameraCLR
             for (Int32 i = 0; i < sCameraInfo.iImageSizeDec; i++)
             {
                 SsImageSize[i].acDescription = new Byte[32];
-                CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsImageSize[i].acDescription, 0), pos, 32);  //获取了 图片尺寸描述
+                Marshal.Copy(pos, SsImageSize[i].acDescription, 0, 32);  //获取了 图片尺寸描述
                 sDSCameraCap.pImageSizeDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsImageSize[i].acDescription);
                 // Each step is the size of one managed image size record. Index 0 is at start + 4,
                 // index 1 at start + 4 + size, and so on.
@@ -477,7 +478,7 @@ namespace VALMETROCameraCLR
                 {
                     SsMedia[i].acDescription = new Byte[32];
 
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsMedia[i].acDescription, 0), pos, 32);  //获取媒体格式描述
+                    Marshal.Copy(pos, SsMedia[i].acDescription, 0, 32);  //获取媒体格式描述
                     sDSCameraCap.pMediaTypeDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsMedia[i].acDescription);
                     // Steps by the media type record size.
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsMedia[i]));
@@ -495,7 +496,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iResolutionModeDesc; i++)
                 {
                     SsRsolutation[i].acDescription = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsRsolutation[i].acDescription, 0), pos, 32);  //获取分辨率描述
+                    Marshal.Copy(pos, SsRsolutation[i].acDescription, 0, 32);  //获取分辨率描述
                     sDSCameraCap.pResolutionModeDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsRsolutation[i].acDescription);
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsRsolutation[i]));
                 }
@@ -512,7 +513,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iFrameSpeedDesc; i++)
                 {
                     SsFrameSpeed[i].acDescription = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsFrameSpeed[i].acDescription, 0), pos, 32);  //获取帧速度描述
+                    Marshal.Copy(pos, SsFrameSpeed[i].acDescription, 0, 32);  //获取帧速度描述
                     sDSCameraCap.pFrameSpeedDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsFrameSpeed[i].acDescription);
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsFrameSpeed[i]));
                 }
@@ -530,7 +531,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iTimeStampDesc; i++)
                 {
                     SsTimeStamp[i].acDescription = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsTimeStamp[i].acDescription, 0), pos, 32);  //获取时间戳描述
+                    Marshal.Copy(pos, SsTimeStamp[i].acDescription, 0, 32);  //获取时间戳描述
                     sDSCameraCap.pTimeStampDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsTimeStamp[i].acDescription);
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsTimeStamp[i]));
                 }
@@ -548,7 +549,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iPackLenDesc; i++)
                 {
                     SsPackLenD[i].acDescription = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsPackLenD[i].acDescription, 0), pos, 32);  //获取包长度描述
+                    Marshal.Copy(pos, SsPackLenD[i].acDescription, 0, 32);  //获取包长度描述
                     sDSCameraCap.pPackLenDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsPackLenD[i].acDescription);
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsPackLenD[i]));
                 }
@@ -564,7 +565,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iRgbMaxtrixDesc; i++)
                 {
                     SsRgbMatrixT[i].acDescription = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsRgbMatrixT[i].acDescription, 0), pos, 32);  //获取色彩矩阵描述
+                    Marshal.Copy(pos, SsRgbMatrixT[i].acDescription, 0, 32);  //获取色彩矩阵描述
                     sDSCameraCap.pRgbMatrixDesc[i].acDescription = System.Text.Encoding.GetEncoding("GB2312").GetString(SsRgbMatrixT[i].acDescription);
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsRgbMatrixT[i]));
                 }
@@ -583,7 +584,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iModeDesc; i++)
                 {
                     SsModeD[i].acModeName = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsModeD[i].acModeName, 0), pos, 32);  //获取工作模式描述
+                    Marshal.Copy(pos, SsModeD[i].acModeName, 0, 32);  //获取工作模式描述
                     sDSCameraCap.pModeDesc[i].acModeName = System.Text.Encoding.GetEncoding("GB2312").GetString(SsModeD[i].acModeName);
 
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsModeD[i]));
@@ -602,7 +603,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iSwitchDesc; i++)
                 {
                     SsSwitch[i].acSwitchName = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsSwitch[i].acSwitchName, 0), pos, 32);  //获取开关类型描述
+                    Marshal.Copy(pos, SsSwitch[i].acSwitchName, 0, 32);  //获取开关类型描述
                     sDSCameraCap.pSwitchDesc[i].acSwitchName = System.Text.Encoding.GetEncoding("GB2312").GetString(SsSwitch[i].acSwitchName);
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsSwitch[i]));
                 }
@@ -620,7 +621,7 @@ namespace VALMETROCameraCLR
                 for (Int32 i = 0; i < sCameraInfo.iValueDesc; i++)
                 {
                     SsValue[i].acValueName = new Byte[32];
-                    CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(SsValue[i].acValueName, 0), pos, 32);  //获取参数类型描述
+                    Marshal.Copy(pos, SsValue[i].acValueName, 0, 32);  //获取参数类型描述
                     sDSCameraCap.pValueDesc[i].acValueName = System.Text.Encoding.GetEncoding("GB2312").GetString(SsValue[i].acValueName);
                     pos = (IntPtr)((Int64)pos + Marshal.SizeOf(SsValue[i]));
                 }
@@ -1851,13 +1852,13 @@ namespace VALMETROCameraCLR
 
         /// <summary>
         /// Copies exactly nSize bytes from pAddr into a new managed array. pAddr must have at least
-        /// that many readable bytes. The destination is a new array and is not pinned during the
+        /// that many readable bytes. The destination is a new array and is pinned during the
         /// copy.
         /// </summary>
         public static Byte[] IntPtrToByteArray(IntPtr pAddr, Int32 nSize)
         {
             Byte[] iPContent = new Byte[nSize];
-            CppCamFunc.CopyMemory(Marshal.UnsafeAddrOfPinnedArrayElement(iPContent, 0), pAddr, nSize);
+            Marshal.Copy(pAddr, iPContent, 0, nSize);
             return iPContent;
         }
         #endregion
