@@ -9,7 +9,7 @@ namespace VALMETRO.NET.SDK
     {
         public int iIndex;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
         public string acDescription;
     }
 }

@@ -9,7 +9,7 @@ namespace VALMETRO.NET.SDK
     {
         public bool bPage;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
         public string acDescription;
     }
 }
