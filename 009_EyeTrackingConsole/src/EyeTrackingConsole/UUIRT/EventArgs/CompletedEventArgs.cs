@@ -44,7 +44,7 @@ namespace EyeTrackingConsole.UUIRT.EventArgs
         /// code.
         /// </summary>
         internal LearnHelperCompletedEventArgs(string receiveCode, LearnCompletedEventArgs eventArgs)
-            : base(eventArgs.Error, eventArgs.Cancelled, eventArgs.Code, eventArgs.UserState)
+            : base(eventArgs.Error, eventArgs.Cancelled, eventArgs.Cancelled ? null : eventArgs.Code, eventArgs.UserState)
         {
             ReceiveCode = receiveCode;
         }
