@@ -28,13 +28,13 @@ internal struct Transformation
     public Transformation(float magnificationFactor)
     {
         m00 = magnificationFactor;
-        m01 = 1f;
-        m02 = 1f;
-        m10 = 1f;
+        m01 = 0f;
+        m02 = 0f;
+        m10 = 0f;
         m11 = magnificationFactor;
-        m12 = 1f;
-        m20 = 1f;
-        m21 = 1f;
+        m12 = 0f;
+        m20 = 0f;
+        m21 = 0f;
         m22 = 1f;
     }
 }
