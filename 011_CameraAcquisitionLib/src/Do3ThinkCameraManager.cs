@@ -409,6 +409,11 @@ namespace CameraAcquisitionLib
                     {
                         _callback = new valmetroCamera.DelegateProc(_snapThreadCallback);
                         retVal = valmetroCamera.CameraInit(_callback, _deviceInfoSelected.acFriendlyName, _pictureBoxHandle, ref _cameraID);
+                        if (retVal != emDSCameraStatus.OK)
+                        {
+                            _cameraID = -1;
+                            return false;
+                        }
                     }
 
                     byte[] pSN = new byte[32];
@@ -857,8 +862,13 @@ namespace CameraAcquisitionLib
 
                     _roi.iHeight = _heightROI;
                     _roi.iVOffset = _verticalOffsetROI;
+                    _roi.iWidth = _cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI;
+                    _roi.iHOffset = _horizontalOffsetROI;
 
                     valmetroCamera.CameraSetImageSize(_cameraID, true, _roi.iHOffset, _roi.iVOffset, _roi.iWidth, _roi.iHeight, false);
+                    Action? cb = _moveROICallback;
+                    _moveROICallback = null;
+                    cb?.Invoke();
                 });
 
                 t.Start();
@@ -884,6 +894,9 @@ namespace CameraAcquisitionLib
                     _roi.iVOffset = _verticalOffsetROI;
 
                     valmetroCamera.CameraSetImageSize(_cameraID, true, _roi.iHOffset, _roi.iVOffset, _roi.iWidth, _roi.iHeight, false);
+                    Action? cb = _moveROICallback;
+                    _moveROICallback = null;
+                    cb?.Invoke();
                 });
 
                 t.Start();
@@ -1008,15 +1021,15 @@ namespace CameraAcquisitionLib
                 {
                     if (number == 0)
                     {
-                        byGPIO = 0x01;
+                        byGPIO = (ushort)(byGPIO | 0x01);
                     }
                     else if (number == 1)
                     {
-                        byGPIO = 0x02;
+                        byGPIO = (ushort)(byGPIO | 0x02);
                     }
                     else if (number == 2)
                     {
-                        byGPIO = 0x04;
+                        byGPIO = (ushort)(byGPIO | 0x04);
                     }
                 }
                 return valmetroCamera.CameraSetUserGPIOOut(_cameraID, byGPIO);

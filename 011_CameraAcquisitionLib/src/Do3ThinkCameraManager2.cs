@@ -316,6 +316,11 @@ namespace CameraAcquisitionLib
                     {
                         _callback = _snapThreadCallback;
                         status = valmetroCamera.CameraInit(_callback, _deviceInfoSelected.acFriendlyName, _pictureBoxHandle, ref _cameraID);
+                        if (status != emDSCameraStatus.OK)
+                        {
+                            _cameraID = -1;
+                            return false;
+                        }
                     }
 
 
@@ -767,8 +772,13 @@ namespace CameraAcquisitionLib
 
                     _roi.iHeight = _heightROI;
                     _roi.iVOffset = _verticalOffsetROI;
+                    _roi.iWidth = _cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI;
+                    _roi.iHOffset = _horizontalOffsetROI;
 
                     valmetroCamera.CameraSetImageSize(_cameraID, true, _roi.iHOffset, _roi.iVOffset, _roi.iWidth, _roi.iHeight, false);
+                    Action cb = _moveROICallback;
+                    _moveROICallback = null;
+                    cb?.Invoke();
 
                 });
 
@@ -797,6 +807,9 @@ namespace CameraAcquisitionLib
                     _roi.iVOffset = _verticalOffsetROI;
 
                     valmetroCamera.CameraSetImageSize(_cameraID, true, _roi.iHOffset, _roi.iVOffset, _roi.iWidth, _roi.iHeight, false);
+                    Action cb = _moveROICallback;
+                    _moveROICallback = null;
+                    cb?.Invoke();
 
                 });
 

@@ -215,6 +215,11 @@ namespace CameraAcquisition.Tests
             Until(() => jsh.IsCameraPresent);
             Assert.False(jsh.ToggleCamera());
             Assert.False(jsh.IsAcquiring);
+
+            var do3Think = new Do3ThinkCameraManager();
+            Until(() => do3Think.IsCameraPresent);
+            Assert.False(do3Think.ToggleCamera());
+            Assert.False(do3Think.IsAcquiring);
         }
 
         [Fact]
