@@ -934,18 +934,18 @@ namespace CameraAcquisitionLib
                 {
                     if (number == 0)
                     {
-                        GPIOvalue = 1;
+                        GPIOvalue = (UInt16)(GPIOvalue | 1);
 
                     }
 
                     else if (number == 1)
                     {
-                        GPIOvalue = 2;
+                        GPIOvalue = (UInt16)(GPIOvalue | 2);
                     }
 
                     else if (number == 2)
                     {
-                        GPIOvalue = 4;
+                        GPIOvalue = (UInt16)(GPIOvalue | 4);
                     }
 
 
