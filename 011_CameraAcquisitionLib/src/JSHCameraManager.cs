@@ -220,7 +220,7 @@ namespace CameraAcquisitionLib
         {
             get
             {
-                return _roiManager.ROIHeight;
+                return _roiManager != null ? _roiManager.ROIHeight : -1;
             }
             set
             {
@@ -236,7 +236,7 @@ namespace CameraAcquisitionLib
         {
             get
             {
-                return _roiManager.ROIWidth;
+                return _roiManager != null ? _roiManager.ROIWidth : -1;
             }
             set
             {
@@ -673,11 +673,11 @@ namespace CameraAcquisitionLib
                     fixed (byte* p2 = rawImageData)
                     {
                         byte* pBayer = (byte*)pRawBuffer.ToPointer();
-                        // Takes one byte per pixel from the ISP output, using a stride of 3. The
+                        // Takes one byte per pixel from the ISP output, using a stride of 4. The
                         // 8-bit size counts pixels, so the loop runs once per pixel.
                         for (int i = 0; i < dataframe; i++)
                         {
-                            byte* pT = pBayer + i * 3;
+                            byte* pT = pBayer + i * 4;
                             byte* pS = p2 + i;
 
                             *pS = *pT;

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
-/// <summary>B8: one byte a pixel; B32: the ISP output, read by JSHCameraManager three bytes a pixel.</summary>
+/// <summary>B8: one byte a pixel; B32: 32 bits (four bytes) a pixel.</summary>
 public enum Format { B8 = 1, B32 = 3 }
 
 public static class JHCap
@@ -137,21 +137,21 @@ public static class JHCap
 
     public static int CameraGetImageBufferSize(int id, ref int size, int format)
     {
-        size = _roi.Width * _roi.Height * (format == (int)Format.B8 ? 1 : 3);
+        size = _roi.Width * _roi.Height * (format == (int)Format.B8 ? 1 : 4);
         return 0;
     }
 
     public static int CameraGetISPImageBufferSize(int id, ref int size, int width, int height, int format)
     {
-        size = width * height * (format == (int)Format.B8 ? 1 : 3);
+        size = width * height * (format == (int)Format.B8 ? 1 : 4);
         return 0;
     }
 
-    /// <summary>Turns the 8-bit frame into the format: for B32 each pixel's gray value three times.</summary>
+    /// <summary>Turns the 8-bit frame into the format: for B32 each pixel's gray value four times.</summary>
     public static unsafe int CameraISP(int id, IntPtr source, IntPtr destination, int width, int height, int format)
     {
         byte* from = (byte*)source, to = (byte*)destination;
-        int channels = format == (int)Format.B8 ? 1 : 3;
+        int channels = format == (int)Format.B8 ? 1 : 4;
         for (int i = 0; i < width * height; i++)
             for (int c = 0; c < channels; c++)
                 to[i * channels + c] = from[i];
