@@ -641,6 +641,7 @@ namespace CameraAcquisitionLib
                 Rectangle newROI = VirtualRoi;
                 newROI.Y = _verticalOffsetROI;
                 newROI.Height = _heightROI;
+                newROI.Width = _widthROI;
                 _isFullSizeFrame = false;
                 _setROIPosition(camera, newROI);
             }

@@ -209,6 +209,8 @@ namespace CameraAcquisitionLib
                 // The change runs on a pool task, so the setter returns before the ROI has moved.
                 Task.Factory.StartNew(delegate
                 {
+                    lock (lockObj)
+                    {
                     // The offset is clamped to 0..(maxHeight - ROI height), then rounded down to
                     // the camera's vertical step. With step 4, 397 becomes 396; with maxHeight
                     // 1080 and height 300, 900 becomes 780.
@@ -227,6 +229,7 @@ namespace CameraAcquisitionLib
                     _verticalOffsetROI = newValue;
                     _isFullSizeFrame = false;
                     _updateRoi();
+                    }
                 });
             }
         }
@@ -418,6 +421,7 @@ namespace CameraAcquisitionLib
         #region Static Variables
 
         static byte[] rawImageData = null;
+        static GCHandle rawImageDataHandle;
         private const bool USE_DELEGATE_ACQUISITION = false;
         static CameraProperty _defaultExposure = new CameraProperty(PropertyType.AutoExposure)
         {
@@ -622,13 +626,13 @@ namespace CameraAcquisitionLib
             _moveROICallback = callback;
             var newROI = _actual_ROI;
 
-            newROI.Y = _verticalOffsetROI;
-            // The height is set to half the sensor height minus half the ROI height, e.g. 1080 / 2
-            // - 300 / 2 = 390. The Y offset stays as it was.
-            newROI.Height = (int)cameraFmt7Info.maxHeight / 2 - _heightROI / 2;
+            newROI.Y = (int)cameraFmt7Info.maxHeight / 2 - _heightROI / 2;
+            // The Y offset is set to half the sensor height minus half the ROI height, e.g. 1080 / 2
+            // - 300 / 2 = 390. The height is the configured ROI height.
+            newROI.Height = _heightROI;
             _verticalOffsetROI = newROI.Y;
 
-            _isFullSizeFrame = true;
+            _isFullSizeFrame = false;
             _setROIPosition(m_camera, newROI);
 
             return true;
@@ -754,8 +758,11 @@ namespace CameraAcquisitionLib
             // the current array.
             if (rawImageData == null || rawImageData.Length != m_processedImage.dataSize)
             {
+                if (rawImageDataHandle.IsAllocated)
+                    rawImageDataHandle.Free();
                 rawImageData = new byte[m_processedImage.dataSize];
-                pointerTargetGlobal = Marshal.UnsafeAddrOfPinnedArrayElement(rawImageData, 0);
+                rawImageDataHandle = GCHandle.Alloc(rawImageData, GCHandleType.Pinned);
+                pointerTargetGlobal = rawImageDataHandle.AddrOfPinnedObject();
             }
 
 
@@ -1101,6 +1108,7 @@ namespace CameraAcquisitionLib
             var newROI = _actual_ROI;
             newROI.Y = _verticalOffsetROI;
             newROI.Height = _heightROI;
+            newROI.Width = _widthROI;
             _isFullSizeFrame = false;
             _setROIPosition(m_camera, newROI);
         }
