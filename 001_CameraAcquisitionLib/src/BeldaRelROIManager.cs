@@ -57,17 +57,15 @@ namespace CameraAcquisitionLib
         }
 
         /// <summary>
-        /// Returns the actual ROI moved back by its offset inside the ActualResolution.
+        /// Returns the actual ROI with its position relative to the ActualResolution.
         /// </summary>
         public Rectangle ActualROIAbsolute
         {
             get
             {
                 Rectangle rect = _actualROI;
-                // The offset removes the ROI's position relative to ActualResolution. The result
-                // therefore has ActualResolution's origin and the ROI's size, and not coordinates
-                // relative to it.
-                rect.Offset(new Point(-(_actualROI.X - _actualResolution.X), -(_actualROI.Y - _actualResolution.Y)));
+                // Subtracting ActualResolution's origin gives the ROI's position relative to it.
+                rect.Offset(new Point(-_actualResolution.X, -_actualResolution.Y));
                 return rect;
             }
         }

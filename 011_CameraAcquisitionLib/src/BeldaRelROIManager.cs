@@ -81,10 +81,10 @@ namespace CameraAcquisitionLib
             {
                 // Rectangle is a struct, so offsetting this copy leaves _actualROI untouched.
                 Rectangle rectAbsolute = _actualROI; //il riferimento usato per le coordinate è il punto in alto a sinistra dell'immagine
-                // Subtracting the ROI's own offset from the resolution origin moves the copy to
-                // the resolution's top-left corner, not to a position relative to it. For example,
-                // with resolution X=100 and ROI X=140, the result has X=100.
-                rectAbsolute.Offset(new Point(-(_actualROI.X - _actualResolution.X), -(_actualROI.Y - _actualResolution.Y))); 
+                // Subtracting the resolution origin gives the ROI's position relative to the
+                // resolution's top-left corner. For example, with resolution X=100 and ROI X=140,
+                // the result has X=40.
+                rectAbsolute.Offset(new Point(-_actualResolution.X, -_actualResolution.Y)); 
                 return rectAbsolute;
             }
         }

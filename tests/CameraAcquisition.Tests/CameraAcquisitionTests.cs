@@ -234,7 +234,7 @@ namespace CameraAcquisition.Tests
 
             Assert.True(roi.ROIChanged);
             Assert.Equal(new Rectangle(330, 552, 618, 200), roi.ActualROI);
-            Assert.Equal(new Rectangle(320, 272, 618, 200), roi.ActualROIAbsolute);
+            Assert.Equal(new Rectangle(10, 280, 618, 200), roi.ActualROIAbsolute);
             roi.ResetROI();
             Assert.Equal(new Rectangle(320, 272, 640, 480), roi.ActualROI);
         }
