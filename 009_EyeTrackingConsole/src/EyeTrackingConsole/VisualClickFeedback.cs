@@ -12,8 +12,8 @@ namespace EyeTrackingConsole
         /// </summary>
         private Size controlSize { get; set; } = new Size(35, 35);
         public Point Coordinates { get; set; } = default;
-        private Timer fadeOutTimer { get; set; }
         private Timer fadeInTimer { get; set; }
+        private Timer fadeOutTimer { get; set; }
         private int timerInterval { get; set; } = 15;
 
         #endregion
@@ -34,38 +34,38 @@ namespace EyeTrackingConsole
         #region Events
         private void VisualClickFeedback_Load(object sender, System.EventArgs e)
         {
-            fadeOutTimer = new Timer();
-            fadeOutTimer.Interval = timerInterval;
-            fadeOutTimer.Tick += fadeOutTimer_Tick;
-            fadeOutTimer.Start();
+            fadeInTimer = new Timer();
+            fadeInTimer.Interval = timerInterval;
+            fadeInTimer.Tick += fadeInTimer_Tick;
+            fadeInTimer.Start();
         }
 
         /// <summary>
-        /// Despite its name, this raises opacity by 0.1 per 15 ms tick, about ten ticks, then hands
+        /// Raises opacity by 0.1 per 15 ms tick, about ten ticks, then hands
         /// over to the lowering timer.
         /// </summary>
-        private void fadeOutTimer_Tick(object sender, System.EventArgs e)
+        private void fadeInTimer_Tick(object sender, System.EventArgs e)
         {
             if (Opacity < 1) Opacity += 0.1;
             else if (Opacity == 1)
             {
-                fadeOutTimer.Stop();
-                fadeInTimer = new Timer();
-                fadeInTimer.Interval = timerInterval;
-                fadeInTimer.Tick += fadeInTimer_Tick;
-                fadeInTimer.Start();
+                fadeInTimer.Stop();
+                fadeOutTimer = new Timer();
+                fadeOutTimer.Interval = timerInterval;
+                fadeOutTimer.Tick += fadeOutTimer_Tick;
+                fadeOutTimer.Start();
             }
         }
 
         /// <summary>
         /// Lowers opacity in the same steps, then closes and disposes the form.
         /// </summary>
-        private void fadeInTimer_Tick(object sender, System.EventArgs e)
+        private void fadeOutTimer_Tick(object sender, System.EventArgs e)
         {
             if (Opacity > 0) Opacity -= 0.1;
             else if (Opacity == 0)
             {
-                fadeInTimer.Stop();
+                fadeOutTimer.Stop();
                 RemoveForm();
             }
         }
