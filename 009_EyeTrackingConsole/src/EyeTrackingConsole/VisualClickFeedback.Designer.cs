@@ -19,19 +19,19 @@ namespace EyeTrackingConsole
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(VisualClickFeedback));
-            this.pictureBox1 = new System.Windows.Forms.PictureBox();
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
+            this.clickPictureBox = new System.Windows.Forms.PictureBox();
+            ((System.ComponentModel.ISupportInitialize)(this.clickPictureBox)).BeginInit();
             this.SuspendLayout();
             // 
-            // pictureBox1
+            // clickPictureBox
             // 
-            this.pictureBox1.Image = ((System.Drawing.Image)(resources.GetObject("pictureBox1.Image")));
-            this.pictureBox1.Location = new System.Drawing.Point(0, 0);
-            this.pictureBox1.Name = "pictureBox1";
-            this.pictureBox1.Size = controlSize;
-            this.pictureBox1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
-            this.pictureBox1.TabIndex = 0;
-            this.pictureBox1.TabStop = false;
+            this.clickPictureBox.Image = ((System.Drawing.Image)(resources.GetObject("clickPictureBox.Image")));
+            this.clickPictureBox.Location = new System.Drawing.Point(0, 0);
+            this.clickPictureBox.Name = "clickPictureBox";
+            this.clickPictureBox.Size = controlSize;
+            this.clickPictureBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
+            this.clickPictureBox.TabIndex = 0;
+            this.clickPictureBox.TabStop = false;
             // 
             // VisualClickFeedback
             // 
@@ -39,7 +39,7 @@ namespace EyeTrackingConsole
             this.BackColor = System.Drawing.Color.Black;
             this.ClientSize = controlSize;
             this.Location = new System.Drawing.Point(Coordinates.X - ClientSize.Width / 2, Coordinates.Y - ClientSize.Height / 2);
-            this.Controls.Add(this.pictureBox1);
+            this.Controls.Add(this.clickPictureBox);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.Name = "VisualClickFeedback";
             this.ShowInTaskbar = false;
@@ -47,12 +47,12 @@ namespace EyeTrackingConsole
             this.TopMost = true;
             this.TransparencyKey = System.Drawing.Color.Black;
             this.Load += new System.EventHandler(this.VisualClickFeedback_Load);
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.clickPictureBox)).EndInit();
             this.ResumeLayout(false);
         }
 
         #endregion
 
-        private System.Windows.Forms.PictureBox pictureBox1;
+        private System.Windows.Forms.PictureBox clickPictureBox;
     }
 }
