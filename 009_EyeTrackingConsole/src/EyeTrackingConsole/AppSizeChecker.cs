@@ -15,11 +15,11 @@ namespace EyeTrackingConsole
         {
             // The 32-pixel bar is scaled from 96 DPI: at a Dpi of 144 it is 48 pixels tall.
             var togglebarHeight = 32 * Program.eyeTrackerHelper.Dpi / 96;
-            var augmentedSize = UWPOffset.X + UWPSize.Width;
+            var rightEdge = UWPOffset.X + UWPSize.Width;
             var leftEdge = UWPOffset.X;
             var top = UWPOffset.Y;
             var bottom = UWPOffset.Y + togglebarHeight;
-            var result = IsInsideThisArea(point, augmentedSize, leftEdge, top, bottom);
+            var result = IsInsideThisArea(point, rightEdge, leftEdge, top, bottom);
 
             return result;
 
@@ -28,11 +28,11 @@ namespace EyeTrackingConsole
 
         public static bool IsInsideUWP(Point point)
         {
-            var augmentedSize = UWPOffset.X + UWPSize.Width;
+            var rightEdge = UWPOffset.X + UWPSize.Width;
             var leftEdge = UWPOffset.X;
             var top = UWPOffset.Y;
             var bottom = UWPOffset.Y + UWPSize.Height;
-            var result = IsInsideThisArea(point, augmentedSize,leftEdge, top, bottom);
+            var result = IsInsideThisArea(point, rightEdge,leftEdge, top, bottom);
 
             return result;
 
