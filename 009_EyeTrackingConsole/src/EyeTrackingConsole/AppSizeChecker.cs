@@ -19,9 +19,7 @@ namespace EyeTrackingConsole
             var leftEdge = UWPOffset.X;
             var top = UWPOffset.Y;
             var bottom = UWPOffset.Y + togglebarHeight;
-            var result = IsInsideThisArea(point, rightEdge, leftEdge, top, bottom);
-
-            return result;
+            return IsInsideThisArea(point, rightEdge, leftEdge, top, bottom);
 
         }
 
@@ -32,9 +30,7 @@ namespace EyeTrackingConsole
             var leftEdge = UWPOffset.X;
             var top = UWPOffset.Y;
             var bottom = UWPOffset.Y + UWPSize.Height;
-            var result = IsInsideThisArea(point, rightEdge,leftEdge, top, bottom);
-
-            return result;
+            return IsInsideThisArea(point, rightEdge,leftEdge, top, bottom);
 
         }
 
