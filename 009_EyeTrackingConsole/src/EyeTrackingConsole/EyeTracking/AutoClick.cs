@@ -18,7 +18,7 @@ namespace EyeTrackingConsole.EyeTracking
         /// <summary>
         /// Thread tracking the cursor position for the ocular pc control
         /// </summary>
-        private Thread eyetrackerMouseDebugThread;
+        private Thread trackMouseMovementsThread;
         /// <summary>
         /// X coordinate of the previous Gaze point detection
         /// </summary>
@@ -216,9 +216,9 @@ namespace EyeTrackingConsole.EyeTracking
             EyeTrackerGazeThresholdSelectionPx = (int)((Program.eyeTrackerHelper.RealResolution.Width + Program.eyeTrackerHelper.RealResolution.Height) / 2f / EyeTrackingSensitivity);
             threadIsOn = true;
             // Stop clears this reference, so each Start after a Stop builds a new thread.
-            if (eyetrackerMouseDebugThread == null)
+            if (trackMouseMovementsThread == null)
             {
-                eyetrackerMouseDebugThread = new Thread(() =>
+                trackMouseMovementsThread = new Thread(() =>
                 {
                     while (threadIsOn)
                     {
@@ -236,14 +236,14 @@ namespace EyeTrackingConsole.EyeTracking
                 });
             }
             // A background thread does not keep the process alive at exit.
-            eyetrackerMouseDebugThread.IsBackground = true;
-            eyetrackerMouseDebugThread.Start();
+            trackMouseMovementsThread.IsBackground = true;
+            trackMouseMovementsThread.Start();
         }
         public void StopThreadTrackMouseMovements()
         {
             // The polling loop ends on its next check of this flag.
             threadIsOn = false;
-            eyetrackerMouseDebugThread = null;
+            trackMouseMovementsThread = null;
             OcularTimerSelection.Stop();
             OcularTimerSelection.Enabled = false;
         }
