@@ -227,9 +227,7 @@ namespace EyeTrackingConsole.EyeTracking
                         {
                             POINT point = new POINT();
                             NativeMethods.GetCursorPos(ref point);
-                            int current_X = point.x;
-                            int current_Y = point.y;
-                            CheckDifferentPositionsAndStartAutoClickTimer(current_X, current_Y);
+                            CheckDifferentPositionsAndStartAutoClickTimer(point.x, point.y);
                         }
                     }
 
