@@ -652,17 +652,17 @@ namespace EyeTrackingConsole
                 }
                 NativeMethods.ShowWindow(hWnd, 6);
                 // Get the path to the Mill Mouse application
-                string tobiiPath = @"C:\Program Files\Mill Mouse\mm.exe";
+                string exePath = @"C:\Program Files\Mill Mouse\mm.exe";
 
 
                 // Check if the file exists
-                if (!File.Exists(tobiiPath))
+                if (!File.Exists(exePath))
                     return false;
 
                 // Create a ProcessStartInfo object to specify how to start the process
                 ProcessStartInfo startInfo = new ProcessStartInfo
                 {
-                    FileName = tobiiPath,
+                    FileName = exePath,
                     Arguments = "eyegaze:calibrate:",
                     UseShellExecute = true,
                     WindowStyle = ProcessWindowStyle.Normal
@@ -676,7 +676,7 @@ namespace EyeTrackingConsole
                     var stopwatch = new Stopwatch();
                     stopwatch.Start();
 
-                    Process processT = null;
+                    Process configurationProcess = null;
                     // Wait for up to 6 seconds for Tobii.Configuration.exe to start 
                     while (stopwatch.Elapsed < TimeSpan.FromSeconds(6))
                     {
@@ -684,7 +684,7 @@ namespace EyeTrackingConsole
                         Process[] processes = Process.GetProcessesByName("Tobii.Configuration");
                         if (processes.Length > 0)
                         {
-                            processT = processes[0];
+                            configurationProcess = processes[0];
                             break;
                         }
 
@@ -693,10 +693,10 @@ namespace EyeTrackingConsole
                     }
 
                     // No timeout: the caller blocks until calibration is closed.
-                    if (processT != null && !processT.HasExited)
+                    if (configurationProcess != null && !configurationProcess.HasExited)
                     {
                         // Wait for the process to exit
-                        processT.WaitForExit();
+                        configurationProcess.WaitForExit();
                     }
 
                     // 3 maximizes Matrix, then the main app is asked to go fullscreen.
