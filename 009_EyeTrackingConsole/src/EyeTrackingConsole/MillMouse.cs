@@ -334,10 +334,10 @@ namespace EyeTrackingConsole
         /// Maps 1..200 onto -5..5: 1 gives -5, 150 gives 2 and 200 gives 5. Input is not clamped,
         /// so 300 gives 10.
         /// </summary>
-        public static void SetSmoothness(int x)
+        public static void SetSmoothness(int smoothness)
         {
 
-            double normalized = (x - 1) / 199.0; // normalize to [0, 1]
+            double normalized = (smoothness - 1) / 199.0; // normalize to [0, 1]
             double scaled = normalized * 10 - 5; // scale to [-5, 5]
 
             // Halves round away from zero, not to even.
