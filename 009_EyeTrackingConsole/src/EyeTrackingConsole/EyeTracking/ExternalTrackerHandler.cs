@@ -55,19 +55,19 @@ namespace EyeTrackingConsole.EyeTracking
             while (_running)
             {
 
-                var p = System.Windows.Forms.Control.MousePosition;
+                var mousePosition = System.Windows.Forms.Control.MousePosition;
 
                 // Defaults to outside, so the auto-click path is taken unless every condition
                 // below holds.
                 var cursorIsInsideUWP = false;
                 // A position of exactly (0, 0) is never tested against the UWP window.
-                if (p.X != 0 || p.Y != 0)
+                if (mousePosition.X != 0 || mousePosition.Y != 0)
                 {
                     if (Program.IsMatrixPlayer && IsSetCursorPos)
                     {
                         if (Program.IsComputerControlGrid)                       
                         {
-                            cursorIsInsideUWP = AppSizeChecker.IsInsideUWP(p);
+                            cursorIsInsideUWP = AppSizeChecker.IsInsideUWP(mousePosition);
                         }
                     }
                 }
@@ -77,8 +77,8 @@ namespace EyeTrackingConsole.EyeTracking
                 if (_autoClickInstance.EyeTrackerPluginCellSelectedCommand != null && _autoClickInstance.EyeTrackerPluginCellSelectedCommand != ""
                     && Program.IsMatrixPlayer && Program.IsComputerControlGrid)
                 {
-                    if (cursorIsInsideUWP == true) _autoClickInstance.AbortAutoClick(p.X, p.Y); // Start or abort AutoClickTimer                  
-                    else _autoClickInstance.CheckDifferentPositionsAndStartAutoClickTimer(p.X, p.Y); // Start or abort AutoClickTimer
+                    if (cursorIsInsideUWP == true) _autoClickInstance.AbortAutoClick(mousePosition.X, mousePosition.Y); // Start or abort AutoClickTimer                  
+                    else _autoClickInstance.CheckDifferentPositionsAndStartAutoClickTimer(mousePosition.X, mousePosition.Y); // Start or abort AutoClickTimer
                 }
 
                 
