@@ -528,8 +528,8 @@ namespace EvriRex
             // Gives the share of frames in the last second in which each eye was found, from 0.0
             // to 1.0. If no frames arrived, _frameCount is 0 and the division gives NaN or
             // infinity, not an exception.
-            double percLeft = (double)_leftEyeCount / (double)_frameCount;
-            double percRight = (double)_rightEyeCount / (double)_frameCount;
+            double percLeft = (double)_leftEyeCount / _frameCount;
+            double percRight = (double)_rightEyeCount / _frameCount;
             // Maps each share onto LED levels 2..14. For example, 0.5 gives 6 + 2 = 8, and a full
             // second of detection gives 14.
             IrcManager.SetLedStatus((uint)(percLeft * 12) + 2, (uint)(percRight * 12) + 2); // il +2 serve perchè ci sono consirati solo 12 led su 14
@@ -783,7 +783,7 @@ namespace EvriRex
                         
                         // For example, with HeightROI 400: y = 300 gives 100, and y = 150 gives
                         // 75.
-                        y = ((Int32)(y - (_cameraManager.HeightROI / 2)) > 0) ? (y - (_cameraManager.HeightROI / 2)) : (y / 2);
+                        y = ((y - (_cameraManager.HeightROI / 2)) > 0) ? (y - (_cameraManager.HeightROI / 2)) : (y / 2);
                         _cameraManager.VerticalOffsetROI = y;
                     }
                     else
