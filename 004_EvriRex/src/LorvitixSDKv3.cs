@@ -398,19 +398,19 @@ namespace EvriRex
         /// </summary>
         private static ColorPalette _createGrayPaletteForFrame()
         {
-            ColorPalette p;
+            ColorPalette palette;
             using (var frmBitmap = new Bitmap(1, 1, PixelFormat.Format8bppIndexed))
             {
-                p = frmBitmap.Palette;
+                palette = frmBitmap.Palette;
             }
 
-            Color[] entries = p.Entries;
+            Color[] entries = palette.Entries;
             for (int i = 0; i < 256; i++)
             {
                 entries[i] = Color.FromArgb(i, i, i);
             }
 
-            return p;
+            return palette;
         }
 
         private static int _leftEyeCount = 0;
