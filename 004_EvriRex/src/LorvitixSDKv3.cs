@@ -1246,10 +1246,9 @@ namespace EvriRex
                 {
                     y -= 25;
                 }
-                Point p = new Point(x, y);
                 // If the timed interval ends without enough samples for this target, the whole
                 // calibration is stopped and reset instead of moving on.
-                if (_pointExtractor.CheckCalibrationPointStatus(new Point(p.X, p.Y), out _numeroPuntiSx, out _numeroPuntiDx))
+                if (_pointExtractor.CheckCalibrationPointStatus(new Point(x, y), out _numeroPuntiSx, out _numeroPuntiDx))
                 {
                     _canChangePoint = true;
                 }
