@@ -524,7 +524,7 @@ namespace CameraAcquisitionLib
                 // The value is the inverse of the frame interval, scaled by 100. For example,
                 // frames 0.04 s apart give 1/0.04*100 = 2500. The first frame after start uses
                 // lastSeconds = 0, so its gap is measured from the camera's zero time.
-                if (isFullSize) { double _fps = (1.0 / (secondsPGR - lastSeconds)) * 100.0; this._fps = _fps; }  //Calcolo fps
+                if (isFullSize) { _fps = (1.0 / (secondsPGR - lastSeconds)) * 100.0; }  //Calcolo fps
 
                 lastSeconds = secondsPGR;
                 timestampPGRLast = timestampPGR;
