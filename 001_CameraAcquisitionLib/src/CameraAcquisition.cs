@@ -328,7 +328,7 @@ namespace CameraAcquisitionLib
                         Task.Run(() => setGPIOStrobe());
                         _widthROI = MaxWidth;
                         _virtualRoi = new Rectangle(0, 0, MaxWidth, MaxHeight);
-                        // This centred value is overwritten on line 341, so the first ROI always
+                        // This centred value is overwritten just below, so the first ROI always
                         // starts at Y = 0.
                         _verticalOffsetROI = MaxHeight / 2 - _heightROI / 2;
                         // The shift halves the width difference to centre the ROI. Because
