@@ -28,7 +28,7 @@ namespace CameraAcquisitionLib
         private static float UlongToSeconds(ulong value)
         {
 
-            return ((float)value / 10000000f);
+            return (value / 10000000f);
         }
 
         private Compilazione _compilazioneAttuale
@@ -353,7 +353,7 @@ namespace CameraAcquisitionLib
                     _verticalOffsetROI = _cameraCapabilities.sImageSizeRange.iHeightMax / 2 - _heightROI / 2;
 
                     _roi.iHeight = _heightROI;
-                    _roi.iWidth = (int)(_cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI);
+                    _roi.iWidth = _cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI;
                     _roi.iHOffset = _horizontalOffsetROI;
                     _roi.iVOffset = _verticalOffsetROI;
 
@@ -441,7 +441,7 @@ namespace CameraAcquisitionLib
             status = valmetroCamera.CameraSetGamma(_cameraID, cam_gamma);
 
             status = valmetroCamera.CameraSetContrastState(_cameraID, true);
-            status = valmetroCamera.CameraSetContrast(_cameraID, (Byte)200);
+            status = valmetroCamera.CameraSetContrast(_cameraID, 200);
 
 
             status = valmetroCamera.CameraSetEdgeEnhance(_cameraID, true);
@@ -456,7 +456,7 @@ namespace CameraAcquisitionLib
 
         public bool SetImageConfigurations_BRIGHT()
         {
-            emDSCameraStatus status = valmetroCamera.CameraSetAeTarget(_cameraID, (Byte)120);
+            emDSCameraStatus status = valmetroCamera.CameraSetAeTarget(_cameraID, 120);
             status = valmetroCamera.CameraSetBlackLevelState(_cameraID, true);
             status = valmetroCamera.CameraSetBlackLevel(_cameraID, -50, -50, -50, 0);
 
@@ -482,7 +482,7 @@ namespace CameraAcquisitionLib
             _verticalOffsetROI = _cameraCapabilities.sImageSizeRange.iHeightMax / 2 - _heightROI / 2;
 
             _roi.iHeight = _heightROI;
-            _roi.iWidth = (int)(_cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI);
+            _roi.iWidth = _cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI;
             _roi.iHOffset = _horizontalOffsetROI;
             _roi.iVOffset = _verticalOffsetROI;
 
@@ -616,7 +616,7 @@ namespace CameraAcquisitionLib
             {
                 if (sFrInfo.uiTimeStamp > _lastTimestamp)
                 {
-                    _fps = 1000000.0 / (double)(sFrInfo.uiTimeStamp - _lastTimestamp);
+                    _fps = 1000000.0 / (sFrInfo.uiTimeStamp - _lastTimestamp);
                     _lastTimestamp = sFrInfo.uiTimeStamp;
 
                 }
@@ -802,7 +802,7 @@ namespace CameraAcquisitionLib
                     _verticalOffsetROI = 0;
 
                     _roi.iHeight = _cameraCapabilities.sImageSizeRange.iHeightMax;
-                    _roi.iWidth = (int)(_cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI);
+                    _roi.iWidth = _cameraCapabilities.sImageSizeRange.iWidthMax - _horizontalOffsetROI;
                     _roi.iHOffset = _horizontalOffsetROI;
                     _roi.iVOffset = _verticalOffsetROI;
 
@@ -824,7 +824,7 @@ namespace CameraAcquisitionLib
 
             status = valmetroCamera.CameraSetAeMode(_cameraID, 2);
 
-            status = valmetroCamera.CameraSetGamma(_cameraID, (Byte)100);
+            status = valmetroCamera.CameraSetGamma(_cameraID, 100);
             status = valmetroCamera.CameraSetGammaState(_cameraID, false);
             status = valmetroCamera.CameraSetExposureTime(_cameraID, _startExposure);
             status = valmetroCamera.CameraSetAeState(_cameraID, true);
@@ -854,7 +854,7 @@ namespace CameraAcquisitionLib
 
 
             status = valmetroCamera.CameraSetContrastState(_cameraID, true);
-            status = valmetroCamera.CameraSetContrast(_cameraID, (Byte)120);
+            status = valmetroCamera.CameraSetContrast(_cameraID, 120);
 
 
             if (_cameraSelectedVersion == BeldaRelCameraTYPE.VERSION_2)
@@ -978,7 +978,7 @@ namespace CameraAcquisitionLib
 
         private void _createGrayPaletteForFrame()
         {
-            Bitmap bitmap = new Bitmap((int)1, (int)1, PixelFormat.Format8bppIndexed);
+            Bitmap bitmap = new Bitmap(1, 1, PixelFormat.Format8bppIndexed);
             ColorPalette newPalette = bitmap.Palette;
 
             Color[] entries = newPalette.Entries;
