@@ -841,7 +841,7 @@ namespace CameraAcquisitionLib
 
             status = valmetroCamera.CameraSetMediaType(_cameraID, emDSDataType.HDSDC_DATA_RGB24);
 
-            status = valmetroCamera.CameraSetMirror(_cameraID, (emDSMirrorDirection)0, false);
+            status = valmetroCamera.CameraSetMirror(_cameraID, emDSMirrorDirection.MIRROR_DIRECTION_HORIZONTAL, false);
 
             return true;
         }
@@ -859,7 +859,7 @@ namespace CameraAcquisitionLib
 
             if (_cameraSelectedVersion == BeldaRelCameraTYPE.VERSION_2)
             {
-                status = valmetroCamera.CameraSetMirror(_cameraID, (emDSMirrorDirection)1, true);
+                status = valmetroCamera.CameraSetMirror(_cameraID, emDSMirrorDirection.MIRROR_DIRECTION_VERTICAL, true);
             }
 
 
