@@ -54,9 +54,9 @@ namespace CameraAcquisitionLib
             {
                 if (_cpuCounter == null)
                     _cpuCounter = new PerformanceCounter("Process", "% Processor Time", _currentProcess.ProcessName);
-                var tmp = _cpuCounter.NextValue() / Environment.ProcessorCount;
-                Console.WriteLine($"process CPU {tmp}%");
-                return tmp;
+                var cpuUsage = _cpuCounter.NextValue() / Environment.ProcessorCount;
+                Console.WriteLine($"process CPU {cpuUsage}%");
+                return cpuUsage;
             }
         }
 
