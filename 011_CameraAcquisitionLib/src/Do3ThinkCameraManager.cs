@@ -115,9 +115,9 @@ namespace CameraAcquisitionLib
                 if (_cpuCounter == null)
                     _cpuCounter = new PerformanceCounter("Process", "% Processor Time", _currentProcess.ProcessName);
 
-                var memoryValue = _cpuCounter.NextValue() / Environment.ProcessorCount;
-                Console.WriteLine(String.Format("process CPU {0}%", memoryValue.ToString()));
-                return memoryValue;
+                var cpuUsage = _cpuCounter.NextValue() / Environment.ProcessorCount;
+                Console.WriteLine(String.Format("process CPU {0}%", cpuUsage.ToString()));
+                return cpuUsage;
             }
         }
 
