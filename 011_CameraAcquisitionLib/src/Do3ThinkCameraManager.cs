@@ -199,7 +199,7 @@ namespace CameraAcquisitionLib
         /// <summary>
         /// Imposta un divisore per gli fps prodotti dalla camera
         /// </summary>
-        public uint FPSReducer { get => _fpsReducer; set => _fpsReducer = (UInt32)(value > 0 ? (int)value : 1); }
+        public uint FPSReducer { get => _fpsReducer; set => _fpsReducer = value > 0 ? value : 1; }
 
         private tDSROISize _roi = new tDSROISize();
 
@@ -712,7 +712,7 @@ namespace CameraAcquisitionLib
                     }
 
                 }
-                Thread.Sleep((int)_deltaTSampling);
+                Thread.Sleep(_deltaTSampling);
             }
         }
 
