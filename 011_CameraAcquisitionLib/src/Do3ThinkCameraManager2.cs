@@ -644,11 +644,11 @@ namespace CameraAcquisitionLib
                     *(pbsLocation) = *(pisLocation);
                 }
             }
-            Rectangle _roi = new Rectangle((int)sFrInfoTemp.uHOff, (int)sFrInfoTemp.uVOff, (int)sFrInfoTemp.uiWidth, (int)sFrInfoTemp.uiHeight);
+            Rectangle frameROI = new Rectangle((int)sFrInfoTemp.uHOff, (int)sFrInfoTemp.uVOff, (int)sFrInfoTemp.uiWidth, (int)sFrInfoTemp.uiHeight);
             Size realSize = new Size(_cameraCapabilities.sImageSizeRange.iWidthMax, _cameraCapabilities.sImageSizeRange.iHeightMax);
 
 
-            using (BeldaRelRawCameraFrame imgToShow = new BeldaRelRawCameraFrame(rawImageData, _lastTimestamp, _roi.Size, realSize, _roi, pbyBuffer + rawImageData.Length, IntPtr.Zero, CameraFrameSource.DO3THINK, Technology.DARK))
+            using (BeldaRelRawCameraFrame imgToShow = new BeldaRelRawCameraFrame(rawImageData, _lastTimestamp, frameROI.Size, realSize, frameROI, pbyBuffer + rawImageData.Length, IntPtr.Zero, CameraFrameSource.DO3THINK, Technology.DARK))
             {
                 _beldaRelNewFrameAnalyzerCallBack(imgToShow);
             }
