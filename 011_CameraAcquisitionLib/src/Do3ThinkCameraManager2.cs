@@ -20,9 +20,7 @@ namespace CameraAcquisitionLib
 
         private static ulong SecondsToUlong(float value)
         {
-            ulong temp = value > 0 ? (ulong)(value * 10000000f) : 0;
-
-            return temp;
+            return value > 0 ? (ulong)(value * 10000000f) : 0;
         }
 
         private static float UlongToSeconds(ulong value)
@@ -237,7 +235,7 @@ namespace CameraAcquisitionLib
                 byte min = TargetBoundaries[0];
                 byte max = TargetBoundaries[1];
                 byte toApply = value < min ? min : value > max ? max : value;
-                var b = valmetroCamera.CameraSetAeTarget(_cameraID, toApply);
+                valmetroCamera.CameraSetAeTarget(_cameraID, toApply);
             }
         }
 
