@@ -676,11 +676,11 @@ namespace CameraAcquisitionLib
                 {
                     if (_changeROI && !_holdROI)
                     {
-                        bool h = _holdROI;
+                        bool holdROIval = _holdROI;
                         _holdROI = true;
                         _changeROI = false;
                         valmetroCamera.CameraSetImageSizeForTrig(_cameraID, true, _roi.iHOffset, _roi.iVOffset, _roi.iWidth, _roi.iHeight);
-                        _holdROI = h;
+                        _holdROI = holdROIval;
                         if (_moveROICallback != null)
                         {
                             _moveROICallback();
