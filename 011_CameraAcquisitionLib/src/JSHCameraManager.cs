@@ -203,7 +203,7 @@ namespace CameraAcquisitionLib
             {
                 // Zero is turned into 1, which keeps every frame and avoids a modulo by zero in
                 // the callback.
-                _fpsReducer = (uint)(value > 0 ? (int)value : 1);
+                _fpsReducer = value > 0 ? value : 1;
             }
         }
         private static uint _fpsReducer = 2;
