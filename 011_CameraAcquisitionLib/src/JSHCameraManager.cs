@@ -601,16 +601,16 @@ namespace CameraAcquisitionLib
             // reports 1, the ROI is re-centred and the frame is discarded.
             if (roiManager.ROIChanged)
             {
-                int j = JHCap.CameraSetROI(_cameraID, roiManager.ActualROI.X,
+                int status = JHCap.CameraSetROI(_cameraID, roiManager.ActualROI.X,
                     roiManager.ActualROI.Y,
                     roiManager.ActualROI.Width,
                     roiManager.ActualROI.Height);
 
-                if (j == 1)
+                if (status == 1)
                 {
 
                     int errorCode = 0;
-                    j = JHCap.CameraGetLastError(ref errorCode);
+                    status = JHCap.CameraGetLastError(ref errorCode);
                     roiManager.CenterROI();
                     return 0;
                 }
