@@ -790,7 +790,7 @@ namespace CameraAcquisitionLib
                                 _actual_ROI.Size,
                                 camera_Size,
                                 _actual_ROI,
-                                pointerTargetGlobal + (int)rawImageData.Length,
+                                pointerTargetGlobal + rawImageData.Length,
                                 IntPtr.Zero,
                                 CameraFrameSource.PGR,
                                 FrameTechnology))
@@ -1172,7 +1172,7 @@ namespace CameraAcquisitionLib
             uint writeValue = 0;
             // The minimum exposure limit goes into bits 12 and up, with 350 in the low bits.
             // ExposureLimits is null when no camera is present, so this needs a connected camera.
-            writeValue += (uint)ExposureLimits[0] << 12;
+            writeValue += ExposureLimits[0] << 12;
             writeValue += 350;
             m_camera.WriteRegister(0x1088, writeValue);
 
