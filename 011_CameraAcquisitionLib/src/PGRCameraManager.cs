@@ -1135,8 +1135,7 @@ namespace CameraAcquisitionLib
         {
             var _managementCamera = (ManagedCamera)m_camera;
 
-            var cameraPropertyExposure = _defaultExposure;
-            _managementCamera.SetProperty(cameraPropertyExposure);
+            _managementCamera.SetProperty(_defaultExposure);
 
             uint writeValue = 0;
             // Packs 1 << 20 with 400, giving 1048576 + 400 = 1048976, into this register.
@@ -1150,14 +1149,11 @@ namespace CameraAcquisitionLib
             writeValue += 400;
             m_camera.WriteRegister(0x10A0, writeValue);
 
-            var cameraPropertyGamma = _defaultGamma;
-            _managementCamera.SetProperty(cameraPropertyGamma);
+            _managementCamera.SetProperty(_defaultGamma);
 
-            var cameraPropertyShutter = _defaultShutter;
-            _managementCamera.SetProperty(cameraPropertyShutter);
+            _managementCamera.SetProperty(_defaultShutter);
 
-            var cameraPropertyGain = _defaultGain;
-            _managementCamera.SetProperty(cameraPropertyGain);
+            _managementCamera.SetProperty(_defaultGain);
 
             return true;
         }
@@ -1166,8 +1162,7 @@ namespace CameraAcquisitionLib
         {
             var _managementCamera = (ManagedCamera)m_camera;
 
-            var cameraPropertyExposure = _defaultExposure;
-            _managementCamera.SetProperty(cameraPropertyExposure);
+            _managementCamera.SetProperty(_defaultExposure);
 
             uint writeValue = 0;
             // The minimum exposure limit goes into bits 12 and up, with 350 in the low bits.
@@ -1176,22 +1171,18 @@ namespace CameraAcquisitionLib
             writeValue += 350;
             m_camera.WriteRegister(0x1088, writeValue);
 
-            var cameraPropertyGamma = _defaultGamma;
-            _managementCamera.SetProperty(cameraPropertyGamma);
+            _managementCamera.SetProperty(_defaultGamma);
 
-            var cameraPropertyShutter = _defaultShutter;
-            _managementCamera.SetProperty(cameraPropertyShutter);
+            _managementCamera.SetProperty(_defaultShutter);
 
-            var cameraPropertyGain = _defaultGain;
-            _managementCamera.SetProperty(cameraPropertyGain);
+            _managementCamera.SetProperty(_defaultGain);
             return true;
         }
 
         bool _setImageConfigurations_BRIGHT_EyeTLikeEFirst(ref ManagedCameraBase m_camera)
         {
             var _managementCamera = (ManagedCamera)m_camera;
-            var cameraPropertyShutter = _defaultShutter;
-            _managementCamera.SetProperty(cameraPropertyShutter);
+            _managementCamera.SetProperty(_defaultShutter);
             return true;
         }
 
