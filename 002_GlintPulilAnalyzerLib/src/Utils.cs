@@ -399,7 +399,7 @@ namespace GlintPulilAnalyzerLib
             {
                 return PointF.Empty;
             }
-            return new PointF((float)(Xsum / n), (float)(Ysum / n));
+            return new PointF(Xsum / n, Ysum / n);
         }
 
         /// <summary>
@@ -543,7 +543,7 @@ namespace GlintPulilAnalyzerLib
         /// <returns></returns>
         public static PointF ToPointF(this Point point)
         {
-            return new PointF((float)point.X, (float)point.Y);
+            return new PointF(point.X, point.Y);
         }
 
         /// <summary>
