@@ -285,8 +285,7 @@ namespace GlintPulilAnalyzerLib
             // Offsets outside the rectangle on each axis; they are 0 for a point inside.
             var dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right);
             var dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
-            var distance = Math.Sqrt((double)dx * dx + (double)dy * dy);
-            return distance;
+            return Math.Sqrt((double)dx * dx + (double)dy * dy);
         }
 
         /// <summary>
@@ -303,8 +302,7 @@ namespace GlintPulilAnalyzerLib
             }
             var dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right);
             var dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
-            var distance = Math.Sqrt((double)dx * dx + (double)dy * dy);
-            return distance;
+            return Math.Sqrt((double)dx * dx + (double)dy * dy);
         }
 
         /// <summary>
@@ -321,8 +319,7 @@ namespace GlintPulilAnalyzerLib
             }
             var dx = Math.Max(Math.Max(r.Left - p.X, 0), p.X - r.Right);
             var dy = Math.Max(Math.Max(r.Top - p.Y, 0), p.Y - r.Bottom);
-            var distance = Math.Sqrt((double)dx * dx + (double)dy * dy);
-            return distance;
+            return Math.Sqrt((double)dx * dx + (double)dy * dy);
         }
 
         /// <summary>
@@ -410,8 +407,7 @@ namespace GlintPulilAnalyzerLib
         /// <returns>An angle in Radiants. If returned value is 0, the two point are aligned on the zero axis. If returned value is PI / -PI the two points are aligned on the postive real axe</returns>
         public static double GetAngleRadiant(PointF p1, PointF p2, bool isFrom0ToPI = false)
         {
-            var angle = isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
-            return angle;
+            return isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
         }
 
         /// <summary>
@@ -422,8 +418,7 @@ namespace GlintPulilAnalyzerLib
         /// <returns>An angle in Radiants. If returned value is 0, the two point are aligned on the zero axis. If returned value is PI / -PI the two points are aligned on the postive real axe</returns>
         public static double GetAngleRadiant(Point p1, Point p2, bool isFrom0ToPI = false)
         {
-            var angle = isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
-            return angle;
+            return isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
         }
 
         /// <summary>

@@ -324,13 +324,11 @@ namespace GlintPulilAnalyzerLib {
 
         public static double GetAngleRadiant(PointF p1, PointF p2, bool isFrom0ToPI = false) {
             // With isFrom0ToPI the absolute differences keep the angle in [0, π/2], not in [0, π].
-            double angle = isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
-            return angle;
+            return isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
         }
 
         public static double GetAngleRadiant(Point p1, Point p2, bool isFrom0ToPI = false) {
-            double angle = isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
-            return angle;
+            return isFrom0ToPI ? Math.Atan2(Math.Abs(p2.Y - p1.Y), Math.Abs(p2.X - p1.X)) : Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
         }
         #endregion
 
