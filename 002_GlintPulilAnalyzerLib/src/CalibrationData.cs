@@ -332,19 +332,19 @@ namespace GlintPulilAnalyzerLib
                     var histogram_x = new MathNet.Numerics.Statistics.Histogram(filteredPointsX, divider);
                     var histogram_y = new MathNet.Numerics.Statistics.Histogram(filteredPointsY, divider);
 
-                    List<MathNet.Numerics.Statistics.Bucket> fields = new List<Bucket>();
-                    List<MathNet.Numerics.Statistics.Bucket> fields2 = new List<Bucket>();
+                    List<MathNet.Numerics.Statistics.Bucket> buckets_x = new List<Bucket>();
+                    List<MathNet.Numerics.Statistics.Bucket> buckets_y = new List<Bucket>();
 
                     for (int i = 0; i < divider; i++)
                     {
-                        fields.Add(histogram_x[i]);
-                        fields2.Add(histogram_y[i]);
+                        buckets_x.Add(histogram_x[i]);
+                        buckets_y.Add(histogram_y[i]);
                     }
 
                     // Keeps only values in the most-populated bin and averages them. The bin is
                     // chosen per axis, so X and Y may come from different samples.
-                    var bucketX = fields.OrderByDescending(b => b.Count).ToArray()[0];
-                    var bucketY = fields2.OrderByDescending(b => b.Count).ToArray()[0];
+                    var bucketX = buckets_x.OrderByDescending(b => b.Count).ToArray()[0];
+                    var bucketY = buckets_y.OrderByDescending(b => b.Count).ToArray()[0];
 
                     var newFilteredx = filteredPointsX.Where(v => v >= bucketX.LowerBound && v <= bucketX.UpperBound).ToArray();
                     var newFilteredy = filteredPointsY.Where(v => v >= bucketY.LowerBound && v <= bucketY.UpperBound).ToArray();
