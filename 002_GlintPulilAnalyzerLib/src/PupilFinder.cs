@@ -224,7 +224,7 @@ namespace GlintPulilAnalyzerLib
                 // areas, i.e. their mean. The pupil contour must be larger than this.
                 int meanGlintArea = (glint1Rect.BoundingBox.Width * glint1Rect.BoundingBox.Height) + (glint2Rect.BoundingBox.Width * glint2Rect.BoundingBox.Height);
                 meanGlintArea = meanGlintArea >> 1;
-                double limitSizeMin = (double)meanGlintArea;
+                double limitSizeMin = meanGlintArea;
                 double limitSizeMax = double.PositiveInfinity;
                 if (contourArea > limitSizeMin && contourArea < limitSizeMax)
                 {
@@ -387,7 +387,7 @@ namespace GlintPulilAnalyzerLib
             for (int radToMax = maxDist * 15, i = 1; i < radToMax; i++)
             {
                 int radMinus = i;
-                PointF newPoint = new PointF((seed.X) + (float)((Math.Cos(radiant) * radMinus)), (float)(seed.Y) + (float)((Math.Sin(radiant) * (radMinus))));
+                PointF newPoint = new PointF((seed.X) + (float)((Math.Cos(radiant) * radMinus)), (seed.Y) + (float)((Math.Sin(radiant) * (radMinus))));
 
                 Point newPointAsPoint = Point.Round(newPoint);
                 if (!(imageRectangle.Contains(newPointAsPoint) && maxDistanceAfterGlint >= 0))
@@ -413,7 +413,7 @@ namespace GlintPulilAnalyzerLib
                         // If the intensity jumps by more than 1.5x at this step, the new point is
                         // taken as the edge; otherwise the previous point is used. A zero previous
                         // value gives infinity, so the new point is chosen.
-                        pointDarkSelected = (float)newValue / (float)pixelValue > 1.5 ? newPoint : old;
+                        pointDarkSelected = (float)newValue / pixelValue > 1.5 ? newPoint : old;
                         break;
                     }
                     maybePointForGood = newPoint;
@@ -537,7 +537,7 @@ namespace GlintPulilAnalyzerLib
             Rectangle imageRectangle = new(new Point(0, 0), imageSize);
             radius = -1;
 
-            double thresholdValue = (double)(max * 0.75);
+            double thresholdValue = max * 0.75;
 
             byte pixelValue = ActualFrameInfo.FramePointer[seed.Y * imageRectangle.Width + seed.X];
             byte oldValue = pixelValue;
@@ -551,7 +551,7 @@ namespace GlintPulilAnalyzerLib
             bool signalDown = false;
             int up = 0;
             int minUp = 2;
-            int lenght = (int)(glintRect.BoundingBox.Width * 8);
+            int lenght = glintRect.BoundingBox.Width * 8;
             // The ray length is 8 times the glint width when that exceeds maxRayLengthDark (100);
             // otherwise it is maxRayLengthBright (70). For example, a glint 10 px wide gives 70.
             lenght = lenght > maxRayLengthDark ? lenght : maxRayLengthBright;
@@ -694,7 +694,7 @@ namespace GlintPulilAnalyzerLib
             double sumYCubedPlusYXSqr = 0;
             double sumXSqrPlusYSqr = 0;
 
-            double num = (double)allPoints.Length;
+            double num = allPoints.Length;
             foreach (PointF singlePointF in allPoints)
             {
                 float x = singlePointF.X;
