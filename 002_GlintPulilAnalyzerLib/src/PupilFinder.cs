@@ -292,15 +292,15 @@ namespace GlintPulilAnalyzerLib
                                 {
                                     int k2 = k1 == 0 ? lp.Count - 1 : k1 - 1;
                                     int k3 = k1 == lp.Count - 1 ? 0 : k1 + 1;
-                                    bool gonogo = Utils.Distance(lp[k1], lp[k2]) <= 10, gonogo2 = Utils.Distance(lp[k1], lp[k3]) <= 10;
+                                    bool isNearPrevious = Utils.Distance(lp[k1], lp[k2]) <= 10, isNearNext = Utils.Distance(lp[k1], lp[k3]) <= 10;
                                     // A point is kept when both neighbours are within 10 px. When
                                     // only its predecessor is close, a Bezier point is inserted
                                     // after it to fill the gap toward the next point.
-                                    if (gonogo && gonogo2)
+                                    if (isNearPrevious && isNearNext)
                                     {
                                         ps.Add(lp[k1]);
                                     }
-                                    else if (gonogo)
+                                    else if (isNearPrevious)
                                     {
                                         // These four indices wrap modulo lp.Count. The formula
                                         // assumes that lp has at least 3 points.
