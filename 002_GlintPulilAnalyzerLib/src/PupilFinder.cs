@@ -657,13 +657,13 @@ namespace GlintPulilAnalyzerLib
                     if (!randomizer.Contains(i))
                     {
                         // A point counts as an inlier when it lies within 1 px of the circle.
-                        double area = Math.Abs(Utils.Distance(circle2.Center, point) - circle2.Radius);
-                        if (area < disFromCirlce)
+                        double distance = Math.Abs(Utils.Distance(circle2.Center, point) - circle2.Radius);
+                        if (distance < disFromCirlce)
                             bestInCount++;
                         else
                         {
                             bestOutCount++;
-                            totError += area;
+                            totError += distance;
                             if (!goodIndices.Contains(i))
                                 newBorns.Add(i);
                         }
