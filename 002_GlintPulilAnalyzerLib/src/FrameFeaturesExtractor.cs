@@ -304,7 +304,7 @@ namespace GlintPulilAnalyzerLib
                 // one eye when the pupils lie closer than AreaGlintMaxStandard pixels (used here
                 // as a distance, 30) or when one is less than a quarter of the other. With a ratio
                 // below 0.25 the first entry is kept.
-                double ratioArea = (double)CoppiePupilGlintCopy[0].PupilBlob.Area / (double)CoppiePupilGlintCopy[1].PupilBlob.Area;
+                double ratioArea = (double)CoppiePupilGlintCopy[0].PupilBlob.Area / CoppiePupilGlintCopy[1].PupilBlob.Area;
                 double Distance = Utils.Distance(CoppiePupilGlintCopy[0].PupilBlob.Centroid, CoppiePupilGlintCopy[1].PupilBlob.Centroid);
 
                 if (ratioArea < 0.25 || Distance < AreaGlintMaxStandard)
@@ -440,7 +440,7 @@ namespace GlintPulilAnalyzerLib
                         // eye moves away. The camera info turns this pixel gap into a lens
                         // distance, which is then divided by 10.
                         float Distanza_pixel = p.GlintBlob2.Centroid.X - p.GlintBlob1.Centroid.X;
-                        float valDist = (float)ActualCameraInfo.GetObjectFromLensDistance(Distanza_pixel) / 10;
+                        float valDist = ActualCameraInfo.GetObjectFromLensDistance(Distanza_pixel) / 10;
                         // A non-positive result from the conversion is treated as no measurement
                         // for that eye.
                         if (valDist > 0)
@@ -498,7 +498,7 @@ namespace GlintPulilAnalyzerLib
             if (RequestedImageUIRes.Width == 0 || RequestedImageUIRes.Height == 0)
                 RequestedImageUIRes = new Size(ImageUI.Width, ImageUI.Height);
 
-            double kRatio = (double)RequestedImageUIRes.Width / (double)ImageUI.Width;
+            double kRatio = (double)RequestedImageUIRes.Width / ImageUI.Width;
             Image<Gray, byte> ImmagineOut = null;
 
             if (kRatio < 1)
@@ -588,7 +588,7 @@ namespace GlintPulilAnalyzerLib
             {
                 // int.MaxValue is returned as a sentinel before any frame has been processed.
                 if (_totalFrames == 0) return int.MaxValue;
-                double IntDiv = (double)(_totalFrames / 1000);
+                double IntDiv = _totalFrames / 1000;
                 // The running sum restarts at each multiple of 1000 frames, and the divisor counts
                 // only frames since the last multiple. Example: 2350 frames gives a divisor of
                 // 350. Reading the property is what clears the sum, and at an exact multiple the
@@ -1788,7 +1788,7 @@ namespace GlintPulilAnalyzerLib
             if (RequestedImageUIRes.Width == 0 || RequestedImageUIRes.Height == 0)
                 RequestedImageUIRes = new Size(ImageUI.Width, ImageUI.Height);
 
-            double kRatio = (double)RequestedImageUIRes.Width / (double)ImageUI.Width;
+            double kRatio = (double)RequestedImageUIRes.Width / ImageUI.Width;
             Image<Gray, byte> ImmagineOut = null;
 
             if (kRatio < 1)

@@ -256,7 +256,7 @@ namespace GlintPulilAnalyzerLib
                         CoppiePupilGlintCopy = CoppiePupillaGlint.Where(c => c != null).ToArray();
                         if (IsBothEyes)
                         {
-                            var PupilsRatio = ((double)CoppiePupilGlintCopy[0].PupilBlob.Area / (double)CoppiePupilGlintCopy[1].PupilBlob.Area);
+                            var PupilsRatio = ((double)CoppiePupilGlintCopy[0].PupilBlob.Area / CoppiePupilGlintCopy[1].PupilBlob.Area);
                             var PupilsDistance = Utils.Distance(CoppiePupilGlintCopy[0].PupilBlob.Centroid, CoppiePupilGlintCopy[1].PupilBlob.Centroid);
                             if (PupilsRatio < 0.25 || PupilsDistance < AreaGlintMaxStandard)
                             {
@@ -344,7 +344,7 @@ namespace GlintPulilAnalyzerLib
                                 if (actualItem != null)
                                 {
                                     var deltaDistance = actualItem.GlintBlob2.Centroid.X - actualItem.GlintBlob1.Centroid.X;
-                                    var dist = (float)ActualCameraInfo.GetObjectFromLensDistance(deltaDistance) / 10f;
+                                    var dist = ActualCameraInfo.GetObjectFromLensDistance(deltaDistance) / 10f;
                                     if (dist > 0)
                                         if (actualItem.EyeSide == EyeType.Left) rightD = dist;
                                         else if (actualItem.EyeSide == EyeType.Right) leftD = dist;
