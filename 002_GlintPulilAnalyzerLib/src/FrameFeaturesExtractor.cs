@@ -731,8 +731,8 @@ namespace GlintPulilAnalyzerLib
             TH_PUPIL = 0;
             returnOnMain = false;
 
-            double maxValue = 0;
             double minValue = 0;
+            double maxValue = 0;
 
             Mat resultOfMask = new Mat(ImmagineThread.Size, DepthType.Cv8U, 1);
             Mat combinedMask = null;
@@ -814,24 +814,23 @@ namespace GlintPulilAnalyzerLib
                 imageGaussianReduced = new UMat((int)(ImmagineThread.Size.Width * kReducer), (int)(ImmagineThread.Size.Height * kReducer), DepthType.Cv8U, 1, MemoryGPUUsage);
             }
 
-            // Pixels at or below 180 are set to 0. MinMaxLoc is given the arguments in the order
-            // min then max, so "maxValue" here receives the minimum and "minValue" the maximum.
+            // Pixels at or below 180 are set to 0.
             CvInvoke.Threshold(ImmagineThread, imageGaussian, 180, 0, ThresholdType.ToZero);
             Point minLoc = Point.Empty;
             Point maxLoc = Point.Empty;
 
 
-            CvInvoke.MinMaxLoc(imageGaussian, ref maxValue, ref minValue, ref minLoc, ref maxLoc);
+            CvInvoke.MinMaxLoc(imageGaussian, ref minValue, ref maxValue, ref minLoc, ref maxLoc);
 
             // If the brightest pixel is below 255, pixels in the range 240..255 are lifted by (255
             // − peak). This normalises saturated glints before they are downsampled.
-            if (minValue < 255)
+            if (maxValue < 255)
             {
                 UMat onesImage = new UMat(imageGaussian.Size, DepthType.Cv8U, 1);
                 UMat mask = new UMat(imageGaussian.Size, DepthType.Cv8U, 1);
 
                 CvInvoke.InRange(imageGaussian, new VectorOfByte(new byte[] { 240 }), new VectorOfByte(new byte[] { 255 }), mask);
-                onesImage.SetTo(new MCvScalar(255 - minValue));
+                onesImage.SetTo(new MCvScalar(255 - maxValue));
                 CvInvoke.Add(imageGaussian, onesImage, imageGaussian, mask);
             }
 
