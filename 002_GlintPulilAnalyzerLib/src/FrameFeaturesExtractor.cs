@@ -1085,12 +1085,12 @@ namespace GlintPulilAnalyzerLib
                 Mat ReduceProto = new Mat(ImmagineThread.Clone(), RiquadroOcchi);
 
                 CvInvoke.Threshold(ReduceProto, ReduceProto, 100, 255, ThresholdType.BinaryInv);
-                Point Centroide_max = Point.Empty;
                 Point Centroide_min = Point.Empty;
+                Point Centroide_max = Point.Empty;
                 double minimo = 0;
                 double massimo = 0;
 
-                CvInvoke.MinMaxLoc(Reduce, ref minimo, ref massimo, ref Centroide_max, ref Centroide_min, ReduceProto);
+                CvInvoke.MinMaxLoc(Reduce, ref minimo, ref massimo, ref Centroide_min, ref Centroide_max, ReduceProto);
                 double MaxPupil = minimo * 1.2, MinPupil = minimo + 15;
                 CvInvoke.Threshold(Reduce.Clone(), Reduce, MinPupil, ColoreNero.Intensity, ThresholdType.ToZero);
             }
