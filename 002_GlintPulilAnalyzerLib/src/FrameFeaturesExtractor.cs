@@ -950,10 +950,10 @@ namespace GlintPulilAnalyzerLib
                 double AngleRad = Utils.GetAngleRadiant(blob2.Centroid, blob1.Centroid);
                 bool AngleCondition = AngleRad < (Math.PI / 3);
 
-                double pp = Math.Abs(blob1.MeanIntensity * blob1.Area - blob2.MeanIntensity * blob2.Area);
-                double pp1 = blob1.MeanIntensity * blob1.Area + blob2.MeanIntensity * blob2.Area;
+                double peakVolumeDifference = Math.Abs(blob1.MeanIntensity * blob1.Area - blob2.MeanIntensity * blob2.Area);
+                double peakVolumeSum = blob1.MeanIntensity * blob1.Area + blob2.MeanIntensity * blob2.Area;
                 // This is computed but not used in the acceptance test below.
-                bool PeakVolumeMeanCondition = (pp / pp1) <= 0.5;
+                bool PeakVolumeMeanCondition = (peakVolumeDifference / peakVolumeSum) <= 0.5;
 
                 double Cond_By_MatchShapes = CvInvoke.MatchShapes(blob1.Contour, blob2.Contour, ContoursMatchType.I1);
                 bool matchShapesCondition = Cond_By_MatchShapes < 1.5;
