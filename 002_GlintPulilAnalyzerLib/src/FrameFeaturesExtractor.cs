@@ -1191,8 +1191,8 @@ namespace GlintPulilAnalyzerLib
                 if (RectExplosion.Width * RectExplosion.Height > 20 && Limit.Contains(new Point(RectExplosion.Left, RectExplosion.Top)) && Limit.Contains(new Point(RectExplosion.Right, RectExplosion.Bottom)) && Limit.Contains(new Point(RectExplosionPupilla.Left, RectExplosionPupilla.Top)) && Limit.Contains(new Point(RectExplosionPupilla.Right, RectExplosionPupilla.Bottom)))
                 {
                     Mat matExplosion = new Mat(ImmagineThread.Clone(), RectExplosion);
-                    double m = Utils.Distance(b1.Centroid, b2.Centroid);
-                    PointF mp = Utils.GetMeanPoint(b1.Centroid, b2.Centroid);
+                    double glintDistance = Utils.Distance(b1.Centroid, b2.Centroid);
+                    PointF glintMidPoint = Utils.GetMeanPoint(b1.Centroid, b2.Centroid);
                     CvInvoke.Threshold(matExplosion.Clone(), matExplosion, ActualDeltaMinThreshold, 255, ThresholdType.BinaryInv);
                     VectorOfVectorOfPoint contoursTemp = new VectorOfVectorOfPoint();
                     System.Drawing.Point[][] contoursArray = null;
@@ -1216,7 +1216,7 @@ namespace GlintPulilAnalyzerLib
                         // The largest dark region counts as the seed only when its centre lies
                         // more than half the glint spacing above the glint midpoint. Otherwise
                         // tempCentroid stays empty and a default offset of 10 is used.
-                        if (mp.Y - moment.Y > m / 2)
+                        if (glintMidPoint.Y - moment.Y > glintDistance / 2)
                             tempCentroid = new PointF((float)moment.X + RectExplosion.Location.X, (float)moment.Y + RectExplosion.Location.Y);
                     }
                     else
@@ -1224,11 +1224,11 @@ namespace GlintPulilAnalyzerLib
 
                     PointF targetPupil = PointF.Empty;
 
-                    float deltaX = tempCentroid.IsEmpty ? 10f : mp.X - tempCentroid.X, deltaY = tempCentroid.IsEmpty ? 10f : mp.Y - tempCentroid.Y;
-                    float a = deltaY / (deltaX != 0 ? deltaX : 1);
-                    float deltaOrizzontale = deltaY < (coppie[i][1].Centroid.X - coppie[i][0].Centroid.X) / 2 ? (float)m : 3;
-                    float x = (deltaY + a * mp.X) / a;
-                    targetPupil = new PointF(x, mp.Y + deltaOrizzontale);
+                    float deltaX = tempCentroid.IsEmpty ? 10f : glintMidPoint.X - tempCentroid.X, deltaY = tempCentroid.IsEmpty ? 10f : glintMidPoint.Y - tempCentroid.Y;
+                    float slope = deltaY / (deltaX != 0 ? deltaX : 1);
+                    float deltaOrizzontale = deltaY < (coppie[i][1].Centroid.X - coppie[i][0].Centroid.X) / 2 ? (float)glintDistance : 3;
+                    float x = (deltaY + slope * glintMidPoint.X) / slope;
+                    targetPupil = new PointF(x, glintMidPoint.Y + deltaOrizzontale);
 
 
                     double MaxPupilOut = -1, MinPupilOut = -1;
