@@ -1439,11 +1439,9 @@ namespace GlintPulilAnalyzerLib
                     }
                     else
                     {
-                        temp = minimo;
-
-                        if (temp < MinPupil)
+                        if (minimo < MinPupil)
                         {
-                            MinPupil = temp;
+                            MinPupil = minimo;
                         }
                     }
                 }
