@@ -1417,7 +1417,7 @@ namespace GlintPulilAnalyzerLib
                 // calls MaxPupil and MinPupil only decrease, and −1 means unset.
                 if (Math.Abs(primo - ultimo) >= 3)
                 {
-                    double temp;
+                    double edgeValue;
 
                     if (MaxPupil == -1)
                     {
@@ -1425,11 +1425,11 @@ namespace GlintPulilAnalyzerLib
                     }
                     else
                     {
-                        temp = eyeValuesList[primo] < eyeValuesList[ultimo] ? eyeValuesList[primo] : eyeValuesList[ultimo];
+                        edgeValue = eyeValuesList[primo] < eyeValuesList[ultimo] ? eyeValuesList[primo] : eyeValuesList[ultimo];
 
-                        if (temp < MaxPupil)
+                        if (edgeValue < MaxPupil)
                         {
-                            MaxPupil = temp;
+                            MaxPupil = edgeValue;
                         }
                     }
 
