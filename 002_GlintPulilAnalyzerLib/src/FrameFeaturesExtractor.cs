@@ -1511,16 +1511,13 @@ namespace GlintPulilAnalyzerLib
             resultingImgBlobs = resultingImgBlobs.Take(contoursArrayFoundNumber + 1).OrderBy(b => CvInvoke.Moments(b).GravityCenter.Y).ThenBy(b => CvInvoke.Moments(b).GravityCenter.X).ToArray();
             resultingImgBlobsBLOB = Array.ConvertAll<VectorOfPointF, MyCvBlob>(resultingImgBlobs, new Converter<VectorOfPointF, MyCvBlob>(v =>
             {
-                MyCvBlob Temp;
                 PointF[] p = CvInvoke.ConvexHull(v.ToArray(), false);
                 VectorOfPointF c = new VectorOfPointF(p);
                 CvInvoke.ApproxPolyDP(c, c, 0.5, true);
                 CircleF Cir = new CircleF();
                 Cir = CvInvoke.MinEnclosingCircle(c.ToArray());
                 p = Utils.GetPointsFInCircle(Cir, NumeroBrightPointContour);
-                Temp = new MyCvBlob(new VectorOfPointF(p), Cir.Center);
-
-                return Temp;
+                return new MyCvBlob(new VectorOfPointF(p), Cir.Center);
             }));
 
             for (int i = 0; i < resultingImgBlobsBLOB.Length; i++)
