@@ -1582,16 +1582,16 @@ namespace GlintPulilAnalyzerLib
             double[] diff = new double[resultingImgBlobsBLOB.Length];
             for (int i = 0; i < resultingImgBlobsBLOB.Length; i++)
             {
-                MyCvBlob Pupilla = resultingImgBlobsBLOB[i];
-                Pupilla.Contour = _findBestContour(Pupilla, out CircleF Cir2, false, 8);
-                Pupilla.BoundingBox = CvInvoke.BoundingRectangle(Pupilla.Contour);
+                MyCvBlob GlintBlob = resultingImgBlobsBLOB[i];
+                GlintBlob.Contour = _findBestContour(GlintBlob, out CircleF Cir2, false, 8);
+                GlintBlob.BoundingBox = CvInvoke.BoundingRectangle(GlintBlob.Contour);
                 PointF Max = PointF.Empty;
                 const int ReductionK = 4;
                 const int TrialK = 5;
                 const int TrialMin = 20;
                 const int ReductionMin = 20;
-                int actualTrailX = ReductionK * Pupilla.BoundingBox.Width;
-                int actualTrailY = TrialK * Pupilla.BoundingBox.Height;
+                int actualTrailX = ReductionK * GlintBlob.BoundingBox.Width;
+                int actualTrailY = TrialK * GlintBlob.BoundingBox.Height;
                 actualTrailY = actualTrailY > TrialMin ? actualTrailY : TrialMin;
                 actualTrailX = actualTrailX > ReductionMin ? actualTrailX : ReductionMin;
                 // The search box is 4× glint width by 5× glint height, with minimums of 20, placed
@@ -1600,7 +1600,7 @@ namespace GlintPulilAnalyzerLib
                 int deltaSopra = -(actualTrailY >> 2) * 3 - 10;
                 int dSx = -actualTrailX / 2;
 
-                System.Drawing.Point p = System.Drawing.Point.Round(Pupilla.Centroid);
+                System.Drawing.Point p = System.Drawing.Point.Round(GlintBlob.Centroid);
                 System.Drawing.Rectangle RectRiduzione = new System.Drawing.Rectangle(p, new System.Drawing.Size(actualTrailX, actualTrailY));
                 RectRiduzione.Offset(new System.Drawing.Point(dSx, deltaSopra));
 
@@ -1611,7 +1611,7 @@ namespace GlintPulilAnalyzerLib
                     RectRiduzione.Intersect(boundImageRect);
                     Mat First = new Mat(ImmagineThread.Clone(), RectRiduzione);
                     Mat FirstOtzu = new Mat(ImmagineThread.Clone(), RectRiduzione);
-                    System.Drawing.Rectangle PupillaVera = Pupilla.BoundingBox;
+                    System.Drawing.Rectangle PupillaVera = GlintBlob.BoundingBox;
                     PupillaVera.Inflate(2, 2);
                     PupillaVera.Offset(-1, -1);
 
@@ -1676,7 +1676,7 @@ namespace GlintPulilAnalyzerLib
                 {
                     PointF[] tempOut = null;
                     diff[i] = 0;
-                    MyCvBlob Pupilla2 = PupilFinder.FindPupilBright(System.Drawing.Point.Round(Max), ImmagineThread.Clone(), Pupilla, minimo, massimo, out tempOut, out diff[i], 30);
+                    MyCvBlob Pupilla2 = PupilFinder.FindPupilBright(System.Drawing.Point.Round(Max), ImmagineThread.Clone(), GlintBlob, minimo, massimo, out tempOut, out diff[i], 30);
                     if (Pupilla2 != null)
                     {
                         int DiametroPupilla = (int)(CvInvoke.ArcLength(Pupilla2.Contour, true) / Math.PI);
@@ -1687,7 +1687,7 @@ namespace GlintPulilAnalyzerLib
                         {
                             Type = TechnologyType.BRIGHT,
                             PupilBlob = Pupilla2,
-                            GlintBlob1 = Pupilla,
+                            GlintBlob1 = GlintBlob,
                             PupilDiameter = DiametroPupilla,
                             GlintBlob2 = null,
                             PupilContour = Pupilla2.Contour
