@@ -1585,7 +1585,7 @@ namespace GlintPulilAnalyzerLib
                 MyCvBlob GlintBlob = resultingImgBlobsBLOB[i];
                 GlintBlob.Contour = _findBestContour(GlintBlob, out CircleF Cir2, false, 8);
                 GlintBlob.BoundingBox = CvInvoke.BoundingRectangle(GlintBlob.Contour);
-                PointF Max = PointF.Empty;
+                PointF Seed = PointF.Empty;
                 const int ReductionK = 4;
                 const int TrialK = 5;
                 const int TrialMin = 20;
@@ -1655,11 +1655,11 @@ namespace GlintPulilAnalyzerLib
 
                         MCvMoments mom = CvInvoke.Moments(new Emgu.CV.Util.VectorOfPoint(videOut2[0]));
                         MCvPoint2D64f moment = mom.GravityCenter;
-                        Max = new PointF((float)moment.X + RectRiduzione.X, (float)moment.Y + RectRiduzione.Y);
+                        Seed = new PointF((float)moment.X + RectRiduzione.X, (float)moment.Y + RectRiduzione.Y);
                     }
                     else
                     {
-                        Max = new PointF(RectRiduzione.X + RectRiduzione.Width / 2, RectRiduzione.Y + RectRiduzione.Height / 2);
+                        Seed = new PointF(RectRiduzione.X + RectRiduzione.Width / 2, RectRiduzione.Y + RectRiduzione.Height / 2);
                     }
 
                     double[] minVal, maxVal;
@@ -1670,13 +1670,13 @@ namespace GlintPulilAnalyzerLib
                     #endregion
                 }
 
-                // Max stays empty when the box is outside the image. In that case it is ignored
+                // Seed stays empty when the box is outside the image. In that case it is ignored
                 // unless the box contains (0,0).
-                if (RectRiduzione.Contains(System.Drawing.Point.Round(Max)))
+                if (RectRiduzione.Contains(System.Drawing.Point.Round(Seed)))
                 {
                     PointF[] tempOut = null;
                     diff[i] = 0;
-                    MyCvBlob Pupilla2 = PupilFinder.FindPupilBright(System.Drawing.Point.Round(Max), ImmagineThread.Clone(), GlintBlob, minimo, massimo, out tempOut, out diff[i], 30);
+                    MyCvBlob Pupilla2 = PupilFinder.FindPupilBright(System.Drawing.Point.Round(Seed), ImmagineThread.Clone(), GlintBlob, minimo, massimo, out tempOut, out diff[i], 30);
                     if (Pupilla2 != null)
                     {
                         int DiametroPupilla = (int)(CvInvoke.ArcLength(Pupilla2.Contour, true) / Math.PI);
