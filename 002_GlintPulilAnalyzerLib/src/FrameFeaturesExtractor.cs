@@ -1638,22 +1638,22 @@ namespace GlintPulilAnalyzerLib
 
 
                     CvInvoke.Threshold(FirstOtzu.Clone(), FirstOtzu, 150, 255, ThresholdType.Binary);
-                    VectorOfVectorOfPoint videOut = new VectorOfVectorOfPoint();
-                    System.Drawing.Point[][] videOut2 = null;
+                    VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
+                    System.Drawing.Point[][] sortedContours = null;
                     try
                     {
-                        CvInvoke.FindContours(FirstOtzu.Clone(), videOut, null, RetrType.List, ChainApproxMethod.ChainApproxNone);
-                        videOut2 = videOut.ToArrayOfArray().OrderByDescending(ct => CvInvoke.ContourArea(new VectorOfPoint(ct))).ThenBy(ct => CvInvoke.Moments(new VectorOfPoint(ct)).GravityCenter.Y).ToArray();
+                        CvInvoke.FindContours(FirstOtzu.Clone(), contours, null, RetrType.List, ChainApproxMethod.ChainApproxNone);
+                        sortedContours = contours.ToArrayOfArray().OrderByDescending(ct => CvInvoke.ContourArea(new VectorOfPoint(ct))).ThenBy(ct => CvInvoke.Moments(new VectorOfPoint(ct)).GravityCenter.Y).ToArray();
                     }
                     catch
                     {
 
                     }
-                    if (videOut2 != null && videOut2.Length > 0)
+                    if (sortedContours != null && sortedContours.Length > 0)
                     {
 
 
-                        MCvMoments mom = CvInvoke.Moments(new Emgu.CV.Util.VectorOfPoint(videOut2[0]));
+                        MCvMoments mom = CvInvoke.Moments(new Emgu.CV.Util.VectorOfPoint(sortedContours[0]));
                         MCvPoint2D64f moment = mom.GravityCenter;
                         Seed = new PointF((float)moment.X + RectRiduzione.X, (float)moment.Y + RectRiduzione.Y);
                     }
