@@ -1817,15 +1817,15 @@ namespace GlintPulilAnalyzerLib
         {
             StrutturaDatiEyeTracker.Parameters Par = new StrutturaDatiEyeTracker.Parameters();
             Par.LeftEye = null; Par.RightEye = null;
-            PupilGlintClass[] Temp = In.PupilGlints.Where(p => p != null).ToArray();
-            if (Temp.Length == 0)
+            PupilGlintClass[] FoundPairs = In.PupilGlints.Where(p => p != null).ToArray();
+            if (FoundPairs.Length == 0)
                 return Par;
 
             Par.Distance = (int)In.Distance;
             // EyeType.None is treated as left, so a pair with no side still reaches LeftEye. Only
             // the first match of each side is used.
-            PupilGlintClass Sx = Temp.Where(p => p.EyeSide == EyeType.Left || p.EyeSide == EyeType.None).Count() != 0 ? Temp.Where(p => p.EyeSide == EyeType.Left || p.EyeSide == EyeType.None).ToArray()[0] : null;
-            PupilGlintClass Dx = Temp.Where(p => p.EyeSide == EyeType.Right).Count() != 0 ? Temp.Where(p => p.EyeSide == EyeType.Right).ToArray()[0] : null;
+            PupilGlintClass Sx = FoundPairs.Where(p => p.EyeSide == EyeType.Left || p.EyeSide == EyeType.None).Count() != 0 ? FoundPairs.Where(p => p.EyeSide == EyeType.Left || p.EyeSide == EyeType.None).ToArray()[0] : null;
+            PupilGlintClass Dx = FoundPairs.Where(p => p.EyeSide == EyeType.Right).Count() != 0 ? FoundPairs.Where(p => p.EyeSide == EyeType.Right).ToArray()[0] : null;
             Par.Type = Technology == TechnologyType.DARK ? ParametersTechnologyType.DARK : ParametersTechnologyType.BRIGHT;
             if (Sx != null)
             {
