@@ -299,10 +299,10 @@ namespace GlintPulilAnalyzerLib
                 case GazeCalculationModel.Standard:
                     int val = (int)(fps * 0.5 * 3);
                     if (val != DimensionHistory)
-                        DimensionHistory = (int)val;
+                        DimensionHistory = val;
                     break;
                 case GazeCalculationModel.Smart:
-                    int val2 = (int)((double)fps * 0.5);
+                    int val2 = (int)(fps * 0.5);
                     if (val2 != DimensionHistory)
                         DimensionHistory = val2;
                     break;
@@ -457,8 +457,8 @@ namespace GlintPulilAnalyzerLib
                     }
                     if (_INTERNAL_useAVERAGE)
                     {
-                        float xS = (float)FiltroGaze_AverageGazePointSxX.ProcessSample((double)ScreenPointGazeSx.X);
-                        float yS = (float)FiltroGaze_AverageGazePointSxY.ProcessSample((double)ScreenPointGazeSx.Y);
+                        float xS = (float)FiltroGaze_AverageGazePointSxX.ProcessSample(ScreenPointGazeSx.X);
+                        float yS = (float)FiltroGaze_AverageGazePointSxY.ProcessSample(ScreenPointGazeSx.Y);
                         ScreenPointGazeSxRaw = new PointF(xS, yS);
                         ScreenPointGazeSx = ScreenPointGazeSxRaw;
                         ScreenPointGazeSxFOOO = ScreenPointGazeSxRaw;
@@ -488,8 +488,8 @@ namespace GlintPulilAnalyzerLib
                     }
                     if (_INTERNAL_useAVERAGE)
                     {
-                        float xS = (float)FiltroGaze_AverageGazePointDxX.ProcessSample((double)ScreenPointGazeDx.X);
-                        float yS = (float)FiltroGaze_AverageGazePointDxY.ProcessSample((double)ScreenPointGazeDx.Y);
+                        float xS = (float)FiltroGaze_AverageGazePointDxX.ProcessSample(ScreenPointGazeDx.X);
+                        float yS = (float)FiltroGaze_AverageGazePointDxY.ProcessSample(ScreenPointGazeDx.Y);
                         ScreenPointGazeDxRaw = new PointF(xS, yS);
                         ScreenPointGazeDx = ScreenPointGazeDxRaw;
                         ScreenPointGazeDxFOOO = ScreenPointGazeSxRaw;
@@ -594,7 +594,7 @@ namespace GlintPulilAnalyzerLib
                                     lock (LastScreenPointsApproximate)
                                     {
                                         int DimensionPrevious = (int)(_fps / 3);
-                                        int indiceLast = LastScreenPointsApproximate.Count - (int)DimensionPrevious;
+                                        int indiceLast = LastScreenPointsApproximate.Count - DimensionPrevious;
                                         indiceLast = indiceLast < 0 ? 0 : (indiceLast >= LastScreenPointsApproximate.Count ? (LastScreenPointsApproximate.Count - 1) : indiceLast);
                                         double DistanzaInCheck = Utils.Distance(LastScreenPointsApproximate[indiceLast], LastScreenPointsRaw[LastScreenPointsApproximate.Count - 1]) / _dpi; // distanza tra due punti di gaze point fluido (il più vecchio è fisso a "DimensionPrevious" punti prima dell'attuale, e il secondo il più recente)
                                         double DistanzaInCheckPrevious = Utils.Distance(LastScreenPointsApproximate[indiceLast], LastScreenPointsRaw[LastScreenPointsApproximate.Count - 2]) / _dpi; // come sopra, ma questa volta il punto più vecchio in "DimensionPrevious" è lo stesso della misurazione precedente, mentre l'altro è il secondo più recente, dunque questa distanza detta -> distanza tra i punti più vicini fra cui fai il check
@@ -1042,12 +1042,12 @@ namespace GlintPulilAnalyzerLib
             {
                 if (TokenSx)
                 {
-                    float X_PUPIL_LEFT = (float)FrameFeatures.LeftEye.Pupil.Coordinates.X,
-                          Y_PUPIL_LEFT = (float)FrameFeatures.LeftEye.Pupil.Coordinates.Y,
-                          X_GLINT_CORNEAL_1_LEFT = (float)FrameFeatures.LeftEye.Glint0.Coordinates.X,
-                          Y_GLINT_CORNEAL_1_LEFT = (float)FrameFeatures.LeftEye.Glint0.Coordinates.Y,
-                          X_GLINT_CORNEAL_2_LEFT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? (float)FrameFeatures.LeftEye.Glint1.Coordinates.X : 0,
-                          Y_GLINT_CORNEAL_2_LEFT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? (float)FrameFeatures.LeftEye.Glint1.Coordinates.Y : 0;
+                    float X_PUPIL_LEFT = FrameFeatures.LeftEye.Pupil.Coordinates.X,
+                          Y_PUPIL_LEFT = FrameFeatures.LeftEye.Pupil.Coordinates.Y,
+                          X_GLINT_CORNEAL_1_LEFT = FrameFeatures.LeftEye.Glint0.Coordinates.X,
+                          Y_GLINT_CORNEAL_1_LEFT = FrameFeatures.LeftEye.Glint0.Coordinates.Y,
+                          X_GLINT_CORNEAL_2_LEFT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? FrameFeatures.LeftEye.Glint1.Coordinates.X : 0,
+                          Y_GLINT_CORNEAL_2_LEFT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? FrameFeatures.LeftEye.Glint1.Coordinates.Y : 0;
 
                     float GLINT_VECTOR_LEFT_X = 0,
                           GLINT_VECTOR_LEFT_Y = 0;
@@ -1055,7 +1055,7 @@ namespace GlintPulilAnalyzerLib
                     float Delta_SX = 0;
                     if (FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections)
                     {
-                        Delta_SX = (float)FiltroFrame_DeltaGlintSx2.ProcessSample((double)(Math.Abs(X_GLINT_CORNEAL_1_LEFT - X_GLINT_CORNEAL_2_LEFT)));
+                        Delta_SX = (float)FiltroFrame_DeltaGlintSx2.ProcessSample(Math.Abs(X_GLINT_CORNEAL_1_LEFT - X_GLINT_CORNEAL_2_LEFT));
 
                         // Calcolo della posizione dell'occhio sinistro
                         float X_EYE_POS = (X_GLINT_CORNEAL_1_LEFT + X_GLINT_CORNEAL_2_LEFT) / 2,
@@ -1097,12 +1097,12 @@ namespace GlintPulilAnalyzerLib
 
                 if (TokenDx)
                 {
-                    float X_PUPIL_RIGHT = (float)FrameFeatures.RightEye.Pupil.Coordinates.X,
-                          Y_PUPIL_RIGHT = (float)FrameFeatures.RightEye.Pupil.Coordinates.Y,
-                          X_GLINT_CORNEAL_1_RIGHT = (float)FrameFeatures.RightEye.Glint0.Coordinates.X,
-                          Y_GLINT_CORNEAL_1_RIGHT = (float)FrameFeatures.RightEye.Glint0.Coordinates.Y,
-                          X_GLINT_CORNEAL_2_RIGHT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? (float)FrameFeatures.RightEye.Glint1.Coordinates.X : 0,
-                          Y_GLINT_CORNEAL_2_RIGHT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? (float)FrameFeatures.RightEye.Glint1.Coordinates.Y : 0;
+                    float X_PUPIL_RIGHT = FrameFeatures.RightEye.Pupil.Coordinates.X,
+                          Y_PUPIL_RIGHT = FrameFeatures.RightEye.Pupil.Coordinates.Y,
+                          X_GLINT_CORNEAL_1_RIGHT = FrameFeatures.RightEye.Glint0.Coordinates.X,
+                          Y_GLINT_CORNEAL_1_RIGHT = FrameFeatures.RightEye.Glint0.Coordinates.Y,
+                          X_GLINT_CORNEAL_2_RIGHT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? FrameFeatures.RightEye.Glint1.Coordinates.X : 0,
+                          Y_GLINT_CORNEAL_2_RIGHT = FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections ? FrameFeatures.RightEye.Glint1.Coordinates.Y : 0;
 
                     float GLINT_VECTOR_RIGHT_X = 0,
                           GLINT_VECTOR_RIGHT_Y = 0;
@@ -1110,7 +1110,7 @@ namespace GlintPulilAnalyzerLib
                     float Delta_DX = 0;
                     if (FrameFeatures.Type == ParametersTechnologyType.TwoCornealReflections)
                     {
-                        Delta_DX = (float)FiltroFrame_DeltaGlintDx2.ProcessSample((double)(Math.Abs(X_GLINT_CORNEAL_1_RIGHT - X_GLINT_CORNEAL_2_RIGHT)));
+                        Delta_DX = (float)FiltroFrame_DeltaGlintDx2.ProcessSample(Math.Abs(X_GLINT_CORNEAL_1_RIGHT - X_GLINT_CORNEAL_2_RIGHT));
 
                         // Calcolo della posizione dell'occhio destro
                         float X_EYE_POS = (X_GLINT_CORNEAL_1_RIGHT + X_GLINT_CORNEAL_2_RIGHT) / 2,
@@ -1202,8 +1202,8 @@ namespace GlintPulilAnalyzerLib
                 }
                 OcchioSinistroPosizioneMedia = new PointF()
                 {
-                    X = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => (float)p.X)),
-                    Y = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => (float)p.Y))
+                    X = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.X)),
+                    Y = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.Y))
                 };
                 double[] pXsx = null;
                 double[] pYsx = null;
@@ -1276,7 +1276,7 @@ namespace GlintPulilAnalyzerLib
                     for (int i = 0; i < CalibrationDataPointsSx.Count; i++)
                     {
                         CalibrationData CDSx = CalibrationDataPointsSx[i];
-                        PointF GazePointCorrectOnScreen = new PointF((float)CDSx.ScreenCoordinates.X, CDSx.ScreenCoordinates.Y);
+                        PointF GazePointCorrectOnScreen = new PointF(CDSx.ScreenCoordinates.X, CDSx.ScreenCoordinates.Y);
                         List<PointF> GazePointsLine = new List<PointF>();
                         foreach (PointF l in CDSx.GlintVectorDataForCalibration)
                         {
@@ -1330,8 +1330,8 @@ namespace GlintPulilAnalyzerLib
                 }
                 OcchioDestroPosizioneMedia = new PointF()
                 {
-                    X = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => (float)p.X)),
-                    Y = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => (float)p.Y))
+                    X = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.X)),
+                    Y = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.Y))
                 };
                 double[] pXdx = null;
                 double[] pYdx = null;
@@ -1404,7 +1404,7 @@ namespace GlintPulilAnalyzerLib
                     for (int i = 0; i < CalibrationDataPointsDx.Count; i++)
                     {
                         CalibrationData CDDx = CalibrationDataPointsDx[i];
-                        PointF GazePointCorrectOnScreen = new PointF((float)CDDx.ScreenCoordinates.X, CDDx.ScreenCoordinates.Y);
+                        PointF GazePointCorrectOnScreen = new PointF(CDDx.ScreenCoordinates.X, CDDx.ScreenCoordinates.Y);
                         List<PointF> GazePointsLine = new List<PointF>();
                         foreach (PointF l in CDDx.GlintVectorDataForCalibration)
                         {
