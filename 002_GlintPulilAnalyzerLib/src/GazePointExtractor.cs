@@ -450,7 +450,7 @@ namespace GlintPulilAnalyzerLib
                 // Do nothing se non c'è nessun glintvector o gazepoint
                 if (!GlintVector_sx.IsEmpty && !ScreenPointGazeSx.IsEmpty)
                 {
-                    PointF ScreenPointGazeSxFOOO = PointF.Empty;
+                    PointF ScreenPointGazeSxAverage = PointF.Empty;
                     if (_INTERNAL_useNOTHING)
                     {
                         ScreenPointGazeSxRaw = ScreenPointGazeSx;
@@ -461,7 +461,7 @@ namespace GlintPulilAnalyzerLib
                         float yS = (float)FiltroGaze_AverageGazePointSxY.ProcessSample(ScreenPointGazeSx.Y);
                         ScreenPointGazeSxRaw = new PointF(xS, yS);
                         ScreenPointGazeSx = ScreenPointGazeSxRaw;
-                        ScreenPointGazeSxFOOO = ScreenPointGazeSxRaw;
+                        ScreenPointGazeSxAverage = ScreenPointGazeSxRaw;
                     }
                     if (_INTERNAL_useWEIGHT_AVERAGE)
                     {
@@ -472,8 +472,8 @@ namespace GlintPulilAnalyzerLib
                                 X = (float)(alphaExp * ScreenPointGazeSx.X + (1 - alphaExp) * LastScreenPointsSx[LastScreenPointsSx.Count - 1].X),
                                 Y = (float)(alphaExp * ScreenPointGazeSx.Y + (1 - alphaExp) * LastScreenPointsSx[LastScreenPointsSx.Count - 1].Y)
                             };
-                            if (!ScreenPointGazeSxFOOO.IsEmpty)
-                                ScreenPointGazeSxRaw = Utils.GetMeanPoint(ScreenPointGazeSxFOOO, ScreenPointGazeSxRaw, 1, 1);
+                            if (!ScreenPointGazeSxAverage.IsEmpty)
+                                ScreenPointGazeSxRaw = Utils.GetMeanPoint(ScreenPointGazeSxAverage, ScreenPointGazeSxRaw, 1, 1);
                         }
                         _adjustPointListDimension(ref LastScreenPointsSx, 2, ScreenPointGazeSxRaw);
                         ScreenPointGazeSx = ScreenPointGazeSxRaw;
@@ -481,7 +481,7 @@ namespace GlintPulilAnalyzerLib
                 }
                 if (!GlintVector_dx.IsEmpty && !ScreenPointGazeDx.IsEmpty)
                 {
-                    PointF ScreenPointGazeDxFOOO = PointF.Empty;
+                    PointF ScreenPointGazeDxAverage = PointF.Empty;
                     if (_INTERNAL_useNOTHING)
                     {
                         ScreenPointGazeDxRaw = ScreenPointGazeDx;
@@ -492,7 +492,7 @@ namespace GlintPulilAnalyzerLib
                         float yS = (float)FiltroGaze_AverageGazePointDxY.ProcessSample(ScreenPointGazeDx.Y);
                         ScreenPointGazeDxRaw = new PointF(xS, yS);
                         ScreenPointGazeDx = ScreenPointGazeDxRaw;
-                        ScreenPointGazeDxFOOO = ScreenPointGazeSxRaw;
+                        ScreenPointGazeDxAverage = ScreenPointGazeSxRaw;
                     }
                     if (_INTERNAL_useWEIGHT_AVERAGE)
                     {
@@ -503,8 +503,8 @@ namespace GlintPulilAnalyzerLib
                                 X = (float)(alphaExp * ScreenPointGazeDx.X + (1 - alphaExp) * LastScreenPointsDx[LastScreenPointsDx.Count - 1].X),
                                 Y = (float)(alphaExp * ScreenPointGazeDx.Y + (1 - alphaExp) * LastScreenPointsDx[LastScreenPointsDx.Count - 1].Y)
                             };
-                            if (!ScreenPointGazeDxFOOO.IsEmpty)
-                                ScreenPointGazeDxRaw = Utils.GetMeanPoint(ScreenPointGazeDxFOOO, ScreenPointGazeDxRaw, 1, 1);
+                            if (!ScreenPointGazeDxAverage.IsEmpty)
+                                ScreenPointGazeDxRaw = Utils.GetMeanPoint(ScreenPointGazeDxAverage, ScreenPointGazeDxRaw, 1, 1);
                         }
                         _adjustPointListDimension(ref LastScreenPointsDx, 2, ScreenPointGazeDxRaw);
                         ScreenPointGazeDx = ScreenPointGazeDxRaw;
