@@ -1191,19 +1191,19 @@ namespace GlintPulilAnalyzerLib
                 List<double> internal_TestX = new List<double>();
                 List<double> internal_TestY = new List<double>();
 
-                PointF[] __tmpPoints = new PointF[CalibrationDataPointsSx.Count];
+                PointF[] averageEyePositions = new PointF[CalibrationDataPointsSx.Count];
                 for (int i = 0; i < CalibrationDataPointsSx.Count; i++)
                 {
                     Xsx[i] = CalibrationDataPointsSx[i].ScreenCoordinates.X / (double)ScreenSize.Width;
                     Ysx[i] = CalibrationDataPointsSx[i].ScreenCoordinates.Y / (double)ScreenSize.Height;
                     ModelCoordinates model = CalibrationDataPointsSx[i].Model;
                     data_gazeVectorsXY_sx[i] = new double[] { model.X, model.Y };
-                    __tmpPoints[i] = CalibrationDataPointsSx[i].AverageEyePosition;
+                    averageEyePositions[i] = CalibrationDataPointsSx[i].AverageEyePosition;
                 }
                 OcchioSinistroPosizioneMedia = new PointF()
                 {
-                    X = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.X)),
-                    Y = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.Y))
+                    X = (float)Statistics.Mean(Array.ConvertAll(averageEyePositions, (p) => p.X)),
+                    Y = (float)Statistics.Mean(Array.ConvertAll(averageEyePositions, (p) => p.Y))
                 };
                 double[] pXsx = null;
                 double[] pYsx = null;
@@ -1319,19 +1319,19 @@ namespace GlintPulilAnalyzerLib
                 double[] Ydx = new double[CalibrationDataPointsDx.Count],
                          Xdx = new double[CalibrationDataPointsDx.Count];
                 var data_gazeVectorsXY_dx = new double[CalibrationDataPointsDx.Count][];
-                PointF[] __tmpPoints = new PointF[CalibrationDataPointsDx.Count];
+                PointF[] averageEyePositions = new PointF[CalibrationDataPointsDx.Count];
                 for (int i = 0; i < CalibrationDataPointsDx.Count; i++)
                 {
                     Xdx[i] = CalibrationDataPointsDx[i].ScreenCoordinates.X / (double)ScreenSize.Width;
                     Ydx[i] = CalibrationDataPointsDx[i].ScreenCoordinates.Y / (double)ScreenSize.Height;
                     ModelCoordinates model = CalibrationDataPointsDx[i].Model;
                     data_gazeVectorsXY_dx[i] = new double[] { model.X, model.Y };
-                    __tmpPoints[i] = CalibrationDataPointsDx[i].AverageEyePosition;
+                    averageEyePositions[i] = CalibrationDataPointsDx[i].AverageEyePosition;
                 }
                 OcchioDestroPosizioneMedia = new PointF()
                 {
-                    X = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.X)),
-                    Y = (float)Statistics.Mean(Array.ConvertAll(__tmpPoints, (p) => p.Y))
+                    X = (float)Statistics.Mean(Array.ConvertAll(averageEyePositions, (p) => p.X)),
+                    Y = (float)Statistics.Mean(Array.ConvertAll(averageEyePositions, (p) => p.Y))
                 };
                 double[] pXdx = null;
                 double[] pYdx = null;
