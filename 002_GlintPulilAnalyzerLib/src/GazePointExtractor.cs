@@ -809,9 +809,9 @@ namespace GlintPulilAnalyzerLib
                     byte[] FromB64String = Convert.FromBase64String(CalibrationData[0]);
                     using (var stream = new MemoryStream(FromB64String))
                     {
-                        GazePointStatusToSaveModel td = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
-                        GazePointModelSolverSx = td.GazePointModelSolver;
-                        CalibrationDataPointsSx = td.CalibrationDataPoints;
+                        GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
+                        GazePointModelSolverSx = savedModel.GazePointModelSolver;
+                        CalibrationDataPointsSx = savedModel.CalibrationDataPoints;
                         List<Point> p = Array.ConvertAll(CalibrationDataPointsSx.ToArray(), c => c.ScreenCoordinates).ToList();
                         CalibrationDataPoints = p;
                     }
@@ -821,9 +821,9 @@ namespace GlintPulilAnalyzerLib
                     byte[] FromB64String = Convert.FromBase64String(CalibrationData[1]);
                     using (var stream = new MemoryStream(FromB64String))
                     {
-                        GazePointStatusToSaveModel td = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
-                        GazePointModelSolverDx = td.GazePointModelSolver;
-                        CalibrationDataPointsDx = td.CalibrationDataPoints;
+                        GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
+                        GazePointModelSolverDx = savedModel.GazePointModelSolver;
+                        CalibrationDataPointsDx = savedModel.CalibrationDataPoints;
                         List<Point> p = Array.ConvertAll(CalibrationDataPointsDx.ToArray(), c => c.ScreenCoordinates).ToList();
                         CalibrationDataPoints = p;
                     }
@@ -896,9 +896,9 @@ namespace GlintPulilAnalyzerLib
                     byte[] FromB64String = CalibrationData[0];
                     using (var stream = new MemoryStream(FromB64String))
                     {
-                        GazePointStatusToSaveModel td = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
-                        GazePointModelSolverSx = td.GazePointModelSolver;
-                        CalibrationDataPointsSx = td.CalibrationDataPoints;
+                        GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
+                        GazePointModelSolverSx = savedModel.GazePointModelSolver;
+                        CalibrationDataPointsSx = savedModel.CalibrationDataPoints;
                         List<Point> p = Array.ConvertAll(CalibrationDataPointsSx.ToArray(), c => c.ScreenCoordinates).ToList();
                         CalibrationDataPoints = p;
                     }
@@ -908,9 +908,9 @@ namespace GlintPulilAnalyzerLib
                     byte[] FromB64String = CalibrationData[1];
                     using (var stream = new MemoryStream(FromB64String))
                     {
-                        GazePointStatusToSaveModel td = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
-                        GazePointModelSolverDx = td.GazePointModelSolver;
-                        CalibrationDataPointsDx = td.CalibrationDataPoints;
+                        GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
+                        GazePointModelSolverDx = savedModel.GazePointModelSolver;
+                        CalibrationDataPointsDx = savedModel.CalibrationDataPoints;
                         List<Point> p = Array.ConvertAll(CalibrationDataPointsDx.ToArray(), c => c.ScreenCoordinates).ToList();
                         CalibrationDataPoints = p;
                     }
