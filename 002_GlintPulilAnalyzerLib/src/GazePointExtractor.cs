@@ -812,8 +812,7 @@ namespace GlintPulilAnalyzerLib
                         GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
                         GazePointModelSolverSx = savedModel.GazePointModelSolver;
                         CalibrationDataPointsSx = savedModel.CalibrationDataPoints;
-                        List<Point> p = Array.ConvertAll(CalibrationDataPointsSx.ToArray(), c => c.ScreenCoordinates).ToList();
-                        CalibrationDataPoints = p;
+                        CalibrationDataPoints = Array.ConvertAll(CalibrationDataPointsSx.ToArray(), c => c.ScreenCoordinates).ToList();
                     }
                 }
                 if (CalibrationData[1] != null)
@@ -824,8 +823,7 @@ namespace GlintPulilAnalyzerLib
                         GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
                         GazePointModelSolverDx = savedModel.GazePointModelSolver;
                         CalibrationDataPointsDx = savedModel.CalibrationDataPoints;
-                        List<Point> p = Array.ConvertAll(CalibrationDataPointsDx.ToArray(), c => c.ScreenCoordinates).ToList();
-                        CalibrationDataPoints = p;
+                        CalibrationDataPoints = Array.ConvertAll(CalibrationDataPointsDx.ToArray(), c => c.ScreenCoordinates).ToList();
                     }
                 }
                 _isCalibrating = false;
@@ -893,26 +891,22 @@ namespace GlintPulilAnalyzerLib
                 BinaryFormatter formatter = new BinaryFormatter();
                 if (CalibrationData[0] != null)
                 {
-                    byte[] FromB64String = CalibrationData[0];
-                    using (var stream = new MemoryStream(FromB64String))
+                    using (var stream = new MemoryStream(CalibrationData[0]))
                     {
                         GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
                         GazePointModelSolverSx = savedModel.GazePointModelSolver;
                         CalibrationDataPointsSx = savedModel.CalibrationDataPoints;
-                        List<Point> p = Array.ConvertAll(CalibrationDataPointsSx.ToArray(), c => c.ScreenCoordinates).ToList();
-                        CalibrationDataPoints = p;
+                        CalibrationDataPoints = Array.ConvertAll(CalibrationDataPointsSx.ToArray(), c => c.ScreenCoordinates).ToList();
                     }
                 }
                 if (CalibrationData[1] != null)
                 {
-                    byte[] FromB64String = CalibrationData[1];
-                    using (var stream = new MemoryStream(FromB64String))
+                    using (var stream = new MemoryStream(CalibrationData[1]))
                     {
                         GazePointStatusToSaveModel savedModel = (GazePointStatusToSaveModel)formatter.Deserialize(stream);
                         GazePointModelSolverDx = savedModel.GazePointModelSolver;
                         CalibrationDataPointsDx = savedModel.CalibrationDataPoints;
-                        List<Point> p = Array.ConvertAll(CalibrationDataPointsDx.ToArray(), c => c.ScreenCoordinates).ToList();
-                        CalibrationDataPoints = p;
+                        CalibrationDataPoints = Array.ConvertAll(CalibrationDataPointsDx.ToArray(), c => c.ScreenCoordinates).ToList();
                     }
                 }
                 _isCalibrating = false;
