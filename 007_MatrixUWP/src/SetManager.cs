@@ -149,16 +149,15 @@ namespace Matrix.UWP
 
                     string path = string.Empty;
                     string structureName = "";
-                    string test = setFileName;
                     string specialCharacter = "_Set";
                     // The name splits at the first "_Set". For example "Alpha_Set1" gives path
                     // "Alpha" and structureName "Set1", because the substring starts one past the
                     // index and keeps "Set". Names without "_Set" are rejected below.
-                    int index = test.IndexOf(specialCharacter);
+                    int index = setFileName.IndexOf(specialCharacter);
                     if (index != -1)
                     {
-                        structureName = test.Substring(index + 1);
-                        path = test.Substring(0, index);
+                        structureName = setFileName.Substring(index + 1);
+                        path = setFileName.Substring(0, index);
 
                     }
                     else
@@ -209,7 +208,7 @@ namespace Matrix.UWP
 
                     db = new StructureSetDBData(structureName, folder.Name, path);
                     path = null;
-                    structureName = null; test = null; specialCharacter = null; folder = null; storgaeFile = null; folderDB = null; dbFile = null;
+                    structureName = null; specialCharacter = null; folder = null; storgaeFile = null; folderDB = null; dbFile = null;
 
                 }
                 setName = null; dataArray = null;
