@@ -82,11 +82,11 @@ namespace Matrix.UWP
                 if (!saveInLocalState)
                 {
                     var data = File.ReadAllBytes(Path.Combine(exportFolder.Path, file + ".mtx"));
-                    var storgaeFile = await exportedInFolderMatrix.CreateFileAsync(file + ".mtx", CreationCollisionOption.ReplaceExisting);
+                    var storageFile = await exportedInFolderMatrix.CreateFileAsync(file + ".mtx", CreationCollisionOption.ReplaceExisting);
 
                     // After the archive is written to Documents, the staging folder and the
                     // temporary archive are removed.
-                    await WriteDataToFileAsync(storgaeFile, data).ContinueWith(async (Task n) =>
+                    await WriteDataToFileAsync(storageFile, data).ContinueWith(async (Task n) =>
                     {
                         await exportMtxFolder.DeleteAsync();
                         var exportedFile = await exportFolder.GetFileAsync(file + ".mtx");
@@ -174,15 +174,15 @@ namespace Matrix.UWP
                     {
                         await folder.RenameAsync(folder.Name.Replace(" ", "_"), NameCollisionOption.GenerateUniqueName);
                     }
-                    var storgaeFile = await folder.CreateFileAsync(folder + ".mtx", CreationCollisionOption.ReplaceExisting);
+                    var storageFile = await folder.CreateFileAsync(folder + ".mtx", CreationCollisionOption.ReplaceExisting);
 
-                    await WriteDataToFileAsync(storgaeFile, dataArray);
-                    if (storgaeFile != null)
+                    await WriteDataToFileAsync(storageFile, dataArray);
+                    if (storageFile != null)
                     {
-                        ZipExtractToDirectory(storgaeFile.Path, folder.Path);
+                        ZipExtractToDirectory(storageFile.Path, folder.Path);
                     }
 
-                    await storgaeFile.DeleteAsync();
+                    await storageFile.DeleteAsync();
                     StorageFolder folderDB = await folder.GetFolderAsync("Database");
                     // change name of db from default if we need to rename
                     StorageFile dbFile = await folderDB.GetFileAsync(structureName + ".db");
@@ -208,7 +208,7 @@ namespace Matrix.UWP
 
                     db = new StructureSetDBData(structureName, folder.Name, path);
                     path = null;
-                    structureName = null; specialCharacter = null; folder = null; storgaeFile = null; folderDB = null; dbFile = null;
+                    structureName = null; specialCharacter = null; folder = null; storageFile = null; folderDB = null; dbFile = null;
 
                 }
                 setName = null; dataArray = null;
