@@ -343,9 +343,8 @@ namespace Matrix.UWP
         {
             var r = new Size();
 
-            var g = grid;
-            double gridColumns = g.Columns;
-            double gridRows = g.Rows;
+            double gridColumns = grid.Columns;
+            double gridRows = grid.Rows;
 
             // Pick one cell size so the grid fits the screen. Example: 1920 px wide, 216 px
             // constraint gives 8.9; 10 columns take this branch with a cell size of 1920 / 10 =
@@ -378,8 +377,8 @@ namespace Matrix.UWP
 
             // The zoom factor multiplies the fitted size, so a factor above 1 can exceed the
             // screen. The clamp below catches that.
-            r.Width = g.Columns * this.currentMinimumCellContainerSize * g.GridZoomFactor;
-            r.Height = g.Rows * this.currentMinimumCellContainerSize * g.GridZoomFactor;
+            r.Width = grid.Columns * this.currentMinimumCellContainerSize * grid.GridZoomFactor;
+            r.Height = grid.Rows * this.currentMinimumCellContainerSize * grid.GridZoomFactor;
 
             // Don't exceed screen sizes
             if (r.Width > WPx)
