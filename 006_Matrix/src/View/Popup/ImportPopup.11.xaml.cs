@@ -10,7 +10,7 @@ using Matrix.View.Controls;
 namespace Matrix.View.Popup {
 	public partial class ImportPopup : PopupPage , IView {
 		
-		private sealed partial class axg {
+		private sealed partial class GridListItemTemplate {
 			internal object LoadDataTemplate() {
 				var _templateRoot = new  AutoresizeLayout ();
 				var selectedGridPreviewImage = new Image () {Source
