@@ -28,7 +28,7 @@ namespace Matrix.View.Popup {
 				((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("SelectedGridPreviewImage", selectedGridPreviewImage);
 				var nameLabel = new Label () {Style
 				 = 
-				((Style)Application.Current.Resources[(string)"TextStyleDark"]), FontSize
+				((Style)Application.Current.Resources["TextStyleDark"]), FontSize
 				 = 
 				(double)new FontSizeConverter().ConvertFromInvariantString("15"), VerticalOptions
 				 = 
@@ -64,9 +64,9 @@ namespace Matrix.View.Popup {
 				 = 
 				new Thickness (10), BorderColor
 				 = 
-				((Color)Application.Current.Resources[(string)"SecondaryColorLightTheme"]), BackgroundColor
+				((Color)Application.Current.Resources["SecondaryColorLightTheme"]), BackgroundColor
 				 = 
-				((Color)Application.Current.Resources[(string)"SecondaryColorLightTheme"]), Margin
+				((Color)Application.Current.Resources["SecondaryColorLightTheme"]), Margin
 				 = 
 				new Thickness (15), Content =
 				new Grid () {RowDefinitions =
@@ -77,7 +77,7 @@ namespace Matrix.View.Popup {
 				 = 
 				new Thickness (7), BorderColor
 				 = 
-				((Color)Application.Current.Resources[(string)"SecondaryColorLightTheme"]), BackgroundColor
+				((Color)Application.Current.Resources["SecondaryColorLightTheme"]), BackgroundColor
 				 = 
 				Color.White, VerticalOptions
 				 = 
