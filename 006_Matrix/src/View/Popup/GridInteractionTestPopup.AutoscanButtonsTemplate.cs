@@ -15,8 +15,7 @@ namespace Matrix.View.Popup
 	{
 		public async Task CloseView()
 		{
-			var parentPopUp = this.Navigation;
-			await parentPopUp.RemovePopupPageAsync(this);
+			await this.Navigation.RemovePopupPageAsync(this);
 		}
 
 		private DataTemplate CreateAutoscanButtonsTemplate()
