@@ -262,7 +262,7 @@ namespace Matrix.View.Popup
         }
 
         static string Translate(string key) {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         static ICollection<NewCommand> TapCommands(ReactiveLayout layout) {
