@@ -274,7 +274,7 @@ namespace Matrix.View.Popup
 		{
 			// Runs the translate markup extension by hand with a null service provider, so the
 			// extension must not need any service to resolve the key.
-			return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+			return (string)new TranslateExtension { Text = key }.ProvideValue(null);
 		}
 	}
 }
