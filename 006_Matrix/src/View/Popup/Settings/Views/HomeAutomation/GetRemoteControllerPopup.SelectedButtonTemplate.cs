@@ -50,7 +50,7 @@ public partial class GetRemoteControllerPopup : MatrixPopup
             Padding = new Thickness(10.0)
         };
 
-        var image = new Image
+        var checkedImage = new Image
         {
             VerticalOptions = LayoutOptions.Start,
             HorizontalOptions = LayoutOptions.Start,
@@ -58,8 +58,8 @@ public partial class GetRemoteControllerPopup : MatrixPopup
         };
         // The check mark and the test button both follow HasCode, so the test button stays
         // disabled until an infrared code is captured.
-        image.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasCode"));
-        grid.Children.Add(image);
+        checkedImage.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasCode"));
+        grid.Children.Add(checkedImage);
 
         var stackLayout = new StackLayout
         {
@@ -67,12 +67,12 @@ public partial class GetRemoteControllerPopup : MatrixPopup
             VerticalOptions = LayoutOptions.Center
         };
 
-        var image2 = new Image
+        var buttonImage = new Image
         {
             HorizontalOptions = LayoutOptions.Center
         };
-        image2.SetBinding(Image.SourceProperty, new Binding("Image"));
-        stackLayout.Children.Add(image2);
+        buttonImage.SetBinding(Image.SourceProperty, new Binding("Image"));
+        stackLayout.Children.Add(buttonImage);
 
         var label = new Label
         {
@@ -85,13 +85,13 @@ public partial class GetRemoteControllerPopup : MatrixPopup
         stackLayout.Children.Add(label);
         grid.Children.Add(stackLayout);
 
-        var stackLayout2 = new StackLayout
+        var buttonsLayout = new StackLayout
         {
             Orientation = StackOrientation.Horizontal
         };
         // Row 1 is the Auto row, so the buttons take their natural height and the picture and name
         // fill the rest.
-        Grid.SetRow(stackLayout2, 1);
+        Grid.SetRow(buttonsLayout, 1);
 
         testIrCodeReactiveLayout.Text = (string)new TranslateExtension
         {
@@ -101,7 +101,7 @@ public partial class GetRemoteControllerPopup : MatrixPopup
         testIrCodeReactiveLayout.Style = (Style)FindResource("ReactiveSecondaryHorizontalButton");
         testIrCodeReactiveLayout.SetValue(Xamarin.Forms.View.HorizontalOptionsProperty, LayoutOptions.CenterAndExpand);
         testIrCodeReactiveLayout.Tapped += new ReactiveLayout.ReactionDelegate(TestIrCodeReactiveLayout_Tapped);
-        stackLayout2.Children.Add(testIrCodeReactiveLayout);
+        buttonsLayout.Children.Add(testIrCodeReactiveLayout);
 
         configureRemoteKeyReactiveLayout.Text = (string)new TranslateExtension
         {
@@ -112,8 +112,8 @@ public partial class GetRemoteControllerPopup : MatrixPopup
         // The command source is looked up once when the card is built; if no element named
         // IrCodeAcquisitionPopup is found, the source is null.
         configureRemoteKeyReactiveLayout.SetBinding(ReactiveLayout.TapCommandProperty, new Binding("OpenCommand", source: FindByName("IrCodeAcquisitionPopup")));
-        stackLayout2.Children.Add(configureRemoteKeyReactiveLayout);
-        grid.Children.Add(stackLayout2);
+        buttonsLayout.Children.Add(configureRemoteKeyReactiveLayout);
+        grid.Children.Add(buttonsLayout);
 
         thicknedFrame.SetValue(ThicknedFrame.ContentTemplateProperty, grid);
         return thicknedFrame;
