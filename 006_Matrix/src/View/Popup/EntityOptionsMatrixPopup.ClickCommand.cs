@@ -162,10 +162,10 @@ namespace Matrix.View.Popup
                 // is not caught here and would be saved as the name.
                 if (projectName != null)
                 {
-                    int projectIdToDelete = (int)PopUpParameter;
+                    int projectId = (int)PopUpParameter;
 
-                    Project currentProject = await App.Repository.GetItemProjectFromIdAsync(projectIdToDelete);
-                    List<Sample> currentSample = await App.Repository.GetItemsSampleFromIdProjectAsync(projectIdToDelete);
+                    Project currentProject = await App.Repository.GetItemProjectFromIdAsync(projectId);
+                    List<Sample> currentSample = await App.Repository.GetItemsSampleFromIdProjectAsync(projectId);
 
                     // When the project has samples, its files are deleted, the name and cleared
                     // sample paths are saved, and the files are created again. This order lets
@@ -223,9 +223,9 @@ namespace Matrix.View.Popup
     
                     // The photo is copied before the project is loaded, so if the cast or the load
                     // fails, the copied file stays in assets.
-                    int projectIdToDelete = (int)PopUpParameter;
+                    int projectId = (int)PopUpParameter;
     
-                    Project currentProject = await App.Repository.GetItemProjectFromIdAsync(projectIdToDelete);
+                    Project currentProject = await App.Repository.GetItemProjectFromIdAsync(projectId);
     
                     currentProject.PreviewPath = newFile;
                 
