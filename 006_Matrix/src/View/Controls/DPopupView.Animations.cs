@@ -169,7 +169,7 @@ namespace Matrix.View.Controls
 
             if (EnableShadowFieldTapToClose)
             {
-                WrapperGrid_SizeChanged();
+                ClosePopup();
             }
         }
 

@@ -12,7 +12,7 @@ namespace Matrix.View.Controls;
 
 public partial class DPopupView : ContentView
 {
-    async void WrapperGrid_SizeChanged()
+    async void ClosePopup()
     {
         if (this.IsOpen == false)
             return;
@@ -71,7 +71,7 @@ public partial class DPopupView : ContentView
         this.Closed?.Invoke(this, null);
     }
 
-    async void WrapperGrid_Tapped(object sender)
+    async void OpenPopup(object sender)
     {
         if (this.IsOpen)
             return;

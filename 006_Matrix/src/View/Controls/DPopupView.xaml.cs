@@ -246,9 +246,9 @@ namespace Matrix.View.Controls
             // The open command passes its command parameter on as the sender, which is the element
             // the popup can be placed relative to; opening records it, shows the popup and raises
             // the open events (DPopupView.OpenClose), and closing hides the popup again.
-            OpenCommand = new Command((sender) => { WrapperGrid_Tapped(sender); });
+            OpenCommand = new Command((sender) => { OpenPopup(sender); });
             // The close command ignores its parameter.
-            CloseCommand = new Command(WrapperGrid_SizeChanged);
+            CloseCommand = new Command(ClosePopup);
         }
     }
 }
