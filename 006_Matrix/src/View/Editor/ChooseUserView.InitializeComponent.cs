@@ -328,7 +328,7 @@ namespace Matrix.View.Editor
 
             UsersList.SetValue(SfListView.ItemTemplateProperty, CreateUserItemTemplate());
 
-            var selectedItemTemplateLoader = new bcu { root = this };
+            var selectedItemTemplateLoader = new SelectedUserItemTemplate { root = this };
             var selectedItemTemplate = new Xamarin.Forms.DataTemplate(selectedItemTemplateLoader.LoadDataTemplate);
             selectedItemTemplateLoader.parentValues = new object[] { selectedItemTemplate, UsersList, usersStack, usersGrid, usersBorder, contentGrid, rootGrid, this };
             UsersList.SetValue(SfListView.SelectedItemTemplateProperty, selectedItemTemplate);

@@ -10,7 +10,7 @@ namespace Matrix.View.Editor
 {
     public partial class ChooseUserView : Matrix.View.Controls.DisposableContent
     {
-        private sealed partial class bcu
+        private sealed partial class SelectedUserItemTemplate
         {
             /// <summary>The template's parent chain, searched for resources.</summary>
             internal object[] parentValues;
