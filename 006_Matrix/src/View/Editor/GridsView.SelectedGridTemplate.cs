@@ -10,7 +10,7 @@ namespace Matrix.View.Editor
 {
 	public partial class GridsView : DisposableContent
 	{
-		private sealed partial class bep
+		private sealed partial class SelectedGridTemplate
 		{
 		    /// <summary>The template's parent chain, searched for resources.</summary>
 		    internal object[] parentValues;

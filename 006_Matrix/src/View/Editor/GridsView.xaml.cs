@@ -41,7 +41,7 @@ namespace Matrix.View.Editor
         private void LoadTemplates()
         {
             this.GridsList.ItemTemplate = this.CreateGridListItemTemplate();
-            var selectedCard = new bep { parentValues = new object[] { this.GridsList, this } };
+            var selectedCard = new SelectedGridTemplate { parentValues = new object[] { this.GridsList, this } };
             this.GridsList.SelectedItemTemplate = new DataTemplate(selectedCard.LoadDataTemplate);
         }
 
