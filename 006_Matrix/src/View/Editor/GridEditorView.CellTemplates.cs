@@ -14,7 +14,7 @@ namespace Matrix.View.Editor
 	public partial class GridEditorView : DisposableContent
 	{
 
-		private sealed partial class bdr
+		private sealed partial class GridCellTemplate
 		{
 		    /// <summary>The template's parent chain, searched for resources.</summary>
 		    internal object[] parentValues;
@@ -170,7 +170,7 @@ namespace Matrix.View.Editor
 				namespaceResolver.Add("sfListView", "clr-namespace:Syncfusion.ListView.XForms;assembly=Syncfusion.SfListView.XForms");
 				namespaceResolver.Add("vm", "clr-namespace:Matrix.Shared.ViewModels");
 				// Types are resolved against the assembly that holds GridEditorView.
-				serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(namespaceResolver, typeof (GridEditorView.bdr).GetTypeInfo ().Assembly));
+				serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(namespaceResolver, typeof (GridEditorView.GridCellTemplate).GetTypeInfo ().Assembly));
 				serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider (new global::Xamarin.Forms.Xaml.XmlLineInfo (lineNumber, linePosition)));
 				return serviceProvider;
 			}

@@ -89,7 +89,7 @@ namespace Matrix.View.Editor
             Resources["SpecialCellOtherOptionsTemplate"] = new ControlTemplate(LoadSpecialOtherOptionsTemplate);
             Resources["DynamicCellPluginTemplate"] = new ControlTemplate(LoadPluginDetailsTemplate);
 
-            CustomGrid.ItemTemplate = new DataTemplate(new bdr { parentValues = new object[] { CustomGrid, this } }.LoadDataTemplate);
+            CustomGrid.ItemTemplate = new DataTemplate(new GridCellTemplate { parentValues = new object[] { CustomGrid, this } }.LoadDataTemplate);
             BottomCardsList.ItemTemplate = new DataTemplate(new bds { parentValues = new object[] { BottomCardsList, this }, root = this }.LoadDataTemplate);
             BottomCardsList.SelectedItemTemplate = CreateShapeCellTemplate();
             TextImageAppearanceOptions.Children.Add(new ContentView { ControlTemplate = new ControlTemplate(CreateTextImageOptions) });
