@@ -176,7 +176,7 @@ namespace Matrix.View.Editor
 			}
 		}
 
-		private sealed class bds
+		private sealed class BottomCardTemplate
 		{
 			internal object[] parentValues;
 			internal global::Matrix.View.Editor.GridEditorView root;

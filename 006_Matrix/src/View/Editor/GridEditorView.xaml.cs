@@ -90,7 +90,7 @@ namespace Matrix.View.Editor
             Resources["DynamicCellPluginTemplate"] = new ControlTemplate(LoadPluginDetailsTemplate);
 
             CustomGrid.ItemTemplate = new DataTemplate(new GridCellTemplate { parentValues = new object[] { CustomGrid, this } }.LoadDataTemplate);
-            BottomCardsList.ItemTemplate = new DataTemplate(new bds { parentValues = new object[] { BottomCardsList, this }, root = this }.LoadDataTemplate);
+            BottomCardsList.ItemTemplate = new DataTemplate(new BottomCardTemplate { parentValues = new object[] { BottomCardsList, this }, root = this }.LoadDataTemplate);
             BottomCardsList.SelectedItemTemplate = CreateShapeCellTemplate();
             TextImageAppearanceOptions.Children.Add(new ContentView { ControlTemplate = new ControlTemplate(CreateTextImageOptions) });
             SpecialCellsAccessibilityOptionsContentView.ControlTemplate = (ControlTemplate)Resources["SpecialCellOtherOptionsTemplate"];
