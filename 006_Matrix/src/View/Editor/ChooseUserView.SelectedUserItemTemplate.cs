@@ -135,7 +135,7 @@ namespace Matrix.View.Editor
                 var loginButton = new ReactiveLayout
                 {
                     Style = (Style)FindStaticResource("ReactiveBasicHorizontalButton"),
-                    Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Login" }).ProvideValue(null),
+                    Text = (string)new TranslateExtension { Text = "Login" }.ProvideValue(null),
                     WidthRequest = 150,
                     HeightRequest = 40,
                     HorizontalOptions = LayoutOptions.Center
