@@ -238,7 +238,7 @@ namespace Matrix.View.Editor
 			/// </summary>
 			private static object Translate(string text)
 			{
-				return ((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
+				return new TranslateExtension { Text = text }.ProvideValue(null);
 			}
 
 			/// <summary>
