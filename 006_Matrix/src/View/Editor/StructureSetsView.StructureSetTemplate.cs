@@ -186,7 +186,7 @@ namespace Matrix.View.Editor
 
             var directionsLabel = new Label
             {
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "StructureDirections" }).ProvideValue(null),
+                Text = (string)new TranslateExtension { Text = "StructureDirections" }.ProvideValue(null),
                 Style = (Style)GetTemplateResource("DirectionsTextStyleLight"),
                 HorizontalOptions = LayoutOptions.Center
             };
