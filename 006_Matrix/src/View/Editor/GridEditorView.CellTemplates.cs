@@ -94,7 +94,7 @@ namespace Matrix.View.Editor
 				// The CellColor resource is looked up through the frame and grid plus the parent
 				// values handed to this template, so it resolves from the enclosing page's
 				// resources. Lookup fails if no ancestor defines the key.
-				var __value1 = ((IMarkupExtension)__extension5).ProvideValue (CreateServiceProvider(new object[]{ __extension11, __extension, }.Concat (this.parentValues).ToArray(), global::Xamarin.Forms.VisualElement.BackgroundColorProperty, __scope, 2654, 93));
+				var __value1 = __extension5.ProvideValue (CreateServiceProvider(new object[]{ __extension11, __extension, }.Concat (this.parentValues).ToArray(), global::Xamarin.Forms.VisualElement.BackgroundColorProperty, __scope, 2654, 93));
 				// The cast to Color requires the CellColor resource to be a Color; any other type
 				// throws when the template loads.
 				__extension11.BackgroundColor = (Color)__value1;
@@ -110,7 +110,7 @@ namespace Matrix.View.Editor
 				__extension6.Key = "CheckNumberConverter";
 				// The converter resource is resolved with the binding, trigger, frame and grid as
 				// parents, so its lookup also walks up to the page resources.
-				var __value2 = ((IMarkupExtension)__extension6).ProvideValue (CreateServiceProvider(new object[]{ __extension7, __extension9, __extension11, __extension, }.Concat (this.parentValues).ToArray(), typeof(global::Xamarin.Forms.Xaml.BindingExtension).GetRuntimeProperty ("Converter"), __scope, 2664, 101));
+				var __value2 = __extension6.ProvideValue (CreateServiceProvider(new object[]{ __extension7, __extension9, __extension11, __extension, }.Concat (this.parentValues).ToArray(), typeof(global::Xamarin.Forms.Xaml.BindingExtension).GetRuntimeProperty ("Converter"), __scope, 2664, 101));
 				__extension7.Converter = (IValueConverter)__value2;
 				// The converter gets the count and the parameter "1,higher", and its result is
 				// compared with the trigger Value "True". So with the badge shown only above one

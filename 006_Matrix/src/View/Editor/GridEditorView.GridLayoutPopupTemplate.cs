@@ -102,7 +102,7 @@ namespace Matrix.View.Editor
             return new Label
             {
                 Style = (Style)FindStaticResource("HeaderTextStyleLight"),
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = textKey }).ProvideValue(null),
+                Text = (string)new TranslateExtension { Text = textKey }.ProvideValue(null),
                 TextColor = Color.Gray
             };
         }

@@ -192,7 +192,7 @@ namespace Matrix.View.Editor
         {
             // Calls the markup extension directly, outside XAML, so no service provider is passed;
             // the result is cast to string.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

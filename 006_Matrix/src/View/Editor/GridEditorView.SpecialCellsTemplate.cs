@@ -165,7 +165,7 @@ namespace Matrix.View.Editor
                 new Binding("BindingContext.ConfigureSelectedContentCommand", source: GridWorkingArea));
             // The label is translated once when the template loads; it does not follow a later
             // language change.
-            specialConfigButton.Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Configure" }).ProvideValue(null);
+            specialConfigButton.Text = (string)new TranslateExtension { Text = "Configure" }.ProvideValue(null);
 
             // The equal 50 by 50 size with a radius of 50 turns the button into a circle, and
             // clearing the text with zero spacing leaves only the image centred.
