@@ -350,9 +350,8 @@ namespace Matrix.ViewModels
 
             foreach (var item in e.Where(item => item.Status != EntityEditingStatus.Deleted))
             {
-                // The cast does nothing since Data is already IGridElement; the type tests choose
-                // which trackers get the entry.
-                if (((IGridElement)item.Data) is CellContainer container)
+                // The type tests choose which trackers get the entry.
+                if (item.Data is CellContainer container)
                 {
                     AfectedCellContainerTracker.Add(new EntityAction<CellContainer>(item.Status, container, item.PrevData, item.NewData, SaveVersion));
                 }
