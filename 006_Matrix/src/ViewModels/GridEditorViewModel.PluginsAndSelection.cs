@@ -233,7 +233,7 @@ namespace Matrix.ViewModels
                     // old subscription removal
                     foreach (var cc in e.OldItems)
                     {
-                        if ((cc as CellDescriptor) is CellDescriptor oldCellDescriptor)
+                        if (cc is CellDescriptor oldCellDescriptor)
                             oldCellDescriptor.ContentPropertyChanged -= ContentPropertyChanged;
                     }
 
@@ -263,7 +263,7 @@ namespace Matrix.ViewModels
                         // new subscription
                         foreach (var cd in e.NewItems)
                         {
-                            if ((cd as CellDescriptor) is CellDescriptor selectedCellDescriptor)
+                            if (cd is CellDescriptor selectedCellDescriptor)
                                 selectedCellDescriptor.ContentPropertyChanged += ContentPropertyChanged;
                         }
                     }
@@ -350,7 +350,7 @@ namespace Matrix.ViewModels
                 {
                     foreach (var cd in e.OldItems)
                     {
-                        if ((cd as CellContainerDescriptor) is CellContainerDescriptor selectedCellContainerDescriptor)
+                        if (cd is CellContainerDescriptor selectedCellContainerDescriptor)
                         {
                             var cellDescriptor = selectedCellContainerDescriptor.DisplayedCellDescriptor;
                             if (cellDescriptor != null)
@@ -363,7 +363,7 @@ namespace Matrix.ViewModels
                 {
                     foreach (var cd in e.NewItems)
                     {
-                        if ((cd as CellContainerDescriptor) is CellContainerDescriptor selectedCellContainerDescriptor)
+                        if (cd is CellContainerDescriptor selectedCellContainerDescriptor)
                         {
                             var cellDescriptor = selectedCellContainerDescriptor.DisplayedCellDescriptor;
                             if (cellDescriptor != null)
