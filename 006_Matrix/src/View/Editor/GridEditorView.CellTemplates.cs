@@ -26,116 +26,116 @@ namespace Matrix.View.Editor
 			/// </summary>
 			internal object LoadDataTemplate()
 			{
-				var __extension2 = new BindingExtension();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension2, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2647, 93);
+				var contextBinding = new BindingExtension();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(contextBinding, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2647, 93);
 
-				var __extension3 = new BindingExtension();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension3, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2648, 93);
+				var configurationBinding = new BindingExtension();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(configurationBinding, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2648, 93);
 
-				var __extension4 = new IControlViewsManager();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension4, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2649, 94);
+				var viewsManager = new IControlViewsManager();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(viewsManager, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2649, 94);
 
-				var __extension1 =new EditorShapeContainer ();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension1, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2645, 90);
+				var shapeContainer =new EditorShapeContainer ();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(shapeContainer, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2645, 90);
 
-				var __extension5 = new StaticResourceExtension();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension5, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2654, 93);
+				var cellColorResource = new StaticResourceExtension();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(cellColorResource, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2654, 93);
 
-				var __extension6 = new StaticResourceExtension();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension6, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2664, 101);
+				var checkNumberConverterResource = new StaticResourceExtension();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(checkNumberConverterResource, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2664, 101);
 
-				var __extension7 = new BindingExtension();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension7, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2664, 101);
+				var cellsCountBinding = new BindingExtension();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(cellsCountBinding, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2664, 101);
 
-				var __extension8 = new Setter();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension8, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2667, 102);
+				var visibleSetter = new Setter();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(visibleSetter, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2667, 102);
 
-				var __extension9 = new DataTrigger(typeof(Frame));
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension9, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2663, 98);
+				var severalCellsTrigger = new DataTrigger(typeof(Frame));
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(severalCellsTrigger, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2663, 98);
 
-				var __extension10 = new Image();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension10, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2670, 94);
+				var badgeImage = new Image();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(badgeImage, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2670, 94);
 
-				var __extension11 = new Frame();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension11, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2652, 90);
+				var badgeFrame = new Frame();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(badgeFrame, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2652, 90);
 
-					var __extension =new Grid ();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2644, 86);
+					var cellGrid =new Grid ();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(cellGrid, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2644, 86);
 
-					global::Xamarin.Forms.Internals.INameScope __scope = new global::Xamarin.Forms.Internals.NameScope();
-					global::Xamarin.Forms.Internals.NameScope.SetNameScope(__extension, __scope);
+					global::Xamarin.Forms.Internals.INameScope nameScope = new global::Xamarin.Forms.Internals.NameScope();
+					global::Xamarin.Forms.Internals.NameScope.SetNameScope(cellGrid, nameScope);
 
 					// Registered in the per-template name scope, so each cell gets its own
 					// "ShapeCont" and names never clash across cells.
-					__scope.RegisterName ("ShapeCont", __extension1);
-				if (__extension1.StyleId == null)
-					__extension1.StyleId = "ShapeCont";
+					nameScope.RegisterName ("ShapeCont", shapeContainer);
+				if (shapeContainer.StyleId == null)
+					shapeContainer.StyleId = "ShapeCont";
 				// The container's BindingContext is narrowed to the cell's control view model, so
 				// the next binding on "CurrentValue" resolves against that view model, not the
 				// template item. Reordering these two bindings does not change that, since both
 				// are bindings resolved later.
-				__extension2.Path = "DisplayedCellDescriptor.DisplayedIControlViewModel";
-				var __BindingBase1 = ((IMarkupExtension<BindingBase>)__extension2).ProvideValue(null);
-				__extension1.SetBinding (global::Xamarin.Forms.BindableObject.BindingContextProperty, __BindingBase1);
+				contextBinding.Path = "DisplayedCellDescriptor.DisplayedIControlViewModel";
+				var contextBindingBase = ((IMarkupExtension<BindingBase>)contextBinding).ProvideValue(null);
+				shapeContainer.SetBinding (global::Xamarin.Forms.BindableObject.BindingContextProperty, contextBindingBase);
 				// OneWay: the container only reads the value to configure its content; edits flow
 				// back through the view model, not through this binding.
-				__extension3.Mode = global::Xamarin.Forms.BindingMode.OneWay;
-				__extension3.Path = "CurrentValue";
-				var __BindingBase2 = ((IMarkupExtension<BindingBase>)__extension3).ProvideValue(null);
-				__extension1.SetBinding (global::Matrix.View.Controls.EditorShapeContainer.ContentConfigurationProperty, __BindingBase2);
+				configurationBinding.Mode = global::Xamarin.Forms.BindingMode.OneWay;
+				configurationBinding.Path = "CurrentValue";
+				var configurationBindingBase = ((IMarkupExtension<BindingBase>)configurationBinding).ProvideValue(null);
+				shapeContainer.SetBinding (global::Matrix.View.Controls.EditorShapeContainer.ContentConfigurationProperty, configurationBindingBase);
 				// The container's content is a fresh IControlViewsManager per template instance,
 				// so every cell owns its own manager.
-				__extension1.SetValue (global::Matrix.View.Controls.EditorShapeContainer.ContentProperty, __extension4);
-				__extension.Children.Add (__extension1);
+				shapeContainer.SetValue (global::Matrix.View.Controls.EditorShapeContainer.ContentProperty, viewsManager);
+				cellGrid.Children.Add (shapeContainer);
 				// Badge frame: 15 by 15 with corner radius 15, anchored top-right (End, Start),
 				// half transparent at opacity 0.5.
-				__extension11.SetValue (global::Xamarin.Forms.Layout.PaddingProperty, new global::Xamarin.Forms.Thickness(5d));
-				__extension5.Key = "CellColor";
+				badgeFrame.SetValue (global::Xamarin.Forms.Layout.PaddingProperty, new global::Xamarin.Forms.Thickness(5d));
+				cellColorResource.Key = "CellColor";
 				// The CellColor resource is looked up through the frame and grid plus the parent
 				// values handed to this template, so it resolves from the enclosing page's
 				// resources. Lookup fails if no ancestor defines the key.
-				var __value1 = __extension5.ProvideValue (CreateServiceProvider(new object[]{ __extension11, __extension, }.Concat (this.parentValues).ToArray(), global::Xamarin.Forms.VisualElement.BackgroundColorProperty, __scope, 2654, 93));
+				var cellColor = cellColorResource.ProvideValue (CreateServiceProvider(new object[]{ badgeFrame, cellGrid, }.Concat (this.parentValues).ToArray(), global::Xamarin.Forms.VisualElement.BackgroundColorProperty, nameScope, 2654, 93));
 				// The cast to Color requires the CellColor resource to be a Color; any other type
 				// throws when the template loads.
-				__extension11.BackgroundColor = (Color)__value1;
-				__extension11.SetValue (global::Xamarin.Forms.Frame.CornerRadiusProperty, 15f);
-				__extension11.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, 15d);
-				__extension11.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.End);
+				badgeFrame.BackgroundColor = (Color)cellColor;
+				badgeFrame.SetValue (global::Xamarin.Forms.Frame.CornerRadiusProperty, 15f);
+				badgeFrame.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, 15d);
+				badgeFrame.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.End);
 				// Hidden by default; only the DataTrigger added below turns it on. Removing this
 				// line would show the badge for every cell.
-				__extension11.SetValue (global::Xamarin.Forms.VisualElement.IsVisibleProperty, false);
-				__extension11.SetValue (global::Xamarin.Forms.VisualElement.OpacityProperty, 0.5);
-				__extension11.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.Start);
-				__extension11.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, 15d);
-				__extension6.Key = "CheckNumberConverter";
+				badgeFrame.SetValue (global::Xamarin.Forms.VisualElement.IsVisibleProperty, false);
+				badgeFrame.SetValue (global::Xamarin.Forms.VisualElement.OpacityProperty, 0.5);
+				badgeFrame.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.Start);
+				badgeFrame.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, 15d);
+				checkNumberConverterResource.Key = "CheckNumberConverter";
 				// The converter resource is resolved with the binding, trigger, frame and grid as
 				// parents, so its lookup also walks up to the page resources.
-				var __value2 = __extension6.ProvideValue (CreateServiceProvider(new object[]{ __extension7, __extension9, __extension11, __extension, }.Concat (this.parentValues).ToArray(), typeof(global::Xamarin.Forms.Xaml.BindingExtension).GetRuntimeProperty ("Converter"), __scope, 2664, 101));
-				__extension7.Converter = (IValueConverter)__value2;
+				var checkNumberConverter = checkNumberConverterResource.ProvideValue (CreateServiceProvider(new object[]{ cellsCountBinding, severalCellsTrigger, badgeFrame, cellGrid, }.Concat (this.parentValues).ToArray(), typeof(global::Xamarin.Forms.Xaml.BindingExtension).GetRuntimeProperty ("Converter"), nameScope, 2664, 101));
+				cellsCountBinding.Converter = (IValueConverter)checkNumberConverter;
 				// The converter gets the count and the parameter "1,higher", and its result is
 				// compared with the trigger Value "True". So with the badge shown only above one
 				// cell, a count of 2 shows it, while 1 or 0 leaves IsVisible at false.
-				__extension7.ConverterParameter = "1,higher";
+				cellsCountBinding.ConverterParameter = "1,higher";
 				// Path walks from the template's binding context through AssociatedCellContainer
 				// to the cell list's count. If any link is null, the binding yields no value, the
 				// trigger never matches and the badge stays hidden.
-				__extension7.Path = "AssociatedCellContainer.Cells.Count";
-				var __BindingBase3 = ((IMarkupExtension<BindingBase>)__extension7).ProvideValue(null);
-				__extension9.Binding = __BindingBase3;
+				cellsCountBinding.Path = "AssociatedCellContainer.Cells.Count";
+				var cellsCountBindingBase = ((IMarkupExtension<BindingBase>)cellsCountBinding).ProvideValue(null);
+				severalCellsTrigger.Binding = cellsCountBindingBase;
 				// DataTrigger compares against the string "True", so the converter result must
 				// match it in the trigger's comparison. Leaving the trigger's condition unmet
 				// reverts the Setter and hides the frame again.
-				__extension9.Value = "True";
-				__extension8.Property = global::Xamarin.Forms.VisualElement.IsVisibleProperty;
-				__extension8.Value = true;
-				__extension9.Setters.Add (__extension8);
-				__extension11.Triggers.Add (__extension9);
-				__extension10.SetValue (global::Xamarin.Forms.Image.SourceProperty, new global::Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("Images\\MatrixLogoMini.png"));
-				__extension11.Content = __extension10;
+				severalCellsTrigger.Value = "True";
+				visibleSetter.Property = global::Xamarin.Forms.VisualElement.IsVisibleProperty;
+				visibleSetter.Value = true;
+				severalCellsTrigger.Setters.Add (visibleSetter);
+				badgeFrame.Triggers.Add (severalCellsTrigger);
+				badgeImage.SetValue (global::Xamarin.Forms.Image.SourceProperty, new global::Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("Images\\MatrixLogoMini.png"));
+				badgeFrame.Content = badgeImage;
 				// The frame is added after the container, so it draws on top of the editor in the
 				// same grid cell.
-				__extension.Children.Add (__extension11);
-				return __extension;
+				cellGrid.Children.Add (badgeFrame);
+				return cellGrid;
 			}
 
 			/// <summary>
@@ -186,42 +186,42 @@ namespace Matrix.View.Editor
 			/// </summary>
 			internal object LoadDataTemplate()
 			{
-				var __extension = new BindingExtension();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2852, 101);
+				var contextBinding = new BindingExtension();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(contextBinding, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2852, 101);
 
-				var __extension1 = new BindingExtension();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension1, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2853, 101);
+				var configurationBinding = new BindingExtension();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(configurationBinding, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2853, 101);
 
-				var __extension2 = new IControlViewsManager();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension2, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2854, 102);
+				var viewsManager = new IControlViewsManager();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(viewsManager, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2854, 102);
 
-				var __extension3 =new EditorShapeContainer ();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension3, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2850, 98);
+				var shapeContainer =new EditorShapeContainer ();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(shapeContainer, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2850, 98);
 
-					var __extension4 =new Grid ();
-					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(__extension4, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2848, 94);
+					var cardGrid =new Grid ();
+					global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(cardGrid, new System.Uri("View\\Editor\\GridEditorView.xaml"+";assembly="+"Matrix", System.UriKind.RelativeOrAbsolute), 2848, 94);
 
-					global::Xamarin.Forms.Internals.INameScope __scope = new global::Xamarin.Forms.Internals.NameScope();
-					global::Xamarin.Forms.Internals.NameScope.SetNameScope(__extension4, __scope);
+					global::Xamarin.Forms.Internals.INameScope nameScope = new global::Xamarin.Forms.Internals.NameScope();
+					global::Xamarin.Forms.Internals.NameScope.SetNameScope(cardGrid, nameScope);
 
-					__scope.RegisterName ("ShapeCont", __extension3);
-				if (__extension3.StyleId == null)
-					__extension3.StyleId = "ShapeCont";
+					nameScope.RegisterName ("ShapeCont", shapeContainer);
+				if (shapeContainer.StyleId == null)
+					shapeContainer.StyleId = "ShapeCont";
 				// LightGray marks this cell as an empty slot rather than a filled one.
-				__extension4.SetValue (global::Xamarin.Forms.VisualElement.BackgroundColorProperty, global::Xamarin.Forms.Color.LightGray);
+				cardGrid.SetValue (global::Xamarin.Forms.VisualElement.BackgroundColorProperty, global::Xamarin.Forms.Color.LightGray);
 				// Here the template item itself carries DisplayedIControlViewModel, with no
 				// DisplayedCellDescriptor hop as in the filled-cell template.
-				__extension.Path = "DisplayedIControlViewModel";
-				var __BindingBase1 = ((IMarkupExtension<BindingBase>)__extension).ProvideValue(null);
-				__extension3.SetBinding (global::Xamarin.Forms.BindableObject.BindingContextProperty, __BindingBase1);
-				__extension1.Mode = global::Xamarin.Forms.BindingMode.OneWay;
-				__extension1.Path = "CurrentValue";
-				var __BindingBase2 = ((IMarkupExtension<BindingBase>)__extension1).ProvideValue(null);
-				__extension3.SetBinding (global::Matrix.View.Controls.EditorShapeContainer.ContentConfigurationProperty, __BindingBase2);
+				contextBinding.Path = "DisplayedIControlViewModel";
+				var contextBindingBase = ((IMarkupExtension<BindingBase>)contextBinding).ProvideValue(null);
+				shapeContainer.SetBinding (global::Xamarin.Forms.BindableObject.BindingContextProperty, contextBindingBase);
+				configurationBinding.Mode = global::Xamarin.Forms.BindingMode.OneWay;
+				configurationBinding.Path = "CurrentValue";
+				var configurationBindingBase = ((IMarkupExtension<BindingBase>)configurationBinding).ProvideValue(null);
+				shapeContainer.SetBinding (global::Matrix.View.Controls.EditorShapeContainer.ContentConfigurationProperty, configurationBindingBase);
 				// Each empty slot also gets its own IControlViewsManager instance.
-				__extension3.SetValue (global::Matrix.View.Controls.EditorShapeContainer.ContentProperty, __extension2);
-				__extension4.Children.Add (__extension3);
-				return __extension4;
+				shapeContainer.SetValue (global::Matrix.View.Controls.EditorShapeContainer.ContentProperty, viewsManager);
+				cardGrid.Children.Add (shapeContainer);
+				return cardGrid;
 			}
 		}
 
