@@ -44,7 +44,7 @@ namespace Matrix.Shared.Services.Core
             }
             catch (Exception ex)
             {
-                //Second atempt to check if we find duplicated configs related to same exPlugin like issue #61
+                //Second atempt to check if we find duplicated configs related to same exPlugin
                 // we use FirstOrDefault to get just the first of them dismissing the duplicates
                 var toRemove2 = (await repository.SearchAsync(x => x.ExecutionPlugin_ID.Equals(exPluginID))).FirstOrDefault();
                 if (toRemove2 == null)
