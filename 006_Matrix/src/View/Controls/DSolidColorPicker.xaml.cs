@@ -78,7 +78,7 @@ namespace Matrix.View.Controls
 
         public object SelectionChangedCommandParameter
         {
-            get { return (object)GetValue(SelectionChangedCommandParameterProperty); }
+            get { return GetValue(SelectionChangedCommandParameterProperty); }
             set { SetValue(SelectionChangedCommandParameterProperty, value); }
         }
 

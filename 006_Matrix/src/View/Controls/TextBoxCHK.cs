@@ -32,7 +32,7 @@ namespace Matrix.View.Controls
         }
         public object CheckNumeric
         {
-            get => (object)GetValue(CheckNumericProperty);
+            get => GetValue(CheckNumericProperty);
             // CHKNum is set here and again through OnPropertyChanged, so a value applied by
             // binding rather than this setter still reaches the checker.
             set { CHKNum = value; SetValue(CheckNumericProperty, value); }

@@ -184,7 +184,7 @@ namespace Matrix.View.Controls.CustomGrid
 
         public object SelectedItem
         {
-            get => (object)GetValue(SelectedItemProperty);
+            get => GetValue(SelectedItemProperty);
             set => SetValue(SelectedItemProperty, value);
         }
 
