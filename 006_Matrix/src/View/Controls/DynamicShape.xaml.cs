@@ -210,7 +210,7 @@ namespace Matrix.View.Controls {
 			propertyName: nameof(PercentRadius),
 			returnType: typeof(int),
 			declaringType: typeof(DynamicShape),
-			defaultValue: (int)0,
+			defaultValue: 0,
 			defaultBindingMode: BindingMode.TwoWay,
 			validateValue: null,
 			propertyChanged: (BindableObject bindable, object value, object newValue) => {

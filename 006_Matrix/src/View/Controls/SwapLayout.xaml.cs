@@ -35,7 +35,7 @@ namespace Matrix.View.Controls
         public static readonly BindableProperty CanSwapProperty = BindableProperty.Create("CanSwap", returnType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: true, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: CanSwapPropertyChanged);
 
         // SwappingSize Property
-        public static readonly BindableProperty SwappingSizeProperty = BindableProperty.Create("SwappingSize", returnType: typeof(double), declaringType: typeof(SwapLayout), defaultValue: (double)0.0, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: SwappingSizePropertyChanged);
+        public static readonly BindableProperty SwappingSizeProperty = BindableProperty.Create("SwappingSize", returnType: typeof(double), declaringType: typeof(SwapLayout), defaultValue: 0.0, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: SwappingSizePropertyChanged);
 
         // IsInSwappingRange Property
         public static readonly BindableProperty IsInSwappingRangeProperty = BindableProperty.Create("IsInSwappingRange", returnType: typeof(bool), declaringType: typeof(SwapLayout), defaultValue: false, defaultBindingMode: BindingMode.TwoWay, validateValue: null, propertyChanged: IsInSwappingRangePropertyChanged);

@@ -114,7 +114,7 @@ namespace Matrix.View.Controls.IControls.DPrediction
         public static readonly BindableProperty SuggestedWordsNumberProperty = BindableProperty.Create("SuggestedWords",
                                                                                                    typeof(Int32),
                                                                                                    typeof(DPrediction),
-                                                                                                   (Int32)1,
+                                                                                                   1,
                                                                                                    BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
                                                                                                    {
                                                                                                    });
