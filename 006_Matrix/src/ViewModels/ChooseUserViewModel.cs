@@ -643,10 +643,10 @@ namespace Matrix.ViewModels
             var oldUsername = SelectedUser.Name;
             // The old folder paths are captured before the popup, because the popup can change
             // SelectedUser.Name.
-            var oldDocsUserFolder = Path.Combine(folderManager.GetDocumentsMatrixProfilesFolderPath(), (string)oldUsername);
-            var oldPicUserFolder = Path.Combine(folderManager.GetPicturesMatrixProfilesFolderPath(), (string)oldUsername);
-            var oldVidUserFolder = Path.Combine(folderManager.GetVideosMatrixProfilesFolderPath(), (string)oldUsername);
-            var oldMusUserFolder = Path.Combine(folderManager.GetMusicMatrixProfilesFolderPath(), (string)oldUsername);
+            var oldDocsUserFolder = Path.Combine(folderManager.GetDocumentsMatrixProfilesFolderPath(), oldUsername);
+            var oldPicUserFolder = Path.Combine(folderManager.GetPicturesMatrixProfilesFolderPath(), oldUsername);
+            var oldVidUserFolder = Path.Combine(folderManager.GetVideosMatrixProfilesFolderPath(), oldUsername);
+            var oldMusUserFolder = Path.Combine(folderManager.GetMusicMatrixProfilesFolderPath(), oldUsername);
 
             AddEditUserPopup ppage = new AddEditUserPopup(SelectedUser);
             object outPut = await Application.Current.MainPage.Navigation.ShowPopupAsync(ppage);

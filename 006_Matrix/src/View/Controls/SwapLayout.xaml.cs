@@ -372,7 +372,7 @@ namespace Matrix.View.Controls
                 else
                 {
 
-                    switch ((string)parameter.ToString())
+                    switch (parameter.ToString())
                     {
                         case "SwapToBranch":
                             IsBranchContentVisible = true;

@@ -17,7 +17,7 @@ namespace Matrix.View.Controls
             string.Empty, BindingMode.OneWay, null,
             (bindable, value, newValue) =>
             {
-                ((TranslatedLabel)bindable).SetText((string)(newValue == null ? null : newValue.ToString()));
+                ((TranslatedLabel)bindable).SetText(newValue == null ? null : newValue.ToString());
             });
 
         public string TranslatedText
