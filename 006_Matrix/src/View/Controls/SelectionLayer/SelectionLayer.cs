@@ -176,7 +176,7 @@ namespace Matrix.View.Controls.SelectionLayer
             }
             
                 currentShape = null;
-                ((IGridList<View>)Children)?.Clear();
+                Children?.Clear();
             
            
         }
@@ -227,7 +227,7 @@ namespace Matrix.View.Controls.SelectionLayer
                 {
                     // Convert.ToUInt16 throws OverflowException when the delay goes past 65535 ms,
                     // about 65.5 s.
-                    await Task.Delay((UInt16)Convert.ToUInt16
+                    await Task.Delay(Convert.ToUInt16
                         (_userSettings.OcularParameters.RepeatDelay * 1000f), AutoClickRepeatCts.Token);
                 }
                 catch (Exception)
@@ -835,7 +835,7 @@ namespace Matrix.View.Controls.SelectionLayer
             {
                 await Device.InvokeOnMainThreadAsync(() =>
                 {
-                    ((IGridList<View>)Children).Clear();
+                    Children.Clear();
                 });
 
                 PreselectedItem = null;
@@ -850,7 +850,7 @@ namespace Matrix.View.Controls.SelectionLayer
             await Device.InvokeOnMainThreadAsync(async () =>
             {
                 if (dinAnim != null)
-                    ((IGridList<View>)Children).Remove(dinAnim);
+                    Children.Remove(dinAnim);
 
                 Shape currentShape = Children?.FirstOrDefault(child => child is Shape) as Shape;
 
@@ -1151,7 +1151,7 @@ namespace Matrix.View.Controls.SelectionLayer
         /// </summary>
         private void RetrivingColumnRowBordersOrdered(IList items)
         {
-            ((IGridList<View>)Children)?.Clear();
+            Children?.Clear();
 
             if (items == null)
                 return;
@@ -1528,7 +1528,7 @@ namespace Matrix.View.Controls.SelectionLayer
             else
             {
                 //quando non ho selezionato la riga, vado a vedere gli elementi su quella riga e li evidenzio (salvo lo storico degli indici su di un array)
-                ((IGridList<View>)Children).Clear();
+                Children.Clear();
                 currentIndexesRowElem.Clear();
 
                 PreselectedItem = null;
@@ -1694,7 +1694,7 @@ namespace Matrix.View.Controls.SelectionLayer
             else
             {
                 //quando non ho selezionato la riga, vado a vedere gli elementi su quella riga e li evidenzio (salvo lo storico degli indici su di un array)
-                ((IGridList<View>)Children).Clear();
+                Children.Clear();
                 currentIndexesColumnElem.Clear();
 
                 PreselectedItem = null;
@@ -1868,7 +1868,7 @@ namespace Matrix.View.Controls.SelectionLayer
             (column, row) = CheckOverUnderThreshold(column, row);
             if (cleanBordersAtStart)
             {
-                ((IGridList<View>)Children)?.Clear();
+                Children?.Clear();
             }
 
             var item = parentPlayerPlayStructure.GetViewFromGridElement(gridElement);
@@ -1950,7 +1950,7 @@ namespace Matrix.View.Controls.SelectionLayer
 
             if (shape != null)
             {
-                ((IGridList<View>)Children).Add(shape);
+                Children.Add(shape);
                 Grid.SetColumn(shape, column);
                 Grid.SetRow(shape, row);
                 Grid.SetColumnSpan(shape, columnSpan);
@@ -2054,7 +2054,7 @@ namespace Matrix.View.Controls.SelectionLayer
 
         private void ResetView()
         {
-            ((IGridList<View>)Children)?.Clear();
+            Children?.Clear();
             RowDefinitions?.Clear();
             ColumnDefinitions?.Clear();
             CellSpacing = 0;
