@@ -126,12 +126,12 @@ namespace Matrix.View.Controls
             foreach (var item in RadioButtonsGroupItems)
             {
                 //non è possibile mettere l'altro al false, quindi quando si arriva a quello vero occorre rimetterlo a vero e uscire
-                if ((item).Id == ((Xamarin.Forms.View)CurrentChecked).Id && !IsFullyUncheckable)
+                if ((item).Id == CurrentChecked.Id && !IsFullyUncheckable)
                 {       
                     item.IsChecked = true;
                     break;
                 }
-                else if ((item).Id != ((Xamarin.Forms.View)CurrentChecked).Id)
+                else if ((item).Id != CurrentChecked.Id)
                 {
                     item.IsChecked = false;
                 }
@@ -144,19 +144,19 @@ namespace Matrix.View.Controls
         /// </summary>
         public void ManageGroup(DCheckBox item)
         {
-            CurrentChecked = (DCheckBox)item;
+            CurrentChecked = item;
             foreach (var cb in RadioButtonsGroupItems)
             {
                 // Disabling the tapped, checked box blocks a second tap from unchecking it. With
                 // IsFullyUncheckable set it stays enabled and can be cleared.
-                if ((cb).Id == ((Xamarin.Forms.View)CurrentChecked).Id && cb.IsChecked && ((Xamarin.Forms.View)cb).IsEnabled && !IsFullyUncheckable)
+                if ((cb).Id == CurrentChecked.Id && cb.IsChecked && cb.IsEnabled && !IsFullyUncheckable)
                 {
-                    ((Xamarin.Forms.View)cb).IsEnabled = false;
+                    cb.IsEnabled = false;
                 }
-                else if ((cb).Id != ((Xamarin.Forms.View)CurrentChecked).Id && cb.IsChecked)
+                else if ((cb).Id != CurrentChecked.Id && cb.IsChecked)
                 {
                     cb.IsChecked = false;
-                    ((Xamarin.Forms.View)cb).IsEnabled = true;
+                    cb.IsEnabled = true;
                 }
             }
             
