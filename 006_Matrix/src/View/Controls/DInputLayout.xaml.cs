@@ -351,14 +351,14 @@ namespace Matrix.View.Controls
                 {
                     case InputCheckEnum.None:
                         {
-                            ((dynamic)BoxContent).Keyboard = Keyboard.Default;
+                            BoxContent.Keyboard = Keyboard.Default;
                             regEx = null;
                         }
                         break;
 
                     case InputCheckEnum.Numeric:
                         {
-                            ((dynamic)BoxContent).Keyboard = Keyboard.Numeric;
+                            BoxContent.Keyboard = Keyboard.Numeric;
                             // Digits and spaces only, with at least one character, so "12 34"
                             // passes and "12-34" fails.
                             regEx = new Regex("^[0-9 ]+$");
@@ -369,13 +369,13 @@ namespace Matrix.View.Controls
                     // whatever value a previous check left.
                     case InputCheckEnum.PhoneNumber:
                         {
-                            ((dynamic)BoxContent).Keyboard = Keyboard.Telephone;
+                            BoxContent.Keyboard = Keyboard.Telephone;
                         }
                         break;
 
                     case InputCheckEnum.Email:
                         {
-                            ((dynamic)BoxContent).Keyboard = Keyboard.Email;
+                            BoxContent.Keyboard = Keyboard.Email;
                             regEx = new Regex(@"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$", RegexOptions.CultureInvariant | RegexOptions.Singleline);
                         }
                         break;
@@ -384,13 +384,13 @@ namespace Matrix.View.Controls
                     // validated.
                     case InputCheckEnum.URL:
                         {
-                            ((dynamic)BoxContent).Keyboard = Keyboard.Url;
+                            BoxContent.Keyboard = Keyboard.Url;
                         }
                         break;
 
                     case InputCheckEnum.FolderName:
                         {
-                            ((dynamic)BoxContent).Keyboard = Keyboard.Default;
+                            BoxContent.Keyboard = Keyboard.Default;
                             regEx = null;
 
                             // Leading or trailing spaces make the name invalid before any
