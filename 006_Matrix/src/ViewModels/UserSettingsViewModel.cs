@@ -530,7 +530,7 @@ namespace Matrix.ViewModels
             var oldMusUserFolder = Path.Combine(
                 folderManager.GetMusicMatrixProfilesFolderPath(), oldUsername);
             var newUser = await navigationService.ShowPopupAsync<AddEditUserPopup>(new AddEditUserPopup(CurrentUser)) ??
-                          originalUser as User;
+                          originalUser;
             if (newUser is not User modifiedUser) return;
 
             CurrentUser.Name = modifiedUser.Name;
@@ -1158,7 +1158,7 @@ namespace Matrix.ViewModels
             WebsitesInfo returnValue = await getNewWebsiteInfo(websiteInfo);
             if (returnValue == null) return;
 
-            var newWebsite = returnValue as WebsitesInfo;
+            var newWebsite = returnValue;
 
             if (CurrentUserSettings != null)
             {
@@ -1180,7 +1180,7 @@ namespace Matrix.ViewModels
 
             if (returnValue == null) return;
 
-            var newWeb = returnValue as WebsitesInfo;
+            var newWeb = returnValue;
             websiteInfo.Update(newWeb);
             if (CurrentUserSettings != null)
             {
@@ -1201,7 +1201,7 @@ namespace Matrix.ViewModels
             var returnValue = await getNewWebsiteInfo(websiteInfo);
             if (returnValue == null) return;
 
-            var newWeb = returnValue as WebsitesInfo;
+            var newWeb = returnValue;
 
             if (CurrentUserSettings != null)
             {
@@ -1216,7 +1216,7 @@ namespace Matrix.ViewModels
             var returnValue = await getNewWebsiteInfo(websiteInfo);
             if (returnValue == null) return;
 
-            var newWeb = returnValue as WebsitesInfo;
+            var newWeb = returnValue;
             websiteInfo.Update(newWeb);
         }
 
@@ -1231,7 +1231,7 @@ namespace Matrix.ViewModels
             var returnValue = await getNewWebsiteInfo(websiteInfo);
             if (returnValue == null) return;
 
-            var newWeb = returnValue as WebsitesInfo;
+            var newWeb = returnValue;
 
             if (CurrentUserSettings != null)
             {
@@ -1246,7 +1246,7 @@ namespace Matrix.ViewModels
             var returnValue = await getNewWebsiteInfo(websiteInfo);
             if (returnValue == null) return;
 
-            var newWeb = returnValue as WebsitesInfo;
+            var newWeb = returnValue;
             websiteInfo.Update(newWeb);
         }
 

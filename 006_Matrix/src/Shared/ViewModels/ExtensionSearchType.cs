@@ -9,7 +9,7 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         public static T ConvertViewModel<T>(this T viewModel) where T : ViewModelBase
         {
-            return viewModel as T;
+            return viewModel;
         }
     }
 }

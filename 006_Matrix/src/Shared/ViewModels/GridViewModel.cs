@@ -263,7 +263,7 @@ namespace Matrix.Shared.ViewModels
             {
                 VisualElementX+=v.X;
                 VisualElementY+=v.Y;
-                v = v.ParentView as VisualElement;
+                v = v.ParentView;
             }
             // The cast binds to the position before the multiplication, so the fraction is dropped
             // first and the integer division then truncates again. For example, X = 100.6 at 144

@@ -24,7 +24,7 @@ namespace Matrix.Shared.Plugins.HomeAutomation
         {
             // Both the config-type check and a non-null current configuration are required before
             // anything is transmitted.
-            if (!CanRunConfig(parameter, nameof(HomeAutomationConfiguration) as string) || CurrentConfiguration == null)
+            if (!CanRunConfig(parameter, nameof(HomeAutomationConfiguration)) || CurrentConfiguration == null)
                 return;
 
             await RunConfig(CurrentConfiguration);

@@ -111,7 +111,7 @@ namespace Matrix.Shared.Plugins.Speak
                     {
                         // Prediction cells speak only when their control is displayed; with no
                         // content manager nothing is spoken.
-                        var contentManager = AppViewModel.App.PlayerService.CurrentContentManagers.FirstOrDefault(contManager => contManager.DisplayedCellID == CurrentStateService.CurrentCell.ID) as ContentManager;
+                        var contentManager = AppViewModel.App.PlayerService.CurrentContentManagers.FirstOrDefault(contManager => contManager.DisplayedCellID == CurrentStateService.CurrentCell.ID);
                         if (contentManager != null)
                         {
                             var contentVM = contentManager.CurrentControl.BindingContext as Matrix.View.Controls.IControls.PredictionCell.PredictionCellViewModel;

@@ -558,7 +558,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter {
                     // This path takes attachments from the helper's WritingMailAttachments rather
                     // than from MailAttachments.
                     var msg = CurrentIControlHelper.EmailsManager.CreateEmailMessage(CurrentIControlHelper.SelectedMailSettings.UserEmail, MailRecipientsTo, MailSubjectText, MailBodyText, MailRecipientsCc, MailRecipientsBcc, CurrentIControlHelper.WritingMailAttachments);
-                    messageToSend = msg as MimeMessage;
+                    messageToSend = msg;
                 }
 
                 string providerHost = CurrentIControlHelper.SelectedMailSettings.SMTPServer;
