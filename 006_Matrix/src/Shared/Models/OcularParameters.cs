@@ -389,7 +389,7 @@ namespace Matrix.Shared.Models
                     return;
                 _pcControlAutoclickDurationSeconds = value; 
                 RaisePropertyChanged();
-                ConsoleLinker.Instance.UpdateSettings(nameof(PcControlAutoclickDurationSeconds), (float)_pcControlAutoclickDurationSeconds);
+                ConsoleLinker.Instance.UpdateSettings(nameof(PcControlAutoclickDurationSeconds), _pcControlAutoclickDurationSeconds);
 
             }
         }

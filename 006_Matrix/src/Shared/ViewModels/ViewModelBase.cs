@@ -1071,7 +1071,7 @@ namespace Matrix.Shared.ViewModels
                     T entity = cloneEntity;
                     entity.ID = entity.GenerateId();
                 }
-                return (T)cloneEntity;
+                return cloneEntity;
             }
             catch (Exception)
             {

@@ -101,7 +101,7 @@ namespace Matrix.View.Controls
             }
             foreach (var item in Items)
             {
-                _mainStack.Children.Add((Xamarin.Forms.View)item);
+                _mainStack.Children.Add(item);
             }
         }
        

@@ -44,7 +44,7 @@ namespace Matrix.View.Controls
             { 
                 // Each call builds fresh content from the template and replaces the previous
                 // Content, so state held in the old content is not carried over.
-                dynamic content = ((ElementTemplate)base.ControlTemplate).CreateContent();
+                dynamic content = base.ControlTemplate.CreateContent();
                 // The binding context is copied when the content is built; a later
                 // BindingContext change is passed on in OnBindingContextChanged.
                 content.BindingContext = this.BindingContext;  

@@ -95,7 +95,7 @@ namespace Matrix.View.Controls
             }
             // The same collection is cleared and refilled on every rebuild, so ItemsSource always
             // points at one instance.
-            ItemsSource = (IList)NumbersList;
+            ItemsSource = NumbersList;
         }
 
         private void NumbersPicker_Focused(object sender, FocusEventArgs e)

@@ -125,7 +125,7 @@ namespace Matrix.View.Controls.SelectionLayer
                 int row = item.Row;
                 int columnSpan = item.ColumnSpan;
                 int rowSpan = item.RowSpan;
-                var bindingContext = (object)item;
+                var bindingContext = item;
 
                 // ItemTemplate must be set before ItemsSource gets items, or this throws.
                 var content = this.ItemTemplate.CreateContent() as Xamarin.Forms.View;

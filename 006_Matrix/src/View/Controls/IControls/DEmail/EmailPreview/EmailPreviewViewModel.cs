@@ -198,7 +198,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailPreview
             if (message != "OpenEmail")
                 return;
 
-            var cell_id = Autofac.ResolutionExtensions.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>((IComponentContext)App.Container).CurrentCell.ID;
+            var cell_id = Autofac.ResolutionExtensions.Resolve<Matrix.Shared.Interfaces.Services.ICurrentStateService>(App.Container).CurrentCell.ID;
             // Only the preview in the current cell responds, so one plugin message opens at most
             // one e-mail.
             if (Current == null || Current.Cell_ID != cell_id)
