@@ -60,8 +60,7 @@ namespace Matrix.DataAccess.Core
                 // The plugin ID is read from the input before the copy and set again afterwards,
                 // so the value written always matches what the caller passed in.
                 searchedEntity.ExecutionPlugin_ID = explugID;
-                Configuration returnValue = dbContext.Configurations.Update(searchedEntity).Entity;
-                return returnValue;
+                return dbContext.Configurations.Update(searchedEntity).Entity;
             }
             catch (Exception)
             {
@@ -73,8 +72,7 @@ namespace Matrix.DataAccess.Core
         {
             try
             {
-                Configuration value = (await dbContext.Configurations.AddAsync(data)).Entity;
-                return value;
+                return (await dbContext.Configurations.AddAsync(data)).Entity;
             }
             catch (Exception ex)
             {
@@ -87,8 +85,7 @@ namespace Matrix.DataAccess.Core
                     Configuration tracked = GetLocal(data.ID);
                     if (tracked != null)
                         dbContext.Entry(tracked).State = EntityState.Detached;
-                    Configuration value = (await dbContext.Configurations.AddAsync(data)).Entity;
-                    return value;
+                    return (await dbContext.Configurations.AddAsync(data)).Entity;
                 }
                 return null;
             }

@@ -68,8 +68,7 @@ namespace Matrix.DataAccess.Core
                 searchedEntity.Cell_ID = cellID;
                 // Update on an entity already marked Modified keeps that state; the tracked
                 // instance is returned.
-                Content returnValue =  dbContext.Contents.Update(searchedEntity).Entity;
-                return returnValue;
+                return dbContext.Contents.Update(searchedEntity).Entity;
             }
             catch (Exception)
             {
@@ -111,8 +110,7 @@ namespace Matrix.DataAccess.Core
                 // Creation time is set here in local time, overwriting any value the caller
                 // supplied.
                 data.CreationDate = DateTime.Now;
-                Content value =  (await dbContext.Contents.AddAsync(data)).Entity;
-                return value;
+                return (await dbContext.Contents.AddAsync(data)).Entity;
             }
             catch (Exception ex)
             {
@@ -123,8 +121,7 @@ namespace Matrix.DataAccess.Core
                     Content tracked = GetLocal(data.ID);
                     if (tracked != null)
                         dbContext.Entry(tracked).State = EntityState.Detached;
-                    Content value =  (await dbContext.Contents.AddAsync(data)).Entity;
-                    return value;
+                    return (await dbContext.Contents.AddAsync(data)).Entity;
                 }
                 return null;
             }

@@ -43,8 +43,7 @@ namespace Matrix.DataAccess.Core
                 // Restores the parent ID captured before the copy, so the result keeps the
                 // caller's Entity_ID even if it is null.
                 searchedEntity.Entity_ID = parentEntityID;
-                ExecutionPlugin returnValue = dbContext.ExecutionPlugins.Update(searchedEntity).Entity;
-                return returnValue;
+                return dbContext.ExecutionPlugins.Update(searchedEntity).Entity;
             }
             catch (Exception)
             {
@@ -84,8 +83,7 @@ namespace Matrix.DataAccess.Core
                     await MainPage.DisplayAlert("Atention!", "You tried to insert an executionPlugin without Entity_ID. Memorize your steps and contact developers", "OK");
                 }
                 // Adding the plugin also starts tracking any Configurations attached to it.
-                ExecutionPlugin value = (await dbContext.ExecutionPlugins.AddAsync(data)).Entity;
-                return value;
+                return (await dbContext.ExecutionPlugins.AddAsync(data)).Entity;
             }
             catch (Exception ex)
             {
@@ -96,8 +94,7 @@ namespace Matrix.DataAccess.Core
                     ExecutionPlugin tracked = GetLocal(data.ID);
                     if (tracked != null)
                         dbContext.Entry(tracked).State = EntityState.Detached;
-                    ExecutionPlugin value = (await dbContext.ExecutionPlugins.AddAsync(data)).Entity;
-                    return value;
+                    return (await dbContext.ExecutionPlugins.AddAsync(data)).Entity;
                 }
                 return null;
             }
