@@ -159,8 +159,7 @@ namespace Matrix.DataAccess
             try
             {
                 // A null query returns every row.
-                var result = await (query == null ? GetEntities() : GetEntities().Where(query)).AsNoTracking().ToListAsync();
-                return result;
+                return await (query == null ? GetEntities() : GetEntities().Where(query)).AsNoTracking().ToListAsync();
             }
             catch (Exception ex)
             {

@@ -34,8 +34,7 @@ namespace Matrix.Shared.Services.Core
         {
             // The owner's ID is passed as well as the style ID, so a style is looked up only among
             // that user's styles.
-            var result = await unitOfWork.CellStyleRepository.GetSingleAsync(userId, X => X.ID.Equals(id));
-            return result;
+            return await unitOfWork.CellStyleRepository.GetSingleAsync(userId, X => X.ID.Equals(id));
         }
 
         /// <summary>

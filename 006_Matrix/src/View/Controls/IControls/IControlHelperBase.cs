@@ -712,16 +712,14 @@ namespace Matrix.View.Controls.IControls
 			CellContainer cellContainer = cell?.CellContainer;
 			if (cellContainer == null)
 			{ return null; }
-			var result = CheckCellContainerPresence(cellContainer);
-			return result;
+			return CheckCellContainerPresence(cellContainer);
 		}
 		internal ItemPresence CheckCellContainerPresence(Content content)
 		{
 			CellContainer cellContainer = content?.Cell?.CellContainer;
 			if (cellContainer == null)
 			{ return null; }
-			var result = CheckCellContainerPresence(cellContainer);
-			return result;
+			return CheckCellContainerPresence(cellContainer);
 		}
 		internal ItemPresence CheckCellContainerPresence(object item)
 		{
@@ -742,8 +740,7 @@ namespace Matrix.View.Controls.IControls
 			}
 			if (cellContainer == null)
 			{ return null; }
-			var result = CheckCellContainerPresence(cellContainer);
-			return result;
+			return CheckCellContainerPresence(cellContainer);
 		}
 
 		internal ItemPresence CheckContentPresence(Content content)

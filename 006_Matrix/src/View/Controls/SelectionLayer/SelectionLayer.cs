@@ -1139,8 +1139,7 @@ namespace Matrix.View.Controls.SelectionLayer
             // Circular distance on a ring of len_my_list slots, so moving off one edge wraps to
             // the other. Example with 6 columns, from 0 to 5: abs is 5, 6 - 5 = 1, so the result
             // is 1.
-            var res = Math.Min(len_my_list - abs_val, abs_val);
-            return res;
+            return Math.Min(len_my_list - abs_val, abs_val);
         }
 
         /// <summary>

@@ -215,8 +215,7 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailWriter
             layout.Children.Add(mediaTypeLbl, 0, 0);
             layout.Children.Add(titleLbl, 0, 1);
 
-            Xamarin.Forms.View result = new Frame() { Content = layout, Padding = 0, CornerRadius = 2, BorderColor = Color.Black };
-            return result;
+            return new Frame() { Content = layout, Padding = 0, CornerRadius = 2, BorderColor = Color.Black };
         }
 
         public void SetFocus()
