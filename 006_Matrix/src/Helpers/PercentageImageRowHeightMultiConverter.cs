@@ -31,8 +31,7 @@ namespace Matrix.Helpers
                 }
                 else if (values[1] is Int32)
                 {
-                    int tmp = (Int32)val0;
-                    arg = tmp;
+                    arg = (Int32)val0;
 
                 }
                 else

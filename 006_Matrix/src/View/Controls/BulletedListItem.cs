@@ -64,13 +64,9 @@ namespace Matrix.View.Controls
 
             // TextStyle is still unset during construction, so the style arrives only through the
             // property-changed handler.
-            var label2 = new Label { Text = Bullet, Style = TextStyle, VerticalOptions = LayoutOptions.Start };
+            bulletLabel = new Label { Text = Bullet, Style = TextStyle, VerticalOptions = LayoutOptions.Start };
 
-            bulletLabel = label2;
-
-            var label = new Label { Text = Text, Style = TextStyle, VerticalOptions = LayoutOptions.Center };
-
-            textLabel = label;
+            textLabel = new Label { Text = Text, Style = TextStyle, VerticalOptions = LayoutOptions.Center };
 
             // The control binds to its own properties, so the labels follow Bullet and Text.
             // Setting BindingContext here hides any context inherited from a parent; bindings on
