@@ -15,9 +15,9 @@ namespace Matrix.View.Controls
         /// null and clears both.
         /// </summary>
         public static readonly BindableProperty TextStyleProperty = BindableProperty.Create(nameof(TextStyle), typeof(Style), typeof(BulletedListItem), propertyChanged: (bindable, oldValue, newValue) => {
-            var deal = (BulletedListItem)bindable;
-            deal.bulletLabel.Style = newValue as Style;
-            deal.textLabel.Style = newValue as Style;
+            var listItem = (BulletedListItem)bindable;
+            listItem.bulletLabel.Style = newValue as Style;
+            listItem.textLabel.Style = newValue as Style;
         });
 
         public string Bullet
