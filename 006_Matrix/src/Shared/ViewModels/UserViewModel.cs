@@ -66,9 +66,9 @@ namespace Matrix.Shared.ViewModels
             set
             {
                 if (_searchCommand == value) return;
-                var tmp = _searchCommand;
+                var oldValue = _searchCommand;
                 _searchCommand = value;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 
@@ -89,9 +89,9 @@ namespace Matrix.Shared.ViewModels
             set
             {
                 if (_saveUserSettingsCommand == value) return;
-                var tmp = _saveUserSettingsCommand;
+                var oldValue = _saveUserSettingsCommand;
                 _saveUserSettingsCommand = value;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 
@@ -134,9 +134,9 @@ namespace Matrix.Shared.ViewModels
             {
                 if (_currentAccessibilityButton == value)
                     return;
-                var tmp = _currentAccessibilityButton;
+                var oldValue = _currentAccessibilityButton;
                 _currentAccessibilityButton = value;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 
@@ -148,9 +148,9 @@ namespace Matrix.Shared.ViewModels
             {
                 if (_selectionIsOn == value)
                     return;
-                var tmp = _selectionIsOn;
+                var oldValue = _selectionIsOn;
                 _selectionIsOn = value;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 
@@ -164,9 +164,9 @@ namespace Matrix.Shared.ViewModels
             set
             {
                 if (_VMDBConfiguration == value) return;
-                var tmp = _VMDBConfiguration;
+                var oldValue = _VMDBConfiguration;
                 _VMDBConfiguration = value;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 
@@ -177,12 +177,12 @@ namespace Matrix.Shared.ViewModels
             set
             {
                 if (_setId == value) return;
-                var tmp = _setId;
+                var oldValue = _setId;
                 _setId = value;
                 // Writes through to the current user at once, so Current must not be null when
                 // SetID is assigned; null clears the starting set.
                 Current.StartingSetID = SetID?.ID;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 
@@ -194,9 +194,9 @@ namespace Matrix.Shared.ViewModels
             {
                 if (_userSettings == value)
                     return;
-                var tmp = _userSettings;
+                var oldValue = _userSettings;
                 _userSettings = value;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 
@@ -208,9 +208,9 @@ namespace Matrix.Shared.ViewModels
             {
                 if (_isWordPresent == value)
                     return;
-                var tmp = _isWordPresent;
+                var oldValue = _isWordPresent;
                 _isWordPresent = value;
-                OnPropertyChanged(tmp);
+                OnPropertyChanged(oldValue);
             }
         }
 

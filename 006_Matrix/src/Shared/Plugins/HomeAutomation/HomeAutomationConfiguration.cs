@@ -76,9 +76,9 @@ namespace Matrix.Shared.Plugins.HomeAutomation
                 // like any other value.
                 if (_targetDevicePort == value)
                     return;
-                var o = _targetDevicePort;
+                var oldValue = _targetDevicePort;
                 _targetDevicePort = value;
-                OnPropertyChanged(o);
+                OnPropertyChanged(oldValue);
             }
         }
 

@@ -10,11 +10,11 @@ namespace Matrix.Shared.Plugins.Jump
 			get => _jumpInfo;
 			set
 			{
-				var temp = _jumpInfo;
-				if (temp != value)
+				var oldValue = _jumpInfo;
+				if (oldValue != value)
 				{
 					_jumpInfo = value;
-					OnPropertyChanged(temp);
+					OnPropertyChanged(oldValue);
 				}
 			}
 		}
