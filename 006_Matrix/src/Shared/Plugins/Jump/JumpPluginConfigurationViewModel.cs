@@ -753,11 +753,11 @@ namespace Matrix.Shared.Plugins.Jump
             }
             else
             {
-                var temp = CurrentValue.JumpInfo.BrowseToNextContainersList;
+                var containerIds = CurrentValue.JumpInfo.BrowseToNextContainersList;
                 // A configuration with no saved folder list would make this throw. The list is
                 // created only when browse-to-next is first stored.
-                if (!temp.Any()) return;
-                SelectedContainersForBrowseToNext = new ObservableCollection<Matrix.Shared.Models.CellContainer>(temp.Select(id => AvailableCellContainers.FirstOrDefault(cc => cc.ID == id)));
+                if (!containerIds.Any()) return;
+                SelectedContainersForBrowseToNext = new ObservableCollection<Matrix.Shared.Models.CellContainer>(containerIds.Select(id => AvailableCellContainers.FirstOrDefault(cc => cc.ID == id)));
             }
         }
 

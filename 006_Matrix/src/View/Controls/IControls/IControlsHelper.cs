@@ -372,14 +372,14 @@ namespace Matrix.View.Controls.IControls
             {
                 // This matches the literal text of a serialized JSON fragment, so any change in
                 // spacing or key order in the stored value stops it matching.
-                string test = "Erasable\":false";
+                string notErasableMarker = "Erasable\":false";
                 List<Configuration> toRemove = new List<Configuration>();
 
                 // Only the first plugin is checked; an empty or null list throws, which the catch
                 // turns into false.
                 foreach (Configuration configuration in plugins[0].Configurations)
                 {
-                    if (configuration.Value.Contains(test))
+                    if (configuration.Value.Contains(notErasableMarker))
                     {
                         toRemove.Add(configuration);
                     }

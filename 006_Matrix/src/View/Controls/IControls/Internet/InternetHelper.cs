@@ -179,9 +179,9 @@ namespace Matrix.View.Controls.IControls.Internet
             {
                 // Finds the search area by its full content type name; only the first match is
                 // used.
-                var test = AppViewModel.App.PlayerService.CurrentContentManagers.Where(x => x.CurrentContent.ContentType == "Matrix.View.Controls.IControls.Internet.BrowserSearchArea.BrowserSearchArea");
-                var test2 = test.FirstOrDefault();
-                if (test2 is ContentManager contentManager)
+                var searchAreaManagers = AppViewModel.App.PlayerService.CurrentContentManagers.Where(x => x.CurrentContent.ContentType == "Matrix.View.Controls.IControls.Internet.BrowserSearchArea.BrowserSearchArea");
+                var searchAreaManager = searchAreaManagers.FirstOrDefault();
+                if (searchAreaManager is ContentManager contentManager)
                 {
                     // Throws NullReferenceException if that manager's control is not a
                     // BrowserSearchArea.
@@ -199,9 +199,9 @@ namespace Matrix.View.Controls.IControls.Internet
             if (CurrentDBrowser?.LastPlatformRendererInstance is IControlBrowserPlatformRenderer platformRenderer)
             {
                 string convertedText = String.Empty;
-                var test = AppViewModel.App.PlayerService.CurrentContentManagers.Where(x => x.CurrentContent.ContentType == "Matrix.View.Controls.IControls.Internet.BrowserSearchArea.BrowserSearchArea");
-                var test2 = test.FirstOrDefault();
-                if (test2 is ContentManager contentManager)
+                var searchAreaManagers = AppViewModel.App.PlayerService.CurrentContentManagers.Where(x => x.CurrentContent.ContentType == "Matrix.View.Controls.IControls.Internet.BrowserSearchArea.BrowserSearchArea");
+                var searchAreaManager = searchAreaManagers.FirstOrDefault();
+                if (searchAreaManager is ContentManager contentManager)
                 {
                     BrowserSearchAreaEditorText = (contentManager.CurrentControl as BrowserSearchArea.BrowserSearchArea).CurrentText;
                     convertedText = YoutubeConverterText(BrowserSearchAreaEditorText);

@@ -204,15 +204,15 @@ namespace Matrix.View.Controls.IControls.DEmail.EmailPreview
             if (Current == null || Current.Cell_ID != cell_id)
                 return;
 
-            var temp = CurrentValue.AssociatedItem;
+            var selectedMessage = CurrentValue.AssociatedItem;
             // After a JSON round trip the item can arrive as a JObject, so it is turned back into
             // a MailMessage; any other value is passed on as is.
             if (CurrentValue.AssociatedItem is JObject)
             {
-                temp = JsonConvert.DeserializeObject<Shared.Utility.EmailHelper.MailMessage>(CurrentValue.AssociatedItem.ToString());
+                selectedMessage = JsonConvert.DeserializeObject<Shared.Utility.EmailHelper.MailMessage>(CurrentValue.AssociatedItem.ToString());
             }
 
-            CurrentIControlHelper.SelectedMessage = temp;
+            CurrentIControlHelper.SelectedMessage = selectedMessage;
             // The content ID is stored together with the message so the helper knows which list
             // item made the selection.
             CurrentIControlHelper.LastSelectedContentId =  Current.ID;
