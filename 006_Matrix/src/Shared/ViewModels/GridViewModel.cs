@@ -412,10 +412,10 @@ namespace Matrix.Shared.ViewModels
                 foreach (var card in currentCellContainers.Cells)
                 {
                     var currentCardIndex = currentCellContainers.Cells.IndexOf(card);
-                    var corrispondingNewCellNameChangedessCardID = copyCell.Cells.ElementAt(currentCardIndex);
-                    if (corrispondingNewCellNameChangedessCardID != null)
+                    var correspondingNewCard = copyCell.Cells.ElementAt(currentCardIndex);
+                    if (correspondingNewCard != null)
                     {
-                        cardsDict.Add(card.ID, corrispondingNewCellNameChangedessCardID.ID);
+                        cardsDict.Add(card.ID, correspondingNewCard.ID);
                     }
                 }
             }
@@ -580,9 +580,9 @@ namespace Matrix.Shared.ViewModels
                 {
                     // Single throws when the target has no folder with the same name, so each
                     // processed source folder needs a matching target folder.
-                    var corrispondingTargetDir = TargetRootFolder.GetDirectories().Single(d => d.Name == subdirName);
+                    var correspondingTargetDir = TargetRootFolder.GetDirectories().Single(d => d.Name == subdirName);
                     var sourceFiles = sourceDir.GetFiles().ToList();
-                    var targetFiles = corrispondingTargetDir.GetFiles().ToList();
+                    var targetFiles = correspondingTargetDir.GetFiles().ToList();
                     foreach (var fileInfo in sourceFiles)
                     {
                         // Files already present by name are skipped, and names containing ".info"
@@ -591,14 +591,14 @@ namespace Matrix.Shared.ViewModels
                         {
                             if (!fileInfo.Name.Contains(".info"))
                             {
-                                    AppViewModel.App.CopyFileAsync(fileInfo.FullName, Path.Combine(corrispondingTargetDir.FullName, fileInfo.Name));
+                                    AppViewModel.App.CopyFileAsync(fileInfo.FullName, Path.Combine(correspondingTargetDir.FullName, fileInfo.Name));
                             }
                         }
                     }
                     //Copy subfolders content...
-                    var xx = sourceDir.GetDirectories().ToList();
-                    List<DirectoryInfo> corrDirs = corrispondingTargetDir.GetDirectories().ToList();
-                    foreach (var dirInfo in xx)
+                    var sourceChildDirs = sourceDir.GetDirectories().ToList();
+                    List<DirectoryInfo> corrDirs = correspondingTargetDir.GetDirectories().ToList();
+                    foreach (var dirInfo in sourceChildDirs)
                     {
                         List<FileInfo> sourceDirFiles = dirInfo.GetFiles().ToList();
                         // Each subfolder needs exactly one counterpart by name in the target,
@@ -739,22 +739,22 @@ namespace Matrix.Shared.ViewModels
             var gridSize = GetGridSize(this.VMCellContainers.Items.ToList(), this);
             Xamarin.Forms.Size size = new Xamarin.Forms.Size(gridSize.Width,gridSize.Height);
 
-            double yy = 0;
-            double xx = 0;
+            double offsetY = 0;
+            double offsetX = 0;
             var source = DisplayInformation.GetForCurrentView();
             //Primo giro controllo le griglie in alto andando prima a SX, poi al centro (in alto), poi a RIGHT
             if ((position == GridPosition.TopLeft || position == GridPosition.TopCenter || position == GridPosition.TopRight))
             {
-                yy = 0;
+                offsetY = 0;
                 if (position == GridPosition.TopLeft)
                 {
-                    xx = 0;
+                    offsetX = 0;
                 }
                 else if (position == GridPosition.TopCenter)
                 {
                     // The window is centred horizontally. For example, on a 1920-pixel-wide screen
                     // with a 1000-pixel grid, the left edge is 960 - 500 = 460.
-                    xx = (source.ScreenWidthInRawPixels / 2) - (size.Width / 2);
+                    offsetX = (source.ScreenWidthInRawPixels / 2) - (size.Width / 2);
                 }
                 else if (position == GridPosition.TopRight)
                 {
@@ -762,11 +762,11 @@ namespace Matrix.Shared.ViewModels
                     // getting a negative offset.
                     if (size.Width >= source.ScreenWidthInRawPixels)
                     {
-                        xx = 0;
+                        offsetX = 0;
                     }
                     else
                     {
-                        xx = source.ScreenWidthInRawPixels - size.Width;
+                        offsetX = source.ScreenWidthInRawPixels - size.Width;
                     }
                 }
             }
@@ -777,24 +777,24 @@ namespace Matrix.Shared.ViewModels
                 {
                     // The window is centred vertically. For example, on a 1080-pixel-tall screen
                     // with a 600-pixel grid, the top edge is 540 - 300 = 240.
-                    yy = (source.ScreenHeightInRawPixels / 2) - (size.Height / 2);
+                    offsetY = (source.ScreenHeightInRawPixels / 2) - (size.Height / 2);
                     if (position == GridPosition.Left)
                     {
-                        xx = 0;
+                        offsetX = 0;
                     }
                     else if (position == GridPosition.Center)
                     {
-                        xx = (source.ScreenWidthInRawPixels / 2) - (size.Width / 2);
+                        offsetX = (source.ScreenWidthInRawPixels / 2) - (size.Width / 2);
                     }
                     else if (position == GridPosition.Right)
                     {
                         if (size.Width >= source.ScreenWidthInRawPixels)
                         {
-                            xx = 0;
+                            offsetX = 0;
                         }
                         else
                         {
-                            xx = source.ScreenWidthInRawPixels - size.Width;
+                            offsetX = source.ScreenWidthInRawPixels - size.Width;
                         }
                     }
                 }
@@ -806,30 +806,30 @@ namespace Matrix.Shared.ViewModels
                         // The window is aligned to the bottom edge. A grid taller than the screen
                         // gets a negative offset here, because only the widths are clamped in
                         // these branches.
-                        yy = source.ScreenHeightInRawPixels - size.Height;
+                        offsetY = source.ScreenHeightInRawPixels - size.Height;
                         if (position == GridPosition.BottomLeft)
                         {
-                            xx = 0;
+                            offsetX = 0;
                         }
                         else if (position == GridPosition.BottomCenter)
                         {
-                            xx = (source.ScreenWidthInRawPixels / 2) - (size.Width / 2);
+                            offsetX = (source.ScreenWidthInRawPixels / 2) - (size.Width / 2);
                         }
                         else if (position == GridPosition.BottomRight)
                         {
                             if (size.Width >= source.ScreenWidthInRawPixels)
                             {
-                                xx = 0;
+                                offsetX = 0;
                             }
                             else
                             {
-                                xx = source.ScreenWidthInRawPixels - size.Width;
+                                offsetX = source.ScreenWidthInRawPixels - size.Width;
                             }
                         }
                     }
                 }
             }
-            Xamarin.Forms.Point offset = new Xamarin.Forms.Point(xx, yy);
+            Xamarin.Forms.Point offset = new Xamarin.Forms.Point(offsetX, offsetY);
             var thisprocess = ProcessDiagnosticInfo.GetForCurrentProcess();
             await ConsoleLinker.Instance.SetMatrixWindowSizeAndPosition((int)thisprocess.ProcessId, size, offset, "normal");
             await ConsoleLinker.Instance.SetMatrixWindowSizeAndPosition((int)thisprocess.ProcessId, size, offset, "normal");
@@ -844,13 +844,13 @@ namespace Matrix.Shared.ViewModels
                 var view = gridVM.VMCellContainers;
                 var source = DisplayInformation.GetForCurrentView();
                 // Querying device's screen info...
-                var DeviceScreenHeigth = (int)source.ScreenHeightInRawPixels;
+                var DeviceScreenHeight = (int)source.ScreenHeightInRawPixels;
                 var DeviceScreenWidth = (int)source.ScreenWidthInRawPixels;
                 var DeviceDpi = source.LogicalDpi;
                 // The minimum cell is 216 units at 96 DPI. At 144 DPI that gives 216 * 144 / 96 =
                 // 324 pixels.
                 var constMinCellsize = 216d * DeviceDpi / 96d;
-                size = ComputeCurrentMinimumCellContainerSize(DeviceScreenWidth, DeviceScreenHeigth, constMinCellsize);
+                size = ComputeCurrentMinimumCellContainerSize(DeviceScreenWidth, DeviceScreenHeight, constMinCellsize);
             }
             return size;
         }
