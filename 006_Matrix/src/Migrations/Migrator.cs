@@ -168,16 +168,16 @@ namespace Matrix.Migrations
             {
                 using DBConfiguration db = new DBConfiguration(_databasePath);
                 // Styles is read by reflection from a separate context on the same file.
-                var ait = db.GetType().GetProperty("Styles").GetValue(db);
+                var stylesSet = db.GetType().GetProperty("Styles").GetValue(db);
 
-                List<Shared.Models.Style> GetStyles = ((IEnumerable<Shared.Models.Style>)ait).ToList();
+                List<Shared.Models.Style> styles = ((IEnumerable<Shared.Models.Style>)stylesSet).ToList();
 
-                for (int i = 0; i < GetStyles.Count(); i++)
+                for (int i = 0; i < styles.Count(); i++)
                 {
-                    var j = GetStyles[i];
+                    var style = styles[i];
                     // Unknown or null stored text falls back to Left.
                     TextPositionEnum textPositionEnum = TextPositionEnum.Left;
-                    switch (j.TextPosition)
+                    switch (style.TextPosition)
                     {
                         case "Bottom":
                             textPositionEnum = TextPositionEnum.Bottom;
@@ -203,7 +203,7 @@ namespace Matrix.Migrations
                             textPositionEnum = TextPositionEnum.Left;
                             break;
                     }
-                    GetStyles[i].SelectedTextPosition = textPositionEnum;
+                    styles[i].SelectedTextPosition = textPositionEnum;
                 }
 
                 // Raises the version to 6 after the conversion, never lowering a later stamp.
