@@ -347,12 +347,12 @@ namespace Matrix.Shared.ViewModels
         /// </summary>
         public override Structure Add(object item = null)
         {
-            var o1 = base.Add(item);
+            var structure = base.Add(item);
 
             VMGrids.Add();
             VMGrids.Current.IsStartingGrid = true;
 
-            return o1;
+            return structure;
 
         }
 

@@ -299,8 +299,8 @@ namespace Matrix.View.Controls
 
             // FirstOrDefault gives null when nothing was added. The last argument turns off
             // animation, so the strip jumps straight back to the start.
-            var a = this.ImagesList.FirstOrDefault();
-            this.PrompterListView.ScrollTo(a, Syncfusion.ListView.XForms.ScrollToPosition.Start, false);
+            var firstItem = this.ImagesList.FirstOrDefault();
+            this.PrompterListView.ScrollTo(firstItem, Syncfusion.ListView.XForms.ScrollToPosition.Start, false);
         }
 
         /// <summary>

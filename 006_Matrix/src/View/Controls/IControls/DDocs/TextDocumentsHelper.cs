@@ -202,24 +202,24 @@ namespace Matrix.View.Controls.IControls.DDocs
 		/// </summary>
 		public async void CheckNewDocumentToDeleteAsync(object document)
 		{
-			var n = "";
+			var fileName = "";
 			var path = "";
 
 			if (document is StorageFile storageFile)
 			{
-				n = storageFile.Name;
+				fileName = storageFile.Name;
 				path = storageFile.Path;
 			}
 			else if (document is CrossFileInfo crossFileInfo)
 			{
-				n = crossFileInfo.Name;
+				fileName = crossFileInfo.Name;
 				path = crossFileInfo.FullPath;
 			}
 
-			if (!string.IsNullOrWhiteSpace(n))
+			if (!string.IsNullOrWhiteSpace(fileName))
 			{
 				// Comparison is ordinal and case-sensitive on the name including extension.
-				if (LastNewDocName == n)
+				if (LastNewDocName == fileName)
 				{
 					await FolderManager?.DeleteFileAsync(path);
 				}
@@ -233,20 +233,20 @@ namespace Matrix.View.Controls.IControls.DDocs
 		/// </summary>
 		public void CheckNewDocumentToDelete(object document)
 		{
-			var n = "";
+			var fileName = "";
 
 			if (document is StorageFile storageFile)
 			{
-				n = storageFile.Name;
+				fileName = storageFile.Name;
 			}
 			else if (document is CrossFileInfo crossFileInfo)
 			{
-				n = crossFileInfo.Name;
+				fileName = crossFileInfo.Name;
 			}
 
-			if (!string.IsNullOrWhiteSpace(n))
+			if (!string.IsNullOrWhiteSpace(fileName))
 			{
-				if (LastNewDocName == n)
+				if (LastNewDocName == fileName)
 				{
 					FolderManager?.DeleteFile(document);
 				}
