@@ -496,15 +496,15 @@ namespace Matrix.Shared.ViewModels
             if (gridPositions == null || gridPositions?.Count < 1)
                 return;
 
-            var ListOfGridPostions = new List<GridPosition>(gridPositions);
+            var ListOfGridPositions = new List<GridPosition>(gridPositions);
 
-            while (ListOfGridPostions.Count > 0)
+            while (ListOfGridPositions.Count > 0)
             {
-                var element = ListOfGridPostions.FirstOrDefault();
+                var element = ListOfGridPositions.FirstOrDefault();
 
                 AddCellContainerByGridPosition(element);
                 VMCells.Add();
-                ListOfGridPostions.RemoveAt(0);
+                ListOfGridPositions.RemoveAt(0);
             }
 
             Refresh();

@@ -102,21 +102,21 @@ namespace Matrix.View.Controls
 
 
 
-            int itemLenght = ShapeItems.Count;
+            int itemLength = ShapeItems.Count;
 
             while (true)
             {
                 // Rounds the item count up until it and the span count divide evenly. For 7 items
                 // and 3 columns: 7 % 3 = 1, 8 % 3 = 2, 9 % 3 = 0, so 9 slots, which is three full
                 // rows. An empty list makes the divisor zero and throws.
-                if (Math.Max(itemLenght, SfShapeListLayout.SpanCount) % Math.Min(itemLenght, SfShapeListLayout.SpanCount) == 0)
+                if (Math.Max(itemLength, SfShapeListLayout.SpanCount) % Math.Min(itemLength, SfShapeListLayout.SpanCount) == 0)
                     break;
-                itemLenght++;
+                itemLength++;
             }
 
             // One row per SpanCount slots, each ItemSize high. For 9 slots, 3 columns and an
             // ItemSize of 125: 9 * 125 / 3 = 375.
-            double height = (itemLenght) * ItemSize / SfShapeListLayout.SpanCount;
+            double height = (itemLength) * ItemSize / SfShapeListLayout.SpanCount;
             var width = ParentWidth / ShapeItems.Count;
             ItemsSource = ShapeItems;
             HeightRequest = height;

@@ -200,7 +200,7 @@ namespace Matrix.Shared.Plugins.MatrixSettings
                                     // The step is already scaled to the wait, so the value sent
                                     // reaches 1 when the wait ends.
                                     double currentBrightnessPerc = Math.Min(currentBrightness, 1);
-                                    bool inputTrasparent = false;
+                                    bool inputTransparent = false;
 
                                     var cell = ParentCallingEntity as Cell;
                                     if (cell != null)
@@ -210,7 +210,7 @@ namespace Matrix.Shared.Plugins.MatrixSettings
                                         {
                                             cell.ID,
                                             currentBrightnessPerc,
-                                            inputTrasparent,
+                                            inputTransparent,
                                         };
                                         MatrixSettingsPlugin.UICellInfoChanging?.Invoke(this, info2);
                                     }
@@ -265,14 +265,14 @@ namespace Matrix.Shared.Plugins.MatrixSettings
                         {
                             //setto le impostazioni dello spotlight
                             double brightnessTarget = 0.55;
-                            bool inputTrasparent = false;
+                            bool inputTransparent = false;
                             // The triggering cell stays lit and clickable so the user can select
                             // it again to leave the mode.
                             var info = new object[]
                             {
                                 selectedEditCell.ID,
                                 brightnessTarget,
-                                inputTrasparent,
+                                inputTransparent,
                             };
                             MatrixSettingsPlugin.UICellInfoChanging?.Invoke(this, info);
 
@@ -309,12 +309,12 @@ namespace Matrix.Shared.Plugins.MatrixSettings
                                             brightnessTarget = 0.25;
                                             // Single cells are dimmed and made input-transparent
                                             // so only stacks and the trigger cell respond.
-                                            inputTrasparent = true;
+                                            inputTransparent = true;
                                             info = new object[]
                                             {
                                                 cell.ID,
                                                 brightnessTarget,
-                                                inputTrasparent,
+                                                inputTransparent,
                                             };
                                             MatrixSettingsPlugin.UICellInfoChanging?.Invoke(this, info);
                                         }
@@ -333,12 +333,12 @@ namespace Matrix.Shared.Plugins.MatrixSettings
                                  {
                                      //spengo spotlight
                                      double brightnessTarget = 1;
-                                     bool inputTrasparent = false;
+                                     bool inputTransparent = false;
                                      var info = new object[]
                                      {
                                          currentCf.DisplayedCellID,
                                          brightnessTarget,
-                                         inputTrasparent,
+                                         inputTransparent,
                                      };
                                      MatrixSettingsPlugin.UICellInfoChanging?.Invoke(this, info);
                                  }

@@ -240,10 +240,10 @@ namespace Matrix.View.Controls.CustomGrid
                             // Keeps the columns to the right of the footprint. For example, a tile
                             // at column 2 with span 5 (columns 2 to 6), and a footprint ending at
                             // column 4: the tile starts at 5 and its span is 5 - 3 = 2.
-                            int firstColumnAvaiable = lastOverlappedAreasLast.Column + 1; //new starting column
-                            int differenceCalc = firstColumnAvaiable - cell.Column;
+                            int firstColumnAvailable = lastOverlappedAreasLast.Column + 1; //new starting column
+                            int differenceCalc = firstColumnAvailable - cell.Column;
                             int remainingColumnSpans = cell.ColumnSpan - differenceCalc; // results in the left space
-                            suitablePosition.Column = firstColumnAvaiable;
+                            suitablePosition.Column = firstColumnAvailable;
                             suitablePosition.ColumnSpan = remainingColumnSpans;
                         }
                         else if (lastOverlappedAreasFirst.Row > cell.Row)
@@ -254,10 +254,10 @@ namespace Matrix.View.Controls.CustomGrid
                         }
                         else if (lastOverlappedAreasFirst.Row <= cell.Row && lastOverlappedAreasLast.Row < cell.EndingRow)
                         {
-                            int firstRowAvaiable = lastOverlappedAreasLast.Row + 1; //new starting Row position
-                            int differenceCalc = firstRowAvaiable - cell.Row;
+                            int firstRowAvailable = lastOverlappedAreasLast.Row + 1; //new starting Row position
+                            int differenceCalc = firstRowAvailable - cell.Row;
                             int remainingRowSpans = cell.RowSpan - differenceCalc; //results in the upper space
-                            suitablePosition.Row = firstRowAvaiable;
+                            suitablePosition.Row = firstRowAvailable;
                             suitablePosition.RowSpan = remainingRowSpans;
                         }
 
@@ -589,10 +589,10 @@ namespace Matrix.View.Controls.CustomGrid
                     }
                     else if (safelyAreasFirst.Column <= cell.Column && safelyAreasLast.Column < cell.EndingColumn)
                     {
-                        int firstColumnAvaiable = safelyAreasLast.Column + 1; //new starting column
-                        int differenceCalc = firstColumnAvaiable - cell.Column;
+                        int firstColumnAvailable = safelyAreasLast.Column + 1; //new starting column
+                        int differenceCalc = firstColumnAvailable - cell.Column;
                         int remainingColumnSpans = cell.ColumnSpan - differenceCalc; // results in the left space
-                        suitablePosition.Column = firstColumnAvaiable;
+                        suitablePosition.Column = firstColumnAvailable;
                         suitablePosition.ColumnSpan = remainingColumnSpans;
                     }
                     else if (safelyAreasFirst.Row > cell.Row)
@@ -603,10 +603,10 @@ namespace Matrix.View.Controls.CustomGrid
                     }
                     else if (safelyAreasFirst.Row <= cell.Row && safelyAreasLast.Row < cell.EndingRow)
                     {
-                        int firstRowAvaiable = safelyAreasLast.Row + 1; //new starting Row position
-                        int differenceCalc = firstRowAvaiable - cell.Row;
+                        int firstRowAvailable = safelyAreasLast.Row + 1; //new starting Row position
+                        int differenceCalc = firstRowAvailable - cell.Row;
                         int remainingRowSpans = cell.RowSpan - differenceCalc; //results in the upper space
-                        suitablePosition.Row = firstRowAvaiable;
+                        suitablePosition.Row = firstRowAvailable;
                         suitablePosition.RowSpan = remainingRowSpans;
                     }
 

@@ -390,7 +390,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
 
             customSymbolTextIndex = CurrentCursorIndex;
 
-            int addedTextLenght = inputTextTrimmed.Length;
+            int addedTextLength = inputTextTrimmed.Length;
 
             // Insert image symbol at the current cursor index
             InputText = InputText.Insert(wordStartingIndex, inputTextTrimmed);
@@ -398,7 +398,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
             displayedCustomSybols.Add(customSymbol);
 
             // Position right after the inserted text
-            int newCursorIndex = CurrentCursorIndex + addedTextLenght;
+            int newCursorIndex = CurrentCursorIndex + addedTextLength;
             // At the end of the text, the last character is tested instead. If the text already
             // ends in whitespace, no extra space is added and the cursor goes one past the end.
             // That is allowed because the bounds checks above clamp it on the next insert.
@@ -411,7 +411,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
                 // symbols that follow.
                 InputText = InputText.Insert(newCursorIndex, " ");
                 newCursorIndex++;
-                addedTextLenght++;
+                addedTextLength++;
                 CurrentCursorIndex = newCursorIndex;
             }
             else
@@ -423,7 +423,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
             var symbolsAfterTheCustomSymbol = displayedCustomSybols?.Where(element => element.ID != customSymbol.ID &&
                                                                                element.TextIndex >= CurrentCursorIndex);
 
-            IncreaseSymbolsIndex(symbolsAfterTheCustomSymbol, addedTextLenght);
+            IncreaseSymbolsIndex(symbolsAfterTheCustomSymbol, addedTextLength);
 
             // Runs while isAddingCustomSymbol is still true. The flags are reset only after the
             // token list has been rebuilt.
@@ -496,13 +496,13 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
 
             customSymbolTextIndex = CurrentCursorIndex;
 
-            int addedTextLenght = textToInsert.Length;
+            int addedTextLength = textToInsert.Length;
 
             // Add a space symbol before if needed
             if (CurrentCursorIndex > 0 && !char.IsWhiteSpace(InputText[CurrentCursorIndex - 1]))
             {
                 InputText = InputText.Insert(CurrentCursorIndex, " ");
-                addedTextLenght += 1;
+                addedTextLength += 1;
                 customSymbolTextIndex += 1;
             }
 
@@ -536,7 +536,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
             displayedCustomSybols.Add(customSymbol);
 
             // New cursor index
-            int newCursorIndex = CurrentCursorIndex + addedTextLenght;
+            int newCursorIndex = CurrentCursorIndex + addedTextLength;
 
             // Only the last character of the whole text is checked. An insert in the middle of
             // text that already ends in a space gets no trailing space.
@@ -544,7 +544,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
             {
                 InputText = InputText.Insert(newCursorIndex, " ");
                 newCursorIndex += 1;
-                addedTextLenght += 1;
+                addedTextLength += 1;
             }
 
             CurrentCursorIndex = newCursorIndex;
@@ -553,7 +553,7 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
             var symbolsAfterTheCustomSymbol = displayedCustomSybols?.Where(element => element.ID != customSymbol.ID &&
                                                                                element.TextIndex >= CurrentCursorIndex);
 
-            IncreaseSymbolsIndex(symbolsAfterTheCustomSymbol, addedTextLenght);
+            IncreaseSymbolsIndex(symbolsAfterTheCustomSymbol, addedTextLength);
 
             RedrawSymbols();
 
@@ -670,13 +670,13 @@ namespace Matrix.View.Controls.IControls.DSymbolArea
             else
             {
                 // Remove Action or Replace All
-                int removedTextLenght = oldText.Length - newText.Length;
+                int removedTextLength = oldText.Length - newText.Length;
 
                 // Assumes the deletion started at the cursor, as after a backspace has moved the
                 // caret. When the range would run past the old text, no offsets are changed.
-                if (removedTextLenght > 0 && CurrentCursorIndex + removedTextLenght <= oldText.Length)
+                if (removedTextLength > 0 && CurrentCursorIndex + removedTextLength <= oldText.Length)
                 {
-                    string removedText = oldText.Substring(CurrentCursorIndex, removedTextLenght);
+                    string removedText = oldText.Substring(CurrentCursorIndex, removedTextLength);
 
                     // Any custom symbol that overlaps the deleted range, even partly, is dropped.
                     var customSymbolsInCurrentIndex = GetCustomStymbolsByIndexRange(CurrentCursorIndex, CurrentCursorIndex + removedText.Length);
