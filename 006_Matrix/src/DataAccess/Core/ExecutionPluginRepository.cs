@@ -39,7 +39,7 @@ namespace Matrix.DataAccess.Core
                 // return null.
                 ExecutionPlugin searchedEntity = await dbContext.FindAsync<ExecutionPlugin>(data.ID);
                 dbContext.Entry(searchedEntity).State = EntityState.Modified;
-                populdateExecPluginEdit(ref searchedEntity, data);
+                populateExecPluginEdit(ref searchedEntity, data);
                 // Restores the parent ID captured before the copy, so the result keeps the
                 // caller's Entity_ID even if it is null.
                 searchedEntity.Entity_ID = parentEntityID;
@@ -141,7 +141,7 @@ namespace Matrix.DataAccess.Core
             return dbContext.ExecutionPlugins.Local.SingleOrDefault(x => x.ID.Equals(id));
         }
 
-        private void populdateExecPluginEdit(ref ExecutionPlugin returnData, ExecutionPlugin inputData)
+        private void populateExecPluginEdit(ref ExecutionPlugin returnData, ExecutionPlugin inputData)
         {
             returnData.Plugin_ID = inputData.Plugin_ID;
             returnData.Name = inputData.Name;
