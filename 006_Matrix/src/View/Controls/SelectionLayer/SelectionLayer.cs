@@ -1807,8 +1807,8 @@ namespace Matrix.View.Controls.SelectionLayer
                 }
 
 
-                int z = (_columnRowBordersOrdered[_currentIndexRowElem] as IGridElement).RowSpan;
-                if (z == RowsRequest) //se una cella occupa tutta la spazio della griglia vuol dire che non la stiamo analizzando in modalità rowColumn, bensì in modalità singola, quindi subito salvo il valore e mi tolgo dalle palle
+                int rowSpan = (_columnRowBordersOrdered[_currentIndexRowElem] as IGridElement).RowSpan;
+                if (rowSpan == RowsRequest) //se una cella occupa tutta la spazio della griglia vuol dire che non la stiamo analizzando in modalità rowColumn, bensì in modalità singola, quindi subito salvo il valore e mi tolgo dalle palle
                 {
                     PreselectedItem = _columnRowBordersOrdered[_currentIndexRowElem];
                 }

@@ -155,8 +155,8 @@ namespace Matrix.View.Controls.IControls.DPrediction
             int index = -1;
             if (phrase != null)
             {
-                var x = _currentPhrases?.IndexOf(phrase);
-                if (x.HasValue) index = x.Value;
+                var phraseIndex = _currentPhrases?.IndexOf(phrase);
+                if (phraseIndex.HasValue) index = phraseIndex.Value;
             }
             return index;
         }
