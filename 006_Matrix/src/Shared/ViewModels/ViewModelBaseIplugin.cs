@@ -440,16 +440,13 @@ namespace Matrix.Shared.ViewModels
 
         public void RowScanMode(int NumberOfRaw, int NumberOfColumn)
         {
-            var y = NumberOfRaw;
-            var z = NumberOfColumn;
-
-            for (int i = 0; i < y; i++)
+            for (int i = 0; i < NumberOfRaw; i++)
             {
-                // Row i starts at index i*z.
-                var start = i * z;
+                // Row i starts at index i*NumberOfColumn.
+                var start = i * NumberOfColumn;
 
-                // The upper bound is start+z, so each row is visited in turn.
-                for (int j = start; j < start + z; j++)
+                // The upper bound is start+NumberOfColumn, so each row is visited in turn.
+                for (int j = start; j < start + NumberOfColumn; j++)
                 {
                     ManualCurrentChange(j);
                 }
