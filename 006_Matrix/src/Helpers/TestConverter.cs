@@ -23,9 +23,7 @@ namespace Matrix.Helpers
             // string.
             var conf = ((dynamic)value).Value;
 
-            var result = JsonConvert.DeserializeObject<object>(conf);
-
-            return result;
+            return JsonConvert.DeserializeObject<object>(conf);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
