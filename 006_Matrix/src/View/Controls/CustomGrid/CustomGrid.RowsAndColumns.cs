@@ -116,7 +116,7 @@ namespace Matrix.View.Controls.CustomGrid {
         /// selection it uses the grid's first or last column.
         /// </summary>
         private void AddColumn(string side) {
-            if (ColumnsRequest >= 20) {
+            if (ColumnsRequest >= maxColumnNumber) {
                 return;
             }
 
@@ -232,7 +232,7 @@ namespace Matrix.View.Controls.CustomGrid {
         /// the first or last row.
         /// </summary>
         private void AddRow(string side) {
-            if (RowsRequest >= 20) {
+            if (RowsRequest >= maxRowNumber) {
                 return;
             }
 
