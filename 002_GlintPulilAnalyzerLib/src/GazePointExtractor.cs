@@ -803,7 +803,7 @@ namespace GlintPulilAnalyzerLib
             bool result = true;
             try
             {
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter { Binder = new GazePointStatusBinder() };
                 if (CalibrationData[0] != null)
                 {
                     byte[] FromB64String = Convert.FromBase64String(CalibrationData[0]);
@@ -888,7 +888,7 @@ namespace GlintPulilAnalyzerLib
             bool result = true;
             try
             {
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter { Binder = new GazePointStatusBinder() };
                 if (CalibrationData[0] != null)
                 {
                     using (var stream = new MemoryStream(CalibrationData[0]))

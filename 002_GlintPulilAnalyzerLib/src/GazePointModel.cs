@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
+using System.Runtime.Serialization;
+using CameraAcquisitionLib;
 using Emgu.CV;
 
 namespace GlintPulilAnalyzerLib
@@ -150,6 +153,21 @@ namespace GlintPulilAnalyzerLib
         {
             get;
             set;
+        }
+    }
+
+    /// <summary>
+    /// Lets the formatter build only the types a saved model holds, so stored calibration data
+    /// cannot make it create any other object.
+    /// </summary>
+    sealed class GazePointStatusBinder : SerializationBinder
+    {
+        static readonly Type[] savedTypes = { typeof(GazePointStatusToSaveModel), typeof(GazePointModel), typeof(CalibrationData), typeof(List<CalibrationData>),
+            typeof(List<PointF>), typeof(List<double>), typeof(PointF), typeof(Point), typeof(CameraFrameSource), typeof(Matrix<double>), typeof(Mat) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            return savedTypes.FirstOrDefault(t => t.FullName == typeName) ?? throw new SerializationException("Not a type of saved calibration data: " + typeName);
         }
     }
 }
