@@ -119,9 +119,7 @@ namespace GlintPulilAnalyzerLib
             this.Area = Area;
             this.Contour = Contour;
 
-            // ToInt32 throws OverflowException on a 64-bit process when the address does not fit
-            // in 32 bits. The contour-only constructors use ToInt64.
-            this.Ptr = this.Contour.Ptr.ToInt32();
+            this.Ptr = this.Contour.Ptr.ToInt64();
         }
 
         public MyCvBlob(CvBlob Blob)
@@ -137,7 +135,7 @@ namespace GlintPulilAnalyzerLib
             PointF[] floatContour = Array.ConvertAll(contour, p => new PointF(p.X, p.Y));
 
             this.Contour = new VectorOfPointF(floatContour);
-            this.Ptr = Blob.Ptr.ToInt32();
+            this.Ptr = Blob.Ptr.ToInt64();
         }
 
         public MyCvBlob(VectorOfPointF Contour)
