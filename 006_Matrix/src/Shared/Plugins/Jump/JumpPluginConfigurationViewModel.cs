@@ -435,7 +435,7 @@ namespace Matrix.Shared.Plugins.Jump
             }
 
             // Assign Commands
-            SetStructureJumpTypeCommand = new Command(s =>
+            SetStructureJumpTypeCommand = new Command(async s =>
             {
                 // "Direct" jumps to the whole structure set. Any other parameter imports all of
                 // the set's grids and jumps to the first copy.
@@ -455,11 +455,10 @@ namespace Matrix.Shared.Plugins.Jump
                         CopiedGridList.Clear();
                     }
 
-                    // ImportAllGrids is not awaited. Its Result is read on the next line, which
-                    // blocks until every grid has been copied. If the import fails the ID is
-                    // empty, no grid matches, and no jump is stored.
-                    var firstGridId = ImportAllGrids(SelectedStructureAvailableGrids.ToList());
-                    var gridView = AppViewModel.App.StructureViewModel.VMGrids.Items.FirstOrDefault(g => g.ID == firstGridId.Result);
+                    // The jump is set once every grid has been copied. If the import fails the ID
+                    // is empty, no grid matches, and no jump is stored.
+                    var firstGridId = await ImportAllGrids(SelectedStructureAvailableGrids.ToList());
+                    var gridView = AppViewModel.App.StructureViewModel.VMGrids.Items.FirstOrDefault(g => g.ID == firstGridId);
                     if (gridView != null)
                     {
                         SelectedGrid = gridView;

@@ -52,8 +52,8 @@ namespace Matrix.View.Plugins.Jump {
                     Text = Translate("DoneButton")
                 };
                 // Done fires the view model's SetStructureJumpTypeCommand first, then the pop
-                // command added to TapCommandsList, so the jump type is stored before the popup
-                // closes.
+                // command added to TapCommandsList, so the jump type is set before the popup
+                // closes; a jump to copies of the set's grids is stored once they are copied.
                 doneButton.SetBinding(ReactiveLayout.TapCommandProperty, new Binding("BindingContext.SetStructureJumpTypeCommand", source: this));
                 doneButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsBranchContentVisible", source: MainSwap));
 
