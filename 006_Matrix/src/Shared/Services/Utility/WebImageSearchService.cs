@@ -214,6 +214,7 @@ namespace Matrix.Shared.Services.Utility
                 HttpStatusCode.Forbidden => HttpResponseStatusCode.Forbidden,
                 HttpStatusCode.NotFound => HttpResponseStatusCode.NotFound,
                 HttpStatusCode.RequestTimeout => HttpResponseStatusCode.Timeout,
+                (HttpStatusCode)429 => HttpResponseStatusCode.TooManyRequests,
                 _ => throw new InvalidOperationException(),
             };
         }
