@@ -432,7 +432,7 @@ namespace Matrix.Shared.Utility
 
 							while (AppViewModel.App == null || AppViewModel.App.PlayerService == null || AppViewModel.App.PlayerService.CurrentPhoneCallsHelper == null) ;
 
-							AppViewModel.App.PlayerService.CurrentPhoneCallsHelper?.UpdatePhoneState(newAppState);
+							AppViewModel.App.PlayerService.CurrentPhoneCallsHelper?.UpdateApplicationState(newAppState);
 							#endregion
 
 							break;
