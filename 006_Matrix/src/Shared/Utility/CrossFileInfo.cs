@@ -86,7 +86,7 @@ namespace Matrix.Shared.Utility
             int nameLen = Name.Length;
             string[] nameArray = Name.Split('.');
             int naLen = nameArray.Length;
-            int extensionIndex = nameLen - nameArray[naLen - 1].Length - 1;
+            int extensionIndex = naLen > 1 ? nameLen - nameArray[naLen - 1].Length - 1 : nameLen;
             Extension = Name.Substring(extensionIndex);
             DisplayName = Name.Substring(0, extensionIndex);
             DirectoryPath = System.IO.Path.GetDirectoryName(FullPath);
