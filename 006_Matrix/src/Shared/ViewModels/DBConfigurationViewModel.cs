@@ -114,8 +114,8 @@ namespace Matrix.Shared.ViewModels {
 
         private void SetStartingStructure(EntityBase entityPlugin) {
             if (entityPlugin != null && this.Current != null) {
-                this.Current.IsStartingStructure = true;
                 this.Items.Where(a => a.IsStartingStructure).ToList().ForEach(set => { set.IsStartingStructure = false; });
+                this.Current.IsStartingStructure = true;
             }
         }
 
