@@ -35,11 +35,10 @@ namespace Matrix.View.Controls.CustomGrid {
                 selectedGridElements = CustomGridCellList;
                 // Inserting left of a column greater than 0 moves every cell at or after it one
                 // column right. For example, with startingColumn 3, cells at 3 and beyond move to
-                // 4, and the new column is built from index 4.
+                // 4, and the new column is built at index 3, the one they left.
                 if (startingColumn > 0) {
                     selectedGridElements = CustomGridCellList.Where(element => element.Column >= startingColumn).ToList();
                     parentRows = ExpandAllLeftCellsIfNeeded(startingColumn - 1, startingColumn);
-                    startingColumn++;
                 } else {
                     // Inserting before column 0 shifts every cell and takes all rows as parents.
                     parentRows = Enumerable.Range(0, RowsRequest).ToArray();
@@ -98,13 +97,11 @@ namespace Matrix.View.Controls.CustomGrid {
             RefreshSelectionBorderPosition();
             RefreshPlaceHolders(true);
 
-            // The created index reported for a left insert is startingColumn - 1. This offsets the
-            // increment made in the left branch.
             if (leftOrRight > 0) {
                 RowsColumnsChanged?.Invoke(this, new ColumnsRowsChange(EntityEditingStatus.Created, Enumerable.Range(startingColumn, 1).ToList(), null));
             } else {
                 RowsColumnsChanged?.Invoke(this,
-                                           new ColumnsRowsChange(EntityEditingStatus.Created, Enumerable.Range(startingColumn - 1, 1).ToList(), null));
+                                           new ColumnsRowsChange(EntityEditingStatus.Created, Enumerable.Range(startingColumn, 1).ToList(), null));
             }
 
             SaveUndoRedoEvent?.Invoke(this, null);
