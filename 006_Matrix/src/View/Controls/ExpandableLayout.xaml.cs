@@ -93,8 +93,8 @@ namespace Matrix.View.Controls
 		public bool IsExpanded { get; set; }
 
 		/// <summary>
-		/// Width threshold for the content swap: at or below it the expanded content shows, above
-		/// it the collapsed content shows. The default of 0 leaves collapsed content visible for
+		/// Width threshold for the content swap: at or below it the collapsed content shows, above
+		/// it the expanded content shows. The default of 0 leaves expanded content visible for
 		/// any positive width.
 		/// </summary>
 		public double SwitchElementsSize { get; set; }
@@ -259,7 +259,7 @@ namespace Matrix.View.Controls
 		{
 			// Runs on every SizeChanged, so mid-animation frames can switch content before the
 			// animation ends.
-			if (Width <= SwitchElementsSize)
+			if (Width > SwitchElementsSize)
 			{
 				ExpandedContent.IsVisible = true;
 				CollapsedContent.IsVisible = false;
