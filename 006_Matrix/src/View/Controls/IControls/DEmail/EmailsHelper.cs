@@ -808,7 +808,7 @@ namespace Matrix.View.Controls.IControls.DEmail
                             if (NewFolder == null)
                                 InitFoldersPaths();
                             await LoadMessages(NewFolder, true);
-                            await LoadMessages(ReadFolder, true);
+                            await LoadMessages(ReadFolder);
                         }
                     }
                 });
@@ -832,8 +832,8 @@ namespace Matrix.View.Controls.IControls.DEmail
                     {
                         using (FileStream fs = File.Open(messageFilename, FileMode.Open, FileAccess.Read))
                         {
-                            // Every loaded file is passed newMessage unchanged, so the same flag
-                            // applies to both the New and Read folders.
+                            // Every file takes the flag passed for its folder: POP3's New folder
+                            // loads as new, its Read folder as read.
                             MailMessage newLocalMessage = new MailMessage(MimeMessage.Load(fs), newMessage, messageFilename);
                             LocalMessages.Add(newLocalMessage);
                         }
@@ -997,7 +997,7 @@ namespace Matrix.View.Controls.IControls.DEmail
                     if (NewFolder == null)
                         InitFoldersPaths();
                     await LoadMessages(NewFolder, true);
-                    await LoadMessages(ReadFolder, true);
+                    await LoadMessages(ReadFolder);
                 }
 
 
