@@ -72,7 +72,7 @@ namespace Matrix.View.Controls.IControls.Phone.Calls.CallContactHint
             // enabled. If the phone is disabled it stays null and CurrentIControlHelper becomes
             // null.
             if (AppViewModel.App.PlayerService.CurrentPhoneCallsHelper == null)
-                if (CurrentIControlHelper.UserSettings.UsePhone)
+                if (App.Container.Resolve<ICurrentStateService>().CurrentUserSettings.UsePhone)
                     AppViewModel.App.PlayerService.CurrentPhoneCallsHelper = new PhoneCallsHelper();
 
             CurrentIControlHelper = AppViewModel.App.PlayerService.CurrentPhoneCallsHelper;    
