@@ -84,10 +84,10 @@ namespace Matrix.View.Plugins.Jump
         protected override object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
            
-            // values[0] is the item bound through "."; a non-WordDTO item makes obj null and the
-            // next line throws.
+            // values[0] is the item bound through "."; a non-WordDTO item, such as the inserted
+            // add-word string, is shown as it is.
             var obj = values[0] as WordDTO;
-            return obj.Value;
+            return obj?.Value ?? values[0];
 
         }
         #endregion
