@@ -17,6 +17,11 @@ namespace Matrix.View.Popup
         /// </summary>
         User user;
 
+        /// <summary>
+        /// The user's name and image as the popup found them, put back by Cancel.
+        /// </summary>
+        string originalName, originalPreviewImage;
+
         #endregion
 
         #region CONSTRUCTORS
@@ -36,8 +41,7 @@ namespace Matrix.View.Popup
 
             if (existingUser != null)
             {
-                // The same instance is edited in place, so changes reach the caller's object even
-                // if Cancel is later tapped.
+                // The same instance is edited in place; Cancel puts its name and image back.
                 user = existingUser;
             }
             else
@@ -48,6 +52,9 @@ namespace Matrix.View.Popup
                 // popup.
                 ImageProfileButton.IsEnabled = false;
             }
+
+            originalName = user.Name;
+            originalPreviewImage = user.PreviewImage;
 
             // Set last so the bindings see the final PreviewImage instead of the placeholder-less
             // default.
@@ -96,6 +103,8 @@ namespace Matrix.View.Popup
         void CancelButtonTapped(object sender, EventArgs e)
         {
             // A null result tells the caller nothing was confirmed.
+            user.Name = originalName;
+            user.PreviewImage = originalPreviewImage;
             Dismiss(null);
         }
 
