@@ -44,19 +44,20 @@ namespace Matrix.View.Popup
             ModesList.ItemTemplate = CreateImageItemTemplate();
             TagsList.ItemTemplate = CreateTextItemTemplate();
             BindableLayout.SetItemTemplate(SymbolsLayout, new DataTemplate(new ItemTemplateLoader { root = this }.LoadDataTemplate));
-            // The popup closes itself when the view model sends "PickerImageChosen"; the
-            // subscription is keyed to this page instance.
-            MessagingCenter.Subscribe<ImageManagementViewModel>(this, "PickerImageChosen", PickerImageChosen);
         } 
 
         protected override async void OnAppearing()
         { 
             base.OnAppearing();
+            // The popup closes itself when the view model sends "PickerImageChosen"; the
+            // subscription is keyed to this page instance and lasts while it is shown.
+            MessagingCenter.Subscribe<ImageManagementViewModel>(this, "PickerImageChosen", PickerImageChosen);
             (BindingContext as ImageManagementViewModel).Initialize(navigationParent);
         }
 
         protected override void OnDisappearing()
         {
+            MessagingCenter.Unsubscribe<ImageManagementViewModel>(this, "PickerImageChosen");
         }
 
         void OnItemTapped(object sender, EventArgs e)
