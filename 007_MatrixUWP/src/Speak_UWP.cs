@@ -225,7 +225,15 @@ namespace Matrix.UWP
             // executable end up under the Piper folder; the models subfolder checked below sits
             // inside it.
             PiperSharp.PiperDownloader.DefaultLocation = _piperVoicesFolder.Path;
-            var _ = await PiperSharp.PiperDownloader.GetHuggingFaceModelList();
+            try
+            {
+                var _ = await PiperSharp.PiperDownloader.GetHuggingFaceModelList();
+            }
+            catch (System.Net.Http.HttpRequestException)
+            {
+                // Without network access the list cannot be fetched. It is not used here, and the
+                // failure must not fault the folder task that every voice load awaits.
+            }
             PiperVoices = LoadJsonVoices("Matrix.UWP.Resources.Voices.PiperVoices.json");
             foreach (var voice in PiperVoices)
             {
