@@ -401,9 +401,8 @@ namespace AVSwitchSharp
                 con = Constants.Control.DIS.ToString();
             }
 
-            // There are no spaces around "EXA" here, so output 2 enabled sends "SET OUT2EXAEN";
-            // SetExAudio builds the same kind of command with spaces.
-            var command = "SET OUT" + output + "EXA" + con + "\r\n";
+            // Output 2 enabled sends "SET OUT2 EXA EN", as SetExAudio does.
+            var command = "SET OUT" + output + " EXA " + con + "\r\n";
             var message = Encoding.Default.GetBytes(command);
             var tslMessageItem = new MessageItem(message, "SET OUT" + output + "EXA", MESSAGE_TIMEOUT);
 
