@@ -577,6 +577,15 @@ namespace Matrix.Tests
             var profiles = Path.Combine(Matrix.Shared.ViewModels.AppViewModel.Folder, "Profiles");
             Assert.True(Directory.Exists(Path.Combine(profiles, user.ID, "CustomSymbols")));
 
+            // Renamed with the edit button of its card and cancelled, it keeps its name, shown and held.
+            Tap(Button(SettingsTests.Card(users, user), users, "EditCommand"));
+            var cancelled = await Popup<AddEditUserPopup>(users);
+            cancelled.FindByName<Entry>("NameEntry").Text = "Cancelled" + name;
+            Tap(Handled(cancelled, "CancelButtonTapped"));
+            await Until(() => cancelled.Result.IsCompleted);
+            Assert.Equal(name, user.Name);
+            Assert.Contains(Tree(SettingsTests.Card(users, user)), e => e is Label label && label.Text == name);
+
             // Renamed with the edit button of its card, its folders carry the new name.
             Tap(Button(SettingsTests.Card(users, user), users, "EditCommand"));
             var edit = await Popup<AddEditUserPopup>(users);
