@@ -316,6 +316,30 @@ namespace Matrix.Tests
             Assert.NotNull(Picture(editor, 1, 0));
         }
 
+        /// <summary>The grid's places: column, row, spans and whether a cell is there.</summary>
+        static List<(int, int, int, int, bool)> Places(GridEditorView editor) =>
+            Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Select(c => (c.Column, c.Row, c.ColumnSpan, c.RowSpan, c.HasContent)).OrderBy(p => p).ToList();
+
+        [Fact]
+        public async Task Editor_AColumnInsertedLeftOfTheFirstColumn_IsUndone_AndTheGridIsAsBefore()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            await AddCell(editor, 0, 0);
+            await AddCell(editor, 1, 0);
+            var grid = editor.FindByName<CustomGrid>("CustomGrid");
+            var (columns, before) = (grid.ColumnsRequest, Places(editor));
+
+            Tap(Place(editor, 0, 0));
+            Tap(editor.FindByName<ReactiveLayout>("InsertButton"));
+            Tap(Tree(editor.FindByName<DPopupView>("UpButtonsBarPopups")).OfType<ReactiveLayout>().First(b => b.TapCommand == grid.AddColumnCommand && (string)b.TapCommandParameter == "Left"));
+            await Until(() => Place(editor, 2, 0)?.HasContent == true);
+
+            Tap(editor.FindByName<ReactiveLayout>("UndoButton"));
+            await Until(() => Place(editor, 0, 0)?.HasContent == true && Place(editor, 1, 0)?.HasContent == true);
+            Assert.Equal(columns, grid.ColumnsRequest);
+            Assert.Equal(before, Places(editor));
+        }
+
         [Fact]
         public async Task AppearancePanel_BoldTicked_MakesTheSelectedCellsTextBold()
         {
