@@ -311,6 +311,28 @@ namespace Matrix.Tests
             Assert.Same(model.WebImages, view.FindByName<DListView>("WebImagesList").ItemsSource);
         }
 
+        /// <summary>The search stand-in over its limit: each search is answered too many requests (429).</summary>
+        sealed class BusyImageSearch : ImageSearch.ImageSearchServer
+        {
+            public BusyImageSearch() : base(Directory.CreateTempSubdirectory().FullName) { }
+
+            protected override void Answer(System.Net.HttpListenerRequest request, System.Net.HttpListenerResponse response) => response.StatusCode = 429;
+        }
+
+        [Fact]
+        public async Task WebImageSearch_AnsweredTooManyRequests_ReportsThatStatus()
+        {
+            await ChooseUser();
+            using var search = new BusyImageSearch();
+            Environment.SetEnvironmentVariable("MATRIX_IMAGE_SEARCH", search.SearchAddress);
+
+            // The search service the image page resolves, asked as the page asks it.
+            var service = typeof(App).Assembly.GetType("Matrix.Shared.Interfaces.Services.Utility.IWebImageSearchService");
+            var result = await (Task<Shared.Utility.HttpRequestResult>)service.GetMethod("SearchImagesAsync")
+                .Invoke(App.Container.Resolve(service), new object[] { "cat", 35, 1, Shared.Enums.MediaResolution.Medium });
+            Assert.Equal(Shared.Utility.HttpResponseStatusCode.TooManyRequests, result.StatusCode);
+        }
+
         [Fact]
         public async Task UsersPage_Download_AddsTheUserChosenFromTheServersFiles()
         {
