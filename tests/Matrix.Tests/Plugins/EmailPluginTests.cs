@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Autofac;
 using Matrix.Shared.Plugins;
+using Matrix.Shared.Utility.EmailHelper;
 using Matrix.Shared.ViewModels;
 using Matrix.View.Controls.IControls.DEmail.EmailPreview;
 using Matrix.View.Controls.IControls.DEmail.EmailReader;
@@ -179,6 +180,44 @@ service anvil {{
             var reader = PluginJob.Tree(player).OfType<EmailReader>().Single();
             Assert.True(await PluginJob.Until(() => reader.FindByName<Label>("SubjectLabel").FormattedText.Spans[0].Text == "Lunch"));
             Assert.False(reader.FindByName<Xamarin.Forms.View>("NoMessageSelectedInfoView").IsVisible);
+        }
+
+        [Fact]
+        public async Task Pop3_MailReadInAnEarlierSession_IsShownAsRead_NewMailAsNew()
+        {
+            await HeadTests.SharedApp.Value;
+            // Kept by an earlier session of a POP3 account: a message read (moved into the inbox's Read folder), one not read yet.
+            var read = Path.Combine(AppViewModel.Folder, "Inbox", "Read", Guid.NewGuid().ToString("N") + ".msg");
+            var unread = Path.Combine(AppViewModel.Folder, "Inbox", "New", Guid.NewGuid().ToString("N") + ".msg");
+            foreach (var (file, subject) in new[] { (read, "Picnic"), (unread, "Concert") })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, $"From: Anna <anna@example.org>\r\nSubject: {subject}\r\nDate: Mon, 14 Dec 2026 10:00:00 +0000\r\n\r\nSee you.\r\n");
+            }
+            try
+            {
+                // The account's server does not answer now: the player shows the mail kept, paged by the next-mails cell.
+                await using var job = await PluginJob.Choosing("Email", "ShowNextMails", "Add", settings => settings.EmailSettings =
+                    new EMailSettings { Server = "127.0.0.1", Port = int.Parse(HeadTests.FreePort()), UserEmail = MailServer.Address, UserPassword = MailServer.Password, IMAP = false });
+                Assert.True(await PluginJob.Until(() => job.Created.Count == 1));
+                var preview = await job.AddCell(PreviewType, new EmailPreviewConfiguration());
+                var player = await job.OpenPlayer();
+                Func<MailMessage> shown = () => PluginJob.Tree(player).Select(e => e.BindingContext).OfType<EmailPreviewViewModel>()
+                    .FirstOrDefault(m => m.Current?.Cell_ID == preview.ID)?.CurrentValue?.AssociatedItem as MailMessage;
+                var toRead = new Dictionary<string, bool>();
+                for (int i = 0; toRead.Count < 2 && i < 10; i++)
+                {
+                    await job.SelectCell();
+                    if (await PluginJob.Until(() => shown() is { Subject: "Picnic" or "Concert" } mail && !toRead.ContainsKey(mail.Subject), 3))
+                        toRead[shown().Subject] = shown().ToRead;
+                }
+                Assert.Equal(new Dictionary<string, bool> { ["Picnic"] = false, ["Concert"] = true }, toRead);
+            }
+            finally
+            {
+                File.Delete(read);
+                File.Delete(unread);
+            }
         }
 
         [Fact]
