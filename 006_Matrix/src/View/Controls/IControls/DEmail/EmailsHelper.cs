@@ -894,12 +894,10 @@ namespace Matrix.View.Controls.IControls.DEmail
                 MessageDeleted?.Invoke(this, new BoolEventArgs(deleted));
                 if (deleted)
                 {
-                    // After a successful delete the whole local list is emptied.
-                    // RefreshOrderedLocalMessages does nothing on an empty list, so the ordered
-                    // list keeps its old items until the next load.
+                    // After a successful delete only that message leaves the local list, and the
+                    // ordered list is rebuilt without it.
                     LocalMessages.Remove(SelectedMessage);
                     SelectedMessage = null;
-                    LocalMessages.Clear();
                     RefreshOrderedLocalMessages();
                 }
             }
