@@ -344,9 +344,9 @@ namespace Matrix.View.Controls.IControls.DEmail
         public void RefreshOrderedLocalMessages()
         {
 
-            // With an empty or null list the ordered list keeps its previous content and is not
-            // cleared.
-            if (LocalMessages?.Count > 0)
+            // With a null list the ordered list keeps its previous content; an empty list, as
+            // after the last message is deleted, empties it.
+            if (LocalMessages != null)
             {
                 // Newest first. The ordered list is a copy, so adding to LocalMessages later does
                 // not change it until this runs again.
