@@ -46,13 +46,16 @@ namespace Matrix.View.Controls.IControls.Phone.Messages.SmsPreview
         /// </summary>
         public override void Init()
         {
+            // The SMS helper is assigned before base.Init, as the other previews do, so
+            // OnCurrentChange finds it.
+            CurrentIControlHelper = CurrentIControlHelper ?? new SmsHelper();
             base.Init();
         }
 
         public override void OnCurrentChange(Content oldValue, Content newValue)
         {
-            // The base helper is re-pointed before the base handler runs, so it must already hold
-            // the SMS helper; a null CurrentIControlHelper throws on the next line.
+            // The base helper is re-pointed to the SMS helper that Init assigned before the base
+            // handler runs.
             IControlHelperBase = CurrentIControlHelper;
             IControlHelperBase.IControlsHelper.LastContentType = CurrentIControlHelper.ListItemContentType;
             base.OnCurrentChange(oldValue, newValue);
