@@ -18,8 +18,8 @@ namespace Matrix.View.Controls
     public partial class ImagePrompter : Syncfusion.ListView.XForms.SfListView
     {
         /// <summary>
-        /// The per-library fields below are overwritten on every symbol that ShowImages walks, so
-        /// after the loop they hold the lists of the last symbol in the collection.
+        /// The per-library fields below hold the lists of the symbol that ShowImages is walking;
+        /// each symbol's images are added to the strip before the next symbol is read.
         /// </summary>
         private string _currentEnteredText;
         private List<string> _arasacImages;
@@ -215,86 +215,85 @@ namespace Matrix.View.Controls
 
             // IsImagePresent is only ever set to true here, never reset.
             this.IsImagePresent = true;
-            foreach(var s in symbolsList.ToList())
+            foreach(var symbol in symbolsList.ToList())
             {
                 // Newtonsoft returns null for an empty string, so a missing path gives a null list
                 // rather than an exception. A value that is JSON but not an array makes the JArray
                 // cast throw.
-                this._arasacImages = ((JArray)JsonConvert.DeserializeObject(s?.ImagePath ?? String.Empty))?.ToObject<List<string>>();
-                this._widgitColorImages = ((JArray)JsonConvert.DeserializeObject(s?.ImagePath2 ?? string.Empty))?.ToObject<List<string>>();
-                this._widgitBlackNWhiteImages = ((JArray)JsonConvert.DeserializeObject(s?.ImagePath3 ?? string.Empty))?.ToObject<List<string>>();
-                this._mayerJohnsonImages = ((JArray)JsonConvert.DeserializeObject(s?.ImagePath4 ?? string.Empty))?.ToObject<List<string>>();
+                this._arasacImages = ((JArray)JsonConvert.DeserializeObject(symbol?.ImagePath ?? String.Empty))?.ToObject<List<string>>();
+                this._widgitColorImages = ((JArray)JsonConvert.DeserializeObject(symbol?.ImagePath2 ?? string.Empty))?.ToObject<List<string>>();
+                this._widgitBlackNWhiteImages = ((JArray)JsonConvert.DeserializeObject(symbol?.ImagePath3 ?? string.Empty))?.ToObject<List<string>>();
+                this._mayerJohnsonImages = ((JArray)JsonConvert.DeserializeObject(symbol?.ImagePath4 ?? string.Empty))?.ToObject<List<string>>();
                 // The custom symbol path is kept as a single file path, not a JSON array.
-                this._images5 = s?.ImagePath5 ?? string.Empty;
-            }
+                this._images5 = symbol?.ImagePath5 ?? string.Empty;
 
-
-            if (!string.IsNullOrEmpty(this._images5))
-            {
-                // The custom path is used as it is, while library entries are resolved against
-                // PredictionDbFolder.
-                var img = ImageSource.FromFile(this._images5);
-                var s = new PrompterItem() { ImageSource = img, ImageBrand = "CustomSymbols" };
-                if (!this.ImagesList.Contains(s))
+                if (!string.IsNullOrEmpty(this._images5))
                 {
-                    this.ImagesList.Add(s);
+                    // The custom path is used as it is, while library entries are resolved against
+                    // PredictionDbFolder.
+                    var img = ImageSource.FromFile(this._images5);
+                    var s = new PrompterItem() { ImageSource = img, ImageBrand = "CustomSymbols" };
+                    if (!this.ImagesList.Contains(s))
+                    {
+                        this.ImagesList.Add(s);
+                    }
                 }
-            }
 
-            if (this._widgitColorImages != null && this._widgitColorImages.Any())
-            {
-                this._widgitColorImages.ForEach(str =>
+                if (this._widgitColorImages != null && this._widgitColorImages.Any())
                 {
-                    // Library entries are relative names. For example, "a/b.png" becomes
-                    // PredictionDbFolder combined with "a/b.png".
-                    var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
-                    var s = new PrompterItem() { ImageSource = img, ImageBrand = "WidgitColor" };
-                    if (!this.ImagesList.Contains(s))
+                    this._widgitColorImages.ForEach(str =>
                     {
-                        this.ImagesList.Add(s);
-                    }
-                });
-            }
+                        // Library entries are relative names. For example, "a/b.png" becomes
+                        // PredictionDbFolder combined with "a/b.png".
+                        var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
+                        var s = new PrompterItem() { ImageSource = img, ImageBrand = "WidgitColor" };
+                        if (!this.ImagesList.Contains(s))
+                        {
+                            this.ImagesList.Add(s);
+                        }
+                    });
+                }
 
-            if (this._widgitBlackNWhiteImages != null && this._widgitBlackNWhiteImages.Any())
-            {
-                this._widgitBlackNWhiteImages.ForEach(str =>
+                if (this._widgitBlackNWhiteImages != null && this._widgitBlackNWhiteImages.Any())
                 {
-                    var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
-                    var s = new PrompterItem() { ImageSource = img, ImageBrand = "WidgitBlackAndWhite" };
-                    if (!this.ImagesList.Contains(s))
+                    this._widgitBlackNWhiteImages.ForEach(str =>
                     {
-                        this.ImagesList.Add(s);
-                    }
-                });
-            }
+                        var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
+                        var s = new PrompterItem() { ImageSource = img, ImageBrand = "WidgitBlackAndWhite" };
+                        if (!this.ImagesList.Contains(s))
+                        {
+                            this.ImagesList.Add(s);
+                        }
+                    });
+                }
 
 
-            if (this._mayerJohnsonImages != null && this._mayerJohnsonImages.Any())
-            {
-                this._mayerJohnsonImages.ForEach(str =>
+                if (this._mayerJohnsonImages != null && this._mayerJohnsonImages.Any())
                 {
-                    var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
-
-                    var s = new PrompterItem() { ImageSource = img, ImageBrand = "Mayer-Johnson" };
-                    if (!this.ImagesList.Contains(s))
+                    this._mayerJohnsonImages.ForEach(str =>
                     {
-                        this.ImagesList.Add(s);
-                    }
-                });
-            }
+                        var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
 
-            if (this._arasacImages != null && this._arasacImages.Any())
-            {
-                this._arasacImages.ToList().ForEach(str =>
+                        var s = new PrompterItem() { ImageSource = img, ImageBrand = "Mayer-Johnson" };
+                        if (!this.ImagesList.Contains(s))
+                        {
+                            this.ImagesList.Add(s);
+                        }
+                    });
+                }
+
+                if (this._arasacImages != null && this._arasacImages.Any())
                 {
-                    var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
-                    var s = new PrompterItem() { ImageSource = img, ImageBrand = "Arasaac" };
-                    if (!this.ImagesList.Contains(s))
+                    this._arasacImages.ToList().ForEach(str =>
                     {
-                        this.ImagesList.Add(s);
-                    }
-                });
+                        var img = ImageSource.FromFile(Path.Combine(this.PredictionDbFolder, str));
+                        var s = new PrompterItem() { ImageSource = img, ImageBrand = "Arasaac" };
+                        if (!this.ImagesList.Contains(s))
+                        {
+                            this.ImagesList.Add(s);
+                        }
+                    });
+                }
             }
 
             // FirstOrDefault gives null when nothing was added. The last argument turns off
