@@ -36,9 +36,8 @@ namespace Matrix.View.Plugins.Jump
             if (e.Text.Length > 0)
             {
                 string enteredText = e.Text;
-                // Assigns ValidItems itself, so the Insert below also changes the view model's
-                // list.
-                e.Items = (this.BindingContext as JumpToGridEditorViewModel).ValidItems;
+                // A copy of ValidItems, so the Insert below leaves the view model's list as it is.
+                e.Items = (this.BindingContext as JumpToGridEditorViewModel).ValidItems.ToList();
                 // Offers to add the typed text only when ValidItems does not already hold that
                 // exact string.
                 if (enteredText != null && !e.Items.Contains(enteredText))
