@@ -598,9 +598,15 @@ namespace Matrix.ViewModels
                         // and the catch swallows it, after the Remove already ran.
                         int index = UserCellStyles.IndexOf(cellTemplateToEdit);
                         UserCellStyles.Remove(cellTemplateToEdit);
-                        // The replacement keeps the list position. Only the in-memory list
-                        // changes; nothing is written to the style service here.
+                        // The replacement keeps the list position, the style's ID, so cells that
+                        // use the style keep it, and whether it may be deleted; the stored style
+                        // is replaced as well.
+                        resultCellStyle.ID = cellTemplateToEdit.ID;
+                        resultCellStyle.IsErasable = cellTemplateToEdit.IsErasable;
                         UserCellStyles.Insert(index, resultCellStyle);
+                        await this.styleService.DeleteAsync(cellTemplateToEdit.ID);
+                        await this.styleService.InsertAsync(resultCellStyle);
+                        await unitOfWork.CompleteAsync();
                     }
                 }
             }
