@@ -710,10 +710,8 @@ namespace Matrix.Shared.ViewModels
             {
                 IGenericRepository<T> gar = App.Container.Resolve<IGenericRepository<T>>();
                 // A non-null item must be an Expression<Func<T, bool>>. Any other type fails the
-                // cast, and the catch below swallows the error, so Items is left disposed and not
-                // rebuilt.
+                // cast, and the catch below swallows the error; Items is then left as it was.
                 var query = item != null ? (System.Linq.Expressions.Expression<Func<T, bool>>)item : Query;
-                Items?.Dispose();
                 // Database results are narrowed by both the query and the filter. The entities
                 // already tracked locally are narrowed by the query only.
                 var itemsdb = (await gar.SearchAsync(query.And(Filter.GetExpression()))).ToList();
@@ -723,6 +721,7 @@ namespace Matrix.Shared.ViewModels
                 // list is used, so records that have been added but not yet saved can still
                 // appear.
                 var res = itemsdb.Count > itemsLocal.Count ? itemsdb : itemsLocal;
+                Items?.Dispose();
                 Items = new TableSource<T>(res.OrderBy(i => i.ZIndex))
                 {
                     ItemPropertyChanged = OnItemPropertyChange
