@@ -146,7 +146,7 @@ namespace CameraAcquisitionLib
         public Technology FrameTechnology => _technology;
         public double FPS => Math.Round(_fps, 0);
         bool _isFullSizeFrame;
-        public bool IsFullSizeFrame { get; private set; }
+        public bool IsFullSizeFrame { get => _isFullSizeFrame; private set => _isFullSizeFrame = value; }
         ulong _lastTimestamp;
         double lastSeconds;
         ulong timestampPGRLast;
