@@ -160,9 +160,7 @@ namespace GlintPulilAnalyzerLib
                 }
                 else
                 {
-                    // This branch adds StartTime where the other subtracts it, so here nearly
-                    // every sample is counted.
-                    count = SampleTimes.Where(v => Utils.PGRCameraTimestampToSeconds(v - SampleTimes[0]) + CalibrationSettings.StartTime > 0).Count();
+                    count = SampleTimes.Where(v => Utils.PGRCameraTimestampToSeconds(v - SampleTimes[0]) - CalibrationSettings.StartTime > 0).Count();
                 }
 
                 return count >= CalibrationSettings.MinCalibrationPoints;
