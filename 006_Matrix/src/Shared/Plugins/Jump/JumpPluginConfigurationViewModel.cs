@@ -50,6 +50,7 @@ namespace Matrix.Shared.Plugins.Jump
         private bool _reverse;
         private ObservableCollection<BrowsingSummaryInfo> _browsingSummaryInfoCollection;
         private Dictionary<string, string> _browsingInfoDictionary;
+        private Func<Task> _initializeSelectedEntities;
 
         // State Services
         private GridEditorViewModel gridEditorViewModelState;
@@ -382,9 +383,8 @@ namespace Matrix.Shared.Plugins.Jump
         public JumpPluginConfigurationViewModel(INavigationService navigationService, IConfigurationService configurationService, string structureSetID, string gridID, string cellContainerID, string cellID)
             : base(navigationService, configurationService)
         {
-            // Started without waiting, from the constructor. It reads AvailableStructureSets,
-            // which Init fills, so this constructor relies on that list already being assigned.
-            _ = initializeSelectedEntities(structureSetID, gridID, cellContainerID, cellID);
+            // Run by Init once it has filled AvailableStructureSets, which the preselection reads.
+            _initializeSelectedEntities = () => initializeSelectedEntities(structureSetID, gridID, cellContainerID, cellID);
         }
 
         // --- Methods ---
@@ -418,8 +418,8 @@ namespace Matrix.Shared.Plugins.Jump
             SelectedCellContainerAvailableTargetCells = SelectedCellContainerAvailableTargetCells ?? new ObservableCollection<Matrix.Shared.Models.Cell>();
             JumpInfo = JumpInfo ?? new JumpInfo();
 
-            // With no preselection, the set selected in the grid editor is used. This also starts
-            // loading that set's grids.
+            // Until a preselection is applied below, the set selected in the grid editor is used.
+            // This also starts loading that set's grids.
             if (SelectedStructureSet == null)
             {
                 SelectedStructureSet = gridEditorViewModelState.SelectedStructureSet;
@@ -432,6 +432,14 @@ namespace Matrix.Shared.Plugins.Jump
             if (result != null)
             {
                 AvailableStructureSets = new ObservableCollection<Matrix.Shared.Models.StructureSet>(result);
+            }
+
+            // The constructor's preselection is applied once, now that the sets are loaded.
+            if (_initializeSelectedEntities != null)
+            {
+                var initializeSelected = _initializeSelectedEntities;
+                _initializeSelectedEntities = null;
+                await initializeSelected();
             }
 
             // Assign Commands
