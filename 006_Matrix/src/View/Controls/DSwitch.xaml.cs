@@ -51,8 +51,8 @@ namespace Matrix.View.Controls
             //border
             Thumb.CornerRadius = (float)Thumb.HeightRequest / 2;
             // The corner radius is half the height, so with the default height of 30 it is 15 and
-            // the frame is pill shaped. Changing ThumbHeightRequest later does not recompute this
-            // value, but setting ThumbBorderRadius replaces it.
+            // the frame is pill shaped. Changing ThumbHeightRequest later recomputes it, as it does
+            // the track's size and radius below; setting ThumbBorderRadius replaces it.
             Thumb.BorderWidth = ThumbBorderWidth;
 
             //-- Track Style       
@@ -67,8 +67,8 @@ namespace Matrix.View.Controls
             // The track width equals its height, which makes the knob square and, with the radius
             // below, round. With the defaults, 30 - 2 gives 28 by 28 with a radius of 14.
             Track.WidthRequest = Thumb.HeightRequest - ThumbBorderWidth;
-            // TrackHeight is fixed here from the values available at construction. It is never
-            // updated afterwards.
+            // TrackHeight starts from the values available at construction; a later
+            // ThumbHeightRequest recomputes it.
             Track.CornerRadius = (float)TrackHeight / 2;
 
             // commands          
@@ -184,7 +184,7 @@ namespace Matrix.View.Controls
         #region DSwitch Prop
 
         //Step 1: declaring bindable properties 
-        public static readonly BindableProperty ThumbHeightRequestProperty = BindableProperty.Create(propertyName: "ThumbHeightRequest", returnType: typeof(double), declaringType: typeof(DSwitch), defaultValue: (double)30, defaultBindingMode: BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) => { if (bindable is DSwitch DSwitch) { DSwitch.Thumb.HeightRequest = (double)newValue; } });
+        public static readonly BindableProperty ThumbHeightRequestProperty = BindableProperty.Create(propertyName: "ThumbHeightRequest", returnType: typeof(double), declaringType: typeof(DSwitch), defaultValue: (double)30, defaultBindingMode: BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) => { if (bindable is DSwitch DSwitch) { DSwitch.Thumb.HeightRequest = (double)newValue; DSwitch.Thumb.CornerRadius = (float)DSwitch.Thumb.HeightRequest / 2; DSwitch.TrackHeight = DSwitch.Track.HeightRequest = DSwitch.Track.WidthRequest = DSwitch.Thumb.HeightRequest - DSwitch.ThumbBorderWidth; DSwitch.Track.CornerRadius = (float)DSwitch.TrackHeight / 2; } });
         /// <summary>
         /// A change here resizes only the outer frame. The track size and its translation are left
         /// alone until the track raises SizeChanged.
@@ -294,7 +294,8 @@ namespace Matrix.View.Controls
         }
 
         /// <summary>
-        /// This is written only by the constructor and is read-only for callers.
+        /// This is written by the constructor and by ThumbHeightRequest, and is read-only for
+        /// callers.
         /// </summary>
         public double TrackHeight
         {
