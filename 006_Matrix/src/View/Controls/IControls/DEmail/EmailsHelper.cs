@@ -306,9 +306,9 @@ namespace Matrix.View.Controls.IControls.DEmail
             if (summary.Info != null)
             {
                 newLocalMessage.Index = summary.Info.Index;
-                // Exact comparison: a message with Seen plus any other flag (for example Answered)
-                // is still treated as unread.
-                if (summary.Info.Flags != MessageFlags.Seen)
+                // A message flagged Seen is read whatever other flags it has (for example
+                // Answered).
+                if ((summary.Info.Flags & MessageFlags.Seen) != MessageFlags.Seen)
                 {
                     newLocalMessage.ToRead = true;
                 }
