@@ -1418,12 +1418,7 @@ namespace Matrix.View.Controls
         private ImageSource startingPressedImage = (ImageSource)PressedImageProperty.DefaultValue;
         private Style startingPressedImageStyle = (Style)PressedImageStyleProperty.DefaultValue;
         private string startingMouseOverText = (string)MouseOverTextProperty.DefaultValue;
-        /// <summary>
-        /// This field starts at Transparent, not at MouseOverTextColor's default of White. A
-        /// TextColor change therefore reaches MouseOverTextColor only while MouseOverTextColor
-        /// equals Transparent.
-        /// </summary>
-        private Color startingMouseOverTextColor = Color.Transparent;
+        private Color startingMouseOverTextColor = (Color)MouseOverTextColorProperty.DefaultValue;
         private double startingMouseOverFontSize = (double)MouseOverFontSizeProperty.DefaultValue;
         private string startingMouseOverFontFamily = (string)MouseOverFontFamilyProperty.DefaultValue;
         private FontAttributes startingMouseOverFontAttributes = (FontAttributes)MouseOverFontAttributesProperty.DefaultValue;
