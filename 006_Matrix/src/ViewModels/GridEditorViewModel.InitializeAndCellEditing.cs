@@ -243,9 +243,9 @@ namespace Matrix.ViewModels
                 var plugTask = this.executionPluginService.GetListByEntityId(currentGridId);
                 var styleTask = this.styleService.GetAllByUserId(currentStateService.CurrentUser.ID);
 
-                // WhenAll throws on the first faulted task, so a failing style load still aborts
-                // initialization here despite the separate try around styleTask below.
-                await Task.WhenAll(gridTask, plugTask, styleTask).ConfigureAwait(false);
+                // The style load is awaited on its own below, where a failure falls back to an
+                // empty list.
+                await Task.WhenAll(gridTask, plugTask).ConfigureAwait(false);
 
                 var grid = await gridTask.ConfigureAwait(false);
                 // The editor works on a clone so edits do not touch the grid instance held
