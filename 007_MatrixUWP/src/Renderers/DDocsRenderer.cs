@@ -1081,14 +1081,18 @@ namespace Matrix.UWP.Renderers
                 try
                 {
                     CurrentParagraph = Blocks[_paragraphIndex] as ParagraphAdv;
-                    // Tables and other non-paragraph blocks are skipped; if the last block is not
-                    // a paragraph, the index stops growing and this loop does not end.
+                    // Tables and other non-paragraph blocks are skipped; when the last block is
+                    // not a paragraph there is no word left to highlight.
                     while (CurrentParagraph == null)
                     {
                         if (_paragraphIndex < Blocks.Count - 1)
                         {
                             _paragraphIndex += 1;
 
+                        }
+                        else
+                        {
+                            return;
                         }
                         CurrentParagraph = Blocks[_paragraphIndex] as ParagraphAdv;
                         _currentOffset = 0;
