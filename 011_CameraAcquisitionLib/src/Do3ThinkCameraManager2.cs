@@ -1000,6 +1000,16 @@ namespace CameraAcquisitionLib
 
         void IDisposable.Dispose()
         {
+            // Stops the connection retries and the trigger thread, then releases the camera and
+            // the CPU counter.
+            _maxCameraConnectionAttempts = 0;
+            _threadTriggerState = false;
+            if (_cameraID != -1)
+            {
+                valmetroCamera.CameraUnInit(_cameraID);
+                _cameraID = -1;
+            }
+            _cpuCounter?.Dispose();
         }
     }
 }
