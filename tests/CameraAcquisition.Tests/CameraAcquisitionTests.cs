@@ -112,6 +112,26 @@ namespace CameraAcquisition.Tests
             Assert.True(manager.ToggleCamera());
         }
 
+        [Fact]
+        public void SpinManager_hands_on_the_band_again_when_its_offset_is_set_after_a_roi_reset()
+        {
+            UseFrames();
+            var manager = new SpinManager(1280, 720);
+            Rectangle roi = Rectangle.Empty;
+            manager.AnalyzerCallback = f => roi = f.ROI;
+            Assert.True(manager.CheckCamera());
+            Assert.True(manager.ToggleCamera());
+            Until(() => roi.Height == manager.HeightROI);
+
+            manager.ResetROI();
+            Until(() => roi.Height == 720);
+            manager.VerticalOffsetROI = 0;
+            Until(() => roi.Height == manager.HeightROI);
+            Assert.True(manager.ToggleCamera());
+
+            Assert.Equal(new Rectangle(0, 0, 1280, manager.HeightROI), roi);
+        }
+
         /// <summary>Starts a BeldaRel camera manager once its camera is found and stops it at the first frame of a 200-row ROI.</summary>
         static FirstFrame Acquire(Action<Action<BeldaRelRawCameraFrame>> setCallback, Func<bool> isPresent, Func<bool> toggle, Action beforeStart = null)
         {
