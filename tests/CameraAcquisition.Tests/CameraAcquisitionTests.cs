@@ -186,6 +186,31 @@ namespace CameraAcquisition.Tests
         }
 
         [Fact]
+        public void Do3ThinkCameraManager_hands_on_no_frame_once_disposed()
+        {
+            UseFrames();
+            var manager = new Do3ThinkCameraManager();
+            int frames = 0;
+            manager.BeldaRelNewFrameAnalyzerCallBack = f => frames++;
+            Until(() => manager.IsCameraPresent);
+            Assert.True(manager.ToggleCamera());
+            try
+            {
+                Until(() => frames > 0);
+                ((IDisposable)manager).Dispose();
+                Thread.Sleep(100);
+                int seen = frames;
+                Thread.Sleep(300);
+                Assert.Equal(seen, frames);
+            }
+            finally
+            {
+                // The stand-in streams on until it is paused, whoever holds the camera.
+                valmetroCamera.CameraPause(0);
+            }
+        }
+
+        [Fact]
         public void Do3ThinkCameraManager2_hands_on_frames_of_the_BeldaRel_camera_it_finds_by_series()
         {
             UseFrames(series: "CFM130M");
