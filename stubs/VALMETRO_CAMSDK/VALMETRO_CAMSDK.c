@@ -151,7 +151,8 @@ int CameraInit(frame_callback callback, const char *friendly_name, void *window,
     return OK;
 }
 
-int CameraUnInit(int camera) { cam.callback = NULL; return OK; }
+/* Closes the camera: its stream stops and no frame is handed on. */
+int CameraUnInit(int camera) { if (cam.playing) CameraPause(camera); cam.callback = NULL; return OK; }
 
 int CameraReadSN(int camera, int level, unsigned char *serial, int size, int *read)
 {

@@ -205,7 +205,7 @@ namespace CameraAcquisition.Tests
             }
             finally
             {
-                // The stand-in streams on until it is paused, whoever holds the camera.
+                // A camera left open would stream on into the next test.
                 valmetroCamera.CameraPause(0);
             }
         }
