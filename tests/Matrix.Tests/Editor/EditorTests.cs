@@ -167,12 +167,20 @@ namespace Matrix.Tests
             Tap(grids.FindByName<ReactiveLayout>("AddGridButton"));
             var popup = await Popup<AddGridPopup>(grids);
             popup.FindByName<Entry>("NameTextBox").Text = "Words";
+            // The rows stepper's + keeps its dark text while the pointer is over it and presses it.
+            var plus = Tree(popup).OfType<DStepper>().Single(s => s.GetBinding(DStepper.ValueProperty) is Binding b && b.Path == "Rows").FindByName<ReactiveLayout>("incrementButton");
+            plus.MouseEnter();
+            Assert.Equal(Color.DarkSlateGray, plus.CurrentTextColor);
+            plus.ReactiveLayoutPressed();
+            Assert.Equal(Color.DarkSlateGray, plus.CurrentTextColor);
+            plus.ReactiveLayoutReleased();
+            plus.MouseExit();
             Tap(popup.FindByName<ReactiveLayout>("DoneReactiveLayout"));
             await Until(() => Texts(list).Contains("Words"));
 
             var editor = await Edit(grids, "Words");
-            // The editor shows the new grid's 5 by 4 places.
-            await Until(() => Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Count() == 5 * 4);
+            // The editor shows the new grid's 5 by 5 places (4 rows and the one the + added).
+            await Until(() => Tree(editor.FindByName<CustomGrid>("CustomGrid")).OfType<CustomGridCell>().Count() == 5 * 5);
         }
 
         [Fact]
@@ -192,7 +200,14 @@ namespace Matrix.Tests
             Tap(Item(list, item => (item as Grid)?.Name == "Grid 1"));
             Assert.Equal(2, list.SelectedItems.Count);
             Tap(Tree(list).OfType<ReactiveLayout>().First(b => b.TapCommand == Command(grids, "DeleteCommand") && b.TapCommandParameter == words));
-            Tap(Handled(await Popup<DeleteEntityPopup>(grids), "deleteTapped"));
+            // The red delete button's text turns white, as the button says, while the pointer is over it and presses it.
+            var delete = Handled(await Popup<DeleteEntityPopup>(grids), "deleteTapped");
+            delete.MouseEnter();
+            Assert.Equal(Color.White, delete.CurrentTextColor);
+            delete.ReactiveLayoutPressed();
+            Assert.Equal(Color.White, delete.CurrentTextColor);
+            delete.ReactiveLayoutReleased();
+            Tap(delete);
             await Until(() => !Texts(list).Contains("Words"));
             Assert.Contains("Grid 1", Texts(list));
             Assert.Null(await Resolve<IGenericRepository<Grid>>().GetByIdAsync(words.ID));
