@@ -539,7 +539,7 @@ namespace Matrix.Tests
         }
 
         [Fact]
-        public async Task CellStyle_MadeWithPickedColoursFontAndShape_IsListedStoredAndApplied_ThenEdited_AndCancelLeavesTheList()
+        public async Task CellStyle_MadeWithPickedColoursFontAndShape_IsListedStoredAndApplied_ThenEdited_AndCancelLeavesTheList_TheEditKeptOnReopening()
         {
             var editor = await Edit(await OpenGridsPage(), "Grid 1");
             await AddCell(editor, 0, 0);
@@ -590,6 +590,14 @@ namespace Matrix.Tests
             Tap(popup.FindByName<ReactiveLayout>("CancelReactiveLayout"));
             await Until(() => popup.Result.IsCompleted);
             Assert.Equal(names, model.UserCellStyles.Select(s => s.Name));
+
+            // Left and opened again, the editor lists the style as edited.
+            var shown = model.UserCellStyles;
+            editor = await SaveAndReopen(editor, "Grid 1");
+            model = (Matrix.ViewModels.GridEditorViewModel)editor.BindingContext;
+            await Until(() => model.UserCellStyles != null && model.UserCellStyles != shown);
+            Assert.Equal(new[] { ("Warmer", Orange.ToHex(), Orange.ToHex(), "Verdana", Matrix.Shared.Models.Style.Shape.Circle) },
+                model.UserCellStyles.Where(s => s.Name?.StartsWith("Warm") == true).Select(s => (s.Name, s.BackgroundColor, s.TextColor, s.FontFamily, s.SelectedShape)));
         }
 
         [Fact]
