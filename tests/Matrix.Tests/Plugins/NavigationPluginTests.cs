@@ -128,7 +128,7 @@ namespace Matrix.Tests.Plugins
         }
 
         [Fact]
-        public async Task JumpToStructure_ListsTheOtherSets_TheOneTappedIsStoredByForwardDirectAndDone_AndTheCellsTouchOpensIt()
+        public async Task JumpToStructure_ListsTheOtherSets_TheOneTappedIsStoredByForwardDirectAndDone_EditedShowsItChosen_AndTheCellsTouchOpensIt()
         {
             var sets = await EditorTests.OpenSetsPage();
             await EditorTests.AddSet(sets, "Set");
@@ -146,7 +146,24 @@ namespace Matrix.Tests.Plugins
                 tap.SendTapped(box);
             await Press(jump, "Done");
 
+            // The jump's row in the cell's actions list clicked, as the platform reports a row click, and its edit button pressed: its
+            // editor shows the set chosen.
             var set = (StructureSet)other.BindingContext;
+            var model = (Matrix.ViewModels.GridEditorViewModel)editor.BindingContext;
+            Assert.True(await PluginJob.Until(() => model.SelectedCell?.ExecutionPlugins?.Count == 1 && SettingsTests.Idle && PluginJob.Top == job.Page));
+            job.Press("Close");
+            var actions = editor.FindByName<CustomListView>("CellPluginsListView");
+            var row = (ViewCell)actions.TemplatedItems[0];
+            ((IListViewController)actions).NotifyRowTapped(0, row);
+            PluginJob.Tap(PluginJob.Tree(row.View).OfType<ReactiveLayout>().Single(b => b.IsVisible && b.TapCommand == model.ShowExecutionPluginConfigInfoCommand));
+            JumpToStructureEditorView edit = null;
+            Assert.True(await PluginJob.Until(() => (edit = PluginJob.Top as JumpToStructureEditorView) != null && SettingsTests.Idle));
+            var list = Seen(edit).OfType<DListView>().Single();
+            await PluginJob.Until(() => (list.SelectedItem as StructureSet)?.ID == set.ID);
+            Assert.Equal("Other", (list.SelectedItem as StructureSet)?.Name);
+            await Press(edit, "Cancel");
+            Assert.True(await PluginJob.Until(() => PluginJob.Top == null && SettingsTests.Idle));
+
             await using var player = await SaveAndTouchInThePlayer(editor, job);
             Assert.True(await PluginJob.Until(() => App.Container.Resolve<ICurrentStateService>().CurrentStructureSet?.ID == set.ID));
         }
