@@ -894,11 +894,13 @@ namespace Matrix.View.Controls.IControls.DEmail
                 MessageDeleted?.Invoke(this, new BoolEventArgs(deleted));
                 if (deleted)
                 {
-                    // After a successful delete only that message leaves the local list, and the
-                    // ordered list is rebuilt without it.
+                    // After a successful delete only that message leaves the local list, the
+                    // ordered list is rebuilt without it, and the previews are drawn again from
+                    // the first page.
                     LocalMessages.Remove(SelectedMessage);
                     SelectedMessage = null;
                     RefreshOrderedLocalMessages();
+                    SetAutoConfiguration(0);
                 }
             }
             catch (Exception)
