@@ -152,7 +152,8 @@ service anvil {{
             // Each preview cell gets its default action, as the grid editor gives it.
             foreach (var preview in previews)
                 App.Container.Resolve<PluginsManager>().AddListItemIControlDefaultPlugin(preview, PreviewType);
-            Assert.True(await PluginJob.Until(() => job.Created.Count == 3));
+            var delete = await job.AddPluginCell("Email", "DE_DeleteMessage");
+            Assert.True(await PluginJob.Until(() => job.Created.Count == 4));
             await job.AddCell("Matrix.View.Controls.IControls.DEmail.EmailReader.EmailReader", new EmailReaderConfiguration());
             var player = await job.OpenPlayer();
             // The player shows a preview in each preview cell as it opens.
@@ -180,6 +181,13 @@ service anvil {{
             var reader = PluginJob.Tree(player).OfType<EmailReader>().Single();
             Assert.True(await PluginJob.Until(() => reader.FindByName<Label>("SubjectLabel").FormattedText.Spans[0].Text == "Lunch"));
             Assert.False(reader.FindByName<Xamarin.Forms.View>("NoMessageSelectedInfoView").IsVisible);
+
+            // The newest message, opened and deleted, leaves the previews: the other takes the first.
+            await job.SelectCell(previews[0]);
+            Assert.True(await PluginJob.Until(() => reader.FindByName<Label>("SubjectLabel").FormattedText.Spans[0].Text == "Tickets"));
+            await job.SelectCell(delete);
+            Assert.True(await PluginJob.Until(() => texts(0).SequenceEqual(new[] { "Anna", "Lunch" }) && !texts(1).Contains("Tickets")),
+                string.Join(", ", Enumerable.Range(0, 2).SelectMany(texts)));
         }
 
         [Fact]
