@@ -111,9 +111,12 @@ service anvil {{
         /// <summary>The user's account on this server as the settings hold it.</summary>
         public EMailSettings Account => new EMailSettings { Server = "127.0.0.1", Port = int.Parse(Port), UserEmail = Address, UserPassword = Password, IMAP = true };
 
-        /// <summary>A message delivered to the user's inbox (with the headers given, each ending its line).</summary>
-        public void Deliver(string from, string subject, string date, string body, string headers = "") =>
-            File.WriteAllText(Path.Combine(maildir, "new", Guid.NewGuid().ToString("N")),
+        /// <summary>
+        /// A message delivered to the user's inbox (with the headers given, each ending its line); with flags (as "RS": answered,
+        /// seen), one the user has already handled in another mail program.
+        /// </summary>
+        public void Deliver(string from, string subject, string date, string body, string headers = "", string flags = null) =>
+            File.WriteAllText(flags == null ? Path.Combine(maildir, "new", Guid.NewGuid().ToString("N")) : Path.Combine(maildir, "cur", $"{Guid.NewGuid():N}:2,{flags}"),
                 $"From: {from}\r\nTo: {Address}\r\nSubject: {subject}\r\nDate: {date}\r\nMessage-ID: <{Guid.NewGuid():N}@example.org>\r\n{headers}\r\n{body}\r\n");
 
         int Logged(string what) => File.ReadLines(Path.Combine(folder, "dovecot.log")).Count(l => l.Contains(what));
@@ -167,7 +170,7 @@ service anvil {{
                 sessions = mail.Sessions;
             }
 
-            mail.Deliver("Anna <anna@example.org>", "Lunch", "Mon, 14 Dec 2026 10:00:00 +0000", "At noon?");
+            mail.Deliver("Anna <anna@example.org>", "Lunch", "Mon, 14 Dec 2026 10:00:00 +0000", "At noon?", flags: "RS");
             mail.Deliver("Bruno <bruno@example.org>", "Tickets", "Mon, 14 Dec 2026 11:00:00 +0000", "Two for Friday.");
             await job.SelectCell();
 
@@ -176,6 +179,8 @@ service anvil {{
             Func<int, string[]> texts = i => PluginJob.Tree(shown[i]).OfType<Label>().Select(l => l.Text).ToArray();
             Assert.True(await PluginJob.Until(() => texts(0).SequenceEqual(new[] { "Bruno", "Tickets" }) && texts(1).SequenceEqual(new[] { "Anna", "Lunch" })),
                 string.Join(", ", Enumerable.Range(0, 2).SelectMany(texts)));
+            // Anna's, read and answered already, is shown as read; Bruno's as new.
+            Assert.Equal(new[] { true, false }, shown.Select(p => ((MailMessage)((EmailPreviewViewModel)p.BindingContext).CurrentValue.AssociatedItem).ToRead));
 
             await job.SelectCell(previews[1]);
             var reader = PluginJob.Tree(player).OfType<EmailReader>().Single();
