@@ -1274,12 +1274,14 @@ namespace EvriRex
             try
             {
                 // Setting shouldStop ends the progress loop at its next check, and Interrupt wakes
-                // it from Sleep. Calibration data is discarded by ResetCalibration.
+                // it from Sleep. Calibration data is discarded by ResetCalibration, and a timed
+                // run's control timer is stopped so it does not check a target that is gone.
                 shouldStop = true;
                 _pointExtractor.PauseCalibration();
                 ResetCalibration();
                 _progressTimer.Enabled = false;
                 _progressTimer.Stop();
+                _timerCalibrationControl?.Stop();
                 _threadProgress.Interrupt();
             }
             catch (Exception e)
