@@ -1170,8 +1170,8 @@ namespace EvriRex
 
                         // A target is accepted only when enough data was collected, the duration
                         // timer (or Infinite mode) has allowed a change, and the extractor is
-                        // still sampling. Setting shouldStop ends this loop, because NextPoint
-                        // starts a fresh timer and thread for the next target.
+                        // still sampling. This loop then ends, because NextPoint starts a fresh
+                        // timer and thread for the next target, and that thread clears shouldStop.
                         if (result && _canChangePoint && _pointExtractor.IsCalibrating)
                         {
                             shouldStop = true;
@@ -1203,6 +1203,7 @@ namespace EvriRex
                                     _canChangePoint = false;
                                 }
                             }
+                            break;
                         }
                     }
                     catch
