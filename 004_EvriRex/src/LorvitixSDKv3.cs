@@ -106,8 +106,8 @@ namespace EvriRex
         /// </summary>
         public static EyeData EyeData => new EyeData()
         {
-            LeftPupil = Parameters.LeftEye?.Pupil.Coordinates,
-            RightPupil = Parameters.RightEye?.Pupil.Coordinates
+            LeftPupil = Parameters?.LeftEye?.Pupil.Coordinates,
+            RightPupil = Parameters?.RightEye?.Pupil.Coordinates
         };
 
         /// <summary>
