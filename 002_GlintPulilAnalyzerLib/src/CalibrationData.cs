@@ -201,8 +201,7 @@ namespace GlintPulilAnalyzerLib
 
 
         /// <summary>
-        /// Initialised to Empty rather than null, because the getter reads .Value. Setting null
-        /// makes the getter throw.
+        /// Empty until a result is set; the getter gives null for Empty as for null.
         /// </summary>
         private Point? _resultantPoint = Point.Empty; 
 
@@ -210,7 +209,7 @@ namespace GlintPulilAnalyzerLib
         {
             get
             {
-                if (_resultantPoint.Value.IsEmpty == false)
+                if (_resultantPoint?.IsEmpty == false)
                 {
                     return _resultantPoint;
                 }
