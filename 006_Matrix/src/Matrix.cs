@@ -948,11 +948,12 @@ namespace Matrix
             if (sellcase == 2)
             {
                 // Each sale removes 10 units from the saved stock and returns to state 1 to wait
-                // for the next day, so a stock of 100 lasts 10 in-game days. The message names a
-                // fixed 4000, and the player's money is not changed here.
+                // for the next day, so a stock of 100 lasts 10 in-game days. Each sale credits the
+                // player a fixed 4000, the amount the message names.
                 if (currentday == nextday)
                 {
                     // money made here
+                    Game.Player.Money += 4000;
                     UI.Notify(webname + " made 4000$ yesterday !~g~", true);
                     UI.Notify("~y~Stock - 10, " + (stock - 10) + " left !~y~", true);
                     config.SetValue("CT", "STOCK", stock = stock - 10);
