@@ -1271,6 +1271,7 @@ namespace Matrix.Shared.ViewModels
         {
             switch (this.UserSettings.SelectedOutputDevice?.EmitterType)
             {
+                case null:
                 case EmittersEnum.GeekLinkGt1:
                     break;
                 case EmittersEnum.UsbUirt:
