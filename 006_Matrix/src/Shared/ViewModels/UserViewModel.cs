@@ -1084,7 +1084,8 @@ namespace Matrix.Shared.ViewModels
 
         /// <summary>
         /// Guesses the old folder name as the first Documents or Pictures folder whose name matches
-        /// no user in Items, and renames it to the current name.
+        /// no user in Items, and renames it to the current name. Where every folder matches a user,
+        /// nothing is renamed there.
         /// </summary>
         public async void RenameUserFolders()
         {
@@ -1117,8 +1118,10 @@ namespace Matrix.Shared.ViewModels
 
             // The base path and name are joined without a separator, so the base path must end in
             // one.
-            await folderManager.RenameFolderAsync(folderManager.GetDocumentsMatrixFolderPath() + oldDocumentsFoldersNames, Current.Name);
-            await folderManager.RenameFolderAsync(folderManager.GetPicturesMatrixFolderPath() + oldPicturesFoldersNames, Current.Name);
+            if (oldDocumentsFoldersNames != null)
+                await folderManager.RenameFolderAsync(folderManager.GetDocumentsMatrixFolderPath() + oldDocumentsFoldersNames, Current.Name);
+            if (oldPicturesFoldersNames != null)
+                await folderManager.RenameFolderAsync(folderManager.GetPicturesMatrixFolderPath() + oldPicturesFoldersNames, Current.Name);
         }
 
 
