@@ -6,7 +6,7 @@ namespace OtherPrograms.Tests
 {
     public class GameScriptTests
     {
-        static int StoryStepAfterPressing(string key, int savedStep = 0)
+        static int StoryStepAfterPressing(string key, int savedStep = 0, string shop = "Empty", int stock = 0, System.Action played = null)
         {
             var game = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             var source = Path.GetFullPath(Path.Combine("..", "..", "..", "..", "..", "examples", "GameScriptHost", "game", "scripts", "G&P"));
@@ -14,10 +14,10 @@ namespace OtherPrograms.Tests
             foreach (var file in Directory.GetFiles(source))
                 File.Copy(file, Path.Combine(game, "scripts", "G&P", Path.GetFileName(file)));
             var ini = Path.Combine(game, "scripts", "G&P", "G&P.ini");
-            File.WriteAllText(ini, File.ReadAllText(ini).Replace("0x92123=0", "0x92123=" + savedStep));
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("0x92123=0", "0x92123=" + savedStep).Replace("[CT]\nWEBNAME=Empty\nSTOCK=0", $"[CT]\nWEBNAME={shop}\nSTOCK={stock}"));
 
             var old = Directory.GetCurrentDirectory();
-            try { GameScriptHost.Program.Main(new[] { game, key }); }
+            try { GameScriptHost.Program.Main(new[] { game, key }); played?.Invoke(); }
             finally { Directory.SetCurrentDirectory(old); }
 
             var line = File.ReadAllLines(Path.Combine(game, "scripts", "G&P", "G&P.ini")).First(l => l.StartsWith("0x92123="));
@@ -36,6 +36,22 @@ namespace OtherPrograms.Tests
         public void GameSavedAtTheMastersMessage_GoesOnToTheMeetingWithH()
         {
             Assert.Equal(4, StoryStepAfterPressing("H", savedStep: 2));
+        }
+
+        [Fact]
+        public void ShopWithStock_SellsOnTheNextDay_AndTheSaleIsCredited()
+        {
+            var money = GTA.Game.Player.Money;
+            // The game loaded again on the folder played, a shop with stock: a tick, the game's day passes, a tick.
+            StoryStepAfterPressing("H", shop: "Shop", stock: 100, played: () =>
+            {
+                var script = new Matrix.Matrix();
+                script.RaiseTick();
+                GTA.World.CurrentDate = GTA.World.CurrentDate.AddDays(1);
+                script.RaiseTick();
+                Assert.Contains("STOCK=90", File.ReadAllLines(Path.Combine("scripts", "G&P", "G&P.ini")));
+            });
+            Assert.Equal(money + 4000, GTA.Game.Player.Money);
         }
     }
 }
