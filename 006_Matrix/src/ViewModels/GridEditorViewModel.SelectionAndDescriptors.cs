@@ -787,7 +787,7 @@ namespace Matrix.ViewModels
                 foreach (var cell in cellContainer.Cells)
                 {
                     var contentType = cell.Contents[0]?.ContentType;
-                    result = CheckForSpecialContentType(contentType);
+                    result |= CheckForSpecialContentType(contentType);
                 }
             }
             return result;
