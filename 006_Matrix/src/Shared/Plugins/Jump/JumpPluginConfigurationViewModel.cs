@@ -169,11 +169,11 @@ namespace Matrix.Shared.Plugins.Jump
 
                 OnPropertyChanged(oldValue);
                 // Clearing comes before the BrowseNext check, so browse-to-next mode ends with an
-                // empty target list instead of the previous folder's cards. In the other mode, the
-                // new folder needs non-null Cells, because the collection is built from them.
+                // empty target list instead of the previous folder's cards. In the other mode, no
+                // folder, or one without Cells, gives an empty target list.
                 SelectedCellContainerAvailableTargetCells.Clear();
                 if (BrowseNext) return;
-                SelectedCellContainerAvailableTargetCells = new ObservableCollection<Matrix.Shared.Models.Cell>(value?.Cells);
+                SelectedCellContainerAvailableTargetCells = new ObservableCollection<Matrix.Shared.Models.Cell>(value?.Cells ?? Enumerable.Empty<Matrix.Shared.Models.Cell>());
             }
         }
 
