@@ -421,6 +421,29 @@ namespace Matrix.Tests
             Assert.Equal(new[] { top, bottom }, (await Cards(editor, 0, 0)).Select(CellOf));
         }
 
+        [Fact]
+        public async Task Editor_ASpecialControlWithTwoCardsOverIt_SavedAndReopened_IsNotOfferedForAnotherPlace()
+        {
+            var editor = await Edit(await OpenGridsPage(), "Grid 1");
+            await AddCell(editor, 0, 0, "DDocs");
+            Tap(Place(editor, 0, 0));
+            foreach (var count in new[] { "2", "3" })
+            {
+                Tap(editor.FindByName<ReactiveLayout>("CardListOpenButton"));
+                await Until(() => editor.FindByName<Label>("CellsInsideFolderBadge").Text == count);
+            }
+            var shown = Value(editor.BindingContext, "CellContainerDescriptors");
+            editor = await SaveAndReopen(editor, "Grid 1");
+            // The grid is loaded again once the editor has made its containers' descriptors anew.
+            await Until(() => Value(editor.BindingContext, "CellContainerDescriptors") is IEnumerable<object> loaded && loaded != shown && loaded.Any());
+
+            await PressAdd(editor, 1, 0, "AddCellContainerCommand");
+            var types = await Popup<Matrix.View.Popup.GridEditorView.ContentTypesPopup>(editor);
+            var docs = Item(types.FindByName<SfListView>("IControlsListView"), item => (string)Value(item, "Key") == "DDocs").BindingContext;
+            Tap(types.FindByName<ReactiveLayout>("CancelReactiveLayout"));
+            Assert.False((bool)Value(docs, "IsEnabled"));
+        }
+
         /// <summary>The view's place on the page: its place in each of its parents, added up.</summary>
         static Point OnPage(VisualElement view) =>
             view.Parent is VisualElement parent ? OnPage(parent).Offset(view.X, view.Y) : new Point(view.X, view.Y);
