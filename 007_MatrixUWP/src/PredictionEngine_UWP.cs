@@ -927,8 +927,7 @@ namespace Matrix.UWP
 
 			try
 			{
-				// This is a prefix match, so a typed word starting with any listed word is
-				// dropped, not only exact matches.
+				// A typed word that is a listed word, in any case, is dropped.
 				wordsList = FilterProhibitedWords(wordsList);
 
 				//here we reset the suggestion list
@@ -964,9 +963,9 @@ namespace Matrix.UWP
 
 		private List<string> FilterProhibitedWords(List<string> wordsList)
 		{
-			// Prefix match: "anal" also removes any word beginning with those letters, so harmless
-			// words sharing a prefix are dropped as well.
-			return wordsList.Where(word => !ProhibitedWords.Any(start => word.StartsWith(start, StringComparison.OrdinalIgnoreCase))).ToList();
+			// Exact match, ignoring case: the list spells out each form, so a harmless word that
+			// merely begins with a listed one is kept.
+			return wordsList.Where(word => !ProhibitedWords.Any(listed => word.Equals(listed, StringComparison.OrdinalIgnoreCase))).ToList();
 		}
 
 		private void ResetCurrentNextWordList()
