@@ -752,7 +752,7 @@ namespace Matrix.UWP.Renderers
 				}
 				else
 				{
-					uri = Search() + _browserControl?.UpperSearchBar?.Text;
+					uri = Search() + System.Net.WebUtility.UrlEncode(_browserControl?.UpperSearchBar?.Text);
 				}
 			}
 
@@ -801,7 +801,7 @@ namespace Matrix.UWP.Renderers
 					if (App.MainWebView != null)
 					{
 						// Search the website on Web Engine
-						var searchString = Search() + _browserControl?.UpperSearchBar?.Text;
+						var searchString = Search() + System.Net.WebUtility.UrlEncode(_browserControl?.UpperSearchBar?.Text);
 
 						// Navigate to the uri
 						App.MainWebView.Source = new Uri(searchString);
