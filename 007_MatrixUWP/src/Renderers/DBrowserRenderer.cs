@@ -1111,8 +1111,8 @@ namespace Matrix.UWP.Renderers
 		{
 			try
 			{
-				// A null text yields the bare search address. The text is appended without
-				// encoding.
+				// A null text yields the bare search address. The text comes URL-encoded from
+				// its caller.
 				var searchUri = YouTubeHtmlClass.SearchUri + text;
 
 				Navigate(searchUri);

@@ -153,14 +153,14 @@ namespace Matrix.View.Controls.IControls.Internet
         }
 
         /// <summary>
-        /// Spaces become '+' for the query string: "lo fi beats" gives "lo+fi+beats". Null gives an
-        /// empty string.
+        /// URL-encoded for the query string, spaces as '+': "lo fi beats" gives "lo+fi+beats", "C#"
+        /// gives "C%23". Null gives an empty string.
         /// </summary>
         private string YoutubeConverterText(string message)
         {
             string convertedMessage = String.Empty;
             if (message != null)
-                convertedMessage = message.Replace(' ', '+');
+                convertedMessage = System.Net.WebUtility.UrlEncode(message);
             return convertedMessage;
         }
 
