@@ -1276,9 +1276,12 @@ namespace Matrix.UWP.Renderers
 
                 if (!string.IsNullOrEmpty(lastWord))
                 {
-                    // Replaces the partly typed last word with the chosen word and a space, then
-                    // moves the cursor one step right.
-                    Rtb.Find(lastWord, Syncfusion.UI.Xaml.RichTextBoxAdv.FindOptions.CaseSensitiveWholeWord).Replace(selectedWord + " ");
+                    // Replaces the partly typed last word, from its start to the document's end, with
+                    // the chosen word and a space, then moves the cursor one step right.
+                    TextPosition lastWordStart = Rtb.Document.DocumentEnd;
+                    lastWordStart.MoveToWordStart();
+                    Rtb.Selection.Select(lastWordStart, Rtb.Document.DocumentEnd);
+                    Rtb.Selection.InsertText(selectedWord + " ");
                     TextInjectorInstance.Inject("CursorRight", "EditText");
                 }
                 else
