@@ -92,7 +92,7 @@ namespace Matrix.Tests
             return new User { ID = "U" + id, Name = "Player" + id, IsFavoriteUser = true, StartingSetID = "S" + id };
         }
 
-        /// <summary>A new user whose dictionary holds "help" and "hello".</summary>
+        /// <summary>A new user whose dictionary holds "help", "hello" and "diode".</summary>
         static async Task<User> UserWithWords()
         {
             await HeadTests.SharedApp.Value;
@@ -103,6 +103,7 @@ namespace Matrix.Tests
             {
                 words.Database.EnsureCreated();
                 words.HWords.AddRange(new HTable { Word = "help", UseStats = 9 }, new HTable { Word = "hello", UseStats = 3 });
+                words.DWords.Add(new DTable { Word = "diode", UseStats = 1 });
                 words.SaveChanges();
             }
             return user;
@@ -268,6 +269,23 @@ namespace Matrix.Tests
             var shown = Shapes(page).Select(s => s.ContentManager.CurrentControl).OfType<PredictionCell>().Select(c => ((PredictionCellViewModel)c.BindingContext));
             // Their case follows the shift key.
             await Until(() => shown.Select(c => c.WordToDisplay?.ToLower()).SequenceEqual(new[] { "\"hel\"", "help", "hello" }));
+        }
+
+        [Fact]
+        public async Task PredictionCells_FillWithCompletionsOfAWordThatBeginsWithAListedOne()
+        {
+            var user = await UserWithWords();
+            Func<string, CellSpec> letter = name => Text(name, name, Writing(new PluginWorkItem { Header = "Letters", Name = name, ActionType = "PushShiftRelatedText" }));
+            var page = await OpenPlayer(user,
+                new CellSpec { Name = "Bar", ContentType = "Matrix.View.Controls.IControls.DSymbolArea.DSymbolArea", Content = new DSymbolAreaConfiguration() },
+                letter("D"), letter("I"), letter("O"), Prediction("P1"), Prediction("P2"), Prediction("P3"));
+            DependencyService.Get<IPredictionEngine>().Init();
+
+            // "diod" begins with the listed "dio" but is not it.
+            foreach (var name in new[] { "D", "I", "O", "D" })
+                await Tap(page, name);
+            var shown = Shapes(page).Select(s => s.ContentManager.CurrentControl).OfType<PredictionCell>().Select(c => ((PredictionCellViewModel)c.BindingContext).WordToDisplay?.ToLower());
+            await Until(() => shown.Take(2).SequenceEqual(new[] { "\"diod\"", "diode" }));
         }
 
         [Fact]
