@@ -174,6 +174,7 @@ namespace Matrix.Tests.Plugins
             await using var job = await PluginJob.Choosing("Navigation", "BP_NavigateTo", "Add");
             await job.AddCell("Matrix.View.Controls.IControls.Internet.DBrowser.DBrowser", new DBrowserConf());
             await job.Configured<Matrix.Shared.Plugins.Browser.BrowserConfiguration>();
+            var search = await job.AddPluginCell("Navigation", "BP_SearchFromSearchBar");
 
             var player = await job.OpenPlayer();
             // The platform has given the browser shown its renderer, which prepares it once its web view has started (the search
@@ -185,6 +186,14 @@ namespace Matrix.Tests.Plugins
             await job.SelectCell();
 
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.example.org/"), "uri " + browser.BrowserVM.CurrentUri);
+
+            // Text that is no address is searched, by this cell and by a search cell, its & # + kept in the query.
+            browser.UpperSearchBar.Text = "a&b #c+d";
+            await job.SelectCell();
+            Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri.EndsWith("?q=a%26b+%23c%2Bd")), "uri " + browser.BrowserVM.CurrentUri);
+            browser.UpperSearchBar.Text = "c# & c++";
+            await job.SelectCell(search);
+            Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri.EndsWith("?q=c%23+%26+c%2B%2B")), "uri " + browser.BrowserVM.CurrentUri);
 
             // A mail address is handed to the system's launcher, which opens it in the default browser (BROWSER).
             var launched = AppWithConsole.NewRecorder();
