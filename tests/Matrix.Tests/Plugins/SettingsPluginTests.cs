@@ -206,7 +206,7 @@ namespace Matrix.Tests.Plugins
             // A browser and a jump cell to a second grid (the content-types popup keeps a browser and a search area off one grid)
             // that holds the search area, the letter cells C, A, T and a YouTube search cell chosen on the plugin page.
             await using var job = await PluginJob.OnNewCell();
-            var second = await App.Container.Resolve<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "S-" + job.Grid.ID, Name = "Search", Structure_ID = job.Structure.ID, Rows = 1, Columns = 8 });
+            var second = await App.Container.Resolve<IGenericRepository<Grid>>().InsertAsync(new Grid { ID = "S-" + job.Grid.ID, Name = "Search", Structure_ID = job.Structure.ID, Rows = 1, Columns = 10 });
             // The jump the JumpToGrid editor stores on the cell as its Done does (a grid chosen).
             var jump = App.Container.Resolve<IExecutionPluginService>().GenerateDefault("PL_Matrix.Shared.Plugins.Jump.JumpPlugin", job.Cell.ID);
             var editor = new JumpPluginConfigurationViewModel(App.Container.Resolve<INavigationService>(), App.Container.Resolve<IConfigurationService>());
@@ -220,6 +220,7 @@ namespace Matrix.Tests.Plugins
             await job.AddCell("Matrix.View.Controls.IControls.Internet.BrowserSearchArea.BrowserSearchArea", new BrowserSearchAreaConfiguration(), second);
             var letters = new[] { await job.AddPluginCell("Writing", "Letters", "C", second), await job.AddPluginCell("Writing", "Letters", "A", second), await job.AddPluginCell("Writing", "Letters", "T", second) };
             var search = await job.AddPluginCell("Social", "YouTube", "YT_StartSearch", second);
+            var symbols = new[] { await job.AddPluginCell("Writing", "Symbols", "&", second), await job.AddPluginCell("Writing", "Symbols", "#", second), await job.AddPluginCell("Writing", "Symbols", "+", second) };
             var browser = await Browser(job);
 
             var first = job.Player;
@@ -233,6 +234,13 @@ namespace Matrix.Tests.Plugins
             Assert.True(await PluginJob.Until(() => area().CurrentText == "cat"), area().CurrentText);
             await job.SelectCell(search);
             Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.youtube.com/results?search_query=" + area().CurrentText), "uri " + browser.BrowserVM.CurrentUri);
+
+            // & # + typed after it are kept in the query.
+            foreach (var symbol in symbols)
+                await job.SelectCell(symbol);
+            Assert.True(await PluginJob.Until(() => area().CurrentText == "cat&#+"), area().CurrentText);
+            await job.SelectCell(search);
+            Assert.True(await PluginJob.Until(() => browser.BrowserVM.CurrentUri == "https://www.youtube.com/results?search_query=cat%26%23%2B"), "uri " + browser.BrowserVM.CurrentUri);
         }
     }
 }
