@@ -289,6 +289,25 @@ namespace Matrix.Tests
         }
 
         [Fact]
+        public async Task PredictionCells_ChosenInADocument_ReplaceTheWordBeingTyped_NotTheSameLettersEarlier()
+        {
+            var user = await UserWithWords();
+            var before = DDocsRenderer.Rtb;
+            var page = await OpenPlayer(user,
+                new CellSpec { Name = "Document", ContentType = "Matrix.View.Controls.IControls.DDocs.DDocs", Content = new DDocsConfiguration() },
+                Text("Type", "hel help hel", Writing(new PluginWorkItem { Name = "Writing_WriteCellText", ActionType = "PushText" })),
+                Prediction("P1"), Prediction("P2"), Prediction("P3"));
+            DependencyService.Get<IPredictionEngine>().Init();
+            await Until(() => DDocsRenderer.Rtb != before);
+
+            await Tap(page, "Type");
+            var shown = Shapes(page).Select(s => s.ContentManager.CurrentControl).OfType<PredictionCell>().Select(c => ((PredictionCellViewModel)c.BindingContext).WordToDisplay?.ToLower());
+            await Until(() => shown.SequenceEqual(new[] { "\"hel\"", "help", "hello" }));
+            await Tap(page, "P3");
+            Assert.Equal("hel help hello ", DDocsRenderer.Rtb.Text);
+        }
+
+        [Fact]
         public async Task PredictionCells_AfterTheWritingBarReadItsPhrase_FillWithCompletionsOfWhatIsTypedNext()
         {
             var user = await UserWithWords();
