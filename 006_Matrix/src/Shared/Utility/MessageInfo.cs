@@ -7,6 +7,8 @@ namespace Matrix.Shared.Utility
     {
         public int Index { get; set; }
 
+        public UniqueId UniqueId { get; set; }
+
         public MessageFlags Flags { get; set; }
     
     }

@@ -138,9 +138,9 @@ namespace Matrix.Shared.Utility.EmailHelper
                                 {
                                     emailSourceFolder.Open(FolderAccess.ReadOnly);
 
-                                    // Fetches flags only, for the messages matching the query.
+                                    // Fetches UIDs and flags, for the messages matching the query.
                                     var uids = emailSourceFolder.Search(query);
-                                    var items = emailSourceFolder.Fetch(uids, MessageSummaryItems.Flags);
+                                    var items = emailSourceFolder.Fetch(uids, MessageSummaryItems.UniqueId | MessageSummaryItems.Flags);
 
                                     // Newest messages first, so the limit keeps the most recent
                                     // ones; a limit of 1000 stops after 1000 messages.
@@ -151,14 +151,13 @@ namespace Matrix.Shared.Utility.EmailHelper
 
                                         var index = element.Index;
 
-                                        var message = emailSourceFolder.GetMessage(index);
+                                        var message = emailSourceFolder.GetMessage(element.UniqueId);
 
-                                        // Files are named by sequence index, such as 42.eml;
-                                        // indexes shift when earlier messages are expunged, so one
-                                        // name can end up covering a different message.
-                                        string path = Path.Combine(imapFolder, string.Format("{0}.eml", index));
+                                        // Files are named by UID, such as 42.eml, which an expunge
+                                        // of earlier messages does not shift.
+                                        string path = Path.Combine(imapFolder, string.Format("{0}.eml", element.UniqueId));
 
-                                        MessageInfo info = new MessageInfo() { Flags = (MessageFlags)element.Flags, Index = index };
+                                        MessageInfo info = new MessageInfo() { Flags = (MessageFlags)element.Flags, Index = index, UniqueId = element.UniqueId };
 
                                         MailSummary mailInfo = new MailSummary() { Info = info, LocalPath = path };
 
@@ -270,7 +269,7 @@ namespace Matrix.Shared.Utility.EmailHelper
         }
 
         /// <summary>
-        /// Sets the Seen flag by sequence index; nothing is done when the message has no local
+        /// Sets the Seen flag by UID; nothing is done when the message has no local
         /// path. Errors are not caught.
         /// </summary>
         public static void SignAsRead(MailMessage message, string provider, string username, string password, int port = 993)
@@ -284,7 +283,7 @@ namespace Matrix.Shared.Utility.EmailHelper
 
                     client.Inbox.Open(FolderAccess.ReadWrite);
 
-                    client.Inbox.SetFlags(message.Index, MessageFlags.Seen, false);
+                    client.Inbox.SetFlags(message.uid, MessageFlags.Seen, false);
 
                     client.Disconnect(true);
                 }
@@ -310,7 +309,7 @@ namespace Matrix.Shared.Utility.EmailHelper
 
                         client.Inbox.Open(FolderAccess.ReadWrite);
 
-                        client.Inbox.SetFlags(message.Index, MessageFlags.Deleted, false);
+                        client.Inbox.SetFlags(message.uid, MessageFlags.Deleted, false);
 
                         client.Disconnect(true);
                         result = true;

@@ -306,6 +306,7 @@ namespace Matrix.View.Controls.IControls.DEmail
             if (summary.Info != null)
             {
                 newLocalMessage.Index = summary.Info.Index;
+                newLocalMessage.uid = summary.Info.UniqueId;
                 // A message flagged Seen is read whatever other flags it has (for example
                 // Answered).
                 if ((summary.Info.Flags & MessageFlags.Seen) != MessageFlags.Seen)
