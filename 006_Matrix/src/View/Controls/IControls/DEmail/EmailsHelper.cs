@@ -33,6 +33,7 @@ namespace Matrix.View.Controls.IControls.DEmail
     {
         public event ItemsEventHandler MessagesLoaded;
         private List<MailMessage> _localMessages;
+        private readonly object _localMessagesLock = new object();
         private List<MailMessage> _orderedLocalMessages;
         private dynamic _selectedMessage;
         private Dictionary<string, string> _readingMailRecipients;
@@ -321,24 +322,27 @@ namespace Matrix.View.Controls.IControls.DEmail
             // Duplicate detection relies on MailMessage.Equals. A known message is replaced only
             // when its read state changed, so repeated downloads of the same mail do not re-sort
             // the list.
-            MailMessage equalLocalMail = LocalMessages.Where(x => x.Equals(newLocalMessage)).FirstOrDefault();
-            if (equalLocalMail != null)
+            lock (_localMessagesLock)
             {
-                if (equalLocalMail.ToRead != newLocalMessage.ToRead)
+                MailMessage equalLocalMail = LocalMessages.Where(x => x.Equals(newLocalMessage)).FirstOrDefault();
+                if (equalLocalMail != null)
                 {
-                    LocalMessages.Remove(equalLocalMail);
+                    if (equalLocalMail.ToRead != newLocalMessage.ToRead)
+                    {
+                        LocalMessages.Remove(equalLocalMail);
+                        LocalMessages.Add(newLocalMessage);
+                        RefreshOrderedLocalMessages();
+                        // Re-sorts and redraws after each single message, up to the last index
+                        // currently shown.
+                        SetAutoConfiguration(LastShownIndex);
+                    }
+                }
+                else
+                {
                     LocalMessages.Add(newLocalMessage);
                     RefreshOrderedLocalMessages();
-                    // Re-sorts and redraws after each single message, up to the last index
-                    // currently shown.
                     SetAutoConfiguration(LastShownIndex);
                 }
-            }
-            else
-            {
-                LocalMessages.Add(newLocalMessage);
-                RefreshOrderedLocalMessages();
-                SetAutoConfiguration(LastShownIndex);
             }
         }
 
@@ -821,8 +825,8 @@ namespace Matrix.View.Controls.IControls.DEmail
         {
             return Task.Run(() =>
             {
-                // Runs on a worker thread and adds to LocalMessages with no lock, alongside any
-                // other loader or the IMAP event handler.
+                // Runs on a worker thread, so LocalMessages is changed and read under its lock,
+                // as the IMAP event handler and the UI thread do.
                 List<string> messagesFilesList = Directory.GetFiles(path).ToList();
                 if (messagesFilesList == null || messagesFilesList.Count < 1)
                     return;
@@ -836,22 +840,26 @@ namespace Matrix.View.Controls.IControls.DEmail
                             // Every file takes the flag passed for its folder: POP3's New folder
                             // loads as new, its Read folder as read.
                             MailMessage newLocalMessage = new MailMessage(MimeMessage.Load(fs), newMessage, messageFilename);
-                            LocalMessages.Add(newLocalMessage);
+                            lock (_localMessagesLock)
+                                LocalMessages.Add(newLocalMessage);
                         }
                     }
                     catch (Exception)
                     {}
                 }
 
-                if (LocalMessages?.Count > 0)
+                lock (_localMessagesLock)
                 {
-                    List<MailMessage> tmpMessagesList = LocalMessages.OrderByDescending(c => c.Date).ToList();
-                    // SequenceEqual uses MailMessage.Equals. An unchanged order keeps the old list
-                    // and does not push ListFromUserSettings again.
-                    if (OrderedLocalMessages != null && tmpMessagesList.SequenceEqual(OrderedLocalMessages))
-                        return;
+                    if (LocalMessages?.Count > 0)
+                    {
+                        List<MailMessage> tmpMessagesList = LocalMessages.OrderByDescending(c => c.Date).ToList();
+                        // SequenceEqual uses MailMessage.Equals. An unchanged order keeps the old list
+                        // and does not push ListFromUserSettings again.
+                        if (OrderedLocalMessages != null && tmpMessagesList.SequenceEqual(OrderedLocalMessages))
+                            return;
 
-                    OrderedLocalMessages = new List<MailMessage>(tmpMessagesList);
+                        OrderedLocalMessages = new List<MailMessage>(tmpMessagesList);
+                    }
                 }
             });
         }
@@ -898,10 +906,13 @@ namespace Matrix.View.Controls.IControls.DEmail
                     // After a successful delete only that message leaves the local list, the
                     // ordered list is rebuilt without it, and the previews are drawn again from
                     // the first page.
-                    LocalMessages.Remove(SelectedMessage);
-                    SelectedMessage = null;
-                    RefreshOrderedLocalMessages();
-                    SetAutoConfiguration(0);
+                    lock (_localMessagesLock)
+                    {
+                        LocalMessages.Remove(SelectedMessage);
+                        SelectedMessage = null;
+                        RefreshOrderedLocalMessages();
+                        SetAutoConfiguration(0);
+                    }
                 }
             }
             catch (Exception)
@@ -912,9 +923,12 @@ namespace Matrix.View.Controls.IControls.DEmail
         {
             // Clears the list and redraws it empty before restarting, so old messages are not
             // shown under a new folder.
-            LocalMessages.Clear();
+            lock (_localMessagesLock)
+            {
+                LocalMessages.Clear();
 
-            LastShownIndex = SetListItemsConfiguration(ListItemContentType, LocalMessages, OrderedCellContainers);
+                LastShownIndex = SetListItemsConfiguration(ListItemContentType, LocalMessages, OrderedCellContainers);
+            }
 
             // A download is in progress. It is cancelled, and the restart waits for
             // MessagesDownloadEnd, because DownloadMessages would otherwise return the task that
