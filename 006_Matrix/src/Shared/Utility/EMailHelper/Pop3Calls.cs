@@ -75,9 +75,10 @@ namespace Matrix.Shared.Utility.EmailHelper
         /// <param name="provider">Provider.</param>
         /// <param name="username">Username.</param>
         /// <param name="password">Password.</param>
-        public static async void DownloadMessages(string provider, string username, string password, bool newMessages = false)
+        public static Task DownloadMessages(string provider, string username, string password, bool newMessages = false)
         {
-            await Task.Run(async () =>
+            // Any failure ends the download and propagates through the returned task.
+            return Task.Run(async () =>
             {
                 var inboxFolder = Path.Combine(Folder, "Inbox");
                 try
@@ -100,8 +101,8 @@ namespace Matrix.Shared.Utility.EmailHelper
 
                             DirectoryInfo directory = new DirectoryInfo(inboxFolder);
 
-                            // Throws when the Inbox folder has no files; the empty catch then ends
-                            // the whole download silently.
+                            // Throws when the Inbox folder has no files, which ends the download
+                            // and faults the returned task.
                             string[] newestFile = directory
                                 .GetFiles()
                                 .OrderByDescending(f => f.LastWriteTime)
@@ -129,6 +130,7 @@ namespace Matrix.Shared.Utility.EmailHelper
                 }
                 catch
                 {
+                    throw;
                 }
             });
         }
