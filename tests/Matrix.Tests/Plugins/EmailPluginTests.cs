@@ -8,6 +8,8 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Autofac;
+using MailKit;
+using MailKit.Search;
 using Matrix.Shared.Plugins;
 using Matrix.Shared.Utility.EmailHelper;
 using Matrix.Shared.ViewModels;
@@ -121,6 +123,17 @@ service anvil {{
 
         int Logged(string what) => File.ReadLines(Path.Combine(folder, "dovecot.log")).Count(l => l.Contains(what));
 
+        /// <summary>What another mail program of the user's does in the inbox, in a session of its own.</summary>
+        public T Inbox<T>(Func<IMailFolder, T> work)
+        {
+            using var client = new MailKit.Net.Imap.ImapClient();
+            client.Connect("127.0.0.1", int.Parse(Port), MailKit.Security.SecureSocketOptions.SslOnConnect);
+            client.Authenticate(Address, Password);
+            client.Inbox.Open(FolderAccess.ReadWrite);
+            try { return work(client.Inbox); }
+            finally { client.Disconnect(true); }
+        }
+
         /// <summary>The user's sessions the server has ended.</summary>
         public int Sessions => Logged("Logged out");
 
@@ -171,6 +184,8 @@ service anvil {{
             }
 
             mail.Deliver("Anna <anna@example.org>", "Lunch", "Mon, 14 Dec 2026 10:00:00 +0000", "At noon?", flags: "RS");
+            // Another mail program of the user's sees Anna's message before Bruno's comes, so the server numbers hers first.
+            mail.Inbox(inbox => inbox.Count);
             mail.Deliver("Bruno <bruno@example.org>", "Tickets", "Mon, 14 Dec 2026 11:00:00 +0000", "Two for Friday.");
             await job.SelectCell();
 
@@ -190,9 +205,13 @@ service anvil {{
             // The newest message, opened and deleted, leaves the previews: the other takes the first.
             await job.SelectCell(previews[0]);
             Assert.True(await PluginJob.Until(() => reader.FindByName<Label>("SubjectLabel").FormattedText.Spans[0].Text == "Tickets"));
+            // Meanwhile the other mail program deletes Anna's message for good, so Bruno's moves up a place on the server.
+            mail.Inbox(inbox => { inbox.AddFlags(inbox.Search(SearchQuery.SubjectContains("Lunch")), MessageFlags.Deleted, true); inbox.Expunge(); return 0; });
             await job.SelectCell(delete);
             Assert.True(await PluginJob.Until(() => texts(0).SequenceEqual(new[] { "Anna", "Lunch" }) && !texts(1).Contains("Tickets")),
                 string.Join(", ", Enumerable.Range(0, 2).SelectMany(texts)));
+            // On the server Bruno's message, and no other, is the one deleted.
+            Assert.Equal(new[] { "Tickets" }, mail.Inbox(inbox => inbox.Fetch(inbox.Search(SearchQuery.Deleted), MessageSummaryItems.Envelope).Select(m => m.Envelope.Subject)));
         }
 
         [Fact]
