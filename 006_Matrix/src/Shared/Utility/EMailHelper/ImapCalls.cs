@@ -269,8 +269,8 @@ namespace Matrix.Shared.Utility.EmailHelper
         }
 
         /// <summary>
-        /// Sets the Seen flag by UID; nothing is done when the message has no local
-        /// path. Errors are not caught.
+        /// Sets the Seen flag by UID, in the folder the message came from; nothing is done when
+        /// the message has no local path. Errors are not caught.
         /// </summary>
         public static void SignAsRead(MailMessage message, string provider, string username, string password, int port = 993)
         {
@@ -281,9 +281,11 @@ namespace Matrix.Shared.Utility.EmailHelper
                     client.Connect(provider, port, SecureSocketOptions.SslOnConnect);
                     client.Authenticate(username, password);
 
-                    client.Inbox.Open(FolderAccess.ReadWrite);
+                    // The folder the message was downloaded from, found as DownloadMessages finds it.
+                    IMailFolder folder = message.Folder == FolderAttributes.Inbox ? client.Inbox : client.GetFolders(client.PersonalNamespaces[0]).FirstOrDefault(e => e.Attributes.HasFlag(message.Folder));
+                    folder.Open(FolderAccess.ReadWrite);
 
-                    client.Inbox.SetFlags(message.uid, MessageFlags.Seen, false);
+                    folder.SetFlags(message.uid, MessageFlags.Seen, false);
 
                     client.Disconnect(true);
                 }
@@ -307,9 +309,11 @@ namespace Matrix.Shared.Utility.EmailHelper
                         client.Connect(provider, port, SecureSocketOptions.SslOnConnect);
                         client.Authenticate(username, password);
 
-                        client.Inbox.Open(FolderAccess.ReadWrite);
+                        // The folder the message was downloaded from, found as DownloadMessages finds it.
+                        IMailFolder folder = message.Folder == FolderAttributes.Inbox ? client.Inbox : client.GetFolders(client.PersonalNamespaces[0]).FirstOrDefault(e => e.Attributes.HasFlag(message.Folder));
+                        folder.Open(FolderAccess.ReadWrite);
 
-                        client.Inbox.SetFlags(message.uid, MessageFlags.Deleted, false);
+                        folder.SetFlags(message.uid, MessageFlags.Deleted, false);
 
                         client.Disconnect(true);
                         result = true;

@@ -70,6 +70,9 @@ namespace Matrix.Shared.Utility.EmailHelper
 
         public MailKit.UniqueId uid { get; set; }
 
+        // The folder the message was downloaded from, where its uid belongs.
+        public FolderAttributes Folder { get; set; }
+
         // Its parts' content streams cannot be written as JSON; the facade above carries what a
         // list item shows.
         [JsonIgnore]

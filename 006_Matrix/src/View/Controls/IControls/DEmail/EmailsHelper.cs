@@ -308,6 +308,7 @@ namespace Matrix.View.Controls.IControls.DEmail
             {
                 newLocalMessage.Index = summary.Info.Index;
                 newLocalMessage.uid = summary.Info.UniqueId;
+                newLocalMessage.Folder = CurrentFolderAttributeRsequested;
                 // A message flagged Seen is read whatever other flags it has (for example
                 // Answered).
                 if ((summary.Info.Flags & MessageFlags.Seen) != MessageFlags.Seen)
