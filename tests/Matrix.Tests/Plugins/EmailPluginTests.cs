@@ -23,7 +23,8 @@ namespace Matrix.Tests.Plugins
     /// <summary>
     /// The user's mail server: Debian's Dovecot, this user's own instance on a free loopback port, IMAP with TLS from the first
     /// byte; its certificate is trusted by this machine's user (the user's root store), as a user's machine trusts its mail
-    /// server's. One user, whose inbox is empty until messages are delivered.
+    /// server's. One user, whose inbox is empty until messages are delivered, and whose Sent folder (the special-use \Sent one)
+    /// is empty until another mail program saves a message there.
     /// </summary>
     public sealed class MailServer : IDisposable
     {
@@ -37,7 +38,8 @@ namespace Matrix.Tests.Plugins
         public MailServer()
         {
             using var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            // Named by its port: the machine's chain finds a root by its name, so it takes no other server's for this one's.
+            var request = new CertificateRequest($"CN=localhost, OU=Mail {Port}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var names = new SubjectAlternativeNameBuilder();
             names.AddIpAddress(IPAddress.Loopback);
             names.AddDnsName("localhost");
@@ -82,6 +84,13 @@ userdb {{
   args = {(root ? "uid=nobody gid=nogroup" : $"uid={Id("-un")} gid={Id("-gn")}")} home={folder}/home/%u
 }}
 mail_location = maildir:~/Maildir
+namespace inbox {{
+  inbox = yes
+  mailbox Sent {{
+    auto = create
+    special_use = \Sent
+  }}
+}}
 service imap-login {{
   chroot =
   inet_listener imap {{
@@ -123,14 +132,15 @@ service anvil {{
 
         int Logged(string what) => File.ReadLines(Path.Combine(folder, "dovecot.log")).Count(l => l.Contains(what));
 
-        /// <summary>What another mail program of the user's does in the inbox, in a session of its own.</summary>
-        public T Inbox<T>(Func<IMailFolder, T> work)
+        /// <summary>What another mail program of the user's does in the inbox (or the folder named), in a session of its own.</summary>
+        public T Inbox<T>(Func<IMailFolder, T> work, string name = "INBOX")
         {
             using var client = new MailKit.Net.Imap.ImapClient();
             client.Connect("127.0.0.1", int.Parse(Port), MailKit.Security.SecureSocketOptions.SslOnConnect);
             client.Authenticate(Address, Password);
-            client.Inbox.Open(FolderAccess.ReadWrite);
-            try { return work(client.Inbox); }
+            var folder = client.GetFolder(name);
+            folder.Open(FolderAccess.ReadWrite);
+            try { return work(folder); }
             finally { client.Disconnect(true); }
         }
 
@@ -212,6 +222,45 @@ service anvil {{
                 string.Join(", ", Enumerable.Range(0, 2).SelectMany(texts)));
             // On the server Bruno's message, and no other, is the one deleted.
             Assert.Equal(new[] { "Tickets" }, mail.Inbox(inbox => inbox.Fetch(inbox.Search(SearchQuery.Deleted), MessageSummaryItems.Envelope).Select(m => m.Envelope.Subject)));
+        }
+
+        [Fact]
+        public async Task SentFolder_ShownByItsCell_TheMessageDeletedThere_IsTheOneFlaggedDeleted()
+        {
+            // A mailbox of its own: one message in the inbox, one in the Sent folder, each the first of its folder (the same UID).
+            using var server = await Task.Run(() => new MailServer());
+            server.Deliver("Anna <anna@example.org>", "Lunch", "Mon, 14 Dec 2026 10:00:00 +0000", "At noon?");
+            server.Inbox(sent => sent.Append(new MimeKit.MimeMessage(new[] { MimeKit.MailboxAddress.Parse(MailServer.Address) }, new[] { MimeKit.MailboxAddress.Parse("bruno@example.org") },
+                "Tickets", new MimeKit.TextPart("plain") { Text = "Two for Friday." }), MessageFlags.Seen), "Sent");
+            await using var job = await PluginJob.Choosing("Email", "DE_ShowMessages", "Configure", settings => settings.EmailSettings = server.Account);
+            PluginJob.Tree(PluginJob.Top).OfType<Picker>().Single().SelectedItem = Matrix.Shared.Enums.EmailFolders.SentEmailFolder;
+            PluginJob.Tap(PluginJob.EditorButton(PluginJob.Top, "SendConfigurationCommand"));
+            var preview = await job.AddCell(PreviewType, new EmailPreviewConfiguration());
+            App.Container.Resolve<PluginsManager>().AddListItemIControlDefaultPlugin(preview, PreviewType);
+            var delete = await job.AddPluginCell("Email", "DE_DeleteMessage");
+            Assert.True(await PluginJob.Until(() => job.Created.Count == 3));
+            await job.AddCell("Matrix.View.Controls.IControls.DEmail.EmailReader.EmailReader", new EmailReaderConfiguration());
+            var player = await job.OpenPlayer();
+            Func<string[]> texts = () => PluginJob.Tree(player).OfType<EmailPreview>().SelectMany(p => PluginJob.Tree(p)).OfType<Label>().Select(l => l.Text).ToArray();
+            Assert.True(await PluginJob.Until(() => texts().Contains("Lunch")), string.Join(", ", texts()));
+
+            // The Sent folder shown, its message opened and deleted.
+            await job.SelectCell();
+            try
+            {
+                Assert.True(await PluginJob.Until(() => texts().Contains("Tickets")), string.Join(", ", texts()));
+                await job.SelectCell(preview);
+                var reader = PluginJob.Tree(player).OfType<EmailReader>().Single();
+                Assert.True(await PluginJob.Until(() => reader.FindByName<Label>("SubjectLabel").FormattedText.Spans[0].Text == "Tickets"));
+                await job.SelectCell(delete);
+                Assert.True(await PluginJob.Until(() => !texts().Contains("Tickets")), string.Join(", ", texts()));
+                // On the server the inbox's message is kept, and the sent one is the one deleted.
+                Func<IMailFolder, IEnumerable<string>> deleted = folder => folder.Fetch(folder.Search(SearchQuery.Deleted), MessageSummaryItems.Envelope).Select(m => m.Envelope.Subject).ToArray();
+                Assert.Empty(server.Inbox(deleted));
+                Assert.Equal(new[] { "Tickets" }, server.Inbox(deleted, "Sent"));
+            }
+            // The player's mail, kept for the next player the app opens, shows the inbox again, as it did before.
+            finally { AppViewModel.App.PlayerService.CurrentEmailsHelper.CurrentFolderAttributeRsequested = FolderAttributes.Inbox; }
         }
 
         [Fact]
